@@ -1,0 +1,15 @@
+namespace BelroTo.Common.Battlegrounds {
+	public enum ClanMessageType {
+		/// <summary>
+		/// None is 0 and marks a message with no type.
+		/// </summary>
+		None,
+		ClanChat,
+		InviteToJoinClan,
+		InviteToJoinClanAccepted,
+		RequestToJoinClan,
+		RequestToJoinClanAccepted,
+		RequestToJoinClanRejected,
+		EvictedFromClan,
+	}
+}

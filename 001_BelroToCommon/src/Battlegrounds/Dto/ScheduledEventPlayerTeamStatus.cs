@@ -1,0 +1,13 @@
+namespace BelroTo.Common.Battlegrounds.Dto {
+	public enum ScheduledEventPlayerTeamStatus {
+		/// <summary>
+		/// Approver sits above Approved; keep this order if statuses are compared by value.
+		/// </summary>
+		None,
+		Requested,
+		Declined,
+		CannotOpposeClan,
+		Approved,
+		Approver
+	}
+}

@@ -1,0 +1,13 @@
+namespace BelroTo.Common
+{
+    /// <summary>
+    /// Order differs from CharacterStat-based stats; don't cast between them.
+    /// </summary>
+    public enum CombatStats
+    {
+        Damage,
+        Hp,
+        MovementSpeed,
+        AttackSpeed
+    }
+}

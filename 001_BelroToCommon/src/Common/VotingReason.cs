@@ -1,0 +1,11 @@
+namespace BelroTo.Common.Common {
+    public enum VotingReason {
+        /// <summary>
+        /// The order gives the numeric value.
+        /// </summary>
+        Kick,
+        Ban,
+        Mute,
+        Rebalance,
+    }
+}

@@ -1,0 +1,10 @@
+namespace BelroTo.Common
+{
+    /// <summary>
+    /// Single string value wrapper.
+    /// </summary>
+    public class KeyStringValueDto
+    {
+        public string Value { get; set; }
+    }
+}

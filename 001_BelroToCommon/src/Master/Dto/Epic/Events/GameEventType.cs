@@ -1,0 +1,12 @@
+namespace BelroTo.Common.Master.Dto.Epic.Events {
+	public enum GameEventType {
+		/// <summary>
+		/// The order gives the numeric value.
+		/// </summary>
+		PlayerLevelUp,
+		ItemUnlocked,
+		PlayerSquadChanged,
+		PlayerMuted,
+		PlayerBanned
+	}
+}

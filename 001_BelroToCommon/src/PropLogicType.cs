@@ -1,0 +1,14 @@
+namespace BelroTo.Common
+{
+    public enum PropLogicType
+    {
+        ConstructionSite,
+        Home,
+        Container,
+        Item,
+        SettlementBase,
+        NotInteractable,
+        WallConstruction,
+        Grave
+    }
+}

@@ -1,0 +1,18 @@
+namespace BelroTo.Common {
+    /// <summary>
+    /// Uninit is 0, the default; Max is the upper sentinel, not a server type.
+    /// </summary>
+    public enum ServerType {
+        Uninit,
+        Duel,
+        SequentialBattle,
+        TwoVsTwo,
+        Skirmish,
+        EpicBattle,
+        Waves,
+        Arena,
+        Lobby,
+        Raid,
+        Max
+    }
+}

@@ -1,0 +1,377 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using BelroTo.Common.Battlegrounds.Dto;
+using BelroTo.Common.Master.Dto.EpicNew;
+using BelroTo.Mod.Gui1;
+using BelroTo.Sdk.Gui;
+using BelroTo.Sdk.Internals;
+using Color = BelroTo.Sdk.Color;
+
+namespace BelroTo.Mod.Battlegrounds.Gamemodes.TheEpic.Gui
+{
+    /// <summary>
+    /// Designer panel for one troop loadout: a tab strip of item categories above a scrollable area
+    /// where only one category page is shown at a time.
+    /// </summary>
+    internal class GuiTroopDesignerTree : Panel, ITheEpicElement
+    {
+        private EpicItemTreeDto _epicItemTree;
+        private TroopLoadoutDto _originalTroop;
+
+        private EpicItemTreeDesignNodeDto[] _visualisationNodes;
+
+        public event ControlEventHandler ItemSelected;
+        public event ControlEventHandler ItemHovered;
+        public event ControlEventHandler ItemUnHovered;
+        public event BoolEventHandler CanEquip;
+
+        public GuiTroopDesignerTree(EpicItemTreeDto epicItemTree, TroopLoadoutDto troop)
+        {
+            Dock = DockStyle.Fill;
+            _epicItemTree = epicItemTree;
+            _originalTroop = troop;
+            _visualisationNodes = new EpicItemTreeDesignNodeDto[ 0 ];
+            // The node array starts empty and is passed by ref, so GetVisualElements may replace
+            // it with a new array; every later loop reads the filled array.
+            _epicItemTree.GetVisualElements(_originalTroop, ref _visualisationNodes);
+
+            var content = CreateContent();
+            Children.Add(content);
+            this.AutoSize(false);
+            Recreate();
+        }
+
+
+        public void Recreate()
+        {
+        }
+
+
+        private Control CreateContent()
+        {
+            const int ChildToList = 400;
+            
+            var root = new Panel()
+            {
+                Size = new Size(ChildToList, ChildToList + 100),
+                Dock = DockStyle.Fill
+            };
+
+            var style = new FlowLayoutPanel()
+            {
+                Dock = DockStyle.Fill,
+                Size = new Size(20, 50),
+            };
+            style.AutoScroll = true;
+
+            var scrollWidth = 720;
+
+            // One slot per visual node plus a final slot, at index _visualisationNodes.Length, for
+            // the fixed "Weapons" line built below.
+            var lines = new Control[_visualisationNodes.Length + 1];
+
+            // Tab captions are read as options[index], so the order here must match the order of
+            // the visual nodes; a non-collapsed node at index 8 or more would throw.
+            var options = new List<string>(_visualisationNodes.Length)
+            {
+                "2-Handers",
+                "Polearms",
+                "1h + shields",
+                "Ranged",
+                "Leg Armor",
+                "Body Armor",
+                "Head Armor",
+                "Gloves",
+            };
+            var tree = new FlowLayoutPanel()
+            {
+                Size = new Size(ChildToList, ChildToList),
+                AutoScroll = true,
+                Dock = DockStyle.Fill,
+            };
+
+            var lines2 = new FlowLayoutPanel()
+            {
+                FlowDirection = FlowDirection.TopBottomLeftRight,
+                Size = new Size(ChildToList, ChildToList),
+            };
+
+            // Indexing [0] throws if GetVisualElements left the array empty.
+            var l = _visualisationNodes[0].Active ? 1 : 2;
+            var lineSize = 3f;
+            var fixedLine = new FlowLayoutPanel()
+            {
+                Size = new Size(scrollWidth, 35 * lineSize),
+                FlowDirection = FlowDirection.TopBottomLeftRight,
+            };
+            tree.Children.Add(fixedLine);
+
+            var um = new Dictionary<EpicItemTreeDesignNodeDto, ModelBox>();
+
+            var highlightColor = Color.AliceBlue.Alpha(20);
+            var activeColor = Color.Green.Alpha(20);
+            var inActiveColor = Color.Black.Alpha(20);
+            var padding = new Padding(0);
+            for (var index = 0; index < _visualisationNodes.Length; index++)
+            {
+                // A null node leaves its slot in lines null, so the tab click loops that set
+                // page.Visible would throw on it.
+                if (_visualisationNodes[index] == null)
+                    continue;
+
+                // Nodes whose element has OnlyOneChild get a single hover icon on the fixed line
+                // instead of their own tab button.
+                var e = _visualisationNodes[index].Element?.OnlyOneChild ?? false;
+                
+                var line = new FlowLayoutPanel()
+                {
+                    Dock = DockStyle.Fill,
+                    Size = new Size(600 * lineSize, 600 * lineSize),
+                    Margin = new Padding(1f * lineSize, 0, 1f * lineSize, 0),
+                    Padding = padding,
+                    WidthTransform = DimensionTransform.Height,
+                    FlowDirection = FlowDirection.LeftRightTopBottom,
+                };
+                // Every line and nested panel keeps this layout: Children[0] holds the node's own
+                // icon, Children[1] holds child panels indexed by position.
+                line.Children.Add(new FlowLayoutPanel()
+                {
+                    Size = new Size(0, 0),
+                    FlowDirection = FlowDirection.LeftRight,
+                    Dock = DockStyle.Fill,
+                    Margin = Padding = padding,
+                });
+                line.Children.Add(new FlowLayoutPanel()
+                {
+                    FlowDirection = FlowDirection.LeftRight,
+                    Dock = DockStyle.Fill,
+                    Margin = Padding = padding,
+                });
+
+                var parent = line;
+                // First pass builds the container tree only. The first Position entry is skipped
+                // because it addresses the line itself, and each later entry is a child index one
+                // level deeper.
+                foreach (var d in _visualisationNodes[index].GetNestedElements())
+                {
+                    Control q = parent;
+                    foreach (var index1 in d.Position.Skip(1).ToList())
+                    {
+                        // Missing siblings are padded up to the index needed, so positions may
+                        // arrive in any order. For example, index1 = 3 with 1 existing child adds
+                        // 3 panels, making indices 0 to 3.
+                        if (q.Children[1].Children.Count <= index1)
+                        {
+                            foreach (var a1 in new List<int>(Enumerable.Range(0, (1 + index1) -
+                                                                                 q.Children[1].Children.Count)))
+                            {
+                                q.Children[1].Children.Add(new Panel()
+                                {
+                                    Dock = DockStyle.Top,
+                                    Margin = Padding = padding,
+                                    Children =
+                                    {
+                                        new FlowLayoutPanel
+                                        {
+                                            Text = (index1).ToString(),
+                                            Size = new Size(0, 0),
+                                            Margin = Padding = padding,
+                                            FlowDirection = FlowDirection.LeftRight,
+                                            Dock = DockStyle.Fill,
+                                        },
+                                        new FlowLayoutPanel
+                                        {
+                                            FlowDirection = FlowDirection.TopBottomLeftRight,
+                                            WidthTransform = DimensionTransform.Width,
+                                            Dock = DockStyle.Fill,
+                                            Margin = Padding = padding,
+                                        },
+                                    }
+                                });
+                            }
+                        }
+
+                        q = q.Children[1].Children[index1];
+                    }
+                }
+
+                // Second pass places the icons. It runs after the first pass so that every
+                // container path already exists when it is walked again.
+                foreach (var t in _visualisationNodes[index].GetNestedElements())
+                {
+                    Control qm = parent;
+                    foreach (var index1 in t.Position.Skip(1).ToList())
+                        qm = qm.Children[1].Children[index1];
+                    qm = qm.Children[0];
+                    Control button;
+                    // Nodes with an item key get a 3D model; the others get a plain label.
+                    if (t.Element?.ItemKey != null)
+                    {
+                        button = new ModelBox()
+                        {
+                            Appearance = Gui1.Appearances.SmallHealthBar,
+                            Model = Items.BlueprintByKey(t.Element.ItemKey).CreateModel(),
+                            Anchor = AnchorStyle.Left | AnchorStyle.Right | AnchorStyle.Top | AnchorStyle.Bottom,
+                            BackColor = t.Active ? activeColor : inActiveColor,
+                            Text = t.Element?.ItemKey,
+                            Tag = t,
+                        };
+                    }
+                    else
+                    {
+                        button = new Label()
+                        {
+                            Text = t.Element?.ItemKey,
+                            Size = new Size(30 * lineSize, 30 * lineSize),
+                            Padding = new Padding(2f * lineSize),
+                            Margin = new Padding(2f * lineSize),
+                            Tag = t,
+                            BackColor = t.Active ? activeColor : inActiveColor,
+                        };
+                    }
+
+                    button.Click += sender =>
+                    {
+                        this.OnClick();
+                        Game.Message(t.Element?.ItemKey, uint.MaxValue);
+                        ItemSelected?.Invoke(button);
+                        // An item can be equipped only when it is a root node or its parent node
+                        // is active.
+                        CanEquip?.Invoke(t.Parent == null || t.Parent.Active);
+                    };
+                    button.MouseEnter += s =>
+                    {
+                        button.BackColor = highlightColor;
+                        ItemHovered?.Invoke(button);
+                    };
+                    button.MouseLeave += s =>
+                    {
+                        // The colour is re-read from the Tag on leave, so it reflects the node's
+                        // Active state at that moment rather than at build time.
+                        button.BackColor = ((EpicItemTreeDesignNodeDto) button.Tag).Active ? activeColor : inActiveColor;
+                        ItemUnHovered?.Invoke(button);
+                    };
+                    // These sizes are set after construction so that both model boxes and labels
+                    // end up the same size: 30 * 3 = 90 units square with 6-unit padding and
+                    // margin.
+                    button.Size = new Size(30 * lineSize, 30 * lineSize);
+                    button.Padding = new Padding(2f * lineSize);
+                    button.Margin = new Padding(2f * lineSize);
+                    qm.Size = new Size(15 * lineSize, 15 * lineSize);
+                    qm.Children.Add(button);
+                    qm.AutoSize(false);
+                }
+                
+                lines2.Children.Add(line);
+                lines[index] = line;
+                Control widget;
+                // All category pages start hidden until a tab is clicked.
+                line.Visible = false;
+                // The index is copied so each closure keeps its own value instead of the shared
+                // loop variable.
+                var innerX = index;
+                if (e)
+                {
+                    // The icon shows the last child of the node, and the hidden line beneath it
+                    // holds the full tree.
+                    var el = _visualisationNodes[index].Children.Last();
+                    widget = new ModelBox()
+                    {
+                        Appearance = Gui1.Appearances.SmallHealthBar,
+                        Model = Items.BlueprintByKey(el.Element.ItemKey).CreateModel(),
+                        Anchor = AnchorStyle.Left | AnchorStyle.Right | AnchorStyle.Top | AnchorStyle.Bottom,
+                        BackColor = el.Active ? activeColor : inActiveColor,
+                        Size = new Size(30 * lineSize, 30 * lineSize),
+                        Padding = new Padding(2f * lineSize),
+                        Margin = new Padding(2f * lineSize),
+                        Tag = el,
+                    };
+                    widget.MouseEnter += s =>
+                    {
+                        widget.BackColor = highlightColor;
+                        lines[innerX].Visible = true;
+                        // On hover the line is shown only as a disabled preview; clicking the icon
+                        // enables it.
+                        lines[innerX].Enabled = false;
+                        lines2.AutoSize(true);
+                        // The auto-size is applied first to get the height, then the width is
+                        // pinned back to the scroll width.
+                        lines2.Size = new Size(scrollWidth, lines2.Size.Height);
+                    };
+                    widget.MouseLeave += s =>
+                    {
+                        lines[innerX].Visible = false;
+                        widget.BackColor = ((EpicItemTreeDesignNodeDto) widget.Tag).Active ? activeColor : inActiveColor;
+                        Recreate();
+                    };
+                    fixedLine.Children.Add(widget);
+                    fixedLine.WidthTransform = DimensionTransform.Width;
+                }
+                else
+                {
+                    widget = new Button(TheEpicButton._appearance)
+                    {
+                        Text = options[index],
+                        Selected = false,
+                        Size = new Size(100, 35),
+                        Margin = new Padding(5, 5, 5, 5),
+                    };
+                    style.Children.Add(widget);
+                }
+                
+
+                widget.Click += sender =>
+                {
+                    // Only one page is visible at a time: all pages are hidden, then the chosen
+                    // one is shown.
+                    foreach (var page in lines)
+                        page.Visible = false;
+                    lines[innerX].Visible = true;
+                    lines[innerX].Enabled = true;
+                    lines2.AutoSize(true);
+                    lines2.Size = new Size(scrollWidth, lines2.Size.Height);
+                    Recreate();
+                };
+            }
+
+            {
+                var weaponItem = new Button(TheEpicButton._appearance)
+                {
+                    Text = "Weapons",
+                    Selected = true,
+                    Size = new Size(100, 35),
+                    Margin = new Padding(5, 5, 5, 5),
+                };
+                weaponItem.Click += sender =>
+                {
+                    foreach (var page in lines)
+                        page.Visible = false;
+                    // The Weapons tab shows the fixed line stored in the final slot of lines.
+                    lines[_visualisationNodes.Length].Visible = true;
+                    lines2.AutoSize(true);
+                    lines2.Size = new Size(scrollWidth, lines2.Size.Height);
+                    Recreate();
+                };
+                lines[_visualisationNodes.Length] = fixedLine;
+                style.Children.Add(weaponItem);
+            }
+
+            style.WidthTransform = DimensionTransform.Width;
+            
+            lines2.AutoSize(true);
+            lines2.Size = new Size(scrollWidth, lines2.Size.Height);
+            tree.Children.Add(lines2);
+            tree.AutoScroll = true;
+            root.Children.Add(style);
+            root.Children.Add(tree);
+
+            return root;
+        }
+
+        public void Destroy()
+        {
+            Children.Clear();
+        }
+    }
+}

@@ -1,0 +1,75 @@
+using BelroTo.Common.Free.Dto.Multiplayer;
+using BelroTo.Common.Master;
+using BelroTo.Common.Master.Dto.EpicNew;
+using BelroTo.Common.Master.Dto.Subscription;
+using BelroTo.Mod.AttributeDefinitions;
+using BelroTo.Mod.Battlegrounds.Gamemodes.TheEpic.Exceptions;
+using BelroTo.Mod.Integration.Connector;
+using BelroTo.Mod.Integration.Connector.Services;
+using BelroTo.Sdk.Gui;
+using BelroTo.Sdk.Internals;
+using BelroTo.Sdk.Mission;
+using static BelroTo.Common.Master.Dto.ItemTypeDto;
+using Constants = BelroTo.Sdk.Constants;
+
+namespace BelroTo.Mod.Battlegrounds.Gamemodes.TheEpic.Gui
+{
+    /// <summary>
+    /// Right-docked side panel that hosts a single TheEpicGuiPanel at a time.
+    /// </summary>
+    internal class TheEpicGui : Panel
+    {
+        private TheEpicGuiPanel _main;
+
+        private TheEpic _epic => TheEpic.Self;
+        public static bool DebugHackKey = false;
+
+        private Random2 _debugHackRnd;
+
+        public static float ContainerWidth = 400;
+        public static Size ElementsSize = new Size(340f, 30f);
+        public static Size ElementsPadding = new Size(10f, 10f);
+
+        public TheEpicGui()
+        {
+            _debugHackRnd = new Random2(1);
+            AutoScroll = true;
+
+            Anchor = AnchorStyle.Top | AnchorStyle.Right;
+            Size = new Size(ContainerWidth, 100f);
+            Margin = new Padding();
+            Padding = new Padding();
+            Dock = DockStyle.Right;
+            AutoScroll = true;
+        }
+
+        internal void ShowKingdomPicker(EpicRegisterDto response)
+        {
+            Children.Add(new EpicSelectKingdom(response), Alignment.TopCenter);
+                
+        }
+
+        /// <summary>
+        /// The previous panel is destroyed and detached before the new one is added, so only one is
+        /// ever a child. Passing null just clears the panel.
+        /// </summary>
+        public void ChangePanel(TheEpicGuiPanel panel)
+        {
+            if (_main != null)
+            {
+                _main.Destroy();
+                _main.Enabled = false;
+                Children.Remove(_main);
+            }
+
+            _main = panel;
+            if (_main != null)
+            {
+                Children.Add(_main);
+            }
+
+            // A full invalidate lets the layout settle after the child set has changed.
+            Invalidate(true);
+        }
+    }
+}

@@ -1,0 +1,34 @@
+using BelroTo.Common.Free.Dto.Multiplayer;
+using BelroTo.Common.Master;
+using BelroTo.Common.Master.Dto.EpicNew;
+using BelroTo.Mod.AttributeDefinitions;
+using BelroTo.Mod.Battlegrounds.Epic.Dto;
+using BelroTo.Mod.Battlegrounds.Gamemodes.TheEpic.Map;
+using BelroTo.Sdk.Gui;
+using BelroTo.Sdk.Internals;
+using BelroTo.Sdk.Internals.ColorUtils;
+using BelroTo.Sdk.Mission;
+using Agent = BelroTo.Sdk.Internals.Agent;
+using Constants = BelroTo.Sdk.Constants;
+
+namespace BelroTo.Mod.Battlegrounds.Gamemodes.TheEpic.Gui
+{
+    /// <summary>
+    /// Base type for panels that can be swapped. Recreate rebuilds the panel's state, and Destroy
+    /// is called by the host before the panel is removed.
+    /// </summary>
+    internal abstract class TheEpicGuiPanel : Panel, ITheEpicElement
+    {
+        public abstract void Recreate();
+        public abstract void Destroy();
+
+        protected EpicActions _actions => TheEpic.Self.Actions;
+
+
+        public TheEpicGuiPanel()
+        {
+            Margin = new Padding(0, 10, 0, 0);
+            Dock = DockStyle.Fill;
+        }
+    }
+}

@@ -1,0 +1,11 @@
+using BelroTo.Common.Master.Dto.EpicNew;
+using BelroTo.Sdk.Fugue.Core;
+
+namespace BelroTo.Mod.Battlegrounds.Gamemodes.TheEpic.GameEntities {
+    /// <summary>
+    /// Carries only an id; no other kingdom state is kept on the client here.
+    /// </summary>
+    class Kingdom {
+        public long Id { get; set; }
+    }
+}

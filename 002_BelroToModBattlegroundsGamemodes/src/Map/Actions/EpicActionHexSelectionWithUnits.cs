@@ -1,0 +1,12 @@
+namespace BelroTo.Mod.Battlegrounds.Gamemodes.TheEpic.Map.Actions
+{
+    /// <summary>
+    /// Adds no behaviour yet; acts exactly as EpicActionHexSelection.
+    /// </summary>
+    internal class EpicActionHexSelectionWithUnits : EpicActionHexSelection
+    {
+        public EpicActionHexSelectionWithUnits()
+        {
+        }
+    }
+}

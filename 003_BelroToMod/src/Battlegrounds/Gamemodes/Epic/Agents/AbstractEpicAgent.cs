@@ -1,0 +1,8 @@
+using BelroTo.Sdk;
+
+namespace BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Agents
+{
+    internal abstract class AbstractEpicAgent
+    {
+    }
+}

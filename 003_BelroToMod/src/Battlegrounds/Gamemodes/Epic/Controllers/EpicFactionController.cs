@@ -1,0 +1,15 @@
+namespace BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Controllers {
+  using BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Entities;
+  using BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Types;
+    
+  /// <summary>
+  /// Holds no state or behaviour yet.
+  /// </summary>
+  internal class EpicFactionController
+  {
+        public EpicFactionController()
+        {
+            
+        }
+  }
+}

@@ -1,0 +1,96 @@
+using BelroTo.Common.Battlegrounds.Dto;
+using BelroTo.Mod.Gui1;
+using BelroTo.Sdk.Gui;
+using BelroTo.Sdk.Internals;
+
+namespace BelroTo.Mod
+{
+public class ClanBrowserItemView : Control
+{
+  public ClanBrowserItemView ()
+  {
+    this.ControlStyle = (Style) null;
+    // Row width is slightly less than the list width of 1004.111 so rows fit inside it.
+    this.Size = new Size (992.265f, 25f);
+    this.ContentMargin = new Padding (0.0f);
+    this.Anchor = (AnchorStyle) 6;
+    this.ClanName = new Label ();
+    this.ClanName.Size = new Size (315f, 23f);
+    this.ClanName.Position = new Point (10f, 2f);
+    this.ClanName.Anchor = (AnchorStyle) 5;
+    // Text set here is placeholder content that Setup overwrites.
+    this.ClanName.Text = "Clan Name Goes Here";
+    this.ClanName.Font = BelroTo.Mod.Gui1.Appearances.SongStd.Regular (20f);
+    this.ClanName.ForeColor = new BelroTo.Sdk.Color ((byte) byte.MaxValue, (byte) byte.MaxValue, (byte) byte.MaxValue, (byte) byte.MaxValue);
+    this.ClanName.BackColor = new BelroTo.Sdk.Color ((byte) 0, (byte) byte.MaxValue, (byte) byte.MaxValue, (byte) byte.MaxValue);
+    this.ClanName.TextSizing = (TextSizing) 1;
+    this.ClanName.TextAlign = (Alignment) 9;
+    this.Children.Add ((Control) this.ClanName);
+    this.Members = new Label ();
+    this.Members.Size = new Size (137f, 23f);
+    this.Members.Position = new Point (330f, 2f);
+    this.Members.Anchor = (AnchorStyle) 5;
+    this.Members.Text = ("999");
+    this.Members.Font = BelroTo.Mod.Gui1.Appearances.SongStd.Regular (20f);
+    this.Members.ForeColor = new BelroTo.Sdk.Color ((byte) byte.MaxValue, (byte) byte.MaxValue, (byte) byte.MaxValue, (byte) byte.MaxValue);
+    this.Members.BackColor = new BelroTo.Sdk.Color ((byte) 0, (byte) byte.MaxValue, (byte) byte.MaxValue, (byte) byte.MaxValue);
+    this.Members.TextSizing = (TextSizing) 1;
+    this.Members.TextAlign = (Alignment) 9;
+    this.Children.Add ((Control) this.Members);
+    this.Server = new Label ();
+    this.Server.Size = new Size (487f, 23f);
+    this.Server.Position = new Point (507f, 2f);
+    this.Server.Anchor = (AnchorStyle) 5;
+    this.Server.Text = "Server Goes Here";
+    this.Server.Font = BelroTo.Mod.Gui1.Appearances.SongStd.Regular (20f);
+    this.Server.ForeColor = new BelroTo.Sdk.Color ((byte) byte.MaxValue, (byte) byte.MaxValue, (byte) byte.MaxValue, (byte) byte.MaxValue);
+    this.Server.BackColor = new BelroTo.Sdk.Color ((byte) 0, (byte) byte.MaxValue, (byte) byte.MaxValue, (byte) byte.MaxValue);
+    this.Server.TextSizing = (TextSizing) 1;
+    this.Server.TextAlign = (Alignment) 9;
+    this.Children.Add ((Control) this.Server);
+  }
+
+  /// <summary>
+  /// Styles the row, makes clicks select it, and fills the three columns from data; data must not
+  /// be null.
+  /// </summary>
+  public void Setup (ClanSummaryDto data)
+  {
+    StyleCollection styleCollection = new StyleCollection ();
+    styleCollection[(StyleState) 1] = new Style ()
+    {
+      BackColor = new System.Nullable<BelroTo.Sdk.Color> (BelroTo.Sdk.Color.Transparent)
+    };
+    // The highlight is a half-transparent gray, so the list background stays visible through a
+    // selected row.
+    styleCollection[(StyleState) 64] = new Style ()
+    {
+      BackColor = new BelroTo.Sdk.Color?(BelroTo.Sdk.Color.Gray.Alpha(0.5f))
+    };
+    // The same style set is used for both the control and container states so the row looks the
+    // same in either.
+    this.Appearance = new Appearance ()
+    {
+      Control = styleCollection,
+      Container = styleCollection
+    };
+    // Setup adds a new click handler each time, so it is meant to be called once per row instance.
+    this.Click += (ControlEventHandler) (sender => sender.Selected = true);
+    // Labels ignore input so a click anywhere on the row reaches the row's own Click handler.
+    this.ClanName.SuppressedInput = true;
+    this.Members.SuppressedInput = true;
+    this.Server.SuppressedInput = true;
+    this.ClanName.Text = data.Name;
+    // Member count is shown as a plain number with no formatting.
+    this.Members.Text = data.MemberCount.ToString ();
+    // The stored data-centre value is turned into a display name here instead of being shown raw.
+    this.Server.Text = My.MasterServer.GetRegionNameForDisplay (data.PreferredDataCenter);
+  }
+
+  private Label ClanName { get; set; }
+
+  private Label Members { get; set; }
+
+  private Label Server { get; set; }
+}
+}

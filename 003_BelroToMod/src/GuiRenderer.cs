@@ -1,0 +1,94 @@
+using BelroTo.Sdk.Internals;
+
+namespace BelroTo.Mod
+{
+    /// <summary>
+    /// Attaches control widgets to a given panel instead of the screen.
+    /// </summary>
+    internal class GuiPanelRenderer : AbstractGuiRenderer
+    {
+        private readonly AbstractGuiPanel _panel;
+
+        public GuiPanelRenderer(GuiManager manager, AbstractGuiPanel panel)
+            : base(manager)
+        {
+            _panel = panel;
+        }
+
+        public override void AddWidget(Widget widget)
+        {
+            _panel.AddWidget(widget);
+        }
+
+        public override void RemoveWidget(Widget widget)
+        {
+            _panel.RemoveWidget(widget);
+        }
+    }
+
+    /// <summary>
+    /// Adds to the container stored in the renderer's UserData when one is set, otherwise directly
+    /// to the renderer.
+    /// </summary>
+    internal class GuiTopLevelRenderer : AbstractGuiRenderer
+    {
+        public GuiTopLevelRenderer(GuiManager manager)
+            : base(manager)
+        {
+        }
+
+        public override void AddWidget(Widget widget)
+        {
+            ((Manager.Renderer.UserData as ContainerWidget) ?? Manager.Renderer).AddWidget(widget);
+        }
+
+        public override void RemoveWidget(Widget widget)
+        {
+            ((Manager.Renderer.UserData as ContainerWidget) ?? Manager.Renderer).RemoveWidget(widget);
+        }
+    }
+
+    /// <summary>
+    /// Base for renderers; shared state like mouse-down button, mouse mode and hotkeys is forwarded
+    /// to the manager.
+    /// </summary>
+    internal abstract class AbstractGuiRenderer
+    {
+        public GuiManager Manager;
+
+        public abstract void AddWidget(Widget widget);
+        public abstract void RemoveWidget(Widget widget);
+
+        public AbstractGuiRenderer(GuiManager manager)
+        {
+            Manager = manager;
+        }
+
+        public GuiButton ButtonMouseDown
+        {
+            get { return Manager.ButtonMouseDown; }
+            set { Manager.ButtonMouseDown = value; }
+        }
+
+        public bool MouseEnabled
+        {
+            get { return Manager.Renderer.MouseEnabled; }
+            set { Manager.Renderer.MouseEnabled = value; }
+        }
+
+        public void RegisterHotkey(KeyCode key, System.Action action)
+        {
+            Manager.RegisterHotkey(key, action);
+        }
+
+        public void RemoveHotkey(KeyCode key)
+        {
+            Manager.RemoveHotkey(key);
+        }
+    }
+
+
+    public class ImageHelper
+    {
+    }
+}

@@ -1,0 +1,145 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using BelroTo.Game_Structure;
+using BelroTo.Sdk.Content;
+using BelroTo.Sdk.Gui;
+using BelroTo.Sdk.Internals;
+using KeyCode = BelroTo.Sdk.Internals.KeyCode;
+
+namespace BelroTo.Mod.Systems.MainMenu
+{
+    /// <summary>
+    /// Options screen that lists one rebindable key per emote command action, plus a button that
+    /// restores the default emote bindings.
+    /// </summary>
+    internal class EmoteCommandsBindings : BaseOptionsScreen
+    {
+        /// <summary>
+        /// True from the click on a key label until the next key press; while set, other labels and
+        /// the reset button ignore clicks.
+        /// </summary>
+        private bool _keyBindingInProcess;
+        private EmoteCommandsAction _keyBinding;
+        private Dictionary<EmoteCommandsAction, Label> _keyBindingLabels = new Dictionary<EmoteCommandsAction, Label>();
+
+        public EmoteCommandsBindings(MainMenuSystem system) : base(system, "Voice commands key bindings")
+        {
+        }
+
+        protected override void AddOptions()
+        {
+            // AddOptions can run again for the same screen, and Dictionary.Add would throw on a
+            // key already present.
+            _keyBindingLabels.Clear();
+            foreach (EmoteCommandsAction key in Enum.GetValues(typeof(EmoteCommandsAction)).Cast<EmoteCommandsAction>())
+            {
+                Panel.Children.Add(CreateBindingKeyPanel(key));
+            }
+            Label resetBtn = new Label(Gui1.Appearances.MediumCornerIndicatorSelection);
+            resetBtn.ForeColor = Color.White;
+            resetBtn.Text = "Reset Defaults";
+            resetBtn.Visible = ApplyVisible();
+            resetBtn.Font = Gui1.Appearances.SongStd.Regular(30);
+            resetBtn.Margin = new Padding(30);
+            resetBtn.Size = new Size(200, 30);
+            resetBtn.TextSizing = TextSizing.ByWidth;
+            resetBtn.TextAlign = Alignment.Center;
+            resetBtn.Click += sender =>
+            {
+                // Resetting mid-capture would leave the label showing "PRESS BUTTON" while the
+                // frame handler still waits for a key.
+                if (_keyBindingInProcess)
+                {
+                    return;
+                }
+                EmoteCommandInputConfig.ResetDefault();
+                foreach (var pair in _keyBindingLabels)
+                {
+                    pair.Value.Text = GetKeyCodeString(pair.Key);
+                }
+            };
+            Panel.Children.Add(resetBtn);
+        }
+
+        protected override void BackClick(Control sender)
+        {
+            VoiceCommandsInputConfig.SaveConfig();
+            System.OptionsAction();
+            // Cleared so a capture left open does not block clicks the next time the screen is
+            // shown.
+            _keyBindingInProcess = false;
+            BelroTo.Game?.VoiceCommands?.InitializeSoundEvents();
+        }
+
+        protected override void ApplyClick(Control sender)
+        {
+            VoiceCommandsInputConfig.SaveConfig();
+            BelroTo.Game?.VoiceCommands?.InitializeSoundEvents();
+        }
+        
+        protected Panel CreateBindingKeyPanel(EmoteCommandsAction key)
+        {
+            var pnl = CreateOptionPanel(key.PrettyName());
+            var keyButton = new Label();
+            keyButton.Font = DefaultAppearances.FontType.Regular(20);
+            keyButton.BackColor = Color.Gray;
+            keyButton.ForeColor = Color.Black;
+            keyButton.Size = new Size(200, 30);
+            keyButton.Position = new Point(500, 0);
+            keyButton.Text = GetKeyCodeString(key);
+            keyButton.Click += sender =>
+            {
+                if (_keyBindingInProcess)
+                {
+                    return;
+                }
+                _keyBindingInProcess = true;
+                _keyBinding = key;
+                keyButton.Text = "PRESS BUTTON";
+                // The frame handler stays subscribed until some key is clicked; it unsubscribes
+                // itself.
+                Sdk.Internals.Game.FrameStarted += GameOnFrameStarted;
+            };
+            _keyBindingLabels.Add(key, keyButton);
+            pnl.Children.Add(keyButton);
+            return pnl;
+        }
+        
+        private void GameOnFrameStarted(float time)
+        {
+            // The first clicked key in enum order wins when several go down in the same frame.
+            foreach (KeyCode keyCode in Enum.GetValues(typeof(KeyCode)).Cast<KeyCode>())
+            {
+                if (!Sdk.Internals.Input.KeyClicked(keyCode))
+                {
+                    continue;
+                }
+                _keyBindingInProcess = false;
+                Sdk.Internals.Game.FrameStarted -= GameOnFrameStarted;
+                // Escape cancels the capture and restores the label to the current binding instead
+                // of binding Escape.
+                if (keyCode == KeyCode.Escape)
+                {
+                    _keyBindingLabels[_keyBinding].Text = GetKeyCodeString(_keyBinding);
+                    return;
+                }
+                _keyBindingLabels[_keyBinding].Text = keyCode.PrettyName();
+                EmoteCommandInputConfig.Bindings[_keyBinding] = keyCode;
+                return;
+            }
+        }
+
+        /// <summary>
+        /// An action with no binding shows an empty label.
+        /// </summary>
+        private string GetKeyCodeString(EmoteCommandsAction key)
+        {
+            if (!EmoteCommandInputConfig.Bindings.TryGetValue(key, out var keyCode))
+            {
+                return "";
+            }
+            return keyCode.PrettyName();
+        }
+    }
+}

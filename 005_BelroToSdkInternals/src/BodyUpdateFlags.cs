@@ -1,0 +1,19 @@
+namespace BelroTo.Sdk.Internals
+{
+    /// <summary>
+    /// Specifies granularity to update state in a body after the post-physics phase.
+    /// </summary>
+    [System.Flags]
+    public enum BodyUpdateFlags : uint
+    {
+        /// <summary>
+        /// Do not update any state, this is the default behavior.
+        /// </summary>
+        None = 0,
+
+        /// <summary>
+        /// Update the bounds AABB of this body each post-physics simulation step.
+        /// </summary>
+        Bounds = (1 << 0)
+    }
+}

@@ -1,0 +1,15 @@
+using BelroTo.Sdk.Internals.Native;
+using BelroTo.Sdk.Internals.Tools;
+using BelroTo.Sdk.Tools;
+
+namespace BelroTo.Sdk.Internals
+{
+	/// <summary>
+	/// Bounds for a float option; nothing here enforces Min not exceeding Max.
+	/// </summary>
+	public struct FloatOptionDesc
+	{
+		public float Min;
+		public float Max;
+	}
+}

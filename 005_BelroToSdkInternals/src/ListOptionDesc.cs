@@ -1,0 +1,14 @@
+using BelroTo.Sdk.Internals.Native;
+using BelroTo.Sdk.Internals.Tools;
+using BelroTo.Sdk.Tools;
+
+namespace BelroTo.Sdk.Internals
+{
+	/// <summary>
+	/// An empty or null Items array leaves the list with no choices to pick.
+	/// </summary>
+	public struct ListOptionDesc
+	{
+		public ListOptionItemDesc[] Items;
+	}
+}

@@ -1,0 +1,18 @@
+using BelroTo.Sdk.Internals.Native;
+using BelroTo.Sdk.Internals.Tools;
+using BelroTo.Sdk.Tools;
+
+namespace BelroTo.Sdk.Internals
+{
+	/// <summary>
+	/// Severity grows from Info to Error, then Dev and DevTrace follow as separate levels.
+	/// </summary>
+	public enum LogType : int
+	{
+		Info = 0,
+		Warning = 1,
+		Error = 2,
+		Dev = 3,
+		DevTrace = 4,
+	}
+}

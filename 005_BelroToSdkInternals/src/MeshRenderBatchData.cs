@@ -1,0 +1,17 @@
+using System;
+using BelroTo.Sdk.Internals.Native;
+using BelroTo.Sdk.Internals.Tools;
+using BelroTo.Sdk.Tools;
+
+namespace BelroTo.Sdk.Internals
+{
+	/// <summary>
+	/// Pairs one mesh and one material with every instance drawn in the batch.
+	/// </summary>
+	public struct MeshRenderBatchData
+	{
+		internal IntPtr MeshPtr;
+		internal IntPtr MaterialPtr;
+		internal MeshRenderInstanceData[] Instances;
+	}
+}

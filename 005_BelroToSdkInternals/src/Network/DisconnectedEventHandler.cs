@@ -1,0 +1,11 @@
+using BelroTo.Sdk.Internals.Native;
+using BelroTo.Sdk.Internals.Tools;
+using BelroTo.Sdk.Tools;
+
+namespace BelroTo.Sdk.Internals.Network
+{	
+	/// <summary>
+	/// Gives both an error code and a free-text reason; reason may be empty.
+	/// </summary>
+	public delegate void DisconnectedEventHandler(NetworkError error, string reason);
+}

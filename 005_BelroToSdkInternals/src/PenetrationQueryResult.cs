@@ -1,0 +1,15 @@
+using BelroTo.Sdk.Internals.Native;
+using BelroTo.Sdk.Internals.Tools;
+using BelroTo.Sdk.Tools;
+
+namespace BelroTo.Sdk.Internals
+{
+	/// <summary>
+	/// Distance is paired with Direction to give the separation needed.
+	/// </summary>
+	public struct PenetrationQueryResult
+	{
+		public Vector3 Direction;
+		public float Distance;
+	}
+}

@@ -1,0 +1,15 @@
+using BelroTo.Sdk.Internals.Native;
+using BelroTo.Sdk.Internals.Tools;
+using BelroTo.Sdk.Tools;
+
+namespace BelroTo.Sdk.Internals
+{
+	/// <summary>
+	/// Vertical is 0 and so is the default.
+	/// </summary>
+	public enum ProgressBarDirection : int
+	{
+		Vertical = 0,
+		Horizontal = 1,
+	}
+}

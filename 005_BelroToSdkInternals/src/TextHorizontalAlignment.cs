@@ -1,0 +1,16 @@
+using BelroTo.Sdk.Internals.Native;
+using BelroTo.Sdk.Internals.Tools;
+using BelroTo.Sdk.Tools;
+
+namespace BelroTo.Sdk.Internals
+{
+	/// <summary>
+	/// Left is 0 and so is the default.
+	/// </summary>
+	public enum TextHorizontalAlignment : int
+	{
+		Left = 0,
+		Center = 1,
+		Right = 2,
+	}
+}

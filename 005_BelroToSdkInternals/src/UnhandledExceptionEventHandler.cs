@@ -1,0 +1,12 @@
+using System;
+using BelroTo.Sdk.Internals.Native;
+using BelroTo.Sdk.Internals.Tools;
+using BelroTo.Sdk.Tools;
+
+namespace BelroTo.Sdk.Internals
+{
+	/// <summary>
+	/// Setting handled to true through the ref parameter reports the exception as dealt with.
+	/// </summary>
+	public delegate void UnhandledExceptionEventHandler(Exception e, ref bool handled);
+}

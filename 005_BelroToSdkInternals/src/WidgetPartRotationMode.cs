@@ -1,0 +1,16 @@
+using BelroTo.Sdk.Internals.Native;
+using BelroTo.Sdk.Internals.Tools;
+using BelroTo.Sdk.Tools;
+
+namespace BelroTo.Sdk.Internals
+{
+	/// <summary>
+	/// None is 0 and so is the default.
+	/// </summary>
+	public enum WidgetPartRotationMode : int
+	{
+		None = 0,
+		MeshCenter = 1,
+		WidgetCenter = 2,
+	}
+}

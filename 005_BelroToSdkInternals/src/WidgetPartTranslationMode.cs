@@ -1,0 +1,15 @@
+using BelroTo.Sdk.Internals.Native;
+using BelroTo.Sdk.Internals.Tools;
+using BelroTo.Sdk.Tools;
+
+namespace BelroTo.Sdk.Internals
+{
+	/// <summary>
+	/// None is 0; Relative is the only active mode.
+	/// </summary>
+	public enum WidgetPartTranslationMode : int
+	{
+		None = 0,
+		Relative = 1,
+	}
+}

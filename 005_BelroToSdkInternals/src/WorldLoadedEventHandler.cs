@@ -1,0 +1,11 @@
+using BelroTo.Sdk.Internals.Native;
+using BelroTo.Sdk.Internals.Tools;
+using BelroTo.Sdk.Tools;
+
+namespace BelroTo.Sdk.Internals
+{
+	/// <summary>
+	/// Called with no arguments after a world finishes loading.
+	/// </summary>
+	public delegate void WorldLoadedEventHandler();
+}
