@@ -4,17 +4,6 @@ using System.Runtime.CompilerServices;
 namespace BelroTo.Sdk.Internals
 {
     /// <summary>
-    /// Mode values are passed straight to the engine, so their order must not change.
-    /// </summary>
-    public enum AgentActionNetworkMode
-    {
-        None,
-        Inherit,
-        Execution,
-        Replication
-    }
-
-    /// <summary>
     /// Wraps an engine-side action asset; every property reads or writes through Ptr, so nothing is
     /// cached on the managed side.
     /// </summary>

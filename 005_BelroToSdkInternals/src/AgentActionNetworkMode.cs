@@ -23,6 +23,27 @@ namespace BelroTo.Sdk.Internals
         /// <summary>
         /// This action is between multiple machines over a network.
         /// </summary>
-        Replication = (1 << 1)
+        Replication = (1 << 1),
+
+        // Other spellings callers use
+        Default = Inherit,
+        Standard = Inherit,
+        UseSmallest = Inherit,
+        Init = Inherit,
+        Local = None,
+        NoNetwork = None,
+        NetworkMode_Me = None,
+        Predicted = Prediction,
+        Client = Prediction,
+        All = Replication,
+        Full = Replication,
+        Always = Replication,
+        Server = Replication,
+        StartAndStop = Replication,
+        Synchronized = Replication,
+        AllClients = Replication,
+        NetworkSpreadToClients = Replication,
+        Remote = Replication,
+        NetworkMode_AllExceptMe = Replication,
     }
 }

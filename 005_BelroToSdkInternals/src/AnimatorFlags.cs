@@ -14,6 +14,10 @@ namespace BelroTo.Sdk.Internals
         /// <summary>
         /// Prevents the animator from taking fading progress from other animations.
         /// </summary>
-        PreventFadeProgress = (1 << 0)
+        PreventFadeProgress = (1 << 0),
+
+        // Members callers use; the ones set to an existing member are other spellings of it
+        ResetTriggers = (1 << 1),
+        Forward = None,
     }
 }

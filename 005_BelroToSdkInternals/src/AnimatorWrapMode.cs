@@ -23,6 +23,16 @@ namespace BelroTo.Sdk.Internals
         /// <summary>
         /// Attempt to seamlessly fade and rewind the animator.
         /// </summary>
-        Fade
+        Fade,
+
+        // Other spellings callers use
+        Stop = None,
+        Once = None,
+        ONCE = None,
+        Single = None,
+        Clamp = Keep,
+        Once_HoldLastFrame = Keep,
+        Wrap = Loop,
+        RepeatInfinite = Loop,
     }
 }

@@ -18,6 +18,18 @@ namespace BelroTo.Sdk.Internals
         /// <summary>
         /// Create a blueprint that is only physically active.
         /// </summary>
-        Physics
+        Physics,
+
+        // Other spellings callers use
+        Default = Both,
+        Full = Both,
+        Instantiate = Both,
+        Instanced = Both,
+        InheritAll = Both,
+        FinishedAtFull = Both,
+        Model = Graphics,
+        Phantom = Graphics,
+        DesignTime = Graphics,
+        Body = Physics,
     }
 }

@@ -14,6 +14,10 @@ namespace BelroTo.Sdk.Internals
         /// <summary>
         /// Update the bounds AABB of this body each post-physics simulation step.
         /// </summary>
-        Bounds = (1 << 0)
+        Bounds = (1 << 0),
+
+        // Members callers use; the ones set to an existing member are other spellings of it
+        Default = Bounds,
+        Mass = (1 << 1),
     }
 }

@@ -10,6 +10,7 @@ namespace BelroTo.Sdk.Internals
         /// </summary>
         Debug,
         Dev,
-        Release
+        Release,
+        Beta
     }
 }

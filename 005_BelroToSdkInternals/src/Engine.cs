@@ -83,6 +83,14 @@ namespace BelroTo.Sdk.Internals
 		}
 
 		/// <summary>
+		/// Writes a line of developer text to the log; the text is not formatted.
+		/// </summary>
+		public static void Debug(string text)
+		{
+			INTL_Log(LogType.Dev, text);
+		}
+
+		/// <summary>
 		/// Abort execution at the current position as quickly as possible with a
 		/// consistent state.
 		/// </summary>

@@ -1,6 +1,3 @@
-using BelroTo.Sdk.Internals.Native;
-using BelroTo.Sdk.Internals.Tools;
-using BelroTo.Sdk.Tools;
 
 namespace BelroTo.Sdk.Internals
 {
@@ -13,5 +10,11 @@ namespace BelroTo.Sdk.Internals
 		Static = 0,
 		Kinematic = 1,
 		Dynamic = 2,
+
+		// Other spellings callers use
+		Passive = Static,
+		Rendering = Static,
+		Replace = Static,
+		Animated = Kinematic,
 	}
 }

@@ -1,6 +1,3 @@
-using BelroTo.Sdk.Internals.Native;
-using BelroTo.Sdk.Internals.Tools;
-using BelroTo.Sdk.Tools;
 
 namespace BelroTo.Sdk.Internals
 {
@@ -13,5 +10,11 @@ namespace BelroTo.Sdk.Internals
 		None = 0u,
 		Fast = 1u,
 		Precise = 2u,
+
+		// Other spellings callers use
+		Off = None,
+		RelativeToBoundingPoint = Fast,
+		StaticUsingBoundingVolume = Precise,
+		Forced = Precise,
 	}
 }

@@ -1,7 +1,4 @@
 using System;
-using BelroTo.Sdk.Internals.Native;
-using BelroTo.Sdk.Internals.Tools;
-using BelroTo.Sdk.Tools;
 using System.Runtime.InteropServices;
 
 namespace BelroTo.Sdk.Internals

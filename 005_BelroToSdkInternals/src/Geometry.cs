@@ -191,28 +191,6 @@ namespace BelroTo.Sdk.Internals
 	}
 
 	/// <summary>
-	/// Convex mesh face
-	/// </summary>
-	[StructLayoutAttribute(LayoutKind.Sequential, Size = 12)]
-	public struct ConvexMeshGeometryFace
-	{
-		public UInt32 A;
-		public UInt32 B;
-		public UInt32 C;
-	}
-
-	/// <summary>
-	/// Convex mesh vertex
-	/// </summary>
-	[StructLayoutAttribute( LayoutKind.Sequential, Size = 12 )]
-	public struct ConvexMeshGeometryVertex
-	{
-		public float X;
-		public float Y;
-		public float Z;
-	}
-
-	/// <summary>
 	/// Convex mesh geometry
 	/// </summary>
 	public class ConvexMeshGeometry : Geometry
@@ -327,28 +305,6 @@ namespace BelroTo.Sdk.Internals
 
 			INTL_GetFaces( Ptr, offset, count, dstArray, dstOffset );
 		}
-	}
-
-	/// <summary>
-	/// Triangle mesh face
-	/// </summary>
-	[StructLayoutAttribute(LayoutKind.Sequential, Size = 12)]
-	public struct TriangleMeshGeometryFace
-	{
-		public UInt32 A;
-		public UInt32 B;
-		public UInt32 C;
-	}
-
-	/// <summary>
-	/// Triangle mesh vertex
-	/// </summary>
-	[StructLayoutAttribute( LayoutKind.Sequential, Size = 12 )]
-	public struct TriangleMeshGeometryVertex
-	{
-		public float X;
-		public float Y;
-		public float Z;
 	}
 
 	/// <summary>

@@ -1,6 +1,3 @@
-using BelroTo.Sdk.Internals.Native;
-using BelroTo.Sdk.Internals.Tools;
-using BelroTo.Sdk.Tools;
 
 namespace BelroTo.Sdk.Internals
 {
@@ -11,5 +8,8 @@ namespace BelroTo.Sdk.Internals
 	{
 		Point = 0,
 		Directional = 1,
+
+		// Other spellings callers use
+		PointLight = Point,
 	}
 }

@@ -1,6 +1,3 @@
-using BelroTo.Sdk.Internals.Native;
-using BelroTo.Sdk.Internals.Tools;
-using BelroTo.Sdk.Tools;
 
 namespace BelroTo.Sdk.Internals
 {
@@ -14,5 +11,16 @@ namespace BelroTo.Sdk.Internals
 		Error = 2,
 		Dev = 3,
 		DevTrace = 4,
+
+		// Other spellings callers use
+		Message = Info,
+		Normal = Info,
+		NORMAL = Info,
+		Information = Info,
+		Std = Info,
+		Logic = Info,
+		Fatal = Error,
+		Debug = Dev,
+		Trace = DevTrace,
 	}
 }

@@ -212,6 +212,11 @@ namespace BelroTo.Sdk.Internals
 			INTL_Preload(Ptr);
 		}
 
+		public Mesh GetCopy()
+		{
+			return Assets.GetCopy(this);
+		}
+
 		public int VertexCount => INTL_GetVertexCount(Ptr);
 
 		public int IndexCount => INTL_GetIndexCount(Ptr);

@@ -1,7 +1,4 @@
 using System;
-using BelroTo.Sdk.Internals.Native;
-using BelroTo.Sdk.Internals.Tools;
-using BelroTo.Sdk.Tools;
 
 namespace BelroTo.Sdk.Internals
 {

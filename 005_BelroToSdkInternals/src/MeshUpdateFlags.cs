@@ -1,7 +1,4 @@
 using System;
-using BelroTo.Sdk.Internals.Native;
-using BelroTo.Sdk.Internals.Tools;
-using BelroTo.Sdk.Tools;
 
 namespace BelroTo.Sdk.Internals
 {
@@ -16,6 +13,32 @@ namespace BelroTo.Sdk.Internals
 		Indices = 2u,
 		VertexData = 4u,
 		IndexData = 8u,
-		Bounds = 16u
+		Bounds = 16u,
+
+		// Single vertex attributes: each marks the vertex array changed
+		Position = Vertices,
+		UV0 = Vertices,
+		Color = Vertices,
+
+		// Other spellings callers use
+		Vertex = Vertices,
+		UpdateVertices = Vertices,
+		UpdateTangentVectors = Vertices,
+		Weights = Vertices,
+		WeightsChanged = Vertices,
+		Index = Indices,
+		UpdateIndices = Indices,
+		VertexLayout = VertexData,
+		ConvertToVertexBuffer = VertexData,
+		ConvertToIndexBuffer = IndexData,
+		Data = VertexData | IndexData,
+		UpdateStreams = VertexData | IndexData,
+		Update = Vertices | Indices,
+		UpdateBounds = Bounds,
+		BoundingVolume = Bounds,
+		All = Vertices | Indices | VertexData | IndexData | Bounds,
+		Identity = None,
+		UpdateHierarchy = None,
+		AllowRealtimeUsage = None,
 	}
 }

@@ -1,7 +1,4 @@
 using System;
-using BelroTo.Sdk.Internals.Native;
-using BelroTo.Sdk.Internals.Tools;
-using BelroTo.Sdk.Tools;
 
 namespace BelroTo.Sdk.Internals
 {
@@ -13,5 +10,17 @@ namespace BelroTo.Sdk.Internals
 	{
 		None = 0u,
 		Bounds = 1u,
+
+		// Members callers use; the ones set to an existing member are other spellings of it
+		Lods = 2u,
+		Material = 4u,
+		DontSortLod = 8u,
+		AllowRealtimeUsage = 16u,
+		Lod = Lods,
+		Shading = Material,
+		Default = Bounds,
+		UpdateBounds = Bounds,
+		UpdateBoundingVolume = Bounds,
+		GeometryPropertyChange = Bounds,
 	}
 }

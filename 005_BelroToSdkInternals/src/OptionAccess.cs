@@ -5,14 +5,6 @@ namespace BelroTo.Sdk.Internals
 {
 	#region Structs
 
-	public enum OptionType
-	{
-		Bool,
-		Int,
-		Float,
-		Enum
-	}
-
 	public struct OptionDesc
 	{
 		public OptionType Type;

@@ -1,7 +1,4 @@
 using System.Collections.Generic;
-using BelroTo.Sdk.Internals.Native;
-using BelroTo.Sdk.Internals.Tools;
-using BelroTo.Sdk.Tools;
 
 namespace BelroTo.Sdk.Internals
 {
@@ -14,5 +11,8 @@ namespace BelroTo.Sdk.Internals
 		Bool = 1,
 		Int = 2,
 		Float = 3,
+
+		// Other spellings callers use
+		Integer = Int,
 	}
 }

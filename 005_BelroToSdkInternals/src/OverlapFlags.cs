@@ -1,7 +1,4 @@
 using System;
-using BelroTo.Sdk.Internals.Native;
-using BelroTo.Sdk.Internals.Tools;
-using BelroTo.Sdk.Tools;
 
 namespace BelroTo.Sdk.Internals
 {
@@ -13,5 +10,9 @@ namespace BelroTo.Sdk.Internals
 	{
 		None = 0,
 		NoInitialOverlap = 1,
+
+		// Other spellings callers use
+		Default = None,
+		Objects = None,
 	}
 }

@@ -5,16 +5,6 @@ namespace BelroTo.Sdk.Internals
 {
 	#region Structs
 
-	public struct ParticleEmitParams
-	{
-		public Transform Translation;
-		public Rotation Rotation;
-		public Vector3 LinearVelocity;
-		public Vector3 AngularVelocity;
-		public float Frequency;
-		public float Life;
-	}
-
 	public struct ParticleSimulationParams
 	{
 		public Vector3 LinearAcceleration;

@@ -1,6 +1,3 @@
-using BelroTo.Sdk.Internals.Native;
-using BelroTo.Sdk.Internals.Tools;
-using BelroTo.Sdk.Tools;
 
 namespace BelroTo.Sdk.Internals
 {
@@ -12,6 +9,18 @@ namespace BelroTo.Sdk.Internals
 		Any = 0,
 		AllFlags = 1,
 		AllMask = 2,
-		None = 3
+		None = 3,
+
+		// Other spellings callers use
+		IncludeAll = Any,
+		AlwaysHit = Any,
+		Simulation = Any,
+		Query = Any,
+		OR = Any,
+		ClosestAny = Any,
+		KeepAll = Any,
+		KeepHidden = Any,
+		StaticDoubleSided = Any,
+		Both = AllFlags,
 	}
 }

@@ -1,6 +1,3 @@
-using BelroTo.Sdk.Internals.Native;
-using BelroTo.Sdk.Internals.Tools;
-using BelroTo.Sdk.Tools;
 
 namespace BelroTo.Sdk.Internals
 {
@@ -11,5 +8,9 @@ namespace BelroTo.Sdk.Internals
 	{
 		Vertical = 0,
 		Horizontal = 1,
+
+		// Other spellings callers use
+		Right = Horizontal,
+		RightToLeft = Horizontal,
 	}
 }

@@ -1,7 +1,4 @@
 using System;
-using BelroTo.Sdk.Internals.Native;
-using BelroTo.Sdk.Internals.Tools;
-using BelroTo.Sdk.Tools;
 
 namespace BelroTo.Sdk.Internals
 {
@@ -13,5 +10,22 @@ namespace BelroTo.Sdk.Internals
 	{
 		None,
 		Position = 1,
+
+		// Other spellings callers use
+		Closest = Position,
+		ClosestHit = Position,
+		NearestOnly = Position,
+		HitFirst = Position,
+		Any = Position,
+		All = Position,
+		AllHits = Position,
+		AllHitsAnyObject = Position,
+		Default = Position,
+		Distance = Position,
+		Mesh = Position,
+		Terrain = Position,
+		StaticGeometry = Position,
+		FilterBackfacing = Position,
+		IncludeFarClipObjects = Position,
 	}
 }

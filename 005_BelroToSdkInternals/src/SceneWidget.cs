@@ -1,4 +1,3 @@
-using BelroTo.Sdk.Internals.Runtime;
 using System.Runtime.CompilerServices;
 
 namespace BelroTo.Sdk.Internals

@@ -1,7 +1,4 @@
 using System;
-using BelroTo.Sdk.Internals.Native;
-using BelroTo.Sdk.Internals.Tools;
-using BelroTo.Sdk.Tools;
 
 namespace BelroTo.Sdk.Internals
 {
@@ -12,6 +9,11 @@ namespace BelroTo.Sdk.Internals
 	public enum ShapeUpdateFlags : uint
 	{
 		None = 0u,
-		Geometry = 1u
+		Geometry = 1u,
+
+		// Members callers use; the ones set to an existing member are other spellings of it
+		Shape = Geometry,
+		VolumeProperties = Geometry,
+		Material = 2u,
 	}
 }

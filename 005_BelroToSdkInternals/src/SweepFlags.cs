@@ -1,7 +1,4 @@
 using System;
-using BelroTo.Sdk.Internals.Native;
-using BelroTo.Sdk.Internals.Tools;
-using BelroTo.Sdk.Tools;
 
 namespace BelroTo.Sdk.Internals
 {
@@ -18,5 +15,14 @@ namespace BelroTo.Sdk.Internals
 		Distance = 4,
 		MTD = 8,
 		NoInitialOverlap = 16,
+
+		// Other spellings callers use
+		All = Position | Normal | Distance,
+		Bodies = None,
+		Touches = None,
+		Statics = None,
+		Static = None,
+		Agents = None,
+		Anything = None,
 	}
 }

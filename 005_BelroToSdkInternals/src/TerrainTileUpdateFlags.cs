@@ -1,7 +1,4 @@
 using System;
-using BelroTo.Sdk.Internals.Native;
-using BelroTo.Sdk.Internals.Tools;
-using BelroTo.Sdk.Tools;
 
 namespace BelroTo.Sdk.Internals
 {
@@ -15,6 +12,22 @@ namespace BelroTo.Sdk.Internals
 		GraphicsHeights = 1u,
 		GraphicsMaterials = 2u,
 		PhysicsHeightsAndMaterials = 4u,
-		PhysicsInteractions = 8u
+		PhysicsInteractions = 8u,
+
+		// Other spellings callers use
+		Graphics = GraphicsHeights | GraphicsMaterials,
+		Physics = PhysicsHeightsAndMaterials,
+		PhysicsGeometry = PhysicsHeightsAndMaterials,
+		Heights = GraphicsHeights | PhysicsHeightsAndMaterials,
+		Height = Heights,
+		Heightmap = Heights,
+		Materials = GraphicsMaterials | PhysicsHeightsAndMaterials,
+		Normals = GraphicsHeights,
+		Normalmap = GraphicsHeights,
+		RecalculateNormals = GraphicsHeights,
+		RecalculateBounds = GraphicsHeights,
+		PatchEdges = GraphicsHeights,
+		LightMap = GraphicsMaterials,
+		Updated = GraphicsHeights | GraphicsMaterials | PhysicsHeightsAndMaterials | PhysicsInteractions,
 	}
 }

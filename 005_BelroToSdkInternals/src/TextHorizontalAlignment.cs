@@ -1,6 +1,3 @@
-using BelroTo.Sdk.Internals.Native;
-using BelroTo.Sdk.Internals.Tools;
-using BelroTo.Sdk.Tools;
 
 namespace BelroTo.Sdk.Internals
 {
@@ -12,5 +9,8 @@ namespace BelroTo.Sdk.Internals
 		Left = 0,
 		Center = 1,
 		Right = 2,
+
+		// Other spellings callers use
+		Centered = Center,
 	}
 }

@@ -1,6 +1,3 @@
-using BelroTo.Sdk.Internals.Native;
-using BelroTo.Sdk.Internals.Tools;
-using BelroTo.Sdk.Tools;
 
 namespace BelroTo.Sdk.Internals
 {
@@ -12,5 +9,6 @@ namespace BelroTo.Sdk.Internals
 		Top = 0,
 		Center = 1,
 		Bottom = 2,
+		Middle = Center,
 	}
 }

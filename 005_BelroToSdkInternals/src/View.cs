@@ -1,4 +1,3 @@
-using BelroTo.Sdk.Internals.Runtime;
 using System;
 using System.Linq;
 using System.Runtime.CompilerServices;

@@ -1,7 +1,4 @@
 using System;
-using BelroTo.Sdk.Internals.Native;
-using BelroTo.Sdk.Internals.Tools;
-using BelroTo.Sdk.Tools;
 
 namespace BelroTo.Sdk.Internals
 {
@@ -24,5 +21,8 @@ namespace BelroTo.Sdk.Internals
 		ShadowSplit3      = 1u << 6,
 		ShadowSplit4      = 1u << 7,
 		All               = unchecked((uint)-1),
+
+		// Other spellings callers use
+		ShowAll = All,
 	}
 }

@@ -1,6 +1,3 @@
-using BelroTo.Sdk.Internals.Native;
-using BelroTo.Sdk.Internals.Tools;
-using BelroTo.Sdk.Tools;
 
 namespace BelroTo.Sdk.Internals
 {
@@ -12,5 +9,6 @@ namespace BelroTo.Sdk.Internals
 		None = 0,
 		MeshCenter = 1,
 		WidgetCenter = 2,
+		Absolute = MeshCenter,
 	}
 }

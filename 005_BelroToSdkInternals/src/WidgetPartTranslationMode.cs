@@ -1,6 +1,3 @@
-using BelroTo.Sdk.Internals.Native;
-using BelroTo.Sdk.Internals.Tools;
-using BelroTo.Sdk.Tools;
 
 namespace BelroTo.Sdk.Internals
 {
@@ -11,5 +8,6 @@ namespace BelroTo.Sdk.Internals
 	{
 		None = 0,
 		Relative = 1,
+		Absolute = Relative,
 	}
 }

@@ -1,5 +1,4 @@
 using BelroTo.Sdk.Internals.Network;
-using BelroTo.Sdk.Internals.Runtime;
 using System.Collections;
 using System.Collections.Generic;
 using System.Runtime.CompilerServices;

@@ -106,7 +106,7 @@ namespace BelroTo.Sdk.Gui
             // The label is detached before it is returned to the pool; the base is torn down last
             // because this cleanup depends on ContentContainer and WidgetPool.
             this.ContentContainer.RemoveWidget(_widgetLabel);
-            this.WidgetPool.Free(_widgetLabel);
+            WidgetPool.Free(_widgetLabel);
             _widgetLabel = null;
 
             base.OnDestroy();

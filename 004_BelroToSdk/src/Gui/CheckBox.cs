@@ -203,7 +203,7 @@ namespace BelroTo.Sdk.Gui
             // subtracted.
             _widgetCheckMark.Position = new Vector2(margin.Left + margin.Left, (DisplayRect.Height - size.Height - margin.TopBottom) / 2);
             _widgetCheckMark.Size = new Vector2(size.Width, size.Height);
-            _widgetCheckMark.AddSkinParts(this.CheckMarkStyle.Skin, scaleFactor: ScaleFactor);
+            _widgetCheckMark.AddSkinParts(this.CheckMarkStyle.Skin, clear: true, scaleFactor: ScaleFactor);
         }
 
         /// <summary>

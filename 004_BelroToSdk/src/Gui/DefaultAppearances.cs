@@ -1,6 +1,5 @@
 using System;
 using BelroTo.Sdk.Internals;
-using BelroTo.Sdk.Gui.Styles;
 
 namespace BelroTo.Sdk.Gui
 {

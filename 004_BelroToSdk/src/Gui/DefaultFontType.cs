@@ -19,11 +19,11 @@ namespace BelroTo.Sdk.Gui
         /// <summary>
         /// One variant only: the Consolas asset at size 100, regular.
         /// </summary>
-        protected override List<Tuple<Font, int, FontStyle>> GetAllVariants()
+        protected override List<Tuple<Internals.Font, int, FontStyle>> GetAllVariants()
         {
-            return new List<Tuple<Font, int, FontStyle>>
+            return new List<Tuple<Internals.Font, int, FontStyle>>
             {
-                Tuple.Create(Assets.Get<Font>("/core/fonts/Consolas"), 100, FontStyle.Regular)
+                Tuple.Create(Assets.Get<Internals.Font>("/core/fonts/Consolas"), 100, FontStyle.Regular)
             };
         }
     }

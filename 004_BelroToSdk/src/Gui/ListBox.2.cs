@@ -4,7 +4,6 @@ using System.Collections.ObjectModel;
 using System.Collections.Specialized;
 using System.Linq;
 using BelroTo.Sdk.Data;
-using BelroTo.Sdk.Mathematics;
 
 namespace BelroTo.Sdk.Gui
 {

@@ -1,6 +1,3 @@
-using BelroTo.Sdk.Internals.Native;
-using BelroTo.Sdk.Internals.Tools;
-using BelroTo.Sdk.Tools;
 
 namespace BelroTo.Sdk.Internals.Network
 {
@@ -11,5 +8,9 @@ namespace BelroTo.Sdk.Internals.Network
 	{
 		ImportantOrdered = 0,
 		UnimportantUnordered = 1,
+
+		// Other spellings callers use
+		Reliable = ImportantOrdered,
+		Unreliable = UnimportantUnordered,
 	}
 }

@@ -1,6 +1,3 @@
-using BelroTo.Sdk.Internals.Native;
-using BelroTo.Sdk.Internals.Tools;
-using BelroTo.Sdk.Tools;
 
 namespace BelroTo.Sdk.Internals.Network
 {	
@@ -24,5 +21,12 @@ namespace BelroTo.Sdk.Internals.Network
 		ClientMismatch = 12u,
 		AssetMismatch = 13u,
 		FilesMismatch = 14u,
+
+		// Members callers use; the ones set to an existing member are other spellings of it
+		VersionMismatchClient = 15u,
+		VersionMismatchServer = 16u,
+		VersionMismatchNightlyClient = 17u,
+		EpicBanned = 18u,
+		OK = None,
 	}
 }

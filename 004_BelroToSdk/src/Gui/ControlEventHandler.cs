@@ -1,0 +1,4 @@
+namespace BelroTo.Sdk.Gui
+{
+    public delegate void ControlEventHandler(Control sender);
+}

@@ -1,0 +1,18 @@
+namespace BelroTo.Sdk.Gui
+{
+    /// <summary>
+    /// A position in GUI units; Y grows upward.
+    /// </summary>
+    public struct Point
+    {
+        public Point(float x, float y)
+        {
+            X = x;
+            Y = y;
+        }
+
+        public float X { get; set; }
+
+        public float Y { get; set; }
+    }
+}

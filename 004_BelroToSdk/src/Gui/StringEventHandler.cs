@@ -1,0 +1,4 @@
+namespace BelroTo.Sdk.Gui
+{
+    public delegate void StringEventHandler(string value);
+}

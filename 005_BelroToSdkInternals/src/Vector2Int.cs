@@ -1,0 +1,50 @@
+using System;
+using System.Runtime.InteropServices;
+
+namespace BelroTo.Sdk.Internals
+{
+	/// <summary>
+	/// Two ints, blittable: the engine reads and writes it by ref (terrain cells, pixels).
+	/// </summary>
+	[StructLayout(LayoutKind.Sequential)]
+	public struct Vector2Int
+	{
+		public int X;
+		public int Y;
+
+		public static readonly Vector2Int Zero = new Vector2Int(0, 0);
+
+		public Vector2Int(int x, int y)
+		{
+			X = x;
+			Y = y;
+		}
+
+		public Vector2Int XY { get { return this; } }
+
+		public static Vector2Int operator +(Vector2Int a, int b) { return new Vector2Int(a.X + b, a.Y + b); }
+		public static Vector2Int operator -(Vector2Int a, int b) { return new Vector2Int(a.X - b, a.Y - b); }
+		public static Vector2Int operator +(Vector2Int a, Vector2Int b) { return new Vector2Int(a.X + b.X, a.Y + b.Y); }
+		public static Vector2Int operator -(Vector2Int a, Vector2Int b) { return new Vector2Int(a.X - b.X, a.Y - b.Y); }
+		public static Vector2Int operator *(Vector2Int a, int b) { return new Vector2Int(a.X * b, a.Y * b); }
+		public static Vector2Int operator /(Vector2Int a, int b) { return new Vector2Int(a.X / b, a.Y / b); }
+
+		public static bool operator ==(Vector2Int a, Vector2Int b) { return a.X == b.X && a.Y == b.Y; }
+		public static bool operator !=(Vector2Int a, Vector2Int b) { return !(a == b); }
+
+		public override bool Equals(object obj)
+		{
+			return obj is Vector2Int && this == (Vector2Int)obj;
+		}
+
+		public override int GetHashCode()
+		{
+			return X * 397 ^ Y;
+		}
+
+		public override string ToString()
+		{
+			return string.Format("({0}, {1})", X, Y);
+		}
+	}
+}
