@@ -128,6 +128,7 @@ namespace BelroTo.Sdk.Gui
 
                 var font = Font;
                 var foreColor = ForeColor.Value;
+                var margin = Margin;
                 var padding = Padding;
                 var contentMargin = ContentMargin;
 
@@ -141,7 +142,7 @@ namespace BelroTo.Sdk.Gui
                     OnPaddingChanged();
                 if (!AreEqual(ContentMargin, contentMargin))
                     OnContentMarginChanged();
-                if (!_margin.HasValue)
+                if (!AreEqual(Margin, margin))
                     Parent?.PerformLayout();
 
                 Invalidate();
@@ -613,6 +614,12 @@ namespace BelroTo.Sdk.Gui
             }
         }
 
+        /// <summary>
+        /// When true the control takes no mouse or key input: its widget leaves those events
+        /// unhandled, for whatever lies under it.
+        /// </summary>
+        public bool SuppressedInput { get; set; }
+
         public bool Selected
         {
             get { return _selected; }
@@ -875,7 +882,7 @@ namespace BelroTo.Sdk.Gui
 
         private void HandleWidgetMouseEnter(Widget widget, ref bool handled)
         {
-            if (!Enabled)
+            if (!Enabled || SuppressedInput)
                 return;
 
             _mouseOver = true;
@@ -897,7 +904,7 @@ namespace BelroTo.Sdk.Gui
 
         private void HandleWidgetKeyDown(Widget widget, KeyCode key, ref bool handled)
         {
-            if (!Enabled)
+            if (!Enabled || SuppressedInput)
                 return;
 
             if (!key.IsMouse())
@@ -920,7 +927,7 @@ namespace BelroTo.Sdk.Gui
 
         private void HandleWidgetKeyUp(Widget widget, KeyCode key, ref bool handled)
         {
-            if (!key.IsMouse())
+            if (!key.IsMouse() || SuppressedInput)
                 return;
 
             var args = new ControlMouseEventArgs(key, MousePosition, 0);
@@ -943,7 +950,7 @@ namespace BelroTo.Sdk.Gui
 
         private void HandleWidgetKeyChar(Widget widget, char value, ref bool handled)
         {
-            if (!Enabled)
+            if (!Enabled || SuppressedInput)
                 return;
 
             OnKeyPress(value);
@@ -952,7 +959,7 @@ namespace BelroTo.Sdk.Gui
 
         private void HandleWidgetMouseWheel(Widget widget, int amount, ref bool handled)
         {
-            if (!Enabled)
+            if (!Enabled || SuppressedInput)
                 return;
 
             OnMouseWheel(amount, MousePosition);
