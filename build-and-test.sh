@@ -13,7 +13,6 @@ if [ ${#need[@]} -gt 0 ]; then
   $SUDO apt-get update
   DEBIAN_FRONTEND=noninteractive $SUDO apt-get install -y "${need[@]}"
 fi
-[ -x stubs/engine/build.sh ] && stubs/engine/build.sh
+sh stubs/engine/build.sh
 dotnet build BelroTo.sln -c Debug
-export MONO_IOMAP=all
 dotnet test BelroTo.sln -c Debug --no-build

@@ -1,0 +1,707 @@
+/* Stands in for the native game engine that hosts the mod: binds every INTL_ internal call of
+ * BelroTo.Sdk to a C function. Most answer zero / false / null by return kind; a few give the
+ * answers the mod needs to run (command line, log, time, user directory, handles, user data,
+ * window, screen size, blank art). No physics, rendering or networking.
+ * Built by build.sh; not linked against libmono: the symbols come from the running mono. */
+#include <mono/metadata/appdomain.h>
+#include <mono/metadata/class.h>
+#include <mono/metadata/exception.h>
+#include <mono/metadata/image.h>
+#include <mono/metadata/loader.h>
+#include <mono/metadata/metadata.h>
+#include <mono/metadata/object.h>
+#include <mono/metadata/reflection.h>
+#include <mono/metadata/tokentype.h>
+#include <pthread.h>
+#include <stdint.h>
+#include <stdio.h>
+#include <stdlib.h>
+#include <string.h>
+#include <time.h>
+#include <unistd.h>
+
+/* Exported by mono; its header is not installed. A P/Invoke runs in a GC-safe region, and the
+ * embedding API must be called from an unsafe one. */
+void *mono_threads_enter_gc_unsafe_region(void **stackdata);
+void mono_threads_exit_gc_unsafe_region(void *cookie, void **stackdata);
+
+#define IMPL_INTERNAL_CALL 0x1000
+#define FIELD_STATIC 0x10
+#define TYPE_ABSTRACT 0x80
+#define TYPE_INTERFACE 0x20
+#define HANDLE_BASE 0x10000
+#define HANDLE_STEP 16
+
+/* ---- state set by the host (launcher or test fixture) ---- */
+static pthread_mutex_t lock;
+static int g_argc;
+static char **g_argv;
+static char *g_user_dir, *g_version;
+static int g_dedicated;
+static struct timespec g_start;
+static int g_verbose;
+static MonoImage *g_image;
+
+/* ---- native objects: handle = HANDLE_BASE + index * HANDLE_STEP ---- */
+typedef struct { uint32_t obj, user; int live, open; intptr_t parent; float pos[2], size[2]; } Obj;
+static Obj *objs;
+static int nobjs, capobjs;
+static intptr_t g_focus;
+static int32_t g_pressed[8], g_raised[8];
+static int g_npressed, g_nraised;
+static float g_mouse[2];
+
+typedef struct { char *key; uint32_t obj; } Cached;
+static Cached *cache;
+static int ncache, capcache;
+
+static Obj *obj_of(intptr_t h)
+{
+	intptr_t i = (h - HANDLE_BASE) / HANDLE_STEP;
+	if (h < HANDLE_BASE || i >= nobjs) return NULL;
+	return &objs[i];
+}
+
+static intptr_t new_handle(MonoObject *o)
+{
+	pthread_mutex_lock(&lock);
+	if (nobjs == capobjs) {
+		capobjs = capobjs ? capobjs * 2 : 256;
+		objs = realloc(objs, capobjs * sizeof(Obj));
+	}
+	Obj *e = &objs[nobjs];
+	memset(e, 0, sizeof *e);
+	e->live = 1;
+	e->obj = o ? mono_gchandle_new(o, 0) : 0;
+	intptr_t h = HANDLE_BASE + (intptr_t)nobjs++ * HANDLE_STEP;
+	pthread_mutex_unlock(&lock);
+	return h;
+}
+
+static void set_handle_object(intptr_t h, MonoObject *o)
+{
+	pthread_mutex_lock(&lock);
+	Obj *e = obj_of(h);
+	if (e && !e->obj) e->obj = mono_gchandle_new(o, 0);
+	pthread_mutex_unlock(&lock);
+}
+
+static MonoObject *handle_object(intptr_t h)
+{
+	pthread_mutex_lock(&lock);
+	Obj *e = obj_of(h);
+	MonoObject *o = (e && e->obj) ? mono_gchandle_get_target(e->obj) : NULL;
+	pthread_mutex_unlock(&lock);
+	return o;
+}
+
+static char *utf8(MonoString *s) { return s ? mono_string_to_utf8(s) : NULL; }
+static MonoString *mstr(const char *s) { return s ? mono_string_new(mono_domain_get(), s) : NULL; }
+
+/* A managed wrapper of class k around a fresh handle: its (IntPtr) constructor when it has one,
+ * else the PointerObject field is set directly, as an engine does. */
+static MonoObject *make_object(MonoClass *k)
+{
+	if (!k || (mono_class_get_flags(k) & (TYPE_ABSTRACT | TYPE_INTERFACE))) return NULL;
+	intptr_t h = new_handle(NULL);
+	MonoObject *o = mono_object_new(mono_domain_get(), k);
+	MonoMethod *m, *ctor = NULL;
+	void *iter = NULL;
+	while (!ctor && (m = mono_class_get_methods(k, &iter))) {
+		MonoMethodSignature *sig = mono_method_signature(m);
+		void *pi = NULL;
+		if (!strcmp(mono_method_get_name(m), ".ctor") && mono_signature_get_param_count(sig) == 1
+		    && mono_type_get_type(mono_signature_get_params(sig, &pi)) == MONO_TYPE_I)
+			ctor = m;
+	}
+	if (ctor) {
+		MonoObject *exc = NULL;
+		void *args[1] = { &h };
+		mono_runtime_invoke(ctor, o, args, &exc);
+		if (exc) return NULL;
+	} else {
+		MonoClassField *f = NULL;
+		for (MonoClass *c = k; c && !f; c = mono_class_get_parent(c))
+			f = mono_class_get_field_from_name(c, "_ptr");
+		if (f) mono_field_set_value(o, f, &h);
+	}
+	set_handle_object(h, o);
+	return o;
+}
+
+/* The same object for the same key (assets looked up by path, the world window, blank art). */
+static MonoObject *cached(const char *key, MonoClass *k)
+{
+	pthread_mutex_lock(&lock);
+	for (int i = 0; i < ncache; i++)
+		if (!strcmp(cache[i].key, key)) {
+			MonoObject *o = mono_gchandle_get_target(cache[i].obj);
+			pthread_mutex_unlock(&lock);
+			return o;
+		}
+	MonoObject *o = make_object(k);
+	if (o) {
+		if (ncache == capcache) cache = realloc(cache, (capcache = capcache ? capcache * 2 : 64) * sizeof(Cached));
+		cache[ncache].key = strdup(key);
+		cache[ncache++].obj = mono_gchandle_new(o, 0);
+	}
+	pthread_mutex_unlock(&lock);
+	return o;
+}
+
+/* ---- answers by return kind ---- */
+typedef struct { float v[1]; } F1; typedef struct { float v[2]; } F2;
+typedef struct { float v[3]; } F3; typedef struct { float v[4]; } F4;
+typedef struct { double v[1]; } D1; typedef struct { double v[2]; } D2;
+typedef struct { int64_t a; } I1; typedef struct { int64_t a, b; } II;
+typedef struct { int64_t a; double b; } IS; typedef struct { double a; int64_t b; } SI;
+typedef struct { double a, b; } SS;
+typedef struct { int32_t x, y; } V2i;
+
+static void z_void(void) { }
+static int64_t z_int(void) { return 0; }
+static float z_float(void) { return 0; }
+static double z_double(void) { return 0; }
+static void *z_ptr(void) { return NULL; }
+#define ZS(T) static T z_##T(void) { T r; memset(&r, 0, sizeof r); return r; }
+ZS(F1) ZS(F2) ZS(F3) ZS(F4) ZS(D1) ZS(D2) ZS(I1) ZS(II) ZS(IS) ZS(SI) ZS(SS)
+
+/* Structs over 16 bytes are returned through memory: one function per size, so the callee
+ * writes exactly that many bytes. */
+#define BIG(n) typedef struct { unsigned char b[n]; } B##n; \
+	static B##n z_B##n(void) { B##n r; memset(&r, 0, sizeof r); return r; }
+#define BIG10(n) BIG(n##0) BIG(n##1) BIG(n##2) BIG(n##3) BIG(n##4) BIG(n##5) BIG(n##6) BIG(n##7) BIG(n##8) BIG(n##9)
+BIG(17) BIG(18) BIG(19) BIG10(2) BIG10(3) BIG10(4) BIG10(5) BIG10(6) BIG10(7) BIG10(8) BIG10(9)
+BIG10(10) BIG10(11) BIG10(12) BIG10(13) BIG10(14) BIG10(15) BIG10(16) BIG10(17) BIG10(18) BIG10(19)
+BIG10(20) BIG10(21) BIG10(22) BIG10(23) BIG10(24) BIG10(25)
+#undef BIG
+#define BIG(n) case n: return (void *)z_B##n;
+static void *big_zero(int size)
+{
+	switch (size) {
+	BIG(17) BIG(18) BIG(19) BIG10(2) BIG10(3) BIG10(4) BIG10(5) BIG10(6) BIG10(7) BIG10(8) BIG10(9)
+	BIG10(10) BIG10(11) BIG10(12) BIG10(13) BIG10(14) BIG10(15) BIG10(16) BIG10(17) BIG10(18) BIG10(19)
+	BIG10(20) BIG10(21) BIG10(22) BIG10(23) BIG10(24) BIG10(25)
+	}
+	return NULL;
+}
+
+/* Flattened leaves of a value type: offset, size, float-ness (for the register class). */
+typedef struct { int off, size, fp; char code; } Leaf;
+
+static void type_code(MonoType *t, char *buf, int *n, Leaf *leaves, int *nl, int base);
+
+static void struct_code(MonoClass *k, char *buf, int *n, Leaf *leaves, int *nl, int base)
+{
+	MonoClassField *f;
+	void *iter = NULL;
+	buf[(*n)++] = '{';
+	while ((f = mono_class_get_fields(k, &iter)))
+		if (!(mono_field_get_flags(f) & FIELD_STATIC))
+			type_code(mono_field_get_type(f), buf, n, leaves, nl,
+				  base + mono_field_get_offset(f) - 2 * (int)sizeof(void *));
+	buf[(*n)++] = '}';
+}
+
+static void type_code(MonoType *t, char *buf, int *n, Leaf *leaves, int *nl, int base)
+{
+	char c;
+	int size = 0, fp = 0;
+	if (*n > 200) return;
+	if (mono_type_is_byref(t)) { buf[(*n)++] = 'r'; return; }
+	switch (mono_type_get_type(t)) {
+	case MONO_TYPE_VOID: c = 'v'; break;
+	case MONO_TYPE_BOOLEAN: c = 'b'; size = 1; break;
+	case MONO_TYPE_I1: case MONO_TYPE_U1: c = 'B'; size = 1; break;
+	case MONO_TYPE_I2: case MONO_TYPE_U2: case MONO_TYPE_CHAR: c = 'h'; size = 2; break;
+	case MONO_TYPE_I4: case MONO_TYPE_U4: c = 'i'; size = 4; break;
+	case MONO_TYPE_I8: case MONO_TYPE_U8: c = 'l'; size = 8; break;
+	case MONO_TYPE_R4: c = 'f'; size = 4; fp = 1; break;
+	case MONO_TYPE_R8: c = 'd'; size = 8; fp = 1; break;
+	case MONO_TYPE_I: case MONO_TYPE_U: case MONO_TYPE_PTR: case MONO_TYPE_FNPTR: c = 'p'; size = 8; break;
+	case MONO_TYPE_STRING: c = 's'; size = 8; break;
+	case MONO_TYPE_VALUETYPE: case MONO_TYPE_GENERICINST: {
+		MonoClass *k = mono_class_from_mono_type(t);
+		if (mono_class_is_enum(k)) { type_code(mono_class_enum_basetype(k), buf, n, leaves, nl, base); return; }
+		if (mono_class_is_valuetype(k)) { struct_code(k, buf, n, leaves, nl, base); return; }
+		c = 'o'; size = 8; break;
+	}
+	default: c = 'o'; size = 8; break;
+	}
+	buf[(*n)++] = c;
+	if (leaves && size && *nl < 64) leaves[(*nl)++] = (Leaf){ base, size, fp, c };
+}
+
+static void *zero_for_struct(MonoClass *k, int *bad)
+{
+	char buf[256];
+	int n = 0, nl = 0, nf = 0, nd = 0;
+	Leaf lv[64];
+	struct_code(k, buf, &n, lv, &nl, 0);
+	int size = mono_class_value_size(k, NULL);
+	if (size > 16) { void *f = big_zero(size); if (!f) *bad = size; return f; }
+	for (int i = 0; i < nl; i++) { nf += lv[i].code == 'f'; nd += lv[i].code == 'd'; }
+	if (nl && nf == nl && nf * 4 == size)
+		return nf == 1 ? (void *)z_F1 : nf == 2 ? (void *)z_F2 : nf == 3 ? (void *)z_F3 : (void *)z_F4;
+	if (nl && nd == nl && nd * 8 == size) return nd == 1 ? (void *)z_D1 : (void *)z_D2;
+	int sse[2] = { 1, 1 }, any[2] = { 0, 0 };
+	for (int i = 0; i < nl; i++) {
+		int e = lv[i].off / 8;
+		if (e > 1) continue;
+		any[e] = 1;
+		if (!lv[i].fp) sse[e] = 0;
+	}
+	if (size <= 8) return sse[0] && any[0] ? (void *)z_D1 : (void *)z_I1;
+	if (sse[0] && sse[1]) return (void *)z_SS;
+	if (sse[0]) return (void *)z_SI;
+	if (sse[1]) return (void *)z_IS;
+	return (void *)z_II;
+}
+
+/* ---- real answers ---- */
+static double now(void)
+{
+	struct timespec t;
+	clock_gettime(CLOCK_MONOTONIC, &t);
+	return (t.tv_sec - g_start.tv_sec) + (t.tv_nsec - g_start.tv_nsec) / 1e9;
+}
+
+static void print_line(const char *prefix, MonoString *s)
+{
+	char *t = utf8(s);
+	printf("%s%s\n", prefix, t ? t : "");
+	fflush(stdout);
+	if (t) mono_free(t);
+}
+
+static const char *log_prefix[] = { "[Info] ", "[Warning] ", "[Error] ", "[Dev] ", "[DevTrace] " };
+static void r_log(int32_t type, MonoString *text) { print_line(type >= 0 && type < 5 ? log_prefix[type] : "[Log] ", text); }
+static void r_message(MonoString *text) { print_line("[Message] ", text); }
+/* As the engine shuts down: Game.OnExiting, then the process ends. */
+static void r_exit(void)
+{
+	MonoClass *game = mono_class_from_name(g_image, "BelroTo.Sdk.Internals", "Game");
+	MonoMethod *m = game ? mono_class_get_method_from_name(game, "OnExiting", 0) : NULL;
+	MonoObject *exc = NULL;
+	if (m) mono_runtime_invoke(m, NULL, NULL, &exc);
+	printf("[Engine] exit\n");
+	fflush(NULL);
+	_exit(0);
+}
+/* A fatal error is an exception thrown at the caller: the host hands it to Engine.OnUnhandledException
+ * and ends the process when no handler takes it. */
+static void r_fatal(MonoString *name, MonoString *text)
+{
+	char *n = utf8(name), *t = utf8(text), msg[4096];
+	snprintf(msg, sizeof msg, "%s: %s", n ? n : "", t ? t : "");
+	if (n) mono_free(n);
+	if (t) mono_free(t);
+	mono_raise_exception(mono_exception_from_name_msg(mono_get_corlib(), "System", "Exception", msg));
+}
+static double r_time(void) { return now(); }
+
+/* "key value" in the engine's command line; a key without a value answers "". */
+static MonoString *r_cmdline(MonoString *key)
+{
+	if (!g_argc) return NULL;
+	if (!key) {
+		size_t len = 1;
+		for (int i = 0; i < g_argc; i++) len += strlen(g_argv[i]) + 1;
+		char *line = calloc(1, len);
+		for (int i = 0; i < g_argc; i++) { if (i) strcat(line, " "); strcat(line, g_argv[i]); }
+		MonoString *r = mstr(line);
+		free(line);
+		return r;
+	}
+	char *k = utf8(key);
+	MonoString *r = NULL;
+	for (int i = 0; i < g_argc; i++)
+		if (!strcmp(g_argv[i], k)) {
+			const char *v = i + 1 < g_argc ? g_argv[i + 1] : "";
+			r = mstr(*v == '-' || *v == '+' ? "" : v);
+			break;
+		}
+	mono_free(k);
+	return r;
+}
+
+static int32_t r_dedicated(void) { return g_dedicated; }
+static MonoString *r_user_dir(void) { return mstr(g_user_dir); }
+static MonoString *r_version(void) { return mstr(g_version ? g_version : "1.0.0"); }
+static V2i r_ui_size(void) { V2i r = { 1920, 1080 }; return r; }
+static V2i r_texture_size(intptr_t p) { V2i r = { 64, 64 }; return r; }
+static int32_t r_one(void) { return 1; }
+static F2 r_mouse(void) { F2 r = { { g_mouse[0], g_mouse[1] } }; return r; }
+
+static intptr_t r_create(MonoObject *o) { return new_handle(o); }
+static intptr_t r_create_handle(void) { return new_handle(NULL); }
+
+static MonoObject *r_get_user(intptr_t p)
+{
+	pthread_mutex_lock(&lock);
+	Obj *e = obj_of(p);
+	MonoObject *o = e && e->user ? mono_gchandle_get_target(e->user) : NULL;
+	pthread_mutex_unlock(&lock);
+	return o;
+}
+
+static void r_set_user(intptr_t p, MonoObject *v)
+{
+	pthread_mutex_lock(&lock);
+	Obj *e = obj_of(p);
+	if (e) {
+		if (e->user) mono_gchandle_free(e->user);
+		e->user = v ? mono_gchandle_new(v, 0) : 0;
+	}
+	pthread_mutex_unlock(&lock);
+}
+
+static void r_finalize(intptr_t p, MonoObject *o)
+{
+	pthread_mutex_lock(&lock);
+	Obj *e = obj_of(p);
+	if (e && e->live) {
+		if (e->obj) mono_gchandle_free(e->obj);
+		if (e->user) mono_gchandle_free(e->user);
+		e->obj = e->user = 0;
+		e->live = 0;
+	}
+	if (g_focus == p) g_focus = 0;
+	pthread_mutex_unlock(&lock);
+}
+
+static void r_focus(intptr_t p) { g_focus = p; }
+static void r_unfocus(intptr_t p) { if (g_focus == p) g_focus = 0; }
+static F2 r_get_pos(intptr_t p) { Obj *e = obj_of(p); F2 r = { { e ? e->pos[0] : 0, e ? e->pos[1] : 0 } }; return r; }
+static F2 r_get_size(intptr_t p) { Obj *e = obj_of(p); F2 r = { { e ? e->size[0] : 0, e ? e->size[1] : 0 } }; return r; }
+static void r_set_pos(intptr_t p, float *v) { Obj *e = obj_of(p); if (e && v) memcpy(e->pos, v, sizeof e->pos); }
+static void r_set_size(intptr_t p, float *v) { Obj *e = obj_of(p); if (e && v) memcpy(e->size, v, sizeof e->size); }
+
+static int32_t r_key_down(int32_t key)
+{
+	for (int i = 0; i < g_npressed; i++) if (g_pressed[i] == key) return 1;
+	return 0;
+}
+static int32_t r_key_raised(int32_t key)
+{
+	for (int i = 0; i < g_nraised; i++) if (g_raised[i] == key) return 1;
+	return 0;
+}
+
+/* The engine's raisers on a wrapper (Window.OnOpened ...); an exception goes on into the caller. */
+static void raise0(intptr_t p, const char *name)
+{
+	MonoObject *o = handle_object(p), *exc = NULL;
+	MonoMethod *m = NULL;
+	for (MonoClass *c = o ? mono_object_get_class(o) : NULL; c && !m; c = mono_class_get_parent(c))
+		m = mono_class_get_method_from_name(c, name, 0);
+	if (m) mono_runtime_invoke(m, o, NULL, &exc);
+	if (exc) mono_raise_exception((MonoException *)exc);
+}
+static void r_open(intptr_t p) { Obj *e = obj_of(p); if (e) e->open = 1; raise0(p, "OnOpened"); }
+static void r_close(intptr_t p) { Obj *e = obj_of(p); if (e) e->open = 0; raise0(p, "OnClosed"); }
+static void r_add_widget(intptr_t p, intptr_t child) { Obj *e = obj_of(child); if (e) e->parent = p; }
+static void r_remove_widget(intptr_t p, intptr_t child) { Obj *e = obj_of(child); if (e && e->parent == p) e->parent = 0; }
+static F2 r_screen_pos(intptr_t p)
+{
+	F2 r = { { 0, 0 } };
+	for (Obj *e = obj_of(p); e; e = obj_of(e->parent)) { r.v[0] += e->pos[0]; r.v[1] += e->pos[1]; }
+	return r;
+}
+
+static MonoObject *r_asset_path(MonoReflectionType *type, MonoString *path, MonoBoolean allow_null)
+{
+	if (!type || !path) return NULL;
+	MonoClass *k = mono_class_from_mono_type(mono_reflection_type_get_type(type));
+	char *p = utf8(path), key[1024];
+	snprintf(key, sizeof key, "%s.%s|%s", mono_class_get_namespace(k), mono_class_get_name(k), p);
+	mono_free(p);
+	return cached(key, k);
+}
+
+typedef struct { uint64_t a, b; } Guid;
+static MonoObject *r_asset_guid(MonoReflectionType *type, Guid guid, MonoBoolean allow_null)
+{
+	if (!type) return NULL;
+	MonoClass *k = mono_class_from_mono_type(mono_reflection_type_get_type(type));
+	char key[256];
+	snprintf(key, sizeof key, "%s.%s|%016llx%016llx", mono_class_get_namespace(k), mono_class_get_name(k),
+		 (unsigned long long)guid.a, (unsigned long long)guid.b);
+	return cached(key, k);
+}
+
+static MonoObject *r_asset_copy(intptr_t p)
+{
+	MonoObject *o = handle_object(p);
+	return o ? make_object(mono_object_get_class(o)) : NULL;
+}
+
+/* Methods whose answer is an object of their return class: a new one per call, or one for all. */
+#define NSLOTS 32
+static MonoClass *slot_class[NSLOTS];
+static int slot_single[NSLOTS];
+static const char *slot_name[NSLOTS];
+static MonoObject *slot_call(int i)
+{
+	return slot_single[i] ? cached(slot_name[i], slot_class[i]) : make_object(slot_class[i]);
+}
+#define SLOT(i) static MonoObject *slot_##i(void) { return slot_call(i); }
+#define SLOTS8(a) SLOT(a##0) SLOT(a##1) SLOT(a##2) SLOT(a##3) SLOT(a##4) SLOT(a##5) SLOT(a##6) SLOT(a##7)
+SLOT(0) SLOT(1) SLOT(2) SLOT(3) SLOT(4) SLOT(5) SLOT(6) SLOT(7) SLOT(8) SLOT(9)
+SLOT(10) SLOT(11) SLOT(12) SLOT(13) SLOT(14) SLOT(15) SLOT(16) SLOT(17) SLOT(18) SLOT(19)
+SLOT(20) SLOT(21) SLOT(22) SLOT(23) SLOT(24) SLOT(25) SLOT(26) SLOT(27) SLOT(28) SLOT(29)
+SLOT(30) SLOT(31)
+static void *slot_fn[NSLOTS] = {
+	slot_0, slot_1, slot_2, slot_3, slot_4, slot_5, slot_6, slot_7, slot_8, slot_9,
+	slot_10, slot_11, slot_12, slot_13, slot_14, slot_15, slot_16, slot_17, slot_18, slot_19,
+	slot_20, slot_21, slot_22, slot_23, slot_24, slot_25, slot_26, slot_27, slot_28, slot_29,
+	slot_30, slot_31 };
+static int nslots;
+
+#define SINGLE ((void *)1)
+/* Class "*" matches any class (then a differing signature is passed over silently). */
+static const struct { const char *cls, *name, *sig; void *fn; } answers[] = {
+	{ "Engine", "INTL_Log", "v:is", r_log },
+	{ "Engine", "INTL_Fatal", "v:ss", r_fatal },
+	{ "Engine", "INTL_Exit", "v:", r_exit },
+	{ "Engine", "INTL_GetAppTime", "d:", r_time },
+	{ "Engine", "INTL_GetCommandLine", "s:s", r_cmdline },
+	{ "World", "INTL_GetTime", "d:", r_time },
+	{ "World", "INTL_GetWindow", "o:", SINGLE },
+	{ "Game", "INTL_Message", "v:si", r_message },
+	{ "Game", "INTL_IsDedicatedServer", "b:", r_dedicated },
+	{ "Game", "INTL_GetUserDirectoryPath", "s:", r_user_dir },
+	{ "Game", "INTL_GetReleaseVersion", "s:", r_version },
+	{ "UI", "INTL_GetSize", "{ii}:", r_ui_size },
+	{ "UI", "INTL_GetMousePosition", "{ff}:", r_mouse },
+	{ "ScriptingObject", "INTL_GetUserData", "o:p", r_get_user },
+	{ "ScriptingObject", "INTL_SetUserData", "v:po", r_set_user },
+	{ "ScriptingObject", "INTL_Finalize", "v:po", r_finalize },
+	{ "Assets", "INTL_GetFromPath", "o:osb", r_asset_path },
+	{ "Assets", "INTL_GetFromGuid", "o:o{ihhBBBBBBBB}b", r_asset_guid },
+	{ "Assets", "INTL_CreateCopy", "o:p", r_asset_copy },
+	{ "Material", "INTL_GetTextureCount", "i:p", r_one },
+	{ "Material", "INTL_GetTexture", "o:pi", SINGLE },
+	{ "Texture", "INTL_GetSize", "{ii}:p", r_texture_size },
+	{ "Input", "INTL_KeyDown", "b:i", r_key_down },
+	{ "Input", "INTL_KeyClicked", "b:i", r_key_down },
+	{ "Input", "INTL_KeyRaised", "b:i", r_key_raised },
+	{ "Window", "INTL_Open", "v:p", r_open },
+	{ "Window", "INTL_Close", "v:p", r_close },
+	{ "ContainerWidget", "INTL_AddWidget", "v:pp", r_add_widget },
+	{ "ContainerWidget", "INTL_RemoveWidget", "v:pp", r_remove_widget },
+	{ "Widget", "INTL_GetScreenPosition", "{ff}:p", r_screen_pos },
+	{ "*", "INTL_ObtainFocus", "v:p", r_focus },
+	{ "*", "INTL_LoseFocus", "v:p", r_unfocus },
+	{ "*", "INTL_GetPosition", "{ff}:p", r_get_pos },
+	{ "*", "INTL_SetPosition", "v:pr", r_set_pos },
+	{ "*", "INTL_GetSize", "{ff}:p", r_get_size },
+	{ "*", "INTL_SetSize", "v:pr", r_set_size },
+};
+
+static void *answer_for(MonoMethod *m, MonoClass *k, const char *cls, const char *name, const char *sig, const char *full)
+{
+	for (size_t i = 0; i < sizeof answers / sizeof *answers; i++) {
+		int any = !strcmp(answers[i].cls, "*");
+		if (strcmp(answers[i].name, name) || (!any && strcmp(answers[i].cls, cls))) continue;
+		if (strcmp(answers[i].sig, sig)) {
+			if (!any) fprintf(stderr, "enginestandin: %s has signature %s, expected %s: answers by return kind\n", full, sig, answers[i].sig);
+			continue;
+		}
+		if (answers[i].fn != SINGLE) return answers[i].fn;
+		if (nslots == NSLOTS) break;
+		slot_class[nslots] = mono_class_from_mono_type(mono_signature_get_return_type(mono_method_signature(m)));
+		slot_single[nslots] = 1;
+		slot_name[nslots] = strdup(full);
+		return slot_fn[nslots++];
+	}
+	return NULL;
+}
+
+static void *zero_for(MonoMethod *m, const char *name, const char *sig, const char *full)
+{
+	MonoType *rt = mono_signature_get_return_type(mono_method_signature(m));
+	int create = !strncmp(name, "INTL_Create", 11);
+	switch (sig[0]) {
+	case 'v': return z_void;
+	case 'f': return z_float;
+	case 'd': return z_double;
+	case 'p':
+		if (create) return sig[2] == 'o' ? (void *)r_create : (void *)r_create_handle;
+		return z_ptr;
+	case 'o': case 's': {
+		MonoClass *k = sig[0] == 'o' ? mono_class_from_mono_type(rt) : NULL;
+		if (create && k && nslots < NSLOTS && !(mono_class_get_flags(k) & (TYPE_ABSTRACT | TYPE_INTERFACE))
+		    && mono_type_get_type(rt) == MONO_TYPE_CLASS) {
+			slot_class[nslots] = k;
+			slot_name[nslots] = strdup(full);
+			return slot_fn[nslots++];
+		}
+		return z_ptr;
+	}
+	case '{': {
+		int bad = 0;
+		void *f = zero_for_struct(mono_class_from_mono_type(rt), &bad);
+		if (!f) fprintf(stderr, "enginestandin: %s returns a struct of %d bytes: left unbound\n", full, bad);
+		return f;
+	}
+	default: return z_int;
+	}
+}
+
+static void class_name(MonoClass *k, char *buf, size_t len)
+{
+	MonoClass *outer = mono_class_get_nesting_type(k);
+	if (outer) {
+		class_name(outer, buf, len);
+		snprintf(buf + strlen(buf), len - strlen(buf), "/%s", mono_class_get_name(k));
+	} else if (*mono_class_get_namespace(k))
+		snprintf(buf, len, "%s.%s", mono_class_get_namespace(k), mono_class_get_name(k));
+	else
+		snprintf(buf, len, "%s", mono_class_get_name(k));
+}
+
+/* ---- API for the host (P/Invoke) ---- */
+
+/* argv: the engine's command line (what INTL_GetCommandLine sees). */
+void enginestandin_configure(int argc, char **argv, const char *user_dir, int dedicated, const char *version)
+{
+	for (int i = 0; i < g_argc; i++) free(g_argv[i]);
+	free(g_argv);
+	g_argv = calloc(argc + 1, sizeof(char *));
+	for (int i = 0; i < argc; i++) g_argv[i] = strdup(argv[i]);
+	g_argc = argc;
+	free(g_user_dir);
+	g_user_dir = user_dir ? strdup(user_dir) : NULL;
+	free(g_version);
+	g_version = version ? strdup(version) : NULL;
+	g_dedicated = dedicated;
+}
+
+static int bind_image(const char *assembly_name);
+
+/* Binds the INTL_ internal calls of a loaded assembly; returns how many, or -1 when it is not loaded. */
+int enginestandin_bind(const char *assembly_name)
+{
+	void *stackdata, *cookie = mono_threads_enter_gc_unsafe_region(&stackdata);
+	int bound = bind_image(assembly_name);
+	mono_threads_exit_gc_unsafe_region(cookie, &stackdata);
+	return bound;
+}
+
+static int bind_image(const char *assembly_name)
+{
+	static int init;
+	if (!init) {
+		pthread_mutexattr_t a;
+		pthread_mutexattr_init(&a);
+		pthread_mutexattr_settype(&a, PTHREAD_MUTEX_RECURSIVE);
+		pthread_mutex_init(&lock, &a);
+		clock_gettime(CLOCK_MONOTONIC, &g_start);
+		g_verbose = getenv("ENGINESTANDIN_VERBOSE") != NULL;
+		init = 1;
+	}
+	MonoImage *img = mono_image_loaded(assembly_name);
+	if (!img) return -1;
+	g_image = img;
+	int rows = mono_image_get_table_rows(img, MONO_TABLE_TYPEDEF), bound = 0;
+	for (int i = 2; i <= rows; i++) {
+		MonoClass *k = mono_class_get(img, MONO_TOKEN_TYPE_DEF | i);
+		if (!k) continue;
+		char cls[512];
+		class_name(k, cls, sizeof cls);
+		MonoMethod *m;
+		void *iter = NULL;
+		while ((m = mono_class_get_methods(k, &iter))) {
+			uint32_t iflags = 0;
+			mono_method_get_flags(m, &iflags);
+			if (!(iflags & IMPL_INTERNAL_CALL)) continue;
+			MonoMethodSignature *s = mono_method_signature(m);
+			if (!s) continue;
+			char sig[256], full[768];
+			int n = 0;
+			void *pi = NULL;
+			MonoType *t;
+			type_code(mono_signature_get_return_type(s), sig, &n, NULL, NULL, 0);
+			sig[n++] = ':';
+			while ((t = mono_signature_get_params(s, &pi)) && n < 200) type_code(t, sig, &n, NULL, NULL, 0);
+			sig[n] = 0;
+			const char *name = mono_method_get_name(m);
+			snprintf(full, sizeof full, "%s::%s", cls, name);
+			void *fn = answer_for(m, k, mono_class_get_name(k), name, sig, full);
+			if (g_verbose) fprintf(stderr, "enginestandin: %s %s%s\n", full, sig, fn ? " (answered)" : "");
+			if (!fn) fn = zero_for(m, name, sig, full);
+			if (!fn) continue;
+			mono_add_internal_call(full, fn);
+			bound++;
+		}
+	}
+	return bound;
+}
+
+/* Managed wrappers created through the engine and still alive, as GC handles (for frame raisers). */
+int enginestandin_objects(uint32_t *out, int max)
+{
+	int n = 0;
+	pthread_mutex_lock(&lock);
+	for (int i = 0; i < nobjs && n < max; i++)
+		if (objs[i].live && objs[i].obj) out[n++] = objs[i].obj;
+	pthread_mutex_unlock(&lock);
+	return n;
+}
+
+/* GC handle of the focused widget, or 0. */
+uint32_t enginestandin_focus(void)
+{
+	Obj *e = obj_of(g_focus);
+	return e && e->live ? e->obj : 0;
+}
+
+/* Keys pressed and released this frame and the mouse position, as the launcher's input lines set them. */
+void enginestandin_input(int npressed, const int32_t *pressed, int nraised, const int32_t *raised, float mouse_x, float mouse_y)
+{
+	g_npressed = npressed < 8 ? npressed : 8;
+	memcpy(g_pressed, pressed, g_npressed * sizeof(int32_t));
+	g_nraised = nraised < 8 ? nraised : 8;
+	memcpy(g_raised, raised, g_nraised * sizeof(int32_t));
+	g_mouse[0] = mouse_x;
+	g_mouse[1] = mouse_y;
+}
+
+/* GC handle of the widget that holds a widget (for raisers that pass an unhandled event on), or 0. */
+uint32_t enginestandin_parent(uint32_t widget)
+{
+	uint32_t r = 0;
+	pthread_mutex_lock(&lock);
+	for (int i = 0; i < nobjs && !r; i++)
+		if (objs[i].live && objs[i].obj == widget) {
+			Obj *p = obj_of(objs[i].parent);
+			r = p && p->live ? p->obj : 0;
+		}
+	pthread_mutex_unlock(&lock);
+	return r;
+}
+
+/* GC handle of the deepest widget of an open window under a screen point, or 0; with top_window,
+ * the newest open window instead. */
+uint32_t enginestandin_hit(float x, float y, int top_window)
+{
+	uint32_t best = 0;
+	int best_depth = -1;
+	pthread_mutex_lock(&lock);
+	for (int i = 0; i < nobjs; i++) {
+		Obj *e = &objs[i], *root = e;
+		if (!e->live || !e->obj) continue;
+		int depth = 0;
+		while (obj_of(root->parent)) { root = obj_of(root->parent); depth++; }
+		if (!root->open) continue;
+		if (top_window) { if (e == root) best = e->obj; continue; }
+		F2 p = r_screen_pos(HANDLE_BASE + (intptr_t)i * HANDLE_STEP);
+		if (x >= p.v[0] && y >= p.v[1] && x < p.v[0] + e->size[0] && y < p.v[1] + e->size[1] && depth >= best_depth) {
+			best = e->obj;
+			best_depth = depth;
+		}
+	}
+	pthread_mutex_unlock(&lock);
+	return best;
+}
