@@ -25,8 +25,8 @@ namespace BelroTo.Common
     }
 
     /// <summary>
-    /// Rebuilds a container whose "dto" property holds a payload of a class chosen by the sibling
-    /// "type" tag.
+    /// Rebuilds a container whose "do" property holds a payload of a class chosen by the sibling
+    /// "tp" tag, the names AbstractGenericDtoContainer is written with.
     /// </summary>
     public class AbstractGenericDtoConverter<TType, TDto, TContainer> : JsonConverter
         where TContainer : AbstractGenericDtoContainer<TType, TDto>, new()
@@ -51,8 +51,8 @@ namespace BelroTo.Common
         }
 
         /// <summary>
-        /// Only reads are supported. The "type" tag picks the concrete payload class from the
-        /// dictionary, and the "dto" object is deserialized as that class.
+        /// Only reads are supported. The "tp" tag picks the concrete payload class from the
+        /// dictionary, and the "do" object is deserialized as that class.
         /// </summary>
         public override object ReadJson(JsonReader reader, Type objectType, object existingValue, JsonSerializer serializer)
         {
@@ -65,16 +65,16 @@ namespace BelroTo.Common
             var jObject = JObject.Load(reader);
 
             // The tag must be read first because it selects the payload class. A JSON object with
-            // no "type" property fails here.
+            // no "tp" property fails here.
             var dtoContainer = new TContainer()
             {
-                Type = jObject["type"].ToObject<TType>()
+                Type = jObject["tp"].ToObject<TType>()
             };
             
             // A tag missing from the map throws KeyNotFoundException. Only the prop logic
             // converter is applied to the payload, so other tagged containers nested inside it get
             // no converter.
-            dtoContainer.Dto = (TDto)JsonConvert.DeserializeObject(jObject["dto"].ToString(), _types[dtoContainer.Type], AbstractGenericDtoConverter.PropLogicConverter);
+            dtoContainer.Dto = (TDto)JsonConvert.DeserializeObject(jObject["do"].ToString(), _types[dtoContainer.Type], AbstractGenericDtoConverter.PropLogicConverter);
 
             return dtoContainer;
         }

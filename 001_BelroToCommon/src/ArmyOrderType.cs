@@ -10,5 +10,12 @@ namespace BelroTo.Common
         AttackArmy,
         AttackSettlement,
         MergeArmy,
+        Attack = AttackArmy,
+        AttackArmyOrderDto = AttackArmy,
+        Garrison = GarrisonIn,
+        GarrisonArmyOrderDto = GarrisonIn,
+        Merge = MergeArmy,
+        Move = MoveToPoint,
+        MoveArmyOrderDto = MoveToPoint,
     }
 }

@@ -8,5 +8,6 @@ namespace BelroTo.Common
         Inactive,
         InProp,
         Active,
+        Idle = Active,
     }
 }

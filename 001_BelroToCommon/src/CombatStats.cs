@@ -8,6 +8,18 @@ namespace BelroTo.Common
         Damage,
         Hp,
         MovementSpeed,
-        AttackSpeed
+        AttackSpeed,
+        Attributes,
+        Block,
+        cmbDamageModifier,
+        Dodge,
+        Kick,
+        MaxStamina,
+        Punch,
+        Constitution,
+        Dexterity,
+        Speed,
+        Strength,
+        Health = Hp,
     }
 }

@@ -6,6 +6,7 @@ namespace BelroTo.Common
     public enum ControlledState
     {
         Player,
-        Ai
+        Ai,
+        In_Game = Player,
     }
 }

@@ -21,6 +21,7 @@ namespace BelroTo.Common
 					{PropLogicType.Item, typeof(ItemPropDto)},
 					{PropLogicType.SettlementBase, typeof(SettlementBaseDto)},
 					{PropLogicType.WallConstruction, typeof(WallConstructionPropDto)},
+					{PropLogicType.Grave, typeof(GravePropDto)},
 				};
 
 		public static readonly Dictionary<EpicAiOrderType, Type> BotOrderTypes =

@@ -11,6 +11,16 @@ namespace BelroTo.Common
         Production,
         ContainerInteraction,
         ConstructionSiteUpdate,
-        SettlementUpdate
+        SettlementUpdate,
+        NonPlayerUseContainer,
+        CONSTRUCTION_SITE_UPDATE = ConstructionSiteUpdate,
+        CONTAINER_INTERACTION = ContainerInteraction,
+        CRAFT = Craft,
+        HARVEST = Harvesting,
+        Harvest = Harvesting,
+        MOVE_TO_POINT = MoveToPoint,
+        PRODUCTION = Production,
+        SETTLEMENT_UPDATE = SettlementUpdate,
+        UpdateConstructionSite = ConstructionSiteUpdate,
     }
 }

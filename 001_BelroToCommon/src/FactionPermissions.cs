@@ -9,7 +9,10 @@ namespace BelroTo.Common
         ContainerInteraction,
         AcceptingNewMembers,
         KickingMembers,
-        ChangeMemberRank
+        ChangeMemberRank,
+        AcceptNewMembers = AcceptingNewMembers,
+        ChangeMemberRanks = ChangeMemberRank,
+        KickMembers = KickingMembers,
     }
 
     /// <summary>
@@ -19,6 +22,9 @@ namespace BelroTo.Common
     {
         Member,
         Officer,
-        Leader
+        Leader,
+        FACTION_LEADER = Leader,
+        FACTION_MANAGER = Officer,
+        FACTION_MEMBER = Member,
     }
 }

@@ -9,6 +9,9 @@ namespace BelroTo.Common
         SettlementBase,
         NotInteractable,
         WallConstruction,
-        Grave
+        Grave,
+        HomeProp = Home,
+        ItemProp = Item,
+        NonInteractable = NotInteractable,
     }
 }

@@ -6,6 +6,12 @@ namespace BelroTo.Common
     public enum ScheduledBattleSource {
         RegularEvent,
         StrategicMap,
-        AdHoc
+        AdHoc,
+        AutoFestival,
+        PlayerChallenge,
+        Raid,
+        SelfCreatedRandomTeams,
+        TownRaid,
+        WarTent,
     }
 }

@@ -13,6 +13,22 @@ namespace BelroTo.Common {
         Arena,
         Lobby,
         Raid,
-        Max
+        BattlegroundsDmArena,
+        Conquest,
+        Matchmaking,
+        Tutorial,
+        Unknown,
+        War,
+        CHRONOS,
+        TEAMDEATHMATCH,
+        TEAMDEATHMATCHBOTS,
+        Max,
+        Count = Max,
+        First = Duel,
+        HYG = Waves,
+        None = Uninit,
+        CONQUEST = Conquest,
+        BattlegroundsConquest = Conquest,
+        HOLDYOURGROUND = Waves,
     }
 }

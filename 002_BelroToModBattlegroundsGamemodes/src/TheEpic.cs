@@ -5,8 +5,6 @@ using Newtonsoft.Json;
 using BelroTo.Common.Common.Helpers;
 using BelroTo.Common.Master.Dto.Epic;
 using BelroTo.Common.Master.Dto.EpicNew;
-using BelroTo.Common.Sockets;
-using BelroTo.EpicClient.EpicSignalR;
 using BelroTo.EpicClient.TheEpic.GUI;
 using BelroTo.EpicClient.TheEpic.GUI.Elements;
 using BelroTo.Mod.Battlegrounds.Gamemodes.TheEpic.GameEntities;
@@ -94,7 +92,7 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.TheEpic
             NewGui = new GuiManager(World.Window, true);
             NewGui.OnButtonClickedHACK += SoundSystem.PlaySoundEvent;
 
-            GuiManager = new GuiManager(World.Window);
+            GuiManager = new GuiControls.GuiManager(World.Window);
 
             DebugMessagesManager = new DebugMessage(0, 5, 40, 15.0d, 2.3f, 90, 1.3f);
             DebugMessage.DefaultColor = GuiColor.Orange;
@@ -113,7 +111,7 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.TheEpic
             Helper.Stopwatch("epicLaunch", false, "loadgui finished");
         }
 
-        private BelroTo.Common.Master.Epic.ITile GetTile(BelroTo.Common.HexagonMap.CubeCoordinates cubeCoordinates)
+        private global::BelroTo.Common.Master.Epic.ITile GetTile(global::BelroTo.Common.HexagonMap.CubeCoordinates cubeCoordinates)
         {
             return Grid.TerrainHexMap.GetHexByCoordinate((DiscretePointDto)cubeCoordinates)?.Tile;
         }

@@ -1,9 +1,7 @@
 using System;
 using System.Linq;
 using BelroTo.Common;
-using BelroTo.Game;
 using BelroTo.Sdk.Internals;
-using BelroTo.Sdk.Runtime.Elements;
 
 namespace BelroTo.Mod
 {
@@ -56,7 +54,7 @@ namespace BelroTo.Mod
             get { return GetCombat().Agent; }
         }
 
-        protected void SetCollisions(bool passive, bool active)
+        protected void SetCollisions(bool passive = false, bool active = false)
         {
             AgentExtension.Get<HumanAgentData>(Agent).SetWeaponCollision(passive, active);
         }

@@ -25,7 +25,7 @@ namespace BelroTo.Mod
 
         public AbstractGuiPanel()
         {
-            _ownRenderer = new GuiPanelRenderer(Game.GuiManager, this);
+            _ownRenderer = new GuiPanelRenderer(BelroTo.Game.GuiManager, this);
         }
 
         public GuiSize MinSize

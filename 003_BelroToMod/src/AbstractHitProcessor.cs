@@ -17,10 +17,10 @@ namespace BelroTo.Mod
     }
 
     // issue #350
-    public bool IsRewardableAction(BelroTo.Sdk.Internals.Agent agent1, BelroTo.Sdk.Internals.Agent agent2)
+    public bool IsRewardableAction(global::BelroTo.Sdk.Internals.Agent agent1, global::BelroTo.Sdk.Internals.Agent agent2)
     {
       // Return false if one is on an allied team, else true.
-      if (Game.TeamhitsPunisher?.AgentsAreOnAlliedTeam(agent1, agent2) == true)
+      if (BelroTo.Game.TeamhitsPunisher?.AgentsAreOnAlliedTeam(agent1, agent2) == true)
         return false;
       return true;
     }
@@ -29,14 +29,14 @@ namespace BelroTo.Mod
     /// Armor pieces on the hit area scale the damage in turn, and the result is truncated to int
     /// after the area modifier.
     /// </summary>
-    public int CalculateDamage(HumanAgentData targetData, WeaponDamage weaponDamage, BelroTo.Common.Common.Bones bone,
+    public int CalculateDamage(HumanAgentData targetData, WeaponDamage weaponDamage, global::BelroTo.Common.Common.Bones bone,
       float damageMultiplier, int meleeSkill)
     {
       ArmorArea targetArea = bone.ToArmorArea();
       if (MainHitProcessor.HitDebug)
       {
-        BelroTo.Sdk.Internals.Game.Message($"HitArea: {targetArea}");
-        BelroTo.Sdk.Internals.Game.Message("Char armor: "+string.Join("\n",
+        global::BelroTo.Sdk.Internals.Game.Message($"HitArea: {targetArea}");
+        global::BelroTo.Sdk.Internals.Game.Message("Char armor: "+string.Join("\n",
                targetData.Inventory.Armor.Select(instance => instance.ToString())));
       }
 
@@ -75,9 +75,9 @@ namespace BelroTo.Mod
         initialDamage -= resistValue;
         if (MainHitProcessor.HitDebug)
         {
-          BelroTo.Sdk.Internals.Game.Message($"Armor: {armorValue}");
-          BelroTo.Sdk.Internals.Game.Message($"resist: {resistValue}");
-          BelroTo.Sdk.Internals.Game.Message($"Updated damage: {initialDamage}");
+          global::BelroTo.Sdk.Internals.Game.Message($"Armor: {armorValue}");
+          global::BelroTo.Sdk.Internals.Game.Message($"resist: {resistValue}");
+          global::BelroTo.Sdk.Internals.Game.Message($"Updated damage: {initialDamage}");
         }
       }
 

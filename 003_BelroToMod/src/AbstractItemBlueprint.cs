@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using BelroTo.Common.Meta;
-using BelroTo.Common.Meta.ModData;
 using BelroTo.Sdk;
 using BelroTo.Sdk.Internals;
 using BelroTo.Sdk.Internals.Network;

@@ -7,8 +7,8 @@ using System.Linq;
 namespace BelroTo.Mod
 {
     using static Battlegrounds.Logic.ItemBalancer;
-    using BelroTo.Sdk.Internals;
-    using BelroTo.Sdk.Internals.Network;
+    using global::BelroTo.Sdk.Internals;
+    using global::BelroTo.Sdk.Internals.Network;
     using System.Diagnostics.CodeAnalysis;
 
     [SuppressMessage("ReSharper", "InconsistentNaming")]

@@ -28,7 +28,7 @@ namespace BelroTo.Mod
         protected AbstractNetmsgAction(bool add)
         {
             if (add)
-                Game.NetMsg.AddAction(this);
+                BelroTo.Game.NetMsg.AddAction(this);
         }
 
         public abstract string Name { get; }
@@ -65,12 +65,12 @@ namespace BelroTo.Mod
             // uint.MaxValue stays as the result when the message goes out in packs, since those
             // sends return no id. SendToClientWithDropTest relies on this.
             uint messageId = uint.MaxValue;
-            if (!Game.NetMsg.MessageWithoutLogging.Contains(Name))
-                Game.NetMsg.AddLogEntry(this, player, message);
+            if (!BelroTo.Game.NetMsg.MessageWithoutLogging.Contains(Name))
+                BelroTo.Game.NetMsg.AddLogEntry(this, player, message);
             if (message.Size <= 3000u)
             {
                 if (message.Size == 0)
-                    BelroTo.Sdk.Internals.Game.Message("ZERO SIZE MESSAGE: " + Name, uint.MaxValue);
+                    global::BelroTo.Sdk.Internals.Game.Message("ZERO SIZE MESSAGE: " + Name, uint.MaxValue);
                 messageId = player.SendMessage(channel == -1 ? Channel : channel, reliability, timeout, message);
             }
             else
@@ -93,18 +93,18 @@ namespace BelroTo.Mod
                         // The target follows the senderIsClient flag, not the player argument. The
                         // server path ignores player.
                         if (senderIsClient)
-                            Game.NetMsg.BigMessage.SendToServerCustomChannel(Channel, Id, packsCountShort, i, nowSendData);
+                            BelroTo.Game.NetMsg.BigMessage.SendToServerCustomChannel(Channel, Id, packsCountShort, i, nowSendData);
                         else
-                            Game.NetMsg.BigMessage.SendToClientCustomChannel(player, Channel, Id, packsCountShort, i, nowSendData);
+                            BelroTo.Game.NetMsg.BigMessage.SendToClientCustomChannel(player, Channel, Id, packsCountShort, i, nowSendData);
                     }
                     else
                     {
                         message.TakeBits(data, BytePerMessage);
                         var nowSendData = new System.Collections.BitArray(data) { Length = BytePerMessage };
                         if (senderIsClient)
-                            Game.NetMsg.BigMessage.SendToServerCustomChannel(Channel, Id, packsCountShort, i, nowSendData);
+                            BelroTo.Game.NetMsg.BigMessage.SendToServerCustomChannel(Channel, Id, packsCountShort, i, nowSendData);
                         else
-                            Game.NetMsg.BigMessage.SendToClientCustomChannel(player, Channel, Id, packsCountShort, i, nowSendData);
+                            BelroTo.Game.NetMsg.BigMessage.SendToClientCustomChannel(player, Channel, Id, packsCountShort, i, nowSendData);
                     }
                 }
             }

@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using Newtonsoft.Json;
 using BelroTo.Sdk.Internals;
 using BelroTo.Sdk.Internals.Network;
-using BelroTo.Game;
 
 
 namespace BelroTo.Mod
@@ -26,7 +25,7 @@ namespace BelroTo.Mod
         /// </summary>
         public virtual void Remove()
         {
-            NewCapturablePointsManager.Points.Remove(this);
+            BelroTo.Game.NewCapturablePointsManager.Points.Remove(this);
             if (Network.IsServer)
             {
                 CancelInteraction();

@@ -4,7 +4,6 @@ using BelroTo.Mod.Systems.StrategicMap;
 using BelroTo.Sdk;
 using BelroTo.Sdk.Gui;
 using BelroTo.Sdk.Internals;
-using BelroTo.Sdk.Utils;
 
 namespace BelroTo.Mod
 {

@@ -1,4 +1,3 @@
-using BelroTo.Common.Meta;
 using BelroTo.Sdk;
 using BelroTo.Sdk.Internals;
 

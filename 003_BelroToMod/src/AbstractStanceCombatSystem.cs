@@ -1,6 +1,5 @@
 using BelroTo.Sdk;
 using BelroTo.Sdk.Internals;
-using My.Gamemode;
 
 namespace BelroTo.Mod
 {

@@ -1,5 +1,4 @@
 using System;
-using BelroTo.Game.LogicCombat;
 using BelroTo.Mod.GameModes;
 using BelroTo.Sdk.Internals;
 

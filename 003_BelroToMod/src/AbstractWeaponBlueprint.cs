@@ -1,4 +1,3 @@
-using BelroTo.Common.Meta;
 using Newtonsoft.Json.Linq;
 
 namespace BelroTo.Mod

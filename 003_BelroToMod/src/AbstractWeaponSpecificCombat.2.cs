@@ -1,6 +1,6 @@
 using BelroTo.Common.Common;
 using BelroTo.Sdk.Internals;
-using BelroTo.Sdk.Internals.Animations;
+using BelroTo.Mod.Battlegrounds.Logic.Combat.Melee;
 using System;
 using System.Collections.Generic;
 
@@ -345,7 +345,7 @@ namespace BelroTo.Mod
             SetCollisions(true, false);
         }
 
-        public virtual void SetIdleAction(int type, bool resetMove = true)
+        public virtual void SetIdleAction(int type = 1, bool resetMove = true)
         {
             if (Action == CombatAction.Special)
                 InterruptSpecialAction();

@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using Newtonsoft.Json;
-using BelroTo.Raid;
 using BelroTo.Sdk.Internals;
 using BelroTo.Sdk.Internals.Network;
 

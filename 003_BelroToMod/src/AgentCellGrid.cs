@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using BelroTo.Common.Extension;
 using BelroTo.Sdk;
 using BelroTo.Sdk.Internals;
 

@@ -2,11 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using BelroTo.Common.Common;
-using BelroTo.Game;
-using BelroTo.Game.LogicCombat;
 using BelroTo.Mod.Battlegrounds.Logic.Combat;
 using BelroTo.Mod.Battlegrounds.Logic.Combat.Melee;
-using BelroTo.Mod.Battlegrounds.Logic.Combat.Melee.Main;
 using BelroTo.Mod.Battlegrounds.Logic.Combat.Ranged.BowCombat;
 using BelroTo.Mod.Battlegrounds.Logic.Combat.Ranged.CrossbowCombat;
 using BelroTo.Sdk;
@@ -247,7 +244,7 @@ namespace BelroTo.Mod
             // Any special action is cancelled before the inventory switch, and the switch event is
             // raised before the weapon actually changes.
             InterrupSpecialAction();
-            CombatEvents.InvokeAgentSwitchedWeapon(SpecificCombat.Agent);
+            BelroTo.Game.LogicCombat.CombatEvents.InvokeAgentSwitchedWeapon(SpecificCombat.Agent);
             
             if (forward)
                 (SpecificCombat.Agent.Get<HumanAgentData>()).Inventory.SwitchToNextWeapon();
@@ -318,7 +315,7 @@ namespace BelroTo.Mod
                     _startDeath.Translation.Z <= 0f)
                     return;
 
-                int animIndex = _agent.GetAction(0);
+                var animIndex = _agent.GetAction(0);
                 float actionProgress = _agent.GetActionProgress(0);
                 // The slide stops once the death animation on channel 0 has finished.
                 if (actionProgress >= 1f)
@@ -366,7 +363,7 @@ namespace BelroTo.Mod
             if (interrupted) return;
             
                 // Rotates the ladder -90° around Y; the values are passed through unchanged.
-                LogicPropAnimation.SetRotation(prop, 3.0f, new Vector3(0.0f, -90.0f, 0.0f), 2.5f, new Vector3(1f, 0f, 0f),
+                BelroTo.Game.LogicPropAnimation.SetRotation(prop, 3.0f, new Vector3(0.0f, -90.0f, 0.0f), 2.5f, new Vector3(1f, 0f, 0f),
                     9.8f);
 
         }
@@ -524,7 +521,7 @@ namespace BelroTo.Mod
             _data.Combat.IntendedAction = CombatAction.Idle;
         }
 
-        public void Die(AgentAction deathAnim)
+        public void Die(AgentAction deathAnim = null)
         {
             if (Action == CombatAction.Special)
             {
@@ -532,15 +529,15 @@ namespace BelroTo.Mod
             }
 
             // The player is detached from the body only in the game named "Development".
-            if (Game.Name == "Development")
+            if (BelroTo.Game.Name == "Development")
                 _agent.Player = null;
 
             // A ladder death advances the ladder position by up to 0.58 times the climb progress
             // and plays a dedicated animation instead of deathAnim.
-            if (Game.LogicMovement != null && Game.LogicMovement.GetAgentRestriction(_agent) != null)
+            if (BelroTo.Game.LogicMovement != null && BelroTo.Game.LogicMovement.GetAgentRestriction(_agent) != null)
             {
                 _agent.MovementPhysics = false;
-                ((MovementRestrictionLadder) Game.LogicMovement.GetAgentRestriction(_agent)).AgentPos +=
+                ((MovementRestrictionLadder) BelroTo.Game.LogicMovement.GetAgentRestriction(_agent)).AgentPos +=
                     0.58f * _agent.GetActionProgress(0);
                 SetWeaponCollision(false, false);
                 // The (-1,-1,-1) marker is overwritten by the agent position set later in Die.

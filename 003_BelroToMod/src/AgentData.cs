@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 using BelroTo.Sdk.Internals;
-using SoundTrigger.SoundTriggerAnimation;
+using static BelroTo.Mod.SoundTrigger.SoundTriggerAnimation;
 
 namespace BelroTo.Mod
 {

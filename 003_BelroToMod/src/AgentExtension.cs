@@ -85,7 +85,7 @@ namespace BelroTo.Mod
             // they sit together; the flame is turned a quarter turn.
             flameId = agent.Entity.AddAnimatedModelInstance(modelTorch, 13, new Transform(new Vector3(0f, 0.55f, 0f)));
             var torchId = agent.Entity.AddAnimatedModelInstance(modelFlame, 13,
-                Transform.Identity.RotateRight(-MathF.PI / 2).TranslateY(0.55f));
+                Transform.Identity.RotateRight(-Mathf.PI / 2).TranslateY(0.55f));
 
             Torches.AgentTorches.Add(new Tuple<Entity, EntityLightId, Agent, Model, EntityModelId, EntityModelId>(_torchEntity, _torchLigthInstanceId, agent, modelFlame, flameId, torchId));
         }

@@ -1,4 +1,3 @@
-using BelroTo.Mod.ModelSystems;
 using BelroTo.Sdk;
 using BelroTo.Sdk.Gui;
 using BelroTo.Sdk.Internals;

@@ -4,9 +4,9 @@ using System.Linq;
 using BelroTo;
 using BelroTo.Sdk;
 using BelroTo.Sdk.Internals;
+using BelroTo.Mod.Battlegrounds.Logic.Combat.Melee;
 using BelroTo.Common;
 using BelroTo.Common.Common;
-using My.Gamemode;
 
 namespace BelroTo.Mod
 {
@@ -130,23 +130,23 @@ namespace BelroTo.Mod
 
             // Listeners run on every non-dedicated instance. Damage itself is only applied on the
             // server below.
-            if (!BelroTo.Sdk.Internals.Game.IsDedicatedServer & landed)
+            if (!global::BelroTo.Sdk.Internals.Game.IsDedicatedServer & landed)
                 agent.Get<HumanAgentData>().AgentLanded?.Invoke();
 
             // Fall damage
-            if (BelroTo.Sdk.Internals.Network.Network.IsServer && agent.Get<HumanAgentData>().CorrectSpeedValues && fall_damage > 0)
+            if (global::BelroTo.Sdk.Internals.Network.Network.IsServer && agent.Get<HumanAgentData>().CorrectSpeedValues && fall_damage > 0)
             {
                 // The death hit is chosen before Health is reduced, so the check compares against
                 // the health before landing.
                 if (fall_damage >= agent.Get<HumanAgentData>().Health)
                 {
                     var fallDieAnim = HitAnimations.Instance.GetFallDeathAnimation(agent, fall_damage);
-                    LogicCombat.AddHitResult(agent.Get<HumanAgentData>(), new ReceivedDeathHitResult(agent.Get<HumanAgentData>(), fallDieAnim));
+                    BelroTo.Game.LogicCombat.AddHitResult(agent.Get<HumanAgentData>(), new ReceivedDeathHitResult(agent.Get<HumanAgentData>(), fallDieAnim));
                 }
                 else
                 {
                     AgentAction fallHurtAnim = HitAnimations.Instance.GetFallHurtAnimation(agent, fall_damage);
-                    LogicCombat.AddHitResult(agent.Get<HumanAgentData>(), new ReceivedBodyHitMeleeResult(agent.Get<HumanAgentData>(), fall_damage, fallHurtAnim));
+                    BelroTo.Game.LogicCombat.AddHitResult(agent.Get<HumanAgentData>(), new ReceivedBodyHitMeleeResult(agent.Get<HumanAgentData>(), fall_damage, fallHurtAnim));
                 }
                     
 
@@ -312,7 +312,7 @@ namespace BelroTo.Mod
                             if (World.Time - last_bone_message > 5)
                             {
                                 last_bone_message = World.Time;
-                                BelroTo.Sdk.Internals.Game.Message("Bending issue for: " + (agent.Get<HumanAgentData>().Agent.Player != null ? "player" : "bot"), GuiColor.Orange.Value);
+                                global::BelroTo.Sdk.Internals.Game.Message("Bending issue for: " + (agent.Get<HumanAgentData>().Agent.Player != null ? "player" : "bot"), GuiColor.Orange.Value);
                             }
                         }
                         animator.SetBoneCustomTransform(bone, new Transform(newRotation));

@@ -35,12 +35,12 @@ namespace BelroTo.Mod
       Position    = position;
       Parent      = agent;
       Bone        = bone;
-      Game.LogicCarryAgents.Add(this);
+      BelroTo.Game.LogicCarryAgents.Add(this);
     }
 
     internal void Remove()
     {
-      Game.LogicCarryAgents.Remove(this);
+      BelroTo.Game.LogicCarryAgents.Remove(this);
     }
 
     internal bool Mount(Agent agent)
@@ -55,7 +55,7 @@ namespace BelroTo.Mod
       Parent.Get<HumanAgentData>().LinkedTo = Child;
       Parent.Get<HumanAgentData>().PassiveControl = true;
       Child.Get<HumanAgentData>().LinkedTo = Parent;
-      Game.LogicCarryAgents.Occupants.Add(Child, this);
+      BelroTo.Game.LogicCarryAgents.Occupants.Add(Child, this);
       // Physics is switched off so the child follows SetAgentPosition rather than its own
       // movement.
       agent.MovementPhysics = false;
@@ -63,7 +63,7 @@ namespace BelroTo.Mod
       {
         SetAgentPosition();
         //issue #223
-        Game.LogicCarryAgents.SendMount.SendToInitializedClientsExcludeServer(
+        BelroTo.Game.LogicCarryAgents.SendMount.SendToInitializedClientsExcludeServer(
           Child.Id
           , Parent.Id
           , Parent.Get<HumanAgentData>().AgentSpots.IndexOf(this)
@@ -83,7 +83,7 @@ namespace BelroTo.Mod
       {
         if (Network.IsServer)
         {
-          Game.LogicCarryAgents.SendMount.SendToInitializedClientsExcludeServer(
+          BelroTo.Game.LogicCarryAgents.SendMount.SendToInitializedClientsExcludeServer(
             Child.Id
             , Parent.Id
             , Parent.Get<HumanAgentData>().AgentSpots.IndexOf(this)
@@ -94,7 +94,7 @@ namespace BelroTo.Mod
 
         Child.Get<HumanAgentData>().LinkedTo = null;
         Child.MovementPhysics = true;
-        Game.LogicCarryAgents.Occupants.Remove(Child);
+        BelroTo.Game.LogicCarryAgents.Occupants.Remove(Child);
         Child = null;
         Parent.Get<HumanAgentData>().PassiveControl = false;
       }
@@ -110,7 +110,7 @@ namespace BelroTo.Mod
       Engine.Log(LogType.Normal, "Child id " + a);
       Engine.Log(LogType.Normal, "ParentId " + b);
       // issue #204
-      Game.LogicCarryAgents.SendMount.SendToClient(player
+      BelroTo.Game.LogicCarryAgents.SendMount.SendToClient(player
       , a
       , b
       , Parent.Get<HumanAgentData>().AgentSpots.IndexOf(this)

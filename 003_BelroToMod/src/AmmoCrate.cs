@@ -1,5 +1,4 @@
-using BelroTo.Game;
-using BelroTo.Mod.Battlegrounds.Logic.Projectiles;
+using static BelroTo.Mod.Battlegrounds.Logic.Projectiles;
 using BelroTo.Sdk.Internals;
 using BelroTo.Sdk.Internals.Network;
 using System;

@@ -116,7 +116,7 @@ namespace BelroTo.Mod
                 character.RemoveItemFromCharacter(new EpicItem { Type = process.AnimationList[idx - 1].ItemToUse});
 
             if (process.AnimationList[idx].ItemToUse != null)
-                character.SpawnItemOnCharacter(new EpicItem { Type = process.AnimationList[idx].ItemToUse, CurrentQuality = 1f });
+                character.SpawnItemOnCharacter(new EpicItem { Type = process.AnimationList[idx].ItemToUse, CurrentQuality = 1 });
 
             var transform = process.AnimationList[idx].PropOffset;
             // The step offset is placed relative to PropPosition and then turned to face the

@@ -22,12 +22,12 @@ namespace BelroTo.Mod
 		{
 			Participant = participant;
 			// Projectiles are reset at the start so the player has ammunition for the shots.
-			Lobby.LobbyServerController.ResetProjectiles(Participant.Agent);
+			BelroTo.Lobby.LobbyServerController.ResetProjectiles(Participant.Agent);
 			
 			Participant.Get<LobbyPlayerData>().SetHostility(LobbyHostility.Busy);
 			// The prop that started the challenge is excluded so the first target is a different
 			// one.
-			CurrentTarget = Lobby.ArcheryAreaController.GetRandomTarget(proc);
+			CurrentTarget = BelroTo.Lobby.ArcheryAreaController.GetRandomTarget(proc);
 			
 			ObjectivesNetworkMessages.ShowObjective.SendToClient(Participant, LobbyObjective.ArcheryTraining, MAX_SHOTS, 0);
 			ObjectivesNetworkMessages.FocusObject.SendToClient(Participant, CurrentTarget.Id);
@@ -41,7 +41,7 @@ namespace BelroTo.Mod
 
 		private void GetNextTarget()
 		{
-			CurrentTarget = Lobby.ArcheryAreaController.GetRandomTarget(CurrentTarget.Entity);
+			CurrentTarget = BelroTo.Lobby.ArcheryAreaController.GetRandomTarget(CurrentTarget.Entity);
 			ObjectivesNetworkMessages.FocusObject.SendToClient(Participant, CurrentTarget.Id);
 		}
 
@@ -64,7 +64,7 @@ namespace BelroTo.Mod
 		{
 			// Ends the challenge without reward on disconnect, death, invalid agent or leaving the
 			// 20-unit area.
-			if (Participant.Id == -1 || Participant.Agent == null || Participant.Agent.IsDead || !Participant.Agent.Valid || !Lobby.ArcheryAreaController.IsInRange(Participant.Agent.Position.Translation))
+			if (Participant.Id == -1 || Participant.Agent == null || Participant.Agent.IsDead || !Participant.Agent.Valid || !BelroTo.Lobby.ArcheryAreaController.IsInRange(Participant.Agent.Position.Translation))
 			{
 				EndEvent();
 			}
@@ -92,7 +92,7 @@ namespace BelroTo.Mod
 			
 			Participant.Get<LobbyPlayerData>().SetHostility(LobbyHostility.Duelist);
 			// Removes itself from the controller list, so later shots can start a fresh challenge.
-			Lobby.ArcheryAreaController.ActiveEvents.Remove(this);
+			BelroTo.Lobby.ArcheryAreaController.ActiveEvents.Remove(this);
 			
 			BattleEvent.BattleFrameStarted(Update, false);
 		}

@@ -4,7 +4,6 @@ using System.Linq;
 using BelroTo.Mod;
 using BelroTo.Sdk;
 using BelroTo.Sdk.Internals;
-using BelroTo.Mod.Battlegrounds.Logic.Ai;
 using BelroTo.Sdk.Internals.Network;
 
 namespace BelroTo.Mod

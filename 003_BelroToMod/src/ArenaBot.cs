@@ -37,7 +37,7 @@ namespace BelroTo.Mod
 					(int)this.SelectedDifficulty
 				);
 
-				Arena.ArenaServerController.RespawnPlayer(data);
+				BelroTo.Arena.ArenaServerController.RespawnPlayer(data);
 			}
 			else
 			{
@@ -59,7 +59,7 @@ namespace BelroTo.Mod
 					(int)SelectedDifficulty
 				);
 
-				Duel.DuelServerController.RespawnPlayer(data, true);
+				BelroTo.Duel.DuelServerController.RespawnPlayer(data, true);
 			}
         }
     }

@@ -1,19 +1,15 @@
-namespace BelroTo.Mod
-{
     using System;
     using System.Linq;
     using BelroTo.Common;
-    using BelroTo.Common.Core;
-    using BelroTo.Common.Flow.Context;
     using BelroTo.Sdk;
     using BelroTo.Sdk.Gui;
-    using BelroTo.Sdk.Gui.Graphics;
     using BelroTo.Sdk.Internals;
-    using BelroTo.Sdk.Internals.Action;
     using BelroTo.Sdk.Internals.Network;
     using Appearances = BelroTo.Mod.Gui1.Appearances;
     using Network = BelroTo.Sdk.Internals.Network.Network;
     using Vector3 = BelroTo.Sdk.Internals.Vector3;
+namespace BelroTo.Mod
+{
     #region General
     /// <summary>
     ///     Client-side controller of the arena.

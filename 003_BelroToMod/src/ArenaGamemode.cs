@@ -2,20 +2,11 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using BelroTo.Common;
-using BelroTo.Common.Core;
-using BelroTo.Common.Flow.Context;
-using BelroTo.Common.Network.Interface;
+using BelroTo.Sdk;
 using BelroTo.Mod;
 using BelroTo.Sdk.Gui;
-using BelroTo.Sdk.Gui.Graphics;
 using BelroTo.Sdk.Internals;
-using BelroTo.Sdk.Internals.Action;
-using BelroTo.Sdk.Internals.Content;
-using BelroTo.Sdk.Internals.Scene;
-using BelroTo.Sdk.Internals.Time;
-using BelroTo.Mod.Battlegrounds.Logic.Ai;
 using BelroTo.Mod.Battlegrounds.Logic.Combat;
-using BelroTo.Mod.Battlegrounds.Logic.Prop;
 using Network = BelroTo.Sdk.Internals.Network.Network;
 
 namespace BelroTo.Mod

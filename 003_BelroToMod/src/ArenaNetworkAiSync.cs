@@ -1,9 +1,7 @@
 using System;
 using System.Linq;
 using BelroTo.Sdk.Internals;
-using BelroTo.Sdk.Internals.Action;
 using Network = BelroTo.Sdk.Internals.Network.Network;
-using NetworkContext = BelroTo.Sdk.Internals.Network.NetworkContext;
 using Player = BelroTo.Sdk.Internals.Network.Player;
 
 namespace BelroTo.Mod

@@ -1,5 +1,4 @@
 using BelroTo.Common;
-using BelroTo.Game;
 using BelroTo.Sdk.Internals;
 using BelroTo.Sdk.Internals.Network;
 using System;
@@ -56,12 +55,12 @@ namespace BelroTo.Mod
 				arenaSpectatorsSpawnPositions.Add(new SpawnpointPositions(prop.Position.Translation, 5, 3));
 			}
 
-			BattleEvent.NetworkPlayerConnected(BattlegroundsServerController.OnPlayerConnected);
-			BattlegroundsServerController.PlayerDataObtained += PlayersEventsManager.OnPlayerConnected;
+			BattleEvent.NetworkPlayerConnected(BelroTo.Game.BattlegroundsServerController.OnPlayerConnected);
+			BelroTo.Game.BattlegroundsServerController.PlayerDataObtained += BelroTo.Game.PlayersEventsManager.OnPlayerConnected;
 
-			PlayersEventsManager.PlayerInitialized += OnPlayerConnected;
+			BelroTo.Game.PlayersEventsManager.PlayerInitialized += OnPlayerConnected;
 			BattleEvent.NetworkPlayerDisconnected(OnPlayerDisconnected);
-			PlayersEventsManager.PlayerDisconnected += BattlegroundsServerController.OnPlayerDisconnected;
+			BelroTo.Game.PlayersEventsManager.PlayerDisconnected += BelroTo.Game.BattlegroundsServerController.OnPlayerDisconnected;
 
 			My.Gamemode.LogicCombat.AgentCanBeHitByAgent = (victim, attacker) =>
 			{
@@ -85,14 +84,14 @@ namespace BelroTo.Mod
 				// on, so no body is left behind in the arena.
 				agent.Get<HumanAgentData>().Die(HitAnimations.Instance.GetFallDeathAnimation(agent, 100), true);
 			}
-			PlayersEventsManager.OnPlayerDisconnected(player);
+			BelroTo.Game.PlayersEventsManager.OnPlayerDisconnected(player);
 		}
 
 		// Arena mode player connected
 		private void OnPlayerConnected(Player player)
 		{
 			//Send the bot's info to new connected player
-			foreach (ArenaBot bot in Arena.ArenaAIManager.ArenaBots)
+			foreach (ArenaBot bot in BelroTo.Arena.ArenaAIManager.ArenaBots)
 			{
 				// A bot already alive also gets a spawn message, so the new client can bind it to
 				// its agent.
@@ -115,7 +114,7 @@ namespace BelroTo.Mod
 				AddPlayer(player);
 			}
 
-			BattlegroundsServerController.CheckPendingLowPlayerNotification(player, true, true);
+			BelroTo.Game.BattlegroundsServerController.CheckPendingLowPlayerNotification(player, true, true);
 
 			ArenaNetworkMessages.ArenaInitFinished.SendToClient(player);
 		}
@@ -212,7 +211,7 @@ namespace BelroTo.Mod
 
 			// Every respawn faces the first chest in the list, not the nearest one; with no chests
 			// the facing is left unchanged.
-			nearestArenaChest = Arena.ChestManager.Chests.FirstOrDefault();
+			nearestArenaChest = BelroTo.Arena.ChestManager.Chests.FirstOrDefault();
 
 			//Players
 			if (data.Team.Id == 1)

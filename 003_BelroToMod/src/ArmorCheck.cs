@@ -1,11 +1,7 @@
 using System.Collections.Generic;
 using System.IO;
 using Newtonsoft.Json;
-using BelroTo.Game;
 using BelroTo.Sdk.Internals;
-using Image = BelroTo.Sdk.Internals.Image;
-using Rectangle = BelroTo.Sdk.Internals.Rectangle;
-using Collider = BelroTo.Sdk.Internals.Collider;
 
 namespace BelroTo.Mod
 {
@@ -21,7 +17,7 @@ namespace BelroTo.Mod
             Helper.ShowArrowAtPoint("start", startPos, 0u);
             BattleEvent.BattleFrameStarted(Update, true);
             
-            _HeightDisplay = ClientEntity.Gui.Add("X");
+            _HeightDisplay = BelroTo.Game.ClientEntity.Gui.Add("X");
             _HeightDisplay.Display();
             _HeightDisplay.widget.TextFont = Assets.Get<Font>("/core/fonts/Consolas");
             _HeightDisplay.TextSize = new Vector2(2,2);

@@ -2,7 +2,6 @@ using JetBrains.Annotations;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using BelroTo.Mod.Battlegrounds.Logic;
-using BelroTo.Mod.Battlegrounds.Logic.Armor;
 using BelroTo.Sdk.Internals;
 using System.Collections.Generic;
 

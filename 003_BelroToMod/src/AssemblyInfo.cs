@@ -14,4 +14,3 @@ using System.Runtime.Versioning;
 [assembly: AssemblyVersion("1.0.6565.18481")]
 [assembly: AssemblyFileVersion("1.0.6565.18481")]
 [assembly: ComVisible(false)]
-[assembly: TargetFramework(".NETFramework,Version=v4.6.1", FrameworkDisplayName = ".NET Framework 4.6.1")]

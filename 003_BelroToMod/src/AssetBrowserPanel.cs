@@ -1,5 +1,4 @@
 using BelroTo.Common;
-using BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Gui;
 using BelroTo.Sdk.Internals;
 using System;
 using System.Collections.Generic;

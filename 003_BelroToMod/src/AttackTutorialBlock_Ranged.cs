@@ -25,7 +25,7 @@ namespace BelroTo.Mod
 
         public override void ObjectiveStarted()
         {
-            Game.LogicCombat.CombatEvents.AgentHitTargetDummy += ProjectileHitDummy;
+            BelroTo.Game.LogicCombat.CombatEvents.AgentHitTargetDummy += ProjectileHitDummy;
             base.ObjectiveStarted();
         }
 
@@ -33,7 +33,7 @@ namespace BelroTo.Mod
         {
             // Breaks the same index-1 dummy that the hit check uses.
             _currentStream.BreakTargetDummy(_currentStream.TargetDummies[1].Entity);
-            Game.LogicCombat.CombatEvents.AgentHitTargetDummy -= ProjectileHitDummy;
+            BelroTo.Game.LogicCombat.CombatEvents.AgentHitTargetDummy -= ProjectileHitDummy;
             base.ObjectiveCompleted();
         }
 

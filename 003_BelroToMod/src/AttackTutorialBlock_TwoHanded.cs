@@ -31,7 +31,7 @@ namespace BelroTo.Mod
             TargetDummy = _currentStream.TargetDummies[0].Entity;
             // The subscription is made here and removed in ObjectiveCompleted, so hits only count
             // while this objective is active.
-            Game.LogicCombat.CombatEvents.AgentHitTargetDummy += AgentHitDummy;
+            BelroTo.Game.LogicCombat.CombatEvents.AgentHitTargetDummy += AgentHitDummy;
             base.ObjectiveStarted();
         }
 
@@ -40,7 +40,7 @@ namespace BelroTo.Mod
             // The break happens before unsubscribing; the broken dummy is restored by FixDummy
             // only on a repeat run.
             _currentStream.BreakTargetDummy(TargetDummy);
-            Game.LogicCombat.CombatEvents.AgentHitTargetDummy -= AgentHitDummy;
+            BelroTo.Game.LogicCombat.CombatEvents.AgentHitTargetDummy -= AgentHitDummy;
             base.ObjectiveCompleted();
         }
 

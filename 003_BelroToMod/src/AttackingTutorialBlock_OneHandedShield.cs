@@ -30,7 +30,7 @@ namespace BelroTo.Mod
         {
             TargetDummy = _currentStream.TargetDummies[0].Entity;
             // Subscribed only while the objective is active; ObjectiveCompleted removes it.
-            Game.LogicCombat.CombatEvents.AgentHitTargetDummy += AgentHitDummy;
+            BelroTo.Game.LogicCombat.CombatEvents.AgentHitTargetDummy += AgentHitDummy;
             base.ObjectiveStarted();
         }
 
@@ -38,7 +38,7 @@ namespace BelroTo.Mod
         {
             // The same TargetDummy is used for the break, so it has to be set before this runs.
             _currentStream.BreakTargetDummy(TargetDummy);
-            Game.LogicCombat.CombatEvents.AgentHitTargetDummy -= AgentHitDummy;
+            BelroTo.Game.LogicCombat.CombatEvents.AgentHitTargetDummy -= AgentHitDummy;
             base.ObjectiveCompleted();
         }
 

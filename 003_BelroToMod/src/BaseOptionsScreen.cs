@@ -1,10 +1,8 @@
 using BelroTo.Mod.Gui1;
 using BelroTo.Mod.Systems.MainMenu;
-using BelroTo.Mod.Systems.Options;
 using BelroTo.Sdk;
 using BelroTo.Sdk.Gui;
 using BelroTo.Sdk.Internals;
-using BelroTo.Sdk.Internals.UI;
 using System;
 
 namespace BelroTo.Mod

@@ -1,21 +1,15 @@
 using System;
 
 using BelroTo.Sdk.Internals;
-using BelroTo.Sdk.Internals.Gui;
 using BelroTo.Sdk.Internals.Network;
 using BelroTo.Common;
-using BelroTo.Common.CoreSerializer;
-using BelroTo.Mod.Systems.Environment;
 using BelroTo.Mod.Utils;
-using BelroTo.Mod.Battlegrounds.Network;
 using BelroTo.Mod.Battlegrounds.Logic.Combat;
 
 using Newtonsoft.Json;
 
 using BelroTo.Mod.Gui1.Controls;
-using BelroTo.Mod.Gui1.Controls.MainMenu;
 using BelroTo.Mod.Gui1.Controls.Hud;
-using BelroTo.Mod.Gui1.Controls.Chat;
 
 using BelroTo.Mod.Systems.Barracks;
 
@@ -34,7 +28,7 @@ namespace BelroTo.Mod
             // Picks the loadout whose first two entries are the small axe and round shield.
             // FindIndex returns -1 when none matches, and that value is passed on unchanged.
             int spawnIndex = RandomItems.AvailableWeapons.FindIndex(w => w.Length > 1 && w[0] == "smallaxe" && w[1] == "round_shield");
-            Tutorial.SpawnPlayer(spawnIndex);
+            BelroTo.Tutorial.SpawnPlayer(spawnIndex);
             
             _blocks.Add(new MovementTutorialBlock_OneHandedShield());
             _blocks.Add(new AttackingTutorialBlock_OneHandedShield());
@@ -65,7 +59,7 @@ namespace BelroTo.Mod
                 );
             }
             // Only the first tutorial equips the shield. Repeat runs leave the loadout alone.
-            if (Tutorial.FirstTutorial)
+            if (BelroTo.Tutorial.FirstTutorial)
             {
                 BarracksSystem.Instance.EquipShield();
             }

@@ -25,7 +25,7 @@ namespace BelroTo.Mod
             // Chooses the first loadout with any entry containing "bow_long". If none matches, the
             // index is -1.
             int spawnIndex = RandomItems.AvailableWeapons.FindIndex(w => w.Any(x => x.Contains("bow_long")));
-            Tutorial.SpawnPlayer(spawnIndex);
+            BelroTo.Tutorial.SpawnPlayer(spawnIndex);
             
             _blocks.Add(new MovementTutorialBlock_Ranged());
             _blocks.Add(new NockingTutorialBlock_Ranged());
@@ -52,7 +52,7 @@ namespace BelroTo.Mod
                 );
             }
             // Equips the bow only after the player's first tutorial.
-            if (Tutorial.FirstTutorial)
+            if (BelroTo.Tutorial.FirstTutorial)
             {
                 BarracksSystem.Instance.EquipBow();
             }

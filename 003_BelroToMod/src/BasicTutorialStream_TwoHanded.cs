@@ -25,16 +25,16 @@ namespace BelroTo.Mod
             // Picks the first loadout with an entry containing "studded_mace". Gives -1 if none
             // does.
             int spawnIndex = RandomItems.AvailableWeapons.FindIndex(w => w.Any(x => x.Contains("studded_mace")));
-            Tutorial.SpawnPlayer(spawnIndex);
+            BelroTo.Tutorial.SpawnPlayer(spawnIndex);
 
             _blocks.Add(new MovementTutorialBlock_TwoHanded());
             _blocks.Add(new AttackTutorialBlock_TwoHanded());
             _blocks.Add(new SprintTutorialBlock_TwoHanded());
-            _blocks.Add(new StancesTutorialBlock_TwoHanded());
-            _blocks.Add(new BlockingTutorialBlock_TwoHanded());
-            _blocks.Add(new BlockingHardTutorialBlock_TwoHanded());
-            _blocks.Add(new DuelingTutorialBlock_TwoHanded());
-            _blocks.Add(new CompleteTutorialBlock_TwoHanded());
+            _blocks.Add(new StancesTutorialBlock_OneHandedShield());
+            _blocks.Add(new BlockingTutorialBlock_OneHandedShield());
+            _blocks.Add(new BlockingHardTutorialBlock_OneHandedShield());
+            _blocks.Add(new DuelingTutorialBlock_OneHandedShield());
+            _blocks.Add(new CompleteTutorialBlock_OneHandedShield());
         }
 
         public override void OnTutorialComplete()
@@ -49,7 +49,7 @@ namespace BelroTo.Mod
                 );
             }
             // Only a first tutorial equips the two-handed weapon.
-            if (Tutorial.FirstTutorial)
+            if (BelroTo.Tutorial.FirstTutorial)
             {
                 BarracksSystem.Instance.EquipTwoHanded();
             }

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using BelroTo.Mod.Battlegrounds.Logic.Progression.UserData;
 using BelroTo.Sdk.Internals;
 using BelroTo.Sdk.Internals.Network;
 

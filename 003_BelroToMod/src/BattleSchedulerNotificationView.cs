@@ -1,12 +1,6 @@
 using BelroTo.Sdk;
 using BelroTo.Sdk.Gui;
 using BelroTo.Sdk.Internals;
-using BelroTo.Sdk.Network.Steam;
-using BelroTo.Sdk.Rendering;
-using BelroTo.Sdk.Scene;
-using BelroTo.Sdk.Scripting;
-using BelroTo.Sdk.Sound;
-using BelroTo.Sdk.WorldList;
 using BelroTo.Mod.Gui1;
 using System;
 using System.Collections.Generic;

@@ -5,7 +5,6 @@ using BelroTo.Common.Battlegrounds.Dto;
 using BelroTo.Sdk;
 using BelroTo.Sdk.Gui;
 using BelroTo.Mod.Gui1;
-using BelroTo.Sdk.Gui.Dto;
 using BelroTo.Sdk.Internals;
 
 namespace BelroTo.Mod

@@ -1,17 +1,12 @@
-using My;
-using BelroTo.Common.Network;
-using BelroTo.Game;
-using BelroTo.Mod.Battlegrounds.GameMode.NetPackets;
+using static BelroTo.Mod.My;
 using BelroTo.Mod.Battlegrounds.Logic;
 using BelroTo.Mod.GameModes.Barracks;
-using BelroTo.Mod.GameModes.Lobby;
 using BelroTo.Mod.GameModes.StrategicMap;
 using BelroTo.Mod.Gui1.Controls.Navigation;
 using BelroTo.Sdk;
 using BelroTo.Sdk.Gui;
 using BelroTo.Sdk.Internals;
 using BelroTo.Sdk.Internals.Network;
-using BelroTo.Sdk.Managed;
 
 namespace BelroTo.Mod
 {
@@ -204,7 +199,7 @@ namespace BelroTo.Mod
         {
             _menu.Visible = false;
             _window.Close();
-            Gamemode.NewGui.MouseEnabled = false;
+            BelroTo.Game.NewGui.MouseEnabled = false;
 
             // Restores everything ShowMenu disabled, and also re-enables attacks.
             PlayerControl.EnableControl = true;
@@ -216,7 +211,7 @@ namespace BelroTo.Mod
         {
             InputHandler.InputLocked = true;
             PlayerControl.EnableControl = false;
-            Gamemode.NewGui.MouseEnabled = true;
+            BelroTo.Game.NewGui.MouseEnabled = true;
 
             _menu.Visible = true;
             _window.Open();

@@ -1,17 +1,14 @@
-using Battlegrounds.Client.Battle.Control;
 using BelroTo.Common;
 using BelroTo.Common.Battlegrounds.Dto;
 using BelroTo.Mod.GameModes.Barracks;
-using BelroTo.Mod.Network;
 using BelroTo.Sdk.Internals.Network;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using ThunderEngine;
 namespace BelroTo.Mod {
 	using Battlegrounds.Logic.Battlegrounds;
 
-	using BelroTo.Sdk.Internals;
+	using global::BelroTo.Sdk.Internals;
 	using GameModes.SequentialBattle;
 	internal class BattlegroundsNetworkMessages {
 		/// <summary>

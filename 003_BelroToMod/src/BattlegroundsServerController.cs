@@ -5,12 +5,9 @@ using Newtonsoft.Json;
 using BelroTo.Common;
 using BelroTo.Common.Battlegrounds;
 using BelroTo.Common.Battlegrounds.Dto;
-using BelroTo.Common.Notifications.Dto;
-using BelroTo.Common.Requests.Dto;
 using BelroTo.Mod.Battlegrounds.Logic.Battlegrounds;
-using BelroTo.Mod.Battlegrounds.Logic.Battlegrounds.Controllers;
 using BelroTo.Mod.Utils;
-using BelroTo.Mod.Utils.MasterServer;
+using static BelroTo.Mod.Utils.MasterServer;
 using BelroTo.Sdk.Internals;
 using BelroTo.Sdk.Internals.Network;
 
@@ -72,7 +69,7 @@ namespace BelroTo.Mod
         private void StartRegionPlayerCountTimer(float time)
         {
             BattleEvent.BattleFrameStarted(StartRegionPlayerCountTimer, false);
-            if (ServerInitParams?.Type == ServerType.DUEL)
+            if (ServerInitParams?.Type == ServerType.Duel)
                 _lastCheckRegionPlayerCounts = Engine.Time - CheckRegionPlayerCountsDelay;
             else
                 _lastCheckRegionPlayerCounts = Engine.Time + CheckRegionPlayerCountsDelay;
@@ -203,7 +200,7 @@ namespace BelroTo.Mod
             {
                 sendPlayerCountNotificationToNewPlayers = null;
             }
-            else if (ServerInitParams?.Type == ServerType.DUEL || ServerInitParams?.Type == ServerType.BATTLEGROUNDS)
+            else if (ServerInitParams?.Type == ServerType.Duel || ServerInitParams?.Type == ServerType.SequentialBattle)
             {
                 if (Engine.Time > _lastCheckRegionPlayerCounts + CheckRegionPlayerCountsDelay)
                 {
@@ -225,11 +222,11 @@ namespace BelroTo.Mod
 
         /// <summary>
         /// Duel servers pass the counts on to the duel controller. Other servers only look at the
-        /// other one of the pay-per-win and battlegrounds types.
+        /// other one of the Skirmish and SequentialBattle types.
         /// </summary>
         private void NotifyPlayerCounts(List<ServerTypePlayerStatsDto> data)
         {
-            if (ServerInitParams?.Type == ServerType.DUEL)
+            if (ServerInitParams?.Type == ServerType.Duel)
             {
                 BelroTo.Duel?.DuelServerController?.NotifyPlayerCounts(data);
                 return;
@@ -237,8 +234,8 @@ namespace BelroTo.Mod
 
             foreach (var serverTypePlayerStatsDto in data)
             {
-                if ((serverTypePlayerStatsDto.ServerType == ServerType.PAYPERWIN || serverTypePlayerStatsDto.ServerType == ServerType.BATTLEGROUNDS)
-                    && ServerInitParams?.Type != serverTypePlayerStatsDto.ServerType) // it's the "other" Ppw/bg server
+                if ((serverTypePlayerStatsDto.ServerType == ServerType.Skirmish || serverTypePlayerStatsDto.ServerType == ServerType.SequentialBattle)
+                    && ServerInitParams?.Type != serverTypePlayerStatsDto.ServerType) // it's the "other" Skirmish/SequentialBattle server
                 {
                     if (serverTypePlayerStatsDto.AssignedPlayers >= BattlegroundsConstants.Server.MinPlayersOnOtherServerToRecommendSwitch[(int) serverTypePlayerStatsDto.ServerType])
                     {

@@ -1,13 +1,10 @@
 using Newtonsoft.Json;
 using BelroTo.Common;
 using BelroTo.Common.Master.Dto;
-using BelroTo.Modding;
-using BelroTo.Sdk.Core.Gear;
 using BelroTo.Sdk.Internals;
-using BelroTo.Sdk.Internals.Types;
 using System;
 using System.Collections.Generic;
-using BelroTo.Mod.Utils.MasterServer;
+using static BelroTo.Mod.Utils.MasterServer;
 
 namespace BelroTo.Mod
 {

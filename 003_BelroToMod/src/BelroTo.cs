@@ -8,26 +8,9 @@ using System.Net.Http;
 using ICSharpCode.SharpZipLib.GZip;
 using Newtonsoft.Json;
 using BelroTo.Common;
-using BelroTo.Mod.Battlegrounds.Client.Ui;
-using BelroTo.Mod.Battlegrounds.Common.Battle;
+using BelroTo.Sdk;
 using BelroTo.Mod.Battlegrounds.Gamemodes.Epic;
-using BelroTo.Mod.Battlegrounds.Gamemodes.InfluenceMap;
-using BelroTo.Mod.Battlegrounds.Gamemodes.Representative;
-using BelroTo.Mod.Battlegrounds.Gamemodes.Representative.Representations;
-using BelroTo.Mod.Battlegrounds.Gamemodes.StrategicMap;
-using BelroTo.Mod.Battlegrounds.Gamemodes.StrategicMap.UI;
-using BelroTo.Mod.Battlegrounds.Gamemodes.TestGround;
-using BelroTo.Mod.Battlegrounds.QuestSystem;
-using BelroTo.Mod.Battlegrounds.TrackInventory;
-using BelroTo.Mod.Battlegrounds.Troop;
-using BelroTo.Mod.Battlegrounds.Utilities;
-using BelroTo.Mod.Common.Service;
-using BelroTo.Mod.Ingame.UI;
-using BelroTo.Mod.Ingame.UI.Loading;
-using BelroTo.Mod.Ingame.UI.MissionComponents;
-using BelroTo.Mod.Ingame.UI.Window;
-using BelroTo.Mod.Network.Client.Handler;
-using BelroTo.Mod.Utils.MasterServer;
+using static BelroTo.Mod.Utils.MasterServer;
 using BelroTo.Sdk.Internals;
 using BelroTo.Sdk.Internals.Network;
 using Steamworks;
@@ -720,7 +703,7 @@ namespace BelroTo.Mod
             Action onSuccess,
             Action onError,
             Action onCancel,
-            WhenToEndGameMode whenToEndGameMode,
+            WhenToEndGameMode whenToEndGameMode = WhenToEndGameMode.AfterSuccess,
             KeyCode cancelKey = KeyCode.ESCAPE,
             long eventID = -1,
             bool allowMinimumPlayerWait = true)
@@ -978,7 +961,7 @@ namespace BelroTo.Mod
         public static LobbyGamemode Lobby => (LobbyGamemode)Game;
         public static WavesGamemode Waves => (WavesGamemode)Game;
         public static ArenaGamemode Arena => (ArenaGamemode)Game;
-        public static global::BelroTo.Mod.Battlegrounds.Gamemodes.Epic.EpicBattle EpicBattle => (EpicBattle)Game;
+        public static global::BelroTo.Mod.EpicBattle EpicBattle => (EpicBattle)Game;
         public static DuelGamemode Duel => (DuelGamemode)Game;
         public static ConquestBattle ConquestBattle => (ConquestBattle)Game;
         public static Skirmish Skirmish => (Skirmish)Game;

@@ -1,9 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using BelroTo.Common.Debugging;
-using BelroTo.Common.Math;
-using BelroTo.Mod.MapProps;
 using BelroTo.Sdk;
 using BelroTo.Sdk.Internals;
 

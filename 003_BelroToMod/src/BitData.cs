@@ -1,10 +1,8 @@
 using System;
 using System.IO;
-using BKSystem.IO;
 using BelroTo.Mod;
 using BelroTo.Mod.Battlegrounds.Gamemodes.Epic;
 using BelroTo.Sdk.Internals;
-using Console = BelroTo.Mod.Console;
 using BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Grid;
 
 namespace BelroTo.Mod

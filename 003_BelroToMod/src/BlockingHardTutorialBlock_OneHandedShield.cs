@@ -3,9 +3,6 @@ using BelroTo.Mod.Battlegrounds.Logic.Combat;
 using BelroTo.Sdk;
 using BelroTo.Sdk.Internals;
 using BelroTo.Sdk.Internals.Network;
-using BelroTo.Sdk.Internals.UI;
-using BelroTo.Sdk.Internals.UI.BattleUI.Guis;
-using BelroTo.Sdk.Internals.UI.BattleUI.Guis.GuiBlocks;
 
 namespace BelroTo.Mod
 {

@@ -1,6 +1,6 @@
 using BelroTo.Sdk.Internals;
+using Network = BelroTo.Sdk.Internals.Network;
 using BelroTo.Mod.Battlegrounds.Logic.Combat;
-using BelroTo.Game;
 using BelroTo.Sdk;
 
 namespace BelroTo.Mod
@@ -36,12 +36,12 @@ namespace BelroTo.Mod
     {
       if (dialogue_phase == BOT_SPAWN_PHASE)
       {
-        Tutorial.SpawnDuelBot(true);
+        BelroTo.Tutorial.SpawnDuelBot(true);
         // The bot's weapon switch is requested right after spawning, in the same phase.
-        Tutorial.SwitchBotsWeapon();
+        BelroTo.Tutorial.SwitchBotsWeapon();
       }
       if (dialogue_phase == BOT_SEE_PHASE)
-        _currentStream.StartLookAt(Tutorial.GetBotSpawnPosition());
+        _currentStream.StartLookAt(BelroTo.Tutorial.GetBotSpawnPosition());
 
       return base.GetNextDialoguePhase();
     }
@@ -49,8 +49,8 @@ namespace BelroTo.Mod
     public override void ObjectiveStarted()
     {
       // The bot is set to hold a stance so the player has attacks to block.
-      Tutorial.SetBotState(ETutorialBotState.HoldingStance);
-      Game.LogicCombat.CombatEvents.AgentBlockedAgent += AgentBlocked;
+      BelroTo.Tutorial.SetBotState(ETutorialBotState.HoldingStance);
+      BelroTo.Game.LogicCombat.CombatEvents.AgentBlockedAgent += AgentBlocked;
 
       base.ObjectiveStarted();
     }
@@ -58,8 +58,8 @@ namespace BelroTo.Mod
     public override void ObjectiveCompleted()
     {
       // The bot is idled before unsubscribing, so later bot attacks are no longer counted.
-      Tutorial.SetBotState(ETutorialBotState.Idle);
-      Game.LogicCombat.CombatEvents.AgentBlockedAgent -= AgentBlocked;
+      BelroTo.Tutorial.SetBotState(ETutorialBotState.Idle);
+      BelroTo.Game.LogicCombat.CombatEvents.AgentBlockedAgent -= AgentBlocked;
 
       // The local player is returned to an idle action so no block is left held into the next
       // lesson.

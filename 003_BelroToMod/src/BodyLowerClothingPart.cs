@@ -4,7 +4,6 @@ using Newtonsoft.Json.Linq;
 using BelroTo.Sdk.Internals;
 using System.Collections.Generic;
 using BelroTo.Mod.Battlegrounds.Logic;
-using BelroTo.Mod.Battlegrounds.Logic.Armor;
 
 namespace BelroTo.Mod
 {

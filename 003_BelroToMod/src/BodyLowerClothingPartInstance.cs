@@ -1,5 +1,4 @@
 using System;
-using BelroTo.Common.Meta;
 using BelroTo.Sdk;
 using BelroTo.Sdk.Internals;
 

@@ -204,5 +204,14 @@ namespace BelroTo.Mod
 
 		public MorphInstructions()
 		{ }
+
+		/// <summary>
+		/// Values of Type that are not slider types. A triangle slider gives one instruction per
+		/// affected mesh with one value and one collection, which BodyMorph applies like type 0.
+		/// </summary>
+		public enum MorphInstructionType : byte
+		{
+			VerticesTriangular = 0
+		}
 	}
 }

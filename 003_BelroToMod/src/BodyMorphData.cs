@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 
-using BelroTo.Sdk.Extensions;
 using Newtonsoft.Json;
 
 using BelroTo.Sdk.Internals;
@@ -18,7 +17,7 @@ namespace BelroTo.Mod
     /// </summary>
     public static class BodyMorphData
     {
-        static BelroTo.Sdk.Logging.EpicLogger _logger = new BelroTo.Sdk.Logging.EpicLogger(typeof(BelroTo.Mod.BodyMorphData));
+        static global::BelroTo.Sdk.Logging.EpicLogger _logger = new global::BelroTo.Sdk.Logging.EpicLogger(typeof(global::BelroTo.Mod.BodyMorphData));
         public const string PathToMorphDataCollection = "/mod/characters/newmale/guy_rigged/morphdata/";
         public const string BaseMorph = "morphtarget";
 
@@ -47,7 +46,7 @@ namespace BelroTo.Mod
         {
             DebugMessage.List("loading body morph data");
            
-            CacheHelper.LoadJsonData("MorphSliders", CreateSliderData, out CustomisationSliders);
+            CacheHelper.LoadJsonData("MorphSliders", CreateSliderData, ref CustomisationSliders);
             // This is one byte per slider, plus one extra for each Multi or Dual slider and two
             // extra for each Triangle slider. For example, 10 sliders with 2 Dual and 1 Triangle
             // give 10 + 2 + 2 = 14 values.
@@ -56,12 +55,12 @@ namespace BelroTo.Mod
                 CustomisationSliders.Count(x => x.Type == BodyMorphSlider.BodyMorphSliderType.Multi || x.Type == BodyMorphSlider.BodyMorphSliderType.Dual) +
                 CustomisationSliders.Count(x => x.Type == BodyMorphSlider.BodyMorphSliderType.Triangle) * 2;
 
-            CacheHelper.LoadJsonData("MorphData", CreateMeshMorphDataCollections, out MeshMorphDataCollections);
-            CacheHelper.LoadJsonData("MorphAdaptiveMeshes", CreateAdaptiveMeshes, out AdaptiveMeshes);
-            CacheHelper.LoadJsonData("BeardAdaptiveMeshes", CreateFeatureMeshes, out BeardMeshes);
-            CacheHelper.LoadJsonData("EmblemMeshes", CreateEmblemMeshes, out EmblemMeshes);
-            CacheHelper.LoadJsonData("MorphSliderGroups", CreateSliderGroups, out SliderGroups);
-            CacheHelper.LoadJsonData("FaceFeatures", CreateFaceFeatures, out FaceFeatures);
+            CacheHelper.LoadJsonData("MorphData", CreateMeshMorphDataCollections, ref MeshMorphDataCollections);
+            CacheHelper.LoadJsonData("MorphAdaptiveMeshes", CreateAdaptiveMeshes, ref AdaptiveMeshes);
+            CacheHelper.LoadJsonData("BeardAdaptiveMeshes", CreateFeatureMeshes, ref BeardMeshes);
+            CacheHelper.LoadJsonData("EmblemMeshes", CreateEmblemMeshes, ref EmblemMeshes);
+            CacheHelper.LoadJsonData("MorphSliderGroups", CreateSliderGroups, ref SliderGroups);
+            CacheHelper.LoadJsonData("FaceFeatures", CreateFaceFeatures, ref FaceFeatures);
 
             // A dedicated server never loads the base mesh, so the count is left at 0 there.
             if (Game.IsDedicatedServer)

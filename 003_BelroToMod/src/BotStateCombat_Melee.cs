@@ -1,7 +1,5 @@
 namespace BelroTo.Mod
 {
-  using global::BelroTo.Sdk.Internals.Helpers;
-  using global::BelroTo.Mod.Battlegrounds.Helpers;
 using global::BelroTo.Sdk.Internals;
   using System;
   using System.Collections.Generic;

@@ -1,6 +1,5 @@
 namespace BelroTo.Mod
 {
-  using global::BelroTo.Sdk.Internals.Helpers;
 using global::BelroTo.Sdk.Internals;
   using global::System;
 
@@ -115,7 +114,7 @@ using global::BelroTo.Sdk.Internals;
           Vector3 weaponDir = weaponBone.Forward;
           // Aims at the pelvis, then leads it by the target's ground velocity times flight time at
           // 29 units per second.
-          Vector3 target = bot.TargetAgent.GetBonePosition((int)Bone.PELVIS).Translation;
+          Vector3 target = bot.TargetAgent.GetBonePosition((int)Common.Common.Bones.Hip).Translation;
 
           float projectileSpeed = 29f;
           float tDistToTarget = (bot.TargetAgent.Position.Translation - bot.Position).Length();
@@ -283,9 +282,9 @@ using global::BelroTo.Sdk.Internals;
       switch (botOwner.HumanAgentData.Combat.SpecificCombat.WeaponType)
       {
         case WeaponType.Bow:
-          return botOwner.Agent.GetBonePosition((int)Bone.WEAPON_BOW);
+          return botOwner.Agent.GetBonePosition((int)Common.Common.Bones.Weapon);
         case WeaponType.Crossbow:
-          return botOwner.Agent.GetBonePosition((int)Bone.WEAPON_CROSSBOW_1);
+          return botOwner.Agent.GetBonePosition((int)Common.Common.Bones.Weapon);
       }
       Game.Message("Unhandled weapon: " + botOwner.HumanAgentData.Combat.SpecificCombat.WeaponType);
       return Transform.Identity;

@@ -44,11 +44,11 @@ namespace BelroTo.Mod
                 {
 					if (My.Gamemode is DuelGamemode)
 					{
-						botOwner.TargetChest = ((DuelChestManager)Duel.ChestManager).ArenaChests.Where(p => p.CurrentStatus != Chest.Status.Open).OrderBy(p => (p.Prop.Position.Translation - botOwner.Position).LengthSqr()).FirstOrDefault();
+						botOwner.TargetChest = ((DuelChestManager)BelroTo.Duel.ChestManager).ArenaChests.Where(p => p.CurrentStatus != Chest.Status.Open).OrderBy(p => (p.Prop.Position.Translation - botOwner.Position).LengthSqr()).FirstOrDefault();
 					}
 					else
 					{
-						botOwner.TargetChest = ((ArenaChestManager)Arena.ChestManager).ArenaChests.Where(p => p.CurrentStatus != Chest.Status.Open).OrderBy(p => (p.Prop.Position.Translation - botOwner.Position).LengthSqr()).FirstOrDefault();
+						botOwner.TargetChest = ((ArenaChestManager)BelroTo.Arena.ChestManager).ArenaChests.Where(p => p.CurrentStatus != Chest.Status.Open).OrderBy(p => (p.Prop.Position.Translation - botOwner.Position).LengthSqr()).FirstOrDefault();
 					}
                 }
 

@@ -1,8 +1,6 @@
-using BelroTo.Game;
 
 namespace BelroTo.Mod
 {
-  using global::BelroTo.Sdk.Internals.Helpers;
   using global::BelroTo.Sdk.Internals;
 
   /// <summary>
@@ -31,7 +29,7 @@ namespace BelroTo.Mod
         m_PathFollowingIndex = 0;
         m_Destination = bot.TargetLocation;
         bot.TimeNextPathingAllowed = Engine.Time + 0.2; // 200ms update time to avoid running the pathfinder all the time.
-        if (!AiManager.FindPathToTarget(bot.Position, m_Destination, out m_Path))
+        if (!BelroTo.Game.AiManager.FindPathToTarget(bot.Position, m_Destination, out m_Path))
         {
           // Can't reach target?
           return HSM.Transition_Stop();

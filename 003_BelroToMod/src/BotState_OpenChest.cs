@@ -1,5 +1,3 @@
-using BelroTo.Sdk.AI;
-using BelroTo.Sdk.AI.HSM;
 using BelroTo.Sdk;
 
 namespace BelroTo.Mod

@@ -1,4 +1,3 @@
-using BelroTo.Common.Human;
 using BelroTo.Mod;
 using BelroTo.Sdk.Internals;
 

@@ -63,22 +63,22 @@ namespace BelroTo.Mod
             {
                 // An agent already listed in PlayersInArea falls through to the else branch and is
                 // only removed if it left, became invalid or died.
-                if (IsInArea(agent) && agent.IsAlive && !PlayersInArea.Contains(agent.GetPlayerData()))
+                if (IsInArea(agent) && agent.IsAlive && !PlayersInArea.Contains(agent.GetPlayerData<PlayerData>()))
                 {
-                    PlayerData playerData = agent.GetPlayerData();
+                    PlayerData playerData = agent.GetPlayerData<PlayerData>();
                     PlayersInArea.Add(playerData);
-                    PlayerEnterArea?.Invoke(agent.GetPlayerData());
+                    PlayerEnterArea?.Invoke(agent.GetPlayerData<PlayerData>());
                 }
                 else if (!IsInArea(agent) || !agent.Valid || agent.IsDead)
                 {
-                    if (PlayersInArea.Contains(agent.GetPlayerData()))
+                    if (PlayersInArea.Contains(agent.GetPlayerData<PlayerData>()))
                     {
                         // Agents without a Player still leave the list, but no hide message is
                         // sent for them.
                         if (agent.Player != null && StandardProgressDisplay)
                             CapturablePointsManager.CapturingPointHideProgress.SendToClient(agent.Player, Id);
-                        PlayersInArea.Remove(agent.GetPlayerData());
-                        PlayerLeaveArea?.Invoke(agent.GetPlayerData());
+                        PlayersInArea.Remove(agent.GetPlayerData<PlayerData>());
+                        PlayerLeaveArea?.Invoke(agent.GetPlayerData<PlayerData>());
                     }
                 }
             }

@@ -310,7 +310,7 @@ namespace BelroTo.Mod
             { Rarity.Bronze, "/mod/props/Chests/Chest_Bronze/Chest_Bronze_Closed_01" },
             { Rarity.Silver, "/mod/props/Chests/Chest_Silver/Chest_Silver_Closed_01" },
             { Rarity.Gold, "/mod/props/Chests/Chest_Gold/Chest_Gold_Closed_01" },
-            { Rarity.Rare, "/mod/props/Chests/Chest_Rare/Chest_Rare_Closed_01" }
+            { Rarity.Royal, "/mod/props/Chests/Chest_Rare/Chest_Rare_Closed_01" }
         };
     }
 }

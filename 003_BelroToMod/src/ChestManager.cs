@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using BelroTo.Common;
 using BelroTo.Common.Battlegrounds.Dto;
-using BelroTo.Common.Battlegrounds.Enum;
 using BelroTo.Mod;
 using BelroTo.Mod.Gui1;
 using BelroTo.Mod.Utils;

@@ -20,9 +20,9 @@ public class ClanBrowserItemView : Control
     this.ClanName.Anchor = (AnchorStyle) 5;
     // Text set here is placeholder content that Setup overwrites.
     this.ClanName.Text = "Clan Name Goes Here";
-    this.ClanName.Font = BelroTo.Mod.Gui1.Appearances.SongStd.Regular (20f);
-    this.ClanName.ForeColor = new BelroTo.Sdk.Color ((byte) byte.MaxValue, (byte) byte.MaxValue, (byte) byte.MaxValue, (byte) byte.MaxValue);
-    this.ClanName.BackColor = new BelroTo.Sdk.Color ((byte) 0, (byte) byte.MaxValue, (byte) byte.MaxValue, (byte) byte.MaxValue);
+    this.ClanName.Font = global::BelroTo.Mod.Gui1.Appearances.SongStd.Regular (20f);
+    this.ClanName.ForeColor = new global::BelroTo.Sdk.Color ((byte) byte.MaxValue, (byte) byte.MaxValue, (byte) byte.MaxValue, (byte) byte.MaxValue);
+    this.ClanName.BackColor = new global::BelroTo.Sdk.Color ((byte) 0, (byte) byte.MaxValue, (byte) byte.MaxValue, (byte) byte.MaxValue);
     this.ClanName.TextSizing = (TextSizing) 1;
     this.ClanName.TextAlign = (Alignment) 9;
     this.Children.Add ((Control) this.ClanName);
@@ -31,9 +31,9 @@ public class ClanBrowserItemView : Control
     this.Members.Position = new Point (330f, 2f);
     this.Members.Anchor = (AnchorStyle) 5;
     this.Members.Text = ("999");
-    this.Members.Font = BelroTo.Mod.Gui1.Appearances.SongStd.Regular (20f);
-    this.Members.ForeColor = new BelroTo.Sdk.Color ((byte) byte.MaxValue, (byte) byte.MaxValue, (byte) byte.MaxValue, (byte) byte.MaxValue);
-    this.Members.BackColor = new BelroTo.Sdk.Color ((byte) 0, (byte) byte.MaxValue, (byte) byte.MaxValue, (byte) byte.MaxValue);
+    this.Members.Font = global::BelroTo.Mod.Gui1.Appearances.SongStd.Regular (20f);
+    this.Members.ForeColor = new global::BelroTo.Sdk.Color ((byte) byte.MaxValue, (byte) byte.MaxValue, (byte) byte.MaxValue, (byte) byte.MaxValue);
+    this.Members.BackColor = new global::BelroTo.Sdk.Color ((byte) 0, (byte) byte.MaxValue, (byte) byte.MaxValue, (byte) byte.MaxValue);
     this.Members.TextSizing = (TextSizing) 1;
     this.Members.TextAlign = (Alignment) 9;
     this.Children.Add ((Control) this.Members);
@@ -42,9 +42,9 @@ public class ClanBrowserItemView : Control
     this.Server.Position = new Point (507f, 2f);
     this.Server.Anchor = (AnchorStyle) 5;
     this.Server.Text = "Server Goes Here";
-    this.Server.Font = BelroTo.Mod.Gui1.Appearances.SongStd.Regular (20f);
-    this.Server.ForeColor = new BelroTo.Sdk.Color ((byte) byte.MaxValue, (byte) byte.MaxValue, (byte) byte.MaxValue, (byte) byte.MaxValue);
-    this.Server.BackColor = new BelroTo.Sdk.Color ((byte) 0, (byte) byte.MaxValue, (byte) byte.MaxValue, (byte) byte.MaxValue);
+    this.Server.Font = global::BelroTo.Mod.Gui1.Appearances.SongStd.Regular (20f);
+    this.Server.ForeColor = new global::BelroTo.Sdk.Color ((byte) byte.MaxValue, (byte) byte.MaxValue, (byte) byte.MaxValue, (byte) byte.MaxValue);
+    this.Server.BackColor = new global::BelroTo.Sdk.Color ((byte) 0, (byte) byte.MaxValue, (byte) byte.MaxValue, (byte) byte.MaxValue);
     this.Server.TextSizing = (TextSizing) 1;
     this.Server.TextAlign = (Alignment) 9;
     this.Children.Add ((Control) this.Server);
@@ -59,13 +59,13 @@ public class ClanBrowserItemView : Control
     StyleCollection styleCollection = new StyleCollection ();
     styleCollection[(StyleState) 1] = new Style ()
     {
-      BackColor = new System.Nullable<BelroTo.Sdk.Color> (BelroTo.Sdk.Color.Transparent)
+      BackColor = new System.Nullable<global::BelroTo.Sdk.Color> (global::BelroTo.Sdk.Color.Transparent)
     };
     // The highlight is a half-transparent gray, so the list background stays visible through a
     // selected row.
     styleCollection[(StyleState) 64] = new Style ()
     {
-      BackColor = new BelroTo.Sdk.Color?(BelroTo.Sdk.Color.Gray.Alpha(0.5f))
+      BackColor = new global::BelroTo.Sdk.Color?(global::BelroTo.Sdk.Color.Gray.Alpha(0.5f))
     };
     // The same style set is used for both the control and container states so the row looks the
     // same in either.

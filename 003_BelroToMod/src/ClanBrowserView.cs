@@ -25,9 +25,9 @@ public class ClanBrowserView : Control
     this.ClanNameLabel.Position = new Point (25f, 511f);
     this.ClanNameLabel.Anchor = (AnchorStyle) 5;
     this.ClanNameLabel.Text = "NAME ˅";
-    this.ClanNameLabel.Font = BelroTo.Mod.Gui1.Appearances.SongStd.Regular (20f);
-    this.ClanNameLabel.ForeColor = new BelroTo.Sdk.Color ((byte) byte.MaxValue, (byte) byte.MaxValue, (byte) byte.MaxValue, (byte) byte.MaxValue);
-    this.ClanNameLabel.BackColor = new BelroTo.Sdk.Color ((byte) 0, (byte) byte.MaxValue, (byte) byte.MaxValue, (byte) byte.MaxValue);
+    this.ClanNameLabel.Font = global::BelroTo.Mod.Gui1.Appearances.SongStd.Regular (20f);
+    this.ClanNameLabel.ForeColor = new global::BelroTo.Sdk.Color ((byte) byte.MaxValue, (byte) byte.MaxValue, (byte) byte.MaxValue, (byte) byte.MaxValue);
+    this.ClanNameLabel.BackColor = new global::BelroTo.Sdk.Color ((byte) 0, (byte) byte.MaxValue, (byte) byte.MaxValue, (byte) byte.MaxValue);
     this.ClanNameLabel.TextSizing = (TextSizing) 1;
     this.ClanNameLabel.TextAlign = (Alignment) 9;
     this.Children.Add ((Control) this.ClanNameLabel);
@@ -36,9 +36,9 @@ public class ClanBrowserView : Control
     this.MembersLabel.Position = new Point (345f, 511f);
     this.MembersLabel.Anchor = (AnchorStyle) 5;
     this.MembersLabel.Text = "MEMBERS ˅";
-    this.MembersLabel.Font = BelroTo.Mod.Gui1.Appearances.SongStd.Regular (20f);
-    this.MembersLabel.ForeColor = new BelroTo.Sdk.Color ((byte) byte.MaxValue, (byte) byte.MaxValue, (byte) byte.MaxValue, (byte) byte.MaxValue);
-    this.MembersLabel.BackColor = new BelroTo.Sdk.Color ((byte) 0, (byte) byte.MaxValue, (byte) byte.MaxValue, (byte) byte.MaxValue);
+    this.MembersLabel.Font = global::BelroTo.Mod.Gui1.Appearances.SongStd.Regular (20f);
+    this.MembersLabel.ForeColor = new global::BelroTo.Sdk.Color ((byte) byte.MaxValue, (byte) byte.MaxValue, (byte) byte.MaxValue, (byte) byte.MaxValue);
+    this.MembersLabel.BackColor = new global::BelroTo.Sdk.Color ((byte) 0, (byte) byte.MaxValue, (byte) byte.MaxValue, (byte) byte.MaxValue);
     this.MembersLabel.TextSizing = (TextSizing) 1;
     this.MembersLabel.TextAlign = (Alignment) 9;
     this.Children.Add ((Control) this.MembersLabel);
@@ -48,30 +48,30 @@ public class ClanBrowserView : Control
     this.ServerLabel.Position = new Point (522f, 511f);
     this.ServerLabel.Anchor = (AnchorStyle) 5;
     this.ServerLabel.Text = "PREFERRED SERVER ˅";
-    this.ServerLabel.Font = BelroTo.Mod.Gui1.Appearances.SongStd.Regular (20f);
-    this.ServerLabel.ForeColor = new BelroTo.Sdk.Color ((byte) byte.MaxValue, (byte) byte.MaxValue, (byte) byte.MaxValue, (byte) byte.MaxValue);
-    this.ServerLabel.BackColor = new BelroTo.Sdk.Color ((byte) 0, (byte) byte.MaxValue, (byte) byte.MaxValue, (byte) byte.MaxValue);
+    this.ServerLabel.Font = global::BelroTo.Mod.Gui1.Appearances.SongStd.Regular (20f);
+    this.ServerLabel.ForeColor = new global::BelroTo.Sdk.Color ((byte) byte.MaxValue, (byte) byte.MaxValue, (byte) byte.MaxValue, (byte) byte.MaxValue);
+    this.ServerLabel.BackColor = new global::BelroTo.Sdk.Color ((byte) 0, (byte) byte.MaxValue, (byte) byte.MaxValue, (byte) byte.MaxValue);
     this.ServerLabel.TextSizing = (TextSizing) 1;
     this.ServerLabel.TextAlign = (Alignment) 9;
     this.Children.Add ((Control) this.ServerLabel);
-    this.ClanList = new ListBox (BelroTo.Mod.Gui1.Appearances.ListBox);
+    this.ClanList = new ListBox (global::BelroTo.Mod.Gui1.Appearances.ListBox);
     this.ClanList.Size = new Size (1004.111f, 468f);
     this.ClanList.Position = new Point (10f, 38f);
     this.ClanList.Anchor = (AnchorStyle) 13;
     this.ClanList.Text = "";
-    this.ClanList.Font = BelroTo.Mod.Gui1.Appearances.SongStd.Regular (12f);
-    this.ClanList.ForeColor = new BelroTo.Sdk.Color ((byte) byte.MaxValue, (byte) byte.MaxValue, (byte) byte.MaxValue, (byte) byte.MaxValue);
-    this.ClanList.BackColor = new BelroTo.Sdk.Color ((byte) 0, (byte) 0, (byte) 0, (byte) 0);
+    this.ClanList.Font = global::BelroTo.Mod.Gui1.Appearances.SongStd.Regular (12f);
+    this.ClanList.ForeColor = new global::BelroTo.Sdk.Color ((byte) byte.MaxValue, (byte) byte.MaxValue, (byte) byte.MaxValue, (byte) byte.MaxValue);
+    this.ClanList.BackColor = new global::BelroTo.Sdk.Color ((byte) 0, (byte) 0, (byte) 0, (byte) 0);
     this.ClanList.SelectionMode = (SelectionMode) 1;
     this.Children.Add ((Control) this.ClanList);
-    this.Region = new ComboBox (BelroTo.Mod.Gui1.Appearances.ComboBox);
+    this.Region = new ComboBox (global::BelroTo.Mod.Gui1.Appearances.ComboBox);
     this.Region.Size = new Size (204f, 27f);
     this.Region.Position = new Point (522f, 539f);
     this.Region.Anchor = (AnchorStyle) 5;
     this.Region.Text = "";
-    this.Region.Font = BelroTo.Mod.Gui1.Appearances.SongStd.Regular (20f);
-    this.Region.ForeColor = new BelroTo.Sdk.Color ((byte) byte.MaxValue, (byte) byte.MaxValue, (byte) byte.MaxValue, (byte) byte.MaxValue);
-    this.Region.BackColor = new BelroTo.Sdk.Color ((byte) 0, (byte) 0, (byte) 0, (byte) 0);
+    this.Region.Font = global::BelroTo.Mod.Gui1.Appearances.SongStd.Regular (20f);
+    this.Region.ForeColor = new global::BelroTo.Sdk.Color ((byte) byte.MaxValue, (byte) byte.MaxValue, (byte) byte.MaxValue, (byte) byte.MaxValue);
+    this.Region.BackColor = new global::BelroTo.Sdk.Color ((byte) 0, (byte) 0, (byte) 0, (byte) 0);
     this.Region.ReadOnly = true;
     this.Region.DropDownHeight = 160f;
     this.Children.Add ((Control) this.Region);
@@ -98,7 +98,7 @@ public class ClanBrowserView : Control
   public void SetRegion (string region)
   {
     // Selecting by value relies on region matching an entry in the list given to SetRegions.
-    this.Region.SelectedItem = (object) region;
+    this.Region.SelectedItem = region;
   }
 
   /// <summary>

@@ -9,7 +9,7 @@ using BelroTo.Common;
 
 namespace BelroTo.Mod
 {
-    using Sdk = BelroTo.Sdk.Gui;
+    using Sdk = global::BelroTo.Sdk.Gui;
 
     /// <summary>
     /// Editor panel for a clan's name, tag, description, privacy and preferred server. It reads
@@ -28,21 +28,21 @@ namespace BelroTo.Mod
             this.ClanNameLabel.Position = new Sdk.Point(10f, 543f);
             this.ClanNameLabel.Anchor = Sdk.AnchorStyle.TopLeft;
             this.ClanNameLabel.Text = "NAME";
-            this.ClanNameLabel.Font = Gui.Appearances.SongStd.Regular(20f);
+            this.ClanNameLabel.Font = Gui1.Appearances.SongStd.Regular(20f);
             this.ClanNameLabel.ForeColor = new Color(255, 255, 255, 255);
             this.ClanNameLabel.BackColor = new Color(0, 255, 255, 255);
-            this.ClanNameLabel.TextSizing = BelroTo.Sdk.Internals.TextSizing.Fit;
+            this.ClanNameLabel.TextSizing = global::BelroTo.Sdk.Internals.TextSizing.Fit;
             this.ClanNameLabel.TextAlign = Sdk.Alignment.BottomLeft;
 
             Children.Add(ClanNameLabel);
-            ClanName = new Sdk.TextBox(Gui.Appearances.TextBox);
+            ClanName = new Sdk.TextBox(Gui1.Appearances.TextBox);
             // The width leaves a 19-unit right margin: 214 + 791.176 = 1005.176, which is 1024.176
             // - 19. The disband button's right edge lines up there as well.
             this.ClanName.Size = new Sdk.Size(791.176f, 23f);
             this.ClanName.Position = new Sdk.Point(214f, 543f);
             this.ClanName.Anchor = Sdk.AnchorStyle.LeftRightTop;
             this.ClanName.Text = "";
-            this.ClanName.Font = Gui.Appearances.SongStd.Regular(20f);
+            this.ClanName.Font = Gui1.Appearances.SongStd.Regular(20f);
             this.ClanName.ForeColor = new Color(255, 255, 255, 255);
             this.ClanName.Multiline = false;
             this.ClanName.TextAlign = Sdk.Alignment.BottomLeft;
@@ -52,19 +52,19 @@ namespace BelroTo.Mod
             this.ClanDescriptionLabel.Position = new Sdk.Point(10f, 502f);
             this.ClanDescriptionLabel.Anchor = Sdk.AnchorStyle.TopLeft;
             this.ClanDescriptionLabel.Text = "DESCRIPTION";
-            this.ClanDescriptionLabel.Font = Gui.Appearances.SongStd.Regular(20f);
+            this.ClanDescriptionLabel.Font = Gui1.Appearances.SongStd.Regular(20f);
             this.ClanDescriptionLabel.ForeColor = new Color(255, 255, 255, 255);
             this.ClanDescriptionLabel.BackColor = new Color(0, 255, 255, 255);
-            this.ClanDescriptionLabel.TextSizing = BelroTo.Sdk.Internals.TextSizing.Fit;
+            this.ClanDescriptionLabel.TextSizing = global::BelroTo.Sdk.Internals.TextSizing.Fit;
             this.ClanDescriptionLabel.TextAlign = Sdk.Alignment.BottomLeft;
 
             Children.Add(ClanDescriptionLabel);
-            ClanDescription = new Sdk.TextBox(Gui.Appearances.TextBox);
+            ClanDescription = new Sdk.TextBox(Gui1.Appearances.TextBox);
             this.ClanDescription.Size = new Sdk.Size(791.176f, 87f);
             this.ClanDescription.Position = new Sdk.Point(214f, 438f);
             this.ClanDescription.Anchor = Sdk.AnchorStyle.LeftRightTop;
             this.ClanDescription.Text = "";
-            this.ClanDescription.Font = Gui.Appearances.SongStd.Regular(20f);
+            this.ClanDescription.Font = Gui1.Appearances.SongStd.Regular(20f);
             this.ClanDescription.ForeColor = new Color(255, 255, 255, 255);
             this.ClanDescription.BackColor = new Color(0, 0, 0, 0);
             this.ClanDescription.Multiline = true;
@@ -75,10 +75,10 @@ namespace BelroTo.Mod
             this.ClanPrivacyLabel.Position = new Sdk.Point(10f, 395f);
             this.ClanPrivacyLabel.Anchor = Sdk.AnchorStyle.TopLeft;
             this.ClanPrivacyLabel.Text = "PRIVACY";
-            this.ClanPrivacyLabel.Font = Gui.Appearances.SongStd.Regular(20f);
+            this.ClanPrivacyLabel.Font = Gui1.Appearances.SongStd.Regular(20f);
             this.ClanPrivacyLabel.ForeColor = new Color(255, 255, 255, 255);
             this.ClanPrivacyLabel.BackColor = new Color(0, 255, 255, 255);
-            this.ClanPrivacyLabel.TextSizing = BelroTo.Sdk.Internals.TextSizing.Fit;
+            this.ClanPrivacyLabel.TextSizing = global::BelroTo.Sdk.Internals.TextSizing.Fit;
             this.ClanPrivacyLabel.TextAlign = Sdk.Alignment.BottomLeft;
 
             Children.Add(ClanPrivacyLabel);
@@ -87,55 +87,55 @@ namespace BelroTo.Mod
             this.ClanTagLabel.Position = new Sdk.Point(10f, 359f);
             this.ClanTagLabel.Anchor = Sdk.AnchorStyle.TopLeft;
             this.ClanTagLabel.Text = "CLAN TAG";
-            this.ClanTagLabel.Font = Gui.Appearances.SongStd.Regular(20f);
+            this.ClanTagLabel.Font = Gui1.Appearances.SongStd.Regular(20f);
             this.ClanTagLabel.ForeColor = new Color(255, 255, 255, 255);
             this.ClanTagLabel.BackColor = new Color(0, 255, 255, 255);
-            this.ClanTagLabel.TextSizing = BelroTo.Sdk.Internals.TextSizing.Fit;
+            this.ClanTagLabel.TextSizing = global::BelroTo.Sdk.Internals.TextSizing.Fit;
             this.ClanTagLabel.TextAlign = Sdk.Alignment.BottomLeft;
 
             Children.Add(ClanTagLabel);
-            ClanTag = new Sdk.TextBox(Gui.Appearances.TextBox);
+            ClanTag = new Sdk.TextBox(Gui1.Appearances.TextBox);
             this.ClanTag.Size = new Sdk.Size(83f, 23f);
             this.ClanTag.Position = new Sdk.Point(214f, 368f);
             this.ClanTag.Anchor = Sdk.AnchorStyle.TopLeft;
             this.ClanTag.Text = "";
-            this.ClanTag.Font = Gui.Appearances.SongStd.Regular(20f);
+            this.ClanTag.Font = Gui1.Appearances.SongStd.Regular(20f);
             this.ClanTag.ForeColor = new Color(255, 255, 255, 255);
             this.ClanTag.BackColor = new Color(0, 0, 0, 0);
             this.ClanTag.Multiline = false;
             this.ClanTag.TextAlign = Sdk.Alignment.BottomLeft;
             Children.Add(ClanTag);
-            ActionButton = new Sdk.Button(Gui.Appearances.HudButtonSmall);
+            ActionButton = new Sdk.Button(Gui1.Appearances.HudButtonSmall);
             this.ActionButton.Size = new Sdk.Size(239f, 60f);
             // The x value centres the button: (1024.176 - 239) / 2 = 392.588 minus the panel's own
             // offset gives 391.088.
             this.ActionButton.Position = new Sdk.Point(391.088f, 10f);
             this.ActionButton.Anchor = Sdk.AnchorStyle.BottomCenter;
             this.ActionButton.Text = "CREATE";
-            this.ActionButton.Font = Gui.Appearances.SongStd.Regular(20f);
+            this.ActionButton.Font = Gui1.Appearances.SongStd.Regular(20f);
             this.ActionButton.ForeColor = new Color(255, 255, 255, 255);
-            this.ActionButton.TextSizing = BelroTo.Sdk.Internals.TextSizing.Fit;
+            this.ActionButton.TextSizing = global::BelroTo.Sdk.Internals.TextSizing.Fit;
             this.ActionButton.TextAlign = Sdk.Alignment.MiddleCenter;
 
             Children.Add(ActionButton);
-            Open = new Sdk.RadioBox(Gui.Appearances.RadioBox);
+            Open = new Sdk.RadioBox(Gui1.Appearances.RadioBox);
             this.Open.Size = new Sdk.Size(287f, 34f);
             this.Open.Position = new Sdk.Point(214f, 399f);
             this.Open.Anchor = Sdk.AnchorStyle.TopLeft;
             this.Open.Text = "OPEN - ANYONE CAN JOIN";
-            this.Open.Font = Gui.Appearances.SongStd.Regular(20f);
+            this.Open.Font = Gui1.Appearances.SongStd.Regular(20f);
             this.Open.ForeColor = new Color(255, 255, 255, 255);
             // Sharing the group "Privacy" makes the two radios mutually exclusive.
             this.Open.Group = "Privacy";
             // Open starts checked, so PopulateDetails yields Open unless the player changes it.
             this.Open.Checked = true;
             Children.Add(Open);
-            InviteOnly = new Sdk.RadioBox(Gui.Appearances.RadioBox);
+            InviteOnly = new Sdk.RadioBox(Gui1.Appearances.RadioBox);
             this.InviteOnly.Size = new Sdk.Size(257f, 34f);
             this.InviteOnly.Position = new Sdk.Point(501f, 399f);
             this.InviteOnly.Anchor = Sdk.AnchorStyle.TopLeft;
             this.InviteOnly.Text = "PRIVATE - INVITE ONLY";
-            this.InviteOnly.Font = Gui.Appearances.SongStd.Regular(20f);
+            this.InviteOnly.Font = Gui1.Appearances.SongStd.Regular(20f);
             this.InviteOnly.ForeColor = new Color(255, 255, 255, 255);
             this.InviteOnly.Group = "Privacy";
             this.InviteOnly.Checked = false;
@@ -145,19 +145,19 @@ namespace BelroTo.Mod
             this.ServerLabel.Position = new Sdk.Point(10f, 325f);
             this.ServerLabel.Anchor = Sdk.AnchorStyle.TopLeft;
             this.ServerLabel.Text = "PREFERRED SERVER";
-            this.ServerLabel.Font = Gui.Appearances.SongStd.Regular(20f);
+            this.ServerLabel.Font = Gui1.Appearances.SongStd.Regular(20f);
             this.ServerLabel.ForeColor = new Color(255, 255, 255, 255);
             this.ServerLabel.BackColor = new Color(0, 255, 255, 255);
-            this.ServerLabel.TextSizing = BelroTo.Sdk.Internals.TextSizing.Fit;
+            this.ServerLabel.TextSizing = global::BelroTo.Sdk.Internals.TextSizing.Fit;
             this.ServerLabel.TextAlign = Sdk.Alignment.BottomLeft;
 
             Children.Add(ServerLabel);
-            Server = new Sdk.ComboBox(Gui.Appearances.ComboBox);
+            Server = new Sdk.ComboBox(Gui1.Appearances.ComboBox);
             this.Server.Size = new Sdk.Size(791.176f, 22f);
             this.Server.Position = new Sdk.Point(214f, 325f);
             this.Server.Anchor = Sdk.AnchorStyle.LeftRightTop;
             this.Server.Text = "";
-            this.Server.Font = Gui.Appearances.SongStd.Regular(20f);
+            this.Server.Font = Gui1.Appearances.SongStd.Regular(20f);
             this.Server.ForeColor = new Color(255, 255, 255, 255);
             this.Server.BackColor = new Color(0, 0, 0, 0);
             // Read-only, so the player can only pick one of the entries given to SetServers.
@@ -169,21 +169,21 @@ namespace BelroTo.Mod
             this.ErrorMessage.Position = new Sdk.Point(267.088f, 95f);
             this.ErrorMessage.Anchor = Sdk.AnchorStyle.TopCenter;
             this.ErrorMessage.Text = "";
-            this.ErrorMessage.Font = Gui.Appearances.SongStd.Regular(20f);
+            this.ErrorMessage.Font = Gui1.Appearances.SongStd.Regular(20f);
             this.ErrorMessage.ForeColor = new Color(255, 255, 0, 0);
             this.ErrorMessage.BackColor = new Color(0, 255, 255, 255);
-            this.ErrorMessage.TextSizing = BelroTo.Sdk.Internals.TextSizing.Fit;
+            this.ErrorMessage.TextSizing = global::BelroTo.Sdk.Internals.TextSizing.Fit;
             this.ErrorMessage.TextAlign = Sdk.Alignment.MiddleLeft;
 
             Children.Add(ErrorMessage);
-            DisbandButton = new Sdk.Button(Gui.Appearances.HudButtonSmall);
+            DisbandButton = new Sdk.Button(Gui1.Appearances.HudButtonSmall);
             this.DisbandButton.Size = new Sdk.Size(146f, 41f);
             this.DisbandButton.Position = new Sdk.Point(859.176f, 10f);
             this.DisbandButton.Anchor = Sdk.AnchorStyle.BottomRight;
             this.DisbandButton.Text = "DISBAND";
-            this.DisbandButton.Font = Gui.Appearances.SongStd.Regular(20f);
+            this.DisbandButton.Font = Gui1.Appearances.SongStd.Regular(20f);
             this.DisbandButton.ForeColor = new Color(255, 255, 255, 255);
-            this.DisbandButton.TextSizing = BelroTo.Sdk.Internals.TextSizing.Fit;
+            this.DisbandButton.TextSizing = global::BelroTo.Sdk.Internals.TextSizing.Fit;
             this.DisbandButton.TextAlign = Sdk.Alignment.MiddleCenter;
 
             Children.Add(DisbandButton);

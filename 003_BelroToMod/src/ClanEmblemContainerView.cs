@@ -10,10 +10,10 @@ namespace BelroTo.Mod
         public ClanEmblemContainerView()
         {
             this.ControlStyle = null;
-            this.Size = new BelroTo.Sdk.Gui.Size(497.676f, 640f);
-            this.ContentMargin = new BelroTo.Sdk.Gui.Padding(0f);
+            this.Size = new global::BelroTo.Sdk.Gui.Size(497.676f, 640f);
+            this.ContentMargin = new global::BelroTo.Sdk.Gui.Padding(0f);
             // Left|Top anchoring keeps the fixed size when the parent resizes.
-            this.Anchor = BelroTo.Sdk.Gui.AnchorStyle.Left | BelroTo.Sdk.Gui.AnchorStyle.Top;
+            this.Anchor = global::BelroTo.Sdk.Gui.AnchorStyle.Left | global::BelroTo.Sdk.Gui.AnchorStyle.Top;
         }
     }
 }

@@ -6,7 +6,6 @@ using BelroTo.Sdk.Gui;
 using BelroTo.Sdk;
 using BelroTo.Sdk.Internals;
 using BelroTo.Common.Battlegrounds.Dto;
-using BelroTo.Sdk.Gui.Arguments;
 using BelroTo.Mod.Gui1;
 
 namespace BelroTo.Mod

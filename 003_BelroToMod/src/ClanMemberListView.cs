@@ -2,7 +2,6 @@ using BelroTo.Common.Battlegrounds;
 using BelroTo.Common.Battlegrounds.Dto;
 using BelroTo.Sdk;
 using BelroTo.Sdk.Gui;
-using BelroTo.Sdk.Gui.Arguments;
 using BelroTo.Sdk.Internals;
 using System;
 using System.Collections.Generic;

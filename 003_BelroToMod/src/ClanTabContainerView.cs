@@ -29,8 +29,8 @@ namespace BelroTo.Mod
                 Anchor = AnchorStyle.Top | AnchorStyle.Left,
                 Text = "BROWSE",
                 Font = Appearances.SongStd.Regular(20),
-                ForeColor = new BelroTo.Sdk.Color(255, 255, 255, 255),
-                TextSizing = BelroTo.Sdk.Internals.TextSizing.Fixed,
+                ForeColor = new global::BelroTo.Sdk.Color(255, 255, 255, 255),
+                TextSizing = global::BelroTo.Sdk.Internals.TextSizing.Fixed,
                 TextAlign = Alignment.Upper | Alignment.Right
             };
             
@@ -43,8 +43,8 @@ namespace BelroTo.Mod
                 Anchor = AnchorStyle.Top | AnchorStyle.Left,
                 Text = "CREATE",
                 Font = Appearances.SongStd.Regular(20),
-                ForeColor = new BelroTo.Sdk.Color(255, 255, 255, 255),
-                TextSizing = BelroTo.Sdk.Internals.TextSizing.Fixed,
+                ForeColor = new global::BelroTo.Sdk.Color(255, 255, 255, 255),
+                TextSizing = global::BelroTo.Sdk.Internals.TextSizing.Fixed,
                 TextAlign = Alignment.Upper | Alignment.Right
             };
 
@@ -57,8 +57,8 @@ namespace BelroTo.Mod
                 Anchor = AnchorStyle.Top | AnchorStyle.Left,
                 Text = "EDIT CLAN",
                 Font = Appearances.SongStd.Regular(20),
-                ForeColor = new BelroTo.Sdk.Color(255, 255, 255, 255),
-                TextSizing = BelroTo.Sdk.Internals.TextSizing.Fixed,
+                ForeColor = new global::BelroTo.Sdk.Color(255, 255, 255, 255),
+                TextSizing = global::BelroTo.Sdk.Internals.TextSizing.Fixed,
                 TextAlign = Alignment.Upper | Alignment.Right
             };
 
@@ -71,8 +71,8 @@ namespace BelroTo.Mod
                 Anchor = AnchorStyle.Top | AnchorStyle.Left,
                 Text = "MESSAGES",
                 Font = Appearances.SongStd.Regular(20),
-                ForeColor = new BelroTo.Sdk.Color(255, 255, 255, 255),
-                TextSizing = BelroTo.Sdk.Internals.TextSizing.Fixed,
+                ForeColor = new global::BelroTo.Sdk.Color(255, 255, 255, 255),
+                TextSizing = global::BelroTo.Sdk.Internals.TextSizing.Fixed,
                 TextAlign = Alignment.Upper | Alignment.Right
             };
 

@@ -5,25 +5,19 @@ using System.Net.Http;
 using System.Net.NetworkInformation;
 using System.Security.Cryptography;
 using System.Threading.Tasks;
-using BelroTo.BattleGrounds.MovementCalculator;
-using BelroTo.ClushSelect;
 using BelroTo.Common.Common;
+using BelroTo.Mod.Battlegrounds.Logic.Combat.Ranged.BowCombat;
 using BelroTo.Common.Master.Dto.Statistics;
-using BelroTo.Common.TcpCommunicationData;
 using BelroTo.Mod.Battlegrounds.Logic;
 using BelroTo.Mod.Battlegrounds.Logic.Combat;
 using BelroTo.Mod.Battlegrounds.Logic.Combat.Melee;
-using BelroTo.Mod.Battlegrounds.Logic.Combat.Melee.Footing;
-using BelroTo.Mod.Battlegrounds.Logic.Combat.Melee.SwordBash;
 using BelroTo.Mod.Battlegrounds.Logic.Combat.Horses;
-using BelroTo.Mod.Battlegrounds.Logic.Combat.Melee.Trace;
 using BelroTo.Sdk.Internals;
 using BelroTo.Sdk.Internals.Network;
 using BelroTo.Sdk.Logging;
 using Engine = BelroTo.Sdk.Internals.Engine;
 using Network = BelroTo.Sdk.Internals.Network.Network;
 using Vector3 = BelroTo.Sdk.Internals.Vector3;
-using BelroTo.Mod.Battlegrounds.Logic.Combat.Melee.Actions;
 
 namespace BelroTo.Mod
 {
@@ -247,7 +241,7 @@ namespace BelroTo.Mod
                 // The swap is carried out by killing the agent with a fall death and then
                 // reporting a zero-damage hit from the agent to itself.
                 player.Agent?.Get<HumanAgentData>()?.Die(HitAnimations.Instance.GetFallDeathAnimation(player.Agent,100));
-                Game.AgentHit(player?.Agent,player?.Agent,0,true);
+                BelroTo.Game.AgentHit(player?.Agent,player?.Agent,0,true);
             }
         }
 
@@ -424,7 +418,7 @@ namespace BelroTo.Mod
 
         public static bool AgentCanAttackAgent(Agent attacker, Agent victim)
         {
-            var combatLogic = Game.LogicCombat;
+            var combatLogic = BelroTo.Game.LogicCombat;
             // With no rule set, any agent may attack any other. Note that the rule takes the
             // victim first and the attacker second.
             return combatLogic.AgentCanBeHitByAgent == null || combatLogic.AgentCanBeHitByAgent.Invoke(victim, attacker);
@@ -448,7 +442,7 @@ namespace BelroTo.Mod
             Helper.SetVisible(projectileModel, true);
 
 
-            Game.ProjectilesManager?.AddProjectile(projectileModel);
+            BelroTo.Game.ProjectilesManager?.AddProjectile(projectileModel);
         }
 
         /// <summary>

@@ -1,5 +1,4 @@
 using BelroTo.Common.Common;
-using BelroTo.Mod.Battlegrounds.Logic.Combat.Melee.Footing;
 using BelroTo.Sdk.Internals;
 using System;
 

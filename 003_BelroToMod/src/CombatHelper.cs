@@ -6,34 +6,14 @@ using System.Xml.Serialization;
 using BelroTo.Common;
 using BelroTo.Sdk;
 using BelroTo.Sdk.Internals;
-using Battlegrounds.Scripting;
 using BelroTo.Mod.Battlegrounds;
-using BelroTo.Mod.Battlegrounds.Audio;
-using BelroTo.Mod.Battlegrounds.Common;
-using BelroTo.Mod.Battlegrounds.Entity;
-using BelroTo.Mod.Battlegrounds.Gameplay;
-using BelroTo.Mod.Battlegrounds.Gameplay.Location;
-using BelroTo.Mod.Battlegrounds.Input;
-using BelroTo.Mod.Battlegrounds.IO;
 using BelroTo.Mod.Battlegrounds.Logic;
-using BelroTo.Mod.Battlegrounds.Logic.AI;
-using BelroTo.Mod.Battlegrounds.Logic.AI.Tactics;
 using BelroTo.Mod.Battlegrounds.Logic.Combat;
 using BelroTo.Mod.Battlegrounds.Logic.Combat.Melee;
 using BelroTo.Mod.Battlegrounds.Logic.Combat.Ranged;
-using BelroTo.Mod.Battlegrounds.Logic.Skill;
-using BelroTo.Mod.Battlegrounds.Logic.Skill.Perks;
-using BelroTo.Mod.Battlegrounds.Logic.Skill.Perks.PerkActions;
-using BelroTo.Mod.Battlegrounds.Logic.Siege;
-using BelroTo.Mod.Battlegrounds.Logic.Siege.SiegeEngines;
-using BelroTo.Mod.Battlegrounds.Persistence;
-using BelroTo.Mod.Battlegrounds.UI;
-using BelroTo.Mod.Battlegrounds.Scripts;
 using Vector2 = BelroTo.Sdk.Internals.Vector2;
 using Math = System.Math;
 using Vector3 = BelroTo.Sdk.Internals.Vector3;
-using KeyboardKeys = BelroTo.Common.KeyboardKeys;
-using Trigger = BelroTo.Mod.Battlegrounds.Logic.Trigger;
 
 namespace BelroTo.Mod
 {
@@ -381,7 +361,7 @@ namespace BelroTo.Mod
             AbstractWeaponInstance weapon = data.Inventory.WeaponEquipped;
             float attackSpeedModifier = data.GetAttackSpeedModifier();
             float encumbranceFactor = GetASMeleeEncumbranceFactor(data);
-            return (1 + (weapon.Speed + (data.CombatSkills[BelroTo.Common.Common.CombatSkills.MeleeCombat] - 1) * 3 - 50f) / 500) *
+            return (1 + (weapon.Speed + (data.CombatSkills[global::BelroTo.Common.Common.CombatSkills.MeleeCombat] - 1) * 3 - 50f) / 500) *
                 attackSpeedModifier * CalculateStaminaSpeedMultiplier(data, 0.9f) * encumbranceFactor;
         }
 
@@ -393,7 +373,7 @@ namespace BelroTo.Mod
             AbstractWeaponInstance weapon = data.Inventory.WeaponEquipped;
             float attackSpeedModifier = data.GetAttackSpeedModifier();
             float encumbranceFactor = GetASRangedEncumbranceFactor(data);
-            return (1 + (weapon.Speed + (data.CombatSkills[BelroTo.Common.Common.CombatSkills.RangedCombat] - 1) * 3 - 50f) / 200) *
+            return (1 + (weapon.Speed + (data.CombatSkills[global::BelroTo.Common.Common.CombatSkills.RangedCombat] - 1) * 3 - 50f) / 200) *
                 attackSpeedModifier * encumbranceFactor;
         }
 
@@ -405,7 +385,7 @@ namespace BelroTo.Mod
             AbstractWeaponInstance weapon = data.Inventory.WeaponEquipped;
             float attackSpeedModifier = data.GetAttackSpeedModifier();
             float encumbranceFactor = GetASRangedEncumbranceFactor(data);
-            return (1 + (weapon.Speed + (data.CombatSkills[BelroTo.Common.Common.CombatSkills.RangedCombat] - 1) * 5 - 50f) / 200) *
+            return (1 + (weapon.Speed + (data.CombatSkills[global::BelroTo.Common.Common.CombatSkills.RangedCombat] - 1) * 5 - 50f) / 200) *
                 attackSpeedModifier * encumbranceFactor;
         }
 

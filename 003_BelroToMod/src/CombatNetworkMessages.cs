@@ -7,7 +7,6 @@ using BelroTo.Mod.Battlegrounds.Logic.Combat.Ranged.BowCombat;
 using BelroTo.Mod.Battlegrounds.Logic.Combat.Ranged.CrossbowCombat;
 using BelroTo.Sdk;
 using BelroTo.Sdk.Internals;
-using BelroTo.Sdk.Profiles;
 
 namespace BelroTo.Mod
 {
@@ -222,7 +221,7 @@ namespace BelroTo.Mod
                 var forceVector = _forceVector.Value;
                 // Only arrow and bolt types spawn anything. Any other value of the 4-bit type (16
                 // possible) is read and then ignored.
-                if (type == (int) BowCombat.ProjectileTypes.Arrow)
+                if (type == (int) ProjectileTypes.Arrow)
                 {
                     var mass = _mass.Value;
                     // The received blueprint path is relative and gets the arrow folder prefix
@@ -234,7 +233,7 @@ namespace BelroTo.Mod
                     // first.
                     arrow.UserData = new List<string> { _modelPath.Value, _blueprintPath.Value };
                 }
-                else if (type == (int) CrossbowCombat.ProjectileTypes.Bolt)
+                else if (type == (int) ProjectileTypes.Bolt)
                 {
                     var mass = _mass.Value;
                     var boltBlueprint = AssetsHelper.Blueprint(CrossbowSystemConstants.BoltsInFlightBlueprintPath + _blueprintPath.Value);

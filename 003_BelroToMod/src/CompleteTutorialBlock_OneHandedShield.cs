@@ -1,5 +1,4 @@
 using BelroTo.Common;
-using BelroTo.Mod.Battlegrounds.Logging;
 
 namespace BelroTo.Mod
 {

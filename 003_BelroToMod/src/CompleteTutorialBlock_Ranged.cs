@@ -1,6 +1,5 @@
 using BelroTo.Sdk.Internals;
 using BelroTo.Mod.Battlegrounds.Logic.Combat;
-using BelroTo.Game;
 using BelroTo.Sdk;
 
 namespace BelroTo.Mod

@@ -1,5 +1,3 @@
-namespace BelroTo.Mod
-{
 
     using System;
     using System.Collections.Generic;
@@ -8,6 +6,8 @@ namespace BelroTo.Mod
     using BelroTo.Sdk;
     using BelroTo.Sdk.Gui;
     using BelroTo.Sdk.Internals;
+namespace BelroTo.Mod
+{
 
     /// <summary>
     /// Dialog with a title, a message and yes/no buttons. Click handlers are tracked per button so

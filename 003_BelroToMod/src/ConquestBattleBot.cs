@@ -13,7 +13,7 @@ namespace BelroTo.Mod
     {
         private static readonly Random _rnd = new Random();
 
-        private static readonly string[] _botnames =
+        internal static readonly string[] _botnames =
         {
             "Clint Eastbot", "Bot Marley", "Bot Dylan", "The Botfather", "Bot Bernanke", "Vladimir Botin",
             "Johann Sebastian Bot", "Napoleon Botaparte", "Barack Botama", "Botney Spears", "George W. Bot",

@@ -45,9 +45,9 @@ namespace BelroTo.Mod
         /// Any id other than 1 maps to team 1, so this assumes exactly two teams numbered 1 and 2.
         /// </summary>
         public ConquestBattleTeam OppositeTeam =>
-            (ConquestBattle.GetTeam(Id == 1 ? 2 : 1));
+            (BelroTo.ConquestBattle.GetTeam(Id == 1 ? 2 : 1));
 
-        public static GuiColor GetTeamColor(int teamId) => ConquestBattle.GetTeam(teamId).TeamColor;
+        public static GuiColor GetTeamColor(int teamId) => BelroTo.ConquestBattle.GetTeam(teamId).TeamColor;
 
         public override string ScoreboardHeader => $"{Name}: {Troops}";
 

@@ -3,7 +3,6 @@ using System.Linq;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using BelroTo.Common;
-using BelroTo.Mod.Battlegrounds.Logic.Combat.Derivatives;
 using BelroTo.Mod.Battlegrounds.Logic.Combat.Horses;
 using BelroTo.Mod.Movie;
 using BelroTo.Sdk.Internals;
@@ -298,6 +297,9 @@ namespace BelroTo.Mod
                 if (Network.MyPlayer.Agent == null || Network.MyPlayer.Agent.IsDead) return;
                 HorseAgentData.SpawnHorse(Network.MyPlayer.Agent.Position).Get<HorseAgentData>().Mount(Network.MyPlayer.Agent);
             }
+            else if (command == "it") Battlegrounds.Logic.ItemBalancer.Main(array);
+            else if (command == "em") My.MainMenu.EpicAction();
+            else if (command == "end") { BelroTo.End(); My.MainMenu.MenuAction(); }
             else if (BelroTo.Game is MoviePlayer)
             {
                 ((MoviePlayer) BelroTo.Game).Console(array);

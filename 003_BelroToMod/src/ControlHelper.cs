@@ -1,17 +1,16 @@
 using BelroTo.Mod.Gui1.Controls.Hud;
 using BelroTo.Sdk.Internals;
 using BelroTo.Sdk.Internals.Network;
-using BelroTo.Sdk.Internals.World;
 
 namespace BelroTo.Mod
 {
-    public class ControlHelper
+    public static class ControlHelper
     {
         /// <summary>
         /// Places an on-screen marker for a world point; markers behind the camera are pinned to
         /// the top edge.
         /// </summary>
-        public static void UpdateControlPos(Sdk.Gui.Control control, Vector3 indicatorPosition, Vector3 controlOffset, bool manually_center = false)
+        public static void UpdateControlPos(this Sdk.Gui.Control control, Vector3 indicatorPosition, Vector3 controlOffset, bool manually_center = false)
         {
             Vector3 CameraPos = Camera.ViewerPosition.Translation;
             Vector3 CameraDir = Camera.ViewerPosition.Forward;

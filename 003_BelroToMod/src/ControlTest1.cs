@@ -4,7 +4,6 @@ using Color = BelroTo.Sdk.Color;
 namespace BelroTo.Mod
 {
     using System.Collections.Generic;
-    using static global::BelroTo.Sdk.Gui.Extensions;
     using static global::BelroTo.Mod.Gui1.Appearances;
 
     /// <summary>

@@ -1,6 +1,6 @@
 using BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Entities;
 using BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Types;
-using BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Types.SettingUp.EpicTypesClasses;
+using static BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Types.SettingUp.EpicTypesClasses;
 using BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Types.InputEntries;
 using BelroTo.Mod.GameModes.ConquestBattle;
 using BelroTo.Mod.GameModes.SequentialBattle.Client;

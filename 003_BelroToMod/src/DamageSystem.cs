@@ -3,12 +3,8 @@ using BelroTo.Mod.Battlegrounds;
 using BelroTo.Mod.Battlegrounds.Logic;
 using BelroTo.Mod.Battlegrounds.Logic.Combat;
 using BelroTo.Mod.Battlegrounds.Logic.Combat.Melee;
-using BelroTo.Mod.Battlegrounds.Gameplay;
-using BelroTo.Mod.Battlegrounds.Gameplay.Location;
-using BelroTo.Mod.Battlegrounds.Logic.Skill.Perks.PerkActions;
 using BelroTo.Sdk;
 using BelroTo.Sdk.Internals;
-using Battlegrounds.Scripting;
 
 namespace BelroTo.Mod
 {

@@ -9,7 +9,6 @@ using BelroTo.Mod.Battlegrounds.Logic.Sound.Ambience;
 using BelroTo.Sdk;
 using BelroTo.Sdk.Internals;
 using BelroTo.Sdk.Internals.Network;
-using BelroTo.Sdk.Internals.Network.Overkill;
 
 namespace BelroTo.Mod
 {

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Linq;
-using BelroTo.Game;
 using BelroTo.Sdk.Internals;
 
 namespace BelroTo.Mod
@@ -139,8 +138,8 @@ namespace BelroTo.Mod
                 return;
             }
             // The control name includes the alignment pair, so one overlay per corner can coexist.
-            Game.GuiManager.AddControl("DebugInformation" + _alignment + _vertical, _debugPanel);
-            Game.GuiManager.ShowControl("DebugInformation" + _alignment + _vertical, false);
+            BelroTo.Game.GuiManager.AddControl("DebugInformation" + _alignment + _vertical, _debugPanel);
+            BelroTo.Game.GuiManager.ShowControl("DebugInformation" + _alignment + _vertical, false);
             Sdk.Internals.Game.Message("Show debug info", uint.MaxValue);
         }
 
@@ -198,7 +197,7 @@ namespace BelroTo.Mod
                 return;
             foreach (var keyValuePair in _debugPanel.DebugInformation)
             {
-                Sdk.Internals.Game.Message(keyValuePair.Value, uint.MaxValue);
+                Sdk.Internals.Game.Message(keyValuePair.Value?.ToString(), uint.MaxValue);
             }
         }
     }

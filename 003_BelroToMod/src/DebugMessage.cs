@@ -116,8 +116,8 @@ namespace BelroTo.Mod
                 _messagesPanel = new TemporaryMessagesPanel(new GuiPoint(positionX, positionY),
                     maxMessages, maxDelay, textSize, labelWidth, labelHeight);
 
-                Game.GuiManager.AddControl("DebugMessages", _messagesPanel);
-                Game.GuiManager.ShowControl("DebugMessages", false);
+                BelroTo.Game.GuiManager.AddControl("DebugMessages", _messagesPanel);
+                BelroTo.Game.GuiManager.ShowControl("DebugMessages", false);
             }
 
             // Update is hooked into every battle frame, which is where queued messages are

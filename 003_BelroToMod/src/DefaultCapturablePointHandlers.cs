@@ -1,9 +1,7 @@
 using System.Linq;
-using BelroTo.Game;
 using BelroTo.Mod.Gui1;
 using BelroTo.Sdk.Gui;
 using BelroTo.Sdk.Internals.Network;
-using BelroTo.Sdk.Internals.UI;
 using Player = BelroTo.Sdk.Internals.Network.Player;
 using Point = BelroTo.Sdk.Gui.Point;
 
@@ -21,7 +19,7 @@ namespace BelroTo.Mod
         /// </summary>
         public static bool PointCanBeCaptured(int pointId, int playerId)
         {
-            var point = Game.Game.NewCapturablePointsManager.ActivatableCapturablePoints.FirstOrDefault(p => p.Id == pointId);
+            var point = BelroTo.Game.NewCapturablePointsManager.ActivatableCapturablePoints.FirstOrDefault(p => p.Id == pointId);
             if (point == null)
                 return false;
 
@@ -51,7 +49,7 @@ namespace BelroTo.Mod
         /// </summary>
         public static bool PointCanBeCapturedByMultiple(int pointId, int playerId)
         {
-            var point = Game.Game.NewCapturablePointsManager.ActivatableCapturablePoints.FirstOrDefault(p => p.Id == pointId);
+            var point = BelroTo.Game.NewCapturablePointsManager.ActivatableCapturablePoints.FirstOrDefault(p => p.Id == pointId);
             if (point == null)
                 return false;
 
@@ -81,7 +79,7 @@ namespace BelroTo.Mod
         public static void PointActivatingStartedServer(int pointId, int playerId)
         {
             Sdk.Internals.Game.Message("PointActivatingStartedServer " + pointId + " " + playerId);
-            var point = Game.Game.NewCapturablePointsManager.ActivatableCapturablePoints.FirstOrDefault(p => p.Id == pointId);
+            var point = BelroTo.Game.NewCapturablePointsManager.ActivatableCapturablePoints.FirstOrDefault(p => p.Id == pointId);
             // A missing point is an error here, not a silent no-op, because the server is expected
             // to know every id it handles.
             if (point == null)
@@ -96,12 +94,12 @@ namespace BelroTo.Mod
         public static void PointCapturedServer(int pointId, int teamid)
         {
             Sdk.Internals.Game.Message("PointCapturedServer " + pointId + " " + teamid);
-            var point = Game.Game.NewCapturablePointsManager.ActivatableCapturablePoints.FirstOrDefault(p => p.Id == pointId);
+            var point = BelroTo.Game.NewCapturablePointsManager.ActivatableCapturablePoints.FirstOrDefault(p => p.Id == pointId);
             if (point == null)
                 throw new System.SystemException("PointActivatingStartedServer fails");
 
             // teamid indexes Game.Teams directly, so an id outside that list throws.
-            point.TeamHolder = Game.Game.Teams[teamid];
+            point.TeamHolder = BelroTo.Game.Teams[teamid];
         }
 
         public static void PointActivatedServer(int pointId, int playerId)
@@ -127,7 +125,7 @@ namespace BelroTo.Mod
         public static void PointActivatingStartedClient(int pointId, int playerId)
         {
             Sdk.Internals.Game.Message("PointActivatingStartedClient " + pointId + " " + playerId);
-            var point = Game.Game.NewCapturablePointsManager.ActivatableCapturablePoints.FirstOrDefault(p => p.Id == pointId);
+            var point = BelroTo.Game.NewCapturablePointsManager.ActivatableCapturablePoints.FirstOrDefault(p => p.Id == pointId);
             if (point == null)
                 throw new System.SystemException("PointActivatingStartedClient fails");
 
@@ -138,7 +136,7 @@ namespace BelroTo.Mod
         public static void PointCapturedClient(int pointId, int playerId)
         {
             Sdk.Internals.Game.Message("PointCapturedClient " + pointId + " " + playerId);
-            var point = Game.Game.NewCapturablePointsManager.ActivatableCapturablePoints.FirstOrDefault(p => p.Id == pointId);
+            var point = BelroTo.Game.NewCapturablePointsManager.ActivatableCapturablePoints.FirstOrDefault(p => p.Id == pointId);
             if (point == null)
                 throw new System.SystemException("PointCapturedClient fails");
 
@@ -153,7 +151,7 @@ namespace BelroTo.Mod
         public static void PointCapturedAndResetClient(int pointId, int playerId)
         {
             Sdk.Internals.Game.Message("PointCapturedClient " + pointId + " " + playerId);
-            var point = Game.Game.NewCapturablePointsManager.ActivatableCapturablePoints.FirstOrDefault(p => p.Id == pointId);
+            var point = BelroTo.Game.NewCapturablePointsManager.ActivatableCapturablePoints.FirstOrDefault(p => p.Id == pointId);
             if (point == null)
                 throw new System.SystemException("PointCapturedClient fails");
 
@@ -168,18 +166,18 @@ namespace BelroTo.Mod
         public static void PointCapturedAndLockClient(int pointId, int team_id)
         {
             Sdk.Internals.Game.Message("PointCapturedClient " + pointId + " " + team_id);
-            var point = Game.Game.NewCapturablePointsManager.ActivatableCapturablePoints.FirstOrDefault(p => p.Id == pointId);
+            var point = BelroTo.Game.NewCapturablePointsManager.ActivatableCapturablePoints.FirstOrDefault(p => p.Id == pointId);
             if (point == null)
                 throw new System.SystemException("PointCapturedClient fails");
 
-            point.TeamHolder = Game.Game.Teams[team_id];
+            point.TeamHolder = BelroTo.Game.Teams[team_id];
             point.PointStatus = ActivatableCapturablePoint.Status.Inactive;
         }
 
 		public static void PointActivatedClient(int pointId, int playerId)
         {
             Sdk.Internals.Game.Message("PointActivatedClient " + pointId + " " + playerId);
-            var point = Game.Game.NewCapturablePointsManager.ActivatableCapturablePoints.FirstOrDefault(p => p.Id == pointId);
+            var point = BelroTo.Game.NewCapturablePointsManager.ActivatableCapturablePoints.FirstOrDefault(p => p.Id == pointId);
             if (point == null)
                 throw new System.SystemException("PointCapturedClient fails");
 
@@ -197,7 +195,7 @@ namespace BelroTo.Mod
         public static void PointCapturingCanceledClient(int pointId)
         {
             Sdk.Internals.Game.Message("PointCapturingCanceledClient " + pointId);
-            var point = Game.Game.NewCapturablePointsManager.ActivatableCapturablePoints.FirstOrDefault(p => p.Id == pointId);
+            var point = BelroTo.Game.NewCapturablePointsManager.ActivatableCapturablePoints.FirstOrDefault(p => p.Id == pointId);
             if (point == null)
                 throw new System.SystemException("PointCapturedClient fails");
 

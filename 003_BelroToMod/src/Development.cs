@@ -366,7 +366,7 @@ namespace BelroTo.Mod
             if (mapName == null) mapName = SuperKludge.MapName;
             if (mapName.Length == 0) return false;
             
-            var editingmapPath = Game.GetMapPath(mapName);
+            var editingmapPath = BelroTo.GetMapPath(mapName);
 
             var backupMapPath = ManualConfig.MyConfig.ParentPath +"/MapsBackup/" + mapName + "/";
             if (!load)
@@ -420,7 +420,7 @@ namespace BelroTo.Mod
 
         private static void CheckMapUpdateMelee()
         {
-            var editingmapPath = Game.GetMapPath(SuperKludge.MapName);
+            var editingmapPath = BelroTo.GetMapPath(SuperKludge.MapName);
             var backupMapPath = ManualConfig.MyConfig.ParentPath +"/MapsBackup/" + SuperKludge.MapName + "/";
             var mapTime = File.GetLastWriteTimeUtc(editingmapPath + ".fxmap");
             var foundNewer = false;
@@ -559,7 +559,7 @@ namespace BelroTo.Mod
                 float horiz = (_horizontal.Value) / 1000.0f;
                 float vert = (_vertical.Value) / 1000.0f;
                 if (Network.IsServer) SendToInitializedClientsExcludeServer(_position.Value, _horizontal.Value, _vertical.Value);
-                LogicCamera.SetCameraPos(_position.Value, horiz, vert);
+                BelroTo.Game.LogicCamera.SetCameraPos(_position.Value, horiz, vert);
             }
         }
 

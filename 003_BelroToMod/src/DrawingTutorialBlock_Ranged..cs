@@ -1,6 +1,6 @@
 using BelroTo.Sdk.Internals;
+using Network = BelroTo.Sdk.Internals.Network;
 using BelroTo.Mod.Battlegrounds.Logic.Combat;
-using BelroTo.Game;
 using BelroTo.Sdk;
 
 namespace BelroTo.Mod
@@ -27,13 +27,13 @@ namespace BelroTo.Mod
     {
       // Subscribed only while the objective is active. ObjectiveCompleted removes the handler, so
       // draws made during the dialogue do not count.
-      Game.LogicCombat.CombatEvents.AgentDrawnBow += AgentDrawnBow;
+      BelroTo.Game.LogicCombat.CombatEvents.AgentDrawnBow += AgentDrawnBow;
       base.ObjectiveStarted();
     }
 
     public override void ObjectiveCompleted()
     {
-      Game.LogicCombat.CombatEvents.AgentDrawnBow -= AgentDrawnBow;
+      BelroTo.Game.LogicCombat.CombatEvents.AgentDrawnBow -= AgentDrawnBow;
       base.ObjectiveCompleted();
     }
 

@@ -1,4 +1,3 @@
-using BelroTo.Duel;
 using BelroTo.Sdk;
 using BelroTo.Sdk.Internals;
 using System;
@@ -198,7 +197,7 @@ namespace BelroTo.Mod {
         {
             // Spawn points add extra bots per type. With 60 points, 60 × 0.05 = 3 extras, so each
             // of the 5 types gets 6 bots.
-            int extraBots = (int) (DuelServerController.SpawnPointCount * SPAWN_POINT_RATIO);
+            int extraBots = (int) (BelroTo.Duel.DuelServerController.SpawnPointCount * SPAWN_POINT_RATIO);
             // Refilling happens only when the list is empty, which in practice is the first
             // update.
             if (DuelBots.Count == 0)
@@ -251,7 +250,7 @@ namespace BelroTo.Mod {
             }
 
             // if we need to, respawn any bots
-            int num = (int) Mathf.Max(DuelArenaServerController.DesiredBotCount - ArenaBots.Count, 0);
+            int num = (int) Mathf.Max(BelroTo.Duel.DuelArenaServerController.DesiredBotCount - ArenaBots.Count, 0);
             if (num > 0)
             {
                 if (World.Time > nextArenaRespawn)

@@ -1,10 +1,7 @@
 using BelroTo.Common;
 using BelroTo.Sdk.Internals;
 using BelroTo.Sdk.Internals.Network;
-using BelroTo.Sdk.Internals.Utils;
-using Random = BelroTo.Sdk.Internals.Utils.Random;
 using System;
-using BelroTo.Mod.Sets;
 
 namespace BelroTo.Mod
 {
@@ -20,16 +17,16 @@ namespace BelroTo.Mod
 
             if (Network.IsServer)
             {
-                var playerCount = Duel.DuelArenaServerController.PlayersInMode.Count;
+                var playerCount = BelroTo.Duel.DuelArenaServerController.PlayersInMode.Count;
 
-                if (playerCount <= 1) SelectedReward = Game.RewardsManager.GenerateRarity(Rarity.Common);
+                if (playerCount <= 1) SelectedReward = BelroTo.Game.RewardsManager.GenerateRarity(Rarity.Common);
                 else
                 {
                     // The bonus grows with the square of the population. For example, 3 players
                     // give 2.8 × 9 = 25.2, which rounds to 25. With one player or none, the chest
                     // gives a Common reward instead.
                     var intensity = (int)Mathf.Round(2.8f * Mathf.Pow(playerCount, 2));
-                    SelectedReward = Game.RewardsManager.GenerateRarity(Rarity.Epic, def_level_bonus: intensity);
+                    SelectedReward = BelroTo.Game.RewardsManager.GenerateRarity(Rarity.Epic, def_level_bonus: intensity);
                 }
             }
             else

@@ -1,7 +1,6 @@
 using BelroTo.Common;
 using BelroTo.Sdk.Internals;
 using BelroTo.Sdk.Internals.Network;
-using BelroTo.Sdk.Internals.Network.Elements;
 using System;
 
 namespace BelroTo.Mod
@@ -49,12 +48,12 @@ namespace BelroTo.Mod
             {
                 if (connection != NetmsgConnection.Local)
                 {
-                    if (Duel.DuelArenaServerController.SpaceForNewPlayer())
+                    if (BelroTo.Duel.DuelArenaServerController.SpaceForNewPlayer())
                     {
                         sender.Get<DuelPlayerData>().LastDuelDeathPosition = sender.Agent.Position;
                         sender.Get<DuelPlayerData>().DiedOnce = true;
-                        Duel.DuelServerController.TeleportAndKill(sender.Agent);                       
-                        Duel.DuelArenaServerController.AddPlayer(sender);
+                        BelroTo.Duel.DuelServerController.TeleportAndKill(sender.Agent);                       
+                        BelroTo.Duel.DuelArenaServerController.AddPlayer(sender);
                     }
                     else
                     {
@@ -120,14 +119,14 @@ namespace BelroTo.Mod
             {
                 if (connection != NetmsgConnection.Local)
                 {
-                    Duel.DuelArenaServerController.RemovePlayer(sender, _kicked.Value);
+                    BelroTo.Duel.DuelArenaServerController.RemovePlayer(sender, _kicked.Value);
                 }
                 else
                 {
                     ((DuelPlayerData)Network.GetPlayerById(_playerId.Value).Get<PlayerData>()).OnMiniGameSwitched(DuelPlayerData.MiniGameType.Duel);
                     if (_playerId.Value == Network.MyPlayer.Id)
                     {
-                        Duel.DuelClientController.Status = DuelClientStatus.WaitingForRespawn;
+                        BelroTo.Duel.DuelClientController.Status = DuelClientStatus.WaitingForRespawn;
                         if (_kicked.Value) GeneralClientMessages.AddMessage("You were kicked from The Arena for being AFK.", ARENA_COLOR);
                     }
 
@@ -174,7 +173,7 @@ namespace BelroTo.Mod
                     throw new Exception("Client-only method");
                 }
 
-                Duel.DuelClientController.CurrentArenaPopulation = _population.Value;
+                BelroTo.Duel.DuelClientController.CurrentArenaPopulation = _population.Value;
             }
         }
     }

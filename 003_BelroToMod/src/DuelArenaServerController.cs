@@ -1,7 +1,6 @@
 using BelroTo.Sdk.Internals.Network;
 using System.Collections.Generic;
 using System.Linq;
-using Random = BelroTo.Sdk.Internals.Utils.Random;
 using Mathf = BelroTo.Sdk.Internals.Mathf;
 using BelroTo.Sdk.Internals;
 
@@ -29,7 +28,7 @@ namespace BelroTo.Mod
 
         public DuelArenaServerController()
         {
-            BattleEvent.BattleFrameStarted(Update, permanent: true);
+            BattleEvent.BattleFrameStarted(Update, true);
         }
 
         public bool SpaceForNewPlayer()
@@ -74,7 +73,7 @@ namespace BelroTo.Mod
             {
                 ((DuelPlayerData)player.Get<PlayerData>()).OnMiniGameSwitched(DuelPlayerData.MiniGameType.Duel);
 
-                Duel.DuelServerController.RespawnPlayer((DuelPlayerData)player.Get<PlayerData>(), false);
+                BelroTo.Duel.DuelServerController.RespawnPlayer((DuelPlayerData)player.Get<PlayerData>(), false);
                 DuelArenaNetworkMessages.PlayerLeftArena.SendToInitializedClients(player.Id, kicked);
             }
 

@@ -5,27 +5,22 @@ using BelroTo.Common;
 using BelroTo.Common.Battlegrounds.Dto;
 using BelroTo.Mod.Gui1;
 using BelroTo.Mod.Gui1.Controls.Hud;
-using BelroTo.Mod.Utils.MasterServer;
+using static BelroTo.Mod.Utils.MasterServer;
 using BelroTo.Mod.Battlegrounds.Logic;
 using BelroTo.Mod.Battlegrounds.Logic.Battlegrounds;
-using BelroTo.Mod.Battlegrounds.Logic.Battlegrounds.Arena;
-using BelroTo.Mod.Battlegrounds.Logic.Battlegrounds.Waves;
 using BelroTo.Sdk;
 using BelroTo.Sdk.Gui;
 using BelroTo.Sdk.Internals;
-using BelroTo.Sdk.Internals.UI;
-using Camera = BelroTo.Sdk.Internals.Camera;
 using Label = BelroTo.Sdk.Gui.Label;
 using Mathf = BelroTo.Sdk.Internals.Mathf;
-using Mouse = BelroTo.Sdk.Internals.Input.Mouse;
 using Network = BelroTo.Sdk.Internals.Network.Network;
 using Size = BelroTo.Sdk.Gui.Size;
-using ScreenSize = BelroTo.Sdk.Internals.UI.Size;
 
 namespace BelroTo.Mod
 {
     internal class DuelClientController
     {
+        private static Vector2Int ScreenSize => UI.Size;
         private List<DuelInstance> _duels => BelroTo.Duel.Duels;
 
         public DuelClientStatus Status;
@@ -178,7 +173,7 @@ namespace BelroTo.Mod
         /// </summary>
         private void OnChatClosed(Control sender)
         {
-            if (!BelroTo.Duel.IngameMenu.Visable)
+            if (!((BattlegroundsMenu) BelroTo.Duel.IngameMenu).Visable)
             {
                 InputHandler.InputLocked = false;
                 PlayerControl.EnableControl = true;
@@ -187,7 +182,7 @@ namespace BelroTo.Mod
 
         private void OnChatOpen(Control sender)
         {
-            if (!BelroTo.Duel.IngameMenu.Visable)
+            if (!((BattlegroundsMenu) BelroTo.Duel.IngameMenu).Visable)
             {
                 InputHandler.InputLocked = true;
                 PlayerControl.EnableControl = false;

@@ -1,4 +1,3 @@
-using BelroTo.Game;
 using System;
 using System.Collections.Generic;
 using BelroTo.Mod.Battlegrounds.Logic;
@@ -6,12 +5,9 @@ using BelroTo.Mod.Gui1;
 using BelroTo.Mod.Battlegrounds.Logic.Commands;
 using System.Linq;
 using BelroTo.Sdk.Internals;
-using BelroTo.Sdk.Internals.Menu;
 using BelroTo.Sdk.Internals.Network;
 using Color = BelroTo.Sdk.Color;
-using Fonts = BelroTo.Mod.Gui1.Fonts;
 using BelroTo.Mod.Battlegrounds.Logic.Battlegrounds;
-using WelsaLio.Tcp.Stream;
 
 namespace BelroTo.Mod
 {
@@ -115,7 +111,7 @@ namespace BelroTo.Mod
             {
                 // Team 1 is the only fighting team; all players share it, and AreEnemies treats
                 // everyone as an enemy.
-                Game.Teams[1].SetTeamColors(new Color(0xff5BADFF), Colors.Friendly, Colors.Friendly);
+                Teams[1].SetTeamColors(new Color(0xff5BADFF), Colors.Friendly, Colors.Friendly);
 
                 FirstPersonStanceHUD = new FirstPersonStanceHUD();
                 DuelClientController = new DuelClientController();
@@ -349,7 +345,9 @@ namespace BelroTo.Mod
         {
             Duel,
             Waves,
-            Arena
+            Arena,
+            // Not in a side mode: the duel area every player starts in
+            None = Duel
         };
 
         public MiniGameType CurrentMiniGame;

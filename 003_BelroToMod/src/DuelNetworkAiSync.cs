@@ -1,4 +1,3 @@
-using BelroTo.Duel;
 using BelroTo.Sdk;
 using BelroTo.Sdk.Internals;
 using BelroTo.Sdk.Internals.Network;
@@ -76,7 +75,7 @@ namespace BelroTo.Mod
                     Team = My.Gamemode.GetTeamById(_teamId.Value)
                 };
 
-                Duel.Players.Add(data);
+                BelroTo.Duel.Players.Add(data);
             }
         }
 
@@ -102,7 +101,7 @@ namespace BelroTo.Mod
                 }
                 // First throws if no bot was added with this id. BotAdded must therefore arrive
                 // before BotSpawned.
-                DuelPlayerData player = Duel.Players.First<PlayerData>
+                DuelPlayerData player = BelroTo.Duel.Players.First<PlayerData>
                     (data => data.Id == _botId.Value) as DuelPlayerData;
                 Agent agent = World.GetAgentById(_agentId.Value);
                 HumanAgentData data2 = agent.Get<HumanAgentData>();

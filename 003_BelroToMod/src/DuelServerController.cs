@@ -2,18 +2,11 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using BelroTo.Common;
-using BelroTo.Duel;
-using BelroTo.DuelNetworkMessages;
-using BelroTo.Game;
-using BelroTo.Game.LogicCombat;
+using static BelroTo.DuelNetworkMessages;
 using BelroTo.Mod;
-using BelroTo.Mod.Battlegrounds.Gamemode.Teams;
 using BelroTo.Mod.Battlegrounds.Logic;
-using BelroTo.Mod.Battlegrounds.Logic.Projectiles;
-using BelroTo.Mod.Logic.Items;
-using BelroTo.Sdk.Framework.GameLogic;
+using static BelroTo.Mod.Battlegrounds.Logic.Projectiles;
 using BelroTo.Sdk.Internals;
-using BelroTo.Sdk.Internals.AI.Human.Pather;
 using BelroTo.Sdk.Internals.Network;
 
 namespace BelroTo.Mod {
@@ -23,7 +16,7 @@ namespace BelroTo.Mod {
         {
             get
             {
-                return Duel.Duels;
+                return BelroTo.Duel.Duels;
             }
         }
         
@@ -119,12 +112,12 @@ namespace BelroTo.Mod {
                 arenaSpawnPositions.Add(new SpawnpointPositions(spawn.Position.Translation, positionsPerStep: 2));
             }
 
-            BattleEvent.NetworkPlayerConnected(BattlegroundsServerController.OnPlayerConnected);
-            BattlegroundsServerController.PlayerDataObtained += PlayersEventsManager.OnPlayerConnected;
-            PlayersEventsManager.PlayerInitialized += OnPlayerConnected;
+            BattleEvent.NetworkPlayerConnected(BelroTo.Game.BattlegroundsServerController.OnPlayerConnected);
+            BelroTo.Game.BattlegroundsServerController.PlayerDataObtained += BelroTo.Game.PlayersEventsManager.OnPlayerConnected;
+            BelroTo.Game.PlayersEventsManager.PlayerInitialized += OnPlayerConnected;
             
             BattleEvent.NetworkPlayerDisconnected(OnPlayerDisconnected);
-            PlayersEventsManager.PlayerDisconnected += BattlegroundsServerController.OnPlayerDisconnected;
+            BelroTo.Game.PlayersEventsManager.PlayerDisconnected += BelroTo.Game.BattlegroundsServerController.OnPlayerDisconnected;
 
             My.Gamemode.LogicCombat.AgentCanBeHitByAgent = AgentCanBeHitByAgent;
             My.Gamemode.LogicCombat.AgentCanDamageAgent = (victim, attacker) =>
@@ -138,7 +131,7 @@ namespace BelroTo.Mod {
                 return !(bothAreWavesWizards && aWizardHit);
             };
             
-            CombatEvents.AgentPerformHeadshot += attacker =>
+            BelroTo.Game.LogicCombat.CombatEvents.AgentPerformHeadshot += attacker =>
             {
                 (attacker.Get<HumanAgentData>().PlayerData as DuelPlayerData)?.EarnXp(15, Battlegrounds.Logic.Battlegrounds.XpRewards.Headshot);
             };
@@ -208,14 +201,14 @@ namespace BelroTo.Mod {
             //Duels lose time and despawn, therefore we need to restart server before that happens.
             if (World.Time > _timeStart + RestartServerDelay)
             {
-                if (DuelWavesServerController.WaveNumber == 0 && LastWavesEnded < 0)
+                if (BelroTo.Duel.DuelWavesServerController.WaveNumber == 0 && LastWavesEnded < 0)
                 {
                     LastWavesEnded = World.Time;
                 }
 
                 if(LastWavesEnded >= 0 && World.Time > LastWavesEnded + PostWavesResetDelay)
                 {
-                    BattlegroundsServerController.RestartServer();
+                    BelroTo.Game.BattlegroundsServerController.RestartServer();
                 }
             }
         }
@@ -613,26 +606,26 @@ namespace BelroTo.Mod {
                 AddDuel.SendToClient(player, true, duel.Dueller1.Id, duel.Dueller2.Id, false);
             }
 
-            foreach (var bot in DuelAIManager.DuelBots)
+            foreach (var bot in BelroTo.Duel.DuelAIManager.DuelBots)
             {
                 SendBotInfoToNewPlayer(player, bot);
             }
             
-            foreach (var bot in DuelAIManager.ArenaBots)
+            foreach (var bot in BelroTo.Duel.DuelAIManager.ArenaBots)
             {
                 SendBotInfoToNewPlayer(player, bot);
             }
 
-            foreach (var bot in DuelAIManager.WaveBots)
+            foreach (var bot in BelroTo.Duel.DuelAIManager.WaveBots)
             {
                 SendBotInfoToNewPlayer(player, bot);
             }
             
-            DuelWavesServerController.OnNewPlayerJoined(player);
+            BelroTo.Duel.DuelWavesServerController.OnNewPlayerJoined(player);
             
-            DuelArenaServerController.OnNewPlayerJoined(player);
+            BelroTo.Duel.DuelArenaServerController.OnNewPlayerJoined(player);
 
-            BattlegroundsServerController.CheckPendingLowPlayerNotification(player, true, true);
+            BelroTo.Game.BattlegroundsServerController.CheckPendingLowPlayerNotification(player, true, true);
 
             DuelNetworkMessages.InitFinished.SendToClient(player);
         }
@@ -667,7 +660,7 @@ namespace BelroTo.Mod {
                 }
             }
 
-            PlayersEventsManager.OnPlayerDisconnected(player);
+            BelroTo.Game.PlayersEventsManager.OnPlayerDisconnected(player);
         }
 
 
@@ -710,7 +703,7 @@ namespace BelroTo.Mod {
 
                 if (bothArePlayers) // Players can always attack when Started
                 {
-                    return areInAnyDuel || (bothWaveTargets && DuelWavesServerController.WaveStatus == DuelWavesServerController.Status.Started);
+                    return areInAnyDuel || (bothWaveTargets && BelroTo.Duel.DuelWavesServerController.WaveStatus == DuelWavesServerController.Status.Started);
                 }
                 // Waves target could be hit during battle
                 return areInAnyDuel || bothWaveTargets;

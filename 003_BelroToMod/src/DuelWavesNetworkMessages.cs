@@ -71,7 +71,7 @@ namespace BelroTo.Mod
             {
                 if (connection == NetmsgConnection.Server)
                 {
-                    if (Duel.DuelWavesServerController.SpaceForNewPlayer())
+                    if (BelroTo.Duel.DuelWavesServerController.SpaceForNewPlayer())
                     {
                         // The duel death position and DiedOnce flag are recorded before the
                         // teleport, while the agent is still at its duel position.
@@ -79,17 +79,17 @@ namespace BelroTo.Mod
                         sender.Get<DuelPlayerData>().DiedOnce = true;
                         // A player can walk straight in only before the wave starts. Once it is
                         // running, the joiner is teleported and killed so they wait for a respawn.
-                        if (Duel.DuelWavesServerController.WaveStatus == Waves.WaveStatus.WaitingToStart)
+                        if (BelroTo.Duel.DuelWavesServerController.WaveStatus == DuelWavesServerController.Status.Preparing)
                         {
-                            Duel.DuelServerController.TeleportAgentToWaves(sender.Agent);
+                            BelroTo.Duel.DuelServerController.TeleportAgentToWaves(sender.Agent);
                         }
                         else
                         {
-                            Duel.DuelServerController.TeleportAndKill(sender.Agent);
+                            BelroTo.Duel.DuelServerController.TeleportAndKill(sender.Agent);
                         }
                         // The player is added after the teleport or kill, so the controller sees
                         // them already moved.
-                        Duel.DuelWavesServerController.AddPlayer(sender);
+                        BelroTo.Duel.DuelWavesServerController.AddPlayer(sender);
                     }
                     else
                     {
@@ -140,7 +140,7 @@ namespace BelroTo.Mod
                 {
                     GeneralClientMessages.AddMessage("Welcome to Hold Your Ground.", GuiColor.Orange);
                 }
-                Duel.DuelClientController.UpdateWavesStatus(_waveNumber.Value, _started.Value, _timeTilNextWave.Value);
+                BelroTo.Duel.DuelClientController.UpdateWavesStatus(_waveNumber.Value, _started.Value, _timeTilNextWave.Value);
             }
         }
 
@@ -167,7 +167,7 @@ namespace BelroTo.Mod
             {
                 if (connection == NetmsgConnection.Server)
                 {
-                    Duel.DuelWavesServerController.RemovePlayer(sender, _kicked.Value);
+                    BelroTo.Duel.DuelWavesServerController.RemovePlayer(sender, _kicked.Value);
                     return;
                 }
                 Network.GetPlayerById(_playerId.Value).Get<DuelPlayerData>().OnMiniGameSwitched(DuelPlayerData.MiniGameType.Duel);
@@ -175,7 +175,7 @@ namespace BelroTo.Mod
                 {
                     // Only the local player's status is reset to waiting for respawn, because
                     // leaving the waves ends their current life.
-                    Duel.DuelClientController.Status = DuelClientStatus.WaitingForRespawn;
+                    BelroTo.Duel.DuelClientController.Status = DuelClientStatus.WaitingForRespawn;
                     if (_kicked.Value)
                     {
                         GeneralClientMessages.AddMessage("You were kicked for not spawning before the wave started.", GuiColor.Orange);
@@ -201,7 +201,7 @@ namespace BelroTo.Mod
                 {
                     throw new Exception("Client-only method");
                 }
-                Duel.DuelClientController.CurrentWavePopulation = _population.Value;
+                BelroTo.Duel.DuelClientController.CurrentWavePopulation = _population.Value;
             }
         }
 
@@ -238,7 +238,7 @@ namespace BelroTo.Mod
                 {
                     SoundSystem.PlaySoundEvent(SoundRules.SoundRuleDict["_round_won"].GetSound());
                 }
-                Duel.DuelClientController.UpdateWavesStatus(_waveNumber.Value, _started.Value, _timeTilNextWave.Value);
+                BelroTo.Duel.DuelClientController.UpdateWavesStatus(_waveNumber.Value, _started.Value, _timeTilNextWave.Value);
             }
         }
 

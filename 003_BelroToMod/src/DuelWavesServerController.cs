@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using BelroTo.Common;
-using BelroTo.Duel;
 using BelroTo.Mod.Battlegrounds.Logic;
 using BelroTo.Mod.Battlegrounds.Logic.Battlegrounds;
 using BelroTo.Mod.Utils;
@@ -109,7 +108,7 @@ namespace BelroTo.Mod
             if (player.Id != -1)
             {
                 ((DuelPlayerData)player.Get<PlayerData>()).OnMiniGameSwitched(DuelPlayerData.MiniGameType.Duel);
-                DuelServerController.RespawnPlayer((DuelPlayerData)player.Get<PlayerData>(), false);
+                BelroTo.Duel.DuelServerController.RespawnPlayer((DuelPlayerData)player.Get<PlayerData>(), false);
                 DuelWavesNetworkMessages.PlayerLeftWaves.SendToInitializedClients(player.Id, kicked);
             }
             DuelWavesNetworkMessages.WavesPopulation.SendToInitializedClients(PlayersInMode.Count);
@@ -200,7 +199,7 @@ namespace BelroTo.Mod
                     // wave 9 has a table value of 3, so with 4 players alive it spawns 12 bots.
                     // This is counted before dead AFKers are removed, and those players were dead
                     // anyway.
-                    DuelAIManager.SetNewWave(BOT_NUMBER_VALUES[WaveNumber - 1] * playersAlive, BOT_DIFFICULTY_VALUES[WaveNumber - 1]);
+                    BelroTo.Duel.DuelAIManager.SetNewWave(BOT_NUMBER_VALUES[WaveNumber - 1] * playersAlive, BOT_DIFFICULTY_VALUES[WaveNumber - 1]);
                     // Only players alive at the start take part in this wave's rewards, MVP and
                     // title.
                     PlayersThisRound = PlayersInMode.Where(p => p.Get<PlayerData>().IsAlive()).ToList();
@@ -257,7 +256,7 @@ namespace BelroTo.Mod
                             );
                         }
 
-                        QuestEvents?.OnPlayerMVPGamemode(duelWavesMVP);
+                        BelroTo.QuestEvents?.OnPlayerMVPGamemode(duelWavesMVP);
                     }
                     
                     for (int i = 0; i < PlayersThisRound.Count; i++)
@@ -280,7 +279,7 @@ namespace BelroTo.Mod
                             // from the listed base tier.
                             if (CHEST_REWARDS.ContainsKey(WaveNumber))
                             {
-                                var chestControl = Game.RewardsManager;
+                                var chestControl = BelroTo.Game.RewardsManager;
                                 var rarity = chestControl.GenerateRarity(CHEST_REWARDS[WaveNumber]);
                                 var reason = $" for reaching Wave {WaveNumber}";
 
@@ -292,9 +291,9 @@ namespace BelroTo.Mod
 
                             if (player.Agent != null && player.Agent.Id != -1 && player.Agent.IsAlive)
                             {
-                                DuelServerController.ResetShield(player.Agent);
-                                DuelServerController.ResetHealth(player.Agent);
-                                DuelServerController.ResetProjectiles(player.Agent);
+                                BelroTo.Duel.DuelServerController.ResetShield(player.Agent);
+                                BelroTo.Duel.DuelServerController.ResetHealth(player.Agent);
+                                BelroTo.Duel.DuelServerController.ResetProjectiles(player.Agent);
                             }
                         }
                         else
@@ -371,7 +370,7 @@ namespace BelroTo.Mod
         {
             bool victory = true;
             // With no wave bots present, this counts as all bots dead.
-            var bots = DuelAIManager.WaveBots;
+            var bots = BelroTo.Duel.DuelAIManager.WaveBots;
 
             for (int i = 0; i < bots.Count; i++)
             {
@@ -462,7 +461,7 @@ namespace BelroTo.Mod
         private void EndWaves()
         {
             // Surviving bots are made harmless before the wave is reset to zero bots.
-            DuelAIManager.MakeWaveBotsHarmless();
+            BelroTo.Duel.DuelAIManager.MakeWaveBotsHarmless();
             ResetWaves();
         }
 
@@ -472,7 +471,7 @@ namespace BelroTo.Mod
             // again.
             WaveNumber = 0;
             Initialised = false;
-            DuelAIManager.SetNewWave(0, Bot.Difficulty.Very_Easy);
+            BelroTo.Duel.DuelAIManager.SetNewWave(0, Bot.Difficulty.Very_Easy);
             ChangeStatus(Status.Preparing);
         }
     }

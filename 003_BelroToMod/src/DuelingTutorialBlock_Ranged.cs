@@ -1,6 +1,5 @@
 using BelroTo.Sdk.Internals;
 using BelroTo.Mod.Battlegrounds.Logic.Combat;
-using BelroTo.Game;
 using BelroTo.Sdk;
 
 namespace BelroTo.Mod
@@ -30,12 +29,12 @@ namespace BelroTo.Mod
     public override DialoguePhase GetNextDialoguePhase()
     {
       if (dialogue_phase == BOT_SPAWN_PHASE)
-        Tutorial.SpawnDuelBot(true);
+        BelroTo.Tutorial.SpawnDuelBot(true);
       if (dialogue_phase == BOT_SEE_PHASE)
       {
         // The local player is switched back to the bow before the duel starts.
         CombatNetworkMessages.WeaponSwitch.SendToServer(true);
-        _currentStream.StartLookAt(Tutorial.GetBotSpawnPosition());
+        _currentStream.StartLookAt(BelroTo.Tutorial.GetBotSpawnPosition());
       }
 
       return base.GetNextDialoguePhase();
@@ -43,11 +42,11 @@ namespace BelroTo.Mod
 
     public override void ObjectiveStarted()
     {
-      Tutorial.SetBotState(ETutorialBotState.Fighting);
-      Tutorial.SetBotMortal(300);
+      BelroTo.Tutorial.SetBotState(ETutorialBotState.Fighting);
+      BelroTo.Tutorial.SetBotMortal(300);
       // The bot is made mortal first so that it can die and raise Died. The handler is never
       // removed, because this block overrides no ObjectiveCompleted.
-      Tutorial.OpponentBot.Agent.Died += AgentKilledBot;
+      BelroTo.Tutorial.OpponentBot.Agent.Died += AgentKilledBot;
 
       base.ObjectiveStarted();
     }

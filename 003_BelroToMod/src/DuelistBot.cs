@@ -38,7 +38,7 @@ namespace BelroTo.Mod
 				// for a new bot.
 				LobbyNetworkAiSync.BotAddedMessage.SendToInitializedClientsExcludeServer(_lobbyPlayerData.Id, _lobbyPlayerData.Name, _lobbyPlayerData.Team.Id, 0, 0, (int)WeaponType, (int)SelectedDifficulty,
 					_lobbyPlayerData.Hostility, _lobbyPlayerData.Profession);
-				Lobby.LobbyServerController.RespawnPlayer(_lobbyPlayerData, false);
+				BelroTo.Lobby.LobbyServerController.RespawnPlayer(_lobbyPlayerData, false);
 			}
 			else
 			{
@@ -46,7 +46,7 @@ namespace BelroTo.Mod
 				var duelData = PlayerData as DuelPlayerData;
 				duelData.CurrentMiniGame = DuelPlayerData.MiniGameType.Duel;
 				DuelNetworkAiSync.BotAddedMessage.SendToInitializedClientsExcludeServer(duelData.Id, duelData.Name, duelData.Team.Id, 0, 0, (int)WeaponType, (int)duelData.CurrentMiniGame, (int)SelectedDifficulty);
-				Duel.DuelServerController.RespawnPlayer(duelData, true);
+				BelroTo.Duel.DuelServerController.RespawnPlayer(duelData, true);
 			}
 
 		}

@@ -7,7 +7,6 @@ using BelroTo.Mod.Gui1;
 using BelroTo.Sdk;
 using BelroTo.Sdk.Internals;
 using BelroTo.Sdk.Internals.Network;
-using BelroTo.Sdk.Internals.Network.Extensions;
 using Color = BelroTo.Sdk.Color;
 using GameObject = BelroTo.Sdk.Internals.GameObject;
 using Transform = BelroTo.Sdk.Internals.Transform;
@@ -119,7 +118,7 @@ namespace BelroTo.Mod
                 );
                 GeneralClientMessages = new GeneralClientMessages();
                 LogicCamera = new Camera();
-                LogicScoreboard = new FreeForAllScoreboard();
+                LogicScoreboard = new GenericScoreboard();
                 LogicPlayerControl = new PlayerControl();
                 LogicHealthbar = new Healthbar();
                 KillMessagesManager = new KillMessagesManager();

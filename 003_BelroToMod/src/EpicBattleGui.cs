@@ -3,14 +3,12 @@ using BelroTo.Sdk;
 using BelroTo.Sdk.Gui;
 using BelroTo.Sdk.Internals;
 using BelroTo.Sdk.Internals.Network;
-using BelroTo.Sdk.Internals.Network.Extensions;
-using BelroTo.Sdk.Internals.UI;
-using Size = BelroTo.Sdk.Internals.UI.Size;
 
 namespace BelroTo.Mod
 {
     class EpicBattleGui
     {
+        private static Vector2Int Size => UI.Size;
         Label _centerLabel;
         Label _debugLabel;
 

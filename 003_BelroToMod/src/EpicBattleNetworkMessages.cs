@@ -1,6 +1,5 @@
 using BelroTo.Sdk.Internals;
 using BelroTo.Sdk.Internals.Network;
-using BelroTo.Sdk.Internals.Network.Extensions;
 using Color = BelroTo.Sdk.Color;
 
 namespace BelroTo.Mod

@@ -5,7 +5,6 @@ using BelroTo.Common;
 using BelroTo.Common.EpicBattle;
 using BelroTo.Sdk.Internals;
 using BelroTo.Sdk.Internals.Network;
-using BelroTo.Sdk.Internals.Xml;
 using Player = BelroTo.Sdk.Internals.Network.Player;
 using Transform = BelroTo.Sdk.Internals.Transform;
 

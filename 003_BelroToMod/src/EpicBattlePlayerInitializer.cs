@@ -5,11 +5,9 @@ using Newtonsoft.Json;
 using BelroTo.Common.EpicBattle;
 using BelroTo.Common.Master.Dto;
 using BelroTo.Mod;
-using BelroTo.Mod.Utils.MasterServer;
-using BelroTo.Sdk.Core;
+using static BelroTo.Mod.Utils.MasterServer;
 using BelroTo.Sdk.Internals;
 using BelroTo.Sdk.Internals.Network;
-using BelroTo.Sdk.Internals.Network.PlayerKickReasons;
 
 #endregion
 
@@ -74,7 +72,7 @@ namespace BelroTo.Mod
                         return;
                     }
 
-                    foreach (EpicBattlePlayerDto playerDto in task.Data)
+                    foreach (EpicBattlePlayerDto playerDto in (List<EpicBattlePlayerDto>) task.Data)
                     {
                         // Throws if the server returns a SteamId that was not in this request.
                         Player pl = copy[playerDto.SteamId];
@@ -110,7 +108,7 @@ namespace BelroTo.Mod
         /// </summary>
         public void OnPlayerInitialized(Player player)
         {
-            EpicBattleStateSyncNetworkMessages.InitialState.SendToClient(player, EpicBattle.State, EpicBattle.SpawnPositions);
+            EpicBattleStateSyncNetworkMessages.InitialState.SendToClient(player, BelroTo.EpicBattle.State, BelroTo.EpicBattle.SpawnPositions);
         }
     }
 }

@@ -5,15 +5,9 @@ using BelroTo.Common;
 using BelroTo.Common.Master.Dto;
 using BelroTo.Common.Master.Dto.EpicNew;
 using BelroTo.Mod;
-using BelroTo.Mod.Utils.MasterServer;
-using BelroTo.Modding;
-using BelroTo.Sdk.Core;
-using BelroTo.Sdk.Core.Gear;
+using static BelroTo.Mod.Utils.MasterServer;
 using BelroTo.Sdk.Internals;
 using BelroTo.Sdk.Internals.Network;
-using BelroTo.Sdk.Internals.Types;
-using BelroTo.Sdk.Internals.World;
-using BelroTo.Skirmish.Items;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -39,7 +33,7 @@ namespace BelroTo.Mod
         public const double HeartbeatDelay = 5;
         private double _lastSpawnWaves;
         private double _lastHeartbeatSent;
-        private EpicBattle Battle { get { return Sdk.Internals.EpicBattle.Instance; } }
+        private EpicBattle Battle { get { return BelroTo.EpicBattle; } }
         public List<EpicBattlePlayerData> PlayersPlayed = new List<EpicBattlePlayerData>();
 
         #region basic workflow
@@ -154,7 +148,7 @@ namespace BelroTo.Mod
 
         private void InitializeServer()
         {
-            var battle = Sdk.Internals.EpicBattle.Instance;
+            var battle = BelroTo.EpicBattle;
 
             // Both loops share this counter, so spawn position ids run on from team 1 into team 2.
             var teamOnePositionCounter = 0;
@@ -223,12 +217,12 @@ namespace BelroTo.Mod
         public void OnPlayerDied(EpicBattlePlayerData player)
         {
             // Deaths outside the Started state do not affect the result.
-            if (Sdk.Internals.EpicBattle.Instance.State != EpicBattleState.Started)
+            if (BelroTo.EpicBattle.State != EpicBattleState.Started)
             {
                 return;
             }
 
-            if (Sdk.Internals.EpicBattle.Instance.State == EpicBattleState.Started)
+            if (BelroTo.EpicBattle.State == EpicBattleState.Started)
             {
                 // The team loses once none of its spawn positions is active.
                 if (((EpicBattleTeam)player.Team).SpawnPositions.All(position => !position.Active))
@@ -240,7 +234,7 @@ namespace BelroTo.Mod
 
         private void SpawnPlayers()
         {
-            foreach (EpicBattleSpawnPosition spawnPosition in Sdk.Internals.EpicBattle.Instance.SpawnPositions.Where(position => position.Active))
+            foreach (EpicBattleSpawnPosition spawnPosition in BelroTo.EpicBattle.SpawnPositions.Where(position => position.Active))
             {
                 foreach (EpicBattleCompany company in spawnPosition.Companies.Where(company => company.Tickets > 0))
                 {
@@ -248,13 +242,13 @@ namespace BelroTo.Mod
                 }
             }
 
-            EpicBattleTeam team1 = EpicBattle.GetTeam(1);
-            EpicBattleTeam team2 = EpicBattle.GetTeam(2);
+            EpicBattleTeam team1 = BelroTo.EpicBattle.GetTeam(1);
+            EpicBattleTeam team2 = BelroTo.EpicBattle.GetTeam(2);
             team1.CalculateSpawnsLeft();
             team2.CalculateSpawnsLeft();
             // The cast assumes every player has EpicBattlePlayerData with a company; a player
             // without one throws here.
-            foreach (PlayerData playerData in Game.Players)
+            foreach (PlayerData playerData in BelroTo.Game.Players)
             {
                 var battlePlayerData = (EpicBattlePlayerData)playerData;
                 EpicBattleStateSyncNetworkMessages.UpdateTickets.SendToClient(playerData.Player, team1.SpawnsLeft, team2.SpawnsLeft, battlePlayerData.Company.Tickets);
@@ -337,7 +331,7 @@ namespace BelroTo.Mod
                 Active = true,
                 Id = spawnPositionId,
                 Position = TransformHelper.GetAlignedToGround(new Transform(PointMapper.Map(troops.Position)), false),
-                Team = EpicBattle.GetTeam(teamId)
+                Team = BelroTo.EpicBattle.GetTeam(teamId)
             };
 
             var company = new EpicBattleCompany
@@ -349,10 +343,10 @@ namespace BelroTo.Mod
                 Gear = troops.TroopLoadout.Presets.Select(Items.BlueprintByKey).ToList()
             };
 
-            EpicBattle.GetTeam(teamId).Companies.Add(company);
+            BelroTo.EpicBattle.GetTeam(teamId).Companies.Add(company);
             spawnPosition.Companies = new List<EpicBattleCompany> { company };
-            EpicBattle.SpawnPositions.Add(spawnPosition);
-            EpicBattle.Companies.Add(company);
+            BelroTo.EpicBattle.SpawnPositions.Add(spawnPosition);
+            BelroTo.EpicBattle.Companies.Add(company);
         }
 
         #endregion

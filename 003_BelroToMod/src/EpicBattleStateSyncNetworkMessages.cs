@@ -1,7 +1,5 @@
-using BelroTo.EpicBattle;
 using BelroTo.Sdk.Internals;
 using BelroTo.Sdk.Internals.Network;
-using BelroTo.Sdk.Internals.NetworkElements;
 using System.Linq;
 
 namespace BelroTo.Mod
@@ -50,12 +48,12 @@ namespace BelroTo.Mod
 
             public override void OnMessageReceived(Player sender, NetmsgConnection connection)
             {
-                EpicBattle.State = _state.Value;
-                EpicBattle.SpawnPositions = _spawnPositions.Value;
+                BelroTo.EpicBattle.State = _state.Value;
+                BelroTo.EpicBattle.SpawnPositions = _spawnPositions.Value;
                 // The flat company list is rebuilt from the spawn positions so that lookups by
                 // company id on this side match the server's layout.
-                EpicBattle.Companies = EpicBattle.SpawnPositions.SelectMany(position => position.Companies).ToList();
-                EpicBattle.ClientController.InitialStateReceived();
+                BelroTo.EpicBattle.Companies = BelroTo.EpicBattle.SpawnPositions.SelectMany(position => position.Companies).ToList();
+                BelroTo.EpicBattle.ClientController.InitialStateReceived();
             }
         }
 
@@ -72,7 +70,7 @@ namespace BelroTo.Mod
 
             public override void OnMessageReceived(Player sender, NetmsgConnection connection)
             {
-                EpicBattle.ClientController.StateChanged(_state.Value);
+                BelroTo.EpicBattle.ClientController.StateChanged(_state.Value);
             }
         }
 
@@ -99,13 +97,13 @@ namespace BelroTo.Mod
 
             public override void OnMessageReceived(Player sender, NetmsgConnection connection)
             {
-                EpicBattle.GetTeam(1).SpawnsLeft = _team1Tickets.Value;
-                EpicBattle.GetTeam(2).SpawnsLeft = _team2Tickets.Value;
+                BelroTo.EpicBattle.GetTeam(1).SpawnsLeft = _team1Tickets.Value;
+                BelroTo.EpicBattle.GetTeam(2).SpawnsLeft = _team2Tickets.Value;
 
                 // Assumes the local player already has EpicBattlePlayerData with a company; if
                 // either is missing, this throws.
                 Network.MyPlayer.Get<EpicBattlePlayerData>().Company.Tickets = _playersCompanyTickets.Value;
-                EpicBattle.ClientController.OnTicketsUpdated();
+                BelroTo.EpicBattle.ClientController.OnTicketsUpdated();
             }
         }
 
@@ -127,7 +125,7 @@ namespace BelroTo.Mod
 
             public override void OnMessageReceived(Player sender, NetmsgConnection connection)
             {
-                var company = EpicBattle.Companies?.FirstOrDefault(battleCompany => battleCompany.Id == _companyId.Value);
+                var company = BelroTo.EpicBattle.Companies?.FirstOrDefault(battleCompany => battleCompany.Id == _companyId.Value);
                 // Unknown ids, or a message that arrives before the initial state, are ignored
                 // rather than clearing the player's company.
                 if (company == null)
@@ -136,7 +134,7 @@ namespace BelroTo.Mod
                 }
                 company.Tickets = _companyTickets.Value;
                 Network.MyPlayer.Get<EpicBattlePlayerData>().Company = company;
-                EpicBattle.ClientController.OnCompanyChanged();
+                BelroTo.EpicBattle.ClientController.OnCompanyChanged();
             }
         }
 
@@ -156,7 +154,7 @@ namespace BelroTo.Mod
 
             public override void OnMessageReceived(Player sender, NetmsgConnection connection)
             {
-                PlayerData player = Game.PlayersEventsManager.GetById(_playerId.Value);
+                PlayerData player = BelroTo.Game.PlayersEventsManager.GetById(_playerId.Value);
                 var epicData = player as EpicBattlePlayerData;
                 if (epicData == null)
                 {
@@ -166,11 +164,11 @@ namespace BelroTo.Mod
                 int companyIndex = _companyId.Value;
                 // Here the value is treated as an index into Companies rather than matched against
                 // company Id; an out-of-range index is dropped.
-                if (companyIndex != -1 && (EpicBattle.Companies == null || companyIndex < 0 || companyIndex >= EpicBattle.Companies.Count))
+                if (companyIndex != -1 && (BelroTo.EpicBattle.Companies == null || companyIndex < 0 || companyIndex >= BelroTo.EpicBattle.Companies.Count))
                 {
                     return;
                 }
-                EpicBattleCompany company = companyIndex == -1 ? null : EpicBattle.Companies[companyIndex];
+                EpicBattleCompany company = companyIndex == -1 ? null : BelroTo.EpicBattle.Companies[companyIndex];
 
                 epicData.Company = company;
             }

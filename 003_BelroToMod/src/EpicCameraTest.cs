@@ -1,5 +1,4 @@
 using System.Linq;
-using BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Client.Camera;
 using BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Client.GUI.Screens;
 using BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Settlement;
 using BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Types;

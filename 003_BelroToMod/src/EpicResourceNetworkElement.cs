@@ -18,7 +18,7 @@ namespace BelroTo.Mod
 
         public override void MessageGet(Message message, Player sender)
         {
-            var type = message.TakeInt(16).TypeById<EpicResourceType>();
+            var type = EpicTypesClasses.TypeById<EpicResourceType>(message.TakeInt(16));
             Value = new EpicResource(type,
                 (byte)message.TakeInt(7),
                 message.TakeInt(_quantityBits));

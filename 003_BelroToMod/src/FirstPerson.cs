@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using BelroTo.Sdk.Internals;
+using Network = BelroTo.Sdk.Internals.Network;
 
 namespace BelroTo.Mod
 {

@@ -1,16 +1,15 @@
 using BelroTo.Common;
-using BelroTo.Mod.Gui1.Appearances;
+using static BelroTo.Mod.Gui1.Appearances;
 using BelroTo.Sdk;
 using BelroTo.Sdk.Gui;
 using BelroTo.Sdk.Internals;
-using BelroTo.Sdk.Internals.Windows;
 
 namespace BelroTo.Mod
 {
     internal partial class FollowCamera
     {
         /// <summary>
-        /// It is never read in the shown code.
+        /// Index of the followed agent among SpectatableAgents (CheckInput, FollowCamera.2.cs).
         /// </summary>
         private int _followingAgentNumber;
 

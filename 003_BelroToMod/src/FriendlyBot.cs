@@ -1,5 +1,4 @@
 using BelroTo.Common;
-using BelroTo.Game.Bots;
 using BelroTo.Sdk.Internals;
 
 namespace BelroTo.Mod

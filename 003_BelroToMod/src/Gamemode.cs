@@ -10,19 +10,11 @@ using BelroTo.Mod.GameModes.Tutorial;
 using BelroTo.Mod.GameModes.StrategicMap;
 using BelroTo.Mod.GameModes.SequentialBattle;
 using BelroTo.Sdk.Gui;
+using GuiManager = BelroTo.Mod.GuiControls.GuiManager;
 using BelroTo.Mod.Battlegrounds.Logic.NotificationSystem;
 using BelroTo.Mod.Battlegrounds.Logic;
 using BelroTo.Mod.Battlegrounds.Logic.Commands;
 using BelroTo.Mod.Battlegrounds.Logic.Sound.Ambience;
-using BelroTo.Mod.Battlegrounds.Logic.Stats;
-using BelroTo.Mod.Battlegrounds.Gamemodes.Fleet;
-using BelroTo.Mod.Battlegrounds.Gamemodes.Legends;
-using BelroTo.Mod.Battlegrounds.Gamemodes.Conquest;
-using BelroTo.Mod.Battlegrounds.Logic.Documentation;
-using BelroTo.Mod.Battlegrounds.Logic.Achievements;
-using BelroTo.Mod.Battlegrounds.Logic.Leaderboard;
-using BelroTo.Mod.Battlegrounds.Logic.Quest;
-using BelroTo.Mod.Battlegrounds.Logic.Replays;
 
 namespace BelroTo.Mod
 {
@@ -236,26 +228,26 @@ namespace BelroTo.Mod
 
 		public static ServerType GetGamemodeServerType()
 		{
-			// Names are matched case-insensitively. Any name not listed maps to Unknown.
+			// Names are matched case-insensitively. Any name not listed maps to Uninit.
 			string text = BelroTo.Game.Name.ToLowerInvariant();
 			if (text != null)
 			{
 				switch (text)
 				{
 					case "duel":
-						return ServerType.DuelServer;
+						return ServerType.Duel;
 					case "conquestbattle":
 					case "cb":
 					case "sequentialbattle":
 					case "sb":
-						return ServerType.Player8v8;
+						return ServerType.SequentialBattle;
 					case "deathmatch":
 					case "dm":
 					case "movie":
 					case "movieplayer":
 					case "development":
 					case "dev":
-						return ServerType.Unknown;
+						return ServerType.Uninit;
 					case "epic":
 					case "e":
 					case "epicbattle":
@@ -267,24 +259,24 @@ namespace BelroTo.Mod
 					case "map":
 					case "mainmenu":
 					case "barracks":
-						return ServerType.Unknown;
+						return ServerType.Uninit;
 					case "tutorial_old":
 					case "waves":
-						return ServerType.Tutorial;
+						return ServerType.Waves;
 					case "arena":
 						return ServerType.Arena;
 					case "lobby":
 						return ServerType.Lobby;
 					case "tutorial":
-						return ServerType.Unknown;
+						return ServerType.Uninit;
 					case "raid":
 						return ServerType.Raid;
 					case "strategicmap":
 					case "sm":
-						return ServerType.Unknown;
+						return ServerType.Uninit;
 				}
 			}
-			return ServerType.Unknown;
+			return ServerType.Uninit;
 		}
 
 		public static bool SetGamemode(string name, bool force = false)

@@ -47,11 +47,11 @@ namespace BelroTo.Mod
     {
       // Added hidden; Enable and Disable toggle the panel's Visible flag.
       _messagesPanel = new TemporaryMessagesPanel(new GuiPoint(3, 15), 15, 10, 2.5f, 100, 1.5f);
-      Game.GuiManager.AddControl(PanelName, _messagesPanel);
-      Game.GuiManager.ShowControl(PanelName, false);
+      BelroTo.Game.GuiManager.AddControl(PanelName, _messagesPanel);
+      BelroTo.Game.GuiManager.ShowControl(PanelName, false);
 
       _panel = new GeneralClientMessagesLogPanel();
-      Game.GuiManager.AddControl(GeneralClientMessagesLogPanel.Name, _panel);
+      BelroTo.Game.GuiManager.AddControl(GeneralClientMessagesLogPanel.Name, _panel);
 
       BattleEvent.BattleFrameStarted(Update);
       _self = this;
@@ -130,7 +130,7 @@ namespace BelroTo.Mod
 
     public override void Close()
     {
-      Game.GuiManager.HideControl(Name);
+      BelroTo.Game.GuiManager.HideControl(Name);
     }
   }
 }

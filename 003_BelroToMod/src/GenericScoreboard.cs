@@ -1,9 +1,7 @@
 using System.Linq;
-using BelroTo.Game;
 using BelroTo.Mod.Gui1.Controls.Hud;
 using BelroTo.Sdk.Internals;
-using BelroTo.Sdk.Internals.Gui;
-using BelroTo.Sdk.Internals.UI;
+using BelroTo.Sdk;
 
 namespace BelroTo.Mod
 {
@@ -42,14 +40,14 @@ namespace BelroTo.Mod
                 Visible = false
             };
 
-            Game.Game.NewGui.Add(_scoreboardScreen);
+            BelroTo.Game.NewGui.Add(_scoreboardScreen);
 
             BattleEvent.BattleFrameStarted(UpdateGenericScoreboard, true);
         }
 
         public void UpdateAndShowScoreboard()
         {
-            _scoreboardScreen.DataSource = ScoreboardModel.CreateFrom(Game.Game.Teams.Where(team => team.Active));
+            _scoreboardScreen.DataSource = ScoreboardModel.CreateFrom(BelroTo.Game.Teams.Where(team => team.Active));
             _scoreboardScreen.Visible = true;
         }
 
@@ -60,11 +58,11 @@ namespace BelroTo.Mod
             if ((MappedInputHandler.KeyClicked(MappedInputKey.Scoreboard, true) && !_scoreboardScreen.Visible) ||
                 PermanentlyVisible)
             {
-                _scoreboardScreen.DataSource = ScoreboardModel.CreateFrom(Game.Game.Teams.Where(team => team.Active));
+                _scoreboardScreen.DataSource = ScoreboardModel.CreateFrom(BelroTo.Game.Teams.Where(team => team.Active));
                 _scoreboardScreen.Visible = true;
-                Game.Game.NewGui.MouseEnabled = true;
+                BelroTo.Game.NewGui.MouseEnabled = true;
                 PlayerControl.EnableAttacks = false;
-                Game.Game.KillMessagesManager?.Disable();
+                BelroTo.Game.KillMessagesManager?.Disable();
             }
 
             else if (!MappedInputHandler.KeyDown(MappedInputKey.Scoreboard, true) && _scoreboardScreen.Visible)
@@ -73,12 +71,12 @@ namespace BelroTo.Mod
 
                 // While chat is active, the mouse and attacks stay as chat left them, so the
                 // scoreboard does not release them.
-                if (Game.Game.IngameChatModular != null && Game.Game.IngameChatModular.Activated)
+                if (BelroTo.Game.IngameChatModular != null && BelroTo.Game.IngameChatModular.Activated)
                     return;
 
-                Game.Game.NewGui.MouseEnabled = false;
+                BelroTo.Game.NewGui.MouseEnabled = false;
                 PlayerControl.EnableAttacks = true;
-                Game.Game.KillMessagesManager?.Enable();
+                BelroTo.Game.KillMessagesManager?.Enable();
             }
             if (_scoreboardScreen.Visible && InputHandler.MouseDelta.Z != 0)
                 _scoreboardScreen.Scroll(InputHandler.MouseDelta.Z);

@@ -6,7 +6,7 @@ namespace BelroTo.Mod {
 	/// the specific element.
 	/// </summary>
 	internal class GenericTransmissionTypeNetworkElement<T> : AbstractNetworkElement<T> where T : INetmsgTransmissionType, new() {
-		public GenericTransmissionTypeNetworkElement(AbstractNetmsgAction action) : base(action) { }
+		public GenericTransmissionTypeNetworkElement(AbstractNetmsgAction action = null) : base(action) { }
 
 		public override void MessageGet(Message message, Player sender) {
 			Value = new T();

@@ -2,7 +2,7 @@ namespace BelroTo.Mod
 {
     using System;
 
-    using BelroTo.Sdk.Internals;
+    using global::BelroTo.Sdk.Internals;
 
     internal static partial class GeomHelper
     {

@@ -1,6 +1,6 @@
 namespace BelroTo.Mod
 {
-    using BelroTo.Sdk.Internals;
+    using global::BelroTo.Sdk.Internals;
 
     internal static partial class GeomHelper
     {

@@ -4,7 +4,7 @@ namespace BelroTo.Mod
 
     using Newtonsoft.Json.Linq;
 
-    using BelroTo.Sdk.Internals;
+    using global::BelroTo.Sdk.Internals;
 
     internal static partial class GeomHelper
     {

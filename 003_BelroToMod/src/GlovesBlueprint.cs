@@ -1,5 +1,4 @@
 using System;
-using BelroTo.Common.Meta;
 using Newtonsoft.Json.Linq;
 
 namespace BelroTo.Mod

@@ -1,6 +1,5 @@
 using BelroTo.Sdk.Internals;
 using System.Collections.Generic;
-using VEngineAPI;
 
 namespace BelroTo.Mod
 {

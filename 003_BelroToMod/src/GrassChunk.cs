@@ -251,7 +251,7 @@ namespace BelroTo.Mod
 				//because it is expensive to reallocate buffers over and over, we check the count and switch to the next buffer if it is full
 				if (curVertex + srcVertices.Length > 65536)
 				{ //65535 is the ushort limit
-					result.Add(Mesh.CreateAndLoad(
+					result.Add(Sdk.Internals.Mesh.CreateAndLoad(
 						vertices, 0, curVertex,
 						indices, 0, curIndex,
 						new BoundingVolume(new Vector3(0, 0, minZ), new Vector3(_layer.ChunkSize, _layer.ChunkSize, maxZ))));
@@ -343,7 +343,7 @@ namespace BelroTo.Mod
 
 			if (curVertex > 0)
 			{
-				result.Add(Mesh.CreateAndLoad(vertices, 0, curVertex, indices, 0, curIndex, bbox));
+				result.Add(Sdk.Internals.Mesh.CreateAndLoad(vertices, 0, curVertex, indices, 0, curIndex, bbox));
 			}
 
 			if (lastIsLod)
@@ -352,7 +352,7 @@ namespace BelroTo.Mod
 
 				if (curLodVertex > 0)
 				{
-					lodMesh = Mesh.CreateAndLoad(lodVertices, 0, curLodVertex, lodIndices, 0, curLodIndex, bbox);
+					lodMesh = Sdk.Internals.Mesh.CreateAndLoad(lodVertices, 0, curLodVertex, lodIndices, 0, curLodIndex, bbox);
 				}
 
 				result.Add(lodMesh); // is null, if no lod appeared in the terrain tile
@@ -435,7 +435,7 @@ namespace BelroTo.Mod
 
 					for (int i = 0; i < numGrasses; i++)
 					{
-						Vector3 globalPos;
+						Vector3 globalPos = Vector3.Zero;
 						Vector3 normal;
 
 						globalPos.X = (x + gRand.NextFloat()) * patchSize + _layer.Tile.Offset.X;

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using BelroTo.Sdk.Internals;
 using BelroTo.Sdk;
-using BelroTo.Common.Internals;
 
 namespace BelroTo.Mod
 {

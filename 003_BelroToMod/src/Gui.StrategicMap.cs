@@ -1,7 +1,6 @@
 using BelroTo.Common;
 using BelroTo.Common.Battlegrounds.Dto;
 using BelroTo.Common.Dto;
-using BelroTo.Common.Extensions;
 using BelroTo.Mod.Gui1;
 using BelroTo.Mod.Systems.StrategicMap;
 using BelroTo.Sdk;

@@ -1,6 +1,5 @@
 using System;
 using BelroTo.Sdk.Internals;
-using TextAlignment = BelroTo.Sdk.Internals.TextAlignment;
 
 namespace BelroTo.Mod
 {

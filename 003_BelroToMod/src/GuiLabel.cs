@@ -1,6 +1,6 @@
 namespace BelroTo.Mod
 {
-    using BelroTo.Sdk.Internals;
+    using global::BelroTo.Sdk.Internals;
 
     using System;
 

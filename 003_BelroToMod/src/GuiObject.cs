@@ -53,8 +53,8 @@ namespace BelroTo.Mod {
                     return;
                 }
                 _widget = new TextWidget();
-                _lastUpdate = World.Time;
-                _startTime = World.Time;
+                _lastUpdate = (float)World.Time;
+                _startTime = (float)World.Time;
                 UpdateWidget();
                 (World.Window.UserData as ContainerWidget ?? World.Window).AddWidget(_widget);
                 // White is the default, so only other colours are written on creation.

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using BelroTo.Game;
 using BelroTo.Sdk.Internals;
 
 namespace BelroTo.Mod

@@ -1,4 +1,5 @@
 using BelroTo.Sdk.Internals;
+using GuiManager = BelroTo.Mod.GuiControls.GuiManager;
 
 namespace BelroTo.Mod
 {
@@ -88,7 +89,29 @@ namespace BelroTo.Mod
     }
 
 
+    /// <summary>
+    /// Pixels of an image file (e.g. a biome map), read through System.Drawing.
+    /// </summary>
     public class ImageHelper
     {
+        private readonly System.Drawing.Bitmap _bitmap;
+
+        public ImageHelper(string path)
+        {
+            _bitmap = new System.Drawing.Bitmap(path);
+        }
+
+        public int Width => _bitmap.Width;
+
+        public int Height => _bitmap.Height;
+
+        /// <summary>
+        /// Sum of the red, green and blue values, 0 to 765.
+        /// </summary>
+        public int GetPixelValue(int x, int y)
+        {
+            var pixel = _bitmap.GetPixel(x, y);
+            return pixel.R + pixel.G + pixel.B;
+        }
     }
 }

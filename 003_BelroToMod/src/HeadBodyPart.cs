@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using Newtonsoft.Json.Linq;
 
 using BelroTo.Sdk.Internals;
+using BelroTo.Mod.Data.Parts;
 
 namespace BelroTo.Mod
 {

@@ -4,7 +4,7 @@ using BelroTo.Common;
 using BelroTo.Mod.Battlegrounds.Logic.Battlegrounds;
 using BelroTo.Mod.Gui1.Controls.Hud;
 using BelroTo.Mod.Systems.Barracks;
-using BelroTo.Mod.Utils.MasterServer;
+using static BelroTo.Mod.Utils.MasterServer;
 using BelroTo.Sdk.Internals;
 using BelroTo.Sdk.Gui;
 

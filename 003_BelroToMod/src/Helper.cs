@@ -11,7 +11,6 @@ using ICSharpCode.SharpZipLib.Zip;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using BelroTo.Common.Master.Dto.EpicNew;
-using BelroTo.Mod.Extensions;
 using BelroTo.Mod.Movie;
 using BelroTo.Mod.Systems;
 using BelroTo.Mod.Systems.MainMenu;
@@ -206,7 +205,7 @@ namespace BelroTo.Mod
         public static void SetVisible(this Entity entity, bool value)
         {
             if (value)
-                entity.ViewFilterFlags = (ViewFilterFlags)~0;
+                entity.ViewFilterFlags = (ViewFilterFlags)~0u;
             else
                 entity.ViewFilterFlags = (ViewFilterFlags)0;
         }
@@ -214,7 +213,7 @@ namespace BelroTo.Mod
         public static bool IsVisible(this Entity entity)
         {
             // Only counts as visible when every filter flag is set, as SetVisible(true) leaves it.
-            return entity.ViewFilterFlags == (ViewFilterFlags)~0;
+            return entity.ViewFilterFlags == (ViewFilterFlags)~0u;
         }
 
         public static void SetDepthOfField(this View view, float focusDistance, float focalLength, float circleOfConfusion)

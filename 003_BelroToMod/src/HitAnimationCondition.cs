@@ -78,8 +78,8 @@ namespace BelroTo.Mod
 					case "weaponType":
 					{
 						// Like "bone", the weapon type names start at the third token.
-						WeaponType[] bones = splitter.SkipWhile((s, i) => i < 2).Select(s => (WeaponType)Enum.Parse(typeof(WeaponType), s)).ToArray();
-						result.Entries.Add(new OpponentWeaponTypeEntry(bones));
+						WeaponType[] weaponTypes = splitter.SkipWhile((s, i) => i < 2).Select(s => (WeaponType)Enum.Parse(typeof(WeaponType), s)).ToArray();
+						result.Entries.Add(new OpponentWeaponTypeEntry(weaponTypes));
 					}
 						break;
 					case "projectileType":

@@ -1,5 +1,6 @@
 using BelroTo.Sdk;
 using BelroTo.Sdk.Internals;
+using BelroTo.Mod.Battlegrounds.Logic.Combat.Melee;
 
 namespace BelroTo.Mod
 {

@@ -1,5 +1,4 @@
 using BelroTo.Common;
-using BelroTo.Game;
 using BelroTo.Sdk;
 using BelroTo.Sdk.Internals;
 using BelroTo.Sdk.Internals.Network;
@@ -259,7 +258,7 @@ namespace BelroTo.Mod
 
                 // Widgets are made on first draw and reused; Duration -1 keeps them on screen.
                 if (guiObject == null) {
-                    guiObject = ClientEntity.Gui.Add("");
+                    guiObject = BelroTo.Game.ClientEntity.Gui.Add("");
                     _visualisation[pixelIndex] = guiObject;
                     guiObject.Duration = -1;
                     guiObject.WidgetSize = new Vector2(0.4f, 0.4f);
@@ -288,7 +287,7 @@ namespace BelroTo.Mod
             Transform botTransform = botAgent.Position.LookAt(enemy.Position.Translation);
 
 
-            int action = botAgent.GetAction(1);
+            var action = botAgent.GetAction(1);
             float actionProgress = botAgent.GetActionProgress(1);
 
             // Flags are reset every tick, so the bot only walks forward while more than 1.5 units

@@ -23,5 +23,20 @@ namespace BelroTo.Mod
             }
             return TextHorizontalAlignment.Center;
         }
+
+        /// <summary>
+        /// The same for vertical alignment: Disabled and any value not listed give Center.
+        /// </summary>
+        public static TextVerticalAlignment ToTextAlignment(this GuiVerticalAlignment alignment)
+        {
+            switch (alignment)
+            {
+                case GuiVerticalAlignment.Top:
+                    return TextVerticalAlignment.Top;
+                case GuiVerticalAlignment.Bottom:
+                    return TextVerticalAlignment.Bottom;
+            }
+            return TextVerticalAlignment.Center;
+        }
     }
 }

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using BelroTo.Common;
 using BelroTo.Mod.Battlegrounds.Logic;
+using BelroTo.Mod.Data.Parts;
 using BelroTo.Sdk;
 using BelroTo.Sdk.Internals;
 using BelroTo.Sdk.Internals.Network;
@@ -380,7 +381,7 @@ namespace BelroTo.Mod
         /// <summary>
         /// passive - is for range attack to hit melee, active - for melee to hit melee and range to hit melee
         /// </summary>
-        public void SetWeaponCollision(bool passive, bool active)
+        public void SetWeaponCollision(bool passive, bool active = false)
         {
             // ActiveWeapon is set everywhere, but collision physics changes only where the
             // simulation runs, which is not on clients.

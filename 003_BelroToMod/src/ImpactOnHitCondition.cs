@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using BelroTo.Mod.Battlegrounds.Logic.Combat.Melee;
 
 namespace BelroTo.Mod
 {

@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using Newtonsoft.Json.Linq;
 using BelroTo.Sdk.Internals;
+using BelroTo.Mod.Battlegrounds.Logic.Combat.Melee;
 
 namespace BelroTo.Mod
 {

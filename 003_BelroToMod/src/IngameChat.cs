@@ -26,7 +26,7 @@ namespace BelroTo.Mod
     {
       ChatMessage = new ChatMessageNetworkAction(this);
       ChatVoiceCommand = new VoiceCommandNetworkAction(this);
-      if (!BelroTo.Sdk.Internals.Game.IsDedicatedServer)
+      if (!global::BelroTo.Sdk.Internals.Game.IsDedicatedServer)
         Panel = new ChatPanel(); 
 
       var stopWordsDatafile = BelroTo.GetDataPath("stopWords.json");
@@ -38,26 +38,26 @@ namespace BelroTo.Mod
     {
       if (player == null)
       {
-        BelroTo.Sdk.Internals.Game.Message("ReceiveMessageFromPlayer with null player");
+        global::BelroTo.Sdk.Internals.Game.Message("ReceiveMessageFromPlayer with null player");
         return;
       }
       var playerData = player.Get<PlayerData>();
       if (playerData == null)
       {
-        BelroTo.Sdk.Internals.Game.Message("ReceiveMessageFromPlayer with null PlayerData");
+        global::BelroTo.Sdk.Internals.Game.Message("ReceiveMessageFromPlayer with null PlayerData");
         if (player.UserData != null)
         {
-          BelroTo.Sdk.Internals.Game.Message("... but is of type " + player.UserData.GetType().ToString());
+          global::BelroTo.Sdk.Internals.Game.Message("... but is of type " + player.UserData.GetType().ToString());
         }
-        BelroTo.Sdk.Internals.Game.Message("... and has name " + player.Name + " and player.id " + player.Id);
+        global::BelroTo.Sdk.Internals.Game.Message("... and has name " + player.Name + " and player.id " + player.Id);
         return;
       }
 
-      BelroTo.Sdk.Internals.Game.Message("ReceiveMessageFromPlayer");
-      if (Game.ChatAutomute != null)
+      global::BelroTo.Sdk.Internals.Game.Message("ReceiveMessageFromPlayer");
+      if (BelroTo.Game.ChatAutomute != null)
       {
         // Auto-muted players are dropped silently on the receiving client.
-        if (Game.ChatAutomute.MutedPlayers.Contains(player.Id))
+        if (BelroTo.Game.ChatAutomute.MutedPlayers.Contains(player.Id))
         {
           return;
         }
@@ -122,7 +122,7 @@ namespace BelroTo.Mod
         string message = _message.Value;
         int playerId = _id.Value;
 
-        BelroTo.Sdk.Internals.Game.Message("ChatVoiceCommand");
+        global::BelroTo.Sdk.Internals.Game.Message("ChatVoiceCommand");
         // Looked up by the id carried in the message, not by the connection sender.
         Player sourcePlayer = Network.Players.FirstOrDefault(player1 => player1.Id == playerId);
 
@@ -187,7 +187,7 @@ namespace BelroTo.Mod
           }
           if (playerData != null)
           {
-            sender.Get<PlayerData>().LastActive = BelroTo.Sdk.Internals.Engine.Time;
+            sender.Get<PlayerData>().LastActive = global::BelroTo.Sdk.Internals.Engine.Time;
             // MutedUntil is compared against UTC, so it must always be set in UTC.
             if (playerData.MutedUntil > DateTime.UtcNow)
             {

@@ -34,7 +34,7 @@ namespace BelroTo.Mod
 			var interactable = Interactables.FirstOrDefault(i => i.Item1 == profession);
 			if (interactable == null)
 			{
-				BelroTo.Sdk.Internals.Game.Message("No interactable with name: " + profession, 0xFFFFFFFF);
+				global::BelroTo.Sdk.Internals.Game.Message("No interactable with name: " + profession, 0xFFFFFFFF);
 				return null;
 			}
 
@@ -46,7 +46,7 @@ namespace BelroTo.Mod
 			var interactable = Interactables.FirstOrDefault(i => i.Item1 == profession);
 			if (interactable == null)
 			{
-				BelroTo.Sdk.Internals.Game.Message("No interactable with name: " + profession, 0xFFFFFFFF);
+				global::BelroTo.Sdk.Internals.Game.Message("No interactable with name: " + profession, 0xFFFFFFFF);
 				return;
 			}
 

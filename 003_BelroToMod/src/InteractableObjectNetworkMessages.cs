@@ -1,5 +1,4 @@
 using BelroTo;
-using BelroTo.Game;
 using BelroTo.Sdk.Internals;
 using BelroTo.Sdk.Internals.Network;
 using System;

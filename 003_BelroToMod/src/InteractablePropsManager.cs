@@ -49,7 +49,7 @@ namespace BelroTo.Mod
 			if (interactable == null)
 			{
 				// Unknown names log a message and return null instead of throwing.
-				BelroTo.Sdk.Internals.Game.Message("No interactable with name: " + p.Name(), 0xFFFFFFFF);
+				global::BelroTo.Sdk.Internals.Game.Message("No interactable with name: " + p.Name(), 0xFFFFFFFF);
 				return null;
 			}
 			
@@ -61,7 +61,7 @@ namespace BelroTo.Mod
 			var interactable = Interactables.FirstOrDefault(i => i.Item1 == p.Name());
 			if (interactable == null)
 			{
-				BelroTo.Sdk.Internals.Game.Message("No interactable with name: " + p.Name(), 0xFFFFFFFF);
+				global::BelroTo.Sdk.Internals.Game.Message("No interactable with name: " + p.Name(), 0xFFFFFFFF);
 				return;
 			}
 			
@@ -108,7 +108,7 @@ namespace BelroTo.Mod
 		{
 			// The server is told before the client switches to the strategy map.
 			LobbyNetworkMessages.PlayerEnterMode.SendToServer();
-			((BattlegroundsMenu)Game.IngameMenu).GoToStratMap();
+			((BattlegroundsMenu)BelroTo.Game.IngameMenu).GoToStratMap();
 		}
 	}
 }

@@ -5,6 +5,7 @@ using System.Linq;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using BelroTo.Common.Common;
+using BelroTo.Common.Battlegrounds;
 using BelroTo.Sdk.Internals;
 using static BelroTo.Sdk.Internals.Engine;
 using Transform = BelroTo.Sdk.Internals.Transform;

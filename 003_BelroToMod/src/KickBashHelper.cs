@@ -80,14 +80,14 @@ namespace BelroTo.Mod
             if (!Sdk.Internals.Network.Network.IsClient && specificCombat.ActionFinished == false &&
                 specificCombat.Progress <= 0.45f && specificCombat.Progress >= 0.35f)
             {
-                Transform currentPosition = agent.GetBonePosition(HumanBone.RIGHT_WRIST_JOINT);
+                Transform currentPosition = agent.GetBonePosition((int)Common.Common.Bones.RHand);
                 Transform previousPosition = agent.Get<HumanAgentData>().Combat.SavedBonePosition;
 
                 SweepHit sweepHit = default(SweepHit);
                 if (World.Scene.Sweep(BashSphere, previousPosition,
                     currentPosition.Translation - previousPosition.Translation, 0,
                     PhysicsHelper.GetQueryFilter(PhysicsObjectFlags.Hitbox, PhysicsQueryFlags.None,
-                        (uint)(agent.Id + 1)), ref sweepHit))
+                        (uint)(agent.Id + 1)), out sweepHit))
                 {
                     specificCombat.ActionFinished = true;
 
@@ -130,7 +130,7 @@ namespace BelroTo.Mod
             if (!Sdk.Internals.Network.Network.IsClient && specificCombat.ActionFinished == false &&
                 specificCombat.Progress <= 0.45f && specificCombat.Progress >= 0.35f)
             {
-                Transform shieldBonePosition = agent.GetBonePosition(HumanBone.LEFT_FOREARM_ROLL);
+                Transform shieldBonePosition = agent.GetBonePosition((int)Common.Common.Bones.LForearm);
 
                 Body shieldBody = humanAgentData.Inventory.ShieldEquipped.Blueprint.Parts[ItemPartEnum.DefaultShield]
                     .Item1.Body;

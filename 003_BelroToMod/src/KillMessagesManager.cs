@@ -33,7 +33,7 @@ namespace BelroTo.Mod
                 _useNew = true;
                 _killMessages = new KillMessages(stratmap);
                 _killMessages.Anchor = AnchorStyle.Bottom | AnchorStyle.Left;
-                My.Gamemode.NewGui.Add(_killMessages, Alignment.Wide, padding: new Padding(25f, 0f, 0f, 400f));
+                My.Gamemode.NewGui.Add(_killMessages, Alignment.Wide, spacing: new Padding(25f, 0f, 0f, 400f));
             }
             else
             {

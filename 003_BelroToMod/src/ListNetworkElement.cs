@@ -24,6 +24,13 @@ namespace BelroTo.Mod {
 			_nestedElement = nestedElement;
 		}
 
+		/// <summary>
+		/// Nested list with no action of its own (inside an INetmsgTransmissionType): the count
+		/// takes as many bits as a count of up to length needs, e.g. 3 bits for length 7.
+		/// </summary>
+		public ListNetworkElement(int length, AbstractNetworkElement<TElementType> singleElementElement)
+			: this(null, (byte) Math.Ceiling(Math.Log(length + 1, 2)), singleElementElement) {
+		}
 
 		/// <inheritdoc />
 		public override void MessageGet(Message message, Player sender) {

@@ -57,7 +57,7 @@ namespace BelroTo.Mod
 		{
 			// Difficulty values 3 to 5 map to spawn point lists 0 to 2.
 			int index = (int)difficulty - 3;
-			var spawn_points = Lobby.LobbyServerController._duelBotSpawnPoints[index];
+			var spawn_points = BelroTo.Lobby.LobbyServerController._duelBotSpawnPoints[index];
 			if (spawn_points.Count > 0)
 			{
 				var bot = new DuelistBot(type, difficulty);
@@ -108,7 +108,7 @@ namespace BelroTo.Mod
 		private void UpdateDuelBots(float time)
 		{
 			// add bots for new spawn points
-			int newBots = (int)(Lobby.LobbyServerController.SpawnPointCount * SPAWN_POINT_RATIO);
+			int newBots = (int)(BelroTo.Lobby.LobbyServerController.SpawnPointCount * SPAWN_POINT_RATIO);
 			// The base of 3 per type is written as a literal and not as BOTS_PER_TYPE.
 			int totalBots = 3 + newBots;
 			// Initial fill happens only while the list is empty: 5 weapon types times totalBots.

@@ -5,13 +5,10 @@ using BelroTo.Common;
 using BelroTo.Mod.Battlegrounds.Logic.Battlegrounds;
 using BelroTo.Mod.Battlegrounds.Logic.Gui;
 using BelroTo.Mod.Gui1.Controls.Hud;
-using BelroTo.Mod.LocalGui.Rudiments;
-using BelroTo.Options;
 using BelroTo.Sdk;
 using BelroTo.Sdk.Gui;
 using BelroTo.Sdk.Internals;
 using BelroTo.Sdk.Internals.Network;
-using BelroTo.Sdk.Internals.UI;
 using Point = BelroTo.Sdk.Gui.Point;
 
 namespace BelroTo.Mod
@@ -270,13 +267,13 @@ namespace BelroTo.Mod
                 // top-left corner, 80 px down.
                 if (CurrentOpponent != null)
                 {
-                    var position = CurrentOpponent.GetBonePosition((int)HumanBone.Head);
+                    var position = CurrentOpponent.GetBonePosition((int)Common.Common.Bones.Head);
                     // Anchors 0.2 units in front of the head bone and projects to screen space.
                     pos = new Point(World.View.Project(position.Translation + position.Forward * 0.2f).XY);
                 }
                 else if (ClientHelper.CurrentTargetAgent != null)
                 {
-                    var position = ClientHelper.CurrentTargetAgent.GetBonePosition((int)HumanBone.Head);
+                    var position = ClientHelper.CurrentTargetAgent.GetBonePosition((int)Common.Common.Bones.Head);
                     pos = new Point(World.View.Project(position.Translation + position.Forward * 0.2f).XY);
                 }
                 else if (ClientHelper.CurrentTargetProp != null)

@@ -1,6 +1,5 @@
 using BelroTo.Sdk.Internals;
 using BelroTo.Sdk.Internals.Network;
-using BelroTo.Sdk.Internals.World;
 using System;
 using System.Collections.Generic;
 using System.Linq;

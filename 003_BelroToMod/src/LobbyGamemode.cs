@@ -1,6 +1,5 @@
 using BelroTo.Common;
 using BelroTo.Common.Battlegrounds;
-using BelroTo.Mod.Arena;
 using BelroTo.Mod.Battlegrounds.Logic.Commands;
 using BelroTo.Mod.Utils;
 using BelroTo.Sdk;
@@ -69,9 +68,9 @@ namespace BelroTo.Mod
             TeamhitsPunisher.OffendingTeamHit = (agent1, agent2) => { return false; };
 
             LogicWeaponData = new WeaponData();
-            LogicItems = new Battlegrounds.Logic.Items();
-            LogicPropAnimation = new Battlegrounds.Logic.PropAnimation();
-            LogicCombat = new Battlegrounds.Logic.Combat();
+            LogicItems = new Items();
+            LogicPropAnimation = new PropAnimation();
+            LogicCombat = new Combat();
             LogicCombat.CombatEvents.AgentBlockedAgent += AgentBlockedAgent;
             LogicCarryAgents = new CarryAgents();
 
@@ -81,7 +80,7 @@ namespace BelroTo.Mod
             DebugMessagesManager = new DebugMessage();
 
             SoundSystem = new SoundSystem();
-            BattlegroundsNetworkMessages = new Common.BattlegroundsNetworkMessages();
+            BattlegroundsNetworkMessages = new BattlegroundsNetworkMessages();
 
             
 
@@ -141,7 +140,7 @@ namespace BelroTo.Mod
                 LogicShowPlayerName = CreateShowPlayerName();
 
                 ClientEntity = new ClientEntity();
-                LogicDayNightCycle = new Battlegrounds.Logic.DayNightCycle();
+                LogicDayNightCycle = new DayNightCycle();
                 ChatAutomute = new ChatAutomute();
 
                 SoundSystem.PlaySoundEvent(SoundRules.SoundRuleDict["_join_battle"].GetSound());
@@ -154,9 +153,9 @@ namespace BelroTo.Mod
 
         }
 
-        public Battlegrounds.Logic.ShowPlayerName CreateShowPlayerName()
+        public global::BelroTo.Mod.ShowPlayerName CreateShowPlayerName()
         {
-            return new Battlegrounds.Logic.ShowPlayerName(ShowPlayerName, GetHighlightColour, GetColour, GetNameColour);
+            return new global::BelroTo.Mod.ShowPlayerName(ShowPlayerName, GetHighlightColour, GetColour, GetNameColour);
         }
 
         public bool ShowPlayerName(Agent agent)
@@ -169,20 +168,20 @@ namespace BelroTo.Mod
         public uint GetHighlightColour(Agent agent)
         {
             bool flag = agent.Player == null;
-            uint result = Battlegrounds.Logic.Helper.PlayerNameColor;
+            uint result = Helper.PlayerNameColor;
             LobbyPlayerData playerData = agent.GetPlayerData<LobbyPlayerData>();
             // Bots are coloured by hostility; among players, squad comes before clan.
             if (flag)
             {
-                result = ((playerData.Hostility == LobbyHostility.Duelist) ? Battlegrounds.Logic.Helper.FriendlyBotColourHighlight : Battlegrounds.Logic.Helper.EnemyBotColourHighlight);
+                result = ((playerData.Hostility == LobbyHostility.Duelist) ? Helper.FriendlyBotColourHighlight : Helper.EnemyBotColourHighlight);
             }
             else if (playerData.Squad > 0 && playerData.Squad == Network.MyPlayer.Get<BattlegroundsPlayerData>().Squad)
             {
-                result = Battlegrounds.Logic.Helper.SquadColorHighlighted;
+                result = Helper.SquadColorHighlighted;
             }
             else if (BelroTo.Game is LobbyGamemode && !string.IsNullOrEmpty(playerData.ClanTag) && playerData.ClanTag == Network.MyPlayer.Get<BattlegroundsPlayerData>().ClanTag)
             {
-                result = Battlegrounds.Logic.Helper.ClanColorHighlighted;
+                result = Helper.ClanColorHighlighted;
             }
             return result;
         }
@@ -194,17 +193,17 @@ namespace BelroTo.Mod
             LobbyPlayerData playerData = agent.GetPlayerData<LobbyPlayerData>();
             if (flag)
             {
-                result = ((playerData.Hostility == LobbyHostility.Duelist) ? Battlegrounds.Logic.Helper.FriendlyBotColour : Battlegrounds.Logic.Helper.EnemyBotColour);
+                result = ((playerData.Hostility == LobbyHostility.Duelist) ? Helper.FriendlyBotColour : Helper.EnemyBotColour);
             }
             else if (playerData.Squad > 0 && playerData.Squad == Network.MyPlayer.Get<BattlegroundsPlayerData>().Squad)
             {
-                result = Battlegrounds.Logic.Helper.SquadColor;
+                result = Helper.SquadColor;
             }
             // This is not an else branch, so the clan colour overrides the squad colour here,
             // unlike in the highlight colour.
             if (BelroTo.Game is LobbyGamemode && !string.IsNullOrEmpty(playerData.ClanTag) && playerData.ClanTag == Network.MyPlayer.Get<BattlegroundsPlayerData>().ClanTag)
             {
-                result = Battlegrounds.Logic.Helper.ClanColor;
+                result = Helper.ClanColor;
             }
             return result;
         }
@@ -216,7 +215,7 @@ namespace BelroTo.Mod
             LobbyPlayerData playerData = agent.GetPlayerData<LobbyPlayerData>();
             if (flag)
             {
-                result = ((playerData.Hostility == LobbyHostility.Duelist) ? Battlegrounds.Logic.Helper.FriendlyBotNameColor : Battlegrounds.Logic.Helper.EnemyBotNameColour);
+                result = ((playerData.Hostility == LobbyHostility.Duelist) ? Helper.FriendlyBotNameColor : Helper.EnemyBotNameColour);
             }
             return result;
         }

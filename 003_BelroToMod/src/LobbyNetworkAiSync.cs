@@ -80,7 +80,7 @@ namespace BelroTo.Mod
 
 				// Creates a client-side record for the bot; the agent is linked later by
 				// LobbyBotSpawned.
-				Lobby.Players.Add(data);
+				BelroTo.Lobby.Players.Add(data);
 			}
 		}
 
@@ -106,7 +106,7 @@ namespace BelroTo.Mod
 
 				// First throws if LobbyBotAdded for this id has not arrived yet, so that message
 				// must be sent first.
-				var data = Lobby.Players.First(data1 => data1.Id == _botId.Value) as LobbyPlayerData;
+				var data = BelroTo.Lobby.Players.First(data1 => data1.Id == _botId.Value) as LobbyPlayerData;
 				var agent = World.GetAgentById(_agentId.Value);
 				var human = agent.Get<HumanAgentData>();
 				if (human != null)

@@ -1,8 +1,7 @@
 using System;
 using System.Linq;
+using BelroTo.Sdk.Internals;
 using BelroTo.Sdk.Internals.Network;
-using BelroTo.Sdk.Internals.World;
-using BelroTo.Lobby;
 
 namespace BelroTo.Mod
 {
@@ -53,12 +52,12 @@ namespace BelroTo.Mod
             /// <summary>
             /// Only valid on the client; receiving it on the server throws.
             /// </summary>
-            public override void OnMessageReceived(BelroTo.Sdk.Internals.Network.Player sender, NetmsgConnection connection)
+            public override void OnMessageReceived(global::BelroTo.Sdk.Internals.Network.Player sender, NetmsgConnection connection)
             {
                 if (connection != NetmsgConnection.Client)
                     throw new Exception("Client-only method");
 
-                LobbyClientController.InitMessageReceived();
+                BelroTo.Lobby.LobbyClientController.InitMessageReceived();
             }
         }
 
@@ -83,7 +82,7 @@ namespace BelroTo.Mod
                 }
             }
 
-            public override void OnMessageReceived(BelroTo.Sdk.Internals.Network.Player sender, NetmsgConnection connection)
+            public override void OnMessageReceived(global::BelroTo.Sdk.Internals.Network.Player sender, NetmsgConnection connection)
             {
                 if (connection != NetmsgConnection.Client)
                     throw new Exception("Client-only method");
@@ -126,7 +125,7 @@ namespace BelroTo.Mod
 
                 // The cast assumes the lobby mode always stores LobbyPlayerData for each player;
                 // any other PlayerData type throws here.
-                LobbyServerController.RespawnPlayer((LobbyPlayerData)sender.Get<PlayerData>(), _random.Value);
+                BelroTo.Lobby.LobbyServerController.RespawnPlayer((LobbyPlayerData)sender.Get<PlayerData>(), _random.Value);
             }
         }
 
@@ -161,11 +160,11 @@ namespace BelroTo.Mod
             {
                 if (connection == NetmsgConnection.Server)
                 {
-                    LobbyServerController.DuelProposed(sender.Agent, World.GetAgentById(_agentId.Value));
+                    BelroTo.Lobby.LobbyServerController.DuelProposed(sender.Agent, World.GetAgentById(_agentId.Value));
                 }
                 else
                 {
-                    LobbyClientController.ReceivedDuelInvite(World.GetAgentById(_agentId.Value));
+                    BelroTo.Lobby.LobbyClientController.ReceivedDuelInvite(World.GetAgentById(_agentId.Value));
                 }
             }
         }
@@ -180,7 +179,7 @@ namespace BelroTo.Mod
                 }
             }
 
-            public override void OnMessageReceived(BelroTo.Sdk.Internals.Network.Player sender, NetmsgConnection connection)
+            public override void OnMessageReceived(global::BelroTo.Sdk.Internals.Network.Player sender, NetmsgConnection connection)
             {
             }
         }
@@ -215,7 +214,7 @@ namespace BelroTo.Mod
                 _cancelled = new BoolNetworkElement(this);
             }
 
-            public override void OnMessageReceived(BelroTo.Sdk.Internals.Network.Player sender, NetmsgConnection connection)
+            public override void OnMessageReceived(global::BelroTo.Sdk.Internals.Network.Player sender, NetmsgConnection connection)
             {
                 if (connection == NetmsgConnection.Server)
                     throw new Exception("Client-only method");
@@ -236,14 +235,14 @@ namespace BelroTo.Mod
                         Dueller2 = d2,
                         Status = DuelStatus.Started
                     };
-                    Lobby.Duels.Add(d);
+                    BelroTo.Lobby.Duels.Add(d);
                 }
                 else
                 {
                     // Only the first matching duel is removed, so a duplicate pair needs one
                     // removal message per entry.
-                    var index = Lobby.Duels.FindIndex(instance => instance.AreParticipants(d1, d2));
-                    if (index != -1 && Lobby.Duels.ElementAt(index).Status != DuelStatus.Ended)
+                    var index = BelroTo.Lobby.Duels.FindIndex(instance => instance.AreParticipants(d1, d2));
+                    if (index != -1 && BelroTo.Lobby.Duels.ElementAt(index).Status != DuelStatus.Ended)
                     {
                         // The cancel notice and the return to spawned status apply only to the
                         // local player, and only while the duel has not ended.
@@ -252,14 +251,14 @@ namespace BelroTo.Mod
                             if (_cancelled.Value == true)
                             {
                                 GeneralClientMessages.AddMessage("Duel Cancelled.", GuiColor.White);
-                                LobbyClientController.SwitchToSpawnedStatus();
+                                BelroTo.Lobby.LobbyClientController.SwitchToSpawnedStatus();
                             }
                         }
                     }
                     // An ended duel is still removed, just without the notice; an unknown pair
                     // (index -1) is ignored.
                     if(index != -1)
-                        Lobby.Duels.RemoveAt(index);
+                        BelroTo.Lobby.Duels.RemoveAt(index);
                 }
             }
         }
@@ -282,13 +281,13 @@ namespace BelroTo.Mod
                 }
             }
 
-            public override void OnMessageReceived(BelroTo.Sdk.Internals.Network.Player sender, NetmsgConnection connection)
+            public override void OnMessageReceived(global::BelroTo.Sdk.Internals.Network.Player sender, NetmsgConnection connection)
             {
                 if (connection == NetmsgConnection.Server)
                     throw new Exception("Client-only method");
 
                 var a = World.GetAgentById(_agentId.Value);
-                LobbyClientController.DuelAccepted(a);
+                BelroTo.Lobby.LobbyClientController.DuelAccepted(a);
             }
         }
 
@@ -310,7 +309,7 @@ namespace BelroTo.Mod
                 if (connection != NetmsgConnection.Server)
                     throw new Exception("Server-only method");
 
-                LobbyServerController.CancelActiveDuels(sender);
+                BelroTo.Lobby.LobbyServerController.CancelActiveDuels(sender);
             }
         }
 
@@ -332,7 +331,7 @@ namespace BelroTo.Mod
                 if (connection != NetmsgConnection.Server)
                     throw new Exception("Server-only method");
 
-                LobbyServerController.TeleportAndKill(sender.Agent);
+                BelroTo.Lobby.LobbyServerController.TeleportAndKill(sender.Agent);
             }
         }
     }

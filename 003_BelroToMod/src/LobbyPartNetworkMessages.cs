@@ -1,7 +1,6 @@
 using BelroTo.Sdk.Internals.Network;
 using System;
 using BelroTo.Sdk.Internals;
-using BelroTo.Game;
 
 namespace BelroTo.Mod
 {

@@ -11,6 +11,8 @@ namespace BelroTo.Mod
     {
         public LobbyHostility Hostility { get; private set; }
 
+        public Profession Profession { get; private set; }
+
         public Transform LastDeathPosition;
 
         public bool HasDiedOnce;
@@ -28,6 +30,18 @@ namespace BelroTo.Mod
             if (Network.IsServer)
             {
                 LobbyPlayerNetworkMessages.SyncHostility.SendToInitializedClientsExcludeServer(Id, hostility);
+            }
+        }
+
+        /// <summary>
+        /// Like SetHostility: only the server sends the change on (SyncProfession).
+        /// </summary>
+        public void SetProfession(Profession profession)
+        {
+            Profession = profession;
+            if (Network.IsServer)
+            {
+                BattlegroundsNetworkMessages.SyncProfession.SendToInitializedClientsExcludeServer(Id, profession);
             }
         }
 

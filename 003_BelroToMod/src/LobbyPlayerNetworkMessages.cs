@@ -39,7 +39,7 @@ namespace BelroTo.Mod
 				
 				// First throws when no player has the id; the null check only catches data that is
 				// not LobbyPlayerData.
-				var playerData = Lobby.Players.First(data => data.Id == _playerId.Value) as LobbyPlayerData;
+				var playerData = BelroTo.Lobby.Players.First(data => data.Id == _playerId.Value) as LobbyPlayerData;
 				if (playerData == null)
 					return;
 				

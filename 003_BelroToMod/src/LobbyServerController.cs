@@ -1,11 +1,8 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using BelroTo.Mod.Network;
-using BelroTo.Mod.Network.Messages;
 using BelroTo.Sdk.Internals;
 using Game = BelroTo.Sdk.Internals.Game;
-using LobbyAIManager = BelroTo.Mod.LobbyAIManager;
 using BelroTo.Sdk.Internals.Network;
 
 namespace BelroTo.Mod

@@ -42,9 +42,9 @@ namespace BelroTo.Mod
 			// for the marker.
 			_archeryTargets = World.Props.Where(prop => ARCHERY_TARGET_NAME.Contains(prop.Name()) && IsInRange(prop.Position.Translation)).ToList();
 			
-			Game.LogicCombat.CombatEvents.AgentShotEntity += AgentShotEntity;
-			Game.LogicCombat.CombatEvents.AgentShotAgent += AgentShotAgent;
-			Game.LogicCombat.CombatEvents.AgentShotTerrain += AgentMissedTarget;
+			BelroTo.Game.LogicCombat.CombatEvents.AgentShotEntity += AgentShotEntity;
+			BelroTo.Game.LogicCombat.CombatEvents.AgentShotAgent += AgentShotAgent;
+			BelroTo.Game.LogicCombat.CombatEvents.AgentShotTerrain += AgentMissedTarget;
 		}
 
 		public Prop GetRandomTarget(Entity excluded = null)

@@ -105,7 +105,7 @@ namespace BelroTo.Mod
         {
             Visible = true;
             _infoLabel.Visible = false;
-            start_time = World.Time;
+            start_time = (float)World.Time;
 
             if (ControlContainer != null)
                 ControlContainer.ClearParts();

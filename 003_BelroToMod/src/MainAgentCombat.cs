@@ -3,6 +3,7 @@ using BelroTo.Sdk.Internals;
 using System.Collections.Generic;
 using System.Linq;
 using static BelroTo.Common.Common.Bones;
+using BelroTo.Mod.Battlegrounds.Logic.Combat.Melee;
 
 namespace BelroTo.Mod
 {
@@ -120,7 +121,7 @@ namespace BelroTo.Mod
             {
                 var magnitude = InputPosition.Length();
                 var slice = magnitude < density ? magnitude : density;
-                InputPosition -= (InputPosition.TryNormalize() * slice);
+                InputPosition -= (InputPosition.Normalize() * slice);
             }
 
             // The input angle comes from the last 3 frames of look movement; angleDifference is
@@ -153,7 +154,7 @@ namespace BelroTo.Mod
             // progress, so re-aiming mid-switch needs a larger swing; at progress 0.5 it is 1.5x
             // StanceChangeDeadZone.
             var offensive = Action == CombatAction.StanceSwitch 
-                ? angleDifference >= (2 - Agent.GetActionProgress(WeaponActionEvents.Event1Progressed)) * config.StanceChangeDeadZone 
+                ? angleDifference >= (2 - Agent.GetActionProgress(1)) * config.StanceChangeDeadZone 
                 : angleDifference >= config.StanceChangeDeadZone;
 
             // Branch order is priority: fresh presses come first, then releases of kick or bash

@@ -1,4 +1,3 @@
-using BelroTo.Game.LogicCombat;
 using BelroTo.Mod.GameModes;
 using BelroTo.Sdk.Internals;
 using System;

@@ -1,11 +1,10 @@
-namespace BelroTo.Mod {
     using System;
     using System.Linq;
-    using BelroTo.Game.LogicCombat;
     using BelroTo.Mod.Battlegrounds.Logic;
     using BelroTo.Mod.GameModes;
     using BelroTo.Sdk.Internals;
     using BelroTo.Sdk.Logging;
+namespace BelroTo.Mod {
 
     /// <summary>
     /// Performs the releasing phase when the player holds a key to prepare an attack.
@@ -57,11 +56,11 @@ namespace BelroTo.Mod {
             // Debug only. It sweeps from the last grip position to the current one and drops
             // markers along the blade.
             if (ShowHitMarkers) {
-                Transform bonePosition = Agent.GetBonePosition((int)AgentBone.WeaponR);
+                Transform bonePosition = Agent.GetBonePosition((int)Common.Common.Bones.RGrip);
 
                 Shape shape = Assets.Get<Blueprint>("/mod/equipment/weapons/ranged/bow/arrows/arrow").GetBody(0).GetShape(0);
 
-                Transform gripPosition = Agent.GetBonePosition((int)AgentBone.WeaponR);
+                Transform gripPosition = Agent.GetBonePosition((int)Common.Common.Bones.RGrip);
 
                 // The sweep length is the distance the grip moved plus 2. The filter uses Agent.Id
                 // + 1 to leave the agent itself out.
@@ -88,7 +87,7 @@ namespace BelroTo.Mod {
 
             }
             // The weapon bone is saved every frame for hit detection against the next frame.
-            Agent.Get<HumanAgentData>().Combat.SavedBonePosition = Agent.GetBonePosition((int)AgentBone.WeaponR);
+            Agent.Get<HumanAgentData>().Combat.SavedBonePosition = Agent.GetBonePosition((int)Common.Common.Bones.RGrip);
             if (Progress >= 1f) {
                 AttackReturnHandler.StartReturning();
             }
@@ -118,7 +117,7 @@ namespace BelroTo.Mod {
 
             Agent.Get<HumanAgentData>().MovementVisual.TryToPlayLbAnimation(Agent, currentStance.ReleaseLBAnimation, actionSpeed);
 
-            Agent.Get<HumanAgentData>().Combat.SavedBonePosition = Agent.GetBonePosition((int)AgentBone.WeaponR);
+            Agent.Get<HumanAgentData>().Combat.SavedBonePosition = Agent.GetBonePosition((int)Common.Common.Bones.RGrip);
 
             // HitDetected is cleared per swing. The return handler reads it.
             Action = CombatAction.AttackRelease;
@@ -128,7 +127,7 @@ namespace BelroTo.Mod {
             SetCollisions(true, true);
 
             if (ShowHitMarkers) {
-                oldGripPos = Agent.GetBonePosition((int)AgentBone.WeaponR);
+                oldGripPos = Agent.GetBonePosition((int)Common.Common.Bones.RGrip);
 
                 Helper.ShowArrowAtPoint("a" + hitMarkerIndex++, oldGripPos, 0u, 0.05f);
                 Helper.ShowArrowAtPoint("b" + bladeMarkerIndex++, new Transform(oldGripPos.Translation + oldGripPos.Forward * Agent.Get<HumanAgentData>().Inventory.MeleeWeapon.EffectiveLength * 0.2f), 0u, 0.05f);

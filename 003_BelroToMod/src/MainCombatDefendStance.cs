@@ -11,7 +11,7 @@ namespace BelroTo.Mod
             base.ReadJson(token);
             // Defend stances track the blade bone rather than the lower right arm set by the base
             // read, so this must run after base.ReadJson.
-            Position = CombatHelper.GetBonePositionForAnimation(Bones.BLADE, SwitchAction);
+            Position = CombatHelper.GetBonePositionForAnimation((int)Bones.BLADE, SwitchAction);
         }
 
         public static new MainCombatDefendStance FromJToken(JToken token)

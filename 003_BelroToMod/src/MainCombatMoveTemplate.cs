@@ -33,7 +33,7 @@ namespace BelroTo.Mod
             SwitchAction = WeaponData.GetAgentAction(token["Switch"].ToString());
             HoldAction = WeaponData.GetAgentAction(token["Hold"].ToString());
 
-            Position = CombatHelper.GetBonePositionForAnimation(Bones.LOWER_RIGHT_ARM, SwitchAction);
+            Position = CombatHelper.GetBonePositionForAnimation((int)Bones.LOWER_RIGHT_ARM, SwitchAction);
         }
     }
 }

@@ -44,7 +44,7 @@ namespace BelroTo.Mod
             HoldAction = WeaponData.GetAgentAction(token["Hold"].ToString());
 
             // Depends on SwitchAction, so it has to come after the action is resolved.
-            Position = CombatHelper.GetBonePositionForAnimation(Bones.LOWER_RIGHT_ARM, SwitchAction);
+            Position = CombatHelper.GetBonePositionForAnimation((int)Bones.LOWER_RIGHT_ARM, SwitchAction);
             InputAngle = token.Value<int>("InputAngle");
             InputPosition = GeomHelper.Get2DVectorByAngleInDegrees(InputAngle);
         }

@@ -1,11 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
 using BelroTo.Sdk.Internals;
-using BelroTo.Sdk.Internals.DataStructures.SdkMachineState;
-using BelroTo.Sdk.Internals.DataStructures.SdkMath;
-using BelroTo.Sdk.Internals.ModelSystem;
 using Newtonsoft.Json.Linq;
-using BelroTo.Mod.Network.Messages;
 using BelroTo.Common;
 
 namespace BelroTo.Mod

@@ -1,12 +1,11 @@
 using System;
 using System.Linq;
-using Assets.Scripts.Common.Common;
 using BelroTo.Common;
 using BelroTo.Sdk.Internals;
-using BelroTo.Sdk.Internals.DataStructures.SdkMath;
 using BelroTo.Sdk.Internals.Network;
-using BelroTo.Sdk.Internals.Widget;
+using static BelroTo.Sdk.Internals.Widget;
 using BelroTo.Sdk;
+using BelroTo.Common.Common;
 
 namespace BelroTo.Mod
 {
@@ -51,7 +50,7 @@ namespace BelroTo.Mod
             int dmg = 0;
             float defenseBalance = 0f;
 
-            AgentAction anim = source.GetAction((int)Action.Lay1);
+            AgentAction anim = source.GetAction(1);
             CombatAction vicAct = victimData.Combat.Action;
 
             float actionProgress;
@@ -82,7 +81,7 @@ namespace BelroTo.Mod
             // parrying victim always counts as a parry.
             if (victimCombat.Action == CombatAction.Parry && victimCombat2 != null && victimData.Combat.SpecificCombat.HitConnected(sourceData, position))
             {
-                actionProgress = victim.GetActionProgress((int)Action.Lay1);
+                actionProgress = victim.GetActionProgress(1);
                 MainCombatParry parry = victimCombat2.Parry;
                 if ((CombatHelper.BetweenAngles(360 - sourceCombat.SpecificCombat.GetAttackMove.AttackAngle, parry.ParryStart, parry.ParryEnd) && actionProgress >= parry.ParryProgressStart && actionProgress <= parry.ParryProgressEnd) ||
                     !isHitbox)
@@ -153,7 +152,7 @@ namespace BelroTo.Mod
             dmg = multiplier < 0f ? 0 : CalculateDamage(source, victim, bone, multiplier);
 
             var victimPlayerData = victim.GetPlayerData<PlayerData>();
-            bool trivialDefensive = victimPlayerData != null && victimPlayerData.IsBot && victimPlayerData.GetBot<Bot>() != null && victimPlayerData.GetBot<Bot>().SelectedDifficulty == Bot.Difficulty.Trivial;
+            bool trivialDefensive = victimPlayerData != null && victimPlayerData.IsBot && (victimPlayerData.Bot as Bot) != null && (victimPlayerData.Bot as Bot).SelectedDifficulty == Bot.Difficulty.Trivial;
             var sourcePlayerData = source.GetPlayerData<PlayerData>();
 
             if (sourcePlayerData != null && sourcePlayerData.IsBot && source.GetBot<Bot>() != null && source.GetBot<Bot>().SelectedDifficulty == Bot.Difficulty.Trivial)
@@ -311,7 +310,7 @@ namespace BelroTo.Mod
                     AttackerLoadout = string.Join(",", sourceData.Inventory.AllItems.Select(a => a.Blueprint.MachineName)),
                     VictimLoadout = string.Join(",", victimData.Inventory.AllItems.Select(a => a.Blueprint.MachineName)),
                     Timestamp = DateTime.UtcNow,
-                    AttackerAnimation = Helper.CleanPath(sourceData.Agent.GetAction((int)Action.Lay1)),
+                    AttackerAnimation = Helper.CleanPath(sourceData.Agent.GetAction(1)),
                     AttackerMounted = false,
                     VictimMounted = false
                 };
@@ -331,7 +330,7 @@ namespace BelroTo.Mod
             if (!MainCombatDebug.Debug) return;
 
             string animStr = attackersAnim?.Path ?? "None";
-            float progress = source.GetActionProgress((int)Action.Lay1);
+            float progress = source.GetActionProgress(1);
 
             if (target.Player != null)
             {

@@ -45,12 +45,12 @@ namespace BelroTo.Mod {
 
                 Agent.PlayAction(1, WeaponSystem.Idle);
 
-                Agent.Position = ((BarracksGameMode)Game).GetSpawnPosition().RotateZ(-(float)System.Math.PI/4.0f);
+                Agent.Position = ((BarracksGameMode)BelroTo.Game).GetSpawnPosition().RotateZ(-(float)System.Math.PI/4.0f);
             }else if (Gamemode.SupressAnimationsForBarracks() && Combat.WeaponType != WeaponType.TwoHand) {
 
                 Agent.PlayAction(1, WeaponSystem.BarracksIdle);
 
-                Agent.Position = ((BarracksGameMode)Game).GetSpawnPosition();
+                Agent.Position = ((BarracksGameMode)BelroTo.Game).GetSpawnPosition();
 
 
             }

@@ -1,23 +1,10 @@
 using System.Linq;
-using BelroTo.Game;
 using BelroTo.Sdk.Internals;
 using System;
-using BelroTo.Common.Common.Battlegrounds.Logic;
-using BelroTo.Common.Common.Battlegrounds.Logic.Behavior.Bot.Actions;
-using BelroTo.Game.Battlegrounds.Logic.Combat;
-using BelroTo.Game.Battlegrounds.Logic.Combat.Melee;
-using BelroTo.Game.Battlegrounds.Queue;
-using BelroTo.Game.BotBehavior.Behaviors.Agents;
-using BelroTo.Game.LogicCombat;
-using BelroTo.Mod.Battlegrounds.Configurations;
-using BelroTo.Mod.Battlegrounds.Logic.Agents;
-using BelroTo.Mod.Battlegrounds.Logic.Combat.Main;
-using BelroTo.Mod.Battlegrounds.Logic.UI.Hud;
-using BelroTo.Mod.Battlegrounds.Queue;
-using BelroTo.Mod.Common;
 using BelroTo.Mod.Data.Parts;
 using BelroTo.Sdk.Internals.Network;
-using BelroTo.Mod.Battlegrounds.Logic.Combat.Main.Weapon;
+using static BelroTo.Mod.BelroTo;
+using BelroTo.Mod.Battlegrounds.Logic.Combat.Melee;
 
 namespace BelroTo.Mod
 {
@@ -123,8 +110,8 @@ namespace BelroTo.Mod
                             HitResults.DealtImpactOnBlock(sourceData);
                             HitResults.ShieldBlock(targetData, sourceCombat.SpecificCombat.GetAttackMove.AttackAngle);
 
-                            CombatEvents.InvokeAgentBlockedAgent(target, source);
-                            CombatEvents.InvokeAgentShieldBlockedAgent(target, source);
+                            BelroTo.Game.LogicCombat.CombatEvents.InvokeAgentBlockedAgent(target, source);
+                            BelroTo.Game.LogicCombat.CombatEvents.InvokeAgentShieldBlockedAgent(target, source);
 
                             HitShield(sourceData, targetData, totalMult);
                             if (IsRewardableAction(source, target))
@@ -163,7 +150,7 @@ namespace BelroTo.Mod
                     HitResults.DealtImpactOnBlock(sourceData);
                     HitResults.ReceivedBlock(targetData, sourceCombat.SpecificCombat.GetAttackMove.AttackAngle, blockQuality, sourceData.Agent.Position.Translation);
 
-                    CombatEvents.InvokeAgentBlockedAgent(target, source);
+                    BelroTo.Game.LogicCombat.CombatEvents.InvokeAgentBlockedAgent(target, source);
                     return;
                 }
             }
@@ -196,7 +183,7 @@ namespace BelroTo.Mod
                 return;
             }
 
-            if (!Game.AreEnemies(source.Get<HumanAgentData>(), target.Get<HumanAgentData>()))
+            if (!BelroTo.Game.AreEnemies(source.Get<HumanAgentData>(), target.Get<HumanAgentData>()))
             {
                 // A hit on a non-enemy does half damage.
                 totalMult *= 0.5f;
@@ -274,7 +261,7 @@ namespace BelroTo.Mod
                         QuestEvents?.OnAgentDealtHeadshot(source);
                     }
                 }
-                Game.AgentHit(target, source, finalDamage, death);
+                BelroTo.Game.AgentHit(target, source, finalDamage, death);
 
                 if (death)
                 {
@@ -314,12 +301,12 @@ namespace BelroTo.Mod
             {
                 // Sound info
                 SoundTrigger.PlayHitSoundSynced("_ReceivedBouncedHit", source, target);
-                Game.LogicCombat.AddHitResult(sourceData, new DealtImpactOnArmorHitResult(sourceData));
+                BelroTo.Game.LogicCombat.AddHitResult(sourceData, new DealtImpactOnArmorHitResult(sourceData));
             }
 
             // The statistics below are built only when collection is turned on; the recorded
             // RawDamage covers all three damage types before armor.
-            if (!Game.LogicCombat.CollectHitStatistics)
+            if (!BelroTo.Game.LogicCombat.CollectHitStatistics)
                 return;
 
             var damageInfo = sourceData.Inventory.MeleeWeapon.DamageByAttackType[sourceData.Combat.SpecificCombat.GetAttackMove.AttackType];
@@ -342,7 +329,7 @@ namespace BelroTo.Mod
                 Timestamp = DateTime.UtcNow
             };
 
-            Game.LogicCombat.MeleeHitInfos.Add(meleeHitInfo);
+            BelroTo.Game.LogicCombat.MeleeHitInfos.Add(meleeHitInfo);
 
             SendHitInfo?.Invoke(meleeHitInfo, source.GetPlayerData<PlayerData>());
         }
@@ -375,7 +362,7 @@ namespace BelroTo.Mod
             }
             else
             {
-                CombatEvents.InvokeAgentBrokeShield(targetData, sourceData);
+                BelroTo.Game.LogicCombat.CombatEvents.InvokeAgentBrokeShield(targetData, sourceData);
 
                 HitResults.ShieldBroken(targetData);
             }

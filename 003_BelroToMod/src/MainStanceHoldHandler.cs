@@ -1,4 +1,3 @@
-using BelroTo.Game.LogicCombat;
 using BelroTo.Sdk.Internals;
 
 namespace BelroTo.Mod
@@ -75,7 +74,7 @@ namespace BelroTo.Mod
         /// </summary>
         public void StartHolding()
         {
-            CombatEvents.InvokeAgentStanceSwitched(Agent);
+            BelroTo.Game.LogicCombat.CombatEvents.InvokeAgentStanceSwitched(Agent);
 
             Agent.PlayAction(1, Stance.HoldAction, AgentActionNetworkMode.All, 1f);
 

@@ -1,4 +1,3 @@
-using BelroTo.Game.LogicCombat;
 using BelroTo.Sdk.Internals;
 
 namespace BelroTo.Mod

@@ -309,11 +309,11 @@ namespace BelroTo.Mod
             switch (type)
             {
                 case MainCombatMoveType.Parry:
-                    return actions.Select(jToken => MainCombatParry.FromJToken(jToken)).ToList();
+                    return actions.Select(jToken => MainCombatParry.FromJToken(jToken)).ToList<CombatMove>();
                 case MainCombatMoveType.DefensiveStance:
-                    return actions.Select(jToken => MainCombatDefendStance.FromJToken(jToken)).ToList();
+                    return actions.Select(jToken => MainCombatDefendStance.FromJToken(jToken)).ToList<CombatMove>();
                 case MainCombatMoveType.ShieldBlock:
-                    return actions.Select(jToken => MainShieldBlockMove.FromJToken(jToken)).ToList();
+                    return actions.Select(jToken => MainShieldBlockMove.FromJToken(jToken)).ToList<CombatMove>();
                 case MainCombatMoveType.None:
                     return new List<CombatMove>();
                 // Stance and StrongAttack are accepted as types by ProcessRightMouseActions, yet

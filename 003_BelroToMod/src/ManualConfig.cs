@@ -4,7 +4,6 @@ using System.Linq;
 using Newtonsoft.Json;
 using BelroTo.Mod;
 using BelroTo.Sdk.Internals;
-using Console = BelroTo.Mod.Console;
 using Vector3 = BelroTo.Sdk.Internals.Vector3;
 
 namespace BelroTo.Mod

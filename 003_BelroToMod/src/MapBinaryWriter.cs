@@ -18,10 +18,10 @@ namespace BelroTo.Mod
 			_own = true;
 		}
 
-		public MapBinaryWriter(Stream stream, bool own = false)
+		public MapBinaryWriter(Stream stream, bool ownsStream = false)
 		{
 			_stream = stream;
-			_own = own;
+			_own = ownsStream;
 		}
 
 		public Stream BaseStream => _stream;

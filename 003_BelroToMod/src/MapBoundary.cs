@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.Linq;
 using BelroTo.Sdk.Internals;
 using BelroTo.Mod.Trail;
+using Network = BelroTo.Sdk.Internals.Network;
 
 namespace BelroTo.Mod
 {
@@ -19,7 +20,7 @@ namespace BelroTo.Mod
         {
             // In these two scenes the constructor returns before subscribing, so no check ever
             // runs.
-            if (Game.Name == "MapEditor" || Game.Name == "Barracks")
+            if (BelroTo.Game.Name == "MapEditor" || BelroTo.Game.Name == "Barracks")
                 return;
             var boundryTrail = TrailManager.Trails.FirstOrDefault(x => x.Name == "mapboundry" || x.Name == "mapboundary");
             if (boundryTrail == null)

@@ -105,6 +105,11 @@ namespace BelroTo.Mod
 
         public static MapEditor This => ActiveMapEditor;
 
+        /// <summary>
+        /// Query filter for rays that place props on the terrain and on other props.
+        /// </summary>
+        public static PhysicsFilter PropsQueryFilter => PhysicsHelper.GetQueryFilter(PhysicsObjectFlags.ObjectsAndTerrain);
+
         public MapEditor()
         {
             Name = "MapEditor";

@@ -2,6 +2,7 @@ using System;
 using System.Diagnostics;
 using System.Linq;
 using BelroTo.Sdk.Internals;
+using BelroTo.Mod.Movie;
 
 namespace BelroTo.Mod
 {

@@ -6,7 +6,7 @@ using BelroTo.Mod.Gui1.Controls.Hud;
 using BelroTo.Sdk.Gui;
 using BelroTo.Sdk.Internals;
 using BelroTo.Sdk.Logging;
-using BelroTo.Sdk.Server.Persistence;
+using Network = BelroTo.Sdk.Internals.Network;
 
 namespace BelroTo.Mod
 {
@@ -819,7 +819,7 @@ namespace BelroTo.Mod
 				1f);
 		}
 
-		public static Entity CreateTerrainTileOverlay(Vector2Int activeTile, int resolution, float height, uint color)
+		public static Entity CreateTerrainTileOverlay(Vector2Int activeTile, int resolution, float height, uint color = 0xFFFFFFFF)
 		{
 
 			// Builds a resolution × resolution grid of vertices, offset half a cell into a terrain

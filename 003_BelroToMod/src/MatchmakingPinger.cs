@@ -113,7 +113,7 @@ namespace BelroTo.Mod
                         }
                         onFailed?.Invoke();
                     }
-                }, defaultFail: false);
+                });
         }
 
         /// <summary>

@@ -1,12 +1,10 @@
-using BelroTo.BattleGrounds.MovementCalculator;
 using System.Collections.Generic;
 using BelroTo.Sdk.Internals;
 using Wb = BelroTo.Common.Common.Bones;
-using BelroTo.Mod.Battlegrounds.Logic.Combat.Melee.Footing;
 using Vector3 = BelroTo.Sdk.Internals.Vector3;
 using BelroTo.Sdk.Logging;
-using BelroTo.Mod.Battlegrounds.Logic.Combat.Melee.Dtos;
 using BelroTo.Common.Common;
+using BelroTo.Mod.Battlegrounds.Logic.Combat.Melee;
 
 namespace BelroTo.Mod
 {

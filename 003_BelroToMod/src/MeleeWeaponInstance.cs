@@ -5,7 +5,6 @@ using System.Text;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using BelroTo.Common;
-using BelroTo.Common.Communication.Structs;
 using BelroTo.Sdk.Internals;
 using BelroTo.Sdk.Internals.Network;
 using static BelroTo.Sdk.Internals.Engine;

@@ -5,10 +5,10 @@ using System.Diagnostics.CodeAnalysis;
 using System.Linq;
 using System;
 
-namespace BelroTo.Mod
-{
     using BelroTo.Sdk.Internals;
     using BelroTo.Sdk.Internals.Network;
+namespace BelroTo.Mod
+{
 
     internal class MeleeWeaponItem : AbstractWeaponItem
     {

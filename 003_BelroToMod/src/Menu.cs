@@ -1,7 +1,6 @@
 namespace BelroTo.Mod
 {
     using global::BelroTo.Sdk.Internals;
-    using global::BelroTo.Sdk.UserInterface;
 
     internal class Menu
     {

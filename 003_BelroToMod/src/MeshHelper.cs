@@ -54,7 +54,7 @@ namespace BelroTo.Mod {
         /// With copy set, each mesh is fetched as an asset copy, so callers can change it without
         /// touching the model's own mesh. Materials are always shared.
         /// </summary>
-        public static IEnumerable<Tuple<Mesh, Material>> GetMeshesAndMaterials( this Model model, int lod, bool copy = false ) {
+        public static IEnumerable<Tuple<Mesh, Material>> GetMeshesAndMaterials( this Model model, int lod = 0, bool copy = false ) {
             for ( var p = 0; p < model.GetPartCount( lod ); p++ ) {
                 var mesh = copy ? Assets.GetCopy<Mesh>( model.GetMesh( lod, p ) ) : model.GetMesh( lod, p );
                 yield return new Tuple<Mesh, Material>( mesh, model.GetMaterial( lod, p ) );

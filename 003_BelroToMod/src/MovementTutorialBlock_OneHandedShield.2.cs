@@ -1,7 +1,6 @@
 using System;
 using BelroTo.Sdk.Internals;
 using BelroTo.Mod.Battlegrounds.Logic.Combat;
-using BelroTo.Game;
 using BelroTo.Sdk;
 using BelroTo.Mod.Gui1.Controls.Hud;
 

@@ -52,7 +52,7 @@ namespace BelroTo.Mod
             TargetDummy = _currentStream.TargetDummies[0].Entity;
             _targetDummyIndicator = new LocationIndicator();
             _targetDummyIndicator.Type = LocationIndicator.IndicatorType.WayPoint;
-            Game.NewGui.Add(_targetDummyIndicator);
+            BelroTo.Game.NewGui.Add(_targetDummyIndicator);
             base.ObjectiveStarted();
         }
 

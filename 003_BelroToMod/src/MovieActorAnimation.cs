@@ -29,7 +29,7 @@ namespace BelroTo.Mod
         /// <summary>
         /// The path must name an existing AgentAction, because its Guid is read at once.
         /// </summary>
-        public MovieActorAnimation(string path, int channel)
+        public MovieActorAnimation(string path, int channel = 0)
         {
             ActionGuid = Assets.Get<AgentAction>(path).Guid;
             Channel = channel;

@@ -80,7 +80,7 @@ namespace BelroTo.Mod
                 return Model;
             Random2 r = new Random2(seed);
             // Drops the file name, so "/a/b/c" gives folder "/a/b".
-            var path = Model.Path.Split('/').Reverse().Skip(1).Reverse();
+            var path = Model.Path.Split('/').AsEnumerable().Reverse().Skip(1).Reverse();
             var models = Assets.GetMany<Model>(string.Join("/", path.ToArray())).OrderBy(x => x.Guid).ToList();
             // An empty folder would throw here.
             var model = models[r.Next(models.Count)];

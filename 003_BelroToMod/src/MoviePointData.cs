@@ -41,7 +41,7 @@ namespace BelroTo.Mod
         /// </summary>
         public List<MovieActorModel> ModelChange = new List<MovieActorModel>();
         public float AccelerationTimespanInSeconds = 0f;
-        public Transform CamRotation = BelroTo.Sdk.Internals.Transform.Identity;
+        public Transform CamRotation = global::BelroTo.Sdk.Internals.Transform.Identity;
         public Vector2 CamTargetStrength = new Vector2(1f, 1f);
         /// <summary>
         /// These Vector2 camera and fog fields pair a value in X with a second setting in Y, which
@@ -99,7 +99,7 @@ namespace BelroTo.Mod
         /// The moon starts with the same direction as the sun.
         /// </summary>
         public DirectionSetting MoonDirection = new DirectionSetting { Direction = new Vector3(0.2933376f, -0.6259213f, -0.72261715f), Speed = 1f };
-        public Transform ConstructionPosition = BelroTo.Sdk.Internals.Transform.Identity;
+        public Transform ConstructionPosition = global::BelroTo.Sdk.Internals.Transform.Identity;
         public System.Guid ConstructionBlueprint = System.Guid.Empty;
         public string CustomFunction = "";
         // uses the elapsed time the camera users to move from one to the next point

@@ -82,6 +82,23 @@ namespace BelroTo.Mod
             : base(position, angle, controlPoint)
         {
         }
+
+        public MoviePointBiArc(Vector2 position)
+            : base(new TrailPoint(position))
+        {
+        }
+
+        /// <summary>
+        /// A point at the transform's position and height, facing where the transform faces.
+        /// </summary>
+        public MoviePointBiArc(Transform transform)
+            : base(new TrailPoint(transform.Translation.XY)
+            {
+                a = GeomHelper.Get2DAngleFromX(transform.Forward.XY),
+                HeightOverride = transform.Translation.Z
+            })
+        {
+        }
         public override IEnumerable<Vector2> GetControlPoints()
         {
             foreach (var o in base.GetControlPoints())

@@ -122,7 +122,7 @@ namespace BelroTo.Mod
         /// until ResetGrassHack has set the grass layer. The ++ throws for a cell that
         /// ResetGrassHack did not register.
         /// </summary>
-        public void AddConstructionCheck(Transform pos, Model model)
+        public void AddConstructionCheck(Transform pos, Model model = null)
         {
             if (hackGrassLayer == null)
                 return;
@@ -1040,7 +1040,7 @@ namespace BelroTo.Mod
 
             var ss = new Stopwatch();
             int i = 0;
-            Helper.LoopBreaker();
+            Helper.LoopBreaker(0);
             // Rows are capped at 100. Columns run from -columns/2 up to columns/2, so an odd count
             // loses one column. Example: 5 columns gives k = -2..1, which is 4 columns.
             for (var n = 0; n < MathHelper.Clamp(rows, 1, 100); n++)
@@ -2683,7 +2683,7 @@ namespace BelroTo.Mod
                                                                                                                            10000
                                                                                                                        });
 
-            Helper.LoopBreaker();
+            Helper.LoopBreaker(0);
 
             while (true)
             {

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using BelroTo.Sdk.Internals;
 using BelroTo.Sdk.Internals.Network;
-using BelroTo.Mod.GUI;
 using BelroTo.Mod.Trail;
 using BelroTo.Mod.Movie;
 using Color = BelroTo.Sdk.Color;

@@ -1,4 +1,3 @@
-using BelroTo.Game.NewCapturablePointsManager;
 using BelroTo.Sdk.Internals;
 using BelroTo.Sdk.Internals.Network;
 using System;
@@ -39,7 +38,7 @@ namespace BelroTo.Mod
                     PointStatus = Status.Capturing;
                 else
                     PointStatus = Status.Inactive;
-                CapturablePointsEvents.OnPointCapturingCanceledServer(Id);
+                BelroTo.Game.NewCapturablePointsManager.CapturablePointsEvents.OnPointCapturingCanceledServer(Id);
                 CapturablePointsNetworkMessages.PointCapturingCanceled.SendToInitializedClientsExcludeServer(Id);
                 _activatingTimer = 0f;
             }
@@ -111,7 +110,7 @@ namespace BelroTo.Mod
             ActivatingProgress = 0f;
             PointStatus = Status.Capturing;
             ActivatedTeam = activator.GetPlayerData<PlayerData>().Team;
-            CapturablePointsEvents.OnPointActivatedServer(Id, activator.Player.Id);
+            BelroTo.Game.NewCapturablePointsManager.CapturablePointsEvents.OnPointActivatedServer(Id, activator.Player.Id);
             CapturablePointsNetworkMessages.PointActivated.SendToInitializedClients(Id, activator.Player.Id);
 
             for (int i = 0; i < Activators.Count; i++)

@@ -242,7 +242,7 @@ namespace BelroTo.Mod
             private StringNetworkElement _gamemode;
             private IntNetworkElementBits _version;
 
-            public VersionNetworkAction() : base (clientToServer: false)
+            public VersionNetworkAction() : base (add: false)
             {
                 _gamemode = new StringNetworkElement(this);
                 _version = new IntNetworkElementBits(this, 10);
@@ -272,7 +272,7 @@ namespace BelroTo.Mod
                     BattleEvent.CleanBattleEnd();
                     return;
                 }
-                Gui.Message("correct version " + VersionNr + ", enjoy your abuse", GuiColor.Green);
+                Gui.Message("correct version " + VersionNr + ", enjoy your abuse", GuiColor.Green.Value);
             }
         }
 
@@ -281,7 +281,7 @@ namespace BelroTo.Mod
             private StringNetworkElement _msg;
 
             public ConsoleCommandNetworkAction()
-                : base(clientToServer: false)
+                : base(add: false)
             {
                 _msg = new StringNetworkElement(this);
             }

@@ -6,6 +6,16 @@ namespace BelroTo.Mod
     public enum NetmsgConnection
     {
         Client,
-        Server
+        Server,
+
+        // Other spellings callers use: received as the client / as the server
+        ToClient = Client,
+        ServerToClient = Client,
+        ClientToClient = Client,
+        ClientToClients = Client,
+        InitializedClient = Client,
+        AsClient = Client,
+        Local = Client,
+        ClientToServer = Server
     }
 }

@@ -2,15 +2,14 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Runtime.CompilerServices;
-using BelroTo.Game;
 using BelroTo.Mod.Gui1;
 using BelroTo.Sdk.Gui;
 using BelroTo.Sdk.Internals;
-using BelroTo.Sdk.Internals.Logging;
 using BelroTo.Sdk.Internals.Network;
-using BelroTo.Sdk.Internals.UI;
-using BelroTo.Sdk.Internals.World;
+using static BelroTo.Sdk.Internals.UI;
+using static BelroTo.Sdk.Internals.World;
 using Point = BelroTo.Sdk.Gui.Point;
+using BelroTo.Sdk;
 
 namespace BelroTo.Mod
 {
@@ -100,9 +99,9 @@ namespace BelroTo.Mod
 
 				// The progress bar sits at the bottom centre, raised by one fifth of the screen
 				// height, and the label is attached to it.
-				Game.Game.NewGui.Add(_activatingProgressBar, Alignment.BottomCenter, new Padding(0.0f,0.0f,0.0f, UI.Size.Y / 5));
+				BelroTo.Game.NewGui.Add(_activatingProgressBar, Alignment.BottomCenter, new Padding(0.0f,0.0f,0.0f, UI.Size.Y / 5));
 
-				Game.Game.NewGui.Add(_activateLabel, _activatingProgressBar);
+				BelroTo.Game.NewGui.Add(_activateLabel, _activatingProgressBar);
 			}
 		}
 

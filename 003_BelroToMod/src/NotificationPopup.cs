@@ -2,7 +2,6 @@ using BelroTo.Mod.Gui1;
 using BelroTo.Sdk;
 using BelroTo.Sdk.Gui;
 using BelroTo.Sdk.Internals;
-using BelroTo.Sdk.Utils;
 
 namespace BelroTo.Mod
 {

@@ -1,7 +1,6 @@
 using BelroTo.Sdk;
 using BelroTo.Sdk.Gui;
 using BelroTo.Sdk.Internals;
-using BelroTo.Sdk.Utils;
 using System;
 
 namespace BelroTo.Mod

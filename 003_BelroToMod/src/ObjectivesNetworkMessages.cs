@@ -3,6 +3,7 @@ using BelroTo.Common;
 using BelroTo.Sdk.Internals;
 using BelroTo.Sdk.Internals.Network;
 using Player = BelroTo.Sdk.Internals.Network.Player;
+using static BelroTo.Mod.BelroTo;
 
 namespace BelroTo.Mod
 {

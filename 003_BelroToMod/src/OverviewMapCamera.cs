@@ -68,7 +68,7 @@ namespace BelroTo.Mod
             // pending.
             if (!Camera.CameraOverride.HasValue)
                 return;
-            if ((Game.IngameChatModular?.Activated ?? false) || !_allowMovement)
+            if ((BelroTo.Game.IngameChatModular?.Activated ?? false) || !_allowMovement)
             {
                 // Even while chat is open or movement is disabled, the bounds are still enforced
                 // every frame.
@@ -83,13 +83,13 @@ namespace BelroTo.Mod
             {
                 mouseMoveAllowed = true;
             }
-            if ((cursorPos.X / UI.Size.X < 0.01f && mouseMoveAllowed) || InputHandler.AnyKeyDown(true, BelroTo.Sdk.Internals.KeyCode.A, BelroTo.Sdk.Internals.KeyCode.LeftArrow))
+            if ((cursorPos.X / UI.Size.X < 0.01f && mouseMoveAllowed) || InputHandler.AnyKeyDown(true, global::BelroTo.Sdk.Internals.KeyCode.A, global::BelroTo.Sdk.Internals.KeyCode.LeftArrow))
                 MoveLeft(time * 25);
-            if ((cursorPos.X / UI.Size.X > 0.99f && mouseMoveAllowed) || InputHandler.AnyKeyDown(true, BelroTo.Sdk.Internals.KeyCode.D, BelroTo.Sdk.Internals.KeyCode.RightArrow))
+            if ((cursorPos.X / UI.Size.X > 0.99f && mouseMoveAllowed) || InputHandler.AnyKeyDown(true, global::BelroTo.Sdk.Internals.KeyCode.D, global::BelroTo.Sdk.Internals.KeyCode.RightArrow))
                 MoveRight(time * 25);
-            if ((cursorPos.Y / UI.Size.Y < 0.01f && mouseMoveAllowed) || InputHandler.AnyKeyDown(true, BelroTo.Sdk.Internals.KeyCode.S , BelroTo.Sdk.Internals.KeyCode.DownArrow))
+            if ((cursorPos.Y / UI.Size.Y < 0.01f && mouseMoveAllowed) || InputHandler.AnyKeyDown(true, global::BelroTo.Sdk.Internals.KeyCode.S , global::BelroTo.Sdk.Internals.KeyCode.DownArrow))
                 MoveDown(time * 25);
-            if ((cursorPos.Y / UI.Size.Y > 0.99f && mouseMoveAllowed) || InputHandler.AnyKeyDown(true, BelroTo.Sdk.Internals.KeyCode.W, BelroTo.Sdk.Internals.KeyCode.UpArrow))
+            if ((cursorPos.Y / UI.Size.Y > 0.99f && mouseMoveAllowed) || InputHandler.AnyKeyDown(true, global::BelroTo.Sdk.Internals.KeyCode.W, global::BelroTo.Sdk.Internals.KeyCode.UpArrow))
                 MoveUp(time * 25);
             if (Input.MouseDelta.Z > 0)
                 ZoomIn(InputHandler.MouseDelta.Z * 100 * time);

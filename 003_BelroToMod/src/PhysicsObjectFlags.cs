@@ -31,6 +31,10 @@ namespace BelroTo.Mod
         /// <summary>
         /// Sets all 32 bits, so it also matches bits that no member uses yet.
         /// </summary>
-        All = 0xFFFFFFFF
+        All = 0xFFFFFFFF,
+
+        // Other spellings callers use (TerrainHelper)
+        Level = Static,
+        Object = Objects
     }
 }

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using BelroTo.Game;
 using BelroTo.Sdk.Internals;
 using BelroTo.Sdk.Logging;
 using Environment = System.Environment;
@@ -83,7 +82,7 @@ namespace BelroTo.Mod
             // spawns.
             if (playerData.TeamSwapScheduled != -1)
             {
-                playerData.Team = Game.Game.Teams[playerData.TeamSwapScheduled];
+                playerData.Team = BelroTo.Game.Teams[playerData.TeamSwapScheduled];
                 playerData.TeamSwapScheduled = -1;
             }
                 

@@ -524,7 +524,7 @@ namespace BelroTo.Mod
                 var victim = World.GetAgentById(_victimId.Value);
                 var killer = World.GetAgentById(_sourceId.Value);
                 
-                BelroTo.Game.AgentHit(victim, killer, 0, killed: true);
+                BelroTo.Game.AgentHit(victim, killer, 0, death: true);
             }
         }
 
@@ -554,6 +554,18 @@ namespace BelroTo.Mod
                 Value.MessageGet(message);
                 if(player != null && player.Get<PlayerData>() != null)
                     Game.Message("PlayerData.Id " + player.Get<PlayerData>().Id  + " in Value: " + Value.Id);
+            }
+
+            /// <summary>
+            /// Writes what MessageGet reads, in the same order: player id (-1 for a bot), title
+            /// text, title type, then the rest of the PlayerData.
+            /// </summary>
+            public override void MessagePut(Message message, PlayerData value)
+            {
+                message.PutInt(value.Player?.Id ?? -1, 12, -1);
+                message.PutString(value.Title?.Text ?? "");
+                message.PutInt((int)(value.Title?.Type ?? 0), 2);
+                value.MessagePut(message);
             }
         }
         public delegate void PlayerTeamChangedEventHandler(int teamId, int playerDataId);

@@ -20,6 +20,12 @@ namespace BelroTo.Mod {
 			Y = y;
 		}
 
+		public Point(Vector2 xy) : this(xy.X, xy.Y) { }
+
+		public static implicit operator global::BelroTo.Sdk.Gui.Point(Point point) => new global::BelroTo.Sdk.Gui.Point(point.X, point.Y);
+
+		public static implicit operator Point(global::BelroTo.Sdk.Gui.Point point) => new Point(point.X, point.Y);
+
 		/// <summary>
 		/// X coordinate of this point.
 		/// </summary>

@@ -13,6 +13,9 @@ namespace BelroTo.Mod
         Guard = 5,
         Beggar = 6,
         Bandit = 7,
-        Thief = 8
+        Thief = 8,
+
+        // Other spelling callers use
+        Undefined = None
     }
 }

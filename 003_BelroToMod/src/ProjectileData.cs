@@ -2,10 +2,7 @@ using BelroTo.Mod.Battlegrounds;
 using BelroTo.Mod.Battlegrounds.Logic;
 using BelroTo.Mod.Battlegrounds.Logic.Combat;
 using BelroTo.Mod.Battlegrounds.Logic.Combat.Ranged;
-using BelroTo.Mod.Battlegrounds.Gameplay;
-using BelroTo.Mod.Battlegrounds.Gameplay.Location;
 using BelroTo.Sdk.Internals;
-using Battlegrounds.Scripting;
 
 namespace BelroTo.Mod
 {

@@ -5,7 +5,6 @@ using System.Text;
 using BelroTo.Common;
 using BelroTo.Sdk.Internals;
 using BelroTo.Sdk.Internals.Network;
-using BelroTo.Sdk.Internals.Network.Synchro;
 using static BelroTo.Sdk.Internals.Engine;
 using Transform = BelroTo.Sdk.Internals.Transform;
 

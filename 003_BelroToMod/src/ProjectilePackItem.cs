@@ -5,11 +5,11 @@ using Newtonsoft.Json.Linq;
 using System.Linq;
 using System;
 
-namespace BelroTo.Mod
-{
     using BelroTo.Sdk.Internals;
     using BelroTo.Sdk.Internals.Network;
     using System.Diagnostics.CodeAnalysis;
+namespace BelroTo.Mod
+{
 
     [SuppressMessage("ReSharper", "InconsistentNaming")]
     internal class ProjectilePackItem : SimpleItemPart

@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using BelroTo.Common;
 using BelroTo.Sdk.Internals;
 using BelroTo.Sdk.Internals.Network;
-using BelroTo.Sdk.Mathematics;
 
 namespace BelroTo.Mod
 {

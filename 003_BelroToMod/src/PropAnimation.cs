@@ -1,9 +1,9 @@
-using BelroTo.Mod.CSharp;
 using BelroTo.Sdk;
 using BelroTo.Sdk.Internals;
 using BelroTo.Sdk.Internals.Network;
 using System;
 using System.Collections.Generic;
+using System.Linq;
 
 namespace BelroTo.Mod
 {
@@ -216,6 +216,58 @@ namespace BelroTo.Mod
                 _propAnimations.Add(entity, null);
             }
             _propAnimations[entity] = new PropAnimationRotate(entity.Position, (float)World.Time + wait, (float)World.Time + wait + duration, rotation, exponential, collisionVector, collisionDistance, result, resultDelay);
+        }
+
+        /// <summary>
+        /// Runs every battle frame. A move eases from its start to its end transform, a rotation
+        /// turns its start transform by Rotation (degrees, yaw/pitch/roll), both with progress
+        /// raised to Exponential. Once finished and ResultDelay later, the result action gets
+        /// true and the animation is dropped. Vertex-animated meshes advance by their speed.
+        /// </summary>
+        private void CheckAnimation(float time)
+        {
+            foreach (var mesh in _meshAnim)
+            {
+                mesh.Key.VertexAnimationTime += time * mesh.Value;
+            }
+            if (_propAnimations == null)
+            {
+                return;
+            }
+            float now = (float)World.Time;
+            foreach (var pair in _propAnimations.ToList())
+            {
+                Entity entity = pair.Key;
+                PropAnimationData animation = pair.Value;
+                if (now < animation.StartTime)
+                {
+                    continue;
+                }
+                if (!animation.Done)
+                {
+                    float progress = animation.EndTime > animation.StartTime
+                        ? Mathf.Clamp((now - animation.StartTime) / (animation.EndTime - animation.StartTime), 0f, 1f)
+                        : 1f;
+                    float eased = Mathf.Pow(progress, animation.Exponential);
+                    if (animation is PropAnimationMove move)
+                    {
+                        entity.Position = new Transform(
+                            move.StartTransform.Rotation.NLerp(move.EndTransform.Rotation, eased),
+                            move.StartTransform.Translation.Lerp(move.EndTransform.Translation, eased),
+                            move.StartTransform.Scaling.Lerp(move.EndTransform.Scaling, eased));
+                    }
+                    else if (animation is PropAnimationRotate rotate)
+                    {
+                        entity.Position = rotate.StartTransform.RotateYawPitchRoll(Mathv.Radians(rotate.Rotation * eased));
+                    }
+                    animation.Done = progress >= 1f;
+                }
+                if (animation.Done && now >= animation.EndTime + animation.ResultDelay)
+                {
+                    _propAnimations.Remove(entity);
+                    animation.ResultAction?.Invoke(entity, true);
+                }
+            }
         }
 
         internal void StopAnimation(Prop prop, bool finish = false)

@@ -2,10 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using BelroTo.Common;
-using BelroTo.Common.Colors;
-using BelroTo.Common.Debugging;
-using BelroTo.Common.Math;
-using BelroTo.Mod.MapProps;
 using BelroTo.Sdk;
 using BelroTo.Sdk.Internals;
 
@@ -51,7 +47,7 @@ namespace BelroTo.Mod
         {
             // Mesh props with at least NormalRendererCount copies are merged; fewer copies of any
             // type are kept as individual models; any other case reaching the else is rejected.
-            if (entry.Type.Type == MapPropType.Mesh && entry.PropMapId.Count >= PropChunker.NormalRendererCount)
+            if (entry.Type.Type == PropChunkBlueprintInstructions.InstructionType.Batch && entry.PropMapId.Count >= PropChunker.NormalRendererCount)
             {
                 if (!PropChunker.debugShowChunked)
                 {

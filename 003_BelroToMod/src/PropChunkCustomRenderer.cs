@@ -1,11 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using BelroTo.Common.Colors;
-using BelroTo.Common.Debugging;
-using BelroTo.Common.Exceptions;
-using BelroTo.Common.Math;
-using BelroTo.Mod.MapProps;
 using BelroTo.Sdk;
 using BelroTo.Sdk.Internals;
 
@@ -49,7 +44,7 @@ namespace BelroTo.Mod
         }
 
 
-        public override void AddProps(PropChunkInstructions entry, List<MapProps.MapProp> props)
+        public override void AddProps(PropChunkInstructions entry, List<MapProp> props)
         {
             if (!PropChunker.debugShowCustom)
             {

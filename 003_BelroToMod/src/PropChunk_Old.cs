@@ -212,6 +212,27 @@ namespace BelroTo.Mod
             EntityNormal.Rendered += CustomRenderer;
         }
 
+        /// <summary>
+        /// Draws the gathered instances of each visible LOD band. A mesh that has a forest
+        /// replacement (flag 2) is drawn through that replacement (flag 1) instead.
+        /// </summary>
+        private void CustomRenderer(Entity entity, View view)
+        {
+            var mask = entity.GetModelInstanceVisibleLods(0);
+            for (int lod = 0; lod < _rendererData.Length && lod < 64; lod++)
+            {
+                if ((mask & (1UL << lod)) == 0) continue;
+                foreach (var data in _rendererData[lod])
+                {
+                    if (data.Item5 == 2) continue;
+                    for (int i = 0; i < data.Item3.Length; i++)
+                    {
+                        view.Render(data.Item1, data.Item2, data.Item3[i], data.Item4[i]);
+                    }
+                }
+            }
+        }
+
         private void AddToCustomRenderer(Model model, Transform transform)
         {
             if (_rendererDataTmp == null)

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.Linq;
-using BelroTo.Common.Serialization;
 using BelroTo.Sdk.Internals;
 using BelroTo.Sdk.Internals.Network;
 

@@ -1,7 +1,5 @@
 using System.Collections.Generic;
 using BelroTo.Common;
-using BelroTo.Game;
-using BelroTo.Game.Gameplay;
 using BelroTo.Sdk.Internals;
 
 namespace BelroTo.Mod

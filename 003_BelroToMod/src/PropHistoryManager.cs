@@ -30,7 +30,7 @@ namespace BelroTo.Mod
         public void SaveStartTransform()
         {
             var historyState = InsertNewHistoryState();
-            var selected = Game.Selected;
+            var selected = BelroTo.MapEditor.Selected;
             for (int i = 0; i < selected.Count; i++)
             {
                 var prop = selected[i];
@@ -47,7 +47,7 @@ namespace BelroTo.Mod
 
         public void SaveEndTransform()
         {
-            var selected = Game.Selected;
+            var selected = BelroTo.MapEditor.Selected;
             // Entries are matched to the selection by position in the list. The selection must
             // keep the same order and count it had in SaveStartTransform, or the wrong props get
             // end positions. Extra selected props throw.
@@ -89,7 +89,7 @@ namespace BelroTo.Mod
 
             if (selected == null)
             {
-                selected = Game.Selected;
+                selected = BelroTo.MapEditor.Selected;
             }
 
             for (int i = 0; i < selected.Count; i++)
@@ -120,7 +120,7 @@ namespace BelroTo.Mod
 
             // The selection is cleared first. Afterwards only props that are still valid are
             // selected again, so removed props drop out of it.
-            Game.ActionSelectProp(null, false);
+            BelroTo.MapEditor.ActionSelectProp(null, false);
             foreach (var prop in historyState)
             {
                 // A move step is only finished once SaveEndTransform has run after
@@ -144,11 +144,11 @@ namespace BelroTo.Mod
                     prop.Prop.Position = prop.StartPosition;
                 }
 
-                Game.PropsFramer.UpdateProp(prop.Prop, true);
+                BelroTo.MapEditor.PropsFramer.UpdateProp(prop.Prop, true);
 
                 if (prop.Prop.Valid)
                 {
-                    Game.ActionSelectProp(prop.Prop, true);
+                    BelroTo.MapEditor.ActionSelectProp(prop.Prop, true);
                 }
             }
 
@@ -170,7 +170,7 @@ namespace BelroTo.Mod
 
             DebugMessage.Add($"Redo {_historyIndex}/{_historyList.Keys.Max()} ({historyState.Count} props)");
 
-            Game.ActionSelectProp(null, false);
+            BelroTo.MapEditor.ActionSelectProp(null, false);
             foreach (var prop in historyState)
             {
                 if (!prop.Finished)
@@ -195,11 +195,11 @@ namespace BelroTo.Mod
                     prop.Prop.Position = prop.EndPosition;
                 }
 
-                Game.PropsFramer.UpdateProp(prop.Prop, true);
+                BelroTo.MapEditor.PropsFramer.UpdateProp(prop.Prop, true);
 
                 if (prop.Prop.Valid)
                 {
-                    Game.ActionSelectProp(prop.Prop, true);
+                    BelroTo.MapEditor.ActionSelectProp(prop.Prop, true);
                 }
             }
         }
@@ -227,7 +227,7 @@ namespace BelroTo.Mod
         private List<PropHistorySaveState> InsertNewHistoryState()
         {
             // The map is saved before every new step, whether it is a move, spawn or deletion.
-            Game.Save("autosave");
+            BelroTo.MapEditor.Save("autosave");
 
             _historyIndex++;
             var list = new List<PropHistorySaveState>();

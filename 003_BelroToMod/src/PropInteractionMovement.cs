@@ -51,10 +51,10 @@ namespace BelroTo.Mod
             // Hide first so every early return below leaves the gizmo hidden.
             foreach (var c in cursor) Helper.SetVisible(c, false);
 
-            if (MapEditor.Game.ActiveMapTool != MapEditor.ActiveToolEntry.Gizmo) return;
-            foreach (var c in cursor) Helper.SetVisible(c, MapEditor.Game.TransformMode == MapEditor.TransformModeEntry.Movement);
+            if (MapEditor.This.ActiveMapTool != MapEditor.MapEditingTools.Main) return;
+            foreach (var c in cursor) Helper.SetVisible(c, MapEditor.This.TransformMode == MapEditor.TransformModeEntry.Movement);
 
-            var selected = MapEditor.Game.Selected;
+            var selected = MapEditor.This.Selected;
             if (!selected.Any())
             {
                 foreach (var c in cursor) Helper.SetVisible(c, false);
@@ -64,7 +64,7 @@ namespace BelroTo.Mod
             if (!_moving) {
                 Transform g;
                 //cursor position to either global pivot, local pivot or lowest prop's position
-                if (selected.Count() > 1 && MapEditor.Game.GizmoPivotAverage) {
+                if (selected.Count() > 1 && MapEditor.This.GizmoPivotAverage) {
                     var poss = selected.Select(x => x.Position.Translation);
                     var avgpos = new Vector3();
                     foreach (var pos in poss) avgpos += pos;
@@ -74,7 +74,7 @@ namespace BelroTo.Mod
 
                 // Global mode keeps only the translation, so the arrows line up with world axes
                 // instead of the prop's rotation.
-                if (MapEditor.Game.GizmoRelationGlobal) g = new Transform(g.Translation); //if global, center to capital
+                if (MapEditor.This.GizmoRelationGlobal) g = new Transform(g.Translation); //if global, center to capital
 
                 foreach (var c in cursor) c.Position = g;
                 ScaleArrows();
@@ -140,10 +140,10 @@ namespace BelroTo.Mod
         /// axis -1 ends a drag and pushes physics for the moved props. 0-3 starts one: it records
         /// the grab offset and every prop's start pose.
         /// </summary>
-        public void MoveProps(int axis)
+        public void MoveProps(int axis = -1)
         {
             MapEditor.Log("moveprops axis "+axis);
-            var props = MapEditor.Game.Selected;
+            var props = MapEditor.This.Selected;
             if (axis == -1)
             {
                 _moving = false;
@@ -250,16 +250,16 @@ namespace BelroTo.Mod
             }
 
             //scaling and rounding newplocalf
-            var magn = 1f / MapEditor.Game.MovementScaleValue;
+            var magn = 1f / MapEditor.This.MovementScaleValue;
             // Local mode snaps the local displacement. Global mode instead snaps the resulting
             // world coordinates below, but only on axes that actually moved.
-            if (!MapEditor.Game.GizmoRelationGlobal && MapEditor.Game.MovementScaleValue != 0)
+            if (!MapEditor.This.GizmoRelationGlobal && MapEditor.This.MovementScaleValue != 0)
                 newPosLocalf = Mathv.Round(newPosLocalf * magn) / magn;
             
             var rot = _startPos.Rotation;
             newPosLocalf = rot.Parent(newPosLocalf);
             _newPos = _startPos.Translate(newPosLocalf);
-            if (MapEditor.Game.GizmoRelationGlobal && MapEditor.Game.MovementScaleValue != 0) {
+            if (MapEditor.This.GizmoRelationGlobal && MapEditor.This.MovementScaleValue != 0) {
                 var pos = _newPos.Translation;
                 if (newPosLocalf.X != 0) pos.X = Mathf.Round(pos.X * magn) / magn;
                 if (newPosLocalf.Y != 0) pos.Y = Mathf.Round(pos.Y * magn) / magn;
@@ -287,7 +287,7 @@ namespace BelroTo.Mod
             foreach (var arrow in cursor) arrow.Position = _newPos;
             if(moveSelected)
             {
-                var props = MapEditor.Game.Selected;
+                var props = MapEditor.This.Selected;
                 // Every prop is shifted by the same world delta from its own start pose, keeping
                 // the spacing between props. The props' rotations are left unchanged.
                 var delta = _startPos.Translation - _newPos.Translation;
@@ -299,7 +299,7 @@ namespace BelroTo.Mod
                     if (!_propStartPos.ContainsKey(p)) MapEditor.Log("ERRORERROR: propinteractionmovement not set");
                     p.Position = oldT.ReplaceTranslation(_propStartPos[p].Translation - delta);
 
-                    MapEditor.Game.PropsFramer.UpdateProp(p);
+                    MapEditor.This.PropsFramer.UpdateProp(p);
                 }
             }
         }

@@ -104,14 +104,14 @@ namespace BelroTo.Mod
             // Hide first so every early return below leaves the rings hidden.
             foreach (Entity i in cursor)
                 Helper.SetVisible(i, false);
-            if (Game.ActiveMapTool != MapEditor.ToolEntry.Transform)
+            if (BelroTo.MapEditor.ActiveMapTool != MapEditor.MapEditingTools.Main)
                 return;
             foreach (Entity c in cursor)
             {
-                Helper.SetVisible(c, Game.TransformMode == MapEditor.TransformModeEntry.Rotation);
+                Helper.SetVisible(c, BelroTo.MapEditor.TransformMode == MapEditor.TransformModeEntry.Rotation);
             }
 
-            List<Prop> selected = Game.Selected;
+            List<Prop> selected = BelroTo.MapEditor.Selected;
             if (!selected.Any())
             {
                 foreach (Entity c in cursor)
@@ -127,7 +127,7 @@ namespace BelroTo.Mod
             if (!_rotating)
             {
                 Transform t;
-                if (selected.Count > 1 && Game.GizmoPivotAverage)
+                if (selected.Count > 1 && BelroTo.MapEditor.GizmoPivotAverage)
                 {
                     IEnumerable<Vector3> translations = selected.Select(x => x.Position.Translation);
                     Vector3 center = new Vector3();
@@ -144,7 +144,7 @@ namespace BelroTo.Mod
                     t = selected.Last().Position.ClearScaling();
 
                 // Global mode keeps only the translation, so the axes become world axes.
-                if (Game.GizmoRelationGlobal)
+                if (BelroTo.MapEditor.GizmoRelationGlobal)
                     t = new Transform(t.Translation);
 
                 foreach (Entity c in cursor)
@@ -249,7 +249,7 @@ namespace BelroTo.Mod
             return result;
         }
 
-        public void RotateProps(int axis)
+        public void RotateProps(int axis = -1)
         {
             MapEditor.Log("rotateprops axis " + axis);
             // An axis of -1 ends the drag.
@@ -270,7 +270,7 @@ namespace BelroTo.Mod
                 Helper.GetMouseVector().Forward, TransformHelper.Vectors(_startPos, axis), _startPos.Translation);
             _interactionOffset = _startPos.LocalPos(interactionPoint);
 
-            List<Prop> selected = Game.Selected;
+            List<Prop> selected = BelroTo.MapEditor.Selected;
 
             // Every prop selected during the drag must be present here, or the lookup in
             // SetCursorPos throws.
@@ -308,9 +308,9 @@ namespace BelroTo.Mod
 
             // The step is in degrees, and 0 disables snapping. With a step of 15 and a raw 37°,
             // 37/15 rounds to 2, giving 30°.
-            if (Game.RotationScaleValue != 0)
+            if (BelroTo.MapEditor.RotationScaleValue != 0)
             {
-                float translateValue = 1f / Game.RotationScaleValue;
+                float translateValue = 1f / BelroTo.MapEditor.RotationScaleValue;
                 rotateVal = Mathf.Radians(Mathf.Round(Mathf.Degrees(rotateVal) * translateValue) / translateValue);
             }
 
@@ -329,7 +329,7 @@ namespace BelroTo.Mod
 
             if (moveSelected)
             {
-                foreach (Prop p in Game.Selected)
+                foreach (Prop p in BelroTo.MapEditor.Selected)
                 {
                     Transform tr = p.Position;
                     // The prop is expressed relative to the start pivot, then re-parented to the
@@ -340,7 +340,7 @@ namespace BelroTo.Mod
                     tr = TransformHelper.CleanPosition(tr);
                     p.Position = tr;
 
-                    Game.PropsFramer.UpdateProp(p);
+                    BelroTo.MapEditor.PropsFramer.UpdateProp(p);
                 }
             }
         }

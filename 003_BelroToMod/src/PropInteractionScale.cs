@@ -54,9 +54,9 @@ namespace BelroTo.Mod
 		{
 			foreach (Entity ent in cursor)
 				Helper.SetVisible(ent, false);
-			if (Game.ActiveMapTool != MapEditor.MapTool.Transform)
+			if (BelroTo.MapEditor.ActiveMapTool != MapEditor.MapEditingTools.Main)
 				return;
-			List<Prop> selected = Game.Selected;
+			List<Prop> selected = BelroTo.MapEditor.Selected;
 			if (!selected.Any())
 			{
 				foreach (Entity ent in cursor)
@@ -70,14 +70,14 @@ namespace BelroTo.Mod
 					// With several props selected, only the Z arrow and the cube are shown; the X
 					// and Y arrows stay hidden.
 					if (selected.Count <= 1 || index >= 2)
-						Helper.SetVisible(cur, Game.TransformMode == MapEditor.TransformModeEntry.Scale);
+						Helper.SetVisible(cur, BelroTo.MapEditor.TransformMode == MapEditor.TransformModeEntry.Scale);
 				}
 				// The gizmo only follows the selection while idle; during a drag it stays on the
 				// start transform so the drag has a fixed reference.
 				if (!_scaling)
 				{
 					Transform _newPos;
-					if (selected.Count > 1 && Game.GizmoPivotAverage)
+					if (selected.Count > 1 && BelroTo.MapEditor.GizmoPivotAverage)
 					{
 						IEnumerable<Vector3> source = selected.Select(x => x.Position.Translation);
 						Vector3 averagePos = new Vector3();
@@ -88,7 +88,7 @@ namespace BelroTo.Mod
 					}
 					else
 						_newPos = selected.First().Position.ClearScaling();
-					if (Game.GizmoRelationGlobal)
+					if (BelroTo.MapEditor.GizmoRelationGlobal)
 						_newPos = new Transform(_newPos.Translation);
 					foreach (Entity ent in cursor)
 						ent.Position = _newPos;
@@ -150,7 +150,7 @@ namespace BelroTo.Mod
 			return hitIndex;
 		}
 
-		public void ScaleProps(int axis)
+		public void ScaleProps(int axis = -1)
 		{
 			MapEditor.Log("moveprops axis " + axis);
 			// An axis of -1 ends the drag: props get their last scale written with finalise set,
@@ -176,7 +176,7 @@ namespace BelroTo.Mod
 				// The grab point is kept in gizmo-local space; later mouse positions are measured
 				// against it, so it is the reference for a scale of 1.
 				_scaleOffset = _startScale.LocalPos(_scaleOffset);
-				List<Prop> selected = Game.Selected;
+				List<Prop> selected = BelroTo.MapEditor.Selected;
 				_propStartPos = new Dictionary<Prop, Transform>();
 				foreach (Prop key in selected)
 					_propStartPos[key] = key.Position;
@@ -255,8 +255,8 @@ namespace BelroTo.Mod
 				_newPos.Y = 0f;
 				_newPos.Z = 0f;
 			}
-			float inverseStep = 1f / Game.MovementScaleValue;
-			if (!Game.GizmoRelationGlobal && Game.MovementScaleValue != 0f)
+			float inverseStep = 1f / BelroTo.MapEditor.MovementScaleValue;
+			if (!BelroTo.MapEditor.GizmoRelationGlobal && BelroTo.MapEditor.MovementScaleValue != 0f)
 				_newPos = Mathv.Round(_newPos * inverseStep) / inverseStep;
 			// Displacement relative to the grab offset, plus 1: grab at 2, drag by 1 gives a scale
 			// of 1.5. The axes that were zeroed give 0/offset, and NaN there falls back to 1.
@@ -283,7 +283,7 @@ namespace BelroTo.Mod
 		{
 			foreach (Entity ent in cursor)
 				ent.Position = _startScale;
-			List<Prop> selected = Game.Selected;
+			List<Prop> selected = BelroTo.MapEditor.Selected;
 			if (selected.Count == 1)
 			{
 				foreach (Prop propData in selected)
@@ -306,7 +306,7 @@ namespace BelroTo.Mod
 
 					if (finalise)
 						propData.Entity.EndUpdate(EntityUpdateFlags.Scaling);
-					Game.PropsFramer.UpdateProp(propData);
+					BelroTo.MapEditor.PropsFramer.UpdateProp(propData);
 				}
 			}
 			else
@@ -338,7 +338,7 @@ namespace BelroTo.Mod
 
 					if (finalise)
 						propData.Entity.EndUpdate(EntityUpdateFlags.Scaling);
-					Game.PropsFramer.UpdateProp(propData);
+					BelroTo.MapEditor.PropsFramer.UpdateProp(propData);
 				}
 			}
 		}

@@ -1,6 +1,6 @@
+    using BelroTo.Sdk.Internals;
 namespace BelroTo.Mod
 {
-    using BelroTo.Sdk.Internals;
 
     internal partial class PropMenuMainPanel : GuiPanel
     {

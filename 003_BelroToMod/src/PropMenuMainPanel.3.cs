@@ -1,13 +1,6 @@
-using BelroTo.Common.Maths;
-using BelroTo.Common.Maths.Geometry;
-using BelroTo.Logic.Extensions;
-using BelroTo.Logic.Statics;
 using BelroTo.Mod.Trail;
 using BelroTo.Sdk;
 using BelroTo.Sdk.Internals;
-using BelroTo.Sdk.Internals.Gui;
-using BelroTo.Sdk.Internals.Interfaces;
-using BelroTo.Sdk.Internals.Statics;
 using System;
 using System.Collections.Generic;
 using System.IO;

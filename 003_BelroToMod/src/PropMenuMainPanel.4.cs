@@ -1,13 +1,6 @@
-using BelroTo.Mod.Logic.Trail.MapGeneration.Script.Blueprints.Method;
 using BelroTo.Mod.Logic.Trail.TrailMesh;
 using BelroTo.Mod.Trail;
-using BelroTo.Sdk.Content.Common.Extensions;
-using BelroTo.Sdk.Content.Common.Serializer;
-using BelroTo.Sdk.Content.Scenes;
-using BelroTo.Sdk.Elements.Common.Common;
-using BelroTo.Sdk.Elements.Height;
 using BelroTo.Sdk.Gui;
-using BelroTo.Sdk.Mathematic;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -558,7 +558,7 @@ namespace BelroTo.Mod
             field.TextChanged = (value2) =>
             {
                 float floatFromString = 0f;
-                ToFloat(field.Value, ref floatFromString);
+                Helper.ToFloat(field.Value, ref floatFromString);
                 // Text is parsed as a float and truncated toward zero before clamping, so "3.9"
                 // becomes 3 and "-3.9" becomes -3. Text that fails to parse leaves 0.
                 int intFromString = MathHelper.Clamp((int)floatFromString, min, max);
@@ -574,7 +574,7 @@ namespace BelroTo.Mod
                 // focus.
                 if (GuiTextBox.ActiveGuiTextBox != field) return;
                 float floatFromString = 0f;
-                ToFloat(field.Value, ref floatFromString);
+                Helper.ToFloat(field.Value, ref floatFromString);
                 // Shift multiplies the step by 5; for example, mouseSteps 1 and one notch up with
                 // Shift adds 5.
                 int intFromString = (int)Mathf.Clamp((int)floatFromString + (!Input.KeyDown(KeyCode.KEY_LSHIFT) ? mouseSteps * f : mouseSteps * f * 5), min, max);
@@ -612,7 +612,7 @@ namespace BelroTo.Mod
             field.TextChanged = (value2) =>
             {
                 float floatFromString = 0f;
-                ToFloat(field.Value, ref floatFromString);
+                Helper.ToFloat(field.Value, ref floatFromString);
                 // Typed values are clamped, then rounded to two decimals, so 1.234 becomes 1.23.
                 floatFromString = Mathf.Round(Mathf.Clamp(floatFromString, min, max) * 100f) / 100f;
                 textChanged(floatFromString);
@@ -623,7 +623,7 @@ namespace BelroTo.Mod
                 if (!field.isMouseOnField()) return;
                 if (GuiTextBox.ActiveGuiTextBox != field) return;
                 float floatFromString = 0f;
-                ToFloat(field.Value, ref floatFromString);
+                Helper.ToFloat(field.Value, ref floatFromString);
                 float scaleFactor = mouseSteps;
                 if (log)
                 {

@@ -1,46 +1,8 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using BelroTo.Mod.net.berndcode.earcut2d;
 using BelroTo.Mod.Trail;
-using BelroTo.Sdk.Assets;
-using BelroTo.Sdk.Cameras;
-using BelroTo.Sdk.GameLogic.Actors;
-using BelroTo.Sdk.GameLogic.Actors.Component;
-using BelroTo.Sdk.GameLogic.Actors.Graph;
-using BelroTo.Sdk.GameLogic.Actors.Gui;
-using BelroTo.Sdk.GameLogic.Actors.Gui.GuiLayoutables;
-using BelroTo.Sdk.GameLogic.Actors.Gui.GuiLayoutables.GuiLayoutableContainer;
-using BelroTo.Sdk.GameLogic.Actors.Gui.GuiLayoutables.GuiLayoutableContainer.GuiPanel;
-using BelroTo.Sdk.GameLogic.Actors.Gui.GuiLayoutables.GuiLayoutableLeaf;
-using BelroTo.Sdk.GameLogic.Actors.Gui.GuiLayoutables.GuiLayoutableLeaf.GuiLayoutLabel;
-using BelroTo.Sdk.GameLogic.Actors.Helper;
-using BelroTo.Sdk.GameLogic.Cbt;
-using BelroTo.Sdk.GameLogic.Components;
-using BelroTo.Sdk.GameLogic.Data;
-using BelroTo.Sdk.GameLogic.Environment.Regions;
-using BelroTo.Sdk.GameLogic.Gui;
-using BelroTo.Sdk.GameLogic.Input;
-using BelroTo.Sdk.GameLogic.Interaction;
-using BelroTo.Sdk.GameLogic.Multimedia;
-using BelroTo.Sdk.GameLogic.Resources;
-using BelroTo.Sdk.GameLogic.Singletons;
-using BelroTo.Sdk.Graphics.Meshes;
 using BelroTo.Sdk.Internals;
-using BelroTo.Sdk.Lang;
-using BelroTo.Sdk.Math;
-using BelroTo.Sdk.Math.MathExt;
-using BelroTo.Sdk.Network;
-using BelroTo.Sdk.Platform;
-using BelroTo.Sdk.Serializion;
-using BelroTo.Sdk.Settings;
-using BelroTo.Sdk.Tutorial;
-using BelroTo.Sdk.Update;
-using BelroTo.Sdk.Mod;
-using BelroTo.Mod.Audio2;
-using BelroTo.Sdk.Graphics;
-using Color = BelroTo.Sdk.Math.MathExt.Color;
-using static BelroTo.Mod.LayeredMapProp;
 
 namespace BelroTo.Mod
 {

@@ -4,15 +4,10 @@ using System.Linq;
 using System.Numerics;
 using Newtonsoft.Json;
 using BelroTo.Common;
-using BelroTo.Mod.Editor.Controller;
 using BelroTo.Mod.Logic.Trail.TrailMesh;
 using BelroTo.Mod.Movie;
 using BelroTo.Mod.Trail;
-using BelroTo.Mod.WindThreePointZero;
 using BelroTo.Sdk.Internals;
-using BelroTo.Sdk.GUI;
-using Camera = BelroTo.Sdk.Internals.Camera;
-using Color = BelroTo.Sdk.Internals.Color;
 
 namespace BelroTo.Mod
 {

@@ -2,7 +2,6 @@ using BelroTo.Sdk;
 using BelroTo.Sdk.Internals;
 using System;
 using System.Collections.Generic;
-using static BelroTo.Sdk.Editor.GuiElements;
 
 namespace BelroTo.Mod
 {

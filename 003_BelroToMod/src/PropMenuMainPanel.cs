@@ -1,5 +1,4 @@
 using BelroTo.Sdk.Internals;
-using BelroTo.Sdk.Mod;
 using System;
 using System.Linq;
 using System.Collections.Generic;
@@ -21,7 +20,7 @@ namespace BelroTo.Mod
         /// Game is assumed to always be a MapEditor while this panel exists. The cast throws
         /// otherwise.
         /// </summary>
-        private MapEditor _mapEditor => (MapEditor)Game;
+        private MapEditor _mapEditor => (MapEditor)BelroTo.Game;
 
         /// <summary>
         /// Asset Browser Caching

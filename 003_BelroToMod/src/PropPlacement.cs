@@ -5,8 +5,6 @@ using System.Linq;
 using System.Text.RegularExpressions;
 using Newtonsoft.Json;
 using BelroTo.Common;
-using BelroTo.Common.Environment;
-using BelroTo.Common.Network;
 using BelroTo.Sdk;
 using BelroTo.Sdk.Internals;
 using BelroTo.Sdk.Internals.Network;
@@ -33,7 +31,7 @@ namespace BelroTo.Mod
         public GuiObject Aim;
         public Transform SelectedPropOffset = new Transform(new Vector3(0, 0, 0));
         public List<Transform> Measure = new List<Transform>();
-        public List<List<Dictionary<Prop, Transform?>>> PropUndo;
+        public List<Dictionary<Prop, Transform?>> PropUndo;
         public Dictionary<Prop, string> PropUndoReference;
         public bool PropUndoSave;
 
@@ -77,7 +75,7 @@ namespace BelroTo.Mod
             Aim.WidgetSize = new Vector2(0.3f, 0.3f);
             Aim.BackgroundColor = 0xCCFF0000;
             Aim.UpdateWidget();
-            PropUndo = new List<List<Dictionary<Prop, Transform?>>>();
+            PropUndo = new List<Dictionary<Prop, Transform?>>();
             PropUndoReference = new Dictionary<Prop, string>();
 
             SavedSearch.Add(KeyCode.Tab, new[] {"house*"});

@@ -1,8 +1,6 @@
 using BelroTo.Common;
 using BelroTo.Common.Battlegrounds.Dto;
-using BelroTo.Common.Battlegrounds.Network;
 using BelroTo.Common.Common;
-using BelroTo.Common.Network.OkmPlayer;
 using BelroTo.Mod.Utils;
 using BelroTo.Sdk;
 using BelroTo.Sdk.Data;
@@ -140,7 +138,7 @@ namespace BelroTo.Mod
         public void ForceRefreshQuests(BattlegroundsPlayerData data)
         {
             My.MasterServer.Get($"api/Battlegrounds/Quest/GetPlayerQuests/{data.CharacterId}?steamid={data.SteamId}",
-                 OnGetPlayerQuests_ResponseHandler, repeatServerRequestAttempts: 10, doRepeatWhenFailed: false);
+                 OnGetPlayerQuests_ResponseHandler, retries: 10);
         }
 
         /// <summary>
@@ -201,8 +199,7 @@ namespace BelroTo.Mod
 
                 // No completion handler is given. The queue is cleared right after posting,
                 // without waiting for the central server to answer.
-                My.MasterServer.SerializeAndPost("api/Battlegrounds/Quest/IncrementPlayerQuests", questIncrements, onComplete: null, 
-                    repeatServerRequestAttempts: null, doRepeatWhenFailed: false);
+                My.MasterServer.SerializeAndPost("api/Battlegrounds/Quest/IncrementPlayerQuests", questIncrements, action: null);
                 QuestIncrements.Clear();
             }
         }

@@ -1,17 +1,15 @@
 using BelroTo.Common.Battlegrounds.Dto;
 using BelroTo.Common.Common;
-using BelroTo.Common.Enums.Battles;
-using BelroTo.Common.Network;
 using BelroTo.Mod.Gui1;
 using BelroTo.Mod.Systems.Barracks;
 using BelroTo.Mod.Systems.MainMenu;
 using BelroTo.Sdk;
-using BelroTo.Sdk.Extensions;
 using BelroTo.Sdk.Gui;
 using BelroTo.Sdk.Internals;
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using Font = BelroTo.Sdk.Gui.Font;
 
 namespace BelroTo.Mod
 {
@@ -76,7 +74,7 @@ namespace BelroTo.Mod
                 BattleEvent.GameFrameStarted(I.Update, false);
                 BarracksSystem.Instance.QuestManager.OnQuestsUpdated -= I.UpdateQuests;
                 BarracksSystem.Instance.QuestManager.OnQuestVisibilityChanged -= I.UpdateQuests;
-                Game.NewGui.Children.Remove(I);
+                BelroTo.Game.NewGui.Children.Remove(I);
             }
 
             // The static reference always points at the most recently constructed panel.
@@ -102,7 +100,7 @@ namespace BelroTo.Mod
             Children.Add(_header);
 
             // add to gui
-            Game.NewGui.Add(this, Alignment.TopRight, new Padding(5, 5, 0, 0));
+            BelroTo.Game.NewGui.Add(this, Alignment.TopRight, new Padding(5, 5, 0, 0));
 
             // event registration
             BarracksSystem.Instance.QuestManager.OnQuestsUpdated += UpdateQuests;
@@ -144,41 +142,41 @@ namespace BelroTo.Mod
             // Flip the state first; every branch below reacts to the new value.
             expanded_view = !expanded_view;
 
-            if (Game.KillMessagesManager != null)
+            if (BelroTo.Game.KillMessagesManager != null)
             {
                 if (expanded_view)
                 {
-                    Game.KillMessagesManager.Disable();
+                    BelroTo.Game.KillMessagesManager.Disable();
                 }
                 else
                 {
-                    Game.KillMessagesManager.Enable();
+                    BelroTo.Game.KillMessagesManager.Enable();
                 }
             }
 
             // disable general messages
-            if (Game.GeneralClientMessages != null)
+            if (BelroTo.Game.GeneralClientMessages != null)
             {
                 if (expanded_view)
                 {
-                    Game.GeneralClientMessages.Disable();
+                    BelroTo.Game.GeneralClientMessages.Disable();
                 }
                 else
                 {
-                    Game.GeneralClientMessages.Enable();
+                    BelroTo.Game.GeneralClientMessages.Enable();
                 }
             }
 
             // close options if exist
-            if (Game.VoiceCommands != null && expanded_view)
+            if (BelroTo.Game.VoiceCommands != null && expanded_view)
             {
-                Game.VoiceCommands.CloseMenu();
+                BelroTo.Game.VoiceCommands.CloseMenu();
             }
 
             // close emote menu if exist
-            if (Game.EmoteCommands != null && expanded_view)
+            if (BelroTo.Game.EmoteCommands != null && expanded_view)
             {
-                Game.EmoteCommands.CloseMenu();
+                BelroTo.Game.EmoteCommands.CloseMenu();
             }
 
             // Collapsed and expanded layouts differ entirely, so the whole panel is rebuilt.
@@ -342,8 +340,8 @@ namespace BelroTo.Mod
 
                 // Removing and re-adding is how the anchor and padding are changed: collapsed sits
                 // top-right, expanded sits top-left.
-                Game.NewGui.Children.Remove(this);
-                Game.NewGui.Add(this, Alignment.TopRight, new Padding(5, 3, 0, 0));
+                BelroTo.Game.NewGui.Children.Remove(this);
+                BelroTo.Game.NewGui.Add(this, Alignment.TopRight, new Padding(5, 3, 0, 0));
                 Invalidate();
                 // don't display quest objectives
                 return;
@@ -555,10 +553,10 @@ namespace BelroTo.Mod
             // factor.
             Size = new Size(WIDTH * ScaleFactor, UI.Size.Y);
 
-            Game.NewGui.Children.Remove(this);
+            BelroTo.Game.NewGui.Children.Remove(this);
             // Expanded, the panel moves to the top-left, offset down by HEIGHT_OFFSET scaled to
             // the UI; e.g. a scale of 1.2 gives 300.
-            Game.NewGui.Add(this, Alignment.TopLeft, new Padding(5, HEIGHT_OFFSET * ScaleFactor, 0, 0));
+            BelroTo.Game.NewGui.Add(this, Alignment.TopLeft, new Padding(5, HEIGHT_OFFSET * ScaleFactor, 0, 0));
             Invalidate();
         }
 

@@ -1,18 +1,16 @@
-namespace BelroTo.Mod
-{
     using System.Collections.Generic;
     using System.Linq;
     using BelroTo.Common.Battlegrounds.Dto;
     using BelroTo.Common.Common;
     using BelroTo.Mod;
     using BelroTo.Mod.Gui1;
-    using BelroTo.Mod.Gui2.Controls;
     using BelroTo.Mod.Systems.Barracks;
     using BelroTo.Sdk;
     using BelroTo.Sdk.Gui;
     using BelroTo.Sdk.Internals;
-    using BelroTo.Sdk.Scp;
     using System;
+namespace BelroTo.Mod
+{
 
     /// <summary>
     /// Builds a tab per quest from BarracksSystem.Instance.QuestManager, pads with empty tabs, then

@@ -1,4 +1,3 @@
-using BelroTo.Raid.Server;
 using BelroTo.Sdk.Internals;
 
 namespace BelroTo.Mod
@@ -15,7 +14,7 @@ namespace BelroTo.Mod
 
             // Captureable points use their normal duration and all others take 15 s; the client
             // manager uses the same 15 s.
-            var activationtimr = AdjacencyMap.PointCanBeCaptured(Id) ? ActivatingDuration : UnconnectedActivatablePointTime;
+            var activationtimr = BelroTo.Raid.Server.AdjacencyMap.PointCanBeCaptured(Id) ? ActivatingDuration : UnconnectedActivatablePointTime;
             Activators.Add(agent, (float)World.Time + activationtimr);
             agent.Get<HumanAgentData>().Combat.SpecificCombat.StartSpecialAction(SpecialActionHandler.SpecialActionsTypes.FlagActivation);
             Enabled = true;

@@ -1,5 +1,3 @@
-using BelroTo.Game;
-using BelroTo.Raid.Client;
 using BelroTo.Sdk.Internals;
 using System.Linq;
 
@@ -13,7 +11,7 @@ namespace BelroTo.Mod
             var capturablePoint = ActivatableCapturablePoints.FirstOrDefault(p => p.Id == pointId);
             // Client-side timer must match the server's RaidCapturablePoint choice, including the
             // 15 s value.
-            StartInteractionWithPoint(AdjacencyMap.PointCanBeCaptured(pointId) ? capturablePoint.ActivatingDuration : 15f);
+            StartInteractionWithPoint(BelroTo.Raid.Client.AdjacencyMap.PointCanBeCaptured(pointId) ? capturablePoint.ActivatingDuration : 15f);
             Camera.LookDirectionLocked = true;
         }
     }

@@ -5,6 +5,7 @@ using BelroTo.Mod.Gui1;
 using BelroTo.Sdk;
 using BelroTo.Sdk.Gui;
 using BelroTo.Sdk.Internals;
+using static BelroTo.Mod.BelroTo;
 
 
 

@@ -1,15 +1,8 @@
 using BelroTo.Mod.Battlegrounds.Logic.Battlegrounds;
 using BelroTo.Mod.Battlegrounds.Logic.Gui;
-using BelroTo.Mod.Battlegrounds.Logic.Network;
-using BelroTo.Mod.Cutscenes;
 using BelroTo.Mod.Gui1;
 using BelroTo.Mod.Gui1.Controls.Hud;
 using BelroTo.Mod.Systems.MainMenu;
-using BelroTo.Raid;
-using BelroTo.Raid.Pings;
-using BelroTo.Raid.Player;
-using BelroTo.Raid.Spawn;
-using BelroTo.Raid.Team;
 using BelroTo.Sdk;
 using BelroTo.Sdk.Gui;
 using BelroTo.Sdk.Internals;
@@ -85,7 +78,7 @@ namespace BelroTo.Mod
         /// This reads the shared manager list on every access. Any filtering below therefore sees
         /// the points that exist now, not a stored copy.
         /// </summary>
-        private List<ActivatableCapturablePoint> points { get { return NewCapturablePointsManager.ActivatableCapturablePoints; } }
+        private List<ActivatableCapturablePoint> points { get { return BelroTo.Game.NewCapturablePointsManager.ActivatableCapturablePoints; } }
 
         /// <summary>
         /// This holds the farthest flag distance measured in the previous UpdateUI pass and is used
@@ -100,30 +93,30 @@ namespace BelroTo.Mod
             // _chatOpen stays false and the Map key is never blocked by chat.
             if (!ManualConfig.MyConfig.DisableChat)
             {
-                Game.IngameChatModular.ChatPanel.ChatOpenned += OnChatOpen;
-                Game.IngameChatModular.ChatPanel.MessageEntered += OnMessageEntered;
-                Game.IngameChatModular.ChatPanel.MessageCanceled += OnChatClosed;
+                BelroTo.Game.IngameChatModular.ChatPanel.ChatOpenned += OnChatOpen;
+                BelroTo.Game.IngameChatModular.ChatPanel.MessageEntered += OnMessageEntered;
+                BelroTo.Game.IngameChatModular.ChatPanel.MessageCanceled += OnChatClosed;
             }
-            _hudBar = new RaidHUDBar(Game.NewGui);
+            _hudBar = new RaidHUDBar(BelroTo.Game.NewGui);
             // Field and Forest raids get no minimap, so every later use of _minimap has to allow
             // for null.
             if (type != RaidType.Field && type != RaidType.Forest)
             {
                 _minimap = new RaidMinimap();
                 _minimap.Visible = false;
-                Game.NewGui.Add(_minimap);
+                BelroTo.Game.NewGui.Add(_minimap);
             }
 
             _endPanel = new RaidEndPanel();
 
             _tipBox = new TipBox();
 
-            Game.NewGui.Add(_hudBar, Alignment.TopCenter);
-            Game.NewGui.Add(_tipBox, Alignment.BottomCenter, new Padding(0, 0, 0, 50));
+            BelroTo.Game.NewGui.Add(_hudBar, Alignment.TopCenter);
+            BelroTo.Game.NewGui.Add(_tipBox, Alignment.BottomCenter, new Padding(0, 0, 0, 50));
 
             _overviewMap = new RaidOverviewMap();
 
-            _xpPanel = new XpPanel(Game.NewGui);
+            _xpPanel = new XpPanel(BelroTo.Game.NewGui);
             BattlegroundsNetworkMessages.OnXpReceived += _xpPanel.OnXpReceived;
             BattlegroundsNetworkMessages.OnCpReceived += _xpPanel.OnCpRecieved;
 
@@ -143,7 +136,7 @@ namespace BelroTo.Mod
         }
         public void SetBattleExpanded()
         {
-            RaidManager.BattleHasExpanded = true;
+            BelroTo.Raid.BattleHasExpanded = true;
         }
         private void SwitchToNotInitStatus()
         {
@@ -202,7 +195,7 @@ namespace BelroTo.Mod
             {
                 _overviewMap.HideMap();
             }
-            Game.NewGui.Children.Remove(_xpPanel.Panel);
+            BelroTo.Game.NewGui.Children.Remove(_xpPanel.Panel);
             _endPanel.SetActive(end_params);
             _status = RaidClientStatus.BattleEnded;
         }
@@ -219,7 +212,7 @@ namespace BelroTo.Mod
                 ShowMapAfterDeath(false);
                 return;
             }
-            _deathTime = World.Time;
+            _deathTime = (float)World.Time;
         }
 
         private void ShowMapAfterDeath(bool animate = true)
@@ -285,15 +278,15 @@ namespace BelroTo.Mod
             // SPECTATE MODE
             if (player == null || player.Agent == null || player.Agent.IsDead)
             {
-                if (Input.KeyDown(KeyCode.S) && Input.KeyDown(KeyCode.P) && ConsoleCommand.IsValidSteamId(My.Account.SteamId) && FollowCamera.Supress)
+                if (Input.KeyDown(KeyCode.S) && Input.KeyDown(KeyCode.P) && ConsoleCommand.IsValidSteamId(My.Account.SteamId) && BelroTo.Game.FollowCamera.Supress)
                 {
                     Game.Message("Player's steam Id is " + My.Account.SteamId);
-                    player.Team = RaidManager.Teams[3];
+                    player.Team = BelroTo.Raid.Teams[3];
                     if(_overviewMap != null)
                     _overviewMap.HideMap(true);
                     GeneralClientMessages.AddMessage("Spectate Mode Enabled", GuiColor.Purple);
-                    FollowCamera.Supress = false;
-                    LogicCamera.FreeCamEnabled = true;
+                    BelroTo.Game.FollowCamera.Supress = false;
+                    BelroTo.Raid.LogicCamera.FreeCamEnabled = true;
                     
                 }
             }
@@ -305,13 +298,13 @@ namespace BelroTo.Mod
                 ActivatableCapturablePoint cp = points.FirstOrDefault(a => GeomHelper.GetDistance(player.Agent.Position.Translation, a.Prop.Position.Translation) < 20);
                 if (cp != null)
                 {
-                    RaidManager.PingsManager.OnPingSent(false, cp.Id);
+                    BelroTo.Raid.PingsManager.OnPingSent(false, cp.Id);
                 }
             }
             UpdateUI();
             bool spawned = player != null && player.Agent != null && player.Agent.Id != -1 && player.Agent.IsAlive;
             // Example: BattleBeginsTime 100 and World.Time 87.6 give 12.4, which rounds to 12.
-            float battle_time_remaining = Mathf.Round(BattleBeginsTime - World.Time);
+            float battle_time_remaining = Mathf.Round(BattleBeginsTime - (float)World.Time);
 
             switch (_status)
             {
@@ -378,7 +371,7 @@ namespace BelroTo.Mod
                     {
                         _overviewMap.HideMap();
                     }
-                    if (RaidManager.LogicCamera.GetFocussedAgent() == player.Agent)
+                    if (BelroTo.Raid.LogicCamera.GetFocussedAgent() == player.Agent)
                     {
                         _overviewMap.EndZoomInCam();
                     }
@@ -403,7 +396,7 @@ namespace BelroTo.Mod
                     }
                     break;
                 case RaidClientStatus.WaitingForRespawn:
-                    float respawn_time = Mathf.Round(RespawnTime - World.Time);
+                    float respawn_time = Mathf.Round(RespawnTime - (float)World.Time);
 
                     if (spawned)
                     {
@@ -447,7 +440,7 @@ namespace BelroTo.Mod
                 _timeLabel.Visible = true;
                 _attackerTroops.Text = RaidGamemode.AttackersTeam.TroopsRemainingForSpawn.ToString();
                 _defenderTroops.Text = RaidGamemode.DefendersTeam.TroopsRemainingForSpawn.ToString();
-                float timeLeft = BattleEndsTime - World.Time;
+                float timeLeft = BattleEndsTime - (float)World.Time;
                 // Example: 125.4 seconds left displays as 02:05. The seconds come from timeLeft %
                 // 60 formatted as 00.
                 _timeLabel.Text = string.Format("{0:00}:{1:00}", Math.Floor(timeLeft / 60), timeLeft % 60);
@@ -465,7 +458,7 @@ namespace BelroTo.Mod
                     FlagIndicator flag = new FlagIndicator();
                     flag.AddNameLabel(RaidGamemode.GetPointName(p.Id), Color.White);
                     flag.MinShowDistance = 5;
-                    Game.NewGui.Add(flag);
+                    BelroTo.Game.NewGui.Add(flag);
                     _pointFlags.Add(p.Id, flag);
                 }
             }
@@ -536,18 +529,18 @@ namespace BelroTo.Mod
 
         public void OnPointAssaulted(int point_id, int player_id)
         {
-            ActivatableCapturablePoint point = NewCapturablePointsManager.ActivatableCapturablePoints.FirstOrDefault(p => p.Id == point_id);
+            ActivatableCapturablePoint point = BelroTo.Game.NewCapturablePointsManager.ActivatableCapturablePoints.FirstOrDefault(p => p.Id == point_id);
             // The client-side capture deadline is the current time plus the capture duration. A
             // point_id that matches no point would throw here.
-            point.ClientCapTime = (float)World.Time + RaidManager.GetCapturePointTime();
+            point.ClientCapTime = (float)World.Time + BelroTo.Raid.GetCapturePointTime();
             int t_id = point.ActivatedTeam.Id;
             // The assault message is shown only when the attacking team activated the point.
             if (t_id == RaidGamemode.AttackersTeam.Id)
             {
                 PlayerData player = Network.GetPlayerById(player_id).Get<PlayerData>();
-                Color p_color = Game.Teams[t_id].Color;
+                Color p_color = BelroTo.Game.Teams[t_id].Color;
                 string player_name = player.GetName(p_color);
-                GeneralClientMessages.AddMessage(player_name + " has assaulted point " + RaidGamemode.GetPointName(point_id) + ", it will be captured in " + RaidManager.GetCapturePointTime().ToString() + " seconds!", new GuiColor(p_color.Value));
+                GeneralClientMessages.AddMessage(player_name + " has assaulted point " + RaidGamemode.GetPointName(point_id) + ", it will be captured in " + BelroTo.Raid.GetCapturePointTime().ToString() + " seconds!", new GuiColor(p_color.Value));
             }
         }
         public void InitMessageReceived()
@@ -575,7 +568,7 @@ namespace BelroTo.Mod
         {
             // When the in-game menu is visible, chat open and close events leave the input lock
             // alone, so the menu keeps its own lock state.
-            if (!((BattlegroundsMenu)Game.IngameMenu).Visable)
+            if (!((BattlegroundsMenu)BelroTo.Game.IngameMenu).Visable)
             {
                 _chatOpen = false;
                 InputHandler.InputLocked = false;
@@ -585,7 +578,7 @@ namespace BelroTo.Mod
 
         private void OnChatOpen(Control sender)
         {
-            if (!((BattlegroundsMenu)Game.IngameMenu).Visable)
+            if (!((BattlegroundsMenu)BelroTo.Game.IngameMenu).Visable)
             {
                 _chatOpen = true;
                 InputHandler.InputLocked = true;

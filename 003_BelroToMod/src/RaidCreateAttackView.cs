@@ -21,7 +21,7 @@ namespace BelroTo.Mod
 			
 			Title = new Label();
 			Title.Size = new Size(240f, 23f);
-			Title.Position = new BelroTo.Sdk.Gui.Point(206.508484f, 552.450989f);
+			Title.Position = new global::BelroTo.Sdk.Gui.Point(206.508484f, 552.450989f);
 			Title.Anchor = AnchorStyle.Top;
 			Title.Text = "ATTACK FIEF";
 			Title.Font = Appearances.SongStd.Regular(20f);
@@ -33,7 +33,7 @@ namespace BelroTo.Mod
 			
 			TroopsLabel = new Label();
 			TroopsLabel.Size = new Size(159f, 27f);
-			TroopsLabel.Position = new BelroTo.Sdk.Gui.Point(35.5f, 482.450989f);
+			TroopsLabel.Position = new global::BelroTo.Sdk.Gui.Point(35.5f, 482.450989f);
 			TroopsLabel.Anchor = AnchorStyle.Top | AnchorStyle.Left;
 			TroopsLabel.Text = "TROOPS";
 			TroopsLabel.Font = Appearances.SongStd.Regular(20f);
@@ -45,7 +45,7 @@ namespace BelroTo.Mod
 			
 			Troops = new Label();
 			Troops.Size = new Size(82f, 27f);
-			Troops.Position = new BelroTo.Sdk.Gui.Point(201.5f, 482.450989f);
+			Troops.Position = new global::BelroTo.Sdk.Gui.Point(201.5f, 482.450989f);
 			Troops.Anchor = AnchorStyle.Top | AnchorStyle.Left;
 			Troops.Text = "100";
 			Troops.Font = Appearances.SongStd.Regular(20f);
@@ -56,7 +56,7 @@ namespace BelroTo.Mod
 			
 			RegionLabel = new Label();
 			RegionLabel.Size = new Size(134f, 27f);
-			RegionLabel.Position = new BelroTo.Sdk.Gui.Point(35.5f, 418.450989f);
+			RegionLabel.Position = new global::BelroTo.Sdk.Gui.Point(35.5f, 418.450989f);
 			RegionLabel.Anchor = AnchorStyle.Top | AnchorStyle.Left;
 			RegionLabel.Text = "CLAN REGION";
 			RegionLabel.Font = Appearances.SongStd.Regular(20f);
@@ -68,7 +68,7 @@ namespace BelroTo.Mod
 			
 			Region = new Label();
 			Region.Size = new Size(107.379997f, 27f);
-			Region.Position = new BelroTo.Sdk.Gui.Point(201.5f, 418.450989f);
+			Region.Position = new global::BelroTo.Sdk.Gui.Point(201.5f, 418.450989f);
 			Region.Anchor = AnchorStyle.Top | AnchorStyle.Left;
 			Region.Text = "Region Name";
 			Region.Font = Appearances.SongStd.Regular(20f);
@@ -80,7 +80,7 @@ namespace BelroTo.Mod
 			
 			DateLabel = new Label();
 			DateLabel.Size = new Size(134f, 27f);
-			DateLabel.Position = new BelroTo.Sdk.Gui.Point(35.5f, 354.450989f);
+			DateLabel.Position = new global::BelroTo.Sdk.Gui.Point(35.5f, 354.450989f);
 			DateLabel.Anchor = AnchorStyle.Top | AnchorStyle.Left;
 			DateLabel.Text = "DATE";
 			DateLabel.Font = Appearances.SongStd.Regular(20f);
@@ -92,7 +92,7 @@ namespace BelroTo.Mod
 			
 			Date = new ComboBox(Appearances.ComboBox);
 			Date.Size = new Size(404.017f, 27f);
-			Date.Position = new BelroTo.Sdk.Gui.Point(200.5f, 354.450989f);
+			Date.Position = new global::BelroTo.Sdk.Gui.Point(200.5f, 354.450989f);
 			Date.Anchor = AnchorStyle.Top | AnchorStyle.Left | AnchorStyle.Right;
 			Date.Text = "";
 			Date.Font = Appearances.SongStd.Regular(20f);
@@ -105,7 +105,7 @@ namespace BelroTo.Mod
 			
 			TimeLabel = new Label();
 			TimeLabel.Size = new Size(134f, 27f);
-			TimeLabel.Position = new BelroTo.Sdk.Gui.Point(35.5f, 322.450989f);
+			TimeLabel.Position = new global::BelroTo.Sdk.Gui.Point(35.5f, 322.450989f);
 			TimeLabel.Anchor = AnchorStyle.Top | AnchorStyle.Left;
 			TimeLabel.Text = "LOCAL TIME";
 			TimeLabel.Font = Appearances.SongStd.Regular(20f);
@@ -117,7 +117,7 @@ namespace BelroTo.Mod
 			
 			Time = new ComboBox(Appearances.ComboBox);
 			Time.Size = new Size(404.017f, 27f);
-			Time.Position = new BelroTo.Sdk.Gui.Point(199.5f, 322.450989f);
+			Time.Position = new global::BelroTo.Sdk.Gui.Point(199.5f, 322.450989f);
 			Time.Anchor = AnchorStyle.Top | AnchorStyle.Left | AnchorStyle.Right;
 			Time.Text = "";
 			Time.Font = Appearances.SongStd.Regular(20f);
@@ -130,7 +130,7 @@ namespace BelroTo.Mod
 			
 			ScheduleButton = new Button(Appearances.HudButtonSmall);
 			ScheduleButton.Size = new Size(134f, 54f);
-			ScheduleButton.Position = new BelroTo.Sdk.Gui.Point(35.5f, 21f);
+			ScheduleButton.Position = new global::BelroTo.Sdk.Gui.Point(35.5f, 21f);
 			ScheduleButton.Anchor = AnchorStyle.Bottom | AnchorStyle.Left;
 			ScheduleButton.Text = "SCHEDULE";
 			ScheduleButton.Font = Appearances.SongStd.Regular(20f);
@@ -141,7 +141,7 @@ namespace BelroTo.Mod
 			
 			CancelButton = new Button(Appearances.HudButtonSmall);
 			CancelButton.Size = new Size(134f, 54f);
-			CancelButton.Position = new BelroTo.Sdk.Gui.Point(471.516968f, 21f);
+			CancelButton.Position = new global::BelroTo.Sdk.Gui.Point(471.516968f, 21f);
 			CancelButton.Anchor = AnchorStyle.Bottom | AnchorStyle.Right;
 			CancelButton.Text = "CANCEL";
 			CancelButton.Font = Appearances.SongStd.Regular(20f);
@@ -152,7 +152,7 @@ namespace BelroTo.Mod
 			
 			TimeZoneLabel = new Label();
 			TimeZoneLabel.Size = new Size(268f, 27f);
-			TimeZoneLabel.Position = new BelroTo.Sdk.Gui.Point(201.5f, 290.450989f);
+			TimeZoneLabel.Position = new global::BelroTo.Sdk.Gui.Point(201.5f, 290.450989f);
 			TimeZoneLabel.Anchor = AnchorStyle.Top | AnchorStyle.Left;
 			TimeZoneLabel.Text = "Timezone";
 			TimeZoneLabel.Font = Appearances.SongStd.Regular(20f);
@@ -164,7 +164,7 @@ namespace BelroTo.Mod
 			
 			ObjectiveLabel = new Label();
 			ObjectiveLabel.Size = new Size(134f, 27f);
-			ObjectiveLabel.Position = new BelroTo.Sdk.Gui.Point(35.5f, 450.450989f);
+			ObjectiveLabel.Position = new global::BelroTo.Sdk.Gui.Point(35.5f, 450.450989f);
 			ObjectiveLabel.Anchor = AnchorStyle.Top | AnchorStyle.Left;
 			ObjectiveLabel.Text = "TARGET";
 			ObjectiveLabel.Font = Appearances.SongStd.Regular(20f);
@@ -176,7 +176,7 @@ namespace BelroTo.Mod
 			
 			Objective = new Label();
 			Objective.Size = new Size(404.017f, 27f);
-			Objective.Position = new BelroTo.Sdk.Gui.Point(201.5f, 450.450989f);
+			Objective.Position = new global::BelroTo.Sdk.Gui.Point(201.5f, 450.450989f);
 			Objective.Anchor = AnchorStyle.Top | AnchorStyle.Left | AnchorStyle.Right;
 			Objective.Text = "Objective Name";
 			Objective.Font = Appearances.SongStd.Regular(20f);
@@ -188,7 +188,7 @@ namespace BelroTo.Mod
 			
 			BattleLengthLabel = new Label();
 			BattleLengthLabel.Size = new Size(159f, 27f);
-			BattleLengthLabel.Position = new BelroTo.Sdk.Gui.Point(35.5f, 386.450989f);
+			BattleLengthLabel.Position = new global::BelroTo.Sdk.Gui.Point(35.5f, 386.450989f);
 			BattleLengthLabel.Anchor = AnchorStyle.Top | AnchorStyle.Left;
 			BattleLengthLabel.Text = "MAX DURATION";
 			BattleLengthLabel.Font = Appearances.SongStd.Regular(20f);
@@ -200,7 +200,7 @@ namespace BelroTo.Mod
 			
 			BattleLength = new Label();
 			BattleLength.Size = new Size(107f, 27f);
-			BattleLength.Position = new BelroTo.Sdk.Gui.Point(201.5f, 386.450989f);
+			BattleLength.Position = new global::BelroTo.Sdk.Gui.Point(201.5f, 386.450989f);
 			BattleLength.Anchor = AnchorStyle.Top | AnchorStyle.Left;
 			BattleLength.Text = "30 minutes";
 			BattleLength.Font = Appearances.SongStd.Regular(20f);
@@ -212,7 +212,7 @@ namespace BelroTo.Mod
 			
 			SignUpMessageLabel = new Label();
 			SignUpMessageLabel.Size = new Size(134f, 23f);
-			SignUpMessageLabel.Position = new BelroTo.Sdk.Gui.Point(35.5f, 260.450989f);
+			SignUpMessageLabel.Position = new global::BelroTo.Sdk.Gui.Point(35.5f, 260.450989f);
 			SignUpMessageLabel.Anchor = AnchorStyle.Top | AnchorStyle.Left;
 			SignUpMessageLabel.Text = "SIGN UP TEXT";
 			SignUpMessageLabel.Font = Appearances.SongStd.Regular(20f);
@@ -224,7 +224,7 @@ namespace BelroTo.Mod
 			
 			SignUpMessage = new TextBox(Appearances.TextBox);
 			SignUpMessage.Size = new Size(403.017f, 87f);
-			SignUpMessage.Position = new BelroTo.Sdk.Gui.Point(201.5f, 196.450989f);
+			SignUpMessage.Position = new global::BelroTo.Sdk.Gui.Point(201.5f, 196.450989f);
 			SignUpMessage.Anchor = AnchorStyle.Top | AnchorStyle.Left | AnchorStyle.Right;
 			SignUpMessage.Text = "";
 			SignUpMessage.Font = Appearances.SongStd.Regular(20f);
@@ -238,7 +238,7 @@ namespace BelroTo.Mod
 			
 			TeamMessageLabel = new Label();
 			TeamMessageLabel.Size = new Size(134f, 23f);
-			TeamMessageLabel.Position = new BelroTo.Sdk.Gui.Point(35.5f, 153.450989f);
+			TeamMessageLabel.Position = new global::BelroTo.Sdk.Gui.Point(35.5f, 153.450989f);
 			TeamMessageLabel.Anchor = AnchorStyle.Top | AnchorStyle.Left;
 			TeamMessageLabel.Text = "TEAM TEXT";
 			TeamMessageLabel.Font = Appearances.SongStd.Regular(20f);
@@ -250,7 +250,7 @@ namespace BelroTo.Mod
 			
 			TeamMessage = new TextBox(Appearances.TextBox);
 			TeamMessage.Size = new Size(403.017f, 87f);
-			TeamMessage.Position = new BelroTo.Sdk.Gui.Point(200.5f, 89.450989f);
+			TeamMessage.Position = new global::BelroTo.Sdk.Gui.Point(200.5f, 89.450989f);
 			TeamMessage.Anchor = AnchorStyle.Top | AnchorStyle.Left | AnchorStyle.Right;
 			TeamMessage.Text = "";
 			TeamMessage.Font = Appearances.SongStd.Regular(20f);
@@ -511,9 +511,9 @@ namespace BelroTo.Mod
 		private Label RegionLabel;
 		private Label Region;
 		private Label DateLabel;
-		private BelroTo.Sdk.Gui.ComboBox Date;
+		private global::BelroTo.Sdk.Gui.ComboBox Date;
 		private Label TimeLabel;
-		private BelroTo.Sdk.Gui.ComboBox Time;
+		private global::BelroTo.Sdk.Gui.ComboBox Time;
 		private Button ScheduleButton;
 		private Button CancelButton;
 		private Label TimeZoneLabel;
@@ -522,9 +522,9 @@ namespace BelroTo.Mod
 		private Label BattleLengthLabel;
 		private Label BattleLength;
 		private Label SignUpMessageLabel;
-		private BelroTo.Sdk.Gui.TextBox SignUpMessage;
+		private global::BelroTo.Sdk.Gui.TextBox SignUpMessage;
 		private Label TeamMessageLabel;
-		private BelroTo.Sdk.Gui.TextBox TeamMessage;
+		private global::BelroTo.Sdk.Gui.TextBox TeamMessage;
 		private List<ControlEventHandler> ScheduleButtonEventHandlers = new List<ControlEventHandler>();
 		private List<ControlEventHandler> CancelButtonEventHandlers = new List<ControlEventHandler>();
 	}

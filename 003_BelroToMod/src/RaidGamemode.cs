@@ -3,16 +3,10 @@ using System.Collections.Generic;
 using System.Linq;
 using BelroTo.Mod;
 using BelroTo.Mod.Battlegrounds.Logic.Commands; using BelroTo.Mod.Battlegrounds.Logic;
-using BelroTo.Mod.Battlegrounds.Names;
 using BelroTo.Sdk;
-using BelroTo.Sdk.Input;
 using BelroTo.Sdk.Internals;
 using BelroTo.Sdk.Internals.Network;
-using My = BelroTo.Mod.MyExtensions;
 using Gui1 = BelroTo.Mod.Gui1;
-using BelroTo.Sdk.Internals.Network.Messages;
-using BelroTo.Sdk.Internals.Network.Interfaces;
-using BelroTo.Sdk.Internals.Multiplayer.Messages.Common;
 
 namespace BelroTo.Mod
 {
@@ -270,7 +264,7 @@ namespace BelroTo.Mod
             {
                 var capturablePoint = new RaidCapturablePoint
                 {
-                    ActivatingDuration = POINT_ACTIVATION_TIME,
+                    ActivatingDuration = (int)POINT_ACTIVATION_TIME,
                     TeamCaptureDuration = new Dictionary<int, float>() { { AttackersTeam.Id, POINT_CAPTURE_TIME }, { DefendersTeam.Id, activatedCaptureTime } },
                     Enabled = true,
                     PointStatus = ActivatableCapturablePoint.Status.Inactive,
@@ -288,7 +282,7 @@ namespace BelroTo.Mod
                 int teamId = int.Parse(Helper.Name(basePoint).Remove(0, BASE_NAME.Length));
                 var capturablePoint = new RaidCapturablePoint
                 {
-                    ActivatingDuration = POINT_ACTIVATION_TIME,
+                    ActivatingDuration = (int)POINT_ACTIVATION_TIME,
                     TeamCaptureDuration = new Dictionary<int, float>() { { AttackersTeam.Id, POINT_CAPTURE_TIME }, { DefendersTeam.Id, activatedCaptureTime } },
                     Enabled = true,
                     PointStatus = ActivatableCapturablePoint.Status.Inactive,

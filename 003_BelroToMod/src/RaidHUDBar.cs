@@ -2,6 +2,7 @@ using BelroTo.Sdk.Gui;
 using BelroTo.Sdk;
 using BelroTo.Common;
 using BelroTo.Sdk.Internals;
+using BelroTo.Mod.Gui1;
 
 namespace BelroTo.Mod
 {

@@ -2,6 +2,7 @@ using System.Linq;
 using BelroTo.Sdk;
 using BelroTo.Sdk.Internals;
 using BelroTo.Sdk.Internals.Network;
+using static BelroTo.Mod.BelroTo;
 
 namespace BelroTo.Mod
 {
@@ -175,7 +176,7 @@ namespace BelroTo.Mod
                 Raid.Client.AdjacencyMap.SetPointContested(_pointId.Value, RaidGamemode.IsAttackersTeam(_teamId.Value));
                 // The team colour comes from Game.Teams indexed by the sent team id, so that id
                 // must be a valid index there.
-                var teamColor = Game.Teams[_teamId.Value].Color;
+                var teamColor = BelroTo.Game.Teams[_teamId.Value].Color;
                 // With _init set, the chat lines are skipped; this keeps state replayed to a
                 // joining client from being announced as new events.
                 if (!_init.Value)

@@ -41,7 +41,7 @@ namespace BelroTo.Mod
             ObjectiveName.Font = Appearances.SongStd.Regular(20);
             ObjectiveName.ForeColor = new Color(0xFF, 0xFF, 0xFF);
             ObjectiveName.BackColor = new Color(0x0, 0xFF, 0xFF);
-            ObjectiveName.TextSizing = BelroTo.Sdk.Internals.TextSizing.Overflow;
+            ObjectiveName.TextSizing = global::BelroTo.Sdk.Internals.TextSizing.Overflow;
             ObjectiveName.TextAlign = Alignment.MiddleLeft;
             Children.Add(ObjectiveName);
 
@@ -53,7 +53,7 @@ namespace BelroTo.Mod
             MinTroops.Font = Appearances.SongStd.Regular(20);
             MinTroops.ForeColor = new Color(0xFF, 0xFF, 0xFF);
             MinTroops.BackColor = new Color(0x0, 0xFF, 0xFF);
-            MinTroops.TextSizing = BelroTo.Sdk.Internals.TextSizing.Overflow;
+            MinTroops.TextSizing = global::BelroTo.Sdk.Internals.TextSizing.Overflow;
             MinTroops.TextAlign = Alignment.MiddleLeft;
             Children.Add(MinTroops);
 
@@ -65,7 +65,7 @@ namespace BelroTo.Mod
             MaxTroops.Font = Appearances.SongStd.Regular(20);
             MaxTroops.ForeColor = new Color(0xFF, 0xFF, 0xFF);
             MaxTroops.BackColor = new Color(0x0, 0xFF, 0xFF);
-            MaxTroops.TextSizing = BelroTo.Sdk.Internals.TextSizing.Overflow;
+            MaxTroops.TextSizing = global::BelroTo.Sdk.Internals.TextSizing.Overflow;
             MaxTroops.TextAlign = Alignment.MiddleLeft;
             Children.Add(MaxTroops);
 
@@ -77,7 +77,7 @@ namespace BelroTo.Mod
             Loot.Font = Appearances.SongStd.Regular(20);
             Loot.ForeColor = new Color(0xFF, 0xFF, 0xFF);
             Loot.BackColor = new Color(0x0, 0xFF, 0xFF);
-            Loot.TextSizing = BelroTo.Sdk.Internals.TextSizing.Overflow;
+            Loot.TextSizing = global::BelroTo.Sdk.Internals.TextSizing.Overflow;
             Loot.TextAlign = Alignment.MiddleLeft;
             Children.Add(Loot);
 
@@ -89,7 +89,7 @@ namespace BelroTo.Mod
             MaxTeamSize.Font = Appearances.SongStd.Regular(20);
             MaxTeamSize.ForeColor = new Color(0xFF, 0xFF, 0xFF);
             MaxTeamSize.BackColor = new Color(0x0, 0xFF, 0xFF);
-            MaxTeamSize.TextSizing = BelroTo.Sdk.Internals.TextSizing.Overflow;
+            MaxTeamSize.TextSizing = global::BelroTo.Sdk.Internals.TextSizing.Overflow;
             MaxTeamSize.TextAlign = Alignment.MiddleLeft;
             Children.Add(MaxTeamSize);
 
@@ -101,7 +101,7 @@ namespace BelroTo.Mod
             TravelTime.Font = Appearances.SongStd.Regular(20);
             TravelTime.ForeColor = new Color(0xFF, 0xFF, 0xFF);
             TravelTime.BackColor = new Color(0x0, 0xFF, 0xFF);
-            TravelTime.TextSizing = BelroTo.Sdk.Internals.TextSizing.Overflow;
+            TravelTime.TextSizing = global::BelroTo.Sdk.Internals.TextSizing.Overflow;
             TravelTime.TextAlign = Alignment.MiddleLeft;
             Children.Add(TravelTime);
 
@@ -113,7 +113,7 @@ namespace BelroTo.Mod
             ActionButton.Text = "ATTACK";
             ActionButton.Font = Appearances.SongStd.Regular(16);
             ActionButton.ForeColor = new Color(0xFF, 0xFF, 0xFF);
-            ActionButton.TextSizing = BelroTo.Sdk.Internals.TextSizing.Overflow;
+            ActionButton.TextSizing = global::BelroTo.Sdk.Internals.TextSizing.Overflow;
             ActionButton.TextAlign = Alignment.Fit;
             Children.Add(ActionButton);
         }

@@ -1,11 +1,9 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using BelroTo.Raid;
 using BelroTo.Sdk.Gui;
 using BelroTo.Sdk.Internals;
 using BelroTo.Sdk.Internals.Network;
-using BelroTo.Sdk.Internals.World;
 
 namespace BelroTo.Mod
 {
@@ -157,7 +155,7 @@ namespace BelroTo.Mod
             var pos = TransformHelper.MergeTransform(_startPosition, camera, progress);
 
             var fov = MathHelper.Lerp(ManualConfig.MyConfig.CameraFieldOfView, MAP_FOV, progress);
-            View.SetCamera(pos, fov, 0.05f, ManualConfig.MyConfig.CameraViewDistanceFar);
+            World.View.SetCamera(pos, fov, 0.05f, ManualConfig.MyConfig.CameraViewDistanceFar);
 
 
             return camera;
@@ -177,7 +175,7 @@ namespace BelroTo.Mod
 
             var fov = MathHelper.Lerp(MAP_FOV, ManualConfig.MyConfig.CameraFieldOfView, progress);
             
-            View.SetCamera(pos, fov, 0.05f, ManualConfig.MyConfig.CameraViewDistanceFar);
+            World.View.SetCamera(pos, fov, 0.05f, ManualConfig.MyConfig.CameraViewDistanceFar);
             
 
 
@@ -217,7 +215,7 @@ namespace BelroTo.Mod
             // Refits the bounds to points added since the last call; corners only grow.
             UpdateTransform();
 
-            View.SetCamera(_camPosition, MAP_FOV, 0.05f, ManualConfig.MyConfig.CameraViewDistanceFar);
+            World.View.SetCamera(_camPosition, MAP_FOV, 0.05f, ManualConfig.MyConfig.CameraViewDistanceFar);
             
             OverviewMapCamera.TurnOn(_camPosition.Translation, _bottomLeft, _topRight, this._upDirection, this._rightDirection, _overviewMapHeight, _overviewMapHeight, CAMERA_ANGLE, false, true, true, MAP_FOV);
 

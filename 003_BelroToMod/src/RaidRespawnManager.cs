@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using BelroTo.Sdk.Internals;
+using static BelroTo.Mod.BelroTo;
 
 namespace BelroTo.Mod
 {

@@ -3,15 +3,14 @@ using System.Collections.Generic;
 using System.Linq;
 using BelroTo.Sdk.Internals;
 using BelroTo.Sdk.Internals.Network;
-using BelroTo.Sdk.Internals.UI;
-using BelroTo.Sdk.Internals.Settings;
-using BelroTo.Sdk.Internals.Factions;
+using static BelroTo.Sdk.Internals.UI;
 using BelroTo.Mod.Battlegrounds.Logic;
 using System.Net.Http;
 using BelroTo.Common;
-using BelroTo.Mod.Utils.MasterServer;
+using static BelroTo.Mod.Utils.MasterServer;
 using Newtonsoft.Json;
 using BelroTo.Mod.Utils;
+using static BelroTo.Mod.BelroTo;
 
 namespace BelroTo.Mod
 {
@@ -64,13 +63,13 @@ namespace BelroTo.Mod
             My.Gamemode.LogicCombat.AgentCanBeHitByAgent = (Agent victim, Agent attacker) => {
                 return !_respawnManager.RecentlySpawned.ContainsKey(attacker.GetPlayerData<RaidPlayerData>()) && !_respawnManager.RecentlySpawned.ContainsKey(victim.GetPlayerData<RaidPlayerData>());
             };
-            BattleEvent.NetworkPlayerConnected(Game.BattlegroundsServerController.OnPlayerConnected, true);
-            Game.BattlegroundsServerController.PlayerDataObtained += Game.PlayersEventsManager.OnPlayerConnected;
-            Game.PlayersEventsManager.PlayerInitialized += OnPlayerConnected;
+            BattleEvent.NetworkPlayerConnected(BelroTo.Game.BattlegroundsServerController.OnPlayerConnected, true);
+            BelroTo.Game.BattlegroundsServerController.PlayerDataObtained += BelroTo.Game.PlayersEventsManager.OnPlayerConnected;
+            BelroTo.Game.PlayersEventsManager.PlayerInitialized += OnPlayerConnected;
 
 
             BattleEvent.NetworkPlayerDisconnected(OnPlayerDisconnected, true);
-            Game.PlayersEventsManager.PlayerDisconnected += Game.BattlegroundsServerController.OnPlayerDisconnected;
+            BelroTo.Game.PlayersEventsManager.PlayerDisconnected += BelroTo.Game.BattlegroundsServerController.OnPlayerDisconnected;
 
 
             // InitialiseBattle unregisters itself on its first frame, so it runs once. Update
@@ -245,7 +244,7 @@ namespace BelroTo.Mod
         }
         private void PostPrepTimeCompleteToMaster()
         {
-            BelroTo.Sdk.Internals.Game.Message("PrepTimeComplete posting ...");
+            global::BelroTo.Sdk.Internals.Game.Message("PrepTimeComplete posting ...");
             My.MasterServer.Post("api/BattlegroundsServers/PrepTimeComplete",
                 "",
                 (task) =>
@@ -255,12 +254,12 @@ namespace BelroTo.Mod
                     // there is at most one retry loop per failure.
                     if (!task.Response.IsSuccessStatusCode)
                     {
-                        BelroTo.Sdk.Internals.Game.Message("PrepTimeComplete to be reposted");
+                        global::BelroTo.Sdk.Internals.Game.Message("PrepTimeComplete to be reposted");
                         repostPrepCompleteDelay = 5;
                         BattleEvent.BattleFrameStarted(RepostPrepComplete, true);
                         return;
                     }
-                    BelroTo.Sdk.Internals.Game.Message("PrepTimeComplete posted successfully");
+                    global::BelroTo.Sdk.Internals.Game.Message("PrepTimeComplete posted successfully");
                 });
         }
 
@@ -330,7 +329,7 @@ namespace BelroTo.Mod
             RaidTeam team = (RaidTeam)raid_player.Team;
             if (team.TroopsRemainingForSpawn <= 0 || !AdjacencyMap.TeamCanSpawnOnPoint(point_id, RaidGamemode.IsAttackersTeam(team.Id)) || _respawnManager.Respawns.Any((Tuple<RaidPlayerData, double, int, Transform> r) => { return r.Item1 == raid_player; }))
             {
-                BelroTo.Sdk.Internals.Game.Message("Respawn for " + raid_player.Name + " failed server side");
+                global::BelroTo.Sdk.Internals.Game.Message("Respawn for " + raid_player.Name + " failed server side");
                 return;
             }
             // Spending the troop and syncing come before queueing the respawn, so clients see the
@@ -349,7 +348,7 @@ namespace BelroTo.Mod
                 // field uncontrolled.
                 AgentExtension.Get<HumanAgentData>(agent).Die(HitAnimations.Instance.GetFallDeathAnimation(agent, 100), true);
             }
-            Game.PlayersEventsManager.OnPlayerDisconnected(player);
+            BelroTo.Game.PlayersEventsManager.OnPlayerDisconnected(player);
         }
 
         private void OnPlayerConnected(Player player)
@@ -382,7 +381,7 @@ namespace BelroTo.Mod
                 player.Get<RaidPlayerData>().Team = Raid.Teams[1];
                 return;
             }
-            BattlegroundsTeamBalancer.SelectTeamForPlayer(player.Get<BattlegroundsPlayerData>(), Game.ForceSquadAffinity());
+            BattlegroundsTeamBalancer.SelectTeamForPlayer(player.Get<BattlegroundsPlayerData>(), BelroTo.Game.ForceSquadAffinity());
         }
 
         public void OnPointContested(int point_id, int team_id)
@@ -450,7 +449,7 @@ namespace BelroTo.Mod
 
         public void OnServerEnd()
         {            
-            Game.BattlegroundsServerController.GoToPostBattle(this.winningTeam);
+            BelroTo.Game.BattlegroundsServerController.GoToPostBattle(this.winningTeam);
         }
         
         private void OnTeamWin(List<PlayerData> creditable_players)
@@ -469,8 +468,8 @@ namespace BelroTo.Mod
                 int extra_cp = 0;
 
                 // XP reason
-                BelroTo.Mod.Battlegrounds.Logic.Battlegrounds.XpRewards xp_reward_type = BelroTo.Mod.Battlegrounds.Logic.Battlegrounds.XpRewards.BattleWon;
-                BelroTo.Mod.Battlegrounds.Logic.Battlegrounds.CpRewards cp_reward_type = BelroTo.Mod.Battlegrounds.Logic.Battlegrounds.CpRewards.BattleWon;
+                global::BelroTo.Mod.Battlegrounds.Logic.Battlegrounds.XpRewards xp_reward_type = global::BelroTo.Mod.Battlegrounds.Logic.Battlegrounds.XpRewards.BattleWon;
+                global::BelroTo.Mod.Battlegrounds.Logic.Battlegrounds.CpRewards cp_reward_type = global::BelroTo.Mod.Battlegrounds.Logic.Battlegrounds.CpRewards.BattleWon;
 
                 // Daily bonus
                 bool gets_daily_bonus = false;
@@ -482,8 +481,8 @@ namespace BelroTo.Mod
                     extra_xp = 300;
                     extra_cp = 1;
 
-                    xp_reward_type = BelroTo.Mod.Battlegrounds.Logic.Battlegrounds.XpRewards.DailyWin;
-                    cp_reward_type = BelroTo.Mod.Battlegrounds.Logic.Battlegrounds.CpRewards.DailyWin;
+                    xp_reward_type = global::BelroTo.Mod.Battlegrounds.Logic.Battlegrounds.XpRewards.DailyWin;
+                    cp_reward_type = global::BelroTo.Mod.Battlegrounds.Logic.Battlegrounds.CpRewards.DailyWin;
 
                     gets_daily_bonus = true;
                 }
@@ -500,7 +499,7 @@ namespace BelroTo.Mod
                     });
                 }
 
-                Tuple<int, int, int, int> rewards = ((RaidRewardsManager)Game.RewardsManager).GrantWinnerRewards(player.Player, Raid.LootLevel, gets_daily_bonus);
+                Tuple<int, int, int, int> rewards = ((RaidRewardsManager)BelroTo.Game.RewardsManager).GrantWinnerRewards(player.Player, Raid.LootLevel, gets_daily_bonus);
 
                 string fief_name = "";
                 int attackers_losses = 0, defenders_losses = 0;
@@ -543,11 +542,11 @@ namespace BelroTo.Mod
                 int xp_base_reward = 150;
                 int cp_base_reward = 1;
 
-                ((RaidPlayerData)player).EarnXpAndCp(xp_base_reward, BelroTo.Mod.Battlegrounds.Logic.Battlegrounds.XpRewards.BattlePlayed, cp_base_reward, BelroTo.Mod.Battlegrounds.Logic.Battlegrounds.CpRewards.BattlePlayed);
+                ((RaidPlayerData)player).EarnXpAndCp(xp_base_reward, global::BelroTo.Mod.Battlegrounds.Logic.Battlegrounds.XpRewards.BattlePlayed, cp_base_reward, global::BelroTo.Mod.Battlegrounds.Logic.Battlegrounds.CpRewards.BattlePlayed);
                 ((RaidPlayerData)player).Stats.Loses += 1;
 
                 Tuple<int, int, int, int> rewards;
-                RaidRewardsManager manager = (RaidRewardsManager)Game.RewardsManager;
+                RaidRewardsManager manager = (RaidRewardsManager)BelroTo.Game.RewardsManager;
                 if (RaidGamemode.IsAttackersTeam(player.Team.Id))
                 {
                     rewards = manager.GrantAttackersLosersRewards(player.Player, Raid.LootLevel);

@@ -22,7 +22,7 @@ namespace BelroTo.Mod
 			{
 				// Each product is cut to int on its own, so fractional troops from the two sides
 				// never add up to an extra troop.
-				return (int)(Raid.PeakAttackers * this.TroopsPerAttackPlayer) + (int)(Raid.PeakDefenders * this.TroopsPerDefendPlayer);
+				return (int)(BelroTo.Raid.PeakAttackers * this.TroopsPerAttackPlayer) + (int)(BelroTo.Raid.PeakDefenders * this.TroopsPerDefendPlayer);
 			}
 		}
 
@@ -76,7 +76,7 @@ namespace BelroTo.Mod
 		/// <summary>
 		/// Assumes exactly two teams with ids 1 and 2; any id other than 1 maps to team 1.
 		/// </summary>
-		public RaidTeam OppositeTeam { get { return (RaidTeam)(this.Id == 1 ? Raid.Teams[2] : Raid.Teams[1]); } }
+		public RaidTeam OppositeTeam { get { return (RaidTeam)(this.Id == 1 ? BelroTo.Raid.Teams[2] : BelroTo.Raid.Teams[1]); } }
 
 	}
 

@@ -1,9 +1,13 @@
+using static BelroTo.Mod.BelroTo;
+using Network = BelroTo.Sdk.Internals.Network;
 namespace BelroTo.Mod
 {
     using System;
     using System.Linq;
     using Common;
+    using Common = Common.Common;
     using Mod.Battlegrounds.Logic;
+    using Mod.Battlegrounds.Logic.Combat.Melee;
     using Sdk.Internals;
 
     /// <summary>
@@ -65,7 +69,7 @@ namespace BelroTo.Mod
 
             // Hits on non-enemies deal half, and this also halves the shield damage passed on
             // below.
-            if ( !Game.AreEnemies( victimData, projectileData.SourceData ) )
+            if ( !BelroTo.Game.AreEnemies( victimData, projectileData.SourceData ) )
                 speedMultiplier *= 0.5f;
 
             // Power 50 is neutral; each point above or below shifts damage by 1%, so power 80
@@ -97,7 +101,7 @@ namespace BelroTo.Mod
             #region Shield Block
             if (dmgBlocked)
             {
-                Game.LogicCombat.CombatEvents.InvokeAgentShieldBlockedArrow(victimData.Agent);
+                BelroTo.Game.LogicCombat.CombatEvents.InvokeAgentShieldBlockedArrow(victimData.Agent);
                 if ( IsRewardableAction( sourceAgent, victim ))
                 {
                     QuestEvents?.OnAgentBlockedArrowWithShield(victimData.Agent);
@@ -110,7 +114,7 @@ namespace BelroTo.Mod
                 HitShield(sourceData, victimData,
                     speedMultiplier * 0.4f);
 
-                HitResults.ShieldBlock(victimData);
+                HitResults.ShieldBlock(victimData, victimData.Combat.IntendedAngle);
                 // 13 is passed as the bone index for the stuck shield model and as it stands here.
                 SpawnProjectileModel(victim, projectile, 13, position, true);
                 return; // shield blocked
@@ -137,7 +141,7 @@ namespace BelroTo.Mod
             SoundTrigger.PlayHitSoundSynced("_arrow_imp_body", sourceAgent, victim);
 
             var calcDmg = CalculateDamage(victimData, pureDmg, armorBone, 
-                speedMultiplier * powerMaxSpeedModifier * projectileData.DamageModifier);
+                speedMultiplier * powerMaxSpeedModifier * projectileData.SourceData.DamageModifier, 1);
 
 
             // Shots from Trivial bots do half damage.
@@ -209,7 +213,7 @@ namespace BelroTo.Mod
                         QuestEvents?.OnAgentDealtHeadshot(sourceAgent);
                     }
 
-                    Game.AgentHit(victim, sourceAgent, calcDmg, killed);
+                    BelroTo.Game.AgentHit(victim, sourceAgent, calcDmg, killed);
                 }
             }
 
@@ -218,7 +222,7 @@ namespace BelroTo.Mod
             {
                 var killAnimation = HitAnimations.Instance.GetRangedDeathAnimation(victim, armorBone,
                     projectileData, calcDmg);
-                Game.LogicCombat.AddHitResult(victimData, new ReceivedDeathHitResult(victimData, killAnimation));
+                BelroTo.Game.LogicCombat.AddHitResult(victimData, new ReceivedDeathHitResult(victimData, killAnimation));
 
                 // With both player data missing the sides compare null to null and count as the
                 // same team, which mutes the headshot sounds.
@@ -229,7 +233,7 @@ namespace BelroTo.Mod
                 {
                     SoundTrigger.PlayPersonalHitSound("_player_headshot_others", sourceAgent, victim, sourceAgent);
                     SoundTrigger.PlayPersonalHitSound("_others_headshot_player", sourceAgent, victim, victim);
-                    Game.LogicCombat.CombatEvents?.InvokeAgentPerformHeadshot( sourceAgent );
+                    BelroTo.Game.LogicCombat.CombatEvents?.InvokeAgentPerformHeadshot( sourceAgent );
                 }
 
             }
@@ -239,7 +243,7 @@ namespace BelroTo.Mod
                 SoundTrigger.PlayPersonalHitSound("_others_bodyshot_player", sourceAgent, victim, victim);
                 var hurtAnimation = HitAnimations.Instance.GetRangedHurtAnimation(victim, armorBone,
                     projectileData, calcDmg);
-                Game.LogicCombat.AddHitResult(victimData, new ReceivedBodyHitMeleeResult(victimData, calcDmg, hurtAnimation));
+                BelroTo.Game.LogicCombat.AddHitResult(victimData, new ReceivedBodyHitMeleeResult(victimData, calcDmg, hurtAnimation));
             }
 
             // Health is sent even when no damage was applied, so clients stay matched to the
@@ -251,7 +255,7 @@ namespace BelroTo.Mod
 
             #endregion
 
-            if (!Game.LogicCombat.CollectHitStatistics)
+            if (!BelroTo.Game.LogicCombat.CollectHitStatistics)
             {
                 return;
             }
@@ -284,7 +288,7 @@ namespace BelroTo.Mod
 
             SendHitInfo?.Invoke(rangedHitInfo, sourceAgent.GetPlayerData<PlayerData>());
 
-            Game.LogicCombat.RangedHitInfos.Add(rangedHitInfo);
+            BelroTo.Game.LogicCombat.RangedHitInfos.Add(rangedHitInfo);
         }
 
         /// <summary>
@@ -351,7 +355,7 @@ namespace BelroTo.Mod
             }
             else
             {
-                Game.LogicCombat.CombatEvents.InvokeAgentBrokeShield(targetData, sourceData);
+                BelroTo.Game.LogicCombat.CombatEvents.InvokeAgentBrokeShield(targetData, sourceData);
                 HitResults.ShieldBroken(targetData);
             }
         }

@@ -1,7 +1,6 @@
 using Newtonsoft.Json;
 using BelroTo.Sdk;
 using BelroTo.Sdk.Internals.Network;
-using BelroTo.Sdk.Internals.Network.Instruments;
 using System;
 using System.Collections.Generic;
 using System.Collections.Specialized;

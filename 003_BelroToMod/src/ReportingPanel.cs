@@ -7,7 +7,6 @@ using BelroTo.Sdk;
 using BelroTo.Sdk.Gui;
 using BelroTo.Sdk.Internals;
 using BelroTo.Sdk.Internals.Network;
-using BelroTo.Sdk.Internals.Services;
 
 namespace BelroTo.Mod
 {
@@ -50,13 +49,13 @@ namespace BelroTo.Mod
 
                 // Local muting needs the automute service, and muting yourself makes no sense, so
                 // the button is hidden in both cases.
-                if (Game.ChatAutomute == null || value == Network.MyPlayer.Id)
+                if (BelroTo.Game.ChatAutomute == null || value == Network.MyPlayer.Id)
                 {
                     _autoMuteButton.Visible = false;
                     return;
                 }
                 _autoMuteButton.Visible = true;
-                bool isAlreadyMuted = Game.ChatAutomute.MutedPlayers.Contains(_targetPlayerId);
+                bool isAlreadyMuted = BelroTo.Game.ChatAutomute.MutedPlayers.Contains(_targetPlayerId);
                 _autoMuteButton.Text = isAlreadyMuted ? "Unmute for me" : "Mute for me only";
                 // Both handlers are detached first so repeated target changes never stack
                 // handlers; otherwise one click could mute and unmute at once.
@@ -73,13 +72,13 @@ namespace BelroTo.Mod
         #region callbacks
         private void MutePlayer(Control sender)
         {
-            Game.ChatAutomute.MutedPlayers.Add(_targetPlayerId);
+            BelroTo.Game.ChatAutomute.MutedPlayers.Add(_targetPlayerId);
             Hide();
         }
 
         private void UnMutePlayer(Control sender)
         {
-            Game.ChatAutomute.MutedPlayers.Remove(_targetPlayerId);
+            BelroTo.Game.ChatAutomute.MutedPlayers.Remove(_targetPlayerId);
             Hide();
         }
         #endregion
@@ -113,7 +112,7 @@ namespace BelroTo.Mod
             {
                 // With no voting system the proposal is silently dropped, but the panel still
                 // closes.
-                Game.VotingSystem?.SendVoteProposal(_targetPlayerId, VotingReason.BAN);
+                BelroTo.Game.VotingSystem?.SendVoteProposal(_targetPlayerId, VotingReason.BAN);
                 Hide();
             };
 
@@ -123,7 +122,7 @@ namespace BelroTo.Mod
             kickVote.Margin = new Padding(0, 10, 0, 10);
             kickVote.Click += (sender) =>
             {
-                Game.VotingSystem?.SendVoteProposal(_targetPlayerId, VotingReason.KICK);
+                BelroTo.Game.VotingSystem?.SendVoteProposal(_targetPlayerId, VotingReason.KICK);
                 Hide();
             };
 
@@ -133,7 +132,7 @@ namespace BelroTo.Mod
             muteVote.Margin = new Padding(0, 10, 0, 10);
             muteVote.Click += (sender) =>
             {
-                Game.VotingSystem?.SendVoteProposal(_targetPlayerId, VotingReason.MUTE);
+                BelroTo.Game.VotingSystem?.SendVoteProposal(_targetPlayerId, VotingReason.MUTE);
                 Hide();
             };
 
@@ -170,11 +169,11 @@ namespace BelroTo.Mod
             Visible = false;
 
             // when in seq battle the control gui is already disabled so no need to do anything
-            if (Game.GetType() != typeof(GameModes.SequentialBattle.SequentialBattle))
+            if (BelroTo.Game.GetType() != typeof(GameModes.SequentialBattle.SequentialBattle))
             {
                 // Outside sequential battle the cursor is released and character control restored,
                 // which must happen after any frame in which OnFrame took them.
-                Game.NewGui.MouseEnabled = false;
+                BelroTo.Game.NewGui.MouseEnabled = false;
                 PlayerControl.EnableControl = true;
             }
         }
@@ -191,9 +190,9 @@ namespace BelroTo.Mod
             if (Visible)
             {
                 // when in seq battle the control gui is already disabled so no need to do anything
-                if (Game.GetType() != typeof(GameModes.SequentialBattle.SequentialBattle))
+                if (BelroTo.Game.GetType() != typeof(GameModes.SequentialBattle.SequentialBattle))
                 {
-                    Game.NewGui.MouseEnabled = true;
+                    BelroTo.Game.NewGui.MouseEnabled = true;
                     PlayerControl.EnableControl = false;
                 }
             }

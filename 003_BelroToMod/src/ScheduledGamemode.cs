@@ -4,15 +4,9 @@ using System.Linq;
 using BelroTo.Mod;
 using BelroTo.Mod.Battlegrounds.Logic.Commands; using BelroTo.Mod.Battlegrounds.Logic;using BelroTo;
 using BelroTo.Sdk;
-using BelroTo.Sdk.Aot;
 using BelroTo.Sdk.Gui;
-using BelroTo.Sdk.Gui.Styling;
-using BelroTo.Sdk.Input;
 using BelroTo.Sdk.Internals;
-using BelroTo.Sdk.Internals.Multiplayer.Messages;
-using BelroTo.Sdk.Internals.Multiplayer.Messages.Common;
 using BelroTo.Sdk.Internals.Network;
-using My = BelroTo.Mod.MyExtensions;
 using Gui1 = BelroTo.Mod.Gui1;
 
 namespace BelroTo.Mod

@@ -3,7 +3,6 @@ using BelroTo.Mod.Battlegrounds.Logic.Combat;
 using BelroTo.Sdk;
 using BelroTo.Sdk.Internals;
 using BelroTo.Sdk.Internals.Network;
-using BelroTo.Sdk.Internals.UI.BattleUI.Guis.GuiBlocks;
 
 namespace BelroTo.Mod
 {

@@ -1,8 +1,8 @@
 using System;
 using BelroTo.Sdk.Internals;
 using BelroTo.Mod.Battlegrounds.Logic.Combat;
-using BelroTo.Game;
 using BelroTo.Sdk;
+using Network = BelroTo.Sdk.Internals.Network;
 
 namespace BelroTo.Mod
 {
@@ -51,11 +51,11 @@ namespace BelroTo.Mod
       // targets.
       RangedTarget = _currentStream.RangedTargets[1].Entity;
 
-      Game.LogicCombat.CombatEvents.AgentShotEntity += AgentShotDummy;
+      BelroTo.Game.LogicCombat.CombatEvents.AgentShotEntity += AgentShotDummy;
 
       _targetDummyIndicator = new Gui1.Controls.Hud.LocationIndicator();
       _targetDummyIndicator.Type = Gui1.Controls.Hud.LocationIndicator.IndicatorType.WayPoint;
-      Game.NewGui.Add(_targetDummyIndicator);
+      BelroTo.Game.NewGui.Add(_targetDummyIndicator);
 
       base.ObjectiveStarted();
     }
@@ -70,7 +70,7 @@ namespace BelroTo.Mod
     public override void ObjectiveCompleted()
     {
       _targetDummyIndicator.Visible = false;
-      Game.LogicCombat.CombatEvents.AgentShotEntity -= AgentShotDummy;
+      BelroTo.Game.LogicCombat.CombatEvents.AgentShotEntity -= AgentShotDummy;
       base.ObjectiveCompleted();
     }
 

@@ -1,7 +1,8 @@
 using BelroTo.Sdk.Internals;
 using BelroTo.Mod.Battlegrounds.Logic.Combat;
-using BelroTo.Game;
 using BelroTo.Sdk;
+using static BelroTo.Mod.BelroTo;
+using Network = BelroTo.Sdk.Internals.Network;
 
 namespace BelroTo.Mod
 {
@@ -38,7 +39,7 @@ namespace BelroTo.Mod
 
     public override void ObjectiveStarted()
     {
-      Game.LogicCombat.CombatEvents.AgentShotAgent += AgentShotAgent;
+      BelroTo.Game.LogicCombat.CombatEvents.AgentShotAgent += AgentShotAgent;
 
       // Wandering is centred on where the bot stands when the objective starts, within a radius of
       // 5.
@@ -51,7 +52,7 @@ namespace BelroTo.Mod
 
     public override void ObjectiveCompleted()
     {
-      Game.LogicCombat.CombatEvents.AgentShotAgent -= AgentShotAgent;
+      BelroTo.Game.LogicCombat.CombatEvents.AgentShotAgent -= AgentShotAgent;
 
       // Once the bot has been made mortal, the server is asked to kill it so it does not remain in
       // the next lesson.

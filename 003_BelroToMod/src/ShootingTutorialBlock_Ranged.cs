@@ -1,8 +1,8 @@
 using System;
 using BelroTo.Sdk.Internals;
 using BelroTo.Mod.Battlegrounds.Logic.Combat;
-using BelroTo.Game;
 using BelroTo.Sdk;
+using Network = BelroTo.Sdk.Internals.Network;
 
 namespace BelroTo.Mod
 {
@@ -32,12 +32,12 @@ namespace BelroTo.Mod
       // Index 0 is the closest target, which the dialogue tells the player to hit.
       RangedTarget = _currentStream.RangedTargets[0].Entity;
 
-      Game.LogicCombat.CombatEvents.AgentShotEntity += AgentShotDummy;
+      BelroTo.Game.LogicCombat.CombatEvents.AgentShotEntity += AgentShotDummy;
 
       // A waypoint marker is kept over the target until the objective completes.
       _targetDummyIndicator = new Gui1.Controls.Hud.LocationIndicator();
       _targetDummyIndicator.Type = Gui1.Controls.Hud.LocationIndicator.IndicatorType.WayPoint;
-      Game.NewGui.Add(_targetDummyIndicator);
+      BelroTo.Game.NewGui.Add(_targetDummyIndicator);
 
       base.ObjectiveStarted();
     }
@@ -54,7 +54,7 @@ namespace BelroTo.Mod
     {
       // The marker is hidden rather than removed from the GUI.
       _targetDummyIndicator.Visible = false;
-      Game.LogicCombat.CombatEvents.AgentShotEntity -= AgentShotDummy;
+      BelroTo.Game.LogicCombat.CombatEvents.AgentShotEntity -= AgentShotDummy;
       base.ObjectiveCompleted();
     }
 

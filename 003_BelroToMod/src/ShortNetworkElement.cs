@@ -14,7 +14,7 @@ namespace BelroTo.Mod {
 		/// <param name="action">Action to prepend element to message</param>
 		/// <param name="size">Size of data in the bit format</param>
 		/// <param name="offset">Offset of data in the bit format</param>
-		public ShortNetworkElement(AbstractNetmsgAction action, byte size, sbyte offset = 0)
+		public ShortNetworkElement(AbstractNetmsgAction action, byte size = 16, sbyte offset = 0)
 			: base(action) {
 			_size = size;
 			_offset = offset;

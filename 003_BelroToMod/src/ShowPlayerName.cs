@@ -5,6 +5,7 @@ using BelroTo.Sdk;
 using BelroTo.Sdk.Gui;
 using BelroTo.Sdk.Internals;
 using BelroTo.Sdk.Internals.Network;
+using Font = BelroTo.Sdk.Internals.Font;
 
 
 namespace BelroTo.Mod
@@ -114,7 +115,7 @@ class ShowPlayerName
 			label.WidgetSize = new Vector2(33 * scale * distanceScale / (UI.Size.X / 100), 33 * scale * distanceScale / (UI.Size.Y / 100));
 			label.UpdateBackgroundColor(_colorFunc?.Invoke(agent) ?? Color.White.Alpha((byte)(0xCC * distanceScale)).Value);
 
-			var bonePos = agent.GetBonePosition((int)BipedAgentBone.Neck);
+			var bonePos = agent.GetBonePosition((int)Common.Common.Bones.Neck);
 			var projected = World.View.Project(bonePos.Translation + (bonePos.Forward * 0.2f)).XY + _iconOffset2d * distanceScale;
 			Vector2 pos = projected * 100;
 			label.WidgetPosition = pos;

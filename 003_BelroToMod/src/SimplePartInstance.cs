@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using BelroTo.Common.Extension;
 using BelroTo.Mod.Battlegrounds.Logic;
 using BelroTo.Sdk;
 using BelroTo.Sdk.Internals;

@@ -1,4 +1,3 @@
-using BelroTo.Mod.Properties;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -10,7 +9,6 @@ using BelroTo.Mod.Battlegrounds.Logic.Gui;
 using BelroTo.Mod.Gui1;
 using BelroTo.Sdk;
 using BelroTo.Sdk.Internals;
-using BelroTo.Common.PersonalData;
 using BelroTo.Mod.Battlegrounds.Logic.Combat;
 
 namespace BelroTo.Mod
@@ -338,6 +336,9 @@ namespace BelroTo.Mod
         }
 
         public SkirmishTeam[] InstantTeams => new[] { GetTeam(1), GetTeam(2) };
+
+        public int TEAM_A_ID => 1;
+        public int TEAM_B_ID => 2;
 
         public IEnumerable<SkirmishPlayerData> InstantPlayers => Players.Cast<SkirmishPlayerData>();
 

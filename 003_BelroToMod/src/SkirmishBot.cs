@@ -1,6 +1,5 @@
 using System;
 using BelroTo.Common;
-using BelroTo.Game;
 using BelroTo.Mod.Battlegrounds.Logic;
 using BelroTo.Sdk.Internals;
 
@@ -25,7 +24,7 @@ namespace BelroTo.Mod
 
             if (playerData is SkirmishPlayerData data)
             {
-                PlayersEventsManager.OnBotAdd(data);
+                BelroTo.Game.PlayersEventsManager.OnBotAdd(data);
             }
         }
     }

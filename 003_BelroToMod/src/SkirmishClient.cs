@@ -1,6 +1,4 @@
-using My;
 using BelroTo.Mod;
-using BelroTo.Mod.Battlegrounds.Helpers;
 using BelroTo.Mod.Battlegrounds.Logic;
 using BelroTo.Mod.Battlegrounds.Logic.Battlegrounds;
 using BelroTo.Mod.Battlegrounds.Logic.Commands;
@@ -11,8 +9,7 @@ using BelroTo.Sdk;
 using BelroTo.Sdk.Gui;
 using BelroTo.Sdk.Internals;
 using BelroTo.Sdk.Internals.Network;
-using BelroTo.Sdk.Internals.UI;
-using BelroTo.Skirmish;
+using static BelroTo.Mod.BelroTo;
 
 namespace BelroTo.Mod
 {
@@ -35,13 +32,13 @@ namespace BelroTo.Mod
         /// </summary>
         private SkirmishRoundStatus _status
         {
-            get { return Mod.Skirmish.Status; }
-            set { Mod.Skirmish.Status = value; }
+            get { return BelroTo.Skirmish.Status; }
+            set { BelroTo.Skirmish.Status = value; }
         }
         private double _roundStarted
         {
-            get { return Mod.Skirmish.RoundStarted; }
-            set { Mod.Skirmish.RoundStarted = value; }
+            get { return BelroTo.Skirmish.RoundStarted; }
+            set { BelroTo.Skirmish.RoundStarted = value; }
         }
 
         private PointScoreBar _score = null;
@@ -72,12 +69,12 @@ namespace BelroTo.Mod
 
             // The XP panel is created after _initialized is set, so the XP and CP handlers are
             // attached only once the panel exists.
-            _xpPanel = new XpPanel(Game.NewGui);
+            _xpPanel = new XpPanel(BelroTo.Game.NewGui);
 
             BattlegroundsNetworkMessages.OnXpReceived += _xpPanel.OnXpReceived;
             BattlegroundsNetworkMessages.OnCpReceived += _xpPanel.OnCpRecieved;
 
-            Game.NewCapturablePointsManager.CapturablePointsEvents.PointActivatedClient += CapturablePointsEventsOnPointActivatedClient;
+            BelroTo.Game.NewCapturablePointsManager.CapturablePointsEvents.PointActivatedClient += CapturablePointsEventsOnPointActivatedClient;
 
             // When auto sign-up fires, the message is shown to the player and ScheduledMode is
             // flagged as autosigned.
@@ -105,7 +102,7 @@ namespace BelroTo.Mod
         /// </summary>
         private void CapturablePointsEventsOnPointActivatedClient(int pointid, int playerid)
         {
-            var point = Game.NewCapturablePointsManager.Get<ActivatableCapturablePoint>(pointid);
+            var point = BelroTo.Game.NewCapturablePointsManager.Get<ActivatableCapturablePoint>(pointid);
             Helper.SetColor(point.Prop.Entity, point.ActivatedTeam.Color.Value);
         }
 
@@ -113,9 +110,9 @@ namespace BelroTo.Mod
         {
             if (!ManualConfig.MyConfig.DisableChat)
             {
-                Game.IngameChatModular.ChatPanel.ChatOpenned += OnChatOpen;
-                Game.IngameChatModular.ChatPanel.MessageEntered += OnMessageEntered;
-                Game.IngameChatModular.ChatPanel.MessageCanceled += OnChatClosed;
+                BelroTo.Game.IngameChatModular.ChatPanel.ChatOpenned += OnChatOpen;
+                BelroTo.Game.IngameChatModular.ChatPanel.MessageEntered += OnMessageEntered;
+                BelroTo.Game.IngameChatModular.ChatPanel.MessageCanceled += OnChatClosed;
             }
 
             _score = new PointScoreBar();
@@ -125,9 +122,9 @@ namespace BelroTo.Mod
             _score.TotalPoints = 9;
             // Team 1 is always shown as friendly and team 2 as enemy, whichever team the local
             // player is on.
-            _score.FriendlyPoints = Mod.Skirmish.GetTeam(1).WinCount;
-            _score.EnemyPoints = Mod.Skirmish.GetTeam(2).WinCount;
-            _score.Position = My.Gamemode.NewGui.CenterHorizontal(_score, Size.Y - 65f);
+            _score.FriendlyPoints = BelroTo.Skirmish.GetTeam(1).WinCount;
+            _score.EnemyPoints = BelroTo.Skirmish.GetTeam(2).WinCount;
+            _score.Position = My.Gamemode.NewGui.CenterHorizontal(_score, UI.Size.Y - 65f);
             _score.Visible = true;
             My.Gamemode.NewGui.Add(_score);
 
@@ -137,14 +134,14 @@ namespace BelroTo.Mod
                 Size = new Size(550, 100),
                 Anchor = AnchorStyle.None,
                 ControlStyle = Appearances.WindowThinBorderWithMinShadow,
-                ForeColor = BelroTo.Sdk.Color.White,
+                ForeColor = global::BelroTo.Sdk.Color.White,
                 Visible = false,
                 Font = Appearances.SongStd.Regular(40),
 
             };
             // Centers the label horizontally and places its bottom edge 120 pixels above the
             // bottom of the screen.
-            _centerLabel.Position = new Point((Size.X - _centerLabel.Size.Width) / 2, Size.Y - _centerLabel.Size.Height - 120);
+            _centerLabel.Position = new Point((UI.Size.X - _centerLabel.Size.Width) / 2, UI.Size.Y - _centerLabel.Size.Height - 120);
 
             _flagIndicator = new FlagIndicator();
             _flagIndicator.Status = FlagIndicator.IndicatorStatus.Active;
@@ -165,7 +162,7 @@ namespace BelroTo.Mod
                 CheckPlayerInput();
                 // Whole seconds left in the round, for example RoundEnd 300.0 and World.Time 12.7
                 // give 287; outside a started round it shows 0.
-                _score.TimeLeft = Mod.Skirmish.Status == SkirmishRoundStatus.Started ? (int)(Mod.Skirmish.RoundEnd - World.Time) : 0;
+                _score.TimeLeft = BelroTo.Skirmish.Status == SkirmishRoundStatus.Started ? (int)(BelroTo.Skirmish.RoundEnd - World.Time) : 0;
             }
             else
             {
@@ -222,7 +219,7 @@ namespace BelroTo.Mod
             {
                 // Clearing this between rounds lets the player spawn again in the next round.
                 _spawnedThisRound = false;
-                var lastWinner = Mod.Skirmish.LastWinner;
+                var lastWinner = BelroTo.Skirmish.LastWinner;
                 if (lastWinner == null)
                 {
                     SetCenterLabel("Draw");
@@ -252,7 +249,7 @@ namespace BelroTo.Mod
             {
                 // Counts down to the end of the post-battle stay, for example BattleEnded 100 plus
                 // 15 at Engine.Time 107.4 shows 7.
-                SetCenterLabel("Battle is over. New battle begins in " + (int)(Mod.Skirmish.BattleEnded + _postBattleStayTime - Engine.Time));
+                SetCenterLabel("Battle is over. New battle begins in " + (int)(BelroTo.Skirmish.BattleEnded + _postBattleStayTime - Engine.Time));
             }
             else if (!alive)
             {
@@ -263,7 +260,7 @@ namespace BelroTo.Mod
                 SetCenterLabel("", false);
             }
 
-            var flag = Mod.Skirmish.Flag;
+            var flag = BelroTo.Skirmish.Flag;
             _flagIndicator.Visible = flag != null;
             if (flag != null)
             {
@@ -298,7 +295,7 @@ namespace BelroTo.Mod
         {
             // Chat does not change input state while the in-game menu is open, so it does not
             // override what the menu has set.
-            if (!((BattlegroundsMenu)Mod.Skirmish.IngameMenu).Visable)
+            if (!((BattlegroundsMenu)BelroTo.Skirmish.IngameMenu).Visable)
             {
                 InputHandler.InputLocked = false;
                 PlayerControl.EnableControl = true;
@@ -306,7 +303,7 @@ namespace BelroTo.Mod
         }
         private void OnChatOpen(Control sender)
         {
-            if (!((BattlegroundsMenu)Mod.Skirmish.IngameMenu).Visable)
+            if (!((BattlegroundsMenu)BelroTo.Skirmish.IngameMenu).Visable)
             {
                 InputHandler.InputLocked = true;
                 PlayerControl.EnableControl = false;

@@ -1,6 +1,5 @@
 using System;
 using System.Linq;
-using BelroTo.Game;
 using BelroTo.Sdk.Internals;
 using BelroTo.Sdk.Internals.Network;
 
@@ -60,7 +59,7 @@ namespace BelroTo.Mod
                     My.Gamemode.CorpsesManager.RemoveAllCorpses();
                     if (BelroTo.Skirmish.Flag != null)
                     {
-                        BelroTo.Skirmish.Flag.Prop.Entity.RemoveModelInstance(0u);
+                        BelroTo.Skirmish.Flag.Prop.Entity.RemoveModelInstance(0);
                         BelroTo.Skirmish.Flag = null;
                     }
                 }
@@ -94,7 +93,7 @@ namespace BelroTo.Mod
             public TeamWinNetworkAction()
             {
                 // Three bits carry team ids 0 to 7; id 0 means a draw.
-                _teamId = new IntNetworkElementBits(this, 3u);
+                _teamId = new IntNetworkElementBits(this, 3);
             }
 
             public override string Name => "TeamWin";
@@ -122,7 +121,7 @@ namespace BelroTo.Mod
             public FlagSpawnedNetworkAction()
             {
                 // Six bits limit flag ids to 0 to 63; a larger point id would not arrive intact.
-                _flagId = new IntNetworkElementBits(this, 6u);
+                _flagId = new IntNetworkElementBits(this, 6);
             }
 
             public override string Name => "SkirmishFlagSpawned";
@@ -136,7 +135,7 @@ namespace BelroTo.Mod
 
                 // The point must already exist in the client's manager with the same id the server
                 // assigned; otherwise the spawn is logged and ignored.
-                var capturablePoint = (ActivatableCapturablePoint)NewCapturablePointsManager.Points
+                var capturablePoint = (ActivatableCapturablePoint)BelroTo.Game.NewCapturablePointsManager.Points
                     .Where(point => point.Id == _flagId.Value)
                     .FirstOrDefault();
 
@@ -158,7 +157,7 @@ namespace BelroTo.Mod
                     capturablePoint.Prop.Entity.SetColor(capturablePoint.ActivatedTeam.Color.Value, -1);
                 }
 
-                GeneralClientMessages.AddMessage("Capture the flag!");
+                GeneralClientMessages.AddMessage("Capture the flag!", GuiColor.White);
             }
         }
     }

@@ -1,4 +1,3 @@
-using BelroTo.Skirmish.Server;
 using BelroTo.Sdk.Internals.Network;
 using System;
 
@@ -26,7 +25,7 @@ namespace BelroTo.Mod
                 {
                     throw new Exception("Server only method");
                 }
-                Round.TryRespawnPlayer(sender);
+                BelroTo.Skirmish.Server.Round.TryRespawnPlayer(sender);
             }
         }
     }

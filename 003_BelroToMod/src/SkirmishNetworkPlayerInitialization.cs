@@ -23,12 +23,12 @@ namespace BelroTo.Mod
             public InitialStateNetworkAction()
             {
                 // Win counts use 8 bits, so values above 255 are not representable.
-                _teamAWin = new IntNetworkElementBits(this, 8u);
-                _teamBWin = new IntNetworkElementBits(this, 8u);
+                _teamAWin = new IntNetworkElementBits(this, 8);
+                _teamBWin = new IntNetworkElementBits(this, 8);
                 _status = new EnumNetworkElement<SkirmishRoundStatus>(this);
 
-                _roundStart = new IntNetworkElementBits(this, 32u);
-                _roundTimeUntilEnd = new IntNetworkElementBits(this, 32u);
+                _roundStart = new IntNetworkElementBits(this, 32);
+                _roundTimeUntilEnd = new IntNetworkElementBits(this, 32);
             }
 
             public override string Name => "InitialState";

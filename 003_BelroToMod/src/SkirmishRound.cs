@@ -1,7 +1,6 @@
 using System;
 using System.Linq;
 using BelroTo.Common.Battlegrounds.Stats;
-using BelroTo.Game;
 using BelroTo.Sdk.Internals;
 using BelroTo.Mod.Battlegrounds.Logic;
 using BelroTo.Sdk.Internals.Network;
@@ -227,7 +226,7 @@ namespace BelroTo.Mod
             else if (Status == SkirmishRoundStatus.PostBattle)
             {
                 if (World.Time > _endOfBattleTime + 15)
-                    BattlegroundsServerController.GoToPostBattle();
+                    BelroTo.Game.BattlegroundsServerController.GoToPostBattle();
             }
         }
 
@@ -253,7 +252,7 @@ namespace BelroTo.Mod
                 PointStatus = ActivatableCapturablePoint.Status.Inactive,
                 Prop = prop,
             };
-            NewCapturablePointsManager.AddNewPoint(capturablePoint);
+            BelroTo.Game.NewCapturablePointsManager.AddNewPoint(capturablePoint);
 
             BelroTo.Skirmish.Flag = capturablePoint;
 

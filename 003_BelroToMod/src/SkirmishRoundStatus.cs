@@ -9,6 +9,10 @@ namespace BelroTo.Mod
         Preparing,
         Started,
         WaitingForRound,
-        PostBattle
+        PostBattle,
+
+        // Other spellings callers use
+        Waiting = WaitingForRound,
+        WaitingForNextRound = WaitingForRound
     }
 }

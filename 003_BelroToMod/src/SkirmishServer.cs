@@ -3,15 +3,13 @@ using System.Collections.Generic;
 using System.Linq;
 using BelroTo.Sdk.Internals;
 using BelroTo.Sdk.Internals.Network;
-using BelroTo.Game;
-using BelroTo.Skirmish;
-using My.Gamemode;
 using BelroTo.Common.Battlegrounds.Dto;
 using BelroTo.Mod;
 using BelroTo.Mod.Battlegrounds.Logic.Battlegrounds;
 using BelroTo.Mod.Battlegrounds.Logic.Combat;
-using BelroTo.Sdk.Internals.Monetization;
 using KeyCode = BelroTo.Sdk.Internals.KeyCode;
+using static BelroTo.Mod.BelroTo;
+using BelroTo.Common;
 
 namespace BelroTo.Mod
 {
@@ -38,21 +36,21 @@ namespace BelroTo.Mod
 			// OnRoundEnd is subscribed before the controller's handler, so agents, corpses and the
 			// flag are cleared and the battle outcome is decided before the controller reacts.
 			Round.Ended += OnRoundEnd;
-			Round.Ended += BattlegroundsServerController.OnRoundEnd;
-			Round.Started += BattlegroundsServerController.OnRoundStarted;
+			Round.Ended += BelroTo.Game.BattlegroundsServerController.OnRoundEnd;
+			Round.Started += BelroTo.Game.BattlegroundsServerController.OnRoundStarted;
 
 			BattleEvent.BattleFrameStarted(Update, true);
 
-			BattleEvent.NetworkPlayerConnected(BattlegroundsServerController.OnPlayerConnected, true);
-			BattlegroundsServerController.PlayerDataObtained += PlayersEventsManager.OnPlayerConnected;
-			PlayersEventsManager.PlayerInitialized += PlayerEventsInitialized;
+			BattleEvent.NetworkPlayerConnected(BelroTo.Game.BattlegroundsServerController.OnPlayerConnected, true);
+			BelroTo.Game.BattlegroundsServerController.PlayerDataObtained += BelroTo.Game.PlayersEventsManager.OnPlayerConnected;
+			BelroTo.Game.PlayersEventsManager.PlayerInitialized += PlayerEventsInitialized;
 
 			BattleEvent.NetworkPlayerDisconnected(OnPlayerDisconnected, true);
-			BattleEvent.NetworkPlayerDisconnected(PlayersEventsManager.OnPlayerDisconnected, true);
-			PlayersEventsManager.PlayerDisconnected += BattlegroundsServerController.OnPlayerDisconnected;
+			BattleEvent.NetworkPlayerDisconnected(BelroTo.Game.PlayersEventsManager.OnPlayerDisconnected, true);
+			BelroTo.Game.PlayersEventsManager.PlayerDisconnected += BelroTo.Game.BattlegroundsServerController.OnPlayerDisconnected;
 			
-			NewCapturablePointsManager.CapturablePointsEvents.PointCapturedServer += CapturablePointsEventsOnPointCapturedServer;
-			CombatEvents.AgentBrokeShield += (blocker, attacker) =>
+			BelroTo.Game.NewCapturablePointsManager.CapturablePointsEvents.PointCapturedServer += CapturablePointsEventsOnPointCapturedServer;
+			BelroTo.Game.LogicCombat.CombatEvents.AgentBrokeShield += (blocker, attacker) =>
 			{
 				// Breaking a shield only earns XP against an opposing team; bots or players
 				// without SkirmishPlayerData get nothing.
@@ -88,10 +86,10 @@ namespace BelroTo.Mod
 
 			// The first round waits until engine time passes 15 and both team 1 and team 2 have at
 			// least one player.
-			if (Round.Status == SkirmishRoundStatus.Waiting && Engine.Time > 15 && Game.Teams[1].Players.Count > 0 && Game.Teams[2].Players.Count > 0)
+			if (Round.Status == SkirmishRoundStatus.Waiting && Engine.Time > 15 && BelroTo.Game.Teams[1].Players.Count > 0 && BelroTo.Game.Teams[2].Players.Count > 0)
 			{
 				Round.StartRound();
-				SkirmishAIManager.SpawnAllWaitingBots();
+				BelroTo.Skirmish.SkirmishAIManager.SpawnAllWaitingBots();
 			}
 			
 		}
@@ -101,16 +99,16 @@ namespace BelroTo.Mod
 			BattlegroundsPlayerData data = player.Get<BattlegroundsPlayerData>();
 			// The team must be chosen before the initial state is sent so the client receives
 			// scores for the team it ends up on.
-			BattlegroundsTeamBalancer.SelectTeamForPlayer(data, Game.ForceSquadAffinity());
+			BattlegroundsTeamBalancer.SelectTeamForPlayer(data, BelroTo.Game.ForceSquadAffinity());
 			SkirmishNetworkPlayerInitialization.InitialState.SendToClient(player,
-				Skirmish.GetTeam(1).WinCount,
-				Skirmish.GetTeam(2).WinCount,
+				BelroTo.Skirmish.GetTeam(1).WinCount,
+				BelroTo.Skirmish.GetTeam(2).WinCount,
 				Round.Status,
 				(int)Round.RoundStarted,
 				Round.SecsToEnd);
-			if (Skirmish.Flag != null)
+			if (BelroTo.Skirmish.Flag != null)
 			{
-				SkirmishNetworkBattleEvents.FlagSpawned.SendToClient(player, Skirmish.Flag.Id);
+				SkirmishNetworkBattleEvents.FlagSpawned.SendToClient(player, BelroTo.Skirmish.Flag.Id);
 			}
 			// Join time is stamped here; only players present for at least 300 time units when the
 			// battle ends receive rewards.
@@ -125,12 +123,12 @@ namespace BelroTo.Mod
 	    {
 	        // Resetting per-round spawn flags first lets every player spawn again when the next
 	        // round starts.
-	        foreach (var data in Skirmish.InstantPlayers)
+	        foreach (var data in BelroTo.Skirmish.InstantPlayers)
 	        {
 	            data.SpawnedThisRound = false;
 	        }
 
-	        CorpsesManager.RemoveAllCorpses();
+	        BelroTo.Game.CorpsesManager.RemoveAllCorpses();
 	        RemoveAllAgents();
 	        // Rewards and the next round are decided before the flag is removed.
 	        CheckBattleStatus();
@@ -147,11 +145,11 @@ namespace BelroTo.Mod
 
 		private void RemoveFlag()
 		{
-			ActivatableCapturablePoint flag = Skirmish.Flag;
+			ActivatableCapturablePoint flag = BelroTo.Skirmish.Flag;
 			if (flag != null)
 			{
 				flag.Remove();
-				Skirmish.Flag = null;
+				BelroTo.Skirmish.Flag = null;
 			}
 		}
 
@@ -170,7 +168,7 @@ namespace BelroTo.Mod
 	            }
 	        }
 
-	        List<SkirmishTeam> winningTeams = Skirmish.InstantTeams
+	        List<SkirmishTeam> winningTeams = BelroTo.Skirmish.InstantTeams
 	            .Where(team => team.WinCount == MaxCommandWin)
 	            .ToList();
 	        
@@ -181,7 +179,7 @@ namespace BelroTo.Mod
 				SkirmishTeam mostWinningTeam = null;
 				int wins = 0;
 				winningTeams = new List<SkirmishTeam>();
-				foreach (SkirmishTeam team in Skirmish.InstantTeams)
+				foreach (SkirmishTeam team in BelroTo.Skirmish.InstantTeams)
 				{
 					if (team.WinCount > wins)
 					{
@@ -190,7 +188,7 @@ namespace BelroTo.Mod
 					}
 				}
 
-				int multipleTeamsWithMostWins = Skirmish.InstantTeams
+				int multipleTeamsWithMostWins = BelroTo.Skirmish.InstantTeams
 					.Where(team => team.WinCount == wins)
 					.Count();
 				if (multipleTeamsWithMostWins == 1)
@@ -203,8 +201,8 @@ namespace BelroTo.Mod
 				}
 				else
 				{
-					winningTeams.Add(Skirmish.GetTeam(1));
-					winningTeams.Add(Skirmish.GetTeam(2));
+					winningTeams.Add(BelroTo.Skirmish.GetTeam(1));
+					winningTeams.Add(BelroTo.Skirmish.GetTeam(2));
 				}
 			}
 
@@ -214,10 +212,10 @@ namespace BelroTo.Mod
 	            {
 	                // Players who joined less than 300 time units ago receive neither win nor loss
 	                // rewards.
-	                foreach (var player in team.Players.Where(p => Engine.Time - p.TimeJoined >= 300))
+	                foreach (SkirmishPlayerData player in team.Players.Where(p => Engine.Time - p.TimeJoined >= 300))
 	                {
 	                    var moreChests = false;
-						if (BattlegroundsServerController.DailyWinAvailable(player.Player))
+						if (BelroTo.Game.BattlegroundsServerController.DailyWinAvailable(player.Player))
 	                    {
 	                        player.EarnXpAndCp(200, XpRewards.DailyWin, 3, CpRewards.DailyWin);
 	                        player.Stats.Wins++;
@@ -234,7 +232,7 @@ namespace BelroTo.Mod
 	                        QuestEvents?.SurviveSkirmishGame(player.Player);
 	                    }
 	                    
-	                    RewardsManager rewardsManager = Game.RewardsManager;
+	                    RewardsManager rewardsManager = BelroTo.Game.RewardsManager;
 	                    var notification = " for winning a battle!";
 	                    // Rewards are always 3 golden and 1 blue chest, plus either one extra blue
 	                    // when the generated rarity is Blue or one light chest otherwise, e.g.
@@ -276,19 +274,19 @@ namespace BelroTo.Mod
 					BattlegroundsTeamBalancer.RebalanceTeams();
 				}
 				Round.StartRound();
-	            SkirmishAIManager.SpawnAllWaitingBots();
+	            BelroTo.Skirmish.SkirmishAIManager.SpawnAllWaitingBots();
 	            return;
 	        }
 
 	        // Every team not in winningTeams is a losing team; after a forced tie both sides have
 	        // won, so nobody gets loser rewards.
-	        foreach (var team in Skirmish.InstantTeams.Where(t => !winningTeams.Contains(t)))
+	        foreach (var team in BelroTo.Skirmish.InstantTeams.Where(t => !winningTeams.Contains(t)))
 	        {
-	            foreach (var lostPlayer in team.Players.Where(p => Engine.Time - p.TimeJoined >= 300))
+	            foreach (SkirmishPlayerData lostPlayer in team.Players.Where(p => Engine.Time - p.TimeJoined >= 300))
 	            {
 	                lostPlayer.EarnXpAndCp(50, XpRewards.BattlePlayed, 1, CpRewards.BattlePlayed);
 	                lostPlayer.Stats.Loses++;
-	                RewardsManager rewardsManager = Game.RewardsManager;
+	                RewardsManager rewardsManager = BelroTo.Game.RewardsManager;
 	                rewardsManager.GenerateRarity(Rarity.Golden, 0);
 	                var notification = " for participating in a battle!";
 	                var otherPlayers = 2;

@@ -14,7 +14,7 @@ namespace BelroTo.Mod
         private int _winCount;
         private List<Transform> _spawnPoints = new List<Transform>();
 
-        public SkirmishTeam(int id, string name, bool active) : base(id, name, active)
+        public SkirmishTeam(int id, string name, bool active = true) : base(id, name, active)
         {
             FindAppropriateSpawnPoint();
         }

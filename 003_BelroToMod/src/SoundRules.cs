@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
 using BelroTo.Sdk.Internals;
-using BelroTo.Sdk.Internals.Network.NetworkElement;
-using BelroTo.Sdk.Internals.Weapons;
 
 namespace BelroTo.Mod;
 

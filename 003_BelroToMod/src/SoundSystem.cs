@@ -490,7 +490,7 @@ namespace BelroTo.Mod
 		{
 			// Only agents within 32 units of the camera get their animation sound channels
 			// refreshed, and each one has two channels, 0 and 1.
-			foreach (Agent agent in TransformHelper.GetAgentInRange(Camera.ViewerPosition.Translation, 32f, onlyVisible: false))
+			foreach (Agent agent in TransformHelper.GetAgentInRange(Camera.ViewerPosition.Translation, 32f))
 			{
 				for (int i = 0; i < 2; i++)
 				{
@@ -633,7 +633,7 @@ namespace BelroTo.Mod
 				if (wildCardPath.Contains("*"))
 				{
 					Regex regex = Helper.WildcardToRegex(wildCardPath, false);
-					List<AgentAction> animations = (from x in Assets.GetMany<AgentAction>("/mod", deepSearch: true)
+					List<AgentAction> animations = (from x in Assets.GetMany<AgentAction>("/mod", recursive: true)
 						where regex.IsMatch(x.Path)
 						select x).ToList();
 					if (animations.Count == 0)
@@ -669,7 +669,7 @@ namespace BelroTo.Mod
 				Dictionary<string, object> soundData = entry.Value.ToObject<Dictionary<string, object>>();
 				// An entry with a null Path gets an already-loaded event with no backing path;
 				// PlayEvent returns null when the event's Event is null.
-				SoundEvent soundEvent = ((soundData["Path"] != null) ? new SoundEvent((string)soundData["Path"], (bool)soundData["Preload"]) : new SoundEvent(null, loaded: true));
+				SoundEvent soundEvent = ((soundData["Path"] != null) ? new SoundEvent((string)soundData["Path"], (bool)soundData["Preload"]) : new SoundEvent(null, preload: true));
 				if (soundData.ContainsKey("Channel"))
 				{
 					string channelName = (string)soundData["Channel"];
@@ -992,7 +992,7 @@ namespace BelroTo.Mod
 		public static void SendSoundToClients(Vector3 origin, int soundEventId, int agentId, bool follow, Agent exludeAgent = null, bool personal = false)
 		{
 			HashSet<Agent> agents = new HashSet<Agent>();
-			foreach (Agent agent in TransformHelper.GetAgentInRange(origin, 64f, onlyVisible: false))
+			foreach (Agent agent in TransformHelper.GetAgentInRange(origin, 64f))
 			{
 				// For a personal sound only the target agent is kept, and only if it is within 64
 				// units of the origin.

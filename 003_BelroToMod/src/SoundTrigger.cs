@@ -212,7 +212,7 @@ namespace BelroTo.Mod
             // The channel hash combines the channel, group, private channel and agent, and it
             // picks which instance GetInstance hands back.
             SoundSystem.SoundEventChannelHash channelHash = new SoundSystem.SoundEventChannelHash(soundEvent.Channel, soundEvent.ChannelGroup, soundEvent.PrivateChannel, agent);
-            EventInstance instance = SoundSystem.GetInstance(soundEvent, channelHash, checkConditions: true);
+            EventInstance instance = SoundSystem.GetInstance(soundEvent, channelHash, stopOldChannel: true);
             SoundSystem.PlayInstanceOnAgent(instance, channelHash, agent, follow);
 
             return instance;
@@ -259,7 +259,7 @@ namespace BelroTo.Mod
                     return;
                 }
                 SoundSystem.SoundEventChannelHash channelHash = new SoundSystem.SoundEventChannelHash(soundEvent.Channel, soundEvent.ChannelGroup, soundEvent.PrivateChannel, agent);
-                EventInstance instance = SoundSystem.GetInstance(soundEvent, channelHash, checkConditions: true);
+                EventInstance instance = SoundSystem.GetInstance(soundEvent, channelHash, stopOldChannel: true);
                 // GetInstance may return null when its conditions fail. The method then stops, and
                 // no update callback is registered.
                 if (instance == null)
@@ -288,7 +288,7 @@ namespace BelroTo.Mod
                     return;
                 }
                 SoundSystem.SoundEventChannelHash channelHash = new SoundSystem.SoundEventChannelHash(soundEvent.Channel, soundEvent.ChannelGroup, soundEvent.PrivateChannel, null);
-                EventInstance instance = SoundSystem.GetInstance(soundEvent, channelHash, checkConditions: true);
+                EventInstance instance = SoundSystem.GetInstance(soundEvent, channelHash, stopOldChannel: true);
                 if (instance == null)
                 {
                     return;

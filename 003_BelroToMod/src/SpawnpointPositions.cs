@@ -72,7 +72,7 @@ internal class SpawnpointPositions {
             point.Z += agentHeight / 2 + 0.1f;
             entity.Position = new Transform(point);
 
-            bool isDedicatedServer = BelroTo.Sdk.Internals.Game.IsDedicatedServer;
+            bool isDedicatedServer = global::BelroTo.Sdk.Internals.Game.IsDedicatedServer;
 
             Transform agentTransform = new Transform(point);
 

@@ -48,7 +48,7 @@ namespace BelroTo.Mod
             // set it, or CheckObjectiveStatus dereferences null.
             _targetDummyIndicator = new LocationIndicator();
             _targetDummyIndicator.Type = LocationIndicator.IndicatorType.WayPoint;
-            Game.NewGui.Add(_targetDummyIndicator);
+            BelroTo.Game.NewGui.Add(_targetDummyIndicator);
             base.ObjectiveStarted();
         }
 

@@ -48,7 +48,7 @@ namespace BelroTo.Mod
             TargetDummy = _currentStream.TargetDummies[1].Entity;
             _targetDummyIndicator = new LocationIndicator();
             _targetDummyIndicator.Type = LocationIndicator.IndicatorType.WayPoint;
-            Game.NewGui.Add(_targetDummyIndicator);
+            BelroTo.Game.NewGui.Add(_targetDummyIndicator);
             base.ObjectiveStarted();
         }
 

@@ -1,8 +1,9 @@
 using System;
 using BelroTo.Sdk.Internals;
 using BelroTo.Mod.Battlegrounds.Logic.Combat;
-using BelroTo.Game;
 using BelroTo.Sdk;
+using static BelroTo.Mod.BelroTo;
+using Network = BelroTo.Sdk.Internals.Network;
 
 namespace BelroTo.Mod
 {
@@ -47,7 +48,7 @@ namespace BelroTo.Mod
 
       _targetDummyIndicator = new Gui1.Controls.Hud.LocationIndicator();
       _targetDummyIndicator.Type = Gui1.Controls.Hud.LocationIndicator.IndicatorType.WayPoint;
-      Game.NewGui.Add(_targetDummyIndicator);
+      BelroTo.Game.NewGui.Add(_targetDummyIndicator);
 
       base.ObjectiveStarted();
     }

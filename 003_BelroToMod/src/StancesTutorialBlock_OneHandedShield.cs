@@ -3,8 +3,9 @@ using System.Collections.Generic;
 using System.Linq;
 using BelroTo.Sdk.Internals;
 using BelroTo.Mod.Battlegrounds.Logic.Combat;
-using BelroTo.Game;
 using BelroTo.Sdk;
+using static BelroTo.Mod.BelroTo;
+using Network = BelroTo.Sdk.Internals.Network;
 
 namespace BelroTo.Mod
 {
@@ -37,7 +38,7 @@ namespace BelroTo.Mod
     {
       // The second dummy is the one the player ran to in the sprinting lesson.
       TargetDummy = Tutorial.TutorialClientController.CurrentStream.TargetDummies[1].Entity;
-      Game.LogicCombat.CombatEvents.AgentHitTargetDummy += AgentHitDummy;
+      BelroTo.Game.LogicCombat.CombatEvents.AgentHitTargetDummy += AgentHitDummy;
       
       base.ObjectiveStarted();
     }
@@ -45,7 +46,7 @@ namespace BelroTo.Mod
     public override void ObjectiveCompleted()
     {
       _currentStream.BreakTargetDummy(TargetDummy);
-      Game.LogicCombat.CombatEvents.AgentHitTargetDummy -= AgentHitDummy;
+      BelroTo.Game.LogicCombat.CombatEvents.AgentHitTargetDummy -= AgentHitDummy;
       base.ObjectiveCompleted();
     }
 

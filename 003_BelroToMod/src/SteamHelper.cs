@@ -1,17 +1,11 @@
 using BelroTo.Common.Battlegrounds.Squads;
-using BelroTo.Common.Database;
-using BelroTo.Common.LobbyServer;
 using BelroTo.Mod.GameModes;
 using BelroTo.Mod.GameModes.Barracks;
-using BelroTo.Mod.ModelSystems;
-using BelroTo.Mod.Utils.MasterServer;
-using BelroTo.Mod.Utils.Services;
+using static BelroTo.Mod.Utils.MasterServer;
 using BelroTo.Sdk;
 using BelroTo.Sdk.Gui;
 using BelroTo.Sdk.Internals;
-using BelroTo.Sdk.Utils;
 using Steamworks;
-using Thread = BelroTo.Sdk.Internals.Thread;
 
 namespace BelroTo.Mod
 {

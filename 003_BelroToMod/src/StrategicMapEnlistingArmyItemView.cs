@@ -5,19 +5,16 @@ using System.Linq;
 using BelroTo.Sdk.Gui;
 using BelroTo.Common;
 using BelroTo.Sdk;
-using BelroTo.Common.Collections.Chunked.Sparse;
 using BelroTo.Common.Battlegrounds;
 using BelroTo.Common.Battlegrounds.Dto;
 
 using BelroTo.Mod;
-using BelroTo.Mod.Battleground;
 using BelroTo.Mod.Gui1;
 using BelroTo.Mod.Systems;
 
 using BelroTo.Mod.Systems.StrategicMap;
 
 using static BelroTo.Sdk.Gui.AnchorStyle;
-using static BelroTo.Sdk.Gui.DockingStyle;
 using static BelroTo.Mod.PlayerData;
 using BelroTo.Sdk.Internals;
 
@@ -83,7 +80,7 @@ namespace BelroTo.Mod
                 TroopsButton.TextAlign = Alignment.MiddleCenter;
                 base.Children.Add(TroopsButton);
             
-                Troops = new BelroTo.Sdk.Gui.Label();
+                Troops = new global::BelroTo.Sdk.Gui.Label();
                 Troops.Size = new Size(80, 34.01F);
                 // Sits on the same spot as TroopsButton; Setup shows exactly one of the two,
                 // depending on whether the player already has a regiment.
@@ -108,7 +105,7 @@ namespace BelroTo.Mod
                 DisbandButton.TextAlign = Alignment.MiddleCenter;
                 base.Children.Add(DisbandButton);
             
-                TroopsRange = new BelroTo.Sdk.Gui.Label();
+                TroopsRange = new global::BelroTo.Sdk.Gui.Label();
                 TroopsRange.Size = new Size(78, 23);
                 TroopsRange.Position = new Point(494, 6);
                 TroopsRange.Anchor = TopLeft;

@@ -5,7 +5,6 @@ using System.Text;
 using BelroTo.Sdk;
 using BelroTo.Sdk.Gui;
 using BelroTo.Sdk.Internals;
-using BelroTo.Sdk.Steam.Exceptions;
 using BelroTo.Common.Battlegrounds.Dto;
 using BelroTo.Mod.Gui1;
 using BelroTo.Common;

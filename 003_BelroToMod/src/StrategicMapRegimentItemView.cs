@@ -5,19 +5,16 @@ using System.Linq;
 using BelroTo.Sdk.Gui;
 using BelroTo.Common;
 using BelroTo.Sdk;
-using BelroTo.Common.Collections.Chunked.Sparse;
 using BelroTo.Common.Battlegrounds;
 using BelroTo.Common.Battlegrounds.Dto;
 
 using BelroTo.Mod;
-using BelroTo.Mod.Battleground;
 using BelroTo.Mod.Gui1;
 using BelroTo.Mod.Systems;
 
 using BelroTo.Mod.Systems.StrategicMap;
 
 using static BelroTo.Sdk.Gui.AnchorStyle;
-using static BelroTo.Sdk.Gui.DockingStyle;
 
 using static BelroTo.Mod.PlayerData;
 using BelroTo.Sdk.Internals;
@@ -43,7 +40,7 @@ namespace BelroTo.Mod
             ContentMargin = new Padding(0, 0, 0, 0);
             Anchor = Top;
             #region Debug Children
-                RegimentCommanderName = new BelroTo.Sdk.Gui.Label();
+                RegimentCommanderName = new global::BelroTo.Sdk.Gui.Label();
                 RegimentCommanderName.Size = new Size(257, 23);
                 RegimentCommanderName.Position = new Point(62, 3);
                 RegimentCommanderName.Anchor = Left;
@@ -69,7 +66,7 @@ namespace BelroTo.Mod
             
                 // Shares the same horizontal slot as TroopsButton; Setup keeps exactly one of the
                 // two visible.
-                Troops = new BelroTo.Sdk.Gui.Label();
+                Troops = new global::BelroTo.Sdk.Gui.Label();
                 Troops.Size = new Size(80, 21);
                 Troops.Position = new Point(395, 3);
                 Troops.Anchor = Right|CenterVertical;

@@ -4,11 +4,11 @@ using BelroTo.Sdk.Gui;
 using BelroTo.Sdk.Internals;
 using Color = BelroTo.Sdk.Color;
 
-namespace BelroTo.Mod
-{
     using System;
     using System.Linq;
     using BelroTo.Mod.Gui1;
+namespace BelroTo.Mod
+{
 
     /// <summary>
     /// Dialog for choosing how many troops to commit to a new army, with the target or ambush
@@ -303,7 +303,7 @@ namespace BelroTo.Mod
         /// <summary>
         /// Enforces that the input troops text contains only numeric characters. Active only for one frame.
         /// </summary>
-        private void TroopsTextChanged(BelroTo.Sdk.Gui.Control sender) => 
+        private void TroopsTextChanged(global::BelroTo.Sdk.Gui.Control sender) => 
             BattleEvent.BattleFrameStarted(ValidateTroopsText, true);
 
         /// <summary>

@@ -20,7 +20,7 @@ namespace BelroTo.Mod
         public const int PlayerIdBits = 11;
         public const int PropIdBits = 16;
 
-        public static Model CreateModel(Mesh mesh, BelroTo.Sdk.Internals.Material material, uint tint = 0xffffffff)
+        public static Model CreateModel(Mesh mesh, global::BelroTo.Sdk.Internals.Material material, uint tint = 0xffffffff)
         {
             Model model = new Model();
             // A single LOD covers distances 0 to 100000, so the one part is always the one in use.
@@ -30,7 +30,7 @@ namespace BelroTo.Mod
             return model;
         }
 
-        public static Entity SpawnProjectile(Transform transform, Blueprint blueprint, int shooterId)
+        public static Entity SpawnProjectile(Transform transform, Blueprint blueprint, int shooterId = -1)
         {
             // The query filter gets shooterId + 1, so shooter 0 becomes 1. CCD is set below so a
             // fast kinematic projectile can still hit things.
@@ -46,7 +46,7 @@ namespace BelroTo.Mod
         {
             // Dedicated servers render nothing. A LodDistance of 0 gives a multiplier of 3, and 1
             // gives 1.
-            if (BelroTo.Sdk.Internals.Game.IsDedicatedServer == false && World.View != null)
+            if (global::BelroTo.Sdk.Internals.Game.IsDedicatedServer == false && World.View != null)
                 World.View.ObjectLodMultiplier = 3f - 2f * ManualConfig.MyConfig.LodDistance;
         }
 
@@ -109,7 +109,7 @@ namespace BelroTo.Mod
         public static Prop SpawnProp(Transform t, string blueprint)
         {
             // This logs on every call.
-            BelroTo.Sdk.Internals.Game.Message("spawnprop" + blueprint, uint.MaxValue);
+            global::BelroTo.Sdk.Internals.Game.Message("spawnprop" + blueprint, uint.MaxValue);
             return SpawnProp(t, Assets.Get<Blueprint>(blueprint));
         }
 
@@ -243,7 +243,7 @@ namespace BelroTo.Mod
         /// The bits are reinterpreted, not range checked. Values above long.MaxValue turn negative,
         /// for example ulong.MaxValue becomes -1.
         /// </summary>
-        public static long ProcessSteamId(ulong steamId)
+        public static long ProcessSteamId(this ulong steamId)
         {
             return unchecked((Int64)steamId);
         }

@@ -1,11 +1,9 @@
 using BelroTo.Sdk.Internals.Network;
-using BelroTo.Sdk.Internals.Control;
 using System.Collections.Generic;
 using BelroTo.Common;
 using BelroTo.Sdk;
 using BelroTo.Sdk.Internals;
 using BelroTo.Sdk.Logging;
-using BelroTo.Sdk.Platform;
 
 namespace BelroTo.Mod
 {
@@ -50,7 +48,7 @@ namespace BelroTo.Mod
             }
         }
 
-        public Team(int id, string name, bool active)
+        public Team(int id, string name, bool active = true)
         {
             Id = id;
             Name = name;

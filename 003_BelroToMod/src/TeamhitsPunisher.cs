@@ -3,10 +3,8 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using BelroTo.Common.Common;
-using BelroTo.Network;
 using BelroTo.Sdk.Internals;
 using BelroTo.Sdk.Internals.Network;
-using static BelroTo.Game;
 
 namespace BelroTo.Mod;
 
@@ -21,10 +19,10 @@ internal class TeamhitsPunisher {
     public const int KillPoints = 2;
     public const int FullHpPoints = 5;
     public Func<Agent, Agent, bool> OffendingTeamHit;
-    public Func<BelroTo.Sdk.Internals.Network.Player, bool> IsValidVoter;
+    public Func<global::BelroTo.Sdk.Internals.Network.Player, bool> IsValidVoter;
     public static AbstractNetmsgAction TeamhitMessage;
     public static AbstractNetmsgAction TeamhitVictimMessage;
-    private IEnumerator<BelroTo.Sdk.Internals.Network.Player> _enumerator;
+    private IEnumerator<global::BelroTo.Sdk.Internals.Network.Player> _enumerator;
 
     public TeamhitsPunisher() {
         TeamhitMessage = new TeamhitNetworkMessage();
@@ -35,8 +33,8 @@ internal class TeamhitsPunisher {
         IsValidVoter = arg => true;
 
         // Only the server hooks hit events and runs the decay. Clients only receive the messages.
-        if (BelroTo.Sdk.Internals.Network.Network.IsServer) {
-            _enumerator = BelroTo.Sdk.Internals.Network.Network.Players.GetEnumerator();
+        if (global::BelroTo.Sdk.Internals.Network.Network.IsServer) {
+            _enumerator = global::BelroTo.Sdk.Internals.Network.Network.Players.GetEnumerator();
             My.Gamemode.AgentHitAgent += AgentHitAgent;
             BattleEvent.BattleFrameStarted(Update, true);
         }
@@ -72,7 +70,7 @@ internal class TeamhitsPunisher {
         float multiplier = 1;
 
         // Inflict more points if this agent was alone
-        if (!LogicAgentCellGrid.AgentsInRange(agent.Position.Translation, 30).Any(agent1 => agent1.Get<HumanAgentData>().AreEnemies(agent.Get<HumanAgentData>()))) {
+        if (!BelroTo.Game.LogicAgentCellGrid.AgentsInRange(agent.Position.Translation, 30).Any(agent1 => BelroTo.Game.AreEnemies(agent1.Get<HumanAgentData>(), agent.Get<HumanAgentData>()))) {
             multiplier *= 2;
         }
 
@@ -125,7 +123,7 @@ internal class TeamhitsPunisher {
         float multiplier = 1;
 
         // Inflict more points if this agent was alone
-        if (!LogicAgentCellGrid.AgentsInRange(agent.Position.Translation, 30).Any(agent1 => agent1.Get<HumanAgentData>().AreEnemies(agent.Get<HumanAgentData>()))) {
+        if (!BelroTo.Game.LogicAgentCellGrid.AgentsInRange(agent.Position.Translation, 30).Any(agent1 => BelroTo.Game.AreEnemies(agent1.Get<HumanAgentData>(), agent.Get<HumanAgentData>()))) {
             multiplier *= 2;
         }
 
@@ -165,7 +163,7 @@ internal class TeamhitsPunisher {
         }
 
         int num = 1;
-        ulong steamId = BelroTo.Sdk.Internals.Network.Network.GetPlayerById(player_id).SteamId;
+        ulong steamId = global::BelroTo.Sdk.Internals.Network.Network.GetPlayerById(player_id).SteamId;
         if (list.ContainsKey(new Tuple<ulong, VotingReason>(steamId, VotingReason.Kick))) {
             list[new Tuple<ulong, VotingReason>(steamId, VotingReason.Kick)].Add(new ServerVoteProposal {
                                                                                      Reason = VotingReason.Kick,
@@ -182,10 +180,10 @@ internal class TeamhitsPunisher {
                      });
         }
 
-        List<BelroTo.Sdk.Internals.Network.Player> list2 = new List<BelroTo.Sdk.Internals.Network.Player>();
-        foreach (BelroTo.Sdk.Internals.Network.Player item in BelroTo.Sdk.Internals.Network.Network.Players) {
+        List<global::BelroTo.Sdk.Internals.Network.Player> list2 = new List<global::BelroTo.Sdk.Internals.Network.Player>();
+        foreach (global::BelroTo.Sdk.Internals.Network.Player item in global::BelroTo.Sdk.Internals.Network.Network.Players) {
             // The server's own player never receives the proposal.
-            if (IsValidVoter(item) && item != BelroTo.Sdk.Internals.Network.Network.ServerPlayer) {
+            if (IsValidVoter(item) && item != global::BelroTo.Sdk.Internals.Network.Network.ServerPlayer) {
                 list2.Add(item);
             }
         }
@@ -201,7 +199,7 @@ internal class TeamhitsPunisher {
     /// </summary>
     private void Update(float time) {
         if (!_enumerator.MoveNext()) {
-            _enumerator = BelroTo.Sdk.Internals.Network.Network.Players.GetEnumerator();
+            _enumerator = global::BelroTo.Sdk.Internals.Network.Network.Players.GetEnumerator();
 
             return;
         }
@@ -236,7 +234,7 @@ internal class TeamhitsPunisher {
 
         public override string Name => "Teamhit";
 
-        public override void OnMessageReceived(BelroTo.Sdk.Internals.Network.Player sender, NetmsgConnection connection) {
+        public override void OnMessageReceived(global::BelroTo.Sdk.Internals.Network.Player sender, NetmsgConnection connection) {
             // Runs only on the receiving client. Any other connection type throws.
             if (connection != NetmsgConnection.ClientToClient) {
                 throw new Exception("Client-only method");
@@ -244,7 +242,7 @@ internal class TeamhitsPunisher {
 
             string victim_name = _playerId.Value == -1
                                      ? "ally"
-                                     : BelroTo.Sdk.Internals.Network.Network.GetPlayerById(_playerId.Value).Name;
+                                     : global::BelroTo.Sdk.Internals.Network.Network.GetPlayerById(_playerId.Value).Name;
 
             if (_death.Value) {
                 GeneralClientMessages.AddMessage(
@@ -270,14 +268,14 @@ internal class TeamhitsPunisher {
 
         public override string Name => "TeamhitVictim";
 
-        public override void OnMessageReceived(BelroTo.Sdk.Internals.Network.Player sender, NetmsgConnection connection) {
+        public override void OnMessageReceived(global::BelroTo.Sdk.Internals.Network.Player sender, NetmsgConnection connection) {
             if (connection != NetmsgConnection.ClientToClient) {
                 throw new Exception("Client-only method");
             }
 
             string offender_name = _offenderId.Value == -1
                                      ? "ally"
-                                     : BelroTo.Sdk.Internals.Network.Network.GetPlayerById(_offenderId.Value).Name;
+                                     : global::BelroTo.Sdk.Internals.Network.Network.GetPlayerById(_offenderId.Value).Name;
 
             if (_death.Value) {
                 GeneralClientMessages.AddMessage("You were just teamkilled by " + offender_name + ".",

@@ -754,7 +754,7 @@ namespace BelroTo.Mod
         {
             _visualise.ForEach(x => BelroTo.Game.ClientEntity.Gui.Remove(x));
             BattleEvent.BattleFrameStarted(this.UserInput, false);
-            var splatIdentity = MapExtractor.GetMapPath(SuperKludge.MapName + "/Data/Textures/splat_orig.dds");
+            var splatIdentity = BelroTo.GetMapPath(SuperKludge.MapName + "/Data/Textures/splat_orig.dds");
         }
     }
 }

@@ -83,7 +83,7 @@ namespace BelroTo.Mod
                 Helper.SetVisible(entity, false);
             }
             RaycastHit rayCast = new RaycastHit();
-            if (BelroTo.Game.ActiveMapTool == MapEditor.MapEditingTools.TerrainPainter)
+            if (BelroTo.MapEditor.ActiveMapTool == MapEditor.MapEditingTools.TerrainPainter)
             {
                 if (World.Scene.Raycast(Camera.ViewerPosition.Translation,
                     Helper.GetMouseVector().Forward * 1000f,
@@ -95,7 +95,7 @@ namespace BelroTo.Mod
                     cursor[0].Position = _cursorPos;
                     foreach (Entity entity in cursor)
                     {
-                        Helper.SetVisible(entity, BelroTo.Game.ActiveMapTool == MapEditor.MapEditingTools.TerrainPainter);
+                        Helper.SetVisible(entity, BelroTo.MapEditor.ActiveMapTool == MapEditor.MapEditingTools.TerrainPainter);
                     }
                     ScaleArrows();
                 }

@@ -1,12 +1,10 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using BelroTo.Game;
 using BelroTo.Mod.Logic.Trail.TrailMesh;
 using BelroTo.Mod.Trail;
 using BelroTo.Sdk;
 using BelroTo.Sdk.Internals;
-using BelroTo.Sdk.Native;
 using Transform = BelroTo.Sdk.Internals.Transform;
 using static BelroTo.Mod.TransformHelper;
 namespace BelroTo.Mod
@@ -79,10 +77,10 @@ namespace BelroTo.Mod
 					{
 						return;
 					}
-					_tools[_activePoint].SetColors(3, GuiColor.Purple);
+					_tools[_activePoint].SetColors(3, GuiColor.Purple.Value);
 					if (controlPoints.TryGetValue(_tools[_activePoint], out var point) && point != null)
 					{
-						point.ForEach(x => x.SetColors(3, GuiColor.Purple));
+						point.ForEach(x => x.SetColors(3, GuiColor.Purple.Value));
 					}
 				}
 				else
@@ -130,12 +128,12 @@ namespace BelroTo.Mod
 				Transform trailPointTransform = new Transform(item.p.XYY).GetAlignedToGround().RotateUp(item.a + Mathf.Radians(-90f));
 				if (!item.HasHeight)
 				{
-					tool = new TransformTool(trailPointTransform, distanceIndicator: item is TrailPointBiArc == false);
+					tool = new TransformTool(trailPointTransform);
 				}
 				else
 				{
 					Vector3 Translation = trailPointTransform.Translation;
-					tool = new TransformTool(trailPointTransform.ReplaceTranslation(new Vector3(Translation.XY, item.HeightOverride)), displayAngle: false, distanceIndicator: item is TrailPointBiArc == false);
+					tool = new TransformTool(trailPointTransform.ReplaceTranslation(new Vector3(Translation.XY, item.HeightOverride)), disableRotating: true);
 				}
 				tool.OnTransformActivate = delegate (Transform transform)
 				{
@@ -303,11 +301,11 @@ namespace BelroTo.Mod
 					{
 						// Neighbouring bi-arc segments alternate between blue and purple so that
 						// their boundaries show. Other segment types are always yellow.
-						_trailDots[i].GetModelInstanceModel(0).SetTint(0, 0, (arcCount % 2 == 0) ? GuiColor.Blue : GuiColor.Purple);
+						_trailDots[i].GetModelInstanceModel(0).SetTint(0, 0, ((arcCount % 2 == 0) ? GuiColor.Blue : GuiColor.Purple).Value);
 					}
 					else
 					{
-						_trailDots[i].GetModelInstanceModel(0).SetTint(0, 0, GuiColor.Yellow);
+						_trailDots[i].GetModelInstanceModel(0).SetTint(0, 0, GuiColor.Yellow.Value);
 					}
 				}
 				// Surplus dots are hidden rather than removed so that a longer trail later can

@@ -205,7 +205,7 @@ namespace BelroTo.Mod
         /// <param name="b">The second transform (or position).</param>
         /// <param name="ignoreZ">If set to <c>true</c> the findings Z-distance is considered to 0.</param>
         /// <returns>Distance between the two transforms/positions</returns>
-        public static float GetDistance(Transform a, Transform b, bool ignoreZ = false)
+        public static float GetDistance(this Transform a, Transform b, bool ignoreZ = false)
         {
             return GeomHelper.GetDistance(a.Translation, b.Translation, ignoreZ);
         }
@@ -217,7 +217,7 @@ namespace BelroTo.Mod
         /// <param name="b">The second transform (or position).</param>
         /// <param name="ignoreZ">If set to <c>true</c> the findings Z-distance is considered to 0.</param>
         /// <returns>Distance between the two transforms/positions</returns>
-        public static float GetDistance(Transform a, Vector3 b, bool ignoreZ = false)
+        public static float GetDistance(this Transform a, Vector3 b, bool ignoreZ = false)
         {
             return GeomHelper.GetDistance(a.Translation, b, ignoreZ);
         }
@@ -444,7 +444,7 @@ namespace BelroTo.Mod
             return agent.Position.LookTo(agent.LookDir).TurnPositionUpright();
         }
 
-        internal static Transform MergeTransform(Transform pos1, Transform pos2, float percentage)
+        internal static Transform MergeTransform(this Transform pos1, Transform pos2, float percentage)
         {
             if (percentage <= 0)
                 return pos1;

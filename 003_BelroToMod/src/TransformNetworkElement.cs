@@ -13,7 +13,7 @@ namespace BelroTo.Mod {
 		/// Constructor for network element of type Transform
 		/// </summary>
 		/// <param name="action">Action to prepend element to message</param>
-		public TransformNetworkElement(AbstractNetmsgAction action)
+		public TransformNetworkElement(AbstractNetmsgAction action = null)
 			: base(action) { }
 
 		/// <inheritdoc />

@@ -3,9 +3,9 @@ using System.Collections.Generic;
 using System.Linq;
 using BelroTo.Sdk.Internals;
 using BelroTo.Sdk.Internals.Network;
-using BelroTo.Sdk.Internals.Gui;
 
 using BelroTo.Mod.Systems.MainMenu;
+using static BelroTo.Mod.BelroTo;
 
 namespace BelroTo.Mod
 {
@@ -88,7 +88,7 @@ namespace BelroTo.Mod
             Dialogue.Add(phase);
         }
 
-        protected void ProgressObjective(int increment)
+        protected void ProgressObjective(int increment = 1)
         {
             // Throws if nothing is subscribed, so it must only be called after NextEvent has
             // attached its handler.

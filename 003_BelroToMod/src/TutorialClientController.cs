@@ -3,8 +3,8 @@ using BelroTo.Mod.Battlegrounds.Logic.Battlegrounds;
 using BelroTo.Mod.Battlegrounds.Logic.Gui;
 using BelroTo.Sdk;
 using BelroTo.Sdk.Gui;
-using BelroTo.Sdk.Gui.Blender;
 using BelroTo.Sdk.Internals;
+using BelroTo.Sdk.Internals.Network;
 
 namespace BelroTo.Mod
 {

@@ -4,11 +4,10 @@ using System.Linq;
 using Newtonsoft.Json;
 using BelroTo.Mod.Battlegrounds.Logic.Battlegrounds;
 using BelroTo.Mod.Gui1;
-using BelroTo.Mod.SceneControllers;
-using BelroTo.Mod.Utils.MasterServer;
+using static BelroTo.Mod.Utils.MasterServer;
 using BelroTo.Sdk;
 using BelroTo.Sdk.Internals;
-using BelroTo.Sdk.Internals.Assets;
+using static BelroTo.Sdk.Internals.Assets;
 using BelroTo.Sdk.Internals.Network;
 
 namespace BelroTo.Mod

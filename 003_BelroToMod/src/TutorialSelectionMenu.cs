@@ -1,7 +1,6 @@
 using BelroTo.Sdk;
 using BelroTo.Sdk.Gui;
 using BelroTo.Common;
-using BelroTo.Mod.Battlegrounds.Logging;
 using BelroTo.Mod.Gui1;
 using System.Collections.Generic;
 using Color = BelroTo.Sdk.Color;
@@ -12,7 +11,7 @@ namespace BelroTo.Mod
     /// Window centred on screen with a header and NUMBER_OF_BUTTONS stacked buttons, each starting
     /// a tutorial stream.
     /// </summary>
-    public class TutorialSelectionMenu : BelroTo.Sdk.Gui.Control
+    public class TutorialSelectionMenu : global::BelroTo.Sdk.Gui.Control
     {
         public const int NUMBER_OF_BUTTONS = 3;
 

@@ -5,16 +5,11 @@ using BelroTo.Sdk.Internals;
 using BelroTo.Sdk.Internals.Network;
 
 using BelroTo.Mod.Battlegrounds.Logic.Battlegrounds;
-using BelroTo.Mod.Battlegrounds.Logic.Battlegrounds.Systems;
 
 using BelroTo.Mod.Gui1;
 using BelroTo.Mod.Gui1.Controls;
-using BelroTo.Mod.Gui1.Controls.MainMenu;
 using BelroTo.Mod.Gui1.Controls.Hud;
-using BelroTo.Mod.Gui1.Controls.Ingame;
-using BelroTo.Mod.Gui1.Controls.Loading;
-using BelroTo.Mod.Gui1.Controls.Abilities;
-using BelroTo.Mod.Gui1.Controls.Postgame;
+using static BelroTo.Mod.BelroTo;
 
 namespace BelroTo.Mod
 {

@@ -1,10 +1,9 @@
 namespace BelroTo.Mod
 {
     using Battlegrounds.Logic;
-    using Battlegrounds.Logic.Combat.JobSystems;
-    using Battlegrounds.Logic.Combat.JobSystems.Actions;
-    using Battlegrounds.Logic.Combat.JobSystems.Systems;
+    using Battlegrounds.Logic.Combat.Useless;
     using Common;
+    using Common.Common;
     using Sdk.Internals;
 
     /// <summary>
@@ -51,6 +50,16 @@ namespace BelroTo.Mod
         {
             // A neutral modifier of 1 leaves balance recovery unscaled.
             return 1;
+        }
+
+        /// <summary>
+        /// A useless agent never blocks.
+        /// </summary>
+        public override float CalculateBlockQuality(HumanAgentData originData, Bones bone, bool isHitbox, Vector3 connectPosition, out bool mathBlock, out bool physblock)
+        {
+            mathBlock = false;
+            physblock = false;
+            return 0f;
         }
 
         protected override void ReceivedDamageHitInternal(int damage, AgentAction action)

@@ -11,7 +11,7 @@ namespace BelroTo.Mod {
 		/// Constructor for network element of type Vector3
 		/// </summary>
 		/// <param name="action">Action to prepend element to message</param>
-		public VectorNetworkElement(AbstractNetmsgAction action)
+		public VectorNetworkElement(AbstractNetmsgAction action = null)
 			: base(action) { }
 
 		/// <inheritdoc />

@@ -1,8 +1,6 @@
 using Newtonsoft.Json;
 using BelroTo.Common.Common;
 using BelroTo.Mod.Battlegrounds.Logic;
-using BelroTo.Mod.Battlegrounds.Logic.VotingSystem;
-using BelroTo.Server;
 using BelroTo.Sdk;
 using BelroTo.Sdk.Gui;
 using BelroTo.Sdk.Internals;
@@ -11,7 +9,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using BelroTo.Common;
-using My;
 
 namespace BelroTo.Mod
 {
@@ -57,7 +54,7 @@ namespace BelroTo.Mod
             if (Game.IsDedicatedServer)
             {
                 BelroTo.Game.PlayersEventsManager.PlayerInitialized += OnPlayerConnected;
-                BattleEvent.BattleFrameStarted(UpdateServer, forDedicated: true);
+                BattleEvent.BattleFrameStarted(UpdateServer, add: true);
 
                 KickVotingSuccessfull += (id, steamId) =>
                 {
@@ -70,7 +67,7 @@ namespace BelroTo.Mod
                 BanVotingSuccessfull += (id, steamId) =>
                 {
                     Player player = Network.GetPlayerById(id);
-                    MasterServer.Post($"api/KickBan/BanPlayer?steamId={SuperKludge.ProcessSteamId(steamId)}", "");
+                    My.MasterServer.Post($"api/KickBan/BanPlayer?steamId={SuperKludge.ProcessSteamId(steamId)}", "");
                     if (player == null || player.SteamId != steamId)
                         return;
 
@@ -79,7 +76,7 @@ namespace BelroTo.Mod
                 MuteVotingSuccessfull += (id, steamId) =>
                 {
                     Player player = Network.GetPlayerById(id);
-                    MasterServer.Post($"api/KickBan/MutePlayer?steamId={SuperKludge.ProcessSteamId(steamId)}", "");
+                    My.MasterServer.Post($"api/KickBan/MutePlayer?steamId={SuperKludge.ProcessSteamId(steamId)}", "");
                     if (player == null || player.SteamId != steamId)
                         return;
 
@@ -92,7 +89,7 @@ namespace BelroTo.Mod
                     PlayerProposedVoting += BelroTo.ClientStatistics.TrackPlayerVoting;
 
                 CreateGui();
-                BattleEvent.BattleFrameStarted(UpdateClient, forDedicated: true);
+                BattleEvent.BattleFrameStarted(UpdateClient, add: true);
             }
         }
 

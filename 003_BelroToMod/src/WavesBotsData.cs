@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using BelroTo.Common;
-using GN.ExtensionMethods;
 
 namespace BelroTo.Mod
 {

@@ -18,5 +18,8 @@ namespace BelroTo.Mod
         /// loops and arrays sized by it break.
         /// </summary>
         Length = 8,
+
+        // Other spelling callers use (OnBotBreachedCastle): the light skirmishing class
+        Skirmisher = Scout,
     }
 }

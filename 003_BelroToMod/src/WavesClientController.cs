@@ -1,6 +1,5 @@
 using System;
 using System.Linq;
-using Mod.SdkModActivator;
 using BelroTo.Mod.Battlegrounds;
 using BelroTo.Mod.Battlegrounds.Logic.Battlegrounds;
 using BelroTo.Mod.Battlegrounds.Logic.Gui;
@@ -11,6 +10,7 @@ using BelroTo.Sdk;
 using BelroTo.Sdk.Gui;
 using BelroTo.Sdk.Internals;
 using BelroTo.Sdk.Internals.Network;
+using static BelroTo.Mod.BelroTo;
 
 namespace BelroTo.Mod
 {
@@ -33,13 +33,13 @@ namespace BelroTo.Mod
             // never locked from here.
             if (!ManualConfig.MyConfig.DisableChat)
             {
-                Game.IngameChatModular.ChatPanel.ChatOpenned +=  OnChatOpen;
-                Game.IngameChatModular.ChatPanel.MessageEntered += OnMessageEntered;
-                Game.IngameChatModular.ChatPanel.MessageCanceled += OnChatClosed;
+                BelroTo.Game.IngameChatModular.ChatPanel.ChatOpenned +=  OnChatOpen;
+                BelroTo.Game.IngameChatModular.ChatPanel.MessageEntered += OnMessageEntered;
+                BelroTo.Game.IngameChatModular.ChatPanel.MessageCanceled += OnChatClosed;
             }
 
             _sideLog = new WavesSideLog();
-            _xpPanel = new XpPanel(Game.NewGui);
+            _xpPanel = new XpPanel(BelroTo.Game.NewGui);
             BattlegroundsNetworkMessages.OnXpReceived += _xpPanel.OnXpReceived;
             BattlegroundsNetworkMessages.OnCpReceived += _xpPanel.OnCpRecieved;
 
@@ -73,7 +73,7 @@ namespace BelroTo.Mod
             // The bottom label sits 290 px above the bottom, so it shows above the center label
             // despite its name.
             _bottomLabel.Position = new Point((UI.Size.X - _bottomLabel.Size.Width) / 2, UI.Size.Y - _bottomLabel.Size.Height - 290);
-            Game.NewGui.Add(_centerLabel, _bottomLabel);
+            BelroTo.Game.NewGui.Add(_centerLabel, _bottomLabel);
 
             SwitchToNotInitStatus();
         }

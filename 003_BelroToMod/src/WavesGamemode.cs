@@ -1,6 +1,5 @@
 using System;
 using System.Linq;
-using Mod.SdkModActivator;
 using BelroTo.Mod.Battlegrounds.Logic;
 using BelroTo.Mod.Battlegrounds.Logic.Battlegrounds;
 using BelroTo.Mod.Battlegrounds.Logic.Combat;
@@ -10,6 +9,7 @@ using BelroTo.Sdk;
 using BelroTo.Sdk.Internals;
 using BelroTo.Sdk.Internals.Network;
 using Player = BelroTo.Sdk.Internals.Network.Player;
+using static BelroTo.Mod.BelroTo;
 
 
 namespace BelroTo.Mod
@@ -122,9 +122,9 @@ namespace BelroTo.Mod
             {
                 // Team colors are set by index, which relies on the Teams array above being in
                 // TeamType order.
-                Game.Teams[(int) TeamType.waves_players].SetTeamColors(new Color(0xFF5BADFF), Gui1.Colors.Friendly, Gui1.Colors.Friendly);
-                Game.Teams[(int) TeamType.waves_bots].SetTeamColors(new Color(0xFF5BADFF), Gui1.Colors.Enemy, Gui1.Colors.Enemy);
-                Game.Teams[(int) TeamType.spectators].SetTeamColors(new Color(0xFF5BADFF), Gui1.Colors.DimYellow, Gui1.Colors.DimYellow);
+                BelroTo.Game.Teams[(int) TeamType.waves_players].SetTeamColors(new Color(0xFF5BADFF), Gui1.Colors.Friendly, Gui1.Colors.Friendly);
+                BelroTo.Game.Teams[(int) TeamType.waves_bots].SetTeamColors(new Color(0xFF5BADFF), Gui1.Colors.Enemy, Gui1.Colors.Enemy);
+                BelroTo.Game.Teams[(int) TeamType.spectators].SetTeamColors(new Color(0xFF5BADFF), Gui1.Colors.DimYellow, Gui1.Colors.DimYellow);
 
                 WavesClientController = new WavesClientController();
                 FirstPersonStanceHUD = new FirstPersonStanceHUD();

@@ -1,7 +1,6 @@
 using System;
 using BelroTo.Sdk.Internals;
 using BelroTo.Sdk.Internals.Network;
-using BelroTo.Waves;
 
 namespace BelroTo.Mod
 {
@@ -55,7 +54,7 @@ namespace BelroTo.Mod
             public override void OnMessageReceived(Player sender, NetmsgConnection connection)
             {
                 if (connection == NetmsgConnection.Server) throw new Exception("Client-only method");
-                WavesClientController.InitMessageReceived();
+                BelroTo.Waves.WavesClientController.InitMessageReceived();
             }
         }
 
@@ -71,21 +70,21 @@ namespace BelroTo.Mod
 
                 // A full mode answers only the requesting client with RequestJoinFailed, and the
                 // player is not added.
-                if (WavesServerController.SpaceForNewPlayer()) {
-                    WavesServerController.AddPlayer(sender);
+                if (BelroTo.Waves.WavesServerController.SpaceForNewPlayer()) {
+                    BelroTo.Waves.WavesServerController.AddPlayer(sender);
                     // When the status is Ready, a player with no live agent is respawned straight
                     // away. In any other status they are only added and must wait.
-                    if (WavesServerController.WaveStatus == WavesStatus.Ready) {
+                    if (BelroTo.Waves.WavesServerController.WaveStatus == WavesServerController.Status.Preparing) {
                         // A live agent is killed so the player leaves their current body and comes
                         // back through the waves spawn flow.
                         if (sender.Agent != null && sender.Agent.Valid && sender.Agent.IsAlive) {
-                            WavesServerController.TeleportAndKill(sender.Agent);
+                            BelroTo.Waves.WavesServerController.TeleportAndKill(sender.Agent);
                         } else {
-                            WavesServerController.RespawnPlayer((WavesPlayerData)sender.Get<PlayerData>());
+                            BelroTo.Waves.WavesServerController.RespawnPlayer((WavesPlayerData)sender.Get<PlayerData>());
                         }
                     } else {
                         if (sender.Agent != null && sender.Agent.Valid && sender.Agent.IsAlive) {
-                            WavesServerController.TeleportAndKill(sender.Agent);
+                            BelroTo.Waves.WavesServerController.TeleportAndKill(sender.Agent);
                         }
                     }
                 } else {
@@ -126,8 +125,8 @@ namespace BelroTo.Mod
                 // Every client gets the status and castle HP, but only the player who joined sees
                 // the welcome line.
                 if (_playerId.Value == Network.MyPlayer.Id) GeneralClientMessages.AddMessage("Welcome to Hold Your Ground.", GuiColor.Orange);
-                WavesClientController.UpdateWavesStatus(_waveNumber.Value, _started.Value, _timeTilNextWave.Value);
-                WavesClientController.CastleHP = _castleIntegrity.Value;
+                BelroTo.Waves.WavesClientController.UpdateWavesStatus(_waveNumber.Value, _started.Value, _timeTilNextWave.Value);
+                BelroTo.Waves.WavesClientController.CastleHP = _castleIntegrity.Value;
             }
         }
 
@@ -154,7 +153,7 @@ namespace BelroTo.Mod
                     }
                     return;
                 }
-                WavesServerController.RemovePlayer(sender, _kicked.Value);
+                BelroTo.Waves.WavesServerController.RemovePlayer(sender, _kicked.Value);
             }
         }
 
@@ -173,7 +172,7 @@ namespace BelroTo.Mod
             {
                 if (connection == NetmsgConnection.Server) throw new Exception("Client-only method");
 
-                WavesClientController.CurrentWavePopulation = _population.Value;
+                BelroTo.Waves.WavesClientController.CurrentWavePopulation = _population.Value;
             }
         }
 
@@ -202,8 +201,8 @@ namespace BelroTo.Mod
                 if (!_started.Value && _waveNumber.Value > 1) {
                     SoundSystem.PlaySoundEvent(SoundRules.SoundRuleDict["_round_won"].GetSound());
                 }
-                WavesClientController.UpdateWavesStatus(_waveNumber.Value, _started.Value, _timeTilNextWave.Value);
-                WavesClientController.CastleHP = _castleIntegrity.Value;
+                BelroTo.Waves.WavesClientController.UpdateWavesStatus(_waveNumber.Value, _started.Value, _timeTilNextWave.Value);
+                BelroTo.Waves.WavesClientController.CastleHP = _castleIntegrity.Value;
             }
         }
 
@@ -305,7 +304,7 @@ namespace BelroTo.Mod
                 // "An" is chosen only for Assassin, and every other class gets "A". A new class
                 // name starting with a vowel would need adding here.
                 GeneralClientMessages.AddMessage(((_enemyClass.Value == WavesClass.Assassin) ? "An " : "A ") + _enemyClass.Value.ToString() + " has breached the castle! (-" + _damage.Value.ToString() + " Integrity)", GuiColor.PaleVioletRed);
-                WavesClientController.CastleHP = _castleIntegrity.Value;
+                BelroTo.Waves.WavesClientController.CastleHP = _castleIntegrity.Value;
                 // An integrity of exactly 0 marks the castle as lost and adds the overrun line
                 // after the breach line.
                 if (_castleIntegrity.Value == 0) GeneralClientMessages.AddMessage("The enemies have overun the castle!", GuiColor.Red);
@@ -328,7 +327,7 @@ namespace BelroTo.Mod
                 if (connection == NetmsgConnection.Server) throw new Exception("Client-only method");
 
                 GeneralClientMessages.AddMessage("Your hard fought defense has bought time to reinforce the castle!", GuiColor.DarkOrange);
-                WavesClientController.CastleHP = _castleIntegrity.Value;
+                BelroTo.Waves.WavesClientController.CastleHP = _castleIntegrity.Value;
             }
         }
 
@@ -343,7 +342,7 @@ namespace BelroTo.Mod
                 if (connection != NetmsgConnection.Server) throw new Exception("server-only method");
                 if (sender.Get<PlayerData>().IsAlive()) throw new Exception("Trying to respawn alive character ");
 
-                WavesServerController.RespawnPlayer((WavesPlayerData)sender.Get<PlayerData>());
+                BelroTo.Waves.WavesServerController.RespawnPlayer((WavesPlayerData)sender.Get<PlayerData>());
             }
         }
 

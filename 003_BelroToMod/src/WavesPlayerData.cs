@@ -1,5 +1,6 @@
 using BelroTo.Sdk;
 using BelroTo.Sdk.Internals;
+using static BelroTo.Mod.BelroTo;
 
 namespace BelroTo.Mod
 {

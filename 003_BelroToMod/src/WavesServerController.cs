@@ -4,12 +4,12 @@ using System.Linq;
 using BelroTo.Common;
 using BelroTo.Common.Battlegrounds.Dto;
 using BelroTo.Mod.Battlegrounds.Logic;
-using BelroTo.Mod.Battlegrounds.Logic.Projectiles;
+using static BelroTo.Mod.Battlegrounds.Logic.Projectiles;
 using BelroTo.Mod.Utils;
 using BelroTo.Sdk;
 using BelroTo.Sdk.Internals;
 using BelroTo.Sdk.Internals.Network;
-using BelroTo.Waves;
+using Network = BelroTo.Sdk.Internals.Network;
 
 namespace BelroTo.Mod
 {
@@ -106,15 +106,15 @@ namespace BelroTo.Mod
             }
 
             // Event subbings
-            BattleEvent.NetworkPlayerConnected(Game.BattlegroundsServerController.OnPlayerConnected);
+            BattleEvent.NetworkPlayerConnected(BelroTo.Game.BattlegroundsServerController.OnPlayerConnected);
             // The chained subscriptions fix the order: the battlegrounds controller gets the
             // player's data, the events manager initialises the player, and only then does
             // OnPlayerConnected run.
-            Game.BattlegroundsServerController.PlayerDataObtained += Game.PlayersEventsManager.OnPlayerConnected;
-            Game.PlayersEventsManager.PlayerInitialized           += OnPlayerConnected;
+            BelroTo.Game.BattlegroundsServerController.PlayerDataObtained += BelroTo.Game.PlayersEventsManager.OnPlayerConnected;
+            BelroTo.Game.PlayersEventsManager.PlayerInitialized           += OnPlayerConnected;
 
             BattleEvent.NetworkPlayerDisconnected(OnPlayerDisconnected);
-            Game.PlayersEventsManager.PlayerDisconnected += Game.BattlegroundsServerController.OnPlayerDisconnected;
+            BelroTo.Game.PlayersEventsManager.PlayerDisconnected += BelroTo.Game.BattlegroundsServerController.OnPlayerDisconnected;
 
             // Team 3 (overflow and spectators) can neither hit nor be hit, and nobody can hit
             // anyone during preparation.
@@ -190,14 +190,14 @@ namespace BelroTo.Mod
                 agent.Get<HumanAgentData>().Die(HitAnimations.Instance.GetFallDeathAnimation(agent), true);
             }
 
-            Game.PlayersEventsManager.OnPlayerDisconnected(player);
+            BelroTo.Game.PlayersEventsManager.OnPlayerDisconnected(player);
         }
         
         private void OnPlayerConnected(Network.Player player)
         {
             // Existing bots are sent first so the new client knows them before any join or status
             // messages that refer to them.
-            foreach (var wavesBot in WavesAIManager.WaveBots)
+            foreach (var wavesBot in BelroTo.Waves.WavesAIManager.WaveBots)
             {
                 SendBotInfoToNewPlayer(player, wavesBot);
             }
@@ -216,7 +216,7 @@ namespace BelroTo.Mod
                 AddPlayer(player);
             }
 
-            Game.BattlegroundsServerController.CheckPendingLowPlayerNotification(player, true, true);
+            BelroTo.Game.BattlegroundsServerController.CheckPendingLowPlayerNotification(player, true, true);
             WavesNetworkMessages.InitFinished.SendToClient(player);
         }
 
@@ -365,7 +365,7 @@ namespace BelroTo.Mod
 
                     // The wave is built from a zero-based index and the alive count taken at the
                     // start of this frame, before any removals above.
-                    WavesAIManager.SetNewWave(WaveNumber - 1, alive_players_this_round);
+                    BelroTo.Waves.WavesAIManager.SetNewWave(WaveNumber - 1, alive_players_this_round);
 
                     // Only players alive now take part in this wave's rewards, MVP choice and
                     // title grant.
@@ -420,7 +420,7 @@ namespace BelroTo.Mod
                         WavesNetworkMessages.WavesMVPMessage.SendToClient(PlayersThisRound[i], mvp.Get<PlayerData>().GetName(Color.White, false), top_score);
                     }
 
-                    Game.QuestEvents?.OnPlayerMVPGamemode(mvp);
+                    BelroTo.QuestEvents?.OnPlayerMVPGamemode(mvp);
                 }
                 
                 for (int i = 0; i < PlayersThisRound.Count; i++)
@@ -449,7 +449,7 @@ namespace BelroTo.Mod
                         // the matching rarity slot.
                         if (CHEST_REWARDS.ContainsKey(WaveNumber))
                         {
-                            var manager = Game.RewardsManager;
+                            var manager = BelroTo.Game.RewardsManager;
                             var rarity = manager.GenerateRarity(CHEST_REWARDS[WaveNumber]);
                             string reason = " for completing Wave " + WaveNumber;
                             BattlegroundsNetworkMessages.ChestsReceivedNotification.SendToClient(player,
@@ -493,7 +493,7 @@ namespace BelroTo.Mod
                         player.Get<WavesPlayerData>().WaveStreak++;
                     }
 
-                    Game.QuestEvents?.OnHYGWaveComplete(player, WaveNumber);
+                    BelroTo.QuestEvents?.OnHYGWaveComplete(player, WaveNumber);
                 }
                 
                 // XP_REWARD_VALUES.Length (35) is the last wave. Finishing it grants titles and
@@ -622,7 +622,7 @@ namespace BelroTo.Mod
         private bool BotsAllDead()
         {
             var result = true;
-            var waveBots = WavesAIManager.WaveBots;
+            var waveBots = BelroTo.Waves.WavesAIManager.WaveBots;
 
             for (int i = 0; i < waveBots.Count; i++)
             {
@@ -738,7 +738,7 @@ namespace BelroTo.Mod
         {
             // Leftover bots are made harmless rather than removed, and ResetWaves then sets up an
             // empty wave 0.
-            WavesAIManager.MakeWaveBotsHarmless();
+            BelroTo.Waves.WavesAIManager.MakeWaveBotsHarmless();
 
             ResetWaves();
         }
@@ -762,7 +762,7 @@ namespace BelroTo.Mod
             Initialised = false;
             CanRestartServer = true;
             
-            WavesAIManager.SetNewWave(WaveNumber, 0);
+            BelroTo.Waves.WavesAIManager.SetNewWave(WaveNumber, 0);
 
             ChangeStatus(Status.Preparing);
         }

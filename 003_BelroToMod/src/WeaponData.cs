@@ -6,8 +6,7 @@ using Newtonsoft.Json.Linq;
 using BelroTo.Common.Common;
 using BelroTo.Mod.Battlegrounds.Logic.Combat;
 using BelroTo.Mod.Battlegrounds.Logic.Combat.Ranged;
-using BelroTo.Mod.Battlegrounds.Logic.Network.Actions;
-using BelroTo.Mod.Battlegrounds.Logic.World.Managers;
+using BelroTo.Mod.Battlegrounds.Logic.Combat.Useless;
 using BelroTo.Sdk.Internals;
 using static BelroTo.Common.Common.Bones;
 

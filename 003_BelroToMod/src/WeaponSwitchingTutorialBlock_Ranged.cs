@@ -1,7 +1,7 @@
 using BelroTo.Mod.Battlegrounds.Logic.Combat;
-using BelroTo.Game;
 using BelroTo.Sdk.Internals;
 using BelroTo.Sdk;
+using Network = BelroTo.Sdk.Internals.Network;
 
 namespace BelroTo.Mod
 {
@@ -20,13 +20,13 @@ namespace BelroTo.Mod
 
     public override void ObjectiveStarted()
     {
-      Game.LogicCombat.CombatEvents.AgentSwitchedWeapon += AgentSwitchedWeapon;
+      BelroTo.Game.LogicCombat.CombatEvents.AgentSwitchedWeapon += AgentSwitchedWeapon;
       base.ObjectiveStarted();
     }
 
     public override void ObjectiveCompleted()
     {
-      Game.LogicCombat.CombatEvents.AgentSwitchedWeapon -= AgentSwitchedWeapon;
+      BelroTo.Game.LogicCombat.CombatEvents.AgentSwitchedWeapon -= AgentSwitchedWeapon;
       base.ObjectiveCompleted();
     }
 

@@ -1,4 +1,3 @@
-using BelroTo.Sdk.Internals.Weapons;
 
 namespace BelroTo.Mod;
 

@@ -43,29 +43,29 @@ namespace BelroTo.Mod
             PlayerName.Font = Appearances.SongStd.Regular(20);
             PlayerName.ForeColor = new Color(255, 255, 255, 255);
             PlayerName.BackColor = new Color(0, 255, 255, 255);
-            PlayerName.TextSizing = BelroTo.Sdk.Internals.TextSizing.Auto;
+            PlayerName.TextSizing = global::BelroTo.Sdk.Internals.TextSizing.Auto;
             PlayerName.TextAlign = Alignment.MiddleLeft;
             Children.Add(PlayerName);
 
-            AcceptButton = new Button(BelroTo.Mod.Gui1.Appearances.HudButtonSmallNoContentMargin);
+            AcceptButton = new Button(global::BelroTo.Mod.Gui1.Appearances.HudButtonSmallNoContentMargin);
             AcceptButton.Size = new Size(93f, 23f);
             AcceptButton.Position = new Point(283f, 2f);
             AcceptButton.Anchor = AnchorStyle.Left|AnchorStyle.Top;
             AcceptButton.Text = "ACCEPT";
             AcceptButton.Font = Appearances.SongStd.Regular(18);
             AcceptButton.ForeColor = new Color(255, 255, 255, 255);
-            AcceptButton.TextSizing = BelroTo.Sdk.Internals.TextSizing.Auto;
+            AcceptButton.TextSizing = global::BelroTo.Sdk.Internals.TextSizing.Auto;
             AcceptButton.TextAlign = Alignment.MiddleCenter;
             Children.Add(AcceptButton);
 
-            DeclineButton = new Button(BelroTo.Mod.Gui1.Appearances.HudButtonSmallNoContentMargin);
+            DeclineButton = new Button(global::BelroTo.Mod.Gui1.Appearances.HudButtonSmallNoContentMargin);
             DeclineButton.Size = new Size(93f, 23f);
             DeclineButton.Position = new Point(376f, 2f);
             DeclineButton.Anchor = AnchorStyle.Left|AnchorStyle.Top;
             DeclineButton.Text = "DECLINE";
             DeclineButton.Font = Appearances.SongStd.Regular(18);
             DeclineButton.ForeColor = new Color(255, 255, 255, 255);
-            DeclineButton.TextSizing = BelroTo.Sdk.Internals.TextSizing.Auto;
+            DeclineButton.TextSizing = global::BelroTo.Sdk.Internals.TextSizing.Auto;
             DeclineButton.TextAlign = Alignment.MiddleCenter;
             Children.Add(DeclineButton);
 
@@ -87,7 +87,7 @@ namespace BelroTo.Mod
             Attendance.Font = Appearances.SongStd.Regular(16);
             Attendance.ForeColor = new Color(255, 255, 255, 255);
             Attendance.BackColor = new Color(0, 255, 255, 255);
-            Attendance.TextSizing = BelroTo.Sdk.Internals.TextSizing.Auto;
+            Attendance.TextSizing = global::BelroTo.Sdk.Internals.TextSizing.Auto;
             Attendance.TextAlign = Alignment.MiddleLeft;
             Children.Add(Attendance);
         }

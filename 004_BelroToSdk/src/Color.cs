@@ -1,4 +1,6 @@
 using System;
+using System.Collections.Generic;
+using System.Linq;
 
 namespace BelroTo.Sdk
 {
@@ -31,6 +33,14 @@ namespace BelroTo.Sdk
         {
         }
 
+        /// <summary>
+        /// The same as the uint form, for int literals such as 0x00FFFFFF.
+        /// </summary>
+        public Color(int value)
+            : this((uint)value)
+        {
+        }
+
         public Color(NamedColor color)
             : this((uint)color)
         {
@@ -50,6 +60,16 @@ namespace BelroTo.Sdk
         public uint Value
         {
             get { return ((uint)A << 24) | ((uint)R << 16) | ((uint)G << 8) | B; }
+        }
+
+        public static bool operator ==(Color a, Color b)
+        {
+            return a.Value == b.Value;
+        }
+
+        public static bool operator !=(Color a, Color b)
+        {
+            return !(a == b);
         }
 
         public uint ToUnsignedInteger()
@@ -82,6 +102,14 @@ namespace BelroTo.Sdk
             return new Color(LerpChannel(A, to.A, t), LerpChannel(R, to.R, t), LerpChannel(G, to.G, t), LerpChannel(B, to.B, t));
         }
 
+        /// <summary>
+        /// Blends each channel towards the other colour by its own amount.
+        /// </summary>
+        public Color Lerp(Color to, float tA, float tR, float tG, float tB)
+        {
+            return new Color(LerpChannel(A, to.A, tA), LerpChannel(R, to.R, tR), LerpChannel(G, to.G, tG), LerpChannel(B, to.B, tB));
+        }
+
         private static byte LerpChannel(byte from, byte to, float t)
         {
             return (byte)Math.Min(Math.Max(Math.Round(from + (to - from) * t), 0), 255);
@@ -97,6 +125,11 @@ namespace BelroTo.Sdk
                 return new Color((byte)_random.Next(256), (byte)_random.Next(256), (byte)_random.Next(256));
             }
         }
+
+        /// <summary>
+        /// Every named colour, one entry per value.
+        /// </summary>
+        public static readonly IList<Color> Colors = Enum.GetValues(typeof(NamedColor)).Cast<NamedColor>().Distinct().Select(c => new Color(c)).ToList().AsReadOnly();
 
         public static Color AliceBlue => new Color(NamedColor.AliceBlue);
         public static Color Black => new Color(NamedColor.Black);

@@ -40,7 +40,7 @@ namespace BelroTo.Sdk.Internals
         /// The base gets a zero pointer first and SetPtr fills it in once the engine has built the
         /// animator for this instance.
         /// </summary>
-        public Animator(Skeleton skeleton, int channelCount) : base(IntPtr.Zero)
+        public Animator(Skeleton skeleton, int channelCount = 1) : base(IntPtr.Zero)
         {
             // The channel count is fixed at creation, and ChannelCount reads it back.
             SetPtr(INTL_Create(this, skeleton.GetPtrOrThrow(), channelCount));

@@ -91,7 +91,7 @@ namespace BelroTo.Sdk.Internals
         /// With defaults the entity gets static physics and a default-constructed interactions
         /// struct.
         /// </summary>
-        public Entity CreateEntity(BlueprintCreationMode mode, EntityBodyPhysicsMode physicsMode = EntityBodyPhysicsMode.Static, PhysicsObjectInteractions physicsInteractions = new PhysicsObjectInteractions())
+        public Entity CreateEntity(BlueprintCreationMode mode = BlueprintCreationMode.Both, EntityBodyPhysicsMode physicsMode = EntityBodyPhysicsMode.Static, PhysicsObjectInteractions physicsInteractions = new PhysicsObjectInteractions())
         {
             return INTL_CreateEntity(Ptr, mode, physicsMode, ref physicsInteractions);
         }
@@ -102,12 +102,12 @@ namespace BelroTo.Sdk.Internals
         /// Index is not checked here; valid values run from 0 to ModelCount minus one, and the
         /// native side decides what happens outside that range.
         /// </summary>
-        public Model GetModel(int index)
+        public Model GetModel(int index = 0)
         {
             return INTL_GetModel(Ptr, index);
         }
 
-        public Transform GetModelTransform(int index)
+        public Transform GetModelTransform(int index = 0)
         {
             return INTL_GetModelTransform(Ptr, index);
         }

@@ -30,6 +30,7 @@ namespace BelroTo.Sdk.Internals
         Model = Graphics,
         Phantom = Graphics,
         DesignTime = Graphics,
+        CreateInactive = Graphics,
         Body = Physics,
     }
 }

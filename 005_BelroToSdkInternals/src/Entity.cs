@@ -298,7 +298,7 @@ namespace BelroTo.Sdk.Internals
 		/// <summary>
 		/// The flags are forwarded unchanged to the native EndUpdate.
 		/// </summary>
-		public void EndUpdate(EntityUpdateFlags flags)
+		public void EndUpdate(EntityUpdateFlags flags = EntityUpdateFlags.Full)
 		{
 			INTL_EndUpdate(Ptr, flags);
 		}
@@ -439,6 +439,14 @@ namespace BelroTo.Sdk.Internals
 		}
 
 		/// <summary>
+		/// With the identity transform; bone -1 attaches the model to no bone.
+		/// </summary>
+		public EntityModelId AddAnimatedModelInstance(Model model, int bone = -1)
+		{
+			return AddAnimatedModelInstance(model, bone, Transform.Identity);
+		}
+
+		/// <summary>
 		/// Takes an index, not the EntityModelId from AddModelInstance. Use FindModelInstance to
 		/// get from one to the other.
 		/// </summary>
@@ -467,7 +475,7 @@ namespace BelroTo.Sdk.Internals
 			return INTL_GetModelInstanceId(Ptr, index);
 		}
 
-		public Model GetModelInstanceModel(int index)
+		public Model GetModelInstanceModel(int index = 0)
 		{
 			return INTL_GetModelInstanceModel(Ptr, index);
 		}
@@ -597,7 +605,7 @@ namespace BelroTo.Sdk.Internals
 		/// <summary>
 		/// tint is forwarded as a raw uint with no packing or validation here.
 		/// </summary>
-		public EntityDecalId AddDecalInstance(Decal decal, Transform transform, uint tint)
+		public EntityDecalId AddDecalInstance(Decal decal, Transform transform, uint tint = 0xFFFFFFFF)
 		{
 			return INTL_AddDecalInstance(Ptr, decal.GetPtrOrThrow(), ref transform, tint);
 		}

@@ -50,6 +50,14 @@ namespace BelroTo.Sdk.Internals
 			INTL_Message(text, color);
 		}
 
+		/// <summary>
+		/// Shows the value's text (its ToString).
+		/// </summary>
+		public static void Message(object value, uint color = 0xFFFFFFFF)
+		{
+			Message(value?.ToString(), color);
+		}
+
 		public static bool IsDedicatedServer => INTL_IsDedicatedServer();
 
 		public static string UserDirectoryPath => INTL_GetUserDirectoryPath();

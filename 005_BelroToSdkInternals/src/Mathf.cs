@@ -30,6 +30,7 @@ namespace BelroTo.Sdk.Internals
 		public static float Sqrt(float value) { return (float)Math.Sqrt(value); }
 		public static float Pow(float value, float power) { return (float)Math.Pow(value, power); }
 		public static float Log(float value) { return (float)Math.Log(value); }
+		public static float Log(float value, float newBase) { return (float)Math.Log(value, newBase); }
 
 		public static float Sin(float value) { return (float)Math.Sin(value); }
 		public static float Cos(float value) { return (float)Math.Cos(value); }

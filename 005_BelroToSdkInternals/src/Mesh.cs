@@ -202,7 +202,7 @@ namespace BelroTo.Sdk.Internals
 
 		#endregion
 
-		public void EndUpdate(MeshUpdateFlags flags)
+		public void EndUpdate(MeshUpdateFlags flags = MeshUpdateFlags.All)
 		{
 			INTL_EndUpdate(Ptr, flags);
 		}

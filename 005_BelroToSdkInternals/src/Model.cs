@@ -126,7 +126,7 @@ namespace BelroTo.Sdk.Internals
 			INTL_RemovePart(Ptr, lod, part);
 		}
 
-		public Mesh GetMesh(int lod, int part)
+		public Mesh GetMesh(int lod, int part = 0)
 		{
 			return INTL_GetMesh(Ptr, lod, part);
 		}

@@ -7,6 +7,11 @@ namespace BelroTo.Sdk.Internals
 	/// </summary>
 	public struct PhysicsFilter
 	{
+		/// <summary>
+		/// The zeroed filter (type Any).
+		/// </summary>
+		public static readonly PhysicsFilter Default = new PhysicsFilter();
+
 		public uint Flags;
 		public uint Mask;
 		public uint Group;

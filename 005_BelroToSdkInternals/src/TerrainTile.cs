@@ -144,6 +144,14 @@ namespace BelroTo.Sdk.Internals
             INTL_EndUpdate(Ptr, flags, ref lowerLeftCoord, ref upperRightCoord);
         }
 
+        /// <summary>
+        /// Commits the whole tile: coordinates 0 to Resolution - 1 on both axes.
+        /// </summary>
+        public void EndUpdate(TerrainTileUpdateFlags flags)
+        {
+            EndUpdate(flags, Vector2Int.Zero, new Vector2Int(Resolution - 1));
+        }
+
         public void Preload()
         {
             INTL_Preload(Ptr);

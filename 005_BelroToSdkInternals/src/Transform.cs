@@ -192,6 +192,17 @@ namespace BelroTo.Sdk.Internals
 		}
 
 		/// <summary>
+		/// Gets the angle (in radians) the front direction is turned about the right axis: its
+		/// pitch above the horizontal plane, negative below it.
+		/// </summary>
+		/// <returns>The angle, in radians.</returns>
+		public float GetRightRotation()
+		{
+			var forward = Forward;
+			return Mathf.Atan2(forward.Z, forward.XY.Length());
+		}
+
+		/// <summary>
 		/// Rotate the transform a given <paramref name="angle"/> (in radians) to the right.
 		/// </summary>
 		/// <param name="angle">The angle, in radians.</param>

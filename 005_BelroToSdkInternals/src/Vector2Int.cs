@@ -20,6 +20,10 @@ namespace BelroTo.Sdk.Internals
 			Y = y;
 		}
 
+		public Vector2Int(int value) : this(value, value)
+		{
+		}
+
 		public Vector2Int XY { get { return this; } }
 
 		public static Vector2Int operator +(Vector2Int a, int b) { return new Vector2Int(a.X + b, a.Y + b); }
@@ -28,6 +32,11 @@ namespace BelroTo.Sdk.Internals
 		public static Vector2Int operator -(Vector2Int a, Vector2Int b) { return new Vector2Int(a.X - b.X, a.Y - b.Y); }
 		public static Vector2Int operator *(Vector2Int a, int b) { return new Vector2Int(a.X * b, a.Y * b); }
 		public static Vector2Int operator /(Vector2Int a, int b) { return new Vector2Int(a.X / b, a.Y / b); }
+
+		/// <summary>
+		/// An int stands for the vector with that value in both components.
+		/// </summary>
+		public static implicit operator Vector2Int(int value) { return new Vector2Int(value); }
 
 		public static bool operator ==(Vector2Int a, Vector2Int b) { return a.X == b.X && a.Y == b.Y; }
 		public static bool operator !=(Vector2Int a, Vector2Int b) { return !(a == b); }

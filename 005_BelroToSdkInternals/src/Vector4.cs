@@ -36,6 +36,11 @@ namespace BelroTo.Sdk.Internals
 		public static Vector4 operator *(Vector4 a, float b) { return new Vector4(a.X * b, a.Y * b, a.Z * b, a.W * b); }
 		public static Vector4 operator /(Vector4 a, float b) { return new Vector4(a.X / b, a.Y / b, a.Z / b, a.W / b); }
 
+		/// <summary>
+		/// A float stands for the vector with that value in all four components.
+		/// </summary>
+		public static implicit operator Vector4(float value) { return new Vector4(value, value, value, value); }
+
 		public static bool operator ==(Vector4 a, Vector4 b) { return a.X == b.X && a.Y == b.Y && a.Z == b.Z && a.W == b.W; }
 		public static bool operator !=(Vector4 a, Vector4 b) { return !(a == b); }
 

@@ -103,7 +103,7 @@ namespace BelroTo.Sdk.Internals
         /// <summary>
         /// The cloud shadow texture is optional; null is sent as a null pointer.
         /// </summary>
-        public void SetSunLighting(Vector4 color, Vector3 direction, Texture cloudShadowsTexture, Vector4 cloudShadowsParams)
+        public void SetSunLighting(Vector4 color, Vector3 direction, Texture cloudShadowsTexture = null, Vector4 cloudShadowsParams = default)
         {
             INTL_SetSunLighting(Ptr, ref color, ref direction, cloudShadowsTexture.GetPtrOrNull(), ref cloudShadowsParams);
         }

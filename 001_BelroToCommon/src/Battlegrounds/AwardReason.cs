@@ -10,6 +10,10 @@ namespace BelroTo.Common.Battlegrounds {
 		None,
 		LevelUp,
 		Retirement,
-		Chest
+		Chest,
+		AUTHORIZED,
+		LEVEL = LevelUp,
+		LOOTCHEST = Chest,
+		RETIRE = Retirement,
 	}
 }

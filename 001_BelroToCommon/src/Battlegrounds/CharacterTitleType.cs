@@ -4,6 +4,7 @@ namespace BelroTo.Common.Battlegrounds {
 		/// Prefix is 0 and Suffix is 1; keep this order.
 		/// </summary>
 		Prefix,
-		Suffix
+		Suffix,
+		None,
 	}
 }

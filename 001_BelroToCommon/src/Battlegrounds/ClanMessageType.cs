@@ -11,5 +11,15 @@ namespace BelroTo.Common.Battlegrounds {
 		RequestToJoinClanAccepted,
 		RequestToJoinClanRejected,
 		EvictedFromClan,
+		ApprovedForClan,
+		Disbanded,
+		InClan,
+		InviteSent,
+		MemberToLeader,
+		NewApplicant,
+		RemovedFromClan,
+		Request,
+		RequestSent,
+		RequestToMember,
 	}
 }

@@ -5,6 +5,7 @@ namespace BelroTo.Common.Battlegrounds {
 		/// </summary>
 		Open,
 		InviteOnly,
-		Disbanded
+		Disbanded,
+		RequiresInvite = InviteOnly,
 	}
 }

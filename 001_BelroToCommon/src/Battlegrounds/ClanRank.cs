@@ -7,6 +7,10 @@ namespace BelroTo.Common.Battlegrounds {
 		None,
 		Member,
 		Lieutenant,
-		Leader
+		Leader,
+		Captain,
+		Grunt,
+		Officer,
+		NotInClan = None,
 	}
 }

@@ -12,6 +12,15 @@ namespace BelroTo.Common.Battlegrounds {
 		Legs,
 		Weapon,
 		Shield,
-		Projectiles
+		Projectiles,
+		Feet,
+		Hands,
+		Item3,
+		LGrip,
+		MainHand,
+		Melee,
+		OffHand,
+		RGrip,
+		Torso,
 	}
 }

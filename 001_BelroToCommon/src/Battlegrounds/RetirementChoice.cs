@@ -7,6 +7,10 @@ namespace BelroTo.Common.Battlegrounds {
 		Health,
 		AttackSpeed,
 		MovementSpeed,
-		Damage
+		Damage,
+		TwoAttackSpeed,
+		TwoDamage,
+		TwoHealth,
+		TwoMovementSpeed,
 	}
 }

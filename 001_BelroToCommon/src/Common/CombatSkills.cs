@@ -6,6 +6,16 @@ namespace BelroTo.Common.Common {
 		/// </summary>
 		Melee = 0,
 		Ranged = 1,
-		Armor = 2
+		Armor = 2,
+		Athletics,
+		Combat,
+		Powerstrike,
+		Recover,
+		Reflexes,
+		Archery = Ranged,
+		Armoring = Armor,
+		Mele = Melee,
+		MeleeCombat = Melee,
+		RangedCombat = Ranged,
 	}
 }

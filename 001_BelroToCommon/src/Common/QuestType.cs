@@ -30,9 +30,23 @@ namespace BelroTo.Common.Common
         WavesEvent2,
         WavesEvent3,
         WavesEvent4,
+        BattleArena,
+        BattleDuel,
+        BattleHYG,
+        BattleTwoHand,
+        DailyBow,
+        DailyShield,
+        DailySkirmish,
+        KillBots,
+        WaveEvent0,
+        WaveEvent1,
+        WaveEvent2,
+        WaveEvent3,
         /// <summary>
         /// Length is a count sentinel and has to stay last, so insert new quests before it.
         /// </summary>
-        Length
+        Length,
+        OneHandedMaster = OneHandMaster,
+        TwoHandedMaster = TwoHandMaster,
     }
 }

@@ -7,5 +7,8 @@ namespace BelroTo.Common.Common {
         Ban,
         Mute,
         Rebalance,
+        BAN = Ban,
+        KICK = Kick,
+        MUTE = Mute,
     }
 }

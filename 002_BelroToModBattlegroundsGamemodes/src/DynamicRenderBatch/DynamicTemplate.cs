@@ -7,9 +7,6 @@ using System.IO;
 using Newtonsoft.Json;
 using BelroTo.Common.Master.Dto.Epic;
 using BelroTo.Mod.Battlegrounds.Gamemodes.TheEpic.Map;
-using BelroTo.Sdk.Fugue.Core;
-using BelroTo.Sdk.Fugue.Serialization;
-using BelroTo.Sdk.Internals.Serialization;
 using BelroTo.Sdk.Logging;
 
 namespace BelroTo.Mod.Battlegrounds.Gamemodes.TheEpic.DynamicRenderBatch
@@ -55,7 +52,7 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.TheEpic.DynamicRenderBatch
                         // keep the default of 0.6.
                         switch (ty)
                         {
-                            case TileTerrainType.Farm:
+                            case TileTerrainType.Field:
                                 batches[i,j][(int) ty]._randomThreshold = 0.4f;
                                 break;
                             case TileTerrainType.Forest:
@@ -92,11 +89,11 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.TheEpic.DynamicRenderBatch
                 tiles[(int) ty] = new List<List<Tuple<Mesh, Material, List<Sdk.Internals.Transform>>>>();
 
 
-                // Types with no case, such as Settlement, leave the name null, so the file names
+                // Types with no case, such as Water, leave the name null, so the file names
                 // have no terrain part.
                 string tipech = null;
                 switch (ty) {
-                    case TileTerrainType.Farm:
+                    case TileTerrainType.Field:
                         tipech = "farm";
                         break;
 
@@ -161,8 +158,6 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.TheEpic.DynamicRenderBatch
         public static Sdk.Internals.MeshRenderBatch[] GetTileBatch(DiscretePointDto coordinates, TileTerrainType type)
         {
             if (Batches == null)
-                return null;
-            if (type == TileTerrainType.Settlement)
                 return null;
             // X % 10 is negative for negative coordinates, which would fail the array index.
             var x = coordinates.X % 10;

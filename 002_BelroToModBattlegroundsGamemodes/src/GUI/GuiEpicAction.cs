@@ -1,6 +1,5 @@
 using BelroTo.Common.Master.Dto.EpicNew;
 using BelroTo.Mod.Battlegrounds.Gamemodes.TheEpic.GUI.Actions;
-using BelroTo.Mod.Battlegrounds.Tactical.Gui;
 using BelroTo.Sdk.Gui;
 using System.Linq;
 

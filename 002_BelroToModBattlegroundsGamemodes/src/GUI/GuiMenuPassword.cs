@@ -9,7 +9,7 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.TheEpic.Gui
 
         public GuiMenuPassword()
         {
-            Padding = new BelroTo.Sdk.Gui.Padding(0, 10, 0, 10);
+            Padding = new global::BelroTo.Sdk.Gui.Padding(0, 10, 0, 10);
             Children.Add(new TheEpicPanel(() => true,
                 new TheEpicHeader("Passphrase"),
                 TheEpicGuiLine.GetLineElement(new TheEpicLabel("Set a Passphrase to share with friends, allowing them to join battles on your side")

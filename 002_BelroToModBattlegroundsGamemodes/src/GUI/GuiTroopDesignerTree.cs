@@ -32,9 +32,9 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.TheEpic.Gui
             _epicItemTree = epicItemTree;
             _originalTroop = troop;
             _visualisationNodes = new EpicItemTreeDesignNodeDto[ 0 ];
-            // The node array starts empty and is passed by ref, so GetVisualElements may replace
+            // The node array starts empty and is passed as out, so GetVisualElements replaces
             // it with a new array; every later loop reads the filled array.
-            _epicItemTree.GetVisualElements(_originalTroop, ref _visualisationNodes);
+            _epicItemTree.GetVisualElements(_originalTroop, out _visualisationNodes);
 
             var content = CreateContent();
             Children.Add(content);

@@ -1,5 +1,6 @@
 using System;
 using BelroTo.Mod.Gui1;
+using BelroTo.Mod.Battlegrounds.Gamemodes.TheEpic.Gui;
 using BelroTo.Sdk.Gui;
 using BelroTo.Sdk.Internals;
 using Color = BelroTo.Sdk.Color;
@@ -51,7 +52,7 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.TheEpic.GUI
 			public Labels()
 			{
 				Size = TheEpicGui.ScaleObject(new Size(600, 170));
-				Position = new Point(Application.Width/2 - Size.Width, (Application.Height - Size.Height)/2);
+				Position = new Point(UI.Size.X/2 - Size.Width, (UI.Size.Y - Size.Height)/2);
 				Anchor = AnchorStyle.None;
 
 				var startLabel = new Label

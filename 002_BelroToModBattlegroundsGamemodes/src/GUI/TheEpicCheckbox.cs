@@ -18,15 +18,15 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.TheEpic.Gui
         /// <summary>
         /// The dictionary argument is not stored; it only selects between constructors.
         /// </summary>
-        public TheEpicCheckbox(Dictionary<TType, TheEpicCheckbox<TType>> selected, TType element) : base(BelroTo.Sdk.Gui.DefaultAppearances.CheckBox)
+        public TheEpicCheckbox(Dictionary<TType, TheEpicCheckbox<TType>> selected, TType element) : base(global::BelroTo.Sdk.Gui.DefaultAppearances.CheckBox)
         {
             _element = element;
             // Slightly shorter than wide: half the element padding is taken off the height.
             Size = new Size(TheEpicGui.ElementsSize.Height, TheEpicGui.ElementsSize.Height - TheEpicGui.ElementsPadding.Width / 2f);
-            Appearance = BelroTo.Mod.Gui1.Appearances.CheckBox;
+            Appearance = global::BelroTo.Mod.Gui1.Appearances.CheckBox;
         }
 
-        public TheEpicCheckbox(Dictionary<TType, TheEpicCheckbox<TType>> selected) : base(BelroTo.Sdk.Gui.DefaultAppearances.CheckBox)
+        public TheEpicCheckbox(Dictionary<TType, TheEpicCheckbox<TType>> selected) : base(global::BelroTo.Sdk.Gui.DefaultAppearances.CheckBox)
         {
             Size = new Size(TheEpicGui.ElementsSize.Height, TheEpicGui.ElementsSize.Height);
         }

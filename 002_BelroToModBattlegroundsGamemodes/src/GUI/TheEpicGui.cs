@@ -1,16 +1,7 @@
-using BelroTo.Common.Free.Dto.Multiplayer;
 using BelroTo.Common.Master;
 using BelroTo.Common.Master.Dto.EpicNew;
-using BelroTo.Common.Master.Dto.Subscription;
-using BelroTo.Mod.AttributeDefinitions;
-using BelroTo.Mod.Battlegrounds.Gamemodes.TheEpic.Exceptions;
-using BelroTo.Mod.Integration.Connector;
-using BelroTo.Mod.Integration.Connector.Services;
 using BelroTo.Sdk.Gui;
 using BelroTo.Sdk.Internals;
-using BelroTo.Sdk.Mission;
-using static BelroTo.Common.Master.Dto.ItemTypeDto;
-using Constants = BelroTo.Sdk.Constants;
 
 namespace BelroTo.Mod.Battlegrounds.Gamemodes.TheEpic.Gui
 {
@@ -41,6 +32,19 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.TheEpic.Gui
             Padding = new Padding();
             Dock = DockStyle.Right;
             AutoScroll = true;
+        }
+
+        /// <summary>
+        /// Scales a size or position laid out for a 1920 x 1080 screen to the current screen.
+        /// </summary>
+        public static Size ScaleObject(Size size)
+        {
+            return new Size(size.Width * UI.Size.X / 1920f, size.Height * UI.Size.Y / 1080f);
+        }
+
+        public static Sdk.Gui.Point ScaleObject(Sdk.Gui.Point point)
+        {
+            return new Sdk.Gui.Point(point.X * UI.Size.X / 1920f, point.Y * UI.Size.Y / 1080f);
         }
 
         internal void ShowKingdomPicker(EpicRegisterDto response)

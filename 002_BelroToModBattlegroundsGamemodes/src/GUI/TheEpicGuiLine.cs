@@ -30,11 +30,11 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.TheEpic.Gui
         /// slots. Equal fractions let the row scale on both axes; unequal ones only scale
         /// vertically.
         /// </summary>
-        public static TheEpicGuiLine GetLineElements(float[] size,Control[] elements)
+        public static TheEpicGuiLine GetLineElements(float[] size,params Control[] elements)
         {
             var result = new TheEpicGuiLine(size.All(x => x == size.First())?DimensionTransform.All:DimensionTransform.VerticalOnly)
             {
-                Size = new BelroTo.Sdk.Gui.Size(0.1f, TheEpicGui.ElementsSize.Height),
+                Size = new global::BelroTo.Sdk.Gui.Size(0.1f, TheEpicGui.ElementsSize.Height),
                 _elements = new Label[size.Length]
             };
 
@@ -69,7 +69,7 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.TheEpic.Gui
         {
             return new Label
             {
-                Size = new BelroTo.Sdk.Gui.Size((width * TheEpicGui.ElementsSize.Width) - TheEpicGui.ElementsPadding.Width * 2, TheEpicGui.ElementsSize.Height),
+                Size = new global::BelroTo.Sdk.Gui.Size((width * TheEpicGui.ElementsSize.Width) - TheEpicGui.ElementsPadding.Width * 2, TheEpicGui.ElementsSize.Height),
                 Margin = new Padding(0, 0, TheEpicGui.ElementsPadding.Width, 0),
                 Padding = new Padding(TheEpicGui.ElementsPadding.Width / 2, TheEpicGui.ElementsPadding.Width / 2, TheEpicGui.ElementsPadding.Width / 2, 0)
             };

@@ -1,15 +1,9 @@
-using BelroTo.Common.Free.Dto.Multiplayer;
 using BelroTo.Common.Master;
 using BelroTo.Common.Master.Dto.EpicNew;
-using BelroTo.Mod.AttributeDefinitions;
-using BelroTo.Mod.Battlegrounds.Epic.Dto;
 using BelroTo.Mod.Battlegrounds.Gamemodes.TheEpic.Map;
 using BelroTo.Sdk.Gui;
 using BelroTo.Sdk.Internals;
-using BelroTo.Sdk.Internals.ColorUtils;
-using BelroTo.Sdk.Mission;
 using Agent = BelroTo.Sdk.Internals.Agent;
-using Constants = BelroTo.Sdk.Constants;
 
 namespace BelroTo.Mod.Battlegrounds.Gamemodes.TheEpic.Gui
 {

@@ -30,7 +30,7 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.TheEpic.Gui
                 Visible = Enabled = true;
                 // If the menu is 60 tall, the window height becomes 100.
                 Size = new Size(800f, Math.Max(100f, _window?.Size.Height ?? 0));
-                Position = new Point((Internals.UI.Size.X - Size.Width) / 2f, (Internals.UI.Size.Y - Size.Height) / 2f);
+                Position = new Point((Sdk.Internals.UI.Size.X - Size.Width) / 2f, (Sdk.Internals.UI.Size.Y - Size.Height) / 2f);
             }
             else
             {

@@ -9,10 +9,10 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.TheEpic.Gui
     {
         public TheEpicLines()
         {
-            Size = new BelroTo.Sdk.Gui.Size(0, 0);
+            Size = new global::BelroTo.Sdk.Gui.Size(0, 0);
             Dock = DockStyle.Top;
-            Margin = new BelroTo.Sdk.Gui.Padding(5, 5, 5, 5);
-            Padding = new BelroTo.Sdk.Gui.Padding(0, 0, 0, 0);
+            Margin = new global::BelroTo.Sdk.Gui.Padding(5, 5, 5, 5);
+            Padding = new global::BelroTo.Sdk.Gui.Padding(0, 0, 0, 0);
         }
     }
 }

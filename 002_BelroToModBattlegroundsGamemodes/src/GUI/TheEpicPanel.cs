@@ -15,8 +15,8 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.TheEpic.Gui
         {
             ControlStyle = Gui1.Appearances.WindowThinBorderWithBar;
             _isVisible = isVisible;
-            Margin = new BelroTo.Sdk.Gui.Padding(10, 10, 10, 10);
-            Padding = new BelroTo.Sdk.Gui.Padding(10, 0, 10, 10);
+            Margin = new global::BelroTo.Sdk.Gui.Padding(10, 10, 10, 10);
+            Padding = new global::BelroTo.Sdk.Gui.Padding(10, 0, 10, 10);
             Children.Add(panels);
 
             Dock = DockStyle.Top;

@@ -1,5 +1,4 @@
 using BelroTo.Common.Master.Dto.EpicNew;
-using BelroTo.Sdk.Fugue.Core;
 
 namespace BelroTo.Mod.Battlegrounds.Gamemodes.TheEpic.GameEntities {
     /// <summary>

@@ -15,7 +15,7 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.TheEpic.GameEntities
     internal class HomeCastle : MapEntity
     {
         public HomeCastleDto Data;
-        public static BelroTo.Sdk.Internals.Mesh _castle = AssetsHelper.Mesh("/mod/icons/settlements/icon_castle.1");
+        public static global::BelroTo.Sdk.Internals.Mesh _castle = AssetsHelper.Mesh("/mod/icons/settlements/icon_castle.1");
 
         public HomeCastle(HomeCastleDto data, EpicTerrainHexMap terrainHexMap)
             : base(data, terrainHexMap)
@@ -38,7 +38,7 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.TheEpic.GameEntities
     internal class TileClaimInProgress : MapEntity
     {
         public TileClaimInProgressDto Data;
-        public static BelroTo.Sdk.Internals.Mesh _castle = AssetsHelper.Mesh("/mod/icons/settlements/icon_camp.1");
+        public static global::BelroTo.Sdk.Internals.Mesh _castle = AssetsHelper.Mesh("/mod/icons/settlements/icon_camp.1");
 
         public TileClaimInProgress(TileClaimInProgressDto data, EpicTerrainHexMap terrainHexMap)
             : base(data, terrainHexMap)
@@ -189,7 +189,7 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.TheEpic.GameEntities
         public long SourceId;
         protected EpicTerrainHexMap _terrainHexMap;
         public EpicMapGridHex RegisteredToTile;
-        protected BelroTo.Sdk.Internals.Entity Entity;
+        protected global::BelroTo.Sdk.Internals.Entity Entity;
         public abstract IMapEntity SourceData { get; }
 
         public DiscretePointDto Coords => this.SourceData.Position;
@@ -203,11 +203,11 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.TheEpic.GameEntities
             get
             {
                 TheEpicVariables.KingdomColors.TryGetValue((int)this.SourceData.KingdomId, out uint num);
-                return new BelroTo.Sdk.Color(num).Lerp(BelroTo.Sdk.Color.White, 0.3f).Value;
+                return new global::BelroTo.Sdk.Color(num).Lerp(global::BelroTo.Sdk.Color.White, 0.3f).Value;
             }
         }
 
-        public List<BelroTo.Sdk.Internals.Vector3> VisualPosition = new List<BelroTo.Sdk.Internals.Vector3>();
+        public List<global::BelroTo.Sdk.Internals.Vector3> VisualPosition = new List<global::BelroTo.Sdk.Internals.Vector3>();
 
         public MapEntity(IMapEntity data, EpicTerrainHexMap terrainHexMap)
         {

@@ -39,7 +39,7 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.TheEpic.Map
 
                 switch (kvp.Value.Item1)
                 {
-                    case TileTerrainType.Plains:
+                    case TileTerrainType.Field:
                         return new TileField(board, coords, tile);
                     case TileTerrainType.Forest:
                         return new TileForest(board, coords, tile);
@@ -141,7 +141,7 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.TheEpic.Map
 
                 if (World.Scene.Raycast(transform.Translation + new Vector3(0, 0, 30),
                     transform.Forward * (transform.Translation - polygonStub.Vertices[i + 3]).Length() / 2,
-                    out RaycastHit hit, PhysicsHelper.GetQueryFilter((uint)PhysicsObjectFlags.Static)))
+                    out RaycastHit hit, PhysicsHelper.GetQueryFilter(PhysicsObjectFlags.Static)))
                 {
                     //if its blocked entirely its mountain or water?
                     largestSlopStreight = float.MaxValue;
@@ -193,7 +193,7 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.TheEpic.Map
         private static Vector3[] _corners = null;
         private static Vector3[] _cornersV2 = null;
 
-        private static TileTerrainType _paintValue = TileTerrainType.Plains;
+        private static TileTerrainType _paintValue = TileTerrainType.Field;
 
         private static ImageHelper[] _treeMaps = null;
 
@@ -237,7 +237,7 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.TheEpic.Map
             // and log nothing.
             if (Input.KeyDown(KeyCode.Alpha1))
             {
-                _paintValue = TileTerrainType.Plains;
+                _paintValue = TileTerrainType.Field;
             }
             else if (Input.KeyDown(KeyCode.Alpha2))
             {

@@ -362,7 +362,7 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.TheEpic.Map
 
         protected void EpicRender(View view, Mesh mesh, Material material, Transform transform, uint tint = uint.MaxValue, Animator animator = null, int numIndices=0)
         {
-            view.Render(mesh, material, transform, tint, animator, numIndices);
+            view.Render(mesh, material, transform, tint, animator, numIndices: numIndices);
         }
 
         protected  void EpicRender(View view, MeshRenderBatch[] batch)
@@ -480,7 +480,7 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.TheEpic.Map
             uint num4;
             switch (Tile.TerrainType)
             {
-                case TileTerrainType.Plain:
+                case TileTerrainType.Field:
                     num4 = 0x04CCFFCCU;
                     break;
                 case TileTerrainType.Water:
@@ -490,10 +490,10 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.TheEpic.Map
                     num4 = 0x030000FFU;
                     num4 = 0x400000FFU;
                     break;
-                case TileTerrainType.Forrest:
+                case TileTerrainType.Forest:
                     num4 = 0x04FF0000U;
                     break;
-                case TileTerrainType.Plateau:
+                case TileTerrainType.Hill:
                     num4 = 0x04FFFF00U;
                     break;
                 default:
@@ -811,7 +811,7 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.TheEpic.Map
             }
             // One troop icon is placed at the hex centre, in the first army's colour. Its scale is
             // 3 + total / 600 * 5, so 300 troops give 5.5 and 600 give 8.
-            lodBatch.Add(World.View.CreateBatch(MapEntities.GetTroopMesh(), MapEntity._material,
+            lodBatch.Add(World.View.CreateBatch(MapEntities.GetTroopMesh(armies.First().Data), MapEntity._material,
                 new[] {new Transform(parentPosition).Scale(3+ countTroops / 600f * 5)}, new[] {color}));
         }
 
@@ -844,8 +844,8 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.TheEpic.Map
             {
                 var path = EpicMapHelper.CreatePath(unit.UnitData.Position, unit.MovementOrder, (int) unit.UnitData.Id,
                     unit.UnitData.SpeedPoints, unit.UnitData.SpeedPointsPerTurn, (int) unit.UnitData.KingdomId,
-                    unit.UnitData is PeasantDto, (unit.UnitData as ArmyDto)?.ArmyOrder ?? ArmyOrder.Move,
-                    (unit.UnitData as PeasantDto)?.PeasantOrder ?? PeasantOrder.Move);
+                    unit.UnitData is PeasantDto, (unit.UnitData as ArmyDto)?.ArmyOrder ?? ArmyOrder.Default,
+                    (unit.UnitData as PeasantDto)?.PeasantOrder ?? PeasantOrder.Default);
                 if (path == null)
                     continue;
                 // The temporary path entity is taken out of the scene before its mesh is batched,

@@ -5,7 +5,6 @@ using BelroTo.Common.Common.Helpers;
 using BelroTo.Common.HexagonMap;
 using BelroTo.Common.Master.Dto.Epic;
 using BelroTo.Common.Master.Dto.EpicNew;
-using BelroTo.Common.Server.Helpers;
 using BelroTo.Mod.Battlegrounds.Gamemodes.TheEpic.GameEntities;
 using BelroTo.Sdk.Internals;
 #pragma warning disable 1591
@@ -82,7 +81,7 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.TheEpic.Map
                 return null;
             }
 
-            path.GetModelInstanceModel().SetMaterial(atlasId: 0, region: 0, AssetsHelper.Material("/mod/icons/Map/unitPath"));
+            path.GetModelInstanceModel().SetMaterial(0, 0, AssetsHelper.Material("/mod/icons/Map/unitPath"));
 
             return path;
         }
@@ -92,8 +91,8 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.TheEpic.Map
         /// Returns null when fewer than two steps remain from startPosition.
         /// </summary>
         internal static Entity CreatePath(DiscretePointDto startPosition, MovementOrderDto movementOrder, int seed,
-            int speedPoints, int speedPointsPerTurn, int zoneOfControlLayer, bool peasantsOnly, ArmyOrder armyOrder = ArmyOrder.Normal,
-            PeasantOrder peasantOrder = PeasantOrder.Build)
+            int speedPoints, int speedPointsPerTurn, int zoneOfControlLayer, bool peasantsOnly, ArmyOrder armyOrder = ArmyOrder.Default,
+            PeasantOrder peasantOrder = PeasantOrder.Default)
         {
             var positions = new List<Vector2>();
             var directions = new List<DiscretePointDto>();
@@ -103,7 +102,7 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.TheEpic.Map
 
             var map = TheEpic.Self.Grid.TerrainHexMap;
 
-            if (movementOrder.MovementDirections.Count > 0)
+            if (movementOrder.MovementDirections.Any())
             {
                 foreach (DiscretePointDto dir in movementOrder.MovementDirections)
                 {
@@ -136,12 +135,12 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.TheEpic.Map
                     if (peasantsOnly)
                     {
                         stepCost = tempMap.Board.DirectedStepDefaultCost(lastHex,
-                            (directions[i - 1]).DirectionHexside(direction), zoneOfControlLayer);
+                            ((CubeCoordinates)directions[i - 1]).DirectionHexside((CubeCoordinates)direction), zoneOfControlLayer);
                     }
                     else
                     {
                         stepCost = tempMap.Board.DirectedStepCost(lastHex,
-                            (directions[i - 1]).DirectionHexside(direction), zoneOfControlLayer);
+                            ((CubeCoordinates)directions[i - 1]).DirectionHexside((CubeCoordinates)direction), zoneOfControlLayer);
                     }
 
                     // A cost above 200 loses 200 and then takes at least all remaining points.
@@ -177,7 +176,7 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.TheEpic.Map
                 switch (ticks)
                 {
                     case 0:
-                        if (armyOrder == ArmyOrder.Attack)
+                        if (armyOrder == ArmyOrder.Charge)
                         {
                             colors.Add(0x60800000u);
                         }
@@ -188,7 +187,7 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.TheEpic.Map
 
                         break;
                     case 1:
-                        if (armyOrder == ArmyOrder.Attack)
+                        if (armyOrder == ArmyOrder.Charge)
                         {
                             colors.Add(0);
                         }
@@ -199,7 +198,7 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.TheEpic.Map
 
                         break;
                     default:
-                        if (armyOrder == ArmyOrder.Attack)
+                        if (armyOrder == ArmyOrder.Charge)
                         {
                             colors.Add(0);
                         }
@@ -233,12 +232,12 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.TheEpic.Map
         /// </summary>
         internal static void ShowAvailableCastleLocations(TileDto startTile)
         {
-            CubeCoordinates startCoordinate = startTile.Position;
+            CubeCoordinates startCoordinate = (CubeCoordinates)startTile.Position;
 
             foreach (CubeCoordinates coordinates in startCoordinate.CoordinatesInRange(10))
             {
                 // Coordinates off the map, or not holding an EpicMapGridHex, are skipped.
-                if(!(TheEpic.Self.Grid.TerrainHexMap.GetHexByCoordinate(coordinates) is EpicMapGridHex gridHex))
+                if(!(TheEpic.Self.Grid.TerrainHexMap.GetHexByCoordinate((DiscretePointDto)coordinates) is EpicMapGridHex gridHex))
                 {
                     continue;
                 }
@@ -275,7 +274,7 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.TheEpic.Map
                     continue;
                 }
 
-                int gridHexArrayId = TheEpic.Self.Grid.TerrainHexMap.GetHexByCoordinate(coordinates).ArrayId;
+                int gridHexArrayId = TheEpic.Self.Grid.TerrainHexMap.GetHexByCoordinate((DiscretePointDto)coordinates).ArrayId;
                 TheEpic.Self.Actions.TileSelection.SpecialHexColor[gridHexArrayId] = 0x0400FF00u;
             }
         }

@@ -2,13 +2,11 @@ using BelroTo.Common.HexagonMap;
 using BelroTo.Common.Master.Dto.Epic;
 using BelroTo.Common.Master.Dto.EpicNew;
 using BelroTo.Mod.Battlegrounds.Gamemodes.TheEpic.Gui;
-using BelroTo.Mod.Ux.Common.Map;
 using System;
 using System.Collections.Generic;
 using System.Drawing;
 using System.Linq;
 using BelroTo.Common.Common.Helpers;
-using Point = BelroTo.Sdk.Point;
 using SystemColor = System.Drawing.Color;
 
 namespace BelroTo.Mod.Battlegrounds.Gamemodes.TheEpic.Map
@@ -115,7 +113,7 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.TheEpic.Map
             {
                 foreach (CubeCoordinates coord in VisibilityHelper.GetVisiblePoints((CubeCoordinates)hex.EpicCoords, 2).ToList())
                 {
-                    var tile = TheEpic.Self.Grid.TerrainHexMap.GetHexByCoordinate(coord);
+                    var tile = TheEpic.Self.Grid.TerrainHexMap.GetHexByCoordinate((DiscretePointDto)coord);
                     var hexId = tile.ArrayId;
                     // Every tile visible within range 2 is marked green, keyed by its array id.
                     SpecialHexColor[hexId] = 0x00FF00;

@@ -4,7 +4,6 @@ using System.Linq;
 using JetBrains.Annotations;
 using BelroTo.Common;
 using BelroTo.Mod;
-using static BelroTo.Mod.BelroTo.Duel;
 using BelroTo.Sdk.Internals;
 using BelroTo.Sdk.Internals.Network;
 
@@ -15,6 +14,8 @@ namespace BelroTo
     
     internal class DuelNetworkMessages
     {
+        private static DuelServerController DuelServerController => global::BelroTo.Mod.BelroTo.Duel.DuelServerController;
+        private static DuelClientController DuelClientController => global::BelroTo.Mod.BelroTo.Duel.DuelClientController;
         /// <summary>
         /// Each action is assigned when a DuelNetworkMessages instance is built, and stays null
         /// until then; a second construction replaces every one.
@@ -77,7 +78,7 @@ namespace BelroTo
             {
                 if (connection != NetmsgConnection.Client)
                     throw new Exception("Client-only method");
-                GeneralClientMessages.AddMessage($"You offered a duel to {_targetName.Value}");
+                GeneralClientMessages.AddMessage($"You offered a duel to {_targetName.Value}", GuiColor.White);
             }
 
             #endregion
@@ -207,7 +208,7 @@ namespace BelroTo
                             if (Network.MyPlayer == dueller1.Player || (Network.MyPlayer == dueller2.Player))
                                 if (_cancelled.Value)
                                 {
-                                    GeneralClientMessages.AddMessage("Duel Cancelled.");
+                                    GeneralClientMessages.AddMessage("Duel Cancelled.", GuiColor.White);
                                     DuelClientController.Status = DuelClientStatus.Spawned;
                                 }
                         }

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using BelroTo.Sdk.Gui;
 using BelroTo.Sdk.Internals;
+using Font = BelroTo.Sdk.Internals.Font;
 
 namespace BelroTo.Mod.Gui1
 {

@@ -1,5 +1,4 @@
 using BelroTo.Mod.Gui1.Controls.Navigation;
-using BelroTo.Mod.Gui1.Controls.Progress;
 using BelroTo.Sdk;
 using BelroTo.Sdk.Gui;
 using BelroTo.Sdk.Internals;

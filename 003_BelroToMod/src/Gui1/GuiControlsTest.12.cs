@@ -1,19 +1,18 @@
 using BelroTo.Common;
 using BelroTo.Mod.Battlegrounds;
 using BelroTo.Mod.Battlegrounds.Gamemodes.Development.Gui;
-using BelroTo.Mod.Battlegrounds.Gui;
 using BelroTo.Mod.Battlegrounds.Logic.Combat.GUI;
-using BelroTo.Mod.Battlegrounds.Logic.VotingSystem;
 using BelroTo.Mod.GameModes.SequentialBattle.Client.Gui;
 using BelroTo.Mod.Systems.MainMenu;
 using BelroTo.Sdk;
 using BelroTo.Sdk.Gui;
-using BelroTo.Sdk.Internals.UI;
+using static BelroTo.Sdk.Internals.UI;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using Color = BelroTo.Sdk.Color;
 using Size = BelroTo.Sdk.Gui.Size;
+using BelroTo.Sdk.Internals;
 
 namespace BelroTo.Mod.Gui1
 {

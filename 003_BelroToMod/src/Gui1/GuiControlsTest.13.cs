@@ -2,12 +2,9 @@ using BelroTo.Mod.Systems.BattleScheduler;
 using System;
 using BelroTo.Common;
 using BelroTo.Sdk.Gui;
-using BelroTo.Sdk.Gui.Linq;
 using System.ComponentModel;
 using BelroTo.Sdk.Internals;
-using BelroTo.Common.Formats;
 using BelroTo.Sdk;
-using BelroTo.Sdk.Internals.Logging;
 using BelroTo.Mod.Systems.Barracks;
 
 namespace BelroTo.Mod.Gui1
@@ -33,7 +30,7 @@ namespace BelroTo.Mod.Gui1
                 Size = new Size(400, 60),
                 Dock = DockStyle.None,
                 Anchor = AnchorStyle.Right,
-                Position = new Point(BelroTo.Sdk.Internals.UI.Size.X - 400, BelroTo.Sdk.Internals.UI.Size.Y - 60),
+                Position = new Point(global::BelroTo.Sdk.Internals.UI.Size.X - 400, global::BelroTo.Sdk.Internals.UI.Size.Y - 60),
                 TextAlign = Alignment.MiddleCenter,
                 ForeColor = Colors.DimWhite,
                 ControlStyle = Appearances.WindowThinBorderWithMinShadow

@@ -1,11 +1,11 @@
 using System;
 using BelroTo.Sdk.Gui;
-using UISize = BelroTo.Sdk.Internals.UI.Size;
 
 namespace BelroTo.Mod.Gui1
 {
     partial class GuiControlsTest
     {
+		private static global::BelroTo.Sdk.Internals.Vector2Int UISize => global::BelroTo.Sdk.Internals.UI.Size;
 		/// <summary>
 		/// This builds the dock and anchor test screen, replacing all current children of _gui.
 		/// </summary>
@@ -83,78 +83,78 @@ namespace BelroTo.Mod.Gui1
 			// Each box sits 25 above the last, which matches its height of 25, so the column packs
 			// with no gap.
 			anchorLeft.Position = new Point (50, UISize.Y - 75);
-			anchorLeft.Size = new BelroTo.Sdk.Gui.Size (150, 25);
+			anchorLeft.Size = new global::BelroTo.Sdk.Gui.Size (150, 25);
 			anchorLeft.CheckedChanged += sender => setAnchor();
 			_gui.Add (anchorLeft);
 			anchorTop.Text = "Anchor Top";
 			anchorTop.Checked = true;
 			anchorTop.Position = new Point (50, UISize.Y - 100);
-			anchorTop.Size = new BelroTo.Sdk.Gui.Size (150, 25);
+			anchorTop.Size = new global::BelroTo.Sdk.Gui.Size (150, 25);
 			anchorTop.CheckedChanged += sender => setAnchor();
 			_gui.Add (anchorTop);
 			anchorRight.Text = "Anchor Right";
 			anchorRight.Checked = false;
 			anchorRight.Position = new Point (50, UISize.Y - 125);
-			anchorRight.Size = new BelroTo.Sdk.Gui.Size (150, 25);
+			anchorRight.Size = new global::BelroTo.Sdk.Gui.Size (150, 25);
 			anchorRight.CheckedChanged += sender => setAnchor();
 			_gui.Add (anchorRight);
 			anchorBottom.Text = "Anchor Bottom";
 			anchorBottom.Checked = false;
 			anchorBottom.Position = new Point (50, UISize.Y - 150);
-			anchorBottom.Size = new BelroTo.Sdk.Gui.Size (150, 25);
+			anchorBottom.Size = new global::BelroTo.Sdk.Gui.Size (150, 25);
 			anchorBottom.CheckedChanged += sender => setAnchor();
 			_gui.Add (anchorBottom);
 
 			dockNone.Text = "Dock None";
 			dockNone.Checked = true;
 			dockNone.Position = new Point (UISize.X - 200, UISize.Y - 75);
-			dockNone.Size = new BelroTo.Sdk.Gui.Size (150, 25);
+			dockNone.Size = new global::BelroTo.Sdk.Gui.Size (150, 25);
 			dockNone.Anchor = AnchorStyle.Top | AnchorStyle.Right;
 			dockNone.CheckedChanged += sender => setDock(DockStyle.None);
 			_gui.Add (dockNone);
 			dockLeft.Text = "Dock Left";
 			dockLeft.Checked = false;
 			dockLeft.Position = new Point (UISize.X - 200, UISize.Y - 100);
-			dockLeft.Size = new BelroTo.Sdk.Gui.Size (150, 25);
+			dockLeft.Size = new global::BelroTo.Sdk.Gui.Size (150, 25);
 			dockLeft.Anchor = AnchorStyle.Top | AnchorStyle.Right;
 			dockLeft.CheckedChanged += sender => setDock(DockStyle.Left);
 			_gui.Add (dockLeft);
 			dockTop.Text = "Dock Top";
 			dockTop.Checked = false;
 			dockTop.Position = new Point (UISize.X - 200, UISize.Y - 125);
-			dockTop.Size = new BelroTo.Sdk.Gui.Size (150, 25);
+			dockTop.Size = new global::BelroTo.Sdk.Gui.Size (150, 25);
 			dockTop.Anchor = AnchorStyle.Top | AnchorStyle.Right;
 			dockTop.CheckedChanged += sender => setDock(DockStyle.Top);
 			_gui.Add (dockTop);
 			dockRight.Text = "Dock Right";
 			dockRight.Checked = false;
 			dockRight.Position = new Point (UISize.X - 200, UISize.Y - 150);
-			dockRight.Size = new BelroTo.Sdk.Gui.Size (150, 25);
+			dockRight.Size = new global::BelroTo.Sdk.Gui.Size (150, 25);
 			dockRight.Anchor = AnchorStyle.Top | AnchorStyle.Right;
 			dockRight.CheckedChanged += sender => setDock(DockStyle.Right);
 			_gui.Add (dockRight);
 			dockBottom.Text = "Dock Bottom";
 			dockBottom.Checked = false;
 			dockBottom.Position = new Point (UISize.X - 200, UISize.Y - 175);
-			dockBottom.Size = new BelroTo.Sdk.Gui.Size (150, 25);
+			dockBottom.Size = new global::BelroTo.Sdk.Gui.Size (150, 25);
 			dockBottom.Anchor = AnchorStyle.Top | AnchorStyle.Right;
 			dockBottom.CheckedChanged += sender => setDock(DockStyle.Bottom);
 			_gui.Add (dockBottom);
 			dockFill.Text = "Dock Fill";
 			dockFill.Checked = false;
 			dockFill.Position = new Point (UISize.X - 200, UISize.Y - 200);
-			dockFill.Size = new BelroTo.Sdk.Gui.Size (150, 25);
+			dockFill.Size = new global::BelroTo.Sdk.Gui.Size (150, 25);
 			dockFill.Anchor = AnchorStyle.Top | AnchorStyle.Right;
 			dockFill.CheckedChanged += sender => setDock(DockStyle.Fill);
 			_gui.Add (dockFill);
 
 			var paddingLabel = new Label ();
 			paddingLabel.Text = "Container Padding";
-			paddingLabel.Size = new BelroTo.Sdk.Gui.Size (100, 25);
+			paddingLabel.Size = new global::BelroTo.Sdk.Gui.Size (100, 25);
 			paddingLabel.Position = new Point (UISize.X - 350, UISize.Y - 250);
 			paddingLabel.Anchor = AnchorStyle.Top | AnchorStyle.Right;
 			_gui.Add (paddingLabel);
-			containerPadding.Size = new BelroTo.Sdk.Gui.Size (200, 25);
+			containerPadding.Size = new global::BelroTo.Sdk.Gui.Size (200, 25);
 			containerPadding.Position = new Point (UISize.X - 250, UISize.Y - 250);
 			containerPadding.Anchor = AnchorStyle.Top | AnchorStyle.Right;
 			// The slider value is scaled by maxPadding; a Value of 0.5 gives 0.5 * 20 = 10.
@@ -163,18 +163,18 @@ namespace BelroTo.Mod.Gui1
 
 			var marginLabel = new Label ();
 			marginLabel.Text = "Control Margin";
-			marginLabel.Size = new BelroTo.Sdk.Gui.Size (100, 25);
+			marginLabel.Size = new global::BelroTo.Sdk.Gui.Size (100, 25);
 			marginLabel.Position = new Point (UISize.X - 350, UISize.Y - 275);
 			marginLabel.Anchor = AnchorStyle.Top | AnchorStyle.Right;
 			_gui.Add (marginLabel);
-			controlMargin.Size = new BelroTo.Sdk.Gui.Size (200, 25);
+			controlMargin.Size = new global::BelroTo.Sdk.Gui.Size (200, 25);
 			controlMargin.Position = new Point (UISize.X - 250, UISize.Y - 275);
 			controlMargin.Anchor = AnchorStyle.Top | AnchorStyle.Right;
 			controlMargin.ValueChanged += sender => button.Margin = new Padding(controlMargin.Value * maxMargin);
 			_gui.Add (controlMargin);
 
 			containerVisible.Text = "Container Visible";
-			containerVisible.Size = new BelroTo.Sdk.Gui.Size (200, 25);
+			containerVisible.Size = new global::BelroTo.Sdk.Gui.Size (200, 25);
 			containerVisible.Position = new Point (UISize.X - 250, UISize.Y - 325);
 			containerVisible.Anchor = AnchorStyle.Top | AnchorStyle.Right;
 			containerVisible.Checked = true;
@@ -184,7 +184,7 @@ namespace BelroTo.Mod.Gui1
 			// The initial Checked values are set before the handlers are attached, so no event
 			// fires. This call applies Left|Top to the button by hand.
 			setAnchor ();
-			button.Size = new BelroTo.Sdk.Gui.Size (100, 50);
+			button.Size = new global::BelroTo.Sdk.Gui.Size (100, 50);
 			// This centres the button in the panel's size as it is now; a 300-wide panel gives x =
 			// (300 - 100) / 2 = 100.
 			button.Position = new Point ((panel.Size.Width - button.Size.Width) / 2, (panel.Size.Height - button.Size.Height) / 2);

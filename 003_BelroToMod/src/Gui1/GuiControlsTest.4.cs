@@ -1,5 +1,5 @@
 using BelroTo.Common.EpicBattle;
-using BelroTo.Mod.Systems.Barracks.EpicBattlesScreen;
+using static BelroTo.Mod.Systems.Barracks.EpicBattlesScreen;
 using BelroTo.Sdk;
 using BelroTo.Sdk.Gui;
 using BelroTo.Sdk.Internals;

@@ -1,9 +1,9 @@
 namespace BelroTo.Mod.Gui1
 {
-    using BelroTo.Sdk;
-    using BelroTo.Sdk.Gui;
-    using BelroTo.Sdk.Internals;
-    using BelroTo.Mod.Gui1.Controls.Hud;
+    using global::BelroTo.Sdk;
+    using global::BelroTo.Sdk.Gui;
+    using global::BelroTo.Sdk.Internals;
+    using global::BelroTo.Mod.Gui1.Controls.Hud;
 
     internal partial class GuiControlsTest
     {

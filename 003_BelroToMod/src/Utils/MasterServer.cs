@@ -7,12 +7,9 @@ using System.Net.Http;
 using System.Text;
 using System.Threading.Tasks;
 using BelroTo.Common;
-using BelroTo.Mod.Model.DataCenters;
 using BelroTo.Sdk.Internals;
 using BelroTo.Sdk.Logging;
-using BelroTo.Sdk.UI;
 using Steamworks;
-using Constants = BelroTo.Common.Constants;
 
 namespace BelroTo.Mod.Utils
 {
@@ -131,7 +128,7 @@ namespace BelroTo.Mod.Utils
                     {
                         _callbacks.Enqueue(new Tuple<Action<ResponseToHttpTask>, ResponseToHttpTask>((task) =>
                         {
-                            Game.Message("Error in master server: " + ex, levelNumber: uint.MaxValue);
+                            Game.Message("Error in master server: " + ex, color: uint.MaxValue);
                         }, new ResponseToHttpTask()));
                     }
                 }
@@ -157,7 +154,7 @@ namespace BelroTo.Mod.Utils
         {
             foreach (var task in _queuedTasks)
             {
-                Game.Message(task.Path, levelNumber: uint.MaxValue);
+                Game.Message(task.Path, color: uint.MaxValue);
             }
         }
 
@@ -279,7 +276,7 @@ namespace BelroTo.Mod.Utils
                 _queuedTasks.Add(task);
         }
 
-        public void Get(string path, Action<ResponseToHttpTask> action, int retries = 0, bool async = false)
+        public void Get(string path, Action<ResponseToHttpTask> action = null, int retries = 0, bool async = false)
         {
             AddTask(new TaskToSend
             {
@@ -303,7 +300,7 @@ namespace BelroTo.Mod.Utils
             }, async);
         }
 
-        public void SerializeAndPost(string path, object data,
+        public void SerializeAndPost(string path, object data = null,
                             Action<ResponseToHttpTask> action = null,
                             Type type = null, bool async = false)
         {
@@ -328,7 +325,7 @@ namespace BelroTo.Mod.Utils
         /// <param name="action"></param>
         /// <param name="type"></param>
         /// <param name="async"></param>
-        public void Post(string path, string data,
+        public void Post(string path, string data = "",
             Action<ResponseToHttpTask> action = null,
             Type type = null,
             bool asJson = false,
@@ -360,8 +357,8 @@ namespace BelroTo.Mod.Utils
             }
             catch (Exception ex)
             {
-                Game.Message("Exception!!!: " + ex, levelNumber: uint.MaxValue);
-                Game.Message("Couldn't write to master server because of " + ex, levelNumber: uint.MaxValue);
+                Game.Message("Exception!!!: " + ex, color: uint.MaxValue);
+                Game.Message("Couldn't write to master server because of " + ex, color: uint.MaxValue);
             }
 
             return new HttpResponseMessage(HttpStatusCode.BadRequest);
@@ -382,7 +379,7 @@ namespace BelroTo.Mod.Utils
                     return this.GetSyncString(path, handler, retries = retries - 1);
                 else
                 {
-                    Game.Message("Couldn't write to master server because of " + ex, levelNumber: uint.MaxValue);
+                    Game.Message("Couldn't write to master server because of " + ex, color: uint.MaxValue);
                     return null;
                 }
             }

@@ -30,6 +30,7 @@ namespace BelroTo.Sdk.Gui
         Unspecified = None,
         Center = None,
         CenterHorizontal = None,
+        CenterVertical = None,
         MiddleCenter = None,
         TOP = Top,
         TopCenter = Top,

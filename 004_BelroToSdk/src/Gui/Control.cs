@@ -57,6 +57,7 @@ namespace BelroTo.Sdk.Gui
         private ContainerWidget _parentContainer;
         private bool _invalidated = true;
         private bool _childInvalidated;
+        private bool _redrawing;
 
         public Control()
             : this(null)
@@ -254,6 +255,12 @@ namespace BelroTo.Sdk.Gui
         public object Tag { get; set; }
 
         /// <summary>
+        /// The sound a click on the control plays: handed to the manager's
+        /// <see cref="GuiManager.OnButtonClickedHorriblehack"/>. Null plays none.
+        /// </summary>
+        public string ClickSound { get; set; }
+
+        /// <summary>
         /// The factor every size of this control and its children is scaled by; the manager sets it
         /// from the screen size, see <see cref="Scale"/>.
         /// </summary>
@@ -369,7 +376,7 @@ namespace BelroTo.Sdk.Gui
                     return;
 
                 _dock = value;
-                Parent?.PerformLayout();
+                OnDockChanged();
             }
         }
 
@@ -401,6 +408,55 @@ namespace BelroTo.Sdk.Gui
                 OnSizeChanged();
 
             Invalidate();
+        }
+
+        /// <summary>
+        /// Fits the height to the visible children, and the width too when width is true. Children
+        /// docked to the top or bottom (left or right) stack; the others count from the top (left)
+        /// edge of the display area to their far side, as the layout keeps them; margins included.
+        /// An axis that no child sizes keeps its size.
+        /// </summary>
+        public void AutoSize(bool width = false)
+        {
+            var rect = DisplayRect;
+            float stackedWidth = 0, stackedHeight = 0, freeWidth = 0, freeHeight = 0;
+            bool sizesWidth = false, sizesHeight = false;
+
+            foreach (var child in _children.Where(e => e.Visible))
+            {
+                var bounds = child.Bounds;
+                var margin = child.Margin;
+                switch (child.Dock)
+                {
+                    case DockStyle.Top:
+                    case DockStyle.Bottom:
+                        stackedHeight += bounds.Height + margin.TopBottom;
+                        sizesHeight = true;
+                        break;
+
+                    case DockStyle.Left:
+                    case DockStyle.Right:
+                        stackedWidth += bounds.Width + margin.LeftRight;
+                        sizesWidth = true;
+                        break;
+
+                    case DockStyle.Center:
+                        freeWidth = Math.Max(freeWidth, bounds.Width + margin.LeftRight);
+                        freeHeight = Math.Max(freeHeight, bounds.Height + margin.TopBottom);
+                        sizesWidth = sizesHeight = true;
+                        break;
+
+                    case DockStyle.None:
+                        freeWidth = Math.Max(freeWidth, bounds.X2 + margin.Right - rect.X);
+                        freeHeight = Math.Max(freeHeight, rect.Y2 - (bounds.Y - margin.Bottom));
+                        sizesWidth = sizesHeight = true;
+                        break;
+                }
+            }
+
+            SetBounds(null, null,
+                width && sizesWidth ? Math.Max(stackedWidth, freeWidth) + _width - rect.Width : (float?)null,
+                sizesHeight ? Math.Max(stackedHeight, freeHeight) + _height - rect.Height : (float?)null);
         }
 
         public void SuspendLayout()
@@ -631,8 +687,16 @@ namespace BelroTo.Sdk.Gui
                 _selected = value;
                 ApplyControlStyle();
                 Invalidate();
-                SelectedChanged?.Invoke(this);
+                OnSelectedChanged();
             }
+        }
+
+        /// <summary>
+        /// Whether the mouse is over the control.
+        /// </summary>
+        public bool MouseOver
+        {
+            get { return _mouseOver; }
         }
 
         public virtual bool Focused
@@ -705,6 +769,21 @@ namespace BelroTo.Sdk.Gui
             get { return _invalidated || _childInvalidated; }
         }
 
+        /// <summary>
+        /// What the next render draws again: the control itself (Absolute, which it also is while
+        /// OnCreate and OnUpdate run), only children, or nothing.
+        /// </summary>
+        public ControlInvalidationState InvalidationState
+        {
+            get
+            {
+                if (_invalidated || _redrawing)
+                    return ControlInvalidationState.Absolute;
+
+                return _childInvalidated ? ControlInvalidationState.Children : ControlInvalidationState.None;
+            }
+        }
+
         public void Invalidate()
         {
             Invalidate(false);
@@ -759,7 +838,9 @@ namespace BelroTo.Sdk.Gui
                 _parentContainer = container;
 
                 PlaceWidgets();
+                _redrawing = true;
                 OnCreate();
+                _redrawing = false;
 
                 _invalidated = true;
                 _childInvalidated = true;
@@ -774,7 +855,9 @@ namespace BelroTo.Sdk.Gui
                 _controlContainer.BackgroundTint = BackColor.Value;
                 _controlContainer.AddSkinParts(_controlStyle?.Skin, scaleFactor: _scaleFactor);
                 _contentContainer.ClearParts();
+                _redrawing = true;
                 OnUpdate();
+                _redrawing = false;
             }
 
             if (_childInvalidated)
@@ -940,6 +1023,8 @@ namespace BelroTo.Sdk.Gui
                 ApplyControlStyle();
                 if (Enabled)
                 {
+                    if (ClickSound != null)
+                        Manager?.OnButtonClickedHorriblehack(ClickSound);
                     MouseClick?.Invoke(this, args);
                     OnClick();
                 }
@@ -1169,6 +1254,19 @@ namespace BelroTo.Sdk.Gui
         protected virtual void OnManagerChanged(GuiManager before)
         {
             ManagerChanged?.Invoke(this);
+        }
+
+        protected virtual void OnSelectedChanged()
+        {
+            SelectedChanged?.Invoke(this);
+        }
+
+        /// <summary>
+        /// Lays the parent out again, so the control takes its docked place.
+        /// </summary>
+        protected virtual void OnDockChanged()
+        {
+            Parent?.PerformLayout();
         }
 
         #endregion

@@ -38,6 +38,11 @@ namespace BelroTo.Sdk.Gui
         /// </summary>
         public float TopBottom => Top + Bottom;
 
+        /// <summary>
+        /// The spacing when all four sides have the same one, otherwise -1.
+        /// </summary>
+        public float All => Left == Top && Top == Right && Right == Bottom ? Left : -1;
+
         public static Padding operator *(Padding padding, float factor)
         {
             return new Padding(padding.Left * factor, padding.Top * factor, padding.Right * factor, padding.Bottom * factor);

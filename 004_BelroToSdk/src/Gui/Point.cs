@@ -14,5 +14,15 @@ namespace BelroTo.Sdk.Gui
         public float X { get; set; }
 
         public float Y { get; set; }
+
+        public static Point operator +(Point a, Point b)
+        {
+            return new Point(a.X + b.X, a.Y + b.Y);
+        }
+
+        public static Point operator -(Point a, Point b)
+        {
+            return new Point(a.X - b.X, a.Y - b.Y);
+        }
     }
 }

@@ -36,6 +36,11 @@ namespace BelroTo.Sdk.Gui
 
         public Vector2 XY => new Vector2(X, Y);
 
+        /// <summary>
+        /// The lower-left corner.
+        /// </summary>
+        public Point Position => new Point(X, Y);
+
         public Vector2 WH => new Vector2(Width, Height);
 
         /// <summary>

@@ -61,6 +61,12 @@ namespace BelroTo.Sdk.Gui
         }
 
         /// <summary>
+        /// How far one mouse-wheel step scrolls, as a share of the scroll range (0 to 1); at 0 the
+        /// control leaves the wheel to the scroll widget.
+        /// </summary>
+        public float ScrollSpeed { get; set; }
+
+        /// <summary>
         /// The size of the visible content area: the control less its content margin and padding.
         /// </summary>
         public Size ContentSize
@@ -148,6 +154,17 @@ namespace BelroTo.Sdk.Gui
             }
 
             ScrollSize = new Size(maxX - minX, maxY - minY);
+        }
+
+        /// <summary>
+        /// A positive delta scrolls up, towards 0.
+        /// </summary>
+        protected override void OnMouseWheel(int delta, Point position)
+        {
+            if (ScrollSpeed > 0)
+                VerticalScrolling = Mathf.Clamp(VerticalScrolling - delta * ScrollSpeed, 0f, 1f);
+
+            base.OnMouseWheel(delta, position);
         }
 
         internal override ContainerWidget CreateContentContainer()

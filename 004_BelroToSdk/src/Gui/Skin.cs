@@ -217,6 +217,17 @@ namespace BelroTo.Sdk.Gui
         }
 
         /// <summary>
+        /// Creates a simple border <see cref="Skin"/> with a transparent inner part.
+        /// </summary>
+        /// <param name="borderWidth">The border width.</param>
+        /// <param name="borderColor">The border color.</param>
+        /// <returns>The skin.</returns>
+        public static Skin CreateSimpleBorder(float borderWidth, Color borderColor)
+        {
+            return CreateSimpleBorder(borderWidth, borderColor, Color.Transparent);
+        }
+
+        /// <summary>
         /// Creates a simple border <see cref="Skin"/>.
         /// </summary>
         /// <param name="borderWidth">The border width.</param>

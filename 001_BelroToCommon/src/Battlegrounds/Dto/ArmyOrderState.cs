@@ -17,6 +17,20 @@ namespace BelroTo.Common.Battlegrounds.Dto {
 		DefendScheduled = 6,
 		Attacking = 7,
 		Defending = 8,
-		Disbanded = 9
+		Disbanded = 9,
+		Arrived,
+		Attack,
+		ENGAGED,
+		InCombat,
+		InObjective,
+		InRetreat,
+		Moving,
+		RespawningRaiders,
+		SIEGE,
+		AMBUSHED = Ambushed,
+		ENLIST = Enlisting,
+		March = Marching,
+		MARCH = Marching,
+		WaitForOtherBattle = WaitForOtherAttack,
 	}
 }

@@ -13,6 +13,10 @@ namespace BelroTo.Common.Battlegrounds.Dto
             AttackTeam,
             DefendSignUp,
             DefendTeam,
+            EventOwnerAttacker = AttackSignUp,
+            EventOwnerDefender = DefendSignUp,
+            OneAttacker = AttackTeam,
+            OneDefender = DefendTeam,
         };
 
         public MessageType Type { get; set; }

@@ -6,6 +6,8 @@ namespace BelroTo.Common.Battlegrounds.Dto {
 		Stronghold,
 		Fief,
 		Field,
-		Forest
+		Forest,
+		BATTLEGROUND,
+		MAPDECOR,
 	}
 }

@@ -9,6 +9,10 @@ namespace BelroTo.Common.Battlegrounds.Dto {
 	public enum MapObjectiveType {
 		InnerFief,
 		OuterFief,
-		Stronghold
+		Stronghold,
+		AbandonedVillage,
+		Castle,
+		FIEF,
+		STRONGHOLD = Stronghold,
 	}
 }

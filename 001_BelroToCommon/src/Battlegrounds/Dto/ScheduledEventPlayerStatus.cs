@@ -6,6 +6,22 @@ namespace BelroTo.Common.Battlegrounds.Dto {
 		None,
 		Requested,
 		Declined,
-		Approved
+		Approved,
+		Accepted,
+		Committed,
+		Confirmed,
+		Kicked,
+		NotInvolvedYet,
+		NotSignedUp,
+		Owner,
+		RequestingToJoin,
+		SignedIn,
+		SignedInObserverOnly,
+		Team1,
+		Team2,
+		UnapprovedSignup,
+		Unconfirmed,
+		APPROVED = Approved,
+		DECLINED = Declined,
 	}
 }

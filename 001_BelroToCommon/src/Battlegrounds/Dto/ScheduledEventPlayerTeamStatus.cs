@@ -8,6 +8,16 @@ namespace BelroTo.Common.Battlegrounds.Dto {
 		Declined,
 		CannotOpposeClan,
 		Approved,
-		Approver
+		Approver,
+		Active,
+		ADMIN,
+		Approving,
+		Invited,
+		Kicked,
+		Leaner,
+		NotSignedIn,
+		PendingApproval,
+		RequestingToJoin,
+		RequestingToJoinTransferring,
 	}
 }

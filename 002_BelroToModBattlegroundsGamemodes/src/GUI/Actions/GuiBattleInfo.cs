@@ -3,9 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using BelroTo.Common.Master.Dto.Epic;
 using BelroTo.Common.Master.Dto.EpicNew;
-using BelroTo.Mod.Battlegrounds.Gamemodes.TheEpic.GUI.Actions.Items;
 using BelroTo.Mod.Battlegrounds.Gamemodes.TheEpic.Gui;
-using BelroTo.Mod.Battlegrounds.Gamemodes.TheEpic.Gui.Items;
 using BelroTo.Mod.Battlegrounds.Gamemodes.TheEpic.Map;
 using BelroTo.Sdk.Gui;
 using BelroTo.Sdk.Internals;
@@ -73,8 +71,8 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.TheEpic.GUI.Actions
 			for (int i = 0; i < max; i++)
 			{
 				c.Children.Add(TheEpicGuiLine.GetLine2Elements(0.5f, 0.5f,
-					attackers.Count > i ? new TheEpicLabel(attackers[i]) : null,
-					defenders.Count > i ? new TheEpicLabel(defenders[i]) : null
+					attackers.Count > i ? new TheEpicLabel(attackers[i], false) : null,
+					defenders.Count > i ? new TheEpicLabel(defenders[i], false) : null
 				));
 			}
 

@@ -1,10 +1,7 @@
 using Newtonsoft.Json;
-using BelroTo.Common.Common.Dto;
-using BelroTo.Common.Common.Dto.Enums;
 using BelroTo.Common.Master.Dto.EpicNew;
 using BelroTo.Mod.Battlegrounds.Gamemodes.TheEpic.Gui;
 using BelroTo.Mod.Battlegrounds.Gamemodes.TheEpic.Map;
-using BelroTo.Mod.Battlegrounds.Scripts;
 using BelroTo.Sdk.Gui;
 using BelroTo.Sdk.Internals;
 using Panel = BelroTo.Sdk.Gui.Panel;

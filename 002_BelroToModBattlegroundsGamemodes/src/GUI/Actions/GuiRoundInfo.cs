@@ -1,6 +1,4 @@
 using System;
-using BelroTo.Common.Common.Dto;
-using BelroTo.Common.Common.Dto.Enums;
 using BelroTo.Common.Common.Helpers;
 using BelroTo.Common.Master.Dto.EpicNew;
 using BelroTo.Mod.Battlegrounds.Gamemodes.TheEpic.Gui;

@@ -1,4 +1,3 @@
-using BelroTo.Common.Tools;
 using BelroTo.Mod.Battlegrounds.Gamemodes.TheEpic.Gui;
 using BelroTo.Mod.Battlegrounds.Gamemodes.TheEpic.Map;
 using BelroTo.Sdk.Gui;

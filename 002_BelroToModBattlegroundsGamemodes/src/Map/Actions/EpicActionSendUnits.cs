@@ -29,7 +29,7 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.TheEpic.Map.Actions
 			int speedPointsPerTurn,
 			int zoneOfControlLayer,
 			PeasantOrder peasantOrder = PeasantOrder.Claim,
-			ArmyOrder armyOrder = ArmyOrder.Hold,
+			ArmyOrder armyOrder = ArmyOrder.Default,
 			int speedPoints = -1)
 		{
 			_guiEntities = new List<Entity>();
@@ -44,7 +44,7 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.TheEpic.Map.Actions
 			_speedPoints = speedPoints;
 			_zoneOfControlLayer = zoneOfControlLayer;
 
-			if (peasantOrder == PeasantOrder.ClaimCastleArea)
+			if (peasantOrder == PeasantOrder.Castle)
 			{
 				// Show castle placings
 				EpicMapHelper.ShowAvailableCastleLocations(_startTile.Tile);
@@ -103,17 +103,16 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.TheEpic.Map.Actions
 			// Hold shift to add waypoints, otherwise the movement order is confirmed
 			if (!Input.KeyDown(KeyCode.LeftShift))
 			{
-				// Claim with Hold is the plain move and sends all units in one order. Any other
+				// Claim with Default is the plain move and sends all units in one order. Any other
 				// combination splits peasants and armies so each gets its own order.
-				if (_peasantOrder == PeasantOrder.Claim && _armyOrder == ArmyOrder.Hold)
+				if (_peasantOrder == PeasantOrder.Claim && _armyOrder == ArmyOrder.Default)
 				{
 					TheEpic.Self.Data.SendUnits(selectedUnits, _startTile.Tile, _coordinates);
 				}
 				else
 				{
-					// Teleport still falls through to the peasant switch below, which has no
-					// Teleport case and throws after the teleport is sent.
-					if (_peasantOrder == PeasantOrder.Teleport)
+					// Teleport sends only the teleport; the order switches below are skipped.
+					if (_peasantOrder == PeasantOrder.TeleportCheat)
 					{
 						TheEpic.Self.Data.TeleportUnitsCheat(selectedUnits, _startTile.Tile, _coordinates);
 					}
@@ -121,7 +120,7 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.TheEpic.Map.Actions
 					var peasants = selectedUnits.OfType<PeasantDto>().ToList();
 					var army = selectedUnits.OfType<ArmyDto>().ToList();
 
-					if (peasants.Any())
+					if (peasants.Any() && _peasantOrder != PeasantOrder.TeleportCheat)
 					{
 						switch (_peasantOrder)
 						{
@@ -137,7 +136,7 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.TheEpic.Map.Actions
 								break;
 							}
 
-							case PeasantOrder.ClaimCastleArea:
+							case PeasantOrder.Castle:
 							{
 								TheEpic.Self.Data.ClaimCastleArea(peasants, _startTile.Tile, _coordinates);
 								break;
@@ -148,17 +147,17 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.TheEpic.Map.Actions
 						}
 					}
 
-					if (army.Any())
+					if (army.Any() && _peasantOrder != PeasantOrder.TeleportCheat)
 					{
 						switch (_armyOrder)
 						{
-							case ArmyOrder.Hold:
+							case ArmyOrder.Default:
 							{
 								TheEpic.Self.Data.SendUnits(army.Cast<IUnitEntity>().ToList(), _startTile.Tile, _coordinates);
 								break;
 							}
 
-							case ArmyOrder.Attack:
+							case ArmyOrder.Charge:
 							{
 								TheEpic.Self.Data.AttackTile(army, _startTile.Tile, _coordinates);
 								break;
@@ -229,7 +228,7 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.TheEpic.Map.Actions
 
 			// The castle area highlight shown on creation is kept; for other orders the special
 			// colours are redrawn each time.
-			if (_peasantOrder != PeasantOrder.ClaimCastleArea)
+			if (_peasantOrder != PeasantOrder.Castle)
 			{
 				_actions.TileSelection.SpecialHexColor.Clear();
 			}
@@ -314,7 +313,7 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.TheEpic.Map.Actions
 				switch (turn)
 				{
 					case 0:
-						if (_armyOrder == ArmyOrder.Attack)
+						if (_armyOrder == ArmyOrder.Charge)
 						{
 							pathColor.Add(1619001344u);
 						}
@@ -324,7 +323,7 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.TheEpic.Map.Actions
 						}
 						break;
 					case 1:
-						if (_armyOrder == ArmyOrder.Attack)
+						if (_armyOrder == ArmyOrder.Charge)
 						{
 							pathColor.Add(117440511u);
 						}
@@ -334,7 +333,7 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.TheEpic.Map.Actions
 						}
 						break;
 					default:
-						if (_armyOrder == ArmyOrder.Attack)
+						if (_armyOrder == ArmyOrder.Charge)
 						{
 							pathColor.Add(117440511u);
 						}
@@ -378,7 +377,7 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.TheEpic.Map.Actions
 			}
 
 			// The attack order will change the toggle mode, and highlight what you can do.
-			if (_armyOrder == ArmyOrder.Attack && lastTurnHex != null)
+			if (_armyOrder == ArmyOrder.Charge && lastTurnHex != null)
 			{
 				// Add emote above the destination.
 				var arrow = AssetsHelper.Blueprint("/mod/icons/icon_combat").CreateEntity(BlueprintCreationMode.InheritAll);

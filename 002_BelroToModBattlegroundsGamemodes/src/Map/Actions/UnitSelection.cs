@@ -132,7 +132,7 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.TheEpic.Map.Actions
 				return can;
 			// The slowest unit sets the budget, so a group of 3 and 5 points per turn moves at 3.
 			var points = SelectedUnits.Min(x => x.SpeedPointsPerTurn);
-			_action.ActiveAction = new EpicActionSendUnits(points, _zoneOfControlLayer, amount: SelectedUnits.Min(x => x.SpeedPoints));
+			_action.ActiveAction = new EpicActionSendUnits(points, _zoneOfControlLayer, speedPoints: SelectedUnits.Min(x => x.SpeedPoints));
 			return true;
 		}
 
@@ -158,7 +158,7 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.TheEpic.Map.Actions
 				return can;
 			// Only armies join the charge; peasants in the selection are ignored.
 			var points = SelectedUnits.OfType<ArmyDto>().Min(x => x.SpeedPointsPerTurn);
-			_action.ActiveAction = new EpicActionSendUnits(points, _zoneOfControlLayer, order: ArmyOrder.Charge, amount: SelectedUnits.OfType<ArmyDto>().Min(x => x.SpeedPoints));
+			_action.ActiveAction = new EpicActionSendUnits(points, _zoneOfControlLayer, armyOrder: ArmyOrder.Charge, speedPoints: SelectedUnits.OfType<ArmyDto>().Min(x => x.SpeedPoints));
 			return true;
 		}
 
@@ -169,7 +169,7 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.TheEpic.Map.Actions
 			if (!execute || !can)
 				return can;
 			var points = SelectedUnits.OfType<PeasantDto>().Min(x => x.SpeedPointsPerTurn);
-			_action.ActiveAction = new EpicActionSendUnits(points, _zoneOfControlLayer, order: PeasantOrder.Convert, amount: -1);
+			_action.ActiveAction = new EpicActionSendUnits(points, _zoneOfControlLayer, peasantOrder: PeasantOrder.Convert, speedPoints: -1);
 			return true;
 		}
 		public bool PeasantCastleOrder(bool execute = false, object data = null)
@@ -179,7 +179,7 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.TheEpic.Map.Actions
 			if (!execute || !can)
 				return can;
 			var points = SelectedUnits.OfType<PeasantDto>().Min(x => x.SpeedPointsPerTurn);
-			_action.ActiveAction = new EpicActionSendUnits(points, _zoneOfControlLayer, order: PeasantOrder.Castle, amount: SelectedUnits.OfType<PeasantDto>().Min(x => x.SpeedPoints));
+			_action.ActiveAction = new EpicActionSendUnits(points, _zoneOfControlLayer, peasantOrder: PeasantOrder.Castle, speedPoints: SelectedUnits.OfType<PeasantDto>().Min(x => x.SpeedPoints));
 			return true;
 		}
 
@@ -189,7 +189,7 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.TheEpic.Map.Actions
 			if (!execute || !can)
 				return can;
 			var points = SelectedUnits.Min(x => x.SpeedPointsPerTurn);
-			_action.ActiveAction = new EpicActionSendUnits(points, _zoneOfControlLayer, order: PeasantOrder.Move, amount: -1);
+			_action.ActiveAction = new EpicActionSendUnits(points, _zoneOfControlLayer, peasantOrder: PeasantOrder.TeleportCheat, speedPoints: -1);
 			return true;
 		}
 	}

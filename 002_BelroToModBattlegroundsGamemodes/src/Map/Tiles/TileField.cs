@@ -15,7 +15,7 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.TheEpic.Map.Tiles
         /// </summary>
         public TileField(HexBoard<MapGridHex> board, HexCoords hexCoords, TileDto tile) : base(board, hexCoords, tile)
         {
-            tile.TerrainType = TileTerrainType.Fields;
+            tile.TerrainType = TileTerrainType.Field;
         }
 
         #endregion

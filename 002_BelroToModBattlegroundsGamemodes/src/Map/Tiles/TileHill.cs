@@ -14,7 +14,7 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.TheEpic.Map.Tiles
         /// </summary>
         public TileHill(HexBoard<MapGridHex> board, HexCoords hexCoords, TileDto tile) : base(board, hexCoords, tile)
         {
-            tile.TerrainType = TileTerrainType.Hills;
+            tile.TerrainType = TileTerrainType.Hill;
         }
 
         #endregion

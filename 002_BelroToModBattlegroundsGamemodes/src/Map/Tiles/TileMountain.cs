@@ -1,6 +1,5 @@
 using BelroTo.Common.Master.Dto.EpicNew;
 using PGNapoleonics.HexUtilities;
-using BelroTo.Sdk.Base;
 using BelroTo.Sdk.Internals;
 
 namespace BelroTo.Mod.Battlegrounds.Gamemodes.TheEpic.Map.Tiles

@@ -1,6 +1,5 @@
 using System.Linq;
 using BelroTo.Mod;
-using BelroTo.Mod.Logic.Agents;
 
 namespace BelroTo.Mod.Battlegrounds.Logic
 {

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 
 using BelroTo.Common;
 using BelroTo.Sdk.Internals;
-using BelroTo.Sdk.PubSub;
 
 namespace BelroTo.Mod.Battlegrounds.Logic
 {

@@ -1,6 +1,5 @@
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
-using BelroTo.Common.Logic;
 using BelroTo.Sdk.Internals;
 using System;
 using System.Collections.Generic;

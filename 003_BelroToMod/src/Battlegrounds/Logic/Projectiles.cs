@@ -4,7 +4,6 @@ using System.Linq;
 using BelroTo.Sdk.Gui;
 using BelroTo.Mod;
 using BelroTo.Mod.Gui1.Controls.Hud;
-using BelroTo.Sdk.ScriptHook;
 
 namespace BelroTo.Mod.Battlegrounds.Logic
 {

@@ -4,7 +4,6 @@ using BelroTo.Mod;
 using BelroTo.Mod.GameModes.SequentialBattle;
 using BelroTo.Mod.GameModes.SequentialBattle.Controllers;
 using BelroTo.Mod.GameModes.SequentialBattle.SpawnPoints;
-using BelroTo.Mod.Logic.Agents;
 using BelroTo.Sdk.Internals;
 
 namespace BelroTo.Mod.Battlegrounds.Logic

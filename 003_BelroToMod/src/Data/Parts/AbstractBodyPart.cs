@@ -62,7 +62,7 @@ namespace BelroTo.Mod.Data.Parts
         public override void Spawn(Agent agent)
         {
             // Feet are not spawned while leg armor with boots is worn.
-            if (agent.Get<HumanAgentData>().Inventory.HasArmorPart(ArmorSlot.LegArmor, Common.Common.Battlegrounds.Logic.ItemPartEnum.Boots))
+            if (agent.Get<HumanAgentData>().Inventory.HasArmorPart(ArmorSlot.LegArmor, ItemPartEnum.Boots))
                 return;
             base.Spawn(agent);
         }

@@ -1,11 +1,6 @@
 using System;
 using System.Linq;
 using BelroTo.Common.Battlegrounds;
-using BelroTo.Extensions;
-using BelroTo.Mod.GameModes.Barracks.MasterDataModel.Application.Tactics;
-using BelroTo.Mod.GameModes.Battle;
-using BelroTo.Mod.NetworkClient;
-using BelroTo.Mod.Networking;
 using BelroTo.Mod.Systems;
 using BelroTo.Mod.Systems.Barracks;
 using BelroTo.Sdk.Gui;
@@ -287,19 +282,19 @@ namespace BelroTo.Mod.GameModes.Barracks
             Game.Message("EnterBarracks");
 
             Game.FrameStarted -= EnterBarracks;
-            Game.ClientCleanupOnQuit();
-            Game.End(false);
+            BelroTo.Game.ClientCleanupOnQuit();
+            BelroTo.End(false);
             My.HACK_Items = new Items();
             Gamemode.SwitchGamemode(typeof(BarracksGameMode));
-            Game.StartSingleplayer("MainMenu_2017");
+            BelroTo.StartSingleplayer("MainMenu_2017");
             
             // The last disconnect error is shown once and then cleared, so it won't show again on
             // the next entry.
             string errorMessage = "";
-            if (Game.LastNetworkDisconnectedError != null)
+            if (BelroTo.LastNetworkDisconnectedError != null)
             {
-                errorMessage = $"{Game.LastNetworkDisconnectedError.Item1}, {Game.LastNetworkDisconnectedError.Item2}";
-                Game.LastNetworkDisconnectedError = null;
+                errorMessage = $"{BelroTo.LastNetworkDisconnectedError.Item1}, {BelroTo.LastNetworkDisconnectedError.Item2}";
+                BelroTo.LastNetworkDisconnectedError = null;
             }
 
             // Barracks entries are only counted after the onboarding has been shown. The count

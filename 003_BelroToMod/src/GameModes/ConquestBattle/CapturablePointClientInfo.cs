@@ -18,7 +18,7 @@ namespace BelroTo.Mod.GameModes.ConquestBattle
         /// The field order here must match FromNetmsg exactly. TeamId and the bound point id may be
         /// -1, which stands for no team or no spawnpoint.
         /// </summary>
-        public void NetmsgPut(Network.Message message)
+        public void NetmsgPut(Message message)
         {
             int bindedPointId = BindedSpawnpoint?.Id ?? -1;
             Game.Message("NetmsgPut Id  " + Id, uint.MaxValue);
@@ -29,20 +29,20 @@ namespace BelroTo.Mod.GameModes.ConquestBattle
             Game.Message("NetmsgPut Position  " + Position, uint.MaxValue);
 
             message.PutInt(Id);
-            message.PutInt(TeamId, fromMinValue: -1);
+            message.PutInt(TeamId, offset: -1);
             message.PutString(Name);
             message.PutString(ModelName);
-            message.PutInt(bindedPointId, fromMinValue: -1);
+            message.PutInt(bindedPointId, offset: -1);
             _networkElement.MessagePut(message, Position);
         }
 
-        public void FromNetmsg(Network.Message message, Network.Player sender)
+        public void FromNetmsg(Message message, Player sender)
         {
             Id = message.TakeInt();
-            TeamId = message.TakeInt(fromMinValue: -1);
+            TeamId = message.TakeInt(offset: -1);
             Name = message.TakeString();
             ModelName = message.TakeString();
-            int bindedPointId = message.TakeInt(fromMinValue: -1);
+            int bindedPointId = message.TakeInt(offset: -1);
             // The spawnpoint is looked up by id among the spawnpoints already known. If none
             // matches, or the id is -1, BindedSpawnpoint is null.
             BindedSpawnpoint = ConquestControllers.Spawnpoints.Spawnpoints.FirstOrDefault(p => p.Id == bindedPointId);

@@ -6,9 +6,8 @@ using BelroTo.Sdk;
 using BelroTo.Sdk.Gui;
 using BelroTo.Sdk.Internals;
 using BelroTo.Sdk.Internals.Network;
-using BelroTo.Sdk.Internals.World;
+using static BelroTo.Sdk.Internals.World;
 using Animation = BelroTo.Sdk.Internals.Animation;
-using Keyframe = BelroTo.Sdk.Internals.Keyframe;
 
 namespace BelroTo.Mod.GameModes.ConquestBattle
 {
@@ -53,9 +52,9 @@ namespace BelroTo.Mod.GameModes.ConquestBattle
             // unassigned team.
             BelroTo.Game.Teams = new Team[]
             {
-                new Team(0, "unassigned"),
-                new ConquestBattleTeam(1, "team 1") {TeamColor = GuiColor.Red},
-                new ConquestBattleTeam(2, "team 2") {TeamColor = GuiColor.Blue}
+                new Team(0, "unassigned", false),
+                new ConquestBattleTeam(1, "team 1", true) {TeamColor = GuiColor.Red},
+                new ConquestBattleTeam(2, "team 2", true) {TeamColor = GuiColor.Blue}
             };
             StatusChecker = new ConquestBattleClientStatusChecker();
 

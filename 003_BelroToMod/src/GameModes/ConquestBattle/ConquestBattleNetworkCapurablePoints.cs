@@ -5,12 +5,13 @@ namespace BelroTo.Mod.GameModes.ConquestBattle
     using System;
     using Sdk.Internals;
     using Sdk.Internals.Network;
-    using Client = BelroTo.ConquestBattle.Client;
 
     #endregion
 
     internal class ConquestBattleNetworkCapurablePoints
     {
+        private static ConquestBattleClient Client => global::BelroTo.Mod.BelroTo.ConquestBattle.Client;
+
         public ConquestBattleNetworkCapurablePoints()
         {
             AddCapturablePoints = new AddCapturablePointsNetworkActon();

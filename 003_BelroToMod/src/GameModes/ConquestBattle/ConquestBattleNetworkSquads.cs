@@ -7,13 +7,13 @@ namespace BelroTo.Mod.GameModes.ConquestBattle
     using System.Linq;
     using Sdk.Internals;
     using Sdk.Internals.Network;
-    using BelroTo.ConquestBattle;
-    using Client = BelroTo.ConquestBattle.Client;
 
     #endregion
 
     internal class ConquestBattleNetworkSquads
     {
+        private static ConquestBattleClient Client => global::BelroTo.Mod.BelroTo.ConquestBattle.Client;
+
         #region Constructors and Destructors
 
         public ConquestBattleNetworkSquads()

@@ -6,6 +6,7 @@ namespace BelroTo.Mod.GameModes.ConquestBattle
     public enum ConquestClientState
     {
         Spawned,
-        MapMode
+        MapMode,
+        InGame = Spawned
     }
 }

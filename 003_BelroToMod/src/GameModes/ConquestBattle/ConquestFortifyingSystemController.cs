@@ -2,7 +2,7 @@ namespace BelroTo.Mod.GameModes.ConquestBattle
 {
     #region
 
-    using BelroTo.Sdk.Internals;
+    using global::BelroTo.Sdk.Internals;
 
     #endregion
 
@@ -12,7 +12,7 @@ namespace BelroTo.Mod.GameModes.ConquestBattle
         {
             if (Game.IsDedicatedServer)
             {
-                BattleEvent.BattleFrameStarted(Update, isServer: true);
+                BattleEvent.BattleFrameStarted(Update, true);
             }
         }
 

@@ -22,9 +22,9 @@ namespace BelroTo.Mod.GameModes.ConquestBattle
         /// <summary>
         /// At most six members are serialized per squad.
         /// </summary>
-        ListNetworkElement<MemberSquadInfo> _membersNetworkElement = new ListNetworkElement<MemberSquadInfo>(maxSize: 6, item: new GenericTransmissionTypeNetworkElement<MemberSquadInfo>());
+        ListNetworkElement<MemberSquadInfo> _membersNetworkElement = new ListNetworkElement<MemberSquadInfo>(6, new GenericTransmissionTypeNetworkElement<MemberSquadInfo>());
         VectorNetworkElement _vectorNetworkElement = new VectorNetworkElement();
-        BoolNetworkElement _hasWaypoint = new BoolNetworkElement();
+        BoolNetworkElement _hasWaypoint = new BoolNetworkElement(null);
 
         public void NetmsgPut(Message message)
         {

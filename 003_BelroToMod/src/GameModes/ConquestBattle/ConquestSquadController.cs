@@ -12,6 +12,8 @@ namespace BelroTo.Mod.GameModes.ConquestBattle
     /// </summary>
     class ConquestSquadController
     {
+        private static global::BelroTo.Mod.ConquestBattle ConquestBattle => global::BelroTo.Mod.BelroTo.ConquestBattle;
+
         int _squadId = 0;
 
         public List<ConquestSquad> Squads { get; set; }

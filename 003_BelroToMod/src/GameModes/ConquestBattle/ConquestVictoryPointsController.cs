@@ -12,6 +12,8 @@ namespace BelroTo.Mod.GameModes.ConquestBattle
     /// </summary>
     class ConquestVictoryPointsController 
     {
+        private static global::BelroTo.Mod.ConquestBattle ConquestBattle => global::BelroTo.Mod.BelroTo.ConquestBattle;
+
         const int UpdatesInterval = 1;
         float _lastIntervalPoint;
 

@@ -1,5 +1,4 @@
 using BelroTo.Sdk.Internals;
-using BelroTo.Sdk.Internals.Gui;
 
 namespace BelroTo.Mod.GameModes.ConquestBattle
 {
@@ -69,7 +68,7 @@ namespace BelroTo.Mod.GameModes.ConquestBattle
             ConquestBattleNetworkSquads.CreateSquadRequest.SendToServer(_nameInput.Value, false);
             // The actions panel is looked up by the name "strategicMapPanel"; renaming that
             // control breaks this refresh.
-            Game.GuiManager.GetControl<StrategicMapActionsPanel>("strategicMapPanel").Update();
+            BelroTo.Game.GuiManager.GetControl<StrategicMapActionsPanel>("strategicMapPanel").Update();
             Close();
         }
     }

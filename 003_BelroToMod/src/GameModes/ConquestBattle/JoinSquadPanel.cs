@@ -1,7 +1,5 @@
 using System.Linq;
-using BelroTo.ConquestBattle;
 using BelroTo.Sdk.Internals;
-using BelroTo.Sdk.Internals.Gui;
 
 namespace BelroTo.Mod.GameModes.ConquestBattle
 {
@@ -10,6 +8,7 @@ namespace BelroTo.Mod.GameModes.ConquestBattle
     /// </summary>
     internal class JoinSquadPanel : GuiPanel
     {
+        private static ConquestBattleClient Client => global::BelroTo.Mod.BelroTo.ConquestBattle.Client;
         /// <summary>
         /// Layout of list of squads
         /// </summary>
@@ -107,7 +106,7 @@ namespace BelroTo.Mod.GameModes.ConquestBattle
             // server answers, so the refresh below may show the old state.
             ConquestBattleNetworkSquads.JoinSquadRequest.SendToServer(squadId);
             Close();
-            Game.GuiManager.GetControl<StrategicMapActionsPanel>("strategicMapPanel").Update();
+            BelroTo.Game.GuiManager.GetControl<StrategicMapActionsPanel>("strategicMapPanel").Update();
         }
     }
 }

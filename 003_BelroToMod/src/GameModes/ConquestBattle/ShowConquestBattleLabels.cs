@@ -1,16 +1,14 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using BelroTo.ConquestBattle;
 using BelroTo.Sdk.Internals;
-using BelroTo.Sdk.Internals.Battle;
-using BelroTo.Sdk.Internals.Gui;
 using BelroTo.Sdk.Internals.Network;
 
 namespace BelroTo.Mod.GameModes.ConquestBattle
 {
     internal class ShowConquestBattleLabels
     {
+        private static ConquestBattleClient Client => global::BelroTo.Mod.BelroTo.ConquestBattle.Client;
         public static readonly uint ReinforcementPointColor = GuiColor.Blue.Value;
         public static readonly uint VictoryPointColor = GuiColor.Salmon.Value;
         public static readonly uint WaypointColor = GuiColor.DarkOrange.Value;
@@ -35,7 +33,7 @@ namespace BelroTo.Mod.GameModes.ConquestBattle
 
         private void UpdateAlliesLabels(float time)
         {
-            if (Client.ClientState != ClientStates.InGame)
+            if (Client.ClientState != ConquestClientState.InGame)
             {
                 return;
             }
@@ -66,7 +64,7 @@ namespace BelroTo.Mod.GameModes.ConquestBattle
                 }
                 // The result is the angle between the camera forward vector and the direction to
                 // the agent: 0 when straight ahead, pi when directly behind.
-                var angle = Math.Abs(cameraRotation.Dot((cameraPosition - agent.Position.Translation).Normalize()).SafeAcos() - Math.PI);
+                var angle = Math.Abs(MathHelper.SafeAcos(cameraRotation.Dot((cameraPosition - agent.Position.Translation).Normalize())) - Math.PI);
                 // minAngle is shared across the loop, so once one ally is in front, every later
                 // ally passes the check below even if it is behind the camera.
                 if (angle < minAngle && angle < Math.PI / 2)
@@ -81,7 +79,7 @@ namespace BelroTo.Mod.GameModes.ConquestBattle
                     // RemoveLeftoverLabel, not when the ally dies, leaves range or turns away.
                     if (!_allyPlayers.TryGetValue(agent.Id, out GuiObject playerLabel))
                     {
-                        playerLabel = Game.ClientEntity.Gui.Add(agent.Player.Name);
+                        playerLabel = BelroTo.Game.ClientEntity.Gui.Add(agent.Player.Name);
                         playerLabel.TextSize = new Vector2(2f, 2f);
                         playerLabel.WidgetSize = new Vector2(20, 2);
                         playerLabel.WidgetTextHorizontal = TextHorizontalAlignment.Center;
@@ -115,7 +113,7 @@ namespace BelroTo.Mod.GameModes.ConquestBattle
             var minAngle = Math.PI;
             // The same camera angle as for allies: the label is shown only while the target is
             // less than 90 degrees from the view direction.
-            var angle = Math.Abs(cameraRotation.Dot((cameraPosition - position).Normalize()).SafeAcos() - Math.PI);
+            var angle = Math.Abs(MathHelper.SafeAcos(cameraRotation.Dot((cameraPosition - position).Normalize())) - Math.PI);
 
             if (angle < minAngle && angle < Math.PI / 2)
             {
@@ -132,7 +130,7 @@ namespace BelroTo.Mod.GameModes.ConquestBattle
 
                 if (widget == null)
                 {
-                    widget = Game.ClientEntity.Gui.Add(content);
+                    widget = BelroTo.Game.ClientEntity.Gui.Add(content);
                     widget.Display();
                     widget.TextSize = new Vector2(2f, 2f);
                     widget.WidgetSize = new Vector2(20, 2);
@@ -150,7 +148,7 @@ namespace BelroTo.Mod.GameModes.ConquestBattle
                 // with fresh settings when the target is in view again.
                 if (widget != null)
                 {
-                    Game.ClientEntity.Gui.Remove(widget);
+                    BelroTo.Game.ClientEntity.Gui.Remove(widget);
                     widget = null;
                 }
             }
@@ -160,7 +158,7 @@ namespace BelroTo.Mod.GameModes.ConquestBattle
         private void UpdateSquadWaypointWidget(float time)
         {
             if (Client.PlayerSquad == null
-                || Client.ClientState != ClientStates.InGame
+                || Client.ClientState != ConquestClientState.InGame
                 || Client.PlayerSquad.Waypoint.Equals(Vector3.Zero))
             {
                 return;
@@ -173,7 +171,7 @@ namespace BelroTo.Mod.GameModes.ConquestBattle
 
         private void UpdateNearestVictoryPointWidget(float time)
         {
-            if (Client.ClientState != ClientStates.InGame)
+            if (Client.ClientState != ConquestClientState.InGame)
             {
                 return;
             }
@@ -206,7 +204,7 @@ namespace BelroTo.Mod.GameModes.ConquestBattle
 
         private void UpdateNearestReinforcementPointWidget(float time)
         {
-            if (Client.ClientState != ClientStates.InGame)
+            if (Client.ClientState != ConquestClientState.InGame)
             {
                 return;
             }
@@ -236,7 +234,7 @@ namespace BelroTo.Mod.GameModes.ConquestBattle
         private void UpdateSquadLeaderWidget(float time)
         {
             if (Client.PlayerSquad == null
-                || Client.ClientState != ClientStates.InGame
+                || Client.ClientState != ConquestClientState.InGame
                 || Client.PlayerSquad.SquadLeader.PlayerId == Network.MyPlayer.Id)
             {
                 return;
@@ -265,28 +263,28 @@ namespace BelroTo.Mod.GameModes.ConquestBattle
         {
             if (_squadLeaderLabel != null)
             {
-                Game.ClientEntity.Gui.Remove(_squadLeaderLabel);
+                BelroTo.Game.ClientEntity.Gui.Remove(_squadLeaderLabel);
                 _squadLeaderLabel = null;
             }
 
             if (_nearestReinforcementPointLabel != null)
             {
-                Game.ClientEntity.Gui.Remove(_nearestReinforcementPointLabel);
+                BelroTo.Game.ClientEntity.Gui.Remove(_nearestReinforcementPointLabel);
                 _nearestReinforcementPointLabel = null;
             }
             if (_nearestVictoryPointLabel != null)
             {
-                Game.ClientEntity.Gui.Remove(_nearestVictoryPointLabel);
+                BelroTo.Game.ClientEntity.Gui.Remove(_nearestVictoryPointLabel);
                 _nearestVictoryPointLabel = null;
             }
             if (_squadWaypointLabel != null)
             {
-                Game.ClientEntity.Gui.Remove(_squadWaypointLabel);
+                BelroTo.Game.ClientEntity.Gui.Remove(_squadWaypointLabel);
                 _squadWaypointLabel = null;
             }
             foreach (var ally in _allyPlayers)
             {
-                Game.ClientEntity.Gui.Remove(ally.Value);
+                BelroTo.Game.ClientEntity.Gui.Remove(ally.Value);
             }
             // The dictionary is cleared after removal so that allies get fresh labels rather than
             // references to removed widgets.

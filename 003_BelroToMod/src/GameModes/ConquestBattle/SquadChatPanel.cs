@@ -1,4 +1,3 @@
-using BelroTo.Common.Shared.GameModes.ConquestBattle;
 using BelroTo.Mod.GameModes.ConquestBattle;
 
 namespace BelroTo.Mod.GameModes.ConquestBattle

@@ -1,6 +1,4 @@
-using BelroTo.ConquestBattle;
 using BelroTo.Sdk.Internals;
-using BelroTo.Sdk.Internals.Gui;
 using BelroTo.Sdk.Internals.Network;
 
 namespace BelroTo.Mod.GameModes.ConquestBattle
@@ -10,6 +8,7 @@ namespace BelroTo.Mod.GameModes.ConquestBattle
     /// </summary>
     internal class SquadManagementPanel : GuiPanel
     {
+        private static ConquestBattleClient Client => global::BelroTo.Mod.BelroTo.ConquestBattle.Client;
         /// <summary>
         /// Layout of list of squad members
         /// </summary>
@@ -121,14 +120,14 @@ namespace BelroTo.Mod.GameModes.ConquestBattle
             // The panel closes right away, so the list is not refreshed with the removal;
             // reopening it through Manage squad rebuilds it.
             Close();
-            Game.GuiManager.GetControl<StrategicMapActionsPanel>("strategicMapPanel").Update();
+            BelroTo.Game.GuiManager.GetControl<StrategicMapActionsPanel>("strategicMapPanel").Update();
         }
 
         private void BanPlayer(int squadId, int memberId)
         {
             ConquestBattleNetworkSquads.BanPlayer.SendToServer(squadId, memberId);
             Close();
-            Game.GuiManager.GetControl<StrategicMapActionsPanel>("strategicMapPanel").Update();
+            BelroTo.Game.GuiManager.GetControl<StrategicMapActionsPanel>("strategicMapPanel").Update();
         }
     }
 }

@@ -1,7 +1,5 @@
 using System.Linq;
-using BelroTo.ConquestBattle;
 using BelroTo.Sdk.Internals;
-using BelroTo.Sdk.Internals.Gui;
 using BelroTo.Sdk.Internals.Network;
 
 namespace BelroTo.Mod.GameModes.ConquestBattle
@@ -11,6 +9,7 @@ namespace BelroTo.Mod.GameModes.ConquestBattle
     /// </summary>
     internal class StrategicMapActionsPanel : GuiPanel
     {
+        private static ConquestBattleClient Client => global::BelroTo.Mod.BelroTo.ConquestBattle.Client;
         /// <summary>
         /// Constructor
         /// </summary>
@@ -135,7 +134,7 @@ namespace BelroTo.Mod.GameModes.ConquestBattle
                 return;
             }
 
-            Game.GuiManager.ShowControl("CreateSquadPanel", true);
+            BelroTo.Game.GuiManager.ShowControl("CreateSquadPanel", true);
         }
 
         /// <summary>
@@ -154,8 +153,8 @@ namespace BelroTo.Mod.GameModes.ConquestBattle
 
             // The members list is refreshed before showing so it reflects the current squad and
             // not the one at construction.
-            Game.GuiManager.GetControl<SquadManagementPanel>("SquadManagementPanel").RefreshSquadInfo();
-            Game.GuiManager.ShowControl("SquadManagementPanel", true);
+            BelroTo.Game.GuiManager.GetControl<SquadManagementPanel>("SquadManagementPanel").RefreshSquadInfo();
+            BelroTo.Game.GuiManager.ShowControl("SquadManagementPanel", true);
         }
 
         /// <summary>
@@ -169,8 +168,8 @@ namespace BelroTo.Mod.GameModes.ConquestBattle
                 return;
             }
 
-            Game.GuiManager.GetControl<JoinSquadPanel>("JoinSquadPanel").RefreshSquadsList();
-            Game.GuiManager.ShowControl("JoinSquadPanel", true);
+            BelroTo.Game.GuiManager.GetControl<JoinSquadPanel>("JoinSquadPanel").RefreshSquadsList();
+            BelroTo.Game.GuiManager.ShowControl("JoinSquadPanel", true);
         }
 
         public void PointSelected(AbstractConquestBattleSpawnpoint point)

@@ -3,15 +3,12 @@ using BelroTo.Common;
 using BelroTo.Mod.Battlegrounds.Logic;
 using BelroTo.Mod.Battlegrounds.Logic.Combat;
 using BelroTo.Mod.Battlegrounds.Logic.Commands;
-using BelroTo.Mod.Battlegrounds.Logic.Finance;
 using BelroTo.Mod.GameModes.ConquestBattle;
 using BelroTo.Mod.GameModes.SequentialBattle.Client;
 using BelroTo.Mod.GameModes.SequentialBattle.Controllers;
 using BelroTo.Mod.GameModes.SequentialBattle.NetworkInteraction;
 using BelroTo.Mod.GameModes.SequentialBattle.Server;
 using BelroTo.Mod.Gui1;
-using BelroTo.Mod.Money;
-using BelroTo.Mod.QuestNetwork;
 using BelroTo.Sdk;
 using BelroTo.Sdk.Internals;
 using BelroTo.Sdk.Internals.Network;
@@ -112,7 +109,7 @@ namespace BelroTo.Mod.GameModes.SequentialBattle
                 DebugMessagesManager = new DebugMessage();
                 GeneralClientMessages = new GeneralClientMessages();
                 QuestLog = new QuestSideLog();
-                ClientNotifications = new NotificationSystem.ClientNotificationPoller(false);
+                ClientNotifications = new Battlegrounds.Logic.NotificationSystem.ClientNotificationPoller(false);
 
                 LogicShowPlayerName = Helper.CreateBattlegroundsShowPlayerName();
                 LogicDayNightCycle = new DayNightCycle();

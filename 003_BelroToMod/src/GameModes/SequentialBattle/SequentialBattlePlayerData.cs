@@ -1,7 +1,6 @@
 using BelroTo.Common;
 using BelroTo.Mod.Battlegrounds.Logic.Battlegrounds;
 using BelroTo.Mod.GameModes.SequentialBattle.SpawnPoints;
-using BelroTo.Mod.GameModes.ConquestBattle.Points;
 using BelroTo.Sdk.Internals;
 using BelroTo.Sdk.Internals.Network;
 

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using BelroTo.Sdk.Agents;
 using BelroTo.Sdk;
 using BelroTo.Sdk.Gui;
 using BelroTo.Mod.Gui1.Controls.Hud;
@@ -9,7 +8,7 @@ using BelroTo.Sdk.Internals;
 using BelroTo.Sdk.Internals.Network;
 using BelroTo.Mod.GameModes.SequentialBattle.SpawnPoints;
 using BelroTo.Mod.GameModes.SequentialBattle.Controllers;
-using BelroTo.Mod.GameModes.SequentialBattle.Controllers.SequentialControllers;
+using static BelroTo.Mod.GameModes.SequentialBattle.Controllers.SequentialControllers;
 using BelroTo.Mod.GameModes.SequentialBattle.Client.Gui;
 using BelroTo.Mod.GameModes.SequentialBattle.Client;
 
@@ -495,7 +494,7 @@ namespace BelroTo.Mod.GameModes.SequentialBattle
 		
 		public void EndFlyCam()
 		{
-			BelroTo.Sdk.Internals.Game.Message("EndFlyCam");
+			global::BelroTo.Sdk.Internals.Game.Message("EndFlyCam");
 			
 			if (_flyCam)
 			{
@@ -532,7 +531,7 @@ namespace BelroTo.Mod.GameModes.SequentialBattle
 				// The current view is captured as the start of the glide that ProcessZoomOutCamera
 				// interpolates from.
 				_startPosition = Camera.ViewerPosition;
-				BelroTo.Sdk.Internals.Game.Message("StartFlyCam");
+				global::BelroTo.Sdk.Internals.Game.Message("StartFlyCam");
 				if (!_flyCam)
 				{
 					Camera.LockCamera = true;

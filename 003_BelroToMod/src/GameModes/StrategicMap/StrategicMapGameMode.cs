@@ -4,7 +4,7 @@ using BelroTo.Mod.Systems.StrategicMap;
 using BelroTo.Sdk;
 using BelroTo.Sdk.Internals;
 using BelroTo.Sdk.Internals.Network;
-using BelroTo.Sdk.Internals.World;
+using static BelroTo.Sdk.Internals.World;
 
 namespace BelroTo.Mod.GameModes.StrategicMap
 {

@@ -9,5 +9,6 @@ namespace BelroTo.Mod.GameModes.Tutorial
         AllLessons = 1,
         SingleLesson = 2,
         Sparring = 3,
+        None = Undefined,
     }
 }

@@ -1,7 +1,6 @@
 using BelroTo.Mod.Gui1;
 using BelroTo.Sdk.Gui;
 using BelroTo.Sdk.Internals;
-using BelroTo.Sdk.Internals.Gui.Widgets.Settings;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -1,7 +1,6 @@
 using BelroTo.Mod.Gui1;
 using BelroTo.Sdk.Gui;
 using BelroTo.Sdk.Internals;
-using BelroTo.Sdk.Internals.Devices.Input;
 using System;
 
 namespace BelroTo.Mod.GameModes.Tutorial

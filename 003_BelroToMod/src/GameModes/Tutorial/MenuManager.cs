@@ -1,7 +1,6 @@
 using BelroTo.Mod.Gui1;
 using BelroTo.Sdk.Gui;
 using BelroTo.Sdk.Internals;
-using BelroTo.Sdk.Internals.Steam;
 
 namespace BelroTo.Mod.GameModes.Tutorial
 {
@@ -29,7 +28,7 @@ namespace BelroTo.Mod.GameModes.Tutorial
         {
             _mainScreen.ShowBack = false;
             // Close is offered only when the client state is not None.
-            _mainScreen.ShowClose = _client.State != TutorialClient.States.None;
+            _mainScreen.ShowClose = _client.State != ClientState.None;
             // Hides every screen before showing the target, so only one is visible.
             Hide();
             _mainScreen.Visible = true;
@@ -38,7 +37,7 @@ namespace BelroTo.Mod.GameModes.Tutorial
         public void ShowLesson()
         {
             _lessonScreen.ShowBack = true;
-            _lessonScreen.ShowClose = _client.State != TutorialClient.States.None;
+            _lessonScreen.ShowClose = _client.State != ClientState.None;
             Hide();
             _lessonScreen.Visible = true;
         }

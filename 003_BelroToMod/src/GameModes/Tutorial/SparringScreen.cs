@@ -2,7 +2,6 @@ using BelroTo.Mod.Gui1;
 using BelroTo.Sdk.Gui;
 using BelroTo.Sdk.Internals;
 using BelroTo.Sdk.Internals.Network;
-using BelroTo.Sdk.Internals.Network.Packets;
 using System.Collections.Concurrent;
 
 namespace BelroTo.Mod.GameModes.Tutorial

@@ -49,7 +49,7 @@ namespace BelroTo.Mod.GameModes.Tutorial
 
     public void End()
     {
-      Battle.End(false);
+      BelroTo.End(false);
     }
 
     public List<LessonBase> Lessons

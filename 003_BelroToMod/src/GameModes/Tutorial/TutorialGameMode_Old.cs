@@ -2,15 +2,12 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using BelroTo.Mod.GameModes.Barracks;
-using BelroTo.Mod.GameModes.Tutorial.Gui;
-using BelroTo.Mod.GameModes.Deathmatch;
-using BelroTo.Mod.Battlegrounds.DuelData;
 using BelroTo.Mod.Battlegrounds.Logic.Combat;
 using BelroTo.Sdk;
 using BelroTo.Sdk.Gui;
 using BelroTo.Sdk.Internals;
 using BelroTo.Sdk.Internals.Network;
-using BelroTo.Sdk.Internals.UI;
+using static BelroTo.Sdk.Internals.UI;
 using Color = BelroTo.Sdk.Color;
 
 namespace BelroTo.Mod.GameModes.Tutorial;
@@ -45,7 +42,7 @@ internal class TutorialGameMode_Old : Gamemode
   {
     My.MainMenu.LoadingAction("/mod/ui/mainmenu/background/LoadingScreenMain");
     Gamemode.SetGamemode("tutorial_old", true);
-    BelroTo.StartMultiplayerServer(41447U, "dutut1");
+    BelroTo.StartMultiplayerServer(41447, "dutut1");
   }
 
   public override void Battle_Started()
@@ -88,19 +85,19 @@ internal class TutorialGameMode_Old : Gamemode
     if (!Game.IsDedicatedServer && !BelroTo.HiddenWindow)
     {
       this.GeneralClientMessages = new GeneralClientMessages();
-      this.ClientEntity = (Entity) new BelroTo.Mod.GameModes.Deathmatch.DeathmatchClient();
-      this.LogicShowPlayerName = new ShowPlayerName((Func<Agent, bool>) (agent => true), (Func<Agent, uint>) (agent => GuiColor.Red.Value), new Color?(), new Color?());
-      this.LogicPlayerControl = (PlayerControl) new BelroTo.Mod.GameModes.Deathmatch.PlayerControl();
+      this.ClientEntity = new global::BelroTo.Mod.DeathmatchClient();
+      this.LogicShowPlayerName = new ShowPlayerName((Func<Agent, bool>) (agent => true), (Func<Agent, uint>) (agent => GuiColor.Red.Value), null, null);
+      this.LogicPlayerControl = (PlayerControl) new global::BelroTo.Mod.PlayerControl();
       this.DebugMessagesManager = new DebugMessage(1f, 1f, 40, 15.0, 2.3f, 90f, 1.3f);
       this.FollowCamera = new FollowCamera();
-      BelroTo.Mod.GameModes.Deathmatch.DeathmatchMenus.CreateMenus();
+      global::BelroTo.Mod.DeathmatchMenus.CreateMenus();
       this.LogicDayNightCycle = new DayNightCycle();
     }
     this.LogicStamina = new Stamina();
     if (Network.IsServer && ManualConfig.MyConfig.RegisterServer)
       this.LogicRegisterServer = new RegisterServer();
     if (BelroTo.FakePlayer && !Game.IsDedicatedServer)
-      this.LogicPlayerControl = (PlayerControl) new BelroTo.Mod.GameModes.Deathmatch.FakeDeathmatchPlayerController();
+      this.LogicPlayerControl = new global::BelroTo.Mod.FakeDeathmatchPlayerController();
     // Only a client has a local player to give duel data and an initial spawn.
     if (!Game.IsDedicatedServer)
     {
@@ -155,7 +152,7 @@ internal class TutorialGameMode_Old : Gamemode
     this._welcomeScreen = new TutorialWelcomeScreen();
     this._welcomeScreen.Anchor = AnchorStyle.NONE;
     // Centres the screen, for example (1920 - 800) / 2 = 560 horizontally.
-    this._welcomeScreen.Position = new BelroTo.Sdk.Gui.Point((Size.X - this._welcomeScreen.Size.Width) / 2f, (Size.Y - this._welcomeScreen.Size.Height) / 2f);
+    this._welcomeScreen.Position = new global::BelroTo.Sdk.Gui.Point((UI.Size.X - this._welcomeScreen.Size.Width) / 2f, (UI.Size.Y - this._welcomeScreen.Size.Height) / 2f);
     this.NewGui.Add((Control) this._welcomeScreen);
     // Called with true to register and with false to cancel. The paired calls in the handlers
     // below rely on this so each one runs once.

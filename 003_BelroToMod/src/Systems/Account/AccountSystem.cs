@@ -80,6 +80,8 @@ namespace BelroTo.Mod.Systems.Account
 
                 SteamId = Engine.SteamId;
                 AccountName = Engine.SteamName;
+                AuthenticationStatus = AuthenticationStatus.AuthenticationFailed;
+                this.OnAuthenticationChanged();
                 return;
             }
 

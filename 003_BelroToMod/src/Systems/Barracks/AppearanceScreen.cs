@@ -7,7 +7,6 @@ using System.IO;
 using System.Linq;
 using BelroTo.Common.Battlegrounds;
 using BelroTo.Common.Battlegrounds.Dto;
-using BelroTo.Mod.Extensions;
 using BelroTo.Mod.GameModes.Barracks;
 using BelroTo.Mod.Gui1;
 using BelroTo.Sdk;
@@ -15,6 +14,7 @@ using BelroTo.Sdk.Gui;
 using BelroTo.Sdk.Internals;
 using Mesh = BelroTo.Sdk.Internals.Mesh;
 using Model = BelroTo.Sdk.Internals.Model;
+using BelroTo.Mod.Data.Parts;
 
 namespace BelroTo.Mod.Systems.Barracks
 {

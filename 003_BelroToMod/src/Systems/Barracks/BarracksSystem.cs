@@ -15,7 +15,7 @@ using BelroTo.Mod.Systems.Account;
 using BelroTo.Mod.Systems.BattleScheduler;
 using BelroTo.Mod.Systems.Clan;
 using BelroTo.Mod.Utils;
-using BelroTo.Mod.Utils.MasterServer;
+using static BelroTo.Mod.Utils.MasterServer;
 using BelroTo.Sdk;
 using BelroTo.Sdk.Gui;
 using BelroTo.Sdk.Internals;
@@ -257,7 +257,7 @@ namespace BelroTo.Mod.Systems.Barracks
 			}
 		}
 
-		private void HandleGuiKeyDown(BelroTo.Sdk.Gui.Control sender, ControlKeyEventArgs e)
+		private void HandleGuiKeyDown(global::BelroTo.Sdk.Gui.Control sender, ControlKeyEventArgs e)
 		{
 			// Escape is ignored entirely while SupressBarracksOpenning is set.
 			if(!SupressBarracksOpenning)
@@ -776,7 +776,7 @@ namespace BelroTo.Mod.Systems.Barracks
 			ShowScreen("appearance");
 		}
 
-		public void ShowBattlesScreen(bool forceRefresh)
+		public void ShowBattlesScreen(bool forceRefresh = false)
 		{
 			forceBattlesRefresh = forceRefresh;
 			ShowScreen("battles");
@@ -973,7 +973,7 @@ namespace BelroTo.Mod.Systems.Barracks
 			_errorHideAt = Engine.Time + 20;
 		}
 
-		private void ScreenWithRotateVisibleChanged(BelroTo.Sdk.Gui.Control sender)
+		private void ScreenWithRotateVisibleChanged(global::BelroTo.Sdk.Gui.Control sender)
 		{
 			// Hiding a rotate-capable screen ends any drag in progress and records the time spent.
 			if (!sender.Visible)
@@ -984,12 +984,12 @@ namespace BelroTo.Mod.Systems.Barracks
 			}
 		}
 
-		private void ScreenWithRotateMouseLeave(BelroTo.Sdk.Gui.Control sender)
+		private void ScreenWithRotateMouseLeave(global::BelroTo.Sdk.Gui.Control sender)
 		{
 			_rotateActive = false;
 		}
 
-		private void ScreenWithRotateMouseUp(BelroTo.Sdk.Gui.Control sender, ControlMouseEventArgs e)
+		private void ScreenWithRotateMouseUp(global::BelroTo.Sdk.Gui.Control sender, ControlMouseEventArgs e)
 		{
 			// Only the left button ends a drag. Other buttons leave it running.
 			if(e.Button != KeyCode.MouseLeft)
@@ -1000,7 +1000,7 @@ namespace BelroTo.Mod.Systems.Barracks
 			_rotateActive = false;
 		}
 
-		private void ScreenWithRotateMouseMove(BelroTo.Sdk.Gui.Control sender, ControlMouseEventArgs e)
+		private void ScreenWithRotateMouseMove(global::BelroTo.Sdk.Gui.Control sender, ControlMouseEventArgs e)
 		{
 			if(!_rotateActive)
 			{
@@ -1020,7 +1020,7 @@ namespace BelroTo.Mod.Systems.Barracks
 			}
 		}
 
-		private void ScreenWithRotateMouseDown(BelroTo.Sdk.Gui.Control sender, ControlMouseEventArgs e)
+		private void ScreenWithRotateMouseDown(global::BelroTo.Sdk.Gui.Control sender, ControlMouseEventArgs e)
 		{
 			// Only the left button starts a drag. The start position is stored so the first move
 			// measures from here.

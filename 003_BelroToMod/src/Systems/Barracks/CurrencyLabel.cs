@@ -321,7 +321,7 @@ namespace BelroTo.Mod.Systems.Barracks
 
             // The icon is always square and centred vertically. For example, with a height of 24
             // and an icon of 16, it sits at Y 4.
-            this.ControlContainer.AddPart(_material, Color.White, _materialX, (DisplayRect.Height - _iconSize) / 2, _iconSize, _iconSize, emissionIntensity: 0.6f);
+            this.ControlContainer.AddPart(_material, Color.White, _materialX, (DisplayRect.Height - _iconSize) / 2, _iconSize, _iconSize);
         }
 
         #endregion

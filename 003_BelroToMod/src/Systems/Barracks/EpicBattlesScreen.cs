@@ -7,12 +7,12 @@ using BelroTo.Sdk.Gui;
 using BelroTo.Sdk.Internals;
 using BelroTo.Mod.Gui1;
 using BelroTo.Sdk.Internals.Network;
-using ScreenSize = BelroTo.Sdk.Internals.UI.Size;
 
 namespace BelroTo.Mod.Systems.Barracks
 {
     internal class EpicBattlesScreen : Control
     {
+        private static global::BelroTo.Sdk.Internals.Vector2Int ScreenSize => global::BelroTo.Sdk.Internals.UI.Size;
         private bool _sentJoinTeamRequest;
         private PopupControl _panel;
         private Panel _detailsPanel;

@@ -19,7 +19,6 @@ using BelroTo.Mod.Systems;
 using BelroTo.Sdk;
 using BelroTo.Sdk.Gui;
 using BelroTo.Sdk.Internals;
-using Region = BelroTo.Common.Map.Region;
 
 namespace BelroTo.Mod.Systems.Barracks
 {
@@ -284,8 +283,8 @@ namespace BelroTo.Mod.Systems.Barracks
                 // The figure is shrunk to fit with its aspect ratio kept: first by height, then by
                 // width if it is still too wide. With the 566x876 size and 600 of free height,
                 // width becomes 566 - (276 * 566 / 876), about 388, and height becomes 600.
-                var width = _materialCharBackgroundSize.X;
-                var height = _materialCharBackgroundSize.Y;
+                float width = _materialCharBackgroundSize.X;
+                float height = _materialCharBackgroundSize.Y;
                 if (height > position.Height)
                 {
                     width -= (height - position.Height) * width / height;

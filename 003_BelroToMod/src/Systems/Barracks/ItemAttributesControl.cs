@@ -62,7 +62,7 @@ namespace BelroTo.Mod.Systems.Barracks
                 {
                     AddMeleeWeaponAttributes();
                 }
-                else if (DataSource is BelroTo.SimpleRangedWeaponBlueprint)
+                else if (DataSource is global::BelroTo.SimpleRangedWeaponBlueprint)
                 {
                     AddRangedWeaponAttributes();
                 }
@@ -155,7 +155,7 @@ namespace BelroTo.Mod.Systems.Barracks
 
         private void AddRangedWeaponAttributes()
         {
-            var blueprint = DataSource as BelroTo.SimpleRangedWeaponBlueprint;
+            var blueprint = DataSource as global::BelroTo.SimpleRangedWeaponBlueprint;
 
             AddAttribute(string.Format("Type: {0}", blueprint.WeaponType.ToString()));
             AddAttribute(string.Format("Accuracy: {0:0}", blueprint.Accuracy));

@@ -9,10 +9,8 @@ using BelroTo.Sdk.Internals;
 using BelroTo.Common;
 using BelroTo.Mod.Gui1;
 using BelroTo.Mod.Gui1.Controls.Navigation;
-using BelroTo.Mod.Systems.Duel;
-using BelroTo.Mod.Utils.MasterServer;
+using static BelroTo.Mod.Utils.MasterServer;
 using BelroTo.Mod.Systems;
-using BelroTo.Mod.Systems.Battle;
 
 namespace BelroTo.Mod.Systems.Barracks
 {

@@ -4,7 +4,6 @@ using BelroTo.Sdk;
 using BelroTo.Sdk.Data;
 using BelroTo.Sdk.Gui;
 using BelroTo.Sdk.Internals;
-using BelroTo.Sdk.Math;
 using static BelroTo.Mod.Gui1.Appearances;
 
 namespace BelroTo.Mod.Systems.Barracks

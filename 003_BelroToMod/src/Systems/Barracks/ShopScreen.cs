@@ -6,7 +6,6 @@ using System.Linq;
 using BelroTo.Mod.Gui1;
 using BelroTo.Sdk;
 using BelroTo.Sdk.Gui;
-using BelroTo.Sdk.Input;
 using static BelroTo.Mod.Gui1.Appearances;
 
 namespace BelroTo.Mod.Systems.Barracks
@@ -494,7 +493,7 @@ namespace BelroTo.Mod.Systems.Barracks
             private CurrencyLabel _currency;
             public FlowLayoutPanel _filterOptions = null;
             private ShopFilterCatagory _currentCatagory;
-            public List<BelroTo.Sdk.Gui.RadioBox> Options = new List<BelroTo.Sdk.Gui.RadioBox>();
+            public List<global::BelroTo.Sdk.Gui.RadioBox> Options = new List<global::BelroTo.Sdk.Gui.RadioBox>();
             public FilterControl()
             {
                 Size = new Size(100, 100);

@@ -1,10 +1,10 @@
-using BelroTo.Common; using BelroTo.Sdk; using BelroTo.Sdk.Gui; using BelroTo.Sdk.Internals; using System; using System.Collections.Generic; using System.Linq; using Convert = BelroTo.Sdk.Internals.Convert; using Math = BelroTo.Sdk.Internals.Math; using Random = BelroTo.Sdk.Internals.Random;
+using BelroTo.Common; using BelroTo.Sdk; using BelroTo.Sdk.Gui; using BelroTo.Sdk.Internals; using System; using System.Collections.Generic; using System.Linq;
 using Newtonsoft.Json;
 using System.Net.Http;
 using System.Text;
 using BelroTo.Common.Battlegrounds;
 using BelroTo.Common.Battlegrounds.Dto;
-using BelroTo.Mod.Utils.MasterServer;
+using static BelroTo.Mod.Utils.MasterServer;
 using System.Globalization;
 
 namespace BelroTo.Mod.Systems.BattleScheduler
@@ -15,7 +15,7 @@ namespace BelroTo.Mod.Systems.BattleScheduler
     /// </summary>
     public abstract class AbstractBattleCreateController
     {
-        public delegate void NotificationDelegate(string title, string message, System.Action onClosed);
+        public delegate void NotificationDelegate(string title, string message, System.Action onClosed = null);
         public delegate void OnBattleCreatedDelegate(long eventID, int armyID, int regimentID, DateTime timeUTC);
 
         protected AbstractBattleCreateView view;

@@ -6,7 +6,6 @@ using System.Net.Http;
 using Newtonsoft.Json;
 using BelroTo.Common;
 using BelroTo.Common.Battlegrounds.Dto;
-using BelroTo.Mod.Network;
 using BelroTo.Mod.Utils;
 using BelroTo.Sdk;
 using BelroTo.Sdk.Gui;
@@ -245,7 +244,7 @@ namespace BelroTo.Mod.Systems.BattleScheduler
 			}
 		}
 
-		public void Open(bool forceRefresh)
+		public void Open(bool forceRefresh = false)
 		{
 			InOpenState = true;
 			listView.SetNotificationsButtonVisible(false);

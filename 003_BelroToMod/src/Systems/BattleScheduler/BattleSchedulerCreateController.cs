@@ -1,8 +1,8 @@
-using BelroTo.Common; using System.Globalization; using BelroTo.Sdk; using BelroTo.Sdk.Gui; using BelroTo.Sdk.Internals; using System; using System.Collections.Generic; using System.Linq; using Convert = BelroTo.Sdk.Internals.Convert; using Math = BelroTo.Sdk.Internals.Math; using Random = BelroTo.Sdk.Internals.Random;
+using BelroTo.Common; using System.Globalization; using BelroTo.Sdk; using BelroTo.Sdk.Gui; using BelroTo.Sdk.Internals; using System; using System.Collections.Generic; using System.Linq;
 using Newtonsoft.Json;
 using BelroTo.Common.Battlegrounds;
 using BelroTo.Common.Battlegrounds.Dto;
-using BelroTo.Mod.Utils.MasterServer;
+using static BelroTo.Mod.Utils.MasterServer;
 
 namespace BelroTo.Mod.Systems.BattleScheduler
 {

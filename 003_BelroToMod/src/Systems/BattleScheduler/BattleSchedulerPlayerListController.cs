@@ -1,12 +1,10 @@
 using BelroTo.Common.Battlegrounds.Dto;
 using BelroTo.Sdk.Gui;
 using BelroTo.Sdk.Internals;
-using BelroTo.Sdk.Pooled.Battlegrounds;
-using BelroTo.Sdk.Pooled.GameSound;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using static BelroTo.Mod.Systems.BattleScheduler.AbstractPlayerListView;
+using static BelroTo.Mod.AbstractPlayerListView;
 
 namespace BelroTo.Mod.Systems.BattleScheduler
 {

@@ -3,10 +3,9 @@ using BelroTo.Common.Battlegrounds.Dto;
 using BelroTo.Mod.Utils;
 using BelroTo.Sdk;
 using BelroTo.Sdk.Gui;
-using BelroTo.Sdk.Pooled.Battlegrounds;
 using System;
 using System.Linq;
-using static BelroTo.Mod.Systems.BattleScheduler.AbstractPlayerListView;
+using static BelroTo.Mod.AbstractPlayerListView;
 using static BelroTo.Mod.Systems.BattleScheduler.BattleSchedulerController;
 
 namespace BelroTo.Mod.Systems.BattleScheduler
@@ -25,7 +24,7 @@ namespace BelroTo.Mod.Systems.BattleScheduler
         private Action<long> _onApproveOrDecline;
         public ShowConfirmationDelegate ShowConfirmation;
 
-        public BattleSchedulerTeamListController(GuiManager gui, PlayersUpdateDelegate onUpdate, NotificationDelegate onNotification, Action<long> onApproveOrDecline, ShowConfirmationDelegate onConfirm) : base(gui, onUpdate, onNotification)
+        public BattleSchedulerTeamListController(GuiManager gui, PlayersUpdateDelegate onUpdate, NotificationDelegate onNotification, Action<long> onApproveOrDecline, ShowConfirmationDelegate onConfirm = null) : base(gui, onUpdate, onNotification)
         {
             _onApproveOrDecline = onApproveOrDecline;
             ShowConfirmation = onConfirm;
@@ -142,7 +141,7 @@ namespace BelroTo.Mod.Systems.BattleScheduler
                         var messages = FindEventPlayers(eventOpenedFor.Id)?.Messages;
                         // On success the cached copy is patched, so reopening from cache shows the
                         // saved sign-up text without a refetch.
-                        messages?.FirstOrDefault(m => m.Type == (team == 1 ? ScheduledEventMessageType.ATTACK_SIGNUP : ScheduledEventMessageType.DEFEND_SIGNUP))?.SetMessage(message);
+                        messages?.FirstOrDefault(m => m.Type == (team == 1 ? BattleSchedulerEventMessageDto.MessageType.AttackSignUp : BattleSchedulerEventMessageDto.MessageType.DefendSignUp))?.SetMessage(message);
                     }
                 });
         }
@@ -171,7 +170,7 @@ namespace BelroTo.Mod.Systems.BattleScheduler
                         var messages = FindEventPlayers(eventOpenedFor.Id)?.Messages;
                         // Team message saves map to the deploy message types, unlike sign-up
                         // saves.
-                        messages?.FirstOrDefault(m => m.Type == (team == 1 ? ScheduledEventMessageType.ATTACK_DEPLOY : ScheduledEventMessageType.DEFEND_DEPLOY))?.SetMessage(message);
+                        messages?.FirstOrDefault(m => m.Type == (team == 1 ? BattleSchedulerEventMessageDto.MessageType.AttackTeam : BattleSchedulerEventMessageDto.MessageType.DefendTeam))?.SetMessage(message);
                     }
                 });
         }

@@ -1,13 +1,7 @@
 using BelroTo.Common;
 using BelroTo.Common.Battlegrounds;
 using BelroTo.Common.Battlegrounds.Dto;
-using BelroTo.Common.Dtos;
-using BelroTo.Common.ServerFilter;
-using BelroTo.Common.Territories;
-using BelroTo.Mod.Handlers;
-using BelroTo.Mod.NotificationSystem;
 using BelroTo.Mod.Systems.Clan;
-using BelroTo.Mod.Systems.Gui;
 using BelroTo.Mod.Utils;
 using BelroTo.Sdk.Gui;
 using System;

@@ -5,10 +5,8 @@ using System.Text;
 using BelroTo.Common;
 using BelroTo.Common.Battlegrounds.Dto;
 using BelroTo.Mod.GameModes.Barracks;
-using BelroTo.Mod.Networking.Status;
-using BelroTo.Mod.Networking.Status.Clan;
 using BelroTo.Mod.Systems.Clan;
-using BelroTo.Mod.Utils.MasterServer;
+using static BelroTo.Mod.Utils.MasterServer;
 using BelroTo.Sdk.Gui;
 using Color = BelroTo.Sdk.Color;
 
@@ -127,7 +125,7 @@ namespace BelroTo.Mod.Systems.Clan
 			if(!isInCreateMode)
 			{
 				// DISBAND
-				My.MasterServer.SerializeAndPost("api/Battlegrounds/Clan/Disband?clanID=" + existingDetails.Id, new EmptyDto(), (task) =>
+				My.MasterServer.SerializeAndPost("api/Battlegrounds/Clan/Disband?clanID=" + existingDetails.Id, new EmptyRequest(), (task) =>
 				{
 					if (!task.Response.IsSuccessStatusCode)
 					{

@@ -2,7 +2,7 @@ using Newtonsoft.Json;
 using BelroTo.Common;
 using BelroTo.Common.Battlegrounds;
 using BelroTo.Common.Battlegrounds.Dto;
-using BelroTo.Mod.Utils.MasterServer;
+using static BelroTo.Mod.Utils.MasterServer;
 using BelroTo.Sdk.Gui;
 using System.Text;
 

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using BelroTo.Common;
 using BelroTo.Common.Battlegrounds.Dto;
-using BelroTo.Game_Structure;
 using BelroTo.Mod.Utils;
 using BelroTo.Sdk;
 using BelroTo.Sdk.Gui;

@@ -149,7 +149,7 @@ namespace BelroTo.Mod.Systems.Clan
             confirmationContainer.Visible = false;
         }
 
-        public void ShowConfirmation(string title, string message, Action onYes, Action onNo)
+        public void ShowConfirmation(string title, string message, Action onYes, Action onNo = null)
         {
             // Both handlers are replaced on every call, so only the latest caller's callbacks
             // fire. Each handler hides the overlay before calling back, which lets a callback open
@@ -186,7 +186,7 @@ namespace BelroTo.Mod.Systems.Clan
             // On a custom master server, stored "last seen" values are skipped if they were
             // recorded for a different address. A stored hash of 0 means nothing has been recorded
             // yet, so checking goes ahead.
-            if (serverType == (int)MasterServerType.Custom && ManualConfig.MyConfig.LastCustomMasterHash != 0
+            if (serverType == (int)MyConfig.MasterServerType.Custom && ManualConfig.MyConfig.LastCustomMasterHash != 0
                 && ManualConfig.MyConfig.LastCustomMasterHash != ManualConfig.MyConfig.MasterAddress.GetHashCode())
             {
                 return false;
@@ -396,7 +396,7 @@ namespace BelroTo.Mod.Systems.Clan
                     ManualConfig.MyConfig.LastClanMessageForClanByServer[serverType] = membershipStatus.ClanID;
 
 
-                    if (serverType == (int)MasterServerType.Custom)
+                    if (serverType == (int)MyConfig.MasterServerType.Custom)
                         ManualConfig.MyConfig.LastCustomMasterHash = ManualConfig.MyConfig.MasterAddress.GetHashCode();
 
                     ManualConfig.SaveConfig();

@@ -14,7 +14,7 @@ namespace BelroTo.Mod.Systems.Clan
     /// </summary>
     public class ContributeToChestController
     {
-        public delegate void NotificationDelegate(string title, string message, Action onClosed);
+        public delegate void NotificationDelegate(string title, string message, Action onClosed = null);
 
         StrategicMapContributeToChestView view;
         NotificationDelegate ShowNotification;

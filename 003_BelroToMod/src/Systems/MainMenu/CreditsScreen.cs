@@ -1,9 +1,8 @@
 namespace BelroTo.Mod.Systems.MainMenu
 {
-    using BelroTo.Sdk;
-    using BelroTo.Sdk.Gui;
-    using BelroTo.Sdk.Internals;
-    using UISize = BelroTo.Sdk.Internals.UI.Size;
+    using global::BelroTo.Sdk;
+    using global::BelroTo.Sdk.Gui;
+    using global::BelroTo.Sdk.Internals;
     using System.Collections.Generic;
     using System;
 
@@ -13,6 +12,7 @@ namespace BelroTo.Mod.Systems.MainMenu
     /// </summary>
     class CreditsScreen : Control
     {
+        private static global::BelroTo.Sdk.Internals.Vector2Int UISize => global::BelroTo.Sdk.Internals.UI.Size;
         private MainMenuSystem _system;
 
         private Label _title;
@@ -377,7 +377,7 @@ namespace BelroTo.Mod.Systems.MainMenu
             _specialCreditsPanel.FlowDirection = FlowDirection.LeftToRight;
             DebugMessage.List(_specialCreditsPanel.Position, _specialCreditsPanel.Size);
 
-            Font font = Gui1.Appearances.GondolaFontType.Regular(15);
+            global::BelroTo.Sdk.Gui.Font font = Gui1.Appearances.GondolaFontType.Regular(15);
 
             #region Title Labels
             Label label = new Label();

@@ -49,18 +49,18 @@ namespace BelroTo.Mod.Systems.MainMenu
             Padding = new Padding(30, 0, 15, 0);
             ContentMargin = new Padding(20, 0, 20, 0);
 
-            _header = new Label { Font = Appearances.SongStd.Regular(30), TextSizing= BelroTo.Sdk.Internals.TextSizing.GrowAndShrink, Text = "", ForeColor=Colors.DimWhite, TextAlign = Alignment.MiddleCenter, Size = new Size(Size.Width, 60), Position = new Point(10, 120), Dock = DockStyle.None };
+            _header = new Label { Font = Appearances.SongStd.Regular(30), TextSizing= global::BelroTo.Sdk.Internals.TextSizing.GrowAndShrink, Text = "", ForeColor=Colors.DimWhite, TextAlign = Alignment.MiddleCenter, Size = new Size(Size.Width, 60), Position = new Point(10, 120), Dock = DockStyle.None };
             Children.Add(_header);
-            _label1 = new Label { Font = Appearances.SongStd.Regular(25), TextSizing = BelroTo.Sdk.Internals.TextSizing.GrowAndShrink, Text = "", ForeColor=Colors.DimWhite, TextAlign = Alignment.MiddleLeft, Size = new Size(Size.Width* 0.45f, 60), Position = new Point(10, 80), Dock = DockStyle.None };
+            _label1 = new Label { Font = Appearances.SongStd.Regular(25), TextSizing = global::BelroTo.Sdk.Internals.TextSizing.GrowAndShrink, Text = "", ForeColor=Colors.DimWhite, TextAlign = Alignment.MiddleLeft, Size = new Size(Size.Width* 0.45f, 60), Position = new Point(10, 80), Dock = DockStyle.None };
             Children.Add(_label1);
-            _countdownLabel = new Label { Font = Appearances.SongStd.Regular(30), TextSizing = BelroTo.Sdk.Internals.TextSizing.Grow, Text = "", ForeColor = Colors.LightRed, TextAlign = Alignment.MiddleLeft, Size = new Size(Size.Width *0.5f, 30), Position = new Point(Size.Width *0.5f, 110), Dock = DockStyle.None };
+            _countdownLabel = new Label { Font = Appearances.SongStd.Regular(30), TextSizing = global::BelroTo.Sdk.Internals.TextSizing.Grow, Text = "", ForeColor = Colors.LightRed, TextAlign = Alignment.MiddleLeft, Size = new Size(Size.Width *0.5f, 30), Position = new Point(Size.Width *0.5f, 110), Dock = DockStyle.None };
             Children.Add(_countdownLabel);
-            _timeLabel1 = new Label { Font = Appearances.SongStd.Regular(30), TextSizing = BelroTo.Sdk.Internals.TextSizing.Grow, Text = "", ForeColor = Colors.DimWhite, TextAlign = Alignment.MiddleLeft, Size = new Size(Size.Width * 0.5f, 30), Position = new Point(Size.Width * 0.5f, 80), Dock = DockStyle.None };
+            _timeLabel1 = new Label { Font = Appearances.SongStd.Regular(30), TextSizing = global::BelroTo.Sdk.Internals.TextSizing.Grow, Text = "", ForeColor = Colors.DimWhite, TextAlign = Alignment.MiddleLeft, Size = new Size(Size.Width * 0.5f, 30), Position = new Point(Size.Width * 0.5f, 80), Dock = DockStyle.None };
             Children.Add(_timeLabel1);
 
-            _label2 = new Label { Font = Appearances.SongStd.Regular(25), TextSizing = BelroTo.Sdk.Internals.TextSizing.GrowAndShrink, Text = "", ForeColor = Colors.DimWhite, TextAlign = Alignment.MiddleLeft, Size = new Size(Size.Width * 0.45f, 60), Position = new Point(10, 10), Dock = DockStyle.None };
+            _label2 = new Label { Font = Appearances.SongStd.Regular(25), TextSizing = global::BelroTo.Sdk.Internals.TextSizing.GrowAndShrink, Text = "", ForeColor = Colors.DimWhite, TextAlign = Alignment.MiddleLeft, Size = new Size(Size.Width * 0.45f, 60), Position = new Point(10, 10), Dock = DockStyle.None };
             Children.Add(_label2);
-            _timeLabel2 = new Label { Font = Appearances.SongStd.Regular(30), TextSizing = BelroTo.Sdk.Internals.TextSizing.Grow, Text = "", ForeColor = Colors.DimWhite, TextAlign = Alignment.MiddleLeft, Size = new Size(Size.Width * 0.5f, 30), Position = new Point(Size.Width * 0.5f, 25), Dock = DockStyle.None };
+            _timeLabel2 = new Label { Font = Appearances.SongStd.Regular(30), TextSizing = global::BelroTo.Sdk.Internals.TextSizing.Grow, Text = "", ForeColor = Colors.DimWhite, TextAlign = Alignment.MiddleLeft, Size = new Size(Size.Width * 0.5f, 30), Position = new Point(Size.Width * 0.5f, 25), Dock = DockStyle.None };
             Children.Add(_timeLabel2);
 
             Game.FrameStarted += UpdateCountdown;

@@ -1,5 +1,4 @@
 using System;
-using BelroTo.Mod.Graphics;
 using BelroTo.Mod.Gui1;
 using BelroTo.Sdk;
 using BelroTo.Sdk.Gui;

@@ -42,7 +42,7 @@ namespace BelroTo.Mod.Systems.MainMenu
                 label.Size = new Size(200, 30);
                 label.ForeColor = Sdk.Color.White;
                 label.Position = new Point(0, 0);
-				label.TextSizing = BelroTo.Sdk.Internals.TextSizing.Distorted;
+				label.TextSizing = global::BelroTo.Sdk.Internals.TextSizing.Distorted;
 				label.TextAlign = Alignment.MiddleLeft;
                 optionContainer.Children.Add(label);
 

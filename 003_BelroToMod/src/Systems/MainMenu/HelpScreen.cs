@@ -15,7 +15,7 @@ namespace BelroTo.Mod.Systems.MainMenu
         private Label _label;
         string currentImagePath;
 
-        public HelpScreen(MainMenuSystem system, bool loadingScreen)
+        public HelpScreen(MainMenuSystem system, bool loadingScreen = false)
         {
             _system = system;
 
@@ -80,8 +80,8 @@ namespace BelroTo.Mod.Systems.MainMenu
 				_controls.Position = new Point(0, 0);
 			}
 			// Forces a repaint of both controls after the size and position change.
-			_controls.ForceRedraw();
-			_label.ForceRedraw();
+			_controls.Invalidate();
+			_label.Invalidate();
 	    }
 
         public void SetImage(string imagePath)

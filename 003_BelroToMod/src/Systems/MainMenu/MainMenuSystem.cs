@@ -10,29 +10,14 @@ using Internals = BelroTo.Sdk.Internals;
 using LabelOld = BelroTo.Sdk.Gui.Label;
 using ButtonOld = BelroTo.Sdk.Gui.Button;
 using Window = BelroTo.Sdk.Internals.Window;
-using Font = BelroTo.Sdk.Font;
-using BattleEvent = BelroTo.Sdk.Internals.BattleEvent;
-using SuperKludge = BelroTo.Sdk.Internals.SuperKludge;
-using Info = BelroTo.Sdk.Gui.Info;
-using Utility = BelroTo.Sdk.Internals.Utility;
-using En = BelroTo.Sdk.Internals.En;
 using Game = BelroTo.Sdk.Internals.Game;
-using Image = BelroTo.Sdk.Internals.Image;
-using ContentType = BelroTo.Sdk.Internals.ContentType;
 using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
-using BelroTo.Mod.Common.Helpers;
-using BelroTo.Mod.Boardgame;
-using BelroTo.Mod.Common.Types;
-using BelroTo.Mod.Faction;
-using BelroTo.Mod.Gamemodes;
-using PanelScreen = BelroTo.Mod.Gui1.PanelScreen;
 using System.Diagnostics;
 using System.Runtime.CompilerServices;
-using NetMessages = BelroTo.Mod.Networking.Common.NetMessages;
 using BelroTo.Mod.GameModes.Barracks;
 
 namespace BelroTo.Mod.Systems.MainMenu
@@ -95,7 +80,7 @@ namespace BelroTo.Mod.Systems.MainMenu
 			}
 
 			_window = new Window();
-			_gui = new GuiManager(_window, keyboardInput: true);
+			_gui = new GuiManager(_window);
 			_gui.SizeChanged += HandleGuiSizeChanged;
 
 			_gui.OnButtonClickedHACK += SoundSystem.PlaySoundEvent;
@@ -391,10 +376,10 @@ namespace BelroTo.Mod.Systems.MainMenu
 			_numPanelSizeUpdates = 3;
 			Game.FrameStarted += UpdatePanelSizes;
 
-			_eventPanel[0] = new EventPanel(top: 0, region: 1);
-			_eventPanel[1] = new EventPanel(top: -1, region: 1);
-			_eventPanel[2] = new EventPanel(top: 0, region: 2);
-			_eventPanel[3] = new EventPanel(top: -1, region: 2);
+			_eventPanel[0] = new EventPanel(0, 1);
+			_eventPanel[1] = new EventPanel(-1, 1);
+			_eventPanel[2] = new EventPanel(0, 2);
+			_eventPanel[3] = new EventPanel(-1, 2);
 
 			_eventPanel[0].Visible = false;
 			_eventPanel[1].Visible = false;
@@ -566,7 +551,7 @@ namespace BelroTo.Mod.Systems.MainMenu
 			// Keeps the current map loaded while ending the mode, so the barracks can be entered
 			// without a reload.
 			MapLoader.SuppressUnload = true;
-			BelroTo.End(transitioning: false);
+			BelroTo.End(stayOnLoadingScreen: false);
 
 			_faderPanel.Visible = false;
 			_menuStrip.Visible = false;
@@ -664,7 +649,7 @@ namespace BelroTo.Mod.Systems.MainMenu
 			if(BattleEvent.IsBattleActive)
 			{
 				MapLoader.SuppressUnload = false;
-				BelroTo.End(transitioning: false);
+				BelroTo.End(stayOnLoadingScreen: false);
 			}
 
 			SetupBackground();

@@ -1,6 +1,6 @@
 using BelroTo.Mod.Gui1;
 using BelroTo.Sdk.Gui;
-using BelroTo.Sdk.Gui.DefaultAppearances;
+using static BelroTo.Sdk.Gui.DefaultAppearances;
 using BelroTo.Sdk.Internals;
 using System.Collections.Generic;
 using System.Linq;
@@ -52,7 +52,7 @@ namespace BelroTo.Mod.Systems.MainMenu
 				Size = new Size(50, 30),
 				ForeColor = Colors.White,
 				Dock = DockStyle.None,
-				Font = FontType.Regular(20),
+				Font = DefaultAppearances.FontType.Regular(20),
 				TextAlign = Alignment.BottomLeft
 			});
 
@@ -71,7 +71,7 @@ namespace BelroTo.Mod.Systems.MainMenu
 				{
 					Size = new Size(200, 25),
 					Text = voice,
-					Font = FontType.Regular(20),
+					Font = DefaultAppearances.FontType.Regular(20),
 					Group = "regions",
 					Checked = (voice == ManualConfig.MyConfig.VoicePreset)
 				};

@@ -1,11 +1,10 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using BelroTo.Game_Structure;
-using BelroTo.Sdk.Content;
 using BelroTo.Sdk.Gui;
 using BelroTo.Sdk.Internals;
 using KeyCode = BelroTo.Sdk.Internals.KeyCode;
+using BelroTo.Sdk;
 
 namespace BelroTo.Mod.Systems.MainMenu
 {

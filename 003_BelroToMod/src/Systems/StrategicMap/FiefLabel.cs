@@ -1,5 +1,5 @@
 using BelroTo.Common.Battlegrounds.Dto;
-using BelroTo.Mod.Gui1.Appearances;
+using static BelroTo.Mod.Gui1.Appearances;
 using BelroTo.Sdk;
 using BelroTo.Sdk.Gui;
 using BelroTo.Sdk.Internals;

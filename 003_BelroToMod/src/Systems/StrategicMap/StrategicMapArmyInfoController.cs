@@ -5,11 +5,11 @@ using BelroTo.Common;
 using BelroTo.Common.Battlegrounds.Dto;
 using BelroTo.Mod.Systems.BattleScheduler;
 using BelroTo.Mod.Systems.RaidMode;
-using BelroTo.Mod.Utils.MasterServer;
+using static BelroTo.Mod.Utils.MasterServer;
 using BelroTo.Sdk;
 using BelroTo.Sdk.Gui;
 using BelroTo.Sdk.Internals;
-using BelroTo.Sdk.Internals.UI;
+using static BelroTo.Sdk.Internals.UI;
 using Color = BelroTo.Sdk.Color;
 using Panel = BelroTo.Sdk.Gui.Panel;
 using Size = BelroTo.Sdk.Gui.Size;
@@ -191,7 +191,7 @@ namespace BelroTo.Mod.Systems.StrategicMap
                 {
                     additionalButton       = StringLookup.GetString(army.PlayerCanAmbush);
                     additionalButtonShort  = additionalButton;
-                    additionalButtonAction = army.PlayerCanAmbush.Id == (int)StringID.SCHEDULE_ATTACK ? OnAmbushClicked : null;
+                    additionalButtonAction = army.PlayerCanAmbush.Id == StringID.SCHEDULE_ATTACK ? OnAmbushClicked : null;
                     return true;
                 }
             }
@@ -348,7 +348,7 @@ namespace BelroTo.Mod.Systems.StrategicMap
 
             // This repeats the check from GetAdditionalButton, because the army may have changed
             // since the button was set up.
-            if (army.PlayerCanAmbush.Id == (int) StringID.SCHEDULE_ATTACK)
+            if (army.PlayerCanAmbush.Id == StringID.SCHEDULE_ATTACK)
             {
                 troopsController.OpenForCreateAmbush(army, model.GetStatus().PlayerAvailableTroops);
                 ambushClicked = true;
@@ -386,8 +386,8 @@ namespace BelroTo.Mod.Systems.StrategicMap
         {
             // This runs on the response callback. The body is read synchronously with .Result, and
             // a StringDto with Id VALID means the disband succeeded.
-            My.MasterServer.SerializeAndPost($"api/Battlegrounds/Map/DisbandArmy&armyID={currentArmy}",
-                                                                          new EmptyRequestDto(),
+            My.MasterServer.SerializeAndPost($"api/Battlegrounds/Map/DisbandArmy?armyID={currentArmy}",
+                                                                          new EmptyRequest(),
                                                                           (ResponseToHttpTask task) =>
             {
                 if(!task.Response.IsSuccessStatusCode)

@@ -6,6 +6,7 @@ using BelroTo.Common.Battlegrounds.Dto;
 using BelroTo.Common;
 using Newtonsoft.Json;
 using BelroTo.Mod.Utils;
+using ArmyOrderDto = BelroTo.Common.Battlegrounds.Dto.ArmyOrderDto;
 
 namespace BelroTo.Mod.Systems.StrategicMap
 {

@@ -1,7 +1,7 @@
 using BelroTo.Common;
 using BelroTo.Common.Battlegrounds.Dto;
 using BelroTo.Mod.Systems.BattleScheduler;
-using BelroTo.Mod.Utils.MasterServer;
+using static BelroTo.Mod.Utils.MasterServer;
 using BelroTo.Sdk.Gui;
 using System;
 using System.Linq;
@@ -24,7 +24,7 @@ namespace BelroTo.Mod.Systems.StrategicMap
         public System.Action<int> OnTroopsUpdated;
         public NotificationDelegate OnNotification;
 
-        public delegate void NotificationDelegate(string title, string message, System.Action onClosed);
+        public delegate void NotificationDelegate(string title, string message, System.Action onClosed = null);
 
         public StrategicMapEnlistingController(NotificationDelegate onNotification, GuiManager gui, StrategicMapDataModel m, System.Action<int> onTroopsUpdated, ControlMouseEventHandler RecordMouseTime)
         {
@@ -137,7 +137,7 @@ namespace BelroTo.Mod.Systems.StrategicMap
         {
             // The local model is only changed after the server confirms success, so a failed
             // request leaves the list as it was.
-            global::My.MasterServer.SerializeAndPost("api/Battlegrounds/Map/DisbandArmy&armyID=" + army.Id, new global::EmptyRequest(), delegate(ResponseToHttpTask task)
+            My.MasterServer.SerializeAndPost("api/Battlegrounds/Map/DisbandArmy?armyID=" + army.Id, new EmptyRequest(), delegate(ResponseToHttpTask task)
             {
                 if (!task.Response.IsSuccessStatusCode)
                 {

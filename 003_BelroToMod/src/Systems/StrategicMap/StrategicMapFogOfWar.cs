@@ -80,7 +80,7 @@ namespace BelroTo.Mod.Systems.StrategicMap
                     // TryNormalize guards against a fief sitting on its stronghold.
                     var coneFacing = coneCenter - strongholdPos;
                     coneFacing.Z = 0;
-                    coneFacing = coneFacing.TryNormalize();
+                    coneFacing = coneFacing.TryNormalize(out _);
                     var coneAngleCos = Mathf.Cos(fiefRevealConeAngle);
 
                     foreach (var otherStronghold in model.GetStrongholds())

@@ -13,6 +13,8 @@ namespace BelroTo.Mod.Systems.StrategicMap
     {
         public float numHexesAcross = 128;
         public float numHexesDown;
+        public int GridWidth => (int)numHexesAcross;
+        public int GridHeight => (int)numHexesDown;
 
         int hexMidOffsetX;
         int hexMidOffsetY;
@@ -202,7 +204,7 @@ namespace BelroTo.Mod.Systems.StrategicMap
         /// Moves a cell dist steps along one of six directions (0..5); any other direction throws.
         /// The tuple order is (x,z,y), matching how it is applied below.
         /// </summary>
-        public static void AddHexOffset(ref int locationX, ref int locationY, int direction, int dist)
+        public static void AddHexOffset(ref int locationX, ref int locationY, int direction, int dist = 1)
         {
             var hex_directions = new Tuple<int, int, int>[]
             {

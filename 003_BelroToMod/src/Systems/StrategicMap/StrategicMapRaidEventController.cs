@@ -6,7 +6,7 @@ using BelroTo.Sdk.Gui;
 using BelroTo.Sdk.Internals;
 using BelroTo.Common.Battlegrounds.Dto;
 using BelroTo.Mod.Systems.BattleScheduler;
-using BelroTo.Mod.Utils.MasterServer;
+using static BelroTo.Mod.Utils.MasterServer;
 using Newtonsoft.Json;
 
 namespace BelroTo.Mod.Systems.StrategicMap
@@ -416,7 +416,7 @@ namespace BelroTo.Mod.Systems.StrategicMap
 				
 				// signingUp is always true here, so this always posts to SignUp. The
 				// raidModeAttack parameter is only appended for an attack.
-				My.MasterServer.SerializeAndPost($"api/Battlegrounds/BattleScheduler/{(signingUp ? "SignUp" : "Leave")}?eventID={eventID}{(defend ? "" : "&raidModeAttack=true")}", new EmptyRequestDto(), delegate(ResponseToHttpTask task)
+				My.MasterServer.SerializeAndPost($"api/Battlegrounds/BattleScheduler/{(signingUp ? "SignUp" : "Leave")}?eventID={eventID}{(defend ? "" : "&raidModeAttack=true")}", new EmptyRequest(), delegate(ResponseToHttpTask task)
 				{
 					// Cleared before the early returns below, so switching events cannot leave
 					// signups blocked.

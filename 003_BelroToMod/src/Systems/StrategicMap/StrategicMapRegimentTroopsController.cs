@@ -1,10 +1,8 @@
 using Newtonsoft.Json;
 using BelroTo.Common;
 using BelroTo.Common.Battlegrounds.Dto;
-using BelroTo.Mod.Systems.Battlegrounds;
-using BelroTo.Mod.Utils.MasterServer;
+using static BelroTo.Mod.Utils.MasterServer;
 using BelroTo.Sdk.Gui;
-using BelroTo.Sdk.Gui.Iface;
 using System;
 using System.Globalization;
 using System.Net.Http;
@@ -241,7 +239,7 @@ namespace BelroTo.Mod.Systems.StrategicMap
 
             My.MasterServer.SerializeAndPost(
                 "api/Battlegrounds/Map/" + apiCall,
-                new BattlegroundsQueryDto(),
+                new EmptyRequest(),
                 (task) => 
                 {
                     // On a non-success status the dialog stays open and no local model change is

@@ -1,6 +1,5 @@
 using Newtonsoft.Json.Linq;
 using BelroTo.Common.Battlegrounds.Dto;
-using BelroTo.Common.Skirmish;
 using BelroTo.Mod.Gui1;
 using BelroTo.Mod.Gui1.Controls.Navigation;
 using BelroTo.Mod.GameModes.Barracks;
@@ -367,7 +366,7 @@ namespace BelroTo.Mod.Systems.StrategicMap
             {
                 // Unhook first so the countdown cannot reach zero again and start a second switch.
                 BattleEvent.BattleFrameStarted(ChangeRegion, false);
-                BelroTo.EndCurrentNetworkGameMode();
+                BelroTo.EndCurrentNetworkGameMode(false);
                 Gamemode.SwitchGamemode(typeof(StrategicMapGameMode));
                 String selectedRegion = My.MasterServer.GetDataCenterNameFromRegionDisplay(regionSelect.GetRegion());
                 // Passes -1 when the chosen name matches no known data center.
@@ -827,7 +826,7 @@ namespace BelroTo.Mod.Systems.StrategicMap
         {
             // Grid distance times 2, rounded. A distance of 3.4 gives 7. Without a stronghold the
             // distance is measured from (0,0).
-            return (int)Math.Round(hexGrid.ComputeDistance((model.GetStronghold()?.LocationX ?? 0), (model.GetStronghold()?.LocationY ?? 0), toLocationX, toLocationY) * 2 + 0);
+            return (int)Math.Round((double)hexGrid.ComputeDistance((model.GetStronghold()?.LocationX ?? 0), (model.GetStronghold()?.LocationY ?? 0), toLocationX, toLocationY) * 2 + 0);
         }
 
         Tuple<int, int> GetArmyLocation(MapArmyDto army)

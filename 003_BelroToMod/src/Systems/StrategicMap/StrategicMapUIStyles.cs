@@ -3,11 +3,9 @@ using System.Collections.Generic;
 using BelroTo.Common;
 using BelroTo.Mod.Utils;
 using BelroTo.Sdk;
-using BelroTo.Sdk.Content;
 using BelroTo.Sdk.Gui;
 using BelroTo.Sdk.Internals;
 using BelroTo.Sdk.Logging;
-using BelroTo.Sdk.Rendering;
 
 namespace BelroTo.Mod.Systems.StrategicMap
 {

@@ -1,21 +1,14 @@
 namespace BelroTo.Mod.Battlegrounds.Gamemodes.Epic
 {
-    using BelroTo.EpicMode.Common;
-    using BelroTo.EpicMode.Server;
-    using BelroTo.Game;
-    using BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Client;
-    using BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Database;
-    using BelroTo.Mod.Battlegrounds.Gamemodes.Epic.NetworkInteraction;
-    using BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Server;
-    using BelroTo.Sdk.Internals;
-    using BelroTo.Sdk.Internals.Network;
-    using BelroTo.Sdk.Internals.ScriptExecutor;
-    using BelroTo.Sdk.Logging;
-    using BelroTo.Sdk.NetworkController;
+    using global::BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Client;
+    using global::BelroTo.Mod.Battlegrounds.Gamemodes.Epic.NetworkInteraction;
+    using global::BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Server;
+    using global::BelroTo.Sdk.Internals;
+    using global::BelroTo.Sdk.Internals.Network;
+    using global::BelroTo.Sdk.Logging;
     using System;
     using System.Linq;
-    using BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Controllers;
-    using BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Client.UIElements;
+    using global::BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Controllers;
 
     /// <summary>
     /// Game mode entry point. Whether it runs as server or client is fixed at construction from

@@ -1,11 +1,8 @@
+using BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Server;
 namespace BelroTo.Mod.Battlegrounds.Gamemodes.Epic
 {
-    using BelroTo.EpicMode.Common.Enums;
-    using BelroTo.EpicMode.Server;
-    using BelroTo.EpicMode.Server.EngineAdapterServices;
-    using BelroTo.Game;
-    using BelroTo.Sdk.Internals;
-    using BelroTo.Sdk.Logging;
+    using global::BelroTo.Sdk.Internals;
+    using global::BelroTo.Sdk.Logging;
 
     using System;
     using System.Collections.Generic;
@@ -13,6 +10,8 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.Epic
 
     internal class EpicBlueprint
     {
+        private static EpicConstruction EpicConstruction => BelroTo.EpicMode.Server.EpicConstruction;
+        private static PropAnimation LogicPropAnimation => BelroTo.Game.LogicPropAnimation;
         public int Group;
 
         public int UpgradeTo;

@@ -1,6 +1,6 @@
 namespace BelroTo.Mod.Battlegrounds.Gamemodes.Epic
 {
-    using BelroTo.Sdk.Internals;
+    using global::BelroTo.Sdk.Internals;
 
     /// <summary>
     /// One piece of scaffolding: the prop template name and its offset relative to the building.

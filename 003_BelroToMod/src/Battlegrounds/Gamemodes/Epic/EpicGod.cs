@@ -1,4 +1,3 @@
-using BelroTo.Mod.Battlegrounds.Gamemodes.Epic.BaseContracts;
 using BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Entities;
 using BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Server;
 using BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Types;
@@ -12,12 +11,12 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.Epic
         public static Transform GetFamilySpawnPoint()
         {
             // Random point in a 1000 by 1000 square centred on the origin, dropped to ground and
-            // aligned to its slope.
+            // aligned to its slope (sampled 1 m forward/aside).
             return
                 new Transform(new Vector3(MathHelper.GetRandomNumber(-500f, 500f),
                         MathHelper.GetRandomNumber(-500f, 500f), 0)
                     .ToGround(true))
-                    .GetTransformGroundAlignment();
+                    .GetTransformGroundAlignment(1f, 1f);
         }
 
         public static void AddDefaultHome(EpicPlayer player, EpicCharacter character)

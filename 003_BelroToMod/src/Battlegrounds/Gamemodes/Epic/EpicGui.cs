@@ -1,12 +1,11 @@
 using System;
-using BelroTo.Game;
-using BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Main;
 using BelroTo.Sdk.Internals;
 
 namespace BelroTo.Mod.Battlegrounds.Gamemodes.Epic
 {
 	internal static class EpicGui
 	{
+		private static global::BelroTo.Mod.GuiControls.GuiManager GuiManager => global::BelroTo.Mod.BelroTo.Game.GuiManager;
 		public const string StatusPanel = "statusPanel";
 		public const string PrePlaceHelp = "prePlaceHelp";
 		public const string DragDropHelp = "dragDropHelp";
@@ -89,12 +88,12 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.Epic
 		}
 		private static string SelectionInfoPanelText()
 		{
-			if (EpicClientGameplay.ConstructionPlacement.SelectedPropBlueprint == null)
+			if (BelroTo.EpicMode.EpicClientGameplay.ConstructionPlacement.SelectedPropBlueprint == null)
 			{
 				return "Oops, some error here, no prop selected";
 			}
 
-			var s = EpicClientGameplay.ConstructionPlacement.Action.FinishedProp.Name + "\n" + EpicClientGameplay.ConstructionPlacement.Action.GetPriceString();
+			var s = BelroTo.EpicMode.EpicClientGameplay.ConstructionPlacement.Action.FinishedProp.Name + "\n" + BelroTo.EpicMode.EpicClientGameplay.ConstructionPlacement.Action.GetPriceString();
 			return s;
 		}
 	}

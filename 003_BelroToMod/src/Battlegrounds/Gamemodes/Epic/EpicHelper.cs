@@ -21,7 +21,7 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.Epic
 
         public static EpicPlayer GetEpicPlayer(this Player player)
         {
-            return EpicMode.Server.GetEpicPlayer(player);
+            return BelroTo.EpicMode.Server.GetEpicPlayer(player);
         }
 
         public static Type OrderType(this ArmyOrderType type)

@@ -1,17 +1,13 @@
 namespace BelroTo.Mod.Battlegrounds.Gamemodes.Epic
 {
-    using BelroTo.Common;
-    using BelroTo.Game;
-    using BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Client;
-    using BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Entities;
-    using BelroTo.Mod.Battlegrounds.Gamemodes.Epic.NetworkInteraction;
-    using BelroTo.Sdk;
-    using BelroTo.Sdk.Internals;
-    using BelroTo.Sdk.Internals.Network;
-    using BelroTo.Sdk.Internals.ScriptExecutor;
-    using BelroTo.Sdk.Logging;
-    using BelroTo.Sdk.MapWeather;
-    using BelroTo.Sdk.NetworkController;
+    using global::BelroTo.Common;
+    using global::BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Client;
+    using global::BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Entities;
+    using global::BelroTo.Mod.Battlegrounds.Gamemodes.Epic.NetworkInteraction;
+    using global::BelroTo.Sdk;
+    using global::BelroTo.Sdk.Internals;
+    using global::BelroTo.Sdk.Internals.Network;
+    using global::BelroTo.Sdk.Logging;
     using System;
     using System.Collections.Generic;
 
@@ -29,7 +25,7 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.Epic
 
         public List<EpicWaypoint> Waypoints = new List<EpicWaypoint>();
 
-        public BelroTo.Sdk.Internals.Network.Player EnginePlayer;
+        public global::BelroTo.Sdk.Internals.Network.Player EnginePlayer;
 
         public EpicFactionInfo Faction { get; set; }
 
@@ -65,11 +61,11 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.Epic
         /// On the server this looks up the EpicPlayer mapped to the engine player. On a client the
         /// argument is ignored and the local player is always returned.
         /// </summary>
-        public static EpicPlayer ForEnginePlayer(BelroTo.Sdk.Internals.Network.Player player)
+        public static EpicPlayer ForEnginePlayer(global::BelroTo.Sdk.Internals.Network.Player player)
         {
             if (Network.IsClient == false)
             {
-                return EpicMode.Server.GetEpicPlayer(player);
+                return BelroTo.EpicMode.Server.GetEpicPlayer(player);
             }
 
             return EpicClientController.Self.MyPlayer;

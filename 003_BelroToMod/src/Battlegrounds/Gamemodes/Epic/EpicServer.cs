@@ -7,15 +7,16 @@ using BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Controllers;
 using BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Debug;
 using BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Entities;
 using BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Grid;
-using BelroTo.Mod.Battlegrounds.Gamemodes.Epic.NetworkInteraction.EpicNetworkFamily;
+using static BelroTo.Mod.Battlegrounds.Gamemodes.Epic.NetworkInteraction.EpicNetworkFamily;
 using BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Server;
 using BelroTo.Mod.Utils;
-using BelroTo.Mod.Utils.MasterServer;
+using static BelroTo.Mod.Utils.MasterServer;
 using BelroTo.Sdk.Internals;
 using BelroTo.Sdk.Internals.Network;
 using BelroTo.Sdk.Logging;
 using Game = BelroTo.Sdk.Internals.Game;
 using LogType = BelroTo.Sdk.Internals.LogType;
+using CharacterState = BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Entities.CharacterState;
 
 namespace BelroTo.Mod.Battlegrounds.Gamemodes.Epic
 {

@@ -1,8 +1,7 @@
 namespace BelroTo.Mod.Battlegrounds.Gamemodes.Epic
 {
-    using BelroTo.Sdk.Internals;
-    using BelroTo.Sdk.Logging;
-    using BelroTo.Sdk.NetworkController;
+    using global::BelroTo.Sdk.Internals;
+    using global::BelroTo.Sdk.Logging;
 
     using System;
 

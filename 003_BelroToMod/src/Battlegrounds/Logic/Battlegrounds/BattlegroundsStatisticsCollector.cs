@@ -1,9 +1,9 @@
 namespace BelroTo.Mod.Battlegrounds.Logic.Battlegrounds
 {
     using Common.Master.Dto.Statistics.Gameround;
-    using BelroTo.Sdk.Internals;
-    using BelroTo.Sdk.Internals.Network;
-    using BelroTo.Sdk.Logging;
+    using global::BelroTo.Sdk.Internals;
+    using global::BelroTo.Sdk.Internals.Network;
+    using global::BelroTo.Sdk.Logging;
     using System;
     using System.Collections.Generic;
     using System.Linq;

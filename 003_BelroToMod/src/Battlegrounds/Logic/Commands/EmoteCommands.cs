@@ -7,7 +7,6 @@ using BelroTo.Sdk.Internals.Network;
 using System.IO;
 using System.Collections.Generic;
 using System.Linq;
-using BelroTo.Mod.Battlegrounds.Components.KeyInput;
 
 namespace BelroTo.Mod.Battlegrounds.Logic.Commands
 {

@@ -6,6 +6,7 @@ namespace BelroTo.Mod.GameModes.SequentialBattle.Client
     public enum PlayerMode
     {
         Joined,
-        Spectator
+        Spectator,
+        Player = Joined
     }
 }

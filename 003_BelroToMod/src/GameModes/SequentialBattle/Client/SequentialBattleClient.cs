@@ -1,12 +1,9 @@
 using BelroTo.Common;
-using BelroTo.Mod.Battlegrounds.Helpers;
 using BelroTo.Mod.Battlegrounds.Logic;
 using BelroTo.Mod.Gui1;
-using BelroTo.Mod.Gui1.Appearances;
-using BelroTo.Mod.Gui1.Abstract;
+using static BelroTo.Mod.Gui1.Appearances;
 using BelroTo.Mod.Gui1.Controls.Hud;
 using BelroTo.Mod.Gui1.Controls.Navigation;
-using BelroTo.Mod.Gui1.CoreControls;
 using BelroTo.Mod.GameModes.SequentialBattle.Controllers;
 using BelroTo.Mod.GameModes.SequentialBattle.NetworkInteraction;
 using BelroTo.Sdk;

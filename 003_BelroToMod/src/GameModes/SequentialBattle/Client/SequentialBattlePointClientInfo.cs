@@ -69,7 +69,7 @@ namespace BelroTo.Mod.GameModes.SequentialBattle.Client
         {
             var pos = Position;
 
-            var ground_pos = Helper.SetToGround(pos, zOffSet: 100, heightOffset: 50, objFlags: PhysicsObjectFlags.Terrain);
+            var ground_pos = Helper.SetToGround(pos, 100, 50, PhysicsObjectFlags.Terrain);
             var polygon = MarkersHelper.CreateSquarePolygon(ground_pos + Vector3.Up * 20, size: size);
             Marker = MarkersHelper.CreateLandMarker(polygon, GuiColor.Transparent.Value, 20, 0);
             return polygon;

@@ -21,7 +21,7 @@ namespace BelroTo.Mod.GameModes.SequentialBattle.Controllers
         private int _maxId = 200;
         public List<AbstractSequentialBattleSpawnpoint> Spawnpoints = new List<AbstractSequentialBattleSpawnpoint>();
 
-        public SequentialBattleMainSpawpoint AddMainSpawnpointForTeam(SequentialBattleTeam team, Transform position,SequentialBattlePoint point)
+        public SequentialBattleMainSpawpoint AddMainSpawnpointForTeam(SequentialBattleTeam team, Transform position,SequentialBattlePoint point = null)
         {
             var mainSpawnpoint = new SequentialBattleMainSpawpoint(position) {Team = team,Id = ++_maxId,BindedCapturablePoint = point};
             Spawnpoints.Add(mainSpawnpoint);

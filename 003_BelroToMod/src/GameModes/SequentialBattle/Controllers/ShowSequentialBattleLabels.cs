@@ -206,7 +206,7 @@ namespace BelroTo.Mod.GameModes.SequentialBattle.Controllers
                     // seen.
                     if(!_allyPlayers.TryGetValue(a.Id, out allyWidget))
                     {
-                        allyWidget = Game.ClientEntity.Gui.Add(a.Player.Name);
+                        allyWidget = BelroTo.Game.ClientEntity.Gui.Add(a.Player.Name);
                         allyWidget.TextSize = new Vector2(2, 2);
                         allyWidget.WidgetSize = new Vector2(20, 2);
                         allyWidget.WidgetTextHorizontal = TextHorizontalAlignment.Center;
@@ -252,7 +252,7 @@ namespace BelroTo.Mod.GameModes.SequentialBattle.Controllers
 
                 if(widget == null)
                 {
-                    widget = Game.ClientEntity.Gui.Add(content);
+                    widget = BelroTo.Game.ClientEntity.Gui.Add(content);
                     widget.Display();
                     widget.TextSize = new Vector2(2, 2);
                     widget.WidgetSize = new Vector2(20, 2);
@@ -269,7 +269,7 @@ namespace BelroTo.Mod.GameModes.SequentialBattle.Controllers
             {
                 if(widget != null)
                 {
-                    Game.ClientEntity.Gui.Remove(widget);
+                    BelroTo.Game.ClientEntity.Gui.Remove(widget);
                     widget = null;
                 }
             }
@@ -448,13 +448,13 @@ namespace BelroTo.Mod.GameModes.SequentialBattle.Controllers
         {
             if(_nearestVictoryPointLabel != null)
             {
-                Game.ClientEntity.Gui.Remove(_nearestVictoryPointLabel);
+                BelroTo.Game.ClientEntity.Gui.Remove(_nearestVictoryPointLabel);
                 _nearestVictoryPointLabel = null;
             }
 
             foreach(var x in _allyPlayers)
             {
-                Game.ClientEntity.Gui.Remove(x.Value);
+                BelroTo.Game.ClientEntity.Gui.Remove(x.Value);
             }
 
             _allyPlayers.Clear();

@@ -22,12 +22,12 @@ namespace BelroTo.Mod.GameModes.SequentialBattle.NetworkInteraction
 
             public BotAddedNetworkAction()
             {
-                _id = new IntNetworkElementBits(this, bitCount: 32);
+                _id = new IntNetworkElementBits(this, 32);
                 _name = new StringNetworkElement(this);
                 _teamId = new IntNetworkElementBits(this, 2);
                 // 14 bits with an offset of -1000 lets kill totals below zero, from team kills, be
                 // sent.
-                _kills = new IntNetworkElementBits(this, bitCount: 14, offset: -1000);
+                _kills = new IntNetworkElementBits(this, 14, -1000);
                 _deaths = new IntNetworkElementBits(this, 14);
             }
 
@@ -62,8 +62,8 @@ namespace BelroTo.Mod.GameModes.SequentialBattle.NetworkInteraction
 
             public BotSpawnedNetworkAction()
             {
-                _botId = new IntNetworkElementBits(this, bitCount: 32);
-                _agentId = new IntNetworkElementBits(this, bitCount: 32);
+                _botId = new IntNetworkElementBits(this, 32);
+                _agentId = new IntNetworkElementBits(this, 32);
             }
 
             public override string Name => "BotSpawned";

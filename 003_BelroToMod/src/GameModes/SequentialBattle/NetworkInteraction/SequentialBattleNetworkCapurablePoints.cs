@@ -1,7 +1,7 @@
 using System;
 using System.Linq;
 using BelroTo.Mod.GameModes.SequentialBattle.Client;
-using BelroTo.Mod.GameModes.SequentialBattle.Controllers.SequentialControllers;
+using static BelroTo.Mod.GameModes.SequentialBattle.Controllers.SequentialControllers;
 using BelroTo.Mod.GameModes.SequentialBattle.SpawnPoints;
 using BelroTo.Sdk.Internals;
 using BelroTo.Sdk.Internals.Network;

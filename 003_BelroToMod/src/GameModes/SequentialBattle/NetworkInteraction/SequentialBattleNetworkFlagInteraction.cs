@@ -1,6 +1,5 @@
 using System;
 using BelroTo.Mod.GameModes.SequentialBattle.Client;
-using BelroTo.Mod.NetworkUtility;
 using BelroTo.Sdk.Internals;
 using BelroTo.Sdk.Internals.Network;
 

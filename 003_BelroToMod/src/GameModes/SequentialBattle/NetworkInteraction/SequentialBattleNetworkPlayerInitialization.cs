@@ -44,7 +44,7 @@ namespace BelroTo.Mod.GameModes.SequentialBattle.NetworkInteraction
 				var attTeam = BelroTo.SequentialBattle.GetTeam(2);
 				defTeam.Name = _team1Name.Value;
 				attTeam.Name = _team2Name.Value;
-				Game.LogicCamera.SetCameraPos(_battlePos.Value);
+				BelroTo.Game.LogicCamera.SetCameraPos(_battlePos.Value, 0, 0);
 				Camera.ViewerPosition = _battlePos.Value;
 
 				Sdk.Internals.Game.Message("WelcomeMessage");

@@ -1,11 +1,8 @@
 using System;
 using System.Linq;
 using BelroTo.Mod.Battlegrounds;
-using BelroTo.Mod.GameModes.SequentialBattle.Controllers.SequentialControllers.Spawnpoints;
-using BelroTo.Mod.GameModes.SequentialBattle.NetworkInteraction.Client;
 using BelroTo.Sdk.Internals;
 using BelroTo.Sdk.Internals.Network;
-using BelroTo.Sdk.Themes;
 
 namespace BelroTo.Mod.GameModes.SequentialBattle.NetworkInteraction
 {
@@ -48,7 +45,7 @@ namespace BelroTo.Mod.GameModes.SequentialBattle.NetworkInteraction
 					throw new SystemException("Must be server");
 				}
 				var id = this._playerDataId.Value;
-				var data = Game.Players.FirstOrDefault(l => l.Id == id);
+				var data = BelroTo.Game.Players.FirstOrDefault(l => l.Id == id);
 				if (data == null)
 				{
 					return;
@@ -63,20 +60,20 @@ namespace BelroTo.Mod.GameModes.SequentialBattle.NetworkInteraction
 					if (!BattlegroundsTeamBalancer.PredeterminedTeams)
 					{
 						BattlegroundsTeamBalancer.SelectTeamForPlayer(data as BattlegroundsPlayerData,
-							Game.ForceSquadAffinity());
+							BelroTo.Game.ForceSquadAffinity());
 					}
 					newTeam = data.Team;
 				}
 				else
 				{
-					newTeam = Game.Teams[this._teamId.Value];
+					newTeam = BelroTo.Game.Teams[this._teamId.Value];
 					data.Team = newTeam;
 				}
 
 				if (!newTeam.Active)
 				{
 					sender?.Agent?.Get<HumanAgentData>().Die(HitAnimations.Instance.GetFallDeathAnimation(sender.Agent, 100), true);
-					Game.AgentHit(sender?.Agent, sender?.Agent, 0, true);
+					BelroTo.Game.AgentHit(sender?.Agent, sender?.Agent, 0, true);
 					return;
 				}
 

@@ -1,5 +1,5 @@
-using BelroTo.Mod.GameModes.SequentialBattle.Controllers.SequentialControllers.Spawnpoints;
 using BelroTo.Mod.GameModes.SequentialBattle.SpawnPoints;
+using BelroTo.Mod.GameModes.SequentialBattle.Controllers;
 using BelroTo.Sdk.Internals;
 using BelroTo.Mod.Battlegrounds.Gamemodes.SequentialBattle.Spawnpoints;
 using BelroTo.Sdk.Internals.Network;
@@ -52,7 +52,7 @@ namespace BelroTo.Mod.GameModes.SequentialBattle.NetworkInteraction
 					NextWave = _nextWaveTime.Value + World.Time,
 					Position = pos
 				};
-				Spawnpoints.Add(spawn);
+				SequentialControllers.Spawnpoints.Spawnpoints.Add(spawn);
 			}
 		}
 
@@ -90,7 +90,7 @@ namespace BelroTo.Mod.GameModes.SequentialBattle.NetworkInteraction
 					NextWave = _nextWaveTime.Value + World.Time,
 					Position = pos
 				};
-				Spawnpoints.Add(spawn);
+				SequentialControllers.Spawnpoints.Spawnpoints.Add(spawn);
 			}
 		}
 	}

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using BelroTo.Mod.GameModes.SequentialBattle.NetworkInteraction;
 using BelroTo.Sdk.Internals;
-using BelroTo.Game;
  
 
 namespace BelroTo.Mod.GameModes.SequentialBattle.Server
@@ -30,19 +29,19 @@ namespace BelroTo.Mod.GameModes.SequentialBattle.Server
             // Team 1 bots are added first, then team 2, so the list is ordered by team.
             for (var i = 0; i < _firstTeamBotsCount; i++)
             {
-                Bots.Add(new SequentialBattleBot(global::BelroTo.SequentialBattle.GetTeam(1)));
+                Bots.Add(new SequentialBattleBot(BelroTo.SequentialBattle.GetTeam(1)));
             }
 
             for (var i = 0; i < _secondTeamBotsCount; i++)
             {
-                Bots.Add(new SequentialBattleBot(global::BelroTo.SequentialBattle.GetTeam(2)));
+                Bots.Add(new SequentialBattleBot(BelroTo.SequentialBattle.GetTeam(2)));
             }
 
             // Ids are assigned after construction, so each bot has no Id while its constructor
             // runs.
             foreach (var bot in Bots)
             {
-                bot.Id = PlayersEventsManager.GenerateNextPlayerDataId();
+                bot.Id = BelroTo.Game.PlayersEventsManager.GenerateNextPlayerDataId();
                 SequentialBattleNetworkAiSync.BotAddedMessage.SendToInitializedClientsExcludeServer(bot.Id,
                     bot.Name, bot.Team.Id, 0, 0);
             }

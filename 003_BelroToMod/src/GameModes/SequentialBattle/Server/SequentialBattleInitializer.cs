@@ -6,7 +6,7 @@ using BelroTo.Common;
 using BelroTo.Sdk;
 using BelroTo.Sdk.Internals;
 using BelroTo.Mod.Battlegrounds.Logic;
-using BelroTo.Mod.GameModes.SequentialBattle.Controllers.SequentialControllers;
+using static BelroTo.Mod.GameModes.SequentialBattle.Controllers.SequentialControllers;
 using BelroTo.Mod.GameModes.SequentialBattle.NetworkInteraction;
 using BelroTo.Mod.Gui1;
 using Newtonsoft.Json;

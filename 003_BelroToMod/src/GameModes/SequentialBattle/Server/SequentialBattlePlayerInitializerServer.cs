@@ -3,7 +3,7 @@ using System.Linq;
 using BelroTo.Sdk.Internals;
 using BelroTo.Sdk.Internals.Network;
 using BelroTo.Mod.GameModes.SequentialBattle.Client;
-using BelroTo.Mod.GameModes.SequentialBattle.Controllers.SequentialControllers;
+using static BelroTo.Mod.GameModes.SequentialBattle.Controllers.SequentialControllers;
 using BelroTo.Mod.GameModes.SequentialBattle.NetworkInteraction;
 
 namespace BelroTo.Mod.GameModes.SequentialBattle.Server
@@ -27,7 +27,7 @@ namespace BelroTo.Mod.GameModes.SequentialBattle.Server
             var playerData = player.Get<BattlegroundsPlayerData>();
             BattlegroundsTeamBalancer.SelectTeamForPlayer(playerData, BelroTo.Game.ForceSquadAffinity());
             SendSequentialBattleWelcomeMessage(player);
-            BelroTo.Game.BattlegroundsServerController.CheckPendingLowPlayerNotification(player, runIfEnough: true, force: true);
+            BelroTo.Game.BattlegroundsServerController.CheckPendingLowPlayerNotification(player, true, true);
 
             //send spawnpoints
             Spawnpoints.SendInfoToNewPlayer(player);

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using BelroTo.Mod.GameModes.SequentialBattle.Controllers;
 using BelroTo.Mod.GameModes.SequentialBattle.NetworkInteraction;
 using BelroTo.Mod.GameModes.SequentialBattle.SpawnPoints;
-using BelroTo.SequentialBattle;
 using BelroTo.Sdk.Internals;
 // ReSharper disable UnusedType.Global
 

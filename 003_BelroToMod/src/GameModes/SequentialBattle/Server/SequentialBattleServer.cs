@@ -5,16 +5,10 @@ using BelroTo.Common;
 using BelroTo.Common.Battlegrounds.Dto;
 using BelroTo.Mod.Battlegrounds.Logic.Battlegrounds;
 using BelroTo.Mod.Battlegrounds.Logic.Combat;
-using BelroTo.Mod.Battlegrounds.Logic.ComponentRepositories;
-using BelroTo.Mod.Battlegrounds.Logic.Players;
-using BelroTo.Mod.Battlegrounds.Logic.Rewards;
 using BelroTo.Mod.GameModes.SequentialBattle.Controllers;
-using BelroTo.Mod.GameModes.SequentialBattle.Messages;
 using BelroTo.Mod.GameModes.SequentialBattle.NetworkInteraction;
 using BelroTo.Mod.Trail;
-using BelroTo.SequentialBattle;
 using BelroTo.Sdk.Internals;
-using BelroTo.Sdk.Internals.Game.Data;
 using BelroTo.Sdk.Internals.Network;
 
 namespace BelroTo.Mod.GameModes.SequentialBattle.Server

@@ -1,6 +1,5 @@
 using BelroTo.Mod.GameModes.SequentialBattle.Controllers;
 using BelroTo.Mod.GameModes.SequentialBattle.NetworkInteraction;
-using BelroTo.SequentialBattle;
 using BelroTo.Sdk.Internals;
 
 namespace BelroTo.Mod.GameModes.SequentialBattle.Server

@@ -26,14 +26,14 @@ namespace BelroTo.Mod.GameModes.SequentialBattle.Server
             }
         }
 
-        protected override void ReceivedPlayersInitRequest(BelroTo.Mod.Utils.MasterServer.ResponseToHttpTask task, Dictionary<long, BelroTo.Sdk.Internals.Network.Player> playersWaiting)
+        protected override void ReceivedPlayersInitRequest(global::BelroTo.Mod.Utils.MasterServer.ResponseToHttpTask task, Dictionary<long, global::BelroTo.Sdk.Internals.Network.Player> playersWaiting)
         {
             // The peak is captured before the base call so a change made while handling the init
             // request can be detected.
-            int oldPeakAttakers = global::BelroTo.SequentialBattle.PeakAttackers;
+            int oldPeakAttakers = BelroTo.SequentialBattle.PeakAttackers;
             base.ReceivedPlayersInitRequest(task, playersWaiting);
 
-            if (global::BelroTo.SequentialBattle.PeakAttackers != oldPeakAttakers)
+            if (BelroTo.SequentialBattle.PeakAttackers != oldPeakAttakers)
             {
                 // Troops are synced only when the peak actually changed, not on every init
                 // request.

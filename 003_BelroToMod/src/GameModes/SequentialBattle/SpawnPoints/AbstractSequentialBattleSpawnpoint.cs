@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using BelroTo.Mod.GameModes.SequentialBattle;
-using BelroTo.Mod.GameModes.ConquestBattle.Points;
 using BelroTo.Sdk.Internals;
 using BelroTo.Sdk.Internals.Network;
 

@@ -85,7 +85,7 @@ class CapturablePointBar : Control
             Position = new (-60, 0),
             Anchor = AnchorStyle.Left,
             Font = Appearances.SongStd.Regular(15*2),
-            ForeColor = SequentialBattle.GetTeam(1).Color,
+            ForeColor = BelroTo.SequentialBattle.GetTeam(1).Color,
             TextAlign = Alignment.CenterRight,
             Text = "0"
         };
@@ -96,7 +96,7 @@ class CapturablePointBar : Control
             Position = new (192.5f*2, 0),
             Anchor = AnchorStyle.Right,
             Font = Appearances.SongStd.Regular(15*2),
-            ForeColor = SequentialBattle.GetTeam(2).Color,
+            ForeColor = BelroTo.SequentialBattle.GetTeam(2).Color,
             TextAlign = Alignment.CenterLeft,
             Text = "0"
         };

@@ -2,12 +2,10 @@ using System;
 using System.Collections.Concurrent;
 using System.ComponentModel;
 
-using BelroTo.Mod.Battlegrounds.Scenes;
 using BelroTo.Sdk;
 using BelroTo.Sdk.Gui;
 using BelroTo.Sdk.Internals;
 
-using Container = BelroTo.Sdk.Gui.Container;
 using Label = BelroTo.Sdk.Gui.Label;
 
 namespace BelroTo.Mod.Gui1.Controls.Hud

@@ -11,7 +11,7 @@ namespace BelroTo.Mod.Gui1.Controls.Hud
     /// </summary>
     class ChatPanel : Control
     {
-        private const string INPUT_HINT_TEXT = Text.Chat.SayMessageHint;
+        private const string INPUT_HINT_TEXT = Gui1.Text.Chat.SayMessageHint;
         private static Color INPUT_HINT_COLOR = Color.White.Alpha(128);
 
         public const float FONT_SIZE = 20.0f;
@@ -87,7 +87,7 @@ namespace BelroTo.Mod.Gui1.Controls.Hud
             Size = new Size(WIDTH * ScaleFactor, HEIGHT_FOCUSED * ScaleFactor);
             _header.Visible = true;
             _inputField.Visible = true;
-            _inputField.Focus();
+            _inputField.ObtainFocus();
             // The hint text is cleared on focus and restored with its dimmed colour on Unfocus, so
             // the hint never gets sent as a message.
             _inputField.Text = "";
@@ -139,7 +139,7 @@ namespace BelroTo.Mod.Gui1.Controls.Hud
                 {
                     message.Color = message.Color.Alpha(1.0f);
                 }
-                messageControl.ForceRedraw();
+                messageControl.Invalidate();
             }
         }
 

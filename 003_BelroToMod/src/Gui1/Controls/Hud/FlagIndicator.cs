@@ -1,3 +1,4 @@
+using BelroTo.Sdk;
 using BelroTo.Sdk.Gui;
 using BelroTo.Sdk.Internals;
 
@@ -258,7 +259,7 @@ namespace BelroTo.Mod.Gui1.Controls.Hud
             }
             // The name is drawn 15 units above the top edge, centred near the 39-unit width, so it
             // overhangs the control.
-            ControlContainer.AddText(Appearances.SongStd.Regular(20f), name_color, name_text, Alignment.Center, TextSizing.ScaleToFitWithoutMovingIfNeeded, new FontCharacterDrawInfo() { OutPosition = new Vector2(19.0f, -15.0f) });
+            ControlContainer.AddText(Appearances.SongStd.Regular(20f), name_color, name_text, Alignment.Center, TextSizing.ScaleToFitWithoutMovingIfNeeded, new[] { new FontCharacterDrawInfo() { OutPosition = new Vector2(19.0f, -15.0f) } });
             // Centres the scaled 108-unit icon on the smaller 39x51 control, so the icon extends
             // past the bounds on every side.
             ControlContainer.AddPart(material, BaseColor, (Size.Width - FLAG_WIDTH * ScaleFactor) / 2.0f, (Size.Height - FLAG_HEIGHT * ScaleFactor) / 2.0f, FLAG_WIDTH * ScaleFactor, FLAG_HEIGHT * ScaleFactor, 0f, 0f, false, false, 1f);
@@ -269,7 +270,9 @@ namespace BelroTo.Mod.Gui1.Controls.Hud
             Inactive,
             Active,
             Friendly,
-            Enemy
+            Enemy,
+            FriendlyControl = Friendly,
+            EnemyControl = Enemy
         }
     }
 }

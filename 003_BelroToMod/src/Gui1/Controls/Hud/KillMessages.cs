@@ -26,6 +26,10 @@ namespace BelroTo.Mod.Gui1.Controls.Hud
 			ArmyArrived,
 			ArmyArrivedSchedulePrompt,
 			Ambush,
+			// Spellings KillMessagesManager uses.
+			Teamkill = TeamKill,
+			Arrived = ArmyArrived,
+			Scheduling = ArmyArrivedSchedulePrompt,
 		}
 
 		public class Person

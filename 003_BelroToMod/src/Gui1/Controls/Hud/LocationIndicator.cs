@@ -1,5 +1,6 @@
 using BelroTo.Sdk.Gui;
 using BelroTo.Sdk.Internals;
+using BelroTo.Sdk;
 
 namespace BelroTo.Mod.Gui1.Controls.Hud
 {
@@ -46,7 +47,7 @@ namespace BelroTo.Mod.Gui1.Controls.Hud
             {
                 Size = new Size(300f, 20f),
                 Anchor = AnchorStyle.None,
-                Font = BelroTo.Sdk.Gui.DefaultAppearances.FontType.Regular(13f),
+                Font = global::BelroTo.Sdk.Gui.DefaultAppearances.FontType.Regular(13f),
                 ForeColor = Color.White,
                 TextAlign = Alignment.BottomCenter
             };
@@ -202,7 +203,9 @@ namespace BelroTo.Mod.Gui1.Controls.Hud
             WavesEntrance,
             ArenaEntrance,
             Chest,
-            TutorialEntrance
+            TutorialEntrance,
+            Red = EnemyBase,
+            Blue = FriendlyBase
         }
     }
 }

@@ -172,7 +172,7 @@ namespace BelroTo.Mod.Gui1.Controls.Hud
             // Drawn at half the YOURPLAYER constants; those constants are not used here.
             Size = new Size(18f, 30f);
 
-			var player = BelroTo.Sdk.Internals.Network.Network.MyPlayer.Agent;
+			var player = global::BelroTo.Sdk.Internals.Network.Network.MyPlayer.Agent;
 			// With no local agent yet, the size is set but no part is drawn and the labels keep
 			// their previous visibility.
 			if (player == null)

@@ -103,8 +103,8 @@ namespace BelroTo.Mod.Gui1.Controls.Hud
         /// </summary>
         private bool _levelProgressWasSet;
 
-        private Gui.Label _labelLevel;
-        private Gui.Label _labelCurrency;
+        private global::BelroTo.Sdk.Gui.Label _labelLevel;
+        private global::BelroTo.Sdk.Gui.Label _labelCurrency;
 
         public PlayerStatus()
         {
@@ -112,7 +112,7 @@ namespace BelroTo.Mod.Gui1.Controls.Hud
 
             ControlStyle = _styleFallback;
 
-            _labelLevel = new Gui.Label();
+            _labelLevel = new global::BelroTo.Sdk.Gui.Label();
             _labelLevel.Size = new Size(CIRCLE_W, 71);
             _labelLevel.Position = new Point(CIRCLE_X, CIRCLE_Y + CIRCLE_H - _labelLevel.Size.Height);
             _labelLevel.Anchor = AnchorStyle.Whole;
@@ -120,7 +120,7 @@ namespace BelroTo.Mod.Gui1.Controls.Hud
             _labelLevel.Font = Appearances.SongStd.Bold(40);
             _labelLevel.ForeColor = Color.White.Alpha(196);
 
-            _labelCurrency = new Gui.Label();
+            _labelCurrency = new global::BelroTo.Sdk.Gui.Label();
             _labelCurrency.Size = new Size(CIRCLE_W, CURRENCY_SIZE);
             _labelCurrency.Position = new Point(CIRCLE_X, CIRCLE_H / 2);
             _labelCurrency.Anchor = AnchorStyle.Horizontal;

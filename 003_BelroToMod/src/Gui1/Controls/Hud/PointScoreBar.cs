@@ -189,7 +189,7 @@ namespace BelroTo.Mod.Gui1.Controls.Hud
 
                 // Coordinates are unscaled here and passed with scale: ScaleFactor, unlike the
                 // enemy bar, which scales them by hand.
-                ControlContainer.AddPart(_materialPoints, Colors.NEW_Friendly, BAR_SIDE_WIDTH + SEPARATOR_WIDTH, (BAR_HEIGHT - POINTS_HEIGHT) / 2, width, POINTS_HEIGHT, 0, 0.3f, scale: ScaleFactor);
+                ControlContainer.AddPart(_materialPoints, Colors.NEW_Friendly, BAR_SIDE_WIDTH + SEPARATOR_WIDTH, (BAR_HEIGHT - POINTS_HEIGHT) / 2, width, POINTS_HEIGHT, 0, 0.3f, scaleFactor: ScaleFactor);
             }
 
             // Enemy
@@ -217,7 +217,7 @@ namespace BelroTo.Mod.Gui1.Controls.Hud
             for (int t = 1; t <= totalPoints; t++)
             {
                 // Left
-                ControlContainer.AddPart(_materialSeparator, Color.White, BAR_SIDE_WIDTH + t * SEGMENT_WIDTH + (t - 1) * SEPARATOR_WIDTH, height, SEPARATOR_WIDTH, SEPARATOR_HEIGHT, 0, 0.6f, scale: ScaleFactor);
+                ControlContainer.AddPart(_materialSeparator, Color.White, BAR_SIDE_WIDTH + t * SEGMENT_WIDTH + (t - 1) * SEPARATOR_WIDTH, height, SEPARATOR_WIDTH, SEPARATOR_HEIGHT, 0, 0.6f, scaleFactor: ScaleFactor);
 
                 // Right
                 ControlContainer.AddPart(_materialSeparator, Color.White, _barWidth - BAR_SIDE_WIDTH * ScaleFactor - t * SEGMENT_WIDTH * ScaleFactor - (t - 1) * SEPARATOR_WIDTH * ScaleFactor - SEPARATOR_WIDTH * ScaleFactor, height * ScaleFactor, SEPARATOR_WIDTH * ScaleFactor, SEPARATOR_HEIGHT * ScaleFactor, 0, 0.6f);

@@ -2,11 +2,9 @@ using System;
 
 using BelroTo.Mod.GameModes.SequentialBattle;
 using BelroTo.Sdk;
-using BelroTo.Sdk.Configuration;
 using BelroTo.Sdk.Gui;
 using BelroTo.Sdk.Internals;
 using Label = BelroTo.Sdk.Gui.Label;
-using BelroTo.Sdk.Localization;
 
 namespace BelroTo.Mod.Gui1.Controls.Hud
 {

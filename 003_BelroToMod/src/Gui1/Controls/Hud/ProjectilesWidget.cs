@@ -6,7 +6,6 @@ using BelroTo.Sdk.Internals;
 
 namespace BelroTo.Mod.Gui1.Controls.Hud
 {
-	using Type = BelroTo.Sdk.Type;
 
 	/// <summary>
 	/// HUD counter of remaining projectiles out of the total, with the selected projectile's name

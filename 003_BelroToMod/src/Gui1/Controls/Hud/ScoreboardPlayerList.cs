@@ -3,9 +3,7 @@ using System.Linq;
 using BelroTo.Sdk;
 using BelroTo.Sdk.Gui;
 using BelroTo.Sdk.Internals;
-using BelroTo.Sdk.Storage;
 
-using BelroTo.Mod.Gui1.Controls.HUD;
 
 namespace BelroTo.Mod.Gui1.Controls.Hud
 {

@@ -2,6 +2,7 @@ using System;
 
 using BelroTo.Sdk.Gui;
 using BelroTo.Sdk.Internals;
+using BelroTo.Sdk;
 
 namespace BelroTo.Mod.Gui1.Controls.Hud
 {

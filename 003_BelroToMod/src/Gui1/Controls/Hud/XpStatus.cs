@@ -59,34 +59,34 @@ namespace BelroTo.Mod.Gui1.Controls.Hud
 
         private static Material _materialReason = Assets.Get<Material>($@"{_materialPath}reason/default");
 
-        private Gui.Label _labelXp;
-        private Gui.Label _labelDescription;
-        private Gui.Label _labelCp;
+        private global::BelroTo.Sdk.Gui.Label _labelXp;
+        private global::BelroTo.Sdk.Gui.Label _labelDescription;
+        private global::BelroTo.Sdk.Gui.Label _labelCp;
 
         public XpStatus()
         {
             Size = new Size(WIDTH, HEIGHT);
 
-            _labelXp = new Gui.Label();
+            _labelXp = new global::BelroTo.Sdk.Gui.Label();
             _labelXp.Font = Appearances.SongStd.Regular(50);
             _labelXp.ForeColor = Color.White;
-            _labelXp.TextAlign = Gui.Alignment.RightBottom;
+            _labelXp.TextAlign = global::BelroTo.Sdk.Gui.Alignment.RightBottom;
             _labelXp.Position = new Point(114, 40);
             _labelXp.Size = new Size(290, 40);
             _labelXp.Visible = false;
 
-            _labelCp = new Gui.Label();
+            _labelCp = new global::BelroTo.Sdk.Gui.Label();
             _labelCp.Font = Appearances.SongStd.Regular(50);
             _labelCp.ForeColor = Color.Gold;
-            _labelCp.TextAlign = Gui.Alignment.RightBottom;
+            _labelCp.TextAlign = global::BelroTo.Sdk.Gui.Alignment.RightBottom;
             _labelCp.Position = new Point(274, 40);
             _labelCp.Size = new Size(290, 40);
             _labelCp.Visible = false;
 
-            _labelDescription = new Gui.Label();
+            _labelDescription = new global::BelroTo.Sdk.Gui.Label();
             _labelDescription.Font = Appearances.SongStd.Regular(20);
             _labelDescription.ForeColor = Color.White;
-            _labelDescription.TextAlign = Gui.Alignment.RightBottom;
+            _labelDescription.TextAlign = global::BelroTo.Sdk.Gui.Alignment.RightBottom;
             _labelDescription.Position = new Point(114, 20);
             _labelDescription.Size = new Size(290, 20);
             _labelDescription.Visible = false;

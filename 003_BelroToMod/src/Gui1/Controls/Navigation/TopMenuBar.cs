@@ -6,7 +6,6 @@ using BelroTo.Sdk;
 using BelroTo.Sdk.Data;
 using BelroTo.Sdk.Gui;
 using BelroTo.Sdk.Internals;
-using BelroTo.Sdk.Internals.Serializers;
 
 namespace BelroTo.Mod.Gui1.Controls.Navigation;
 
@@ -42,7 +41,7 @@ class TopMenuBar : Control
     /// The greyed flag is fixed at construction; it decides whether actualPanel is this control or
     /// a nested child.
     /// </summary>
-    public TopMenuBar(bool greyed)
+    public TopMenuBar(bool greyed = false)
     {
         Init(greyed);
     }
@@ -50,7 +49,7 @@ class TopMenuBar : Control
     private TypedBindingCollection<TopMenuBar> _typedDataBinding;
     public new TypedBindingCollection<TopMenuBar> DataBinding => _typedDataBinding ??= new(base.DataBinding);
 
-    public ActionItem AddPrimaryAction(string label, object data, bool important = false, bool gold = false, bool flash = false)
+    public ActionItem AddPrimaryAction(string label, object data = null, bool important = false, bool gold = false, bool flash = false)
     {
         var item = new ActionItem(label,data, important,gold,flash);
         _primaryActions.Add(item);
@@ -58,9 +57,12 @@ class TopMenuBar : Control
         return item;
     }
 
-    public ActionItem AddSecondaryAction(string label, object data, bool important = false, bool gold = false, bool flash = false)
+    /// <summary>
+    /// An inactive action is shown greyed and its clicks are not reported.
+    /// </summary>
+    public ActionItem AddSecondaryAction(string label, object data = null, bool important = false, bool gold = false, bool flash = false, bool isInactive = false)
     {
-        var item = new ActionItem(label, data, important, gold, flash);
+        var item = new ActionItem(label, data, important, gold, flash) { Inactive = isInactive };
         _secondaryActions.Add(item);
         UpdateActions();
         return item;
@@ -167,7 +169,8 @@ class TopMenuBar : Control
         foreach (var action in _secondaryActions)
         {
             var button = new ActionButton(action);
-            button.Click += ActionClick;
+            if (!action.Inactive)
+                button.Click += ActionClick;
             button.Dock = DockStyle.Right;
             actualPanel.Children.Add(button);
         }        
@@ -248,6 +251,7 @@ class TopMenuBar : Control
         public bool Important { get; set; }
         public bool Gold { get; set; }
         public bool Flash { get; set; }
+        public bool Inactive { get; set; }
     }
 
     class ActionButton : Label
@@ -271,6 +275,8 @@ class TopMenuBar : Control
                 ForeColor = item.Gold ? Color.Gold : new Color(200, 200, 200);
                 this.Font = Appearances.SongStd.Regular(11 * 2);
             }
+            if (item.Inactive)
+                ForeColor = new Color(100, 100, 100, 100);
             originalColour = this.ForeColor;
 
             // The button width is the label width plus both paddings, for example a 100-wide label

@@ -1,13 +1,9 @@
 using System.Collections.Generic;
 using System.Linq;
 using BelroTo.Common;
-using BelroTo.Mod.Logic.Area;
-using BelroTo.Mod.Logic.LobbyAndGame;
-using BelroTo.Mod.Model.Tilemap;
 using BelroTo.Mod.Trail;
 using BelroTo.Sdk;
 using BelroTo.Sdk.Internals;
-using BelroTo.Sdk.UI;
 
 namespace BelroTo.Mod.Logic.Trail.TrailMesh
 {

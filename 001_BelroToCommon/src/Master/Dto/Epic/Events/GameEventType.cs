@@ -7,6 +7,9 @@ namespace BelroTo.Common.Master.Dto.Epic.Events {
 		ItemUnlocked,
 		PlayerSquadChanged,
 		PlayerMuted,
-		PlayerBanned
+		PlayerBanned,
+		SQUAD_CHANGED = PlayerSquadChanged,
+		PLAYER_MUTED = PlayerMuted,
+		PLAYER_BANNED = PlayerBanned,
 	}
 }

@@ -4,17 +4,13 @@ using System.IO;
 using System.Linq;
 using System.Text;
 using Newtonsoft.Json;
-using BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Constructing;
 using BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Controllers;
 using BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Entities;
 using BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Grid;
-using BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Infra;
 using BelroTo.Mod.Battlegrounds.Gamemodes.Epic.NetworkInteraction;
-using BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Settlements;
 using BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Types.SettingUp;
-using BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Utils;
 using BelroTo.Mod.Utils;
-using BelroTo.Mod.Utils.MasterServer;
+using static BelroTo.Mod.Utils.MasterServer;
 using BelroTo.Sdk.Internals;
 using BelroTo.Sdk.Logging;
 

@@ -8,8 +8,7 @@ using BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Client.GUI.Panels.GlobalMap;
 using BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Client.GUI.Panels.Orders;
 using BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Construction;
 using BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Construction.WallTool;
-using BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Controllers.EpicControllers;
-using BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Entities.BaseClasses;
+using static BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Controllers.EpicControllers;
 using BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Entities.Props;
 using BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Grid;
 using BelroTo.Mod.Battlegrounds.Gamemodes.Epic.NetworkInteraction;
@@ -19,6 +18,8 @@ using BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Types.SettingUp;
 using BelroTo.Sdk.Internals;
 using BelroTo.Sdk.Internals.Network;
 using BelroTo.Sdk.Logging;
+using BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Controllers;
+using BelroTo.Sdk;
 
 namespace BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Client
 {
@@ -106,19 +107,19 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Client
             
             // The aim is a small red widget at 50%/50% of the screen, which marks the point the
             // ray is cast toward.
-            _aim = Game.ClientEntity.Gui.Add("");
+            _aim = BelroTo.Game.ClientEntity.Gui.Add("");
             _aim.WidgetPosition = new Vector2(50f, 50f);
             _aim.WidgetSize = new Vector2(0.3F, 0.3F);
-            _aim.BackgroundColor = new Color(1f, 0f, 0f, 0.8f);
+            _aim.BackgroundColor = new Color(204, 255, 0, 0).Value;
             _aim.UpdateWidget();
 
             // add panels
 
-            Game.GuiManager.AddControl("statusPanel", CreateEpicStatusPanel());
+            BelroTo.Game.GuiManager.AddControl("statusPanel", CreateEpicStatusPanel());
 
             EpicGui.AddEpicGuiControls();
             // The status panel is registered but hidden at start.
-            Game.GuiManager.ShowControl("statusPanel", false);
+            BelroTo.Game.GuiManager.ShowControl("statusPanel", false);
             ShowAuthorization(false);
 
             BattleEvent.BattleFrameStarted(Update, true);
@@ -130,41 +131,41 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Client
 
         private void CreateGuiPanels()
         {
-            Game.GuiManager.AddControl("InventoryManagement", new EpicGuiInventoryManagement());
-            Game.GuiManager.AddControl("InteractionWithContainer", new EpicGuiInteractionWithContainer());
-            Game.GuiManager.AddControl("AuthorizationPanel", new EpicGuiAuthorizationPanel());
-            Game.GuiManager.AddControl("Building", new EpicGuiConstructionProcessPanel());
-            Game.GuiManager.AddControl("ActionsPanel", new EpicGuiActionsPanel());
-            Game.GuiManager.AddControl("ProductionProp", new EpicProductionPropPanel());
-            Game.GuiManager.AddControl("InteractionWithHomeProp", new EpicGuiInteractionWithHomeProp());
-            Game.GuiManager.AddControl("FamilyManagement", new EpicFamilyManagementPanel());
-            Game.GuiManager.AddControl("CreateCharacter", new EpicCreateCharacterPanel());
-            Game.GuiManager.AddControl("WaypointsManagement", new EpicWaypointsManagementPanel());
-            Game.GuiManager.AddControl("WaypointEdit", new EpicWaypointEditPanel());
-            Game.GuiManager.AddControl("CharacterManagement", new EpicCharacterManagementPanel());
-            Game.GuiManager.AddControl("SelectingOrderType", new EpicSelectingOrderTypePanel());
-            Game.GuiManager.AddControl("MoveToPointOrderEdit", new EpicMoveToPointOrderEditPanel());
-            Game.GuiManager.AddControl("CraftOrderEdit", new EpicCraftOrderEditPanel());
-            Game.GuiManager.AddControl("HarvestingOrderEdit", new EpicHarvestingOrderEditPanel());
-            Game.GuiManager.AddControl("ProductionOrderEdit", new EpicProductionOrderEditPanel());
-            Game.GuiManager.AddControl("ContainerInteractionOrderEdit", new EpicContainerInteractionOrderEditPanel());
-            Game.GuiManager.AddControl("SettlementUpdateOrderEdit", new EpicSettlementUpdateOrderEditPanel());
-            Game.GuiManager.AddControl("ConstructionSiteUpdateOrderEdit", new EpicConstructionSiteUpdateOrderEditPanel());
-            Game.GuiManager.AddControl("SettlementCreate", new EpicGuiSettlementCreatePanel());
-            Game.GuiManager.AddControl("SettlementManagement", new EpicGuiSettlementManagementPanel());
-            Game.GuiManager.AddControl("ArmyPanel", new GlobalMapArmyManagementPanel());
-            Game.GuiManager.AddControl("SettlementPanel", new GlobalMapSettlementManagementPanel());
-            Game.GuiManager.AddControl("ContextMenuPanel", new GlobalMapContextMenu());
-            Game.GuiManager.AddControl("FactionCreate", new EpicFactionCreatePanel());
-            Game.GuiManager.AddControl("FactionApllications", new EpicFactionApplicationsPanel());
-            Game.GuiManager.AddControl("FactionManagement", new EpicFactionManagementPanel());
-            Game.GuiManager.AddControl("FactionList", new EpicFactionListPanel());
-            Game.GuiManager.AddControl("ChangeFactionRank", new EpicFactionChangeRankPanel());
+            BelroTo.Game.GuiManager.AddControl("InventoryManagement", new EpicGuiInventoryManagement());
+            BelroTo.Game.GuiManager.AddControl("InteractionWithContainer", new EpicGuiInteractionWithContainer());
+            BelroTo.Game.GuiManager.AddControl("AuthorizationPanel", new EpicGuiAuthorizationPanel());
+            BelroTo.Game.GuiManager.AddControl("Building", new EpicGuiConstructionProcessPanel());
+            BelroTo.Game.GuiManager.AddControl("ActionsPanel", new EpicGuiActionsPanel());
+            BelroTo.Game.GuiManager.AddControl("ProductionProp", new EpicProductionPropPanel());
+            BelroTo.Game.GuiManager.AddControl("InteractionWithHomeProp", new EpicGuiInteractionWithHomeProp());
+            BelroTo.Game.GuiManager.AddControl("FamilyManagement", new EpicFamilyManagementPanel());
+            BelroTo.Game.GuiManager.AddControl("CreateCharacter", new EpicCreateCharacterPanel());
+            BelroTo.Game.GuiManager.AddControl("WaypointsManagement", new EpicWaypointsManagementPanel());
+            BelroTo.Game.GuiManager.AddControl("WaypointEdit", new EpicWaypointEditPanel());
+            BelroTo.Game.GuiManager.AddControl("CharacterManagement", new EpicCharacterManagementPanel());
+            BelroTo.Game.GuiManager.AddControl("SelectingOrderType", new EpicSelectingOrderTypePanel());
+            BelroTo.Game.GuiManager.AddControl("MoveToPointOrderEdit", new EpicMoveToPointOrderEditPanel());
+            BelroTo.Game.GuiManager.AddControl("CraftOrderEdit", new EpicCraftOrderEditPanel());
+            BelroTo.Game.GuiManager.AddControl("HarvestingOrderEdit", new EpicHarvestingOrderEditPanel());
+            BelroTo.Game.GuiManager.AddControl("ProductionOrderEdit", new EpicProductionOrderEditPanel());
+            BelroTo.Game.GuiManager.AddControl("ContainerInteractionOrderEdit", new EpicContainerInteractionOrderEditPanel());
+            BelroTo.Game.GuiManager.AddControl("SettlementUpdateOrderEdit", new EpicSettlementUpdateOrderEditPanel());
+            BelroTo.Game.GuiManager.AddControl("ConstructionSiteUpdateOrderEdit", new EpicConstructionSiteUpdateOrderEditPanel());
+            BelroTo.Game.GuiManager.AddControl("SettlementCreate", new EpicGuiSettlementCreatePanel());
+            BelroTo.Game.GuiManager.AddControl("SettlementManagement", new EpicGuiSettlementManagementPanel());
+            BelroTo.Game.GuiManager.AddControl("ArmyPanel", new GlobalMapArmyManagementPanel());
+            BelroTo.Game.GuiManager.AddControl("SettlementPanel", new GlobalMapSettlementManagementPanel());
+            BelroTo.Game.GuiManager.AddControl("ContextMenuPanel", new GlobalMapContextMenu());
+            BelroTo.Game.GuiManager.AddControl("FactionCreate", new EpicFactionCreatePanel());
+            BelroTo.Game.GuiManager.AddControl("FactionApllications", new EpicFactionApplicationsPanel());
+            BelroTo.Game.GuiManager.AddControl("FactionManagement", new EpicFactionManagementPanel());
+            BelroTo.Game.GuiManager.AddControl("FactionList", new EpicFactionListPanel());
+            BelroTo.Game.GuiManager.AddControl("ChangeFactionRank", new EpicFactionChangeRankPanel());
             
             // The authorization panel is shown one second after creation. Activate hides it with
             // ShowAuthorization(false), so the delayed task can show it again if Activate runs
             // within that second.
-            Game.DelayedActionController.AddTask(()=>{ShowAuthorization(true);}, 1f);
+            BelroTo.Game.DelayedActionController.AddTask(()=>{ShowAuthorization(true);}, 1f);
         }
 
         /// <summary>
@@ -188,7 +189,7 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Client
                     break;
                 case EpicClientController.EpicClientState.InQuickMenu:break;
                 case EpicClientController.EpicClientState.Crafting:
-                    (Game.GuiManager.GetControl("ActionProgressBar") as DurableActionProgressBar).Update();
+                    (BelroTo.Game.GuiManager.GetControl("ActionProgressBar") as DurableActionProgressBar).Update();
                     break;
                 case EpicClientController.EpicClientState.SelectingPlaceForConstruction:break;
                 case EpicClientController.EpicClientState.PlacingConstruction:
@@ -228,7 +229,7 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Client
                 case EpicClientController.EpicClientState.InQuickMenu:
                     if (!Input.KeyDown(KeyCode.R)){
                         EpicClientController.Self.CurrentState = EpicClientController.EpicClientState.Spawned;
-                        Game.GuiManager.RemoveControl("CraftingPanel");
+                        BelroTo.Game.GuiManager.RemoveControl("CraftingPanel");
                     }
                     break;
                     
@@ -314,10 +315,10 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Client
         /// </summary>
         private void ShowFactionsList(){
             EpicClientController.Self.CurrentState = EpicClientController.EpicClientState.GuiPanelOpened;
-            var panel = Game.GuiManager.GetControl<EpicFactionListPanel>("FactionList");
+            var panel = BelroTo.Game.GuiManager.GetControl<EpicFactionListPanel>("FactionList");
             panel.FactionInfo = EpicClientController.Self.MyPlayer.Faction;
             panel.InitialFill();
-            Game.GuiManager.ShowControl("FactionList", true);
+            BelroTo.Game.GuiManager.ShowControl("FactionList", true);
         }
 
         private void ShowFactionManagement(){
@@ -329,10 +330,10 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Client
                 return;
             }
             EpicClientController.Self.CurrentState = EpicClientController.EpicClientState.GuiPanelOpened;
-            var panel = Game.GuiManager.GetControl<EpicFactionManagementPanel>("FactionManagement");
+            var panel = BelroTo.Game.GuiManager.GetControl<EpicFactionManagementPanel>("FactionManagement");
             panel.FactionInfo = EpicClientController.Self.MyPlayer.Faction;
             panel.InitialFill();
-            Game.GuiManager.ShowControl("FactionManagement", true);
+            BelroTo.Game.GuiManager.ShowControl("FactionManagement", true);
         }
 
         private void CheckEntityRaycast(){
@@ -341,7 +342,7 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Client
             // HidePropNameLabel touches this widget, and every caller of it runs from the Spawned
             // input path after this method.
             if (_entityRaycastDescription == null){
-                _entityRaycastDescription = Game.ClientEntity.Gui.Add("");
+                _entityRaycastDescription = BelroTo.Game.ClientEntity.Gui.Add("");
                 _entityRaycastDescription.WidgetSize = new Vector2(1f, 1f);
             }
 
@@ -471,10 +472,10 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Client
                 return;
             }
 
-            ((EpicGuiInteractionWithContainer) Game.GuiManager.GetControl("InteractionWithContainer")).InitialFill(prop);
+            ((EpicGuiInteractionWithContainer) BelroTo.Game.GuiManager.GetControl("InteractionWithContainer")).InitialFill(prop);
             CurrentPanelName = "InteractionWithContainer";
             EpicClientController.Self.CurrentState = EpicClientController.EpicClientState.GuiPanelOpened;
-            Game.GuiManager.ShowControl("InteractionWithContainer", true);
+            BelroTo.Game.GuiManager.ShowControl("InteractionWithContainer", true);
             EpicNetworkContainers.StartInteraction.SendToServer(prop.Position.GridId, prop.Position.TileId, prop.LocalId);
         }
 
@@ -484,10 +485,10 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Client
                 return;
             }
 
-            ((EpicGuiInteractionWithHomeProp) Game.GuiManager.GetControl("InteractionWithHomeProp")).InitialFill(prop);
+            ((EpicGuiInteractionWithHomeProp) BelroTo.Game.GuiManager.GetControl("InteractionWithHomeProp")).InitialFill(prop);
             CurrentPanelName = "InteractionWithHomeProp";
             EpicClientController.Self.CurrentState = EpicClientController.EpicClientState.GuiPanelOpened;
-            Game.GuiManager.ShowControl("InteractionWithHomeProp", true);
+            BelroTo.Game.GuiManager.ShowControl("InteractionWithHomeProp", true);
             EpicNetworkContainers.StartInteraction.SendToServer(prop.Position.GridId, prop.Position.TileId, prop.LocalId);
         }
 
@@ -497,10 +498,10 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Client
                 return;
             }
 
-            ((EpicProductionPropPanel) Game.GuiManager.GetControl("ProductionProp")).InitialFill(prop);
+            ((EpicProductionPropPanel) BelroTo.Game.GuiManager.GetControl("ProductionProp")).InitialFill(prop);
             CurrentPanelName = "ProductionProp";
             EpicClientController.Self.CurrentState = EpicClientController.EpicClientState.GuiPanelOpened;
-            Game.GuiManager.ShowControl("ProductionProp", true);
+            BelroTo.Game.GuiManager.ShowControl("ProductionProp", true);
         }
 
         private void InteractWithConstructionSite(PropGridCellObject prop){
@@ -512,7 +513,7 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Client
             // Unlike the other interactions, this one does not call ShowControl. It fills the
             // Building panel and sends a request identified by grid, tile and local id.
             EpicClientController.Self.CurrentState = EpicClientController.EpicClientState.GuiPanelOpened;
-            ((EpicGuiConstructionProcessPanel) Game.GuiManager.GetControl("Building")).InitialFill(prop);
+            ((EpicGuiConstructionProcessPanel) BelroTo.Game.GuiManager.GetControl("Building")).InitialFill(prop);
             CurrentPanelName = "Building";
             
             EpicNetworkConstructing.ConstructionSiteInteractionRequest.SendToServer(
@@ -533,45 +534,45 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Client
 
             EpicNetworkSettlement.RequestSettlementManagementProp.SendToServer(gridTile);
             
-            Game.GuiManager.GetControl<EpicGuiSettlementCreatePanel>("SettlementCreate").InitialFill(prop);
-            Game.GuiManager.GetControl<EpicGuiSettlementManagementPanel>("SettlementManagement").InitialFill(prop);
+            BelroTo.Game.GuiManager.GetControl<EpicGuiSettlementCreatePanel>("SettlementCreate").InitialFill(prop);
+            BelroTo.Game.GuiManager.GetControl<EpicGuiSettlementManagementPanel>("SettlementManagement").InitialFill(prop);
         }
 
         private void ShowQuickMenu(){
             EpicClientController.Self.CurrentState = EpicClientController.EpicClientState.InQuickMenu;
             // The panel is built around the prop currently under the crosshair, which may be null.
-            Game.GuiManager.AddControl("CraftingPanel", new EpicQuickMenuPanel(_lastEntityRaycastProp));
-            Game.GuiManager.ShowControl("CraftingPanel", true);
+            BelroTo.Game.GuiManager.AddControl("CraftingPanel", new EpicQuickMenuPanel(_lastEntityRaycastProp));
+            BelroTo.Game.GuiManager.ShowControl("CraftingPanel", true);
         }
 
         private void ShowInventory(bool show){
             if (!show){
-                Game.GuiManager.HideControl("InventoryManagement");
+                BelroTo.Game.GuiManager.HideControl("InventoryManagement");
                 return;
             }
 
-            ((EpicGuiInventoryManagement) Game.GuiManager.GetControl("InventoryManagement")).FillInfo();
+            ((EpicGuiInventoryManagement) BelroTo.Game.GuiManager.GetControl("InventoryManagement")).FillInfo();
             CurrentPanelName = "InventoryManagement";
             EpicClientController.Self.CurrentState = EpicClientController.EpicClientState.GuiPanelOpened;
-            Game.GuiManager.ShowControl("InventoryManagement", true);
+            BelroTo.Game.GuiManager.ShowControl("InventoryManagement", true);
         }
 
         private void ShowAuthorization(bool show){
             if (!show){
-                Game.GuiManager.HideControl("AuthorizationPanel");
+                BelroTo.Game.GuiManager.HideControl("AuthorizationPanel");
                 return;
             }
 
-            Game.GuiManager.ShowControl("AuthorizationPanel", true);
+            BelroTo.Game.GuiManager.ShowControl("AuthorizationPanel", true);
         }
 
         private void ShowActionsPanel(bool show){
             if (!show){
-                Game.GuiManager.HideControl("ActionsPanel");
+                BelroTo.Game.GuiManager.HideControl("ActionsPanel");
                 return;
             }
 
-            Game.GuiManager.ShowControl("ActionsPanel", true);
+            BelroTo.Game.GuiManager.ShowControl("ActionsPanel", true);
         }
 
         /// <summary>
@@ -598,11 +599,11 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Client
         /// by GetContextMenu.
         /// </summary>
         private void OnPlayerConnected(Player player){
-            Game.GuiManager.RefreshControl("statusPanel");
+            BelroTo.Game.GuiManager.RefreshControl("statusPanel");
         }
 
         private void OnPlayerDisconnected(Player player){
-            Game.GuiManager.RefreshControl("statusPanel");
+            BelroTo.Game.GuiManager.RefreshControl("statusPanel");
         }
 
         /// <summary>

@@ -17,10 +17,10 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Client
       Near = 0.1f;
       Far = 100f;
       Fov = 90f;
-      CameraPosition = CameraPosition.ParentPos(prop.Blueprint.VisualBoundingVolume.Center);
+      var center = CameraPosition.ParentPos(prop.Blueprint.VisualBoundingVolume.Center);
       // Order matters: the bounds centre is set first, then placed in the world by the prop's
       // transform.
-      CameraPosition = prop.Transform.ReplaceTranslation(CameraPosition);
+      CameraPosition = prop.Transform.ReplaceTranslation(center);
       Activate();
     }
   }

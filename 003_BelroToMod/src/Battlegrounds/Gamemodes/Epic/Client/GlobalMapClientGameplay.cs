@@ -1,10 +1,9 @@
 using System;
 using System.Collections.Generic;
 using BelroTo.Common;
-using BelroTo.Game;
 using BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Client.GUI.Panels.GlobalMap;
 using BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Grid;
-using BelroTo.Mod.Utils.MasterServer;
+using static BelroTo.Mod.Utils.MasterServer;
 using BelroTo.Sdk.Internals;
 
 namespace BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Client
@@ -15,6 +14,7 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Client
     /// </summary>
     internal class GlobalMapClientGameplay
     {
+        private static global::BelroTo.Mod.GuiControls.GuiManager GuiManager => global::BelroTo.Mod.BelroTo.Game.GuiManager;
         /// <summary>
         /// Names of the panels this map opens; closing and mouse hit-testing both walk this list.
         /// </summary>

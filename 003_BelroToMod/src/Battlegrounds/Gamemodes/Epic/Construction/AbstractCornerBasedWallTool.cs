@@ -1,9 +1,6 @@
 using System.Collections.Generic;
 using BelroTo.Sdk.Internals;
-using BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Helpers;
 using BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Construction.WallTool;
-using BelroTo.Mod.Battlegrounds.Player.Structs;
-using TemplateCommon;
 
 namespace BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Construction
 {
@@ -33,12 +30,12 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Construction
             {
                 if (this.CursorInCorner == -1)
                 {
-                    Helper.SetColor(this.WallTool.CornerMarkers[cornerNearCursor], WallTool.WallTool.CursorInCornerColor);
+                    Helper.SetColor(this.WallTool.CornerMarkers[cornerNearCursor], Construction.WallTool.WallTool.CursorInCornerColor);
                     this.OnCursorEnterCorner(cornerNearCursor);
                 }
                 else
                 {
-                    Helper.SetColor(this.WallTool.CornerMarkers[this.CursorInCorner], (CursorInCorner == SelectedCorner) ? WallTool.WallTool.CornerSelectedColor : WallTool.WallTool.NormalCornerColor);
+                    Helper.SetColor(this.WallTool.CornerMarkers[this.CursorInCorner], (CursorInCorner == SelectedCorner) ? Construction.WallTool.WallTool.CornerSelectedColor : Construction.WallTool.WallTool.NormalCornerColor);
                     this.OnCursorLeaveCorner();
                 }
                 this.CursorInCorner = cornerNearCursor;
@@ -51,16 +48,16 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Construction
             {
                 if (this.SelectedCorner != -1)
                 {
-                    Helper.SetColor(this.WallTool.CornerMarkers[this.SelectedCorner], WallTool.WallTool.NormalCornerColor);
+                    Helper.SetColor(this.WallTool.CornerMarkers[this.SelectedCorner], Construction.WallTool.WallTool.NormalCornerColor);
                 }
-                Helper.SetColor(this.WallTool.CornerMarkers[this.CursorInCorner], WallTool.WallTool.CornerSelectedColor);
+                Helper.SetColor(this.WallTool.CornerMarkers[this.CursorInCorner], Construction.WallTool.WallTool.CornerSelectedColor);
                 this.OnCornerSelected(this.CursorInCorner);
                 this.SelectedCorner = this.CursorInCorner;
             }
 
             if (InputHandler.KeyClicked(KeyCode.BattlegroundMouseAction2) && this.SelectedCorner != -1)
             {
-                Helper.SetColor(this.WallTool.CornerMarkers[this.SelectedCorner], WallTool.WallTool.NormalCornerColor);
+                Helper.SetColor(this.WallTool.CornerMarkers[this.SelectedCorner], Construction.WallTool.WallTool.NormalCornerColor);
                 this.OnCornerDeselected();
                 this.SelectedCorner = -1;
             }

@@ -1,15 +1,14 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using BelroTo.Game;
 using BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Entities;
 using BelroTo.Sdk.Internals;
-using TemplateCommon;
 
 namespace BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Construction
 {
     internal class EpicClaimStake
     {
+        private static global::BelroTo.Mod.GuiControls.GuiManager GuiManager => global::BelroTo.Mod.BelroTo.Game.GuiManager;
         private Polygon _polygon;
         private EpicItem _settlementBase;
         private Dictionary<Vector3, Entity> _cornerEntities;
@@ -42,10 +41,10 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Construction
         private void ClientStakingUpdate(float time)
         {
             RaycastHit raycastHit;
-            if (SuperKludge.KeyClicked(KeyCode.Enter) && World.Scene.Raycast(
+            if (InputHandler.KeyClicked(KeyCode.Enter) && World.Scene.Raycast(
                 Camera.ViewerPosition.Translation,
                 Camera.ViewerPosition.Forward*100,
-                RaycastFlags.All, PhysicsHelper.GetQueryFilter(), out raycastHit))
+                RaycastFlags.All, PhysicsHelper.GetQueryFilter(PhysicsObjectFlags.ObjectsAndTerrain), out raycastHit))
             {
                 _polygon.AddClockwise(raycastHit.Position, _centerPoint);
                 if (!_polygon.IsConvex())

@@ -1,4 +1,3 @@
-using BelroTo.Game;
 using BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Client;
 using BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Controllers;
 using BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Grid;
@@ -17,6 +16,7 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Construction
     /// </summary>
     class EpicConstructionPlacement
     {
+        private static global::BelroTo.Mod.GuiControls.GuiManager GuiManager => global::BelroTo.Mod.BelroTo.Game.GuiManager;
         public bool Finished;
 
         public Entity PropSelection;

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using BelroTo.Common.Math;
 using BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Grid;
 using BelroTo.Sdk.Internals;
 

@@ -1,6 +1,5 @@
 using System;
 using System.Linq;
-using BelroTo.Common.Math;
 using BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Grid;
 using BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Types;
 using BelroTo.Sdk.Internals;

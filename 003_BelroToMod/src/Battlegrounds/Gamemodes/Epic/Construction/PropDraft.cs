@@ -3,8 +3,6 @@ using BelroTo.Sdk.Internals.Network;
 using BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Grid;
 using BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Types;
 using BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Types.SettingUp;
-using BelroTo.Mod.Battlegrounds.Player.Controllers;
-using BelroTo.Mod.Battlegrounds.Player.Structs;
 
 namespace BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Construction
 {
@@ -37,7 +35,7 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Construction
             _positionElement.MessagePut(message, Position);
         }
 
-        public void FromNetmsg(Message message, BelroTo.Sdk.Internals.Network.Player sender)
+        public void FromNetmsg(Message message, global::BelroTo.Sdk.Internals.Network.Player sender)
         {
             Type = EpicTypesClasses.TypeById<PropType>(message.TakeInt(16));
             ModelId = message.TakeByte();

@@ -10,6 +10,7 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Construction
         WrongPosition = 2,
         PropIntersects = 3,
         OwnershipIntersects = 4,
-        Special = 5
+        Special = 5,
+        CorrectPosition = Ok
     }
 }

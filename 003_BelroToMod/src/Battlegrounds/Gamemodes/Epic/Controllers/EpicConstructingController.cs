@@ -16,8 +16,7 @@ using BelroTo.Sdk;
 using BelroTo.Sdk.Internals;
 using BelroTo.Sdk.Internals.Network;
 using BelroTo.Sdk.Logging;
-using BelroTo.Sdk.Scripting;
-using CameraTargetMode = BelroTo.Sdk.Internals.CameraTargetMode;
+using ControlledState = BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Entities.ControlledState;
 
 namespace BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Controllers
 {

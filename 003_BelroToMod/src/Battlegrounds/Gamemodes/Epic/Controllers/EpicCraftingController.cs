@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Entities;
 using BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Client;
-using BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Client.Backgrounds;
 using BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Client.GUI.Panels;
 using BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Grid;
 using BelroTo.Mod.Battlegrounds.Gamemodes.Epic.NetworkInteraction;
@@ -11,6 +10,7 @@ using BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Types.Actions;
 using BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Types.OutputEntries;
 using BelroTo.Sdk;
 using BelroTo.Sdk.Internals;
+using BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Types.InputEntries;
 
 namespace BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Controllers
 {
@@ -34,7 +34,7 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Controllers
             BattleEvent.BattleFrameEnded(Update);
         }
 
-        public void StartCrafting(EpicCharacter character, CraftingAction action, PropGridCellObject prop)
+        public void StartCrafting(EpicCharacter character, CraftingAction action, PropGridCellObject prop = null)
         {
             var craftingProcess = action.GetCraftingProcess(character, prop);
             // The process is rejected when the action yields no process for this character, or
@@ -95,7 +95,7 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Controllers
             // have changed during the timed process.
             if (!process.CheckEligibility())
             {
-                BelroTo.Sdk.Internals.Game.Message("Cant craft :(!");
+                global::BelroTo.Sdk.Internals.Game.Message("Cant craft :(!");
                 if (character.ControlledState == ControlledState.Player)
                 {
                     EpicNetworkCrafting.CraftingFailed.SendToClient(character.EngineAgent.Player);
@@ -135,7 +135,7 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Controllers
                 // Each output's quality and quantity are computed per output entry by the process,
                 // then the result is split into items and resources for client synchronisation.
                 var result = outputComponent.CreateResultWithQualityAndQuantityModifier(process.CalculateQuality(outputComponent), process.CalculateQuantity(outputComponent));
-                if (outputComponent.EntryType == InventoryEntryType.Item)
+                if (outputComponent.EntryType == EpicEntryType.Item)
                 {
                     items.Add((EpicItem)result);
                 } else {

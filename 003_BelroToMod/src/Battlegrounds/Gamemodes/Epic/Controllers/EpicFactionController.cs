@@ -1,6 +1,6 @@
 namespace BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Controllers {
-  using BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Entities;
-  using BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Types;
+  using global::BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Entities;
+  using global::BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Types;
     
   /// <summary>
   /// Holds no state or behaviour yet.

@@ -2,7 +2,6 @@ using System;
 using System.Linq;
 using BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Entities;
 using BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Client;
-using BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Client.Backgrounds;
 using BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Client.GUI.Panels;
 using BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Grid;
 using BelroTo.Mod.Battlegrounds.Gamemodes.Epic.NetworkInteraction;
@@ -12,6 +11,7 @@ using BelroTo.Common;
 using BelroTo.Sdk;
 using BelroTo.Sdk.Internals;
 using BelroTo.Sdk.Internals.Network;
+using ControlledState = BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Entities.ControlledState;
 
 namespace BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Controllers
 {
@@ -95,7 +95,7 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Controllers
 
         private static void StopHarvestingServer(HarvestingProcess process)
         {
-            BelroTo.Sdk.Internals.Game.Message("StopHarvestingServer");
+            global::BelroTo.Sdk.Internals.Game.Message("StopHarvestingServer");
             // Only AI characters need their order re-evaluated on stop. Players stop through their
             // own client.
             if (process.Character.ControlledState != ControlledState.Player)
@@ -158,6 +158,19 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Controllers
             ((DurableActionProgressBar)BelroTo.Game.GuiManager.GetControl("ActionProgressBar")).Update();
         }
 
+        /// <summary>
+        /// Any action key cancels harvesting, the way it cancels crafting: the local state is
+        /// cleared first, then the server is told to stop.
+        /// </summary>
+        public void UpdateClientInput()
+        {
+            if (InputHandler.AnyActionKeyClicked())
+            {
+                StopHarvestingClient();
+                EpicNetworkHarvesting.StopHarvesting.SendToServer();
+            }
+        }
+
         public void StopHarvestingClient()
         {
             EpicClientController.Self.CurrentState = EpicClientController.EpicClientState.Spawned;
@@ -194,7 +207,7 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Controllers
                 }
             } else
             {
-                BelroTo.Sdk.Internals.Game.Message("Didnt find appropriate harvesting action");
+                global::BelroTo.Sdk.Internals.Game.Message("Didnt find appropriate harvesting action");
             }
         }
 

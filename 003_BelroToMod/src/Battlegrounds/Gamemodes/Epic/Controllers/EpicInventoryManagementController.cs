@@ -1,12 +1,12 @@
 namespace BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Controllers {
   using System.Linq;
-  using BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Entities;
-  using BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Entities.Containers;
-  using BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Entities.Props;
-  using BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Grid;
-  using BelroTo.Mod.Battlegrounds.Gamemodes.Epic.NetworkInteraction;
-  using BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Types;
-  using BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Types.SettingUp;
+  using global::BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Entities;
+  using global::BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Entities.Containers;
+  using global::BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Entities.Props;
+  using global::BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Grid;
+  using global::BelroTo.Mod.Battlegrounds.Gamemodes.Epic.NetworkInteraction;
+  using global::BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Types;
+  using global::BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Types.SettingUp;
 
   /// <summary>
   /// Each change is applied to the character first and then reported to the master server.

@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
 using BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Grid;
-using BelroTo.Mod.Battlegrounds.Gamemodes.Epic.NetworkInteraction.EpicNetworkOwnership;
+using static BelroTo.Mod.Battlegrounds.Gamemodes.Epic.NetworkInteraction.EpicNetworkOwnership;
 
 namespace BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Controllers
 {
@@ -22,7 +22,7 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Controllers
 
             foreach (var receivingPlayer in receivingPlayers)
             {
-                var owned = EpicMode.Server.GetEpicPlayer(receivingPlayer) == ownership.Player;
+                var owned = BelroTo.EpicMode.Server.GetEpicPlayer(receivingPlayer) == ownership.Player;
                 SyncOwnership.SendToClient(receivingPlayer, owned, ownership.LocalId, ownership.Polygon);
             }
         }
@@ -52,7 +52,7 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Controllers
             
             foreach (var receivingPlayer in newTiles.SelectMany(tile => tile.GetPlayersInTileRadius(2)).Distinct())
             {
-                var player = EpicMode.Server.GetEpicPlayer(receivingPlayer);
+                var player = BelroTo.EpicMode.Server.GetEpicPlayer(receivingPlayer);
                 // A faction Id of 0 never counts as shared, so players whose faction Id is 0 only
                 // see their own areas as owned.
                 var owned = player == ownership.Player ||

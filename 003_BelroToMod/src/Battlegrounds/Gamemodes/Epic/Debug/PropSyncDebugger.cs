@@ -2,10 +2,10 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Debug
 {
     using System.Linq;
 
-    using BelroTo.Common;
-    using BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Grid;
-    using BelroTo.Sdk.Internals;
-    using BelroTo.Sdk.Internals.Network;
+    using global::BelroTo.Common;
+    using global::BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Grid;
+    using global::BelroTo.Sdk.Internals;
+    using global::BelroTo.Sdk.Internals.Network;
 
     /// <summary>
     /// Debug aid: the server sends the positions of used props, and clients place a flag entity at

@@ -7,6 +7,7 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Entities
     {
         Active,
         Inactive,
-        InProp
+        InProp,
+        Idle = Active
     }
 }

@@ -6,6 +6,7 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Entities
     internal enum ControlledState
     {
         Player,
-        Ai
+        Ai,
+        In_Game = Player
     }
 }

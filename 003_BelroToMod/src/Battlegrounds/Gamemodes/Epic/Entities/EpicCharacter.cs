@@ -8,17 +8,14 @@ using BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Ai;
 using BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Ai.Tasks;
 using BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Client;
 using BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Controllers;
-using BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Controllers.Events;
 using BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Grid;
 using BelroTo.Mod.Battlegrounds.Gamemodes.Epic.NetworkInteraction;
 using BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Server;
 using BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Types;
 using BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Types.SettingUp;
 using BelroTo.Sdk.Internals;
-using BelroTo.Sdk.Internals.Extension;
 using BelroTo.Sdk.Internals.Network;
 using BelroTo.Sdk.Logging;
-using IGameObject = BelroTo.Sdk.Internals.IGameObject;
 
 namespace BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Entities
 {
@@ -225,6 +222,71 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Entities
         }
 
         /// <summary>
+        /// Wield a held, wieldable item in the main hand (the only slot used for now), replacing the
+        /// item there. False when the item is not held or cannot be wielded.
+        /// </summary>
+        public bool EquipItem(EpicItem item)
+        {
+            if (item?.Type == null || !item.Type.IsWieldable || !ContainedItems.Contains(item))
+                return false;
+
+            if (UsedItems.TryGetValue(WieldingSlots.PrimaryWeapon, out var current))
+                RemoveItemFromCharacter(current);
+            UsedItems[WieldingSlots.PrimaryWeapon] = item;
+            SpawnItemOnCharacter(item);
+            return true;
+        }
+
+        /// <summary>
+        /// Returns the id of the item taken off, or -1 when it was not wielded.
+        /// </summary>
+        public long UnequipItem(EpicItem item)
+        {
+            var slot = UsedItems.FirstOrDefault(pair => pair.Value == item);
+            if (slot.Value == null)
+                return -1;
+
+            UsedItems.Remove(slot.Key);
+            RemoveItemFromCharacter(item);
+            return item.Id;
+        }
+
+        /// <summary>
+        /// Takes the item off and out of the character's contents.
+        /// </summary>
+        public void DropItem(EpicItem item)
+        {
+            RemoveItem(item);
+        }
+
+        private readonly Dictionary<EpicItemType, AbstractItemInstance> _spawnedItems = new Dictionary<EpicItemType, AbstractItemInstance>();
+
+        /// <summary>
+        /// Shows the item on the character's agent, through the item preset named like the item
+        /// type; types without a preset are not shown.
+        /// </summary>
+        public void SpawnItemOnCharacter(EpicItem item)
+        {
+            if (item?.Type == null || EngineAgent == null || !EngineAgent.Valid || _spawnedItems.ContainsKey(item.Type))
+                return;
+            var blueprint = Items.BlueprintByKey(item.Type.MachineName);
+            if (blueprint == null)
+                return;
+            var instance = blueprint.CreateInstance();
+            AgentExtension.Get<HumanAgentData>(EngineAgent).Inventory.AddItem(instance);
+            _spawnedItems[item.Type] = instance;
+        }
+
+        public void RemoveItemFromCharacter(EpicItem item)
+        {
+            if (item?.Type == null || !_spawnedItems.TryGetValue(item.Type, out var instance))
+                return;
+            _spawnedItems.Remove(item.Type);
+            if (EngineAgent != null && EngineAgent.Valid)
+                AgentExtension.Get<HumanAgentData>(EngineAgent).Inventory.RemoveItem(instance);
+        }
+
+        /// <summary>
         /// The item is equipped only when it is not already in PrimaryWeapon, so calling this again
         /// for the same item does nothing.
         /// </summary>
@@ -375,25 +437,25 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Entities
             AddItem(EpicServerController.Self.CreateNewItem(type, 50, 50));
 
             var rType = EpicTypesClasses.TypeByName<EpicResourceType>("ResourceLog");
-            AddResource(new EpicResource(type: rType, quantity: 50, max: 100));
+            AddResource(new EpicResource(type: rType, quantity: 50, quality: 100));
 
             rType = EpicTypesClasses.TypeByName<EpicResourceType>("ResourceBark");
-            AddResource(new EpicResource(type: rType, quantity: 50, max: 100));
+            AddResource(new EpicResource(type: rType, quantity: 50, quality: 100));
 
             rType = EpicTypesClasses.TypeByName<EpicResourceType>("ResourceTrunk");
-            AddResource(new EpicResource(type: rType, quantity: 50, max: 100));
+            AddResource(new EpicResource(type: rType, quantity: 50, quality: 100));
 
             rType = EpicTypesClasses.TypeByName<EpicResourceType>("ResourceMeat");
-            AddResource(new EpicResource(type: rType, quantity: 50, max: 100));
+            AddResource(new EpicResource(type: rType, quantity: 50, quality: 100));
 
             rType = EpicTypesClasses.TypeByName<EpicResourceType>("ResourceShaft");
-            AddResource(new EpicResource(type: rType, quantity: 50, max: 100));
+            AddResource(new EpicResource(type: rType, quantity: 50, quality: 100));
 
             rType = EpicTypesClasses.TypeByName<EpicResourceType>("ResourceShovelBlueprint");
-            AddResource(new EpicResource(type: rType, quantity: 50, max: 100));
+            AddResource(new EpicResource(type: rType, quantity: 50, quality: 100));
 
             rType = EpicTypesClasses.TypeByName<EpicResourceType>("ResourceWheels");
-            AddResource(new EpicResource(type: rType, quantity: 50, max: 100));
+            AddResource(new EpicResource(type: rType, quantity: 50, quality: 100));
         }
     }
 }

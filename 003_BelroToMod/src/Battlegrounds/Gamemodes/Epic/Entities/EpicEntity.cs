@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Linq;
-using BelroTo.Mod.Battlegrounds.Gamemodes.Epic.ItemInformation;
 using BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Types;
 
 namespace BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Entities

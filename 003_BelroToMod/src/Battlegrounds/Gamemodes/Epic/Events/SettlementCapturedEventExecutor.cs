@@ -14,7 +14,7 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Events
             // Dictionary indexers, so an unknown settlement or player id throws before any state
             // changes or clients are told.
             EpicSettlement settlement = EpicServerController.Self.Settlements[dto.SettlementId];
-            EpicPlayer owner = EpicMode.Server.Players[dto.PlayerId];
+            EpicPlayer owner = BelroTo.EpicMode.Server.Players[dto.PlayerId];
 
             // The old owner is told to hide the ownership before the swap, while settlement.Owner
             // still points at them; moving this after the assignment would notify the new owner

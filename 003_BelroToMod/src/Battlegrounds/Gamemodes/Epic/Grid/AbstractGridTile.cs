@@ -63,7 +63,7 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Grid
         /// is within the radius are kept. Off-grid tiles are skipped, so the count shrinks at map
         /// edges.
         /// </summary>
-        public IEnumerable<TGridTile> GetNearbyTiles(int radius, bool circle = false)
+        public IEnumerable<TGridTile> GetNearbyTiles(int radius = 1, bool circle = false)
         {
             for (int x = Coordinate.X - radius; x <= Coordinate.X + radius; ++x)
             {

@@ -116,8 +116,8 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Grid
             float offset = 1;
             for(float x = MapHelper.MinCorner.X + 100f; x < MapHelper.MaxCorner.X; x += 100f)
             {
-                MarkersHelper.CreateLandMarker(new Vector3(x - offset, MapHelper.MinCorner.Y + offset, 0), new Vector3(x - offset, MapHelper.MaxCorner.Y - offset, 0), new Vector3(x + offset, MapHelper.MaxCorner.Y - offset, 0), new Vector3(x + offset, MapHelper.MinCorner.Y + offset, 0), GuiColor.Yellow.Value);
-                MarkersHelper.CreateLandMarker(new Vector3(MapHelper.MinCorner.X + offset, x + offset, 0), new Vector3(MapHelper.MaxCorner.X - offset, x + offset, 0), new Vector3(MapHelper.MaxCorner.X - offset, x - offset, 0), new Vector3(MapHelper.MinCorner.X + offset, x - offset, 0), GuiColor.Blue.Value);
+                MarkersHelper.CreateLandMarker(new[] { new Vector3(x - offset, MapHelper.MinCorner.Y + offset, 0), new Vector3(x - offset, MapHelper.MaxCorner.Y - offset, 0), new Vector3(x + offset, MapHelper.MaxCorner.Y - offset, 0), new Vector3(x + offset, MapHelper.MinCorner.Y + offset, 0) }, GuiColor.Yellow.Value);
+                MarkersHelper.CreateLandMarker(new[] { new Vector3(MapHelper.MinCorner.X + offset, x + offset, 0), new Vector3(MapHelper.MaxCorner.X - offset, x + offset, 0), new Vector3(MapHelper.MaxCorner.X - offset, x - offset, 0), new Vector3(MapHelper.MinCorner.X + offset, x - offset, 0) }, GuiColor.Blue.Value);
 
                 Game.Message("Grid marker created for " + x);
             }

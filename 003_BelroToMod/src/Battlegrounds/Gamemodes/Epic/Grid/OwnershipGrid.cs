@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using System.Linq;
 using BelroTo.Mod.Battlegrounds.Gamemodes.Epic;
 using BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Client;
-using BelroTo.Mod.Battlegrounds.Gamemodes.Epic.NetworkInteraction.EpicNetworkOwnership;
+using static BelroTo.Mod.Battlegrounds.Gamemodes.Epic.NetworkInteraction.EpicNetworkOwnership;
 using BelroTo.Sdk.Internals;
 using BelroTo.Sdk.Internals.Network;
 using PlayerNetwork = BelroTo.Sdk.Internals.Network.Player;
@@ -54,7 +54,7 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Grid
                     ? Tiles[oldTileId].GetNearbyTiles(NetworkTileDistance)
                     : new List<OwnershipGridTile>()).SelectMany(tile => tile.Ownerships).Distinct()).ToList();
 
-            EpicPlayer epicPlayer = EpicMode.Server.GetEpicPlayer(player);
+            EpicPlayer epicPlayer = BelroTo.EpicMode.Server.GetEpicPlayer(player);
             foreach (EpicOwnership ownership in onlyInNewProximityOwnerships)
             {
                 // Same-faction claims show as friendly only when the faction id is not 0. A

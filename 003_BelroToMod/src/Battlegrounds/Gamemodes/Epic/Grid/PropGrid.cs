@@ -2,7 +2,6 @@ using BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Client;
 using BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Server;
 using BelroTo.Sdk.Internals;
 using BelroTo.Sdk.Internals.Network;
-using BelroTo.Sdk.Internals.Triggers;
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -153,7 +152,7 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Grid
                 (int)Id, tileIds, tiles.Select(tile => tile.Version).ToList());
 
             //Lock updates for just requested tiles
-            LockedTileIds.AddRange(tileIds);
+            LockedTileIds.AddRange(tileIds.Select(tileId => (int)tileId));
         }
 
         private List<PropGridTile> UpdateCurrentTileAndGetTilesToSubscribe(int newTileId)

@@ -5,9 +5,9 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.Epic.MathParser
     using System.Globalization;
     using System.Text;
 
-    using BelroTo.Mod.Battlegrounds.Gamemodes.Epic.MathParser.Tokens;
-    using BelroTo.Mod.Battlegrounds.Gamemodes.Epic.MathParser.Tokens.Operators;
-    using BelroTo.Sdk.Internals;
+    using global::BelroTo.Mod.Battlegrounds.Gamemodes.Epic.MathParser.Tokens;
+    using global::BelroTo.Mod.Battlegrounds.Gamemodes.Epic.MathParser.Tokens.Operators;
+    using global::BelroTo.Sdk.Internals;
 
     /// <summary>
     /// Converts an infix formula into a postfix token list with the shunting-yard algorithm, then

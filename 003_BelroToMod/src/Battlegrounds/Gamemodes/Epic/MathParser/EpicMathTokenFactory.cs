@@ -2,8 +2,8 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.Epic.MathParser
 {
     using System;
     using System.Collections.Generic;
-    using BelroTo.Mod.Battlegrounds.Gamemodes.Epic.MathParser.Tokens;
-    using BelroTo.Mod.Battlegrounds.Gamemodes.Epic.MathParser.Tokens.Operators;
+    using global::BelroTo.Mod.Battlegrounds.Gamemodes.Epic.MathParser.Tokens;
+    using global::BelroTo.Mod.Battlegrounds.Gamemodes.Epic.MathParser.Tokens.Operators;
 
     /// <summary>
     /// Maps token text to token instances; the virtual members let a subclass add functions,

@@ -28,12 +28,12 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.Epic.NetworkInteraction
 
             public InitialBotSyncNetworkAction()
             {
-                _id = new LongNetworkElement(this, bits: 64);
-                _modelId = new IntNetworkElementBits(this, bits: 14);
-                _items = new ListNetworkElement<int>(this, 4, new IntNetworkElementBits(bits: 14));
+                _id = new LongNetworkElement(this, 64);
+                _modelId = new IntNetworkElementBits(this, 14);
+                _items = new ListNetworkElement<int>(this, 4, new IntNetworkElementBits(null, 14));
                 _pos = new GridTransformNetworkElement(this);
 
-                _task = new NullableNetworkElement<AbstractEpicAiTask>(this, new EpicAiTaskNetworkElement());
+                _task = new NullableNetworkElement<AbstractEpicAiTask>(this, new EpicAiTaskNetworkElement(null));
             }
 
             public override string Name => "InitialBotSync";
@@ -52,7 +52,7 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.Epic.NetworkInteraction
 
             public BotRemoveNetworkAction()
             {
-                _id = new LongNetworkElement(this, bits: 64);
+                _id = new LongNetworkElement(this, 64);
                 _tileId = new ShortNetworkElement(this);
             }
 
@@ -72,8 +72,8 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.Epic.NetworkInteraction
 
             public BotUpdateNetworkAction()
             {
-                _id = new LongNetworkElement(this, bits: 64);
-                _task = new NullableNetworkElement<global::BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Ai.Tasks.AbstractEpicAiTask>(this, new EpicAiTaskNetworkElement());
+                _id = new LongNetworkElement(this, 64);
+                _task = new NullableNetworkElement<global::BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Ai.Tasks.AbstractEpicAiTask>(this, new EpicAiTaskNetworkElement(null));
                 _pos = new GridTransformNetworkElement(this);
             }
 

@@ -4,9 +4,8 @@ using BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Ai;
 using BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Client;
 using BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Client.GUI.Panels;
 using BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Entities;
-using BelroTo.Mod.Data.Transmission;
 using BelroTo.Sdk.Internals;
-using BelroTo.EpicMode;
+using BelroTo.Sdk.Internals.Network;
 using BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Ai.Orders;
 
 namespace BelroTo.Mod.Battlegrounds.Gamemodes.Epic.NetworkInteraction
@@ -46,7 +45,7 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.Epic.NetworkInteraction
       {
         // First throws if the id is not in the sender's family, so a client cannot ask about
         // another player's characters.
-        EpicCharacter character = EpicMode.Server.GetEpicPlayer(sender).Family
+        EpicCharacter character = BelroTo.EpicMode.Server.GetEpicPlayer(sender).Family
           .First(epicCharacter => epicCharacter.Id == _id.Value);
         
         // Items and resources are copied to lists at send time, so the reply is a snapshot.
@@ -96,7 +95,7 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.Epic.NetworkInteraction
         character.AiSettings = _aiSettings.Value;
         // The panel is refreshed only after all data is applied, and its current order sequence is
         // saved as the new baseline.
-        var characterManagementPanel = Game.GuiManager.GetControl<EpicCharacterManagementPanel>("CharacterManagement");
+        var characterManagementPanel = BelroTo.Game.GuiManager.GetControl<EpicCharacterManagementPanel>("CharacterManagement");
         characterManagementPanel.Update();
         characterManagementPanel.SaveOrdersOrder();
       }
@@ -112,7 +111,7 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.Epic.NetworkInteraction
       public UpdateCharacterStateNetworkAction()
       {
         _id = new LongNetworkElement(this);
-        _state = new ByteNetworkElement(this);
+        _state = new ByteNetworkElement(this, 8);
         _inProp = new GridTileIdNetworkElement(this);
       }
 
@@ -123,7 +122,7 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.Epic.NetworkInteraction
       public override void OnMessageReceived(Player sender,
         NetmsgConnection connection)
       {
-        var character =EpicMode.Server.GetEpicPlayer(sender).Family
+        var character =BelroTo.EpicMode.Server.GetEpicPlayer(sender).Family
           .First(epicCharacter => epicCharacter.Id == _id.Value);
       }
     }
@@ -157,7 +156,7 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.Epic.NetworkInteraction
       public override void OnMessageReceived(Player sender,
         NetmsgConnection connection)
       {
-        var character = EpicMode.Server.GetEpicPlayer(sender).Family
+        var character = BelroTo.EpicMode.Server.GetEpicPlayer(sender).Family
           .First(epicCharacter => epicCharacter.Id == _id.Value);
 
 

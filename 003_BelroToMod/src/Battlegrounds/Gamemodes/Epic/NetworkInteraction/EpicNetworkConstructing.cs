@@ -1,4 +1,3 @@
-using BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Client.Actions;
 using BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Controllers;
 using BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Entities;
 using BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Entities.Props;
@@ -271,7 +270,7 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.Epic.NetworkInteraction
                 else if (connection == NetmsgConnection.Client)
                 {
                     DebugMessage.Add(GridHelper.GetProp(_propId.Value) + " sethome" + _propId.Value);
-                    EpicMode.ClientController.MyPlayer.SelectedHome = _propId.Value;
+                    BelroTo.EpicMode.ClientController.MyPlayer.SelectedHome = _propId.Value;
                 }
             }
         }

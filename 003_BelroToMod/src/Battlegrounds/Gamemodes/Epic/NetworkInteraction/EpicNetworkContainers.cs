@@ -3,7 +3,6 @@ using System.Linq;
 using BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Controllers;
 using BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Entities;
 using BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Entities.Props;
-using BelroTo.Mod.Battlegrounds.Gamemodes.Epic.NetworkInteraction.NetworkElements;
 using BelroTo.Sdk.Internals.Network;
 using Player = BelroTo.Sdk.Internals.Network.Player;
 

@@ -1,7 +1,6 @@
 using System;
 using System.Linq;
 using BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Client;
-using BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Common.Gui;
 using BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Controllers;
 using BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Grid;
 using BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Types.SettingUp;

@@ -1,8 +1,7 @@
 using System;
 using BelroTo.Common;
 using BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Client;
-using BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Client.EpicClientGameplay;
-using BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Common.Gui;
+using static BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Client.EpicClientGameplay;
 using BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Controllers;
 using BelroTo.Sdk.Internals.Network;
 using Player = BelroTo.Sdk.Internals.Network.Player;
@@ -59,7 +58,7 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.Epic.NetworkInteraction
 					case EpicClientController.EpicClientState.GuiPanelOpened:
 						if (Gameplay.CurrentPanelName == null)
 						{
-							BelroTo.Sdk.Internals.Game.Message("CurrentPanelName is null - how is that?", uint.MaxValue);
+							global::BelroTo.Sdk.Internals.Game.Message("CurrentPanelName is null - how is that?", uint.MaxValue);
 							goto case EpicClientController.EpicClientState.NotSpawned;
 						}
 

@@ -1,6 +1,7 @@
 using BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Client;
 using BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Entities;
 using BelroTo.Sdk.Internals;
+using BelroTo.Sdk.Internals.Network;
 
 namespace BelroTo.Mod.Battlegrounds.Gamemodes.Epic.NetworkInteraction
 {

@@ -3,7 +3,7 @@ using BelroTo.Common;
 using BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Client;
 using BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Client.GUI.Panels;
 using BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Entities;
-using BelroTo.Mod.Utils.MasterServer;
+using static BelroTo.Mod.Utils.MasterServer;
 using BelroTo.Sdk.Internals.Network;
 using System;
 using System.Linq;
@@ -31,7 +31,7 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.Epic.NetworkInteraction
 
             public override void OnMessageReceived(Sdk.Internals.Network.Player sender, NetmsgConnection connection)
             {
-                SyncFamily.SendToClient(sender, EpicMode.Server.GetEpicPlayer(sender).Family);
+                SyncFamily.SendToClient(sender, BelroTo.EpicMode.Server.GetEpicPlayer(sender).Family);
             }
         }
 
@@ -61,14 +61,14 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.Epic.NetworkInteraction
                 }
 
                 //Panel handling
-                if (((EpicGuiAuthorizationPanel)Game.GuiManager.GetControl("AuthorizationPanel")).Visible)
+                if (((EpicGuiAuthorizationPanel)BelroTo.Game.GuiManager.GetControl("AuthorizationPanel")).Visible)
                 {
-                    Game.GuiManager.HideControl("AuthorizationPanel");
+                    BelroTo.Game.GuiManager.HideControl("AuthorizationPanel");
                 }
-                var familyPanel = ((EpicFamilyManagementPanel)Game.GuiManager.GetControl("FamilyManagement"));
+                var familyPanel = ((EpicFamilyManagementPanel)BelroTo.Game.GuiManager.GetControl("FamilyManagement"));
                 if (!familyPanel.Visible)
                 {
-                    Game.GuiManager.ShowControl("FamilyManagement", true);
+                    BelroTo.Game.GuiManager.ShowControl("FamilyManagement", true);
                 }
                 familyPanel.Update();
             }
@@ -88,7 +88,7 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.Epic.NetworkInteraction
             public override void OnMessageReceived(Sdk.Internals.Network.Player sender, NetmsgConnection connection)
             {
                 var name = _name.Value;
-                var epicPlayer = EpicMode.Server.GetEpicPlayer(sender);
+                var epicPlayer = BelroTo.EpicMode.Server.GetEpicPlayer(sender);
                 var epicCharacter = new EpicCharacter(epicPlayer, name, EpicGod.GetFamilySpawnPoint());
                 EpicGod.AddDefaultHome(epicPlayer, epicCharacter);
                 epicCharacter.AddStandardInventory();
@@ -120,13 +120,13 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.Epic.NetworkInteraction
             public override void OnMessageReceived(Sdk.Internals.Network.Player sender, NetmsgConnection connection)
             {
                 var id = _id.Value;
-                var player = EpicMode.Server.GetEpicPlayer(sender);
+                var player = BelroTo.EpicMode.Server.GetEpicPlayer(sender);
                 var character = id == 0 ? null : player.Family.FirstOrDefault(c => c.Id == id);
                 if (character == null && id != 0)
                 {
                     throw new Exception("No such agent");
                 }
-                EpicMode.Server.ActivateCharacter(player, character);
+                BelroTo.EpicMode.Server.ActivateCharacter(player, character);
             }
         }
     }

@@ -1,11 +1,12 @@
 using System.Linq;
 using BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Client;
-using BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Controllers.EpicControllers;
+using static BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Controllers.EpicControllers;
 using BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Entities;
 using BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Grid;
 using BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Types.Actions;
 using BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Types.SettingUp;
 using BelroTo.Sdk.Internals.Network;
+using BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Controllers;
 
 namespace BelroTo.Mod.Battlegrounds.Gamemodes.Epic.NetworkInteraction
 {
@@ -45,7 +46,7 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.Epic.NetworkInteraction
                 var tileId = _tileId.Value;
                 var propId = _propId.Value;
                 var prop = PropGrid.GetProp(gridId, tileId, propId);
-                var character = EpicMode.Server.GetEpicPlayer(sender).ActiveCharacter;
+                var character = BelroTo.EpicMode.Server.GetEpicPlayer(sender).ActiveCharacter;
                 EpicControllers.Harvesting.StartHarvesting(character, prop);
             }
         }
@@ -78,7 +79,7 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.Epic.NetworkInteraction
             {
                 if (connection == NetmsgConnection.Server)
                 {
-                    var character = EpicMode.Server.GetEpicPlayer(sender).ActiveCharacter;
+                    var character = BelroTo.EpicMode.Server.GetEpicPlayer(sender).ActiveCharacter;
                     EpicControllers.Harvesting.StopHarvestingForAgent(character);
                 }
                 else

@@ -1,8 +1,9 @@
 using System.Linq;
-using BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Controllers.EpicControllers;
+using static BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Controllers.EpicControllers;
 using BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Entities;
 using BelroTo.Sdk.Internals.Network;
 using BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Grid;
+using BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Controllers;
 
 namespace BelroTo.Mod.Battlegrounds.Gamemodes.Epic.NetworkInteraction
 {
@@ -37,7 +38,7 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.Epic.NetworkInteraction
             public override void OnMessageReceived(Sdk.Internals.Network.Player sender, NetmsgConnection connection)
             {
                 var itemId = _itemId.Value;
-                var agent = EpicMode.Server.GetEpicPlayer(sender).ActiveCharacter;
+                var agent = BelroTo.EpicMode.Server.GetEpicPlayer(sender).ActiveCharacter;
                 var epicItem = agent.ContainedItems.First(epicItem1 => epicItem1.Id == itemId);
                 EpicControllers.InventoryManagement.EquipItem(agent, epicItem);
             }
@@ -57,7 +58,7 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.Epic.NetworkInteraction
             public override void OnMessageReceived(Sdk.Internals.Network.Player sender, NetmsgConnection connection)
             {
                 var epicItem = _item.Value;
-                var agent = EpicMode.Server.GetEpicPlayer(sender).ActiveCharacter;
+                var agent = BelroTo.EpicMode.Server.GetEpicPlayer(sender).ActiveCharacter;
                 EpicControllers.InventoryManagement.UnequipItem(agent, epicItem);
             }
         }
@@ -76,7 +77,7 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.Epic.NetworkInteraction
             public override void OnMessageReceived(Sdk.Internals.Network.Player sender, NetmsgConnection connection)
             {
                 var itemId = _itemId.Value;
-                var agent = EpicMode.Server.GetEpicPlayer(sender).ActiveCharacter;
+                var agent = BelroTo.EpicMode.Server.GetEpicPlayer(sender).ActiveCharacter;
                 var epicItem = agent.ContainedItems.First(epicItem1 => epicItem1.Id == itemId);
                 EpicControllers.InventoryManagement.DropItem(agent, epicItem);
             }
@@ -88,7 +89,7 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.Epic.NetworkInteraction
 
             public override void OnMessageReceived(Sdk.Internals.Network.Player sender, NetmsgConnection connection)
             {
-                var agent = EpicMode.Server.GetEpicPlayer(sender).ActiveCharacter;
+                var agent = BelroTo.EpicMode.Server.GetEpicPlayer(sender).ActiveCharacter;
                 EpicControllers.InventoryManagement.DropResource(agent);
             }
         }
@@ -111,7 +112,7 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.Epic.NetworkInteraction
             public override void OnMessageReceived(Sdk.Internals.Network.Player sender, NetmsgConnection connection)
             {
                 var prop = PropGrid.GetProp(_gridId.Value, _tileId.Value, _propId.Value);
-                var agent = EpicMode.Server.GetEpicPlayer(sender).ActiveCharacter;
+                var agent = BelroTo.EpicMode.Server.GetEpicPlayer(sender).ActiveCharacter;
                 EpicControllers.InventoryManagement.PickItem(agent, prop);
             }
         }

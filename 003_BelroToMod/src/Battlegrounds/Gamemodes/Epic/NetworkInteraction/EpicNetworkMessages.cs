@@ -3,16 +3,12 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
 using BelroTo;
-using BelroTo.EpicMode;
 using BelroTo.Mod.Battlegrounds.Gamemodes.Epic;
 using BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Client;
 using BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Entities;
-using BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Factions;
 using BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Grid;
-using BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Waypoints;
 using BelroTo.Sdk.Internals;
 using BelroTo.Sdk.Internals.Network;
-using BelroTo.Sdk.Internals.Network.Messages;
 using Player = BelroTo.Sdk.Internals.Network.Player;
 
 namespace BelroTo.Mod.Battlegrounds.Gamemodes.Epic.NetworkInteraction {
@@ -91,7 +87,7 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.Epic.NetworkInteraction {
             }
 
             public override void OnMessageReceived(Player sender, NetmsgConnection connection) {
-                EpicMode.ClientController.SynchronizePlayerData(_id.Value, _name.Value, _currentPlayer.Value,
+                BelroTo.EpicMode.ClientController.SynchronizePlayerData(_id.Value, _name.Value, _currentPlayer.Value,
                                                                 _waypoints.Value, _faction.Value, _serverTime.Value);
             }
 
@@ -130,7 +126,7 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.Epic.NetworkInteraction {
 
                 if (connection != NetmsgConnection.Client) return;
 
-                Main.ClientController.SynchronizeAgentData(charAgentId, charName, charHealth, allItems, selectedItems,
+                EpicClientController.Self.SynchronizeAgentData(charAgentId, charName, charHealth, allItems, selectedItems,
                                                            allResources);
             }
 
@@ -167,7 +163,7 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.Epic.NetworkInteraction {
 
                 if (connection != NetmsgConnection.Client) return;
 
-                Main.ClientController.SynchronizeAgentContents(charAgentId, itemsToAdd, itemsToRemove,
+                EpicClientController.Self.SynchronizeAgentContents(charAgentId, itemsToAdd, itemsToRemove,
                                                                resourcesToAdd, resourcesToRemove);
             }
 
@@ -195,10 +191,10 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.Epic.NetworkInteraction {
                 if (connection != NetmsgConnection.Server) return;
 
                 if (_createIfEmpty.Value) {
-                    Server.RegisterEpicPlayer(sender, _playerName.Value, _playerPassword.Value);
+                    BelroTo.EpicMode.Server.RegisterEpicPlayer(sender, _playerName.Value, _playerPassword.Value);
                 }
                 else {
-                    Server.LoginPlayer(sender, _playerName.Value, _playerPassword.Value);
+                    BelroTo.EpicMode.Server.LoginPlayer(sender, _playerName.Value, _playerPassword.Value);
                 }
             }
 
@@ -222,7 +218,7 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.Epic.NetworkInteraction {
 
             public override void OnMessageReceived(Player sender, NetmsgConnection connection) {
                 if (connection != NetmsgConnection.Server) return;
-                Server.RegisterEpicCharacter(Server.GetEpicPlayer(sender), _charName.Value, _positionSeed.Value);
+                BelroTo.EpicMode.Server.RegisterEpicCharacter(BelroTo.EpicMode.Server.GetEpicPlayer(sender), _charName.Value, _positionSeed.Value);
             }
 
             private readonly StringNetworkElement _charName;
@@ -243,7 +239,7 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.Epic.NetworkInteraction {
             }
 
             public override void OnMessageReceived(Player sender, NetmsgConnection connection) {
-                Server.ClientConnected(_steamKey.Value, _charId.Value);
+                BelroTo.EpicMode.Server.ClientConnected(_steamKey.Value, _charId.Value);
             }
         }
 
@@ -345,7 +341,7 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.Epic.NetworkInteraction {
                 temp[0] = ReflectionName(info);
                 data.CopyTo(temp, 1);
 
-                if (BelroTo.Sdk.Internals.Network.Network.IsServer)
+                if (global::BelroTo.Sdk.Internals.Network.Network.IsServer)
                 {
                     SendToInitializedClientsExcludeServer(temp);
                     return;

@@ -54,7 +54,7 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.Epic.NetworkInteraction
                 var versions = _versions.Value;
 
                 Agent playersAgent = sender.Agent;
-                EpicCharacter character = EpicMode.Server.GetEpicPlayer(sender).ActiveCharacter;
+                EpicCharacter character = BelroTo.EpicMode.Server.GetEpicPlayer(sender).ActiveCharacter;
                 var propsToSend = new List<PropGridCellObject>();
                 var versionsToSend = new List<int>();
 
@@ -121,7 +121,7 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.Epic.NetworkInteraction
                 Task.Factory.StartNew(() => ((UpdateTilePropsNetworkAction)UpdateTileProps).CreateMessage(propsToSend.GetRange(index, isLast ? propsToSend.Count - index : 100)))
                         .ContinueWith(task => DelayedActionController.Self.AddTask(() =>
                         {
-                            UpdateTileProps.FinishSendingToPlayer(task.Result, sender);
+                            UpdateTileProps.FinishSendingToPlayer(task.Result, sender, false);
                             if (isLast)
                             {
                                 ResponseGridUpdate.SendToClient(sender, gridId, tileIds.ToList(), versionsToSend);

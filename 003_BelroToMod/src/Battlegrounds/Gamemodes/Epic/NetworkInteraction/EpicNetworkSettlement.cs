@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using BelroTo.Common;
-using BelroTo.Game;
 using BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Client;
 using BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Client.GUI.Panels;
 using BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Controllers;
@@ -10,7 +9,7 @@ using BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Entities;
 using BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Entities.Props;
 using BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Grid;
 using BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Server;
-using BelroTo.Mod.Utils.MasterServer;
+using static BelroTo.Mod.Utils.MasterServer;
 using BelroTo.Sdk.Internals.Network;
 using Message = BelroTo.Sdk.Internals.Network.Message;
 using Player = BelroTo.Sdk.Internals.Network.Player;
@@ -19,6 +18,7 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.Epic.NetworkInteraction
 {
     internal class EpicNetworkSettlement
     {
+        private static global::BelroTo.Mod.GuiControls.GuiManager GuiManager => global::BelroTo.Mod.BelroTo.Game.GuiManager;
         public EpicNetworkSettlement()
         {
             RequestSettlementManagementProp = new RequstSettlementManagementPropNetworkAction();
@@ -56,7 +56,7 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.Epic.NetworkInteraction
                     throw new Exception("Prop type is wrong!!!");
                 }
 
-                if ((object)prop.Owner == (object)EpicMode.Server.GetEpicPlayer(sender))
+                if ((object)prop.Owner == (object)BelroTo.EpicMode.Server.GetEpicPlayer(sender))
                 {
                     ResponseSettlementManagement.SendToClient(sender, prop.Settlement != null);
                 }
@@ -104,7 +104,7 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.Epic.NetworkInteraction
 
             public SettlementConfigNetworkAction()
             {
-                _id = new LongNetworkElement(this, bits: 64);
+                _id = new LongNetworkElement(this, 64);
                 _prop = new GridTileIdNetworkElement(this);
                 _factionProperty = new BoolNetworkElement(this);
             }
@@ -164,7 +164,7 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.Epic.NetworkInteraction
                 var distance = GeomHelper.GetDistance(gridObj.Position.GlobalOrigin, epicAgent.PositionOrigin);
                 if (distance < 30 && OwnershipGrid.GetOwnership(gridObj) == null)
                 {
-                    var epicPlayer = EpicMode.Server.GetEpicPlayer(sender);
+                    var epicPlayer = BelroTo.EpicMode.Server.GetEpicPlayer(sender);
                     propLogic.Settlement = new EpicSettlement
                     {
                         Name = _name.Value,

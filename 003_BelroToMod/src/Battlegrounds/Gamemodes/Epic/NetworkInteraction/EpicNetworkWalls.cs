@@ -5,6 +5,7 @@ using BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Entities;
 using BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Entities.Props;
 using BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Grid;
 using BelroTo.Sdk.Internals;
+using BelroTo.Sdk.Internals.Network;
 
 namespace BelroTo.Mod.Battlegrounds.Gamemodes.Epic.NetworkInteraction
 {
@@ -38,7 +39,7 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.Epic.NetworkInteraction
         var ownership = OwnershipGrid.GetOwnership(
           EpicHelper.GetEpicAgent(sender).Position.Translation);
 
-        var player = EpicMode.Server.GetEpicPlayer(sender);
+        var player = BelroTo.EpicMode.Server.GetEpicPlayer(sender);
 
         if (ownership == null || ownership.Player != player)
         {
@@ -139,7 +140,7 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.Epic.NetworkInteraction
         // aborts by exception before any state changes.
         var settlement = Server.EpicServerController.Self.Settlements[_settlementId.Value];
 
-        if (settlement.Owner != EpicMode.Server.GetEpicPlayer(sender))
+        if (settlement.Owner != BelroTo.EpicMode.Server.GetEpicPlayer(sender))
         {
           throw new Exception("Settlement doesnt belong to this player");
         }

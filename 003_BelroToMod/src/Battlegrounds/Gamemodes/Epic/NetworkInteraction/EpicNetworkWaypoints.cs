@@ -28,7 +28,7 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.Epic.NetworkInteraction
 
             public override void OnMessageReceived(Player sender, NetmsgConnection connection)
             {
-                var player = EpicMode.Server.GetEpicPlayer(sender);
+                var player = BelroTo.EpicMode.Server.GetEpicPlayer(sender);
                 var waypoint = player.Waypoints.FirstOrDefault(epicWaypoint => epicWaypoint.Id == _waypoint.Value.Id);
                 if (waypoint == null)
                 {
@@ -57,7 +57,7 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.Epic.NetworkInteraction
 
             public override void OnMessageReceived(Player sender, NetmsgConnection connection)
             {
-                var player = EpicMode.Server.GetEpicPlayer(sender);
+                var player = BelroTo.EpicMode.Server.GetEpicPlayer(sender);
                 var waypoint = player.Waypoints.First(epicWaypoint => epicWaypoint.Id == _id.Value);
                 player.Waypoints.Remove(waypoint);
                 My.Gamemode.MasterServer.Post($"api/Waypoints/RemoveWaypoint/{player.Id}", _id.Value.ToString());

@@ -1,6 +1,6 @@
 namespace BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Processes
 {
-    using BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Entities;
+    using global::BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Entities;
 
 
     /// <summary>

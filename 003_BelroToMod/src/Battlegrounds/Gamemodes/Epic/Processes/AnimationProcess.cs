@@ -1,7 +1,7 @@
 namespace BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Processes
 {
-    using BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Types.Actions;
-    using BelroTo.Sdk.Internals;
+    using global::BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Types.Actions;
+    using global::BelroTo.Sdk.Internals;
 
     using System.Collections.Generic;
 

@@ -1,10 +1,10 @@
 namespace BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Processes
 {
-    using BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Entities;
-    using BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Entities.Props;
-    using BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Grid;
-    using BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Types.Actions;
-    using BelroTo.Sdk.Internals;
+    using global::BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Entities;
+    using global::BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Entities.Props;
+    using global::BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Grid;
+    using global::BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Types.Actions;
+    using global::BelroTo.Sdk.Internals;
 
     using System;
     using System.Collections.Generic;
@@ -51,7 +51,7 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Processes
                 return false; // it seems like it was updated
             }
 
-            Battlegrounds.Gamemodes.Epic.Converters.GetResourcesForConstruction(this.BuildingAction.Stages[constructionSite.Stage].Resources, constructionSite.Container.Resources.ToList(), constructionSite.Container.Resources.ToList(), out bool sufficient, out var all);
+            global::BelroTo.Mod.Converters.GetResourcesForConstruction(this.BuildingAction.Stages[constructionSite.Stage].Resources, constructionSite.Container.Resources.ToList(), constructionSite.Container.Resources.ToList(), out bool sufficient, out var all);
             return sufficient;
         }
 

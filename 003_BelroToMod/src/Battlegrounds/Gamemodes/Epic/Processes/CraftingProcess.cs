@@ -1,10 +1,10 @@
 namespace BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Processes
 {
-    using BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Entities;
-    using BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Grid;
-    using BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Types.Actions;
-    using BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Types.OutputEntries;
-    using BelroTo.Sdk.Internals;
+    using global::BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Entities;
+    using global::BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Grid;
+    using global::BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Types.Actions;
+    using global::BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Types.OutputEntries;
+    using global::BelroTo.Sdk.Internals;
 
     using System;
     using System.Collections.Generic;
@@ -52,6 +52,20 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Processes
 
             return Battlegrounds.Gamemodes.Epic.MathParser.EpicMathParser.Calculate(entry.QuantityFormula);
         }
+
+        /// <summary>
+        /// At completion the character must still hold the tools, every ingredient and the
+        /// blueprint, and stand where the crafting started (within MaxMoveDistance).
+        /// </summary>
+        public bool CheckEligibility()
+        {
+            return (Tools ?? new List<EpicItem>()).All(tool => Character.ContainedItems.Contains(tool))
+                   && (Ingredients ?? new List<IInventoryElement>()).All(HasIngredient)
+                   && (Blueprint == null || Character.ContainedResources.Any(IsBlueprint))
+                   && (Character.PositionOrigin - AgentInitialPosition).Length() <= MaxMoveDistance;
+        }
+
+        private const float MaxMoveDistance = 0.5f;
 
         private bool HasIngredient(IInventoryElement ingredient)
         {

@@ -1,12 +1,13 @@
 namespace BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Processes
 {
-    using BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Entities;
-    using BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Grid;
-    using BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Types.Actions;
-    using BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Types.OutputEntries;
-    using BelroTo.Sdk.Internals;
+    using global::BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Entities;
+    using global::BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Grid;
+    using global::BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Types.Actions;
+    using global::BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Types.OutputEntries;
+    using global::BelroTo.Sdk.Internals;
 
     using System.Collections.Generic;
+    using System.Linq;
 
     internal class HarvestingProcess : AbstractProcess
     {
@@ -42,6 +43,18 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Processes
 
             return Battlegrounds.Gamemodes.Epic.MathParser.EpicMathParser.Calculate(entry.QuantityFormula);
         }
+
+        /// <summary>
+        /// At completion the character must still hold the tools and stand where the harvesting
+        /// started (within MaxMoveDistance).
+        /// </summary>
+        public bool CheckEligibility()
+        {
+            return (Tools ?? new List<EpicItem>()).All(tool => Character.ContainedItems.Contains(tool))
+                   && (Character.PositionOrigin - AgentsPosition).Length() <= MaxMoveDistance;
+        }
+
+        private const float MaxMoveDistance = 0.5f;
 
         /// <summary>
         /// Creates a new harvesting process for a prop for a character and returns the new instance.

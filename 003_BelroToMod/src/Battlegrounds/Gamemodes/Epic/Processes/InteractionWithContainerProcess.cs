@@ -2,9 +2,9 @@ using Container = BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Entities.Containers.E
 
 namespace BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Processes
 {
-    using BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Entities;
-    using BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Entities.Containers;
-    using BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Grid;
+    using global::BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Entities;
+    using global::BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Entities.Containers;
+    using global::BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Grid;
 
     /// <summary>
     /// Links a character to the container of the prop they are using. It has no end time, unlike

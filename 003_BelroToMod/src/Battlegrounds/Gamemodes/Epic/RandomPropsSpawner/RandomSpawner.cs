@@ -7,14 +7,10 @@ using System.Threading;
 using System.Threading.Tasks;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
-using BelroTo.Common.Models;
 using BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Entities;
 using BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Entities.Containers;
 using BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Entities.Props;
 using BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Grid;
-using BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Server.Data.Maps;
-using BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Server.DataAccess;
-using BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Server.Entities;
 using BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Types;
 using BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Types.SettingUp;
 using BelroTo.Sdk.Internals;
@@ -70,10 +66,10 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.Epic.RandomPropsSpawner
         public void Start()
         {
             // The spawner only runs in the Epic game mode.
-            if (MainGame.Game.Name != "Epic") return;
+            if (BelroTo.Game.Name != "Epic") return;
 
 
-            _rules = Load(MainGame.GetMapPath(SuperKludge.MapName + "/Data/Grid/resources_export.json"));
+            _rules = Load(BelroTo.GetMapPath(SuperKludge.MapName + "/Data/Grid/resources_export.json"));
             Task.Run(() =>
             {
                 while (_isRunning)
@@ -96,7 +92,7 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.Epic.RandomPropsSpawner
         {
             foreach (var biome in EpicTypesClasses.GetBiomes)
             {
-                var path = MainGame.GetMapPath($"{SuperKludge.MapName}/Data/Grid/biome_maps/{biome.Name}.bmp");
+                var path = BelroTo.GetMapPath($"{SuperKludge.MapName}/Data/Grid/biome_maps/{biome.Name}.bmp");
                 ImageHelper image;
                 // Each biome image is loaded once and then reused from the cache on later passes.
                 if (!_biomeImages.TryGetValue(path, out image))
@@ -133,7 +129,7 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.Epic.RandomPropsSpawner
                             if (worldPosX < -700 || worldPosX > 700 || worldPosY < -700 || worldPosY > 700) continue;
                             var position = new Transform(new Vector3(worldPosX, worldPosY));
 
-                            var tile = GridHelper.PropGrids[(int)EpicPropService.Map].GetTile(position.Translation);
+                            var tile = GridHelper.PropGrids[(int)PropGridType.BigProps].GetTile(position.Translation);
                             if (tile == null) continue;
 
                             // A point can fall inside the bounds while its grid tile's center lies
@@ -238,7 +234,7 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.Epic.RandomPropsSpawner
                     {
                         // Spawning is deferred through DelayedActionController so it runs outside
                         // this background thread.
-                        DelayedActionController.AddTask(() =>
+                        BelroTo.Game.DelayedActionController.AddTask(() =>
                         {
                             Server.EpicServerController.Self.WorldController.SpawnProp(toSpawn.Type, 50,
                                 RandomSpawnerHelper.RandomizePropTransform(pos, toSpawn.Type, toSpawn.Distance).GetAlignedToGround(), null, false);
@@ -259,7 +255,7 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.Epic.RandomPropsSpawner
                     return sum < score;
                 }).First());
                 var toSpawn = PropsToSpawn[index];
-                DelayedActionController.AddTask(() =>
+                BelroTo.Game.DelayedActionController.AddTask(() =>
                 {
                     Server.EpicServerController.Self.WorldController.SpawnProp(toSpawn.Type, 50,
                         RandomSpawnerHelper.RandomizePropTransform(pos, toSpawn.Type, toSpawn.Distance).GetAlignedToGround(), null, false);
@@ -292,9 +288,9 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.Epic.RandomPropsSpawner
                 return sum < score;
             }).First());
             var toSpawn = Blueprints[index];
-            DelayedActionController.AddTask(() =>
+            BelroTo.Game.DelayedActionController.AddTask(() =>
             {
-                var cell = GridHelper.PropGrids[(int)EpicPropService.City].AddProp(Prop, Prop.RandomModelIndex, RandomSpawnerHelper.RandomizePropTransform(pos, Prop, 50).GetAlignedToGround());
+                var cell = Prop.Grid.AddProp(Prop, Prop.RandomModelIndex, RandomSpawnerHelper.RandomizePropTransform(pos, Prop, 50).GetAlignedToGround());
                 cell.UpdateProp();
                 // Random.Next uses an exclusive upper bound, so the Max values themselves are
                 // never rolled.

@@ -55,10 +55,10 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.Epic.RandomPropsSpawner
             var finalTranslation = transform.Translation;
 
             finalTranslation.X = Math.Max(finalTranslation.X, World.Scene.Terrain.Offset.X);
-            finalTranslation.X = Math.Min(finalTranslation.X, World.Scene.Terrain.Offset.X + Mod.Battlegrounds.Gamemodes.Epic.MapHelper.MapSize);
+            finalTranslation.X = Math.Min(finalTranslation.X, World.Scene.Terrain.Offset.X + global::BelroTo.Mod.MapHelper.MapSize);
 
             finalTranslation.Y = Math.Max(finalTranslation.Y, World.Scene.Terrain.Offset.Y);
-            finalTranslation.Y = Math.Min(finalTranslation.Y, World.Scene.Terrain.Offset.Y + Mod.Battlegrounds.Gamemodes.Epic.MapHelper.MapSize);
+            finalTranslation.Y = Math.Min(finalTranslation.Y, World.Scene.Terrain.Offset.Y + global::BelroTo.Mod.MapHelper.MapSize);
 
             // Only the translation is replaced, so the random rotation survives the clamp.
             return transform.ReplaceTranslation(finalTranslation);

@@ -14,7 +14,7 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Server
             // Throws KeyNotFoundException for an unknown blueprint name; otherwise only logs that
             // the player cannot build.
             var blueprint = BelroTo.EpicMode.Server.Blueprints[propName];
-            Sdk.Internals.Profile.Message(epicPlayer.Name + " can't build " + propName);
+            Profile.Message(epicPlayer.Name + " can't build " + propName);
         }
 
         public void RemoveConstructionByUser(EpicPlayer epicPlayer, int propId)

@@ -1,15 +1,16 @@
 using System;
 using System.Collections.Generic;
 using BelroTo.Mod;
-using BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Common;
 using BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Controllers;
 using BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Entities;
 using BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Events;
 using BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Grid;
 using BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Types.SettingUp;
+using BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Types;
 using BelroTo.Mod.Utils;
 using BelroTo.Sdk.Internals;
 using BelroTo.Sdk.Logging;
+using BelroTo.Common;
 
 namespace BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Server
 {
@@ -41,8 +42,9 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Server
         {
             Self = this;
             // Placeholder token used until InitialLoad replaces it with the one returned by the
-            // master server.
-            MasterServer.AuthToken = new SimpleAES().EncryptToString("UninitGS");
+            // master server. The original encrypted "UninitGS" with a SimpleAES key that is not in
+            // the sources; the stand-in is the token the server was started with ("token:").
+            My.MasterServer.AuthToken = BattlegroundsServerController.UninitAuthToken;
             this.Types = EpicTypesClassesSetup.Load(BelroTo.GetMapPath(SuperKludge.MapName + "/Data/Grid/resources_export.json"));
             EpicTypesClassesSetup.Initiate(Types);
             Ownerships = new ReusableList<EpicOwnership>(500);
@@ -66,7 +68,7 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Server
                 if (Engine.Time > _lastEventsUpdate + EventsUpdateInterval)
                 {
                     _lastEventsUpdate = Engine.Time;
-                    MasterServer.Get("api/Events/GetEpicEventsForServer", typeof(List<EpicEventDto>), task =>
+                    My.MasterServer.Get("api/Events/GetEpicEventsForServer", typeof(List<EpicEventDto>), task =>
                     {
                         foreach (var dto in (List<EpicEventDto>) task.Data)
                         {
@@ -156,7 +158,7 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Server
         {
             if (list.Count == 0 || list[0] == list[1])
             {
-                var quota = Int64.Parse(MasterServer.GetSyncString(requestPath));
+                var quota = Int64.Parse(My.MasterServer.GetSyncString(requestPath));
                 list.Add(quota);
                 list.Add(quota + range);
             }
@@ -169,7 +171,7 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Server
             // because Count stays 2.
             if (list.Count == 2 && rightValue - retVal < diffToRequest)
             {
-                MasterServer.Get(requestPath, typeof(string), task =>
+                My.MasterServer.Get(requestPath, typeof(string), task =>
                 {
                     var nextQuota = Int64.Parse((string) task.Data);
                     list.Add(nextQuota);

@@ -2,21 +2,21 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Net.Http;
-using Assets.Gamemode.Common.DTO;
 using Newtonsoft.Json;
 using BelroTo.Mod;
-using BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Common;
 using BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Controllers;
 using BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Entities;
-using BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Factions;
+using BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Construction.WallTool;
 using BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Grid;
 using BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Server;
 using BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Types;
 using BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Types.SettingUp;
 using BelroTo.Mod.Utils;
 using BelroTo.Sdk.Internals;
-using BelroTo.Sdk.Internals.Terrain;
+using static BelroTo.Sdk.Internals.Terrain;
 using BelroTo.Sdk.Logging;
+using BelroTo.Common;
+using ControlledState = BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Entities.ControlledState;
 
 namespace BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Server
 {
@@ -64,8 +64,8 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Server
 
             // The auth token header captured here replaces the placeholder token set in the server
             // controller constructor; every later request depends on it.
-            var initDto = JsonConvert.DeserializeObject<EpicServerInitResultDto>(MasterServer.GetSyncString($"/api/GameServerInit/InitServer?host={ManualConfig.MyConfig.Host}&port={BelroTo.Port}",
-                message => { MasterServer.AuthToken = message.Headers.GetValues("X-AUTH-TOKEN").FirstOrDefault(); }));
+            var initDto = JsonConvert.DeserializeObject<EpicServerInitResultDto>(My.MasterServer.GetSyncString($"/api/GameServerInit/InitServer?host={ManualConfig.MyConfig.Host}&port={BelroTo.Port}",
+                message => { My.MasterServer.AuthToken = message.Headers.GetValues("X-AUTH-TOKEN").FirstOrDefault(); }));
 
             Logger.Info($"Start server for tile: {initDto.TileId}");
 
@@ -75,15 +75,15 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Server
             // Each quota is stored as a pair [next id, block end], for example 5000 gives ids 5000
             // to 5999 with 6000 as the exclusive end. The yield list is not seeded here, so it is
             // filled on first use.
-            var itemIdsQuota = Int64.Parse(MasterServer.GetSyncString("/api/Item/GetThousandsIdsQuota"));
+            var itemIdsQuota = Int64.Parse(My.MasterServer.GetSyncString("/api/Item/GetThousandsIdsQuota"));
             EpicServerController.Self.ItemsIds.Add(itemIdsQuota);
             EpicServerController.Self.ItemsIds.Add(itemIdsQuota + 1000);
 
-            var propObjectIdsQuota = Int64.Parse(MasterServer.GetSyncString("/api/PropObject/GetIdsQuota"));
+            var propObjectIdsQuota = Int64.Parse(My.MasterServer.GetSyncString("/api/PropObject/GetIdsQuota"));
             EpicServerController.Self.PropsIds.Add(propObjectIdsQuota);
             EpicServerController.Self.PropsIds.Add(propObjectIdsQuota + 1000);
 
-            var yieldDtos = JsonConvert.DeserializeObject<List<YieldDto>>(MasterServer.GetSyncString("api/yield/GetYieldsForServer"));
+            var yieldDtos = JsonConvert.DeserializeObject<List<YieldDto>>(My.MasterServer.GetSyncString("api/yield/GetYieldsForServer"));
             foreach (var yieldDto in yieldDtos)
             {
                 var transform = GridHelper.YieldGrid.GetEpicTransform(yieldDto.Position.Map());
@@ -102,7 +102,7 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Server
 
             Game.Message($"Yields created: {(object) yieldDtos.Count}");
 
-            var settlements = JsonConvert.DeserializeObject<List<SettlementDto>>(MasterServer.GetSyncString("api/Settlement/GetForServer"));
+            var settlements = JsonConvert.DeserializeObject<List<SettlementDto>>(My.MasterServer.GetSyncString("api/Settlement/GetForServer"));
             foreach (var settlementDto in settlements)
             {
                 var settlement = SettlementMapper.Map(settlementDto, true);
@@ -112,7 +112,7 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Server
 
             Game.Message($"Settlements created: {(object) settlements.Count}");
 
-            var playerDtos = JsonConvert.DeserializeObject<List<PlayerDto>>(MasterServer.GetSyncString("api/Players/GetForServer"),
+            var playerDtos = JsonConvert.DeserializeObject<List<PlayerDto>>(My.MasterServer.GetSyncString("api/Players/GetForServer"),
                 AbstractGenericDtoConverter.BotOrderConverter, AbstractGenericDtoConverter.ArmyOrderConverter);
 
             // Players are mapped only after settlements so the mapping can see them; duplicate
@@ -133,7 +133,7 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Server
 
                     Game.Message($"TileCenter: {propGridTile.TileCenter}");
 
-                    var response = MasterServer.GetSyncString($"api/propobject/GetPropsForTile/{propGridTile.TileId}?gridId={propGrid.Id}");
+                    var response = My.MasterServer.GetSyncString($"api/propobject/GetPropsForTile/{propGridTile.TileId}?gridId={propGrid.Id}");
                     List<PropObjectDto> propDtos = JsonConvert.DeserializeObject<List<PropObjectDto>>(response, AbstractGenericDtoConverter.PropLogicConverter);
                     // The tile version becomes the highest prop version on that tile, or 0 if the
                     // tile has no props.
@@ -177,7 +177,7 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Server
                 }
             }
 
-            var wallDraftsDtos = JsonConvert.DeserializeObject<Dictionary<long, WallDraftDto>>(MasterServer.GetSyncString("api/Walls/GetForServer"));
+            var wallDraftsDtos = JsonConvert.DeserializeObject<Dictionary<long, WallDraftDto>>(My.MasterServer.GetSyncString("api/Walls/GetForServer"));
             foreach (var wallDraftPair in wallDraftsDtos)
             {
                 // A wall draft for a settlement id that was not loaded throws KeyNotFoundException
@@ -248,11 +248,11 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Server
             // locally.
             if (masterSync)
             {
-                MasterServer.PostSync("api/yield/CreateYield", JsonConvert.SerializeObject(yieldDto));
+                My.MasterServer.PostSync("api/yield/CreateYield", JsonConvert.SerializeObject(yieldDto));
             }
             else
             {
-                MasterServer.SerializeAndPost("api/yield/CreateYield", yieldDto);
+                My.MasterServer.SerializeAndPost("api/yield/CreateYield", yieldDto);
             }
         }
     }

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using BelroTo.Sdk.Internals;
-using BelroTo.Sdk.Internals.Layout;
 using BelroTo.Sdk.Internals.Network;
 
 namespace BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Settlement
@@ -23,7 +22,7 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Settlement
             // ground position, give a hexagon with a radius of 10 as the starting claim.
             for (int i = 0; i < 360; i += 60)
             {
-                list.Add(entity.Position.Translation.XY + MathHelper.RadialPosition(i, 10.0f));
+                list.Add(entity.Position.Translation.XY + MathHelper.RadialPosition(i, 10.0f, 10.0f));
             }
 
             // The points are added before the area joins the list, so the area is never listed

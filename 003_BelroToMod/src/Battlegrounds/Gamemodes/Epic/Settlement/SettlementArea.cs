@@ -1,9 +1,6 @@
 using BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Settlement.AreaBorder;
 using BelroTo.Mod.Trail;
 using BelroTo.Sdk.Internals;
-using BelroTo.Sdk.Internals.Buffs;
-using BelroTo.Sdk.Internals.Resources;
-using BelroTo.Sdk.Internals.Scripting;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -56,7 +56,7 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Types
         }
 
 
-        public Blueprint ModelById(byte id)
+        public Blueprint ModelById(byte id = 0)
         {
             return _models[id].Model;
         }

@@ -1,11 +1,8 @@
 using BelroTo.Sdk.Internals;
-using BelroTo.Sdk.Internals.EntitySystem;
 using BelroTo.Mod.GameModes.ConquestBattle;
-using BelroTo.Mod.GameModes.ConquestBattle.NetworkInteraction;
 using BelroTo.Mod.GameModes.SequentialBattle;
 using System.Collections.Generic;
 using System.Linq;
-using BelroTo.Mod.Networking;
 using BelroTo.Mod.GameModes.SequentialBattle.NetworkInteraction;
 using System;
 

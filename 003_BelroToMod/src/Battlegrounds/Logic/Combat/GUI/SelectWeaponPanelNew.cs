@@ -1,9 +1,9 @@
 namespace BelroTo.Mod.Battlegrounds.Logic.Combat.GUI
 {
-    using BelroTo.Mod;
-    using BelroTo.Mod.Gui1;
-    using BelroTo.Sdk.Gui;
-    using BelroTo.Sdk.Internals;
+    using global::BelroTo.Mod;
+    using global::BelroTo.Mod.Gui1;
+    using global::BelroTo.Sdk.Gui;
+    using global::BelroTo.Sdk.Internals;
 
     /// <summary>
     /// Panel to select one of the available weapons.

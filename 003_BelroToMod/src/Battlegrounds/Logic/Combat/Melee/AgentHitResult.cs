@@ -1,4 +1,3 @@
-using BelroTo.Mod.Battlegrounds.Logic.Combat.Melee.Main;
 using BelroTo.Sdk.Internals;
 
 namespace BelroTo.Mod.Battlegrounds.Logic.Combat.Melee
@@ -340,7 +339,7 @@ namespace BelroTo.Mod.Battlegrounds.Logic.Combat.Melee
             int angle = AgentData.Combat.Angle;
             Vector3 res = (TargetData.Agent.Position.Translation - AgentData.Agent.Position.Translation);
             // Thrusts and swings at angle 0 or 180 push straight from attacker to target.
-            if (AgentData.Combat.SpecificCombat.AttackType == AttackType.Thrust || angle == 0 || angle == 180)
+            if (AgentData.Combat.SpecificCombat.AttackType == WeaponAttackType.Thrust || angle == 0 || angle == 180)
                 return res.Normalize();
 
             //th attack direction

@@ -1,5 +1,6 @@
 using System;
 using BelroTo.Sdk.Internals;
+using BelroTo.Common.Common;
 
 namespace BelroTo.Mod.Battlegrounds.Logic.Combat.Melee
 {

@@ -1,8 +1,6 @@
 using System;
 using System.Linq;
 using BelroTo.Common.Common;
-using BelroTo.Mod.Battlegrounds.Logic.GameCustomEvents;
-using BelroTo.Mod.Battlegrounds.Logic.Theme;
 using BelroTo.Sdk.Gui;
 using BelroTo.Sdk.Internals;
 
@@ -54,7 +52,7 @@ namespace BelroTo.Mod.Battlegrounds.Logic.Combat.Melee
                             // straight ahead gives an angle near π. Candidates more than 15° off
                             // the camera view are rejected.
                             if (Math.Abs(MathHelper.SafeAcos(forward.Dot((myPos - candidate.Position.Translation)
-                                .Normalize())) - Math.PI) > 15f.DegreesToRadians())
+                                .Normalize())) - Math.PI) > 15f * Math.PI / 180)
                                 return false;
 
                             return true;

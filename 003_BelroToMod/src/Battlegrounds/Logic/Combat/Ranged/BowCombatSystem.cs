@@ -1,6 +1,4 @@
-using Thrones.Common.Data;
 using BelroTo.Mod.Battlegrounds.Logic.Combat.Ranged.BowCombat.ActionHandlers;
-using BelroTo.Mod.Battlegrounds.Logic.Combat.Parry;
 using BelroTo.Mod.Battlegrounds.Logic.Combat.Ranged.BowCombat;
 using BelroTo.Sdk.Internals;
 using System;
@@ -119,9 +117,9 @@ namespace BelroTo.Mod.Battlegrounds.Logic.Combat.Ranged
                 {
                     arrowLoopSound
                 },
-                attached: null,
-                parameters: null,
-                onTriggerCallback: (instance, param, proj) =>
+                agent: null,
+                param: null,
+                UpdateEvent: (instance, param, proj) =>
                 {
                     var entity = proj as Entity;
                     if (entity == null)
@@ -144,7 +142,7 @@ namespace BelroTo.Mod.Battlegrounds.Logic.Combat.Ranged
 
                     instance.set3DAttributes(SoundSystem.GetTransformVelocity(entity.Position, tracker.Velocity));
                 },
-                 user: e);
+                 source: e);
             }
             return e;
         }

@@ -1,4 +1,3 @@
-using BelroTo.Sdk.Controllers;
 using BelroTo.Sdk.Gui;
 using BelroTo.Sdk.Internals;
 using BelroTo.Sdk.Logging;
@@ -107,7 +106,7 @@ namespace BelroTo.Mod.Battlegrounds.Logic.Combat.Ranged
 
         static public void SetInitialProjectileVelocity(float time)
         {
-            foreach (var pair in BelroTo.Mod.Combat.ProjectilesToRemove)
+            foreach (var pair in global::BelroTo.Mod.Combat.ProjectilesToRemove)
             {
             }
         }

@@ -1,4 +1,3 @@
-using BelroTo.Mod.Battlegrounds.Logic.Agents;
 
 using BelroTo.Sdk.Internals;
 
@@ -12,7 +11,7 @@ namespace BelroTo.Mod.Battlegrounds.Logic.Combat.Useless
     {
         public override void Init()
         {
-            ReadJson(Mod.GetDataPath("uselessWeaponData.json"));
+            ReadJson(BelroTo.GetDataPath("uselessWeaponData.json"));
 
             ActionHandlers.Add(CombatAction.Idle, new UselessIdleHandler(this));
 

@@ -1,6 +1,4 @@
 using BelroTo.Common.Common;
-using BelroTo.Game;
-using BelroTo.Mod.Battlegrounds.Logic.Agents;
 using BelroTo.Sdk.Internals;
 
 namespace BelroTo.Mod.Battlegrounds.Logic.Combat.Useless

@@ -1,6 +1,4 @@
 using BelroTo.Common.Common;
-using BelroTo.Game;
-using BelroTo.Mod.Battlegrounds.Logic.Agents;
 using BelroTo.Sdk.Internals;
 
 namespace BelroTo.Mod.Battlegrounds.Logic.Combat.Useless
@@ -40,8 +38,8 @@ namespace BelroTo.Mod.Battlegrounds.Logic.Combat.Useless
                 1,
                 0);
             
-            Stamina.DrainBalance( amount: 1,0);
-            Stamina.DrainStaminaCheck(amount: 0.03f);
+            Stamina.DrainBalance( 1,0);
+            Stamina.DrainStaminaCheck(0.03f);
             Action = CombatAction.KickedStagger;
             if (strength > 0)
                 Agent.Velocity += direction * strength + new Vector3(0,0,0.3f);
@@ -64,8 +62,8 @@ namespace BelroTo.Mod.Battlegrounds.Logic.Combat.Useless
             SetCollisions(false, false);
             // A bash costs less balance than a kick (0.8 against 1) but more stamina (0.1 against
             // 0.03).
-            Stamina.DrainBalance(amount: 0.8f,0);
-            Stamina.DrainStaminaCheck(amount: 0.1f );
+            Stamina.DrainBalance(0.8f,0);
+            Stamina.DrainStaminaCheck(0.1f );
 
             if (strength > 0)
                 Agent.Velocity += direction * strength + new Vector3(0, 0, 0.3f);

@@ -196,8 +196,8 @@ namespace BelroTo.Mod.Battlegrounds.Logic.Sound.Ambience
                 {
                     for (int k = 1; k < 50; k++)
                     {
-                        var result = World.Scene.Raycast(origin, new Vector3(i*0.02f , j*0.02f , k*0.02f).Normalize()*length,0, PhysicsHelper.GetQueryFilter(PhysicsObjectFlags.ObjectsAndTerrain));
-                        if (result)
+                        var result = default(RaycastHit);
+                        if (World.Scene.Raycast(origin, new Vector3(i*0.02f , j*0.02f , k*0.02f).Normalize()*length,0, PhysicsHelper.GetQueryFilter(PhysicsObjectFlags.ObjectsAndTerrain), ref result))
                         {
                             if (result.Entity?.GetModelInstanceModel()?.Path != null)
                             {

@@ -6,6 +6,8 @@ namespace BelroTo.Mod.GameModes.ConquestBattle.Client.Gui
 {
   class HudManager
   {
+    private static ConquestBattleState State => global::BelroTo.Mod.BelroTo.ConquestBattle.State;
+
     private ConquestBattleClient _client;
     private GuiManager _gui;
     private HudScore _score;

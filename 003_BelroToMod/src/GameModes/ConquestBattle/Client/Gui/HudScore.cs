@@ -1,10 +1,8 @@
-using BelroTo.Mod.GameModes.ConquestBattle.Client.GameObjects;
-using BelroTo.Mod.GameModes.ConquestBattle.Server;
 using BelroTo.Sdk;
 using BelroTo.Sdk.Gui;
 using BelroTo.Sdk.Internals;
 using BelroTo.Sdk.Internals.Network;
-using BelroTo.Sdk.Internals.Network.Client;
+using static BelroTo.Sdk.Internals.Network.Client;
 using System.Collections.Generic;
 using System.Linq;
 

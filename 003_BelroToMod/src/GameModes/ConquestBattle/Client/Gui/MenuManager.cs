@@ -8,6 +8,8 @@ namespace BelroTo.Mod.GameModes.ConquestBattle.Client.Gui
 {
   class MenuManager
   {
+    private static ConquestBattleState State => global::BelroTo.Mod.BelroTo.ConquestBattle.State;
+
     private ConquestBattleClient _client;
     private GuiManager _gui;
     private bool _visible = false;
@@ -165,7 +167,7 @@ namespace BelroTo.Mod.GameModes.ConquestBattle.Client.Gui
       // update data.
 
       List<ConquestSquad> squads = ConquestControllers.Squads.Squads;
-      _squadScreen.UpdateData(ConquestBattleClient.PlayerSquad, squads);
+      _squadScreen.UpdateData(_client.PlayerSquad, squads);
     }
 
     private void SwitchToMapScreen()
@@ -239,7 +241,7 @@ namespace BelroTo.Mod.GameModes.ConquestBattle.Client.Gui
       if (State.BattleStatus.Equals(ConquestBattleStatus.Started) && e.Unit != null)
       {
         Hide();
-        Game.GuiManager.ShowControl("respawnCountdown", false);
+        BelroTo.Game.GuiManager.ShowControl("respawnCountdown", false);
       }
     }
   }

@@ -1,11 +1,8 @@
-using BelroTo.Mod.GameModes.ConquestBattle.Client.GameObjects;
-using BelroTo.Mod.GameModes.ConquestBattle.Server;
-using BelroTo.Mod.GameModes.ConquestBattle.Server.GameObjects;
 using BelroTo.Sdk;
 using BelroTo.Sdk.Gui;
 using BelroTo.Sdk.Internals;
 using BelroTo.Sdk.Internals.Network;
-using BelroTo.Sdk.Internals.Network.Client;
+using static BelroTo.Sdk.Internals.Network.Client;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -374,7 +371,7 @@ namespace BelroTo.Mod.GameModes.ConquestBattle.Client.Gui
             // as typed.
             if (string.IsNullOrEmpty(_textboxName.Text))
             {
-                BelroTo.Sdk.Internals.Game.Message("Squad name is mandatory.", uint.MaxValue);
+                global::BelroTo.Sdk.Internals.Game.Message("Squad name is mandatory.", uint.MaxValue);
                 return;
             }
 

@@ -1,13 +1,8 @@
 using System;
-using BelroTo.GameMode;
 using BelroTo.Mod.Gui1;
 using BelroTo.Mod.Gui1.Controls.Hud;
-using BelroTo.Mod.Gui1.Controls.Hud.MagicShop;
 using BelroTo.Sdk;
 using BelroTo.Sdk.Gui;
-using BelroTo.SequentialBattle;
-using BelroTo.SequentialBattle.Actions;
-using BelroTo.SequentialBattle.Server;
 using BelroTo.Sdk.Internals;
 using BelroTo.Sdk.Internals.Network;
 
@@ -125,7 +120,7 @@ namespace BelroTo.Mod.GameModes.SequentialBattle.Client.Gui
             }
 
             // Runs after the switch, so it overrides the MouseEnabled = false that
-            // SwitchToSpawnScreen sets on Game.NewGui when this is the same manager.
+            // SwitchToSpawnScreen sets on BelroTo.Game.NewGui when this is the same manager.
             _gui.MouseEnabled = true;
         }
 
@@ -177,7 +172,7 @@ namespace BelroTo.Mod.GameModes.SequentialBattle.Client.Gui
             _menuBar.Selected = MenuAction.Spawn;
             // Leaving MapMode here lets the scoreboard update in Update write ClientState again.
             _client.ClientState = ClientState.None;
-            Game.NewGui.MouseEnabled = false;
+            BelroTo.Game.NewGui.MouseEnabled = false;
             _respawnLabel.Visible = false;
             _teamLabel.Visible = false;
         }
@@ -201,7 +196,7 @@ namespace BelroTo.Mod.GameModes.SequentialBattle.Client.Gui
             _selectedScreen = MenuAction.Map;
             _menuBar.Selected = MenuAction.Map;
             _client.ClientState = ClientState.MapMode;
-            Game.NewGui.MouseEnabled = true;
+            BelroTo.Game.NewGui.MouseEnabled = true;
             _respawnLabel.Text = "Select A Respawn Location";
             _respawnLabel.Visible = true;
             // UpdateUI overwrites the text set just above, so the label ends up showing the
@@ -281,7 +276,7 @@ namespace BelroTo.Mod.GameModes.SequentialBattle.Client.Gui
 
             // The voting system receives the same parent, so its controls share this container and
             // its placement.
-            Game.VotingSystem.UpdateParent(parent);
+            BelroTo.Game.VotingSystem.UpdateParent(parent);
 
             _gui.Add(gparent);
 

@@ -1,6 +1,6 @@
 using BelroTo.Sdk;
 using BelroTo.Sdk.Gui;
-using BelroTo.Sdk.Gui.DefaultAppearances;
+using static BelroTo.Sdk.Gui.DefaultAppearances;
 
 namespace BelroTo.Mod.GameModes.SequentialBattle.Client.Gui
 {
@@ -18,7 +18,7 @@ namespace BelroTo.Mod.GameModes.SequentialBattle.Client.Gui
             _title = new Label
             {
                 Text = "Title",
-                Font = FontType.Regular(30),
+                Font = DefaultAppearances.FontType.Regular(30),
                 Size = new Size(100, 30),
                 TextAlign = Alignment.Left,
                 Dock = DockStyle.Top
@@ -27,7 +27,7 @@ namespace BelroTo.Mod.GameModes.SequentialBattle.Client.Gui
             _description = new Label
             {
                 Text = "Description.",
-                Font = FontType.Regular(15),
+                Font = DefaultAppearances.FontType.Regular(15),
                 Size = new Size(100, 15),
                 TextAlign = Alignment.Left,
                 Margin = new Padding(0, 5, 0, 0),

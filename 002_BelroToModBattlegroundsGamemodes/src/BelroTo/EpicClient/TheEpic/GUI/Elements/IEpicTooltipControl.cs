@@ -1,4 +1,3 @@
-using BelroTo.Sdk.Entities;
 using BelroTo.Sdk.Gui;
 using BelroTo.Sdk.Internals;
 using Material = BelroTo.Sdk.Internals.Material;

@@ -1,8 +1,8 @@
 namespace BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Ai.Orders
 {
-    using BelroTo.Common;
-    using BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Entities;
-    using BelroTo.Sdk.Internals.Network;
+    using global::BelroTo.Common;
+    using global::BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Entities;
+    using global::BelroTo.Sdk.Internals.Network;
 
     /// <summary>
     /// Base for bot orders: sent over the network like tasks, and each order drives a character

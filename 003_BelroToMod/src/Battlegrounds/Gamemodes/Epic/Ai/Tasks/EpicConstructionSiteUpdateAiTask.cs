@@ -1,4 +1,3 @@
-using BelroTo.Common.Sys;
 using BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Ai.Orders;
 using BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Controllers;
 using BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Entities;

@@ -3,13 +3,12 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Ai.Tasks
     using System.Collections.Generic;
     using System.Linq;
 
-    using BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Controllers;
-    using BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Entities;
-    using BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Entities.Props;
-    using BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Grid;
-    using BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Types.InputEntries;
-    using BelroTo.Sdk.Extended;
-    using BelroTo.Sdk.Internals.Network;
+    using global::BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Controllers;
+    using global::BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Entities;
+    using global::BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Entities.Props;
+    using global::BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Grid;
+    using global::BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Types.InputEntries;
+    using global::BelroTo.Sdk.Internals.Network;
 
     internal class EpicDropToContainerAiTask : AbstractEpicAiTask
     {
@@ -17,7 +16,7 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Ai.Tasks
         /// The network elements are static, so every instance shares them and a message's values
         /// live in them only until the next read or write.
         /// </summary>
-        private static readonly GridTileIdNetworkElement _propIdNetworkElement = new GridTileIdNetworkElement();
+        private static readonly GridTileIdNetworkElement _propIdNetworkElement = new GridTileIdNetworkElement(null);
 
         /// <summary>
         /// Lists are serialized with a capacity argument of 6 for both resources and items.

@@ -1,11 +1,10 @@
 namespace BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Ai.Tasks
 {
-    using BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Controllers;
-    using BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Entities;
-    using BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Types.Actions;
-    using BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Types.SettingUp;
-    using BelroTo.Sdk.Extended;
-    using BelroTo.Sdk.Internals.Network;
+    using global::BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Controllers;
+    using global::BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Entities;
+    using global::BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Types.Actions;
+    using global::BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Types.SettingUp;
+    using global::BelroTo.Sdk.Internals.Network;
 
     internal class EpicGatheringAiTask : AbstractEpicAiTask
     {

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Linq;
-using BelroTo.Common.Sys;
 using BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Ai.Orders;
 using BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Controllers;
 using BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Entities;

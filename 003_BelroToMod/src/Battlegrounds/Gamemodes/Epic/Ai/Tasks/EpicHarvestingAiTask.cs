@@ -1,14 +1,13 @@
 namespace BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Ai.Tasks
 {
-    using BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Controllers;
-    using BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Entities;
-    using BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Grid;
-    using BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Processes;
-    using BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Types.Actions;
-    using BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Types.SettingUp;
-    using BelroTo.Sdk.Extended;
-    using BelroTo.Sdk.Internals;
-    using BelroTo.Sdk.Internals.Network;
+    using global::BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Controllers;
+    using global::BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Entities;
+    using global::BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Grid;
+    using global::BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Processes;
+    using global::BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Types.Actions;
+    using global::BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Types.SettingUp;
+    using global::BelroTo.Sdk.Internals;
+    using global::BelroTo.Sdk.Internals.Network;
 
     internal class EpicHarvestingAiTask : AbstractEpicAiTask
     {
@@ -21,7 +20,7 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Ai.Tasks
         /// <summary>
         /// Shared by all instances; values are valid only between a read and the next use.
         /// </summary>
-        private static GridTileIdNetworkElement _propIdNetworkElement = new GridTileIdNetworkElement();
+        private static GridTileIdNetworkElement _propIdNetworkElement = new GridTileIdNetworkElement(null);
 
         protected override AiTaskProcessingType ProcessingType => AiTaskProcessingType.Discrete;
 

@@ -1,8 +1,7 @@
 namespace BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Ai.Tasks
 {
-    using BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Entities;
-    using BelroTo.Sdk.Extended;
-    using BelroTo.Sdk.Internals.Network;
+    using global::BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Entities;
+    using global::BelroTo.Sdk.Internals.Network;
 
     /// <summary>
     /// Does nothing on the server and only keeps the bot still on the client.

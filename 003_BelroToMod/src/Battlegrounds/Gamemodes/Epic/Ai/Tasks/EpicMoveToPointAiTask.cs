@@ -1,9 +1,8 @@
 namespace BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Ai.Tasks
 {
-    using BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Entities;
-    using BelroTo.Sdk.Extended;
-    using BelroTo.Sdk.Internals;
-    using BelroTo.Sdk.Internals.Network;
+    using global::BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Entities;
+    using global::BelroTo.Sdk.Internals;
+    using global::BelroTo.Sdk.Internals.Network;
 
     internal class EpicMoveToPointAiTask : AbstractEpicAiTask
     {

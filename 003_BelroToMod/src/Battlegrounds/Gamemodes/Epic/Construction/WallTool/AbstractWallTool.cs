@@ -1,9 +1,7 @@
 using BelroTo.Sdk.Internals;
 using BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Grid;
 using BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Types;
-using BelroTo.Sdk.Internals.Rendering;
 using BelroTo.Sdk.Internals.Network;
-using BelroTo.Game;
 using BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Client;
 using BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Controllers;
 

@@ -55,6 +55,16 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Construction.WallTool
         /// <summary>
         /// Corner ids are not checked. A duplicate pair makes a second segment.
         /// </summary>
+        /// <summary>
+        /// After corners and segments were filled in directly (WallDraftMapper), new ids continue
+        /// after the highest ones present.
+        /// </summary>
+        internal void RestoreNextIds()
+        {
+            _nextCornerId = Corners.Count == 0 ? 0 : Corners.Keys.Max() + 1;
+            _nextSegmentId = Segments.Count == 0 ? 0 : Segments.Keys.Max() + 1;
+        }
+
         public void AddSegment(int a, int b, List<PropDraft> props)
         {
             Segments.Add(_nextSegmentId++, new WallSegment() { CornerA = a, CornerB = b, Props = props });

@@ -1,22 +1,10 @@
 using System.Collections.Generic;
-using BelroTo.Game;
 using BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Client;
 using BelroTo.Mod.Battlegrounds.Gamemodes.Epic.NetworkInteraction;
 using BelroTo.Sdk.Internals;
 
 namespace BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Construction.WallTool
 {
-    /// <summary>
-    /// Each mode except None has its own tool object in WallTool.
-    /// </summary>
-    enum WallToolMode
-    {
-        None,
-        PlacingCorners,
-        RemovingCorners,
-        RemovingSegments,
-        PlacingGates
-    }
     
     /// <summary>
     /// Owns the draft and its visuals and switches between mode tools. Self holds the last
@@ -24,6 +12,7 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Construction.WallTool
     /// </summary>
     class WallTool
     {
+        private static global::BelroTo.Mod.GuiControls.GuiManager GuiManager => global::BelroTo.Mod.BelroTo.Game.GuiManager;
         static public readonly uint NormalCornerColor = GuiColor.Yellow.Value;
         static public readonly uint CursorInCornerColor = GuiColor.Red.Value;
         static public readonly uint CornerSelectedColor = GuiColor.Blue.Value;

@@ -1,4 +1,3 @@
-using BelroTo.Game;
 using BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Client;
 using BelroTo.Mod.Battlegrounds.Gamemodes.Epic.NetworkInteraction;
 
@@ -10,6 +9,7 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Construction.WallTool
     /// </summary>
     class WallToolMenu : GuiPanel
     {
+        private static global::BelroTo.Mod.GuiControls.GuiManager GuiManager => global::BelroTo.Mod.BelroTo.Game.GuiManager;
         public const string Name = "WallToolMenu";
 
         private WallTool _wallTool;

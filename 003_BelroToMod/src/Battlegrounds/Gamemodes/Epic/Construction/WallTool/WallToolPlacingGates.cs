@@ -1,9 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Actions;
 using BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Grid;
-using BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Objects.Server;
 using BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Types;
 using BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Types.SettingUp;
 using BelroTo.Sdk.Internals;

@@ -1,4 +1,3 @@
-using BelroTo.Common.Math;
 using BelroTo.Sdk.Internals;
 
 namespace BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Construction.WallTool

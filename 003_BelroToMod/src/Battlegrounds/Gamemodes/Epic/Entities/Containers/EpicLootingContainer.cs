@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
 using JetBrains.Annotations;
-using BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Controllers.Events;
 using BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Controllers;
 using BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Grid;
 using BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Server;

@@ -295,7 +295,7 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Entities.Props
         /// The dedicated server only records progress and posts it to the master server; clients
         /// rebuild the site entity at its current transform.
         /// </summary>
-        public void UpdateConstructionAnimation(float progress, bool isFinished)
+        public void UpdateConstructionAnimation(float progress, bool isFinished = false)
         {
             Game.Message($"UpdateConstructionAnimation progress {progress}");
             ConstructionProgress = progress;

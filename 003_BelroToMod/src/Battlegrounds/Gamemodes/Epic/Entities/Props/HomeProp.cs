@@ -1,9 +1,7 @@
 using System.Linq;
 using BelroTo.Common;
 using BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Grid;
-using BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Managers;
 using BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Types.SettingUp;
-using BelroTo.Mod.Battlegrounds.Player.Controllers;
 using BelroTo.Sdk.Internals.Network;
 
 namespace BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Entities.Props

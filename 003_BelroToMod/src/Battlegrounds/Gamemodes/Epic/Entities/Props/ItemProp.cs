@@ -2,8 +2,6 @@ using BelroTo.Sdk.Internals;
 using BelroTo.Sdk.Internals.Network;
 using BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Grid;
 using BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Types.SettingUp;
-using BelroTo.Mod.Battlegrounds.Player.Controllers;
-using BelroTo.Mod.Battlegrounds.Player.Structs;
 using System;
 using BelroTo.Common;
 
@@ -32,6 +30,11 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Entities.Props
         }
 
         public override PropLogicType Type => PropLogicType.ItemProp;
+
+        public override AbstractPropDto MapDto()
+        {
+            return new ItemPropDto { Item = ItemMapper.Map(Item) };
+        }
 
         public override bool IsSynced => true;
         public override bool IsCustomModel => true;

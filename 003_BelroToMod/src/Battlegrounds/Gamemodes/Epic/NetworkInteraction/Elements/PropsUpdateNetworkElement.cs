@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Grid;
-using BelroTo.Mod.Battlegrounds.Prop;
 using BelroTo.Sdk.Internals;
 using BelroTo.Sdk.Internals.Network;
 using EpicTypes = BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Types.SettingUp.EpicTypesClasses;

@@ -195,7 +195,7 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Types.Actions
 
         public ActionType ActionType()
         {
-            return ActionType.Crafting;
+            return Types.Actions.ActionType.Crafting;
         }
     }
 }

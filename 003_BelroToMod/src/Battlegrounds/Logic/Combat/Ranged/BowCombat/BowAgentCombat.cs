@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using BelroTo.Common.Common;
 using BelroTo.Mod.Battlegrounds.Logic.Combat.Ranged.BowCombat.ActionHandlers;
-using BelroTo.Mod.Battlegrounds.Logic.Combat.Ranged.BowCombat.ArrowCombat;
 using BelroTo.Mod.GameModes.Barracks;
 using BelroTo.Sdk.Internals;
 using BelroTo.Sdk.Internals.Network;
@@ -71,7 +70,7 @@ namespace BelroTo.Mod.Battlegrounds.Logic.Combat.Ranged.BowCombat
                 if (!(My.Gamemode is BarracksGameMode))
                 {
                     if (Agent == Network.MyPlayer?.Agent)
-                        SoundTrigger.PlayAgentBreathing(SoundRules.SoundRuleDict["_Breathing"].GetSound());
+                        SoundTrigger.PlayAgentBreathing(SoundRules.SoundRuleDict["_Breathing"].GetSound(), Agent);
                 }
             }
         }
@@ -631,7 +630,7 @@ namespace BelroTo.Mod.Battlegrounds.Logic.Combat.Ranged.BowCombat
         /// Drives the bow's vertex animation, such as the bending limbs, from the given progress;
         /// nothing happens without a ranged weapon.
         /// </summary>
-        public void ProcessBowVertexAnimation(float animationProgress)
+        public void ProcessBowVertexAnimation(float animationProgress = 0)
         {
             var partInstance = Agent.Get<HumanAgentData>().Inventory.WeaponEquipped as RangedWeaponInstance;
 

@@ -2,8 +2,6 @@ using System;
 using System.IO;
 using System.Linq;
 using BelroTo.Common.Common;
-using BelroTo.Game;
-using BelroTo.Mod.Battlegrounds.Logic.Agents;
 using BelroTo.Sdk.Internals;
 using BelroTo.Sdk.Internals.Network;
 using Newtonsoft.Json;

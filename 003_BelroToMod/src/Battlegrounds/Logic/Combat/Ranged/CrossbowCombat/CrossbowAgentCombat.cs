@@ -690,7 +690,7 @@ namespace BelroTo.Mod.Battlegrounds.Logic.Combat.Ranged.CrossbowCombat
         /// Drives the string animation on the first part of the equipped ranged weapon; does
         /// nothing if the weapon or that part is of another type.
         /// </summary>
-        public void ProcessBowVertexAnimation(float animationProgress)
+        public void ProcessBowVertexAnimation(float animationProgress = 0)
         {
             ((AgentExtension.Get<HumanAgentData>(Agent).Inventory.WeaponEquipped as RangedWeaponInstance)?.Parts[0]
                 as SimplePartInstance)?.SetVertexAnimationTime(Agent, animationProgress);

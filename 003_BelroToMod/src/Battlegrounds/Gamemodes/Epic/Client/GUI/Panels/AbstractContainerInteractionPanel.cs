@@ -1,5 +1,5 @@
 using BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Client.GUI.Elements;
-using BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Controllers.EpicControllers;
+using static BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Controllers.EpicControllers;
 using BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Entities;
 using BelroTo.Sdk.Internals;
 

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 
 using BelroTo.Common;
-using BelroTo.Game;
 using BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Ai.Orders;
 using BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Client.GUI.Elements;
 using BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Client.GUI.Panels.Orders;
@@ -20,6 +19,7 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Client.GUI.Panels
     /// </summary>
     internal class EpicCharacterManagementPanel : GuiPanel
     {
+        private static global::BelroTo.Mod.GuiControls.GuiManager GuiManager => global::BelroTo.Mod.BelroTo.Game.GuiManager;
         #region Public fields
 
         /// <summary>

@@ -1,4 +1,3 @@
-using BelroTo.Game;
 using BelroTo.Mod.Battlegrounds.Gamemodes.Epic.NetworkInteraction;
 
 namespace BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Client.GUI.Panels
@@ -9,6 +8,7 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Client.GUI.Panels
     /// </summary>
     internal class EpicCreateCharacterPanel : GuiPanel
     {
+        private static global::BelroTo.Mod.GuiControls.GuiManager GuiManager => global::BelroTo.Mod.BelroTo.Game.GuiManager;
         #region Public fields
 
         public const string Name = "CreateCharacter";

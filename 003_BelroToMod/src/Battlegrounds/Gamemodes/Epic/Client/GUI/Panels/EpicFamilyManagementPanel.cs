@@ -1,4 +1,3 @@
-using BelroTo.Game;
 using BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Entities;
 using BelroTo.Mod.Battlegrounds.Gamemodes.Epic.NetworkInteraction;
 
@@ -10,6 +9,7 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Client.GUI.Panels
     /// </summary>
     internal class EpicFamilyManagementPanel : GuiPanel
     {
+        private static global::BelroTo.Mod.GuiControls.GuiManager GuiManager => global::BelroTo.Mod.BelroTo.Game.GuiManager;
         #region Public fields
         
         public const string Name = "FamilyManagement";

@@ -2,9 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using BelroTo;
-using BelroTo.EpicMode;
 using BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Client.GUI.Elements;
-using BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Controllers.EpicControllers;
+using static BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Controllers.EpicControllers;
 using BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Grid;
 using BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Types;
 using BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Types.Actions;
@@ -139,7 +138,7 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Client.GUI.Panels
                             (action1) => !action1.FinishedProp.HasGroup(GroupType.GroupWall)
                                          && action1.CanBeStartedByAgent(EpicClientController.Self.MyCharacter)).ToList();
 
-                        EpicClientGameplay.ConstructionPlacement.Start(listForWallConstruction, buildingAction);
+                        BelroTo.EpicMode.EpicClientGameplay.ConstructionPlacement.Start(listForWallConstruction, buildingAction);
                     }
                     else
                     {
@@ -180,7 +179,7 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Client.GUI.Panels
         {
             EpicClientGameplay.Gameplay.CurrentPanelName = null;
             EpicClientController.Self.CurrentState = EpicClientController.EpicClientState.Spawned;
-            Game.GuiManager.HideControl(Name);
+            BelroTo.Game.GuiManager.HideControl(Name);
         }
 
         /// <summary>

@@ -1,4 +1,3 @@
-using BelroTo.EpicMode;
 
 namespace BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Client.GUI.Panels
 {
@@ -31,12 +30,12 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Client.GUI.Panels
         private void Register()
         {
             // Sends the text box contents as typed; nothing here checks them for emptiness.
-            ClientController.RegisterClient(_login.Value, _password.Value);
+            EpicClientController.Self.RegisterClient(_login.Value, _password.Value);
         }
 
         private void Login()
         {
-            ClientController.LoginClient(_login.Value, _password.Value);
+            EpicClientController.Self.LoginClient(_login.Value, _password.Value);
         }
 
         private GuiVBoxLayout CreateBodyLayout()

@@ -345,7 +345,7 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Client.GUI.Panels
             if (!CanBeStarted())
             {
                 // Shown even when only a tool is missing.
-                BelroTo.Sdk.Internals.Game.Message("Not enough resources!", uint.MaxValue);
+                global::BelroTo.Sdk.Internals.Game.Message("Not enough resources!", uint.MaxValue);
                 return;
             }
 

@@ -1,6 +1,5 @@
 using BelroTo;
-using BelroTo.EpicMode;
-using BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Controllers.EpicControllers;
+using static BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Controllers.EpicControllers;
 using BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Grid;
 using BelroTo.Mod.Battlegrounds.Gamemodes.Epic.NetworkInteraction;
 using BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Types.Actions;
@@ -45,7 +44,7 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Client.GUI.Panels
             base.InitialFill(homeProp);
             _currentProp = homeProp;
             // A prop is home when its grid tile id equals the player's SelectedHome.
-            _playerHome = ClientController.MyPlayer.SelectedHome == PropObjectMapper.GridTileId(homeProp);
+            _playerHome = EpicClientController.Self.MyPlayer.SelectedHome == PropObjectMapper.GridTileId(homeProp);
             RefreshActionsLayout();
         }
 
@@ -73,7 +72,7 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Client.GUI.Panels
             Containers.OnCurrentContainerContentsChanged = null;
             EpicClientController.Self.CurrentState = EpicClientController.EpicClientState.Spawned;
 
-            Game.GuiManager.HideControl(Name);
+            BelroTo.Game.GuiManager.HideControl(Name);
             EpicNetworkContainers.StopInteraction.SendToServer();
         }
     }

@@ -1,12 +1,10 @@
 using System;
 using System.Collections.Generic;
-using BelroTo.Game;
 using BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Client.GUI;
 using BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Client.GUI.Elements;
 using BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Entities;
 using BelroTo.Mod.Battlegrounds.Gamemodes.Epic.NetworkInteraction;
 using BelroTo.Sdk.Internals;
-using My.Gamemode;
 
 namespace BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Client.GUI.Panels
 {
@@ -16,6 +14,7 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Client.GUI.Panels
     /// </summary>
     class EpicGuiInventoryManagement : GuiPanel
     {
+        private static global::BelroTo.Mod.GuiControls.GuiManager GuiManager => global::BelroTo.Mod.BelroTo.Game.GuiManager;
         public const string Name = "InventoryManagement";
 
         #region Fields

@@ -1,4 +1,4 @@
-using BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Controllers.EpicControllers;
+using static BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Controllers.EpicControllers;
 using BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Grid;
 using BelroTo.Mod.Battlegrounds.Gamemodes.Epic.NetworkInteraction;
 using BelroTo.Sdk.Internals;

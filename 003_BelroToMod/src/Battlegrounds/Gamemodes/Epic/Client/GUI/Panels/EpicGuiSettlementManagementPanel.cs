@@ -1,7 +1,6 @@
 using System.Collections.Generic;
-using BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Controllers.EpicControllers;
+using static BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Controllers.EpicControllers;
 using BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Grid;
-using BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Resources;
 using BelroTo.Sdk.Internals;
 
 namespace BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Client.GUI.Panels

@@ -1,7 +1,7 @@
 using System.Linq;
 using BelroTo;
 using BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Client.GUI.Elements;
-using BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Controllers.EpicControllers;
+using static BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Controllers.EpicControllers;
 using BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Grid;
 using BelroTo.Mod.Battlegrounds.Gamemodes.Epic.NetworkInteraction;
 using BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Types.Actions;
@@ -69,12 +69,12 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Client.GUI.Panels
             // HideControl is called directly rather than Close, so CurrentPanelName and the client
             // state are left as they are for the production flow.
             Crafting.StartProductionClient(craftingAction, _propForProduction);
-            Game.GuiManager.HideControl(Name);
+            BelroTo.Game.GuiManager.HideControl(Name);
         }
 
         public override void Close()
         {
-            Game.GuiManager.HideControl(Name);
+            BelroTo.Game.GuiManager.HideControl(Name);
             EpicClientGameplay.Gameplay.CurrentPanelName = null;
             EpicClientController.Self.CurrentState = EpicClientController.EpicClientState.Spawned;
         }

@@ -1,11 +1,10 @@
 using System.Collections.Generic;
 using System.Linq;
-using BelroTo.Game;
-using BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Controllers.EpicControllers;
+using static BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Controllers.EpicControllers;
 using BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Entities;
 using BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Grid;
-using BelroTo.Mod.Battlegrounds.Gamemodes.Epic.NetworkInteraction.EpicNetworkConstructing;
-using BelroTo.Mod.Battlegrounds.Gamemodes.Epic.NetworkInteraction.EpicNetworkWalls;
+using static BelroTo.Mod.Battlegrounds.Gamemodes.Epic.NetworkInteraction.EpicNetworkConstructing;
+using static BelroTo.Mod.Battlegrounds.Gamemodes.Epic.NetworkInteraction.EpicNetworkWalls;
 using BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Types;
 using BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Types.Actions;
 using BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Types.SettingUp;
@@ -18,6 +17,7 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Client.GUI.Panels
     /// </summary>
     class EpicQuickMenuPanel : GuiPanel
     {
+        private static global::BelroTo.Mod.GuiControls.GuiManager GuiManager => global::BelroTo.Mod.BelroTo.Game.GuiManager;
         public const string Name = "CraftingPanel";
 
         /// <summary>

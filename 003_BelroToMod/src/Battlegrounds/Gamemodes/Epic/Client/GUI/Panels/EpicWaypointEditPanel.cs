@@ -1,5 +1,3 @@
-using My.Gamemode;
-using BelroTo.Game;
 using BelroTo.Mod.Battlegrounds.Gamemodes.Epic.NetworkInteraction;
 
 namespace BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Client.GUI.Panels
@@ -10,6 +8,7 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Client.GUI.Panels
     /// </summary>
     internal class EpicWaypointEditPanel : GuiPanel
     {
+        private static global::BelroTo.Mod.GuiControls.GuiManager GuiManager => global::BelroTo.Mod.BelroTo.Game.GuiManager;
         public const string Name = "WaypointEdit";
         private bool _editMode;
         private PanelHeader _header;

@@ -2,7 +2,7 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.Epic.MathParser.Tokens.Operators
 {
     using System.Collections.Generic;
 
-    using BelroTo.Sdk.Internals;
+    using global::BelroTo.Sdk.Internals;
 
     /// <summary>
     /// The power operator; right-associative so chains group from the right.

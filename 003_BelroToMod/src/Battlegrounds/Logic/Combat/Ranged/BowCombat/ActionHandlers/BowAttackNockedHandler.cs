@@ -1,8 +1,7 @@
 using BelroTo.Mod.Battlegrounds.Logic.Combat;
 using BelroTo.Sdk.Internals;
-using BelroTo.Sdk.Internals.Extensions;
+using static BelroTo.Sdk.Internals.Extensions;
 using System;
-using LogicCombat = BelroTo.Game.LogicCombat;
 
 namespace BelroTo.Mod.Battlegrounds.Logic.Combat.Ranged.BowCombat.ActionHandlers
 {

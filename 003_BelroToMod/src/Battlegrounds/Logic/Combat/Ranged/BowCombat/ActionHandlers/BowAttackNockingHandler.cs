@@ -1,10 +1,7 @@
 using BelroTo.Mod.Battlegrounds.Logic.Combat;
 using BelroTo.Sdk.Internals;
-using BelroTo.Sdk.Internals.Extensions;
-using BelroTo.Sdk.Internals.Inventory;
+using static BelroTo.Sdk.Internals.Extensions;
 using BelroTo.Sdk.Internals.Network;
-using BelroTo.Sdk.Internals.Network.RPC;
-using LogicCombat = BelroTo.Game.LogicCombat;
 
 namespace BelroTo.Mod.Battlegrounds.Logic.Combat.Ranged.BowCombat.ActionHandlers
 {
@@ -40,7 +37,7 @@ namespace BelroTo.Mod.Battlegrounds.Logic.Combat.Ranged.BowCombat.ActionHandlers
             if( Progress >= 1f )
             {
                 NockedHandler.ArrowNocked();
-                LogicCombat.CombatEvents.InvokeAgentNockedArrow( Agent );
+                BelroTo.Game.LogicCombat.CombatEvents.InvokeAgentNockedArrow( Agent );
             }
         }
 

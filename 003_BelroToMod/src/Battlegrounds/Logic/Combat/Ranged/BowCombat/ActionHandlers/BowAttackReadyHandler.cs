@@ -1,7 +1,6 @@
 using BelroTo.Mod.Battlegrounds.Logic.Combat;
 using BelroTo.Sdk.Internals;
-using BelroTo.Sdk.Internals.Extensions;
-using LogicCombat = BelroTo.Game.LogicCombat;
+using static BelroTo.Sdk.Internals.Extensions;
 
 namespace BelroTo.Mod.Battlegrounds.Logic.Combat.Ranged.BowCombat.ActionHandlers
 {
@@ -36,7 +35,7 @@ namespace BelroTo.Mod.Battlegrounds.Logic.Combat.Ranged.BowCombat.ActionHandlers
             }
             else if( Progress >= 1f )
             {
-                LogicCombat.CombatEvents.InvokeAgentDrawnBow( Agent );
+                BelroTo.Game.LogicCombat.CombatEvents.InvokeAgentDrawnBow( Agent );
                 HoldHandler.StartHolding();
             }
         }

@@ -1,11 +1,7 @@
-using BelroTo.Game;
 using BelroTo.Sdk.Internals;
 using System.Collections.Generic;
-using BelroTo.Server;
 using BelroTo.Mod.Battlegrounds.Logic.Combat.Ranged.BowCombat;
 using BelroTo.Sdk.Internals.Network;
-using MathHelper = BelroTo.Mod.Mathematics.MathHelper;
-using BelroTo.Mod.Mathematics;
 using CombatNetworkMessages = BelroTo.Mod.CombatNetworkMessages;
 using ModCombat = BelroTo.Mod.Combat;
 
@@ -319,7 +315,7 @@ namespace BelroTo.Mod.Battlegrounds.Logic.Combat.Ranged.BowCombat.ActionHandlers
         }
 
         private static void ClearTraceArrow() {
-            _arrow?.SetModelInstanceTransform((EntityModelInstanceId) 0,Transform.Identity);
+            _arrow?.SetModelInstanceTransform(0,Transform.Identity);
             _arrow = null;
             Camera.CameraOverride = null;
         }

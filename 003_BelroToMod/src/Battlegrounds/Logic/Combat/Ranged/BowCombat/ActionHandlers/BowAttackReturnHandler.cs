@@ -1,5 +1,4 @@
 using BelroTo.Sdk.Internals;
-using MathHelper = BelroTo.Mod.Mathematics.MathHelper;
 
 
 namespace BelroTo.Mod.Battlegrounds.Logic.Combat.Ranged.BowCombat.ActionHandlers {

@@ -1,6 +1,6 @@
 using BelroTo.Mod.Battlegrounds.Logic.Combat;
 using BelroTo.Sdk.Internals;
-using BelroTo.Sdk.Internals.Extensions;
+using static BelroTo.Sdk.Internals.Extensions;
 
 namespace BelroTo.Mod.Battlegrounds.Logic.Combat.Ranged.BowCombat.ActionHandlers
 {

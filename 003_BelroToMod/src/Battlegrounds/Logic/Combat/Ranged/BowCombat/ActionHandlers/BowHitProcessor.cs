@@ -6,7 +6,7 @@ namespace BelroTo.Mod.Battlegrounds.Logic.Combat.Ranged.BowCombat.ActionHandlers
     /// <summary>
     /// Bow hits are processed the same way as melee hits.
     /// </summary>
-    internal class BowHitProcessor : MeleeHitProcessor
+    internal class BowHitProcessor : MainHitProcessor
     {
     }
 }

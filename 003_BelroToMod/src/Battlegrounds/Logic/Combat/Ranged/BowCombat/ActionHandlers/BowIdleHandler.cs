@@ -1,8 +1,5 @@
-using BelroTo.Game;
 using BelroTo.Sdk.Internals;
 using BelroTo.Mod.GameModes.Barracks;
-using MathHelper = BelroTo.Mod.Mathematics.MathHelper;
-using BelroTo.Mod.Mathematics;
 
 namespace BelroTo.Mod.Battlegrounds.Logic.Combat.Ranged.BowCombat.ActionHandlers {
     internal class BowIdleHandler : AbstractBowCombatActionHandler, IIdleActionHandler {
@@ -55,7 +52,7 @@ namespace BelroTo.Mod.Battlegrounds.Logic.Combat.Ranged.BowCombat.ActionHandlers
                     AgentActionNetworkMode.NetworkSpreadToClients, 1f,
                     1f);
                 // Barracks mode also puts the agent back at its spawn position.
-                Agent.Position = Game.As<BarracksGameMode>().GetSpawnPosition();
+                Agent.Position = ((BarracksGameMode) BelroTo.Game).GetSpawnPosition();
             }
             else {
                 Agent.PlayAction(1, WeaponSystem.Idle,

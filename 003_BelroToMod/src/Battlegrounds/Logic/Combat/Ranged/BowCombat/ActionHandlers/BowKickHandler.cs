@@ -1,5 +1,5 @@
 using BelroTo.Sdk.Internals;
-using BelroTo.Sdk.Internals.Extensions;
+using static BelroTo.Sdk.Internals.Extensions;
 using BelroTo.Sdk.Internals.Network;
 using System;
 using System.Linq;
@@ -101,7 +101,7 @@ namespace BelroTo.Mod.Battlegrounds.Logic.Combat.Ranged.BowCombat.ActionHandlers
 
             // Kicking costs the kicker balance and sprint stamina even on a miss.
             Stamina.DrainBalance( 0.5f, 0, true );
-            Stamina.DrainStaminaCheck( 0.002f, drainSprint: true );
+            Stamina.DrainStaminaCheck( 0.002f, true );
             Action = CombatAction.Kick;
             // This is cleared on each kick so a new kick can hit again; the intent is also reset
             // so a stale kick input is not replayed.

@@ -1,5 +1,5 @@
 using BelroTo.Sdk.Internals;
-using BelroTo.Sdk.Internals.Extensions;
+using static BelroTo.Sdk.Internals.Extensions;
 
 namespace BelroTo.Mod.Battlegrounds.Logic.Combat.Ranged.BowCombat.ActionHandlers
 {
@@ -38,7 +38,7 @@ namespace BelroTo.Mod.Battlegrounds.Logic.Combat.Ranged.BowCombat.ActionHandlers
             Agent.PlayAction( 1, WeaponSystem.KickStagger, AgentActionNetworkMode.Default,
                 CombatHelper.CalculateStaminaSpeedMultiplier( Agent.Get<HumanAgentData>(), 0.8f ) );
             Stamina.DrainBalance( 1f, 0, true );
-            Stamina.DrainStaminaCheck( 0.03f, drainSprint: true, fixForMaxFatigue: true );
+            Stamina.DrainStaminaCheck( 0.03f, true, true );
             Action = CombatAction.KickedStagger;
             if( strength > 0 )
             {

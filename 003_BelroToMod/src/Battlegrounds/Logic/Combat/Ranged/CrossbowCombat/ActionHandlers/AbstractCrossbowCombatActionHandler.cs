@@ -1,4 +1,3 @@
-using BelroTo.Mod.Actions;
 using BelroTo.Sdk.Internals;
 
 namespace BelroTo.Mod.Battlegrounds.Logic.Combat.Ranged.CrossbowCombat.ActionHandlers

@@ -1,5 +1,4 @@
 using System;
-using BelroTo.Mod.Actions;
 using BelroTo.Sdk.Internals;
 using BelroTo.Sdk.Internals.Network;
 

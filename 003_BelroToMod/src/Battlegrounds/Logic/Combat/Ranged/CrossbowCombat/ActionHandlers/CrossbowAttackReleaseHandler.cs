@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using BelroTo.Mod;
-using BelroTo.Mod.Actions;
 using BelroTo.Sdk.Internals;
 using BelroTo.Sdk.Internals.Network;
 
@@ -159,7 +158,7 @@ namespace BelroTo.Mod.Battlegrounds.Logic.Combat.Ranged.CrossbowCombat.ActionHan
             // Bots are not counted in the shot tracking.
             if (!Agent.GetPlayerData<PlayerData>().IsBot)
             {
-                Game.LogicCombat.AgentProjectiles.ShootProjectile(Agent.Player);
+                BelroTo.Game.LogicCombat.AgentProjectiles.ShootProjectile(Agent.Player);
             }
 
             if (!Sdk.Internals.Game.IsDedicatedServer)
@@ -211,7 +210,7 @@ namespace BelroTo.Mod.Battlegrounds.Logic.Combat.Ranged.CrossbowCombat.ActionHan
             }
             source.Get<ProjectileData>().HitDetected = true;
             Mod.Combat.RemoveProjectile(source);
-            Game.LogicCombat.CombatEvents.InvokeAgentShotTerrain(Agent);
+            BelroTo.Game.LogicCombat.CombatEvents.InvokeAgentShotTerrain(Agent);
 
             SoundEvent soundEvent = SoundSystem._soundsDictionary["arrow_imp_stone"];
             SoundTrigger.PlaySoundOnPosition(new List<SoundEvent>() { soundEvent }, position);
@@ -230,7 +229,7 @@ namespace BelroTo.Mod.Battlegrounds.Logic.Combat.Ranged.CrossbowCombat.ActionHan
             // below reads body 0 regardless.
             if (entity != null && entity.BodyInstanceCount > 0)
             {
-                Game.LogicCombat.CombatEvents.InvokeAgentShotEntity(Agent, entity);
+                BelroTo.Game.LogicCombat.CombatEvents.InvokeAgentShotEntity(Agent, entity);
             }
 
             var dmgEntitySoundId = "arrow_imp_dirt";
@@ -270,7 +269,7 @@ namespace BelroTo.Mod.Battlegrounds.Logic.Combat.Ranged.CrossbowCombat.ActionHan
             }
 
             // invoke Agent Event
-            Game.LogicCombat.CombatEvents.InvokeAgentShotAgent(data.SourceData.Agent, agent);
+            BelroTo.Game.LogicCombat.CombatEvents.InvokeAgentShotAgent(data.SourceData.Agent, agent);
 
             // Overlaps the bolt shape, facing back along its flight, against weapons and shields
             // to detect a block.

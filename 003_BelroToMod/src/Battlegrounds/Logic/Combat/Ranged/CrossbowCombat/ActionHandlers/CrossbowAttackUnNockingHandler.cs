@@ -1,4 +1,3 @@
-using BelroTo.Mod.Actions;
 using BelroTo.Sdk.Internals;
 using BelroTo.Sdk.Internals.Network;
 

@@ -5,7 +5,7 @@ namespace BelroTo.Mod.Battlegrounds.Logic.Combat.Ranged.CrossbowCombat.ActionHan
     /// <summary>
     /// Crossbow fighters reuse the melee hit processing unchanged.
     /// </summary>
-    internal class CrossbowHitProcessor : MeleeHitProcessor
+    internal class CrossbowHitProcessor : MainHitProcessor
     {
     }
 }

@@ -1,5 +1,4 @@
 using BelroTo.Mod.Battlegrounds.Logic;
-using BelroTo.Mod.Battlegrounds.Logic.Combat.Stamina;
 using BelroTo.Sdk.Internals;
 
 namespace BelroTo.Mod.Battlegrounds.Logic.Combat.Ranged.CrossbowCombat.ActionHandlers

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using BelroTo.Common;
-using BelroTo.Game;
 using BelroTo.Mod.Utils;
 using Math = System.Math;
 

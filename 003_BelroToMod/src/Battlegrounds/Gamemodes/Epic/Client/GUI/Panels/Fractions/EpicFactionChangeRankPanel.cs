@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using BelroTo.Common;
-using BelroTo.Game;
 
 namespace BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Client.GUI.Panels.Fractions
 {

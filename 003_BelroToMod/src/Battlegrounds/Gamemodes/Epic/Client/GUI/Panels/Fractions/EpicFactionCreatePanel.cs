@@ -1,5 +1,4 @@
 using System;
-using BelroTo.Game;
 using BelroTo.Sdk.Internals;
 
 namespace BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Client.GUI.Panels.Fractions

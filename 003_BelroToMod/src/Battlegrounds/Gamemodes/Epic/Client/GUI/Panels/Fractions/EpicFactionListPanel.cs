@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using BelroTo.Common;
-using BelroTo.Game;
-using BelroTo.Mod.Utils.MasterServer;
+using static BelroTo.Mod.Utils.MasterServer;
 using BelroTo.Sdk.Internals;
 using System.Linq;
 

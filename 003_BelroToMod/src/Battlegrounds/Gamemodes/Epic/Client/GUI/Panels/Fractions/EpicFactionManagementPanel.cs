@@ -1,5 +1,4 @@
-using BelroTo.Game;
-using BelroTo.Mod.Utils.MasterServer;
+using static BelroTo.Mod.Utils.MasterServer;
 using BelroTo.Sdk.Internals;
 using System.Collections.Generic;
 using System.Linq;

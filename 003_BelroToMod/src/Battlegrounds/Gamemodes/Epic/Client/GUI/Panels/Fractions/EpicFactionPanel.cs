@@ -1,4 +1,3 @@
-using BelroTo.Game;
 
 namespace BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Client.GUI.Panels.Fractions
 {
@@ -8,6 +7,7 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Client.GUI.Panels.Fractions
     /// </summary>
     abstract class EpicFactionPanel : GuiPanel
     {
+        protected static global::BelroTo.Mod.GuiControls.GuiManager GuiManager => global::BelroTo.Mod.BelroTo.Game.GuiManager;
         protected abstract string PanelName { get; }
 
         public EpicFactionInfo FactionInfo { get; set; }

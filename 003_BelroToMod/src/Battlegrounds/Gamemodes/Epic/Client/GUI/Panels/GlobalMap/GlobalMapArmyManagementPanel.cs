@@ -1,5 +1,4 @@
 using BelroTo.Common;
-using BelroTo.Game;
 
 namespace BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Client.GUI.Panels.GlobalMap
 {

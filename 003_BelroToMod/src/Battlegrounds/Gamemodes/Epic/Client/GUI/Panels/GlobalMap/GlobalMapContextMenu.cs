@@ -1,9 +1,5 @@
 using BelroTo.Common;
-using BelroTo.Game;
-using BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Client.GUI.Components;
-using BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Entities.GlobalMap;
 using BelroTo.Sdk.Internals;
-using My.Gamemode;
 
 namespace BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Client.GUI.Panels.GlobalMap
 {
@@ -88,7 +84,7 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Client.GUI.Panels.GlobalMap
 			var uri = ShiftPressed ? "api/GlobalMap/AddArmyOrders?id=" : "api/GlobalMap/UpdateArmyOrders?id=";
 			// The army id is appended to the query string; for army 12 this posts to
 			// ".../UpdateArmyOrders?id=12".
-			MasterServer.SerializeAndPost($"{uri}{DeprecatedArmy.Id}", orders);
+			My.MasterServer.SerializeAndPost($"{uri}{DeprecatedArmy.Id}", orders);
             Close();
         }
 
@@ -104,7 +100,7 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Client.GUI.Panels.GlobalMap
 				}
 			});
 			var uri = ShiftPressed ? "api/GlobalMap/AddArmyOrders?id=" : "api/GlobalMap/UpdateArmyOrders?id=";
-			MasterServer.SerializeAndPost($"{uri}{DeprecatedArmy.Id}", orders);
+			My.MasterServer.SerializeAndPost($"{uri}{DeprecatedArmy.Id}", orders);
 			Close();
         }
 
@@ -120,7 +116,7 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Client.GUI.Panels.GlobalMap
 				}
 			});
 			var uri = ShiftPressed ? "api/GlobalMap/AddArmyOrders?id=" : "api/GlobalMap/UpdateArmyOrders?id=";
-			MasterServer.SerializeAndPost($"{uri}{DeprecatedArmy.Id}", orders);
+			My.MasterServer.SerializeAndPost($"{uri}{DeprecatedArmy.Id}", orders);
 			Close();
         }
 
@@ -136,7 +132,7 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Client.GUI.Panels.GlobalMap
 				}
 			});
 			var uri = ShiftPressed ? "api/GlobalMap/AddArmyOrders?id=" : "api/GlobalMap/UpdateArmyOrders?id=";
-			MasterServer.SerializeAndPost($"{uri}{DeprecatedArmy.Id}", orders);
+			My.MasterServer.SerializeAndPost($"{uri}{DeprecatedArmy.Id}", orders);
 			Close();
         }
 
@@ -152,7 +148,7 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Client.GUI.Panels.GlobalMap
 				}
 			});
 			var uri = ShiftPressed ? "api/GlobalMap/AddArmyOrders?id=" : "api/GlobalMap/UpdateArmyOrders?id=";
-			MasterServer.SerializeAndPost($"{uri}{DeprecatedArmy.Id}", orders);
+			My.MasterServer.SerializeAndPost($"{uri}{DeprecatedArmy.Id}", orders);
 			Close();
         }
 

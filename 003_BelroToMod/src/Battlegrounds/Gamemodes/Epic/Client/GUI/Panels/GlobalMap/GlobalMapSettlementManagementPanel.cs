@@ -1,5 +1,4 @@
 using BelroTo.Common;
-using BelroTo.Game;
 using BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Client.GUI.Panels.Orders;
 using BelroTo.Sdk.Internals;
 

@@ -1,4 +1,3 @@
-using BelroTo.Game;
 using BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Ai.Orders;
 using BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Entities;
 
@@ -11,6 +10,7 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Client.GUI.Panels.Orders
     /// </summary>
     internal abstract class AbstractOrderEditPanel<TOrder> : GuiPanel where TOrder : AbstractEpicAiOrder
     {
+        protected static global::BelroTo.Mod.GuiControls.GuiManager GuiManager => global::BelroTo.Mod.BelroTo.Game.GuiManager;
         protected EpicCharacter Character;
         protected bool CreateMode;
         protected TOrder Order;
@@ -46,7 +46,7 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Client.GUI.Panels.Orders
         /// Update runs against the order just assigned. CreateMode is set afterwards and is only
         /// read by Save.
         /// </summary>
-        public void InitialFill(EpicCharacter character, TOrder order, bool createMode)
+        public void InitialFill(EpicCharacter character, TOrder order, bool createMode = true)
         {
             Character = character;
             Order = order;

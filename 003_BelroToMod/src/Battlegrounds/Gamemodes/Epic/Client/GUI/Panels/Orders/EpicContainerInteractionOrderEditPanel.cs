@@ -1,6 +1,5 @@
 using System;
 using System.Linq;
-using BelroTo.Game;
 using BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Ai.Orders;
 using BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Client.GUI.Elements;
 using BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Entities;
@@ -15,6 +14,7 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Client.GUI.Panels.Orders
     /// </summary>
     internal class EpicContainerInteractionOrderEditPanel : AbstractContainerInteractionPanel
     {
+        private static global::BelroTo.Mod.GuiControls.GuiManager GuiManager => global::BelroTo.Mod.BelroTo.Game.GuiManager;
         public const string Name = "ContainerInteractionOrderEdit";
         private readonly InventoryElementTransferPanel _transferPanel;
 
@@ -134,7 +134,7 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Client.GUI.Panels.Orders
         /// Update fills the waypoint list before CreateMode is set. The container side always
         /// starts empty, so any earlier contents of an edited order are not shown again.
         /// </summary>
-        public void InitialFill(EpicCharacter character, EpicContainerInteractionAiOrder order, bool createMode)
+        public void InitialFill(EpicCharacter character, EpicContainerInteractionAiOrder order, bool createMode = true)
         {
             Character = character;
             Order = order;

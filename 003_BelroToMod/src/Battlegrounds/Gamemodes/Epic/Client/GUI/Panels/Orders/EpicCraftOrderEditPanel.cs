@@ -1,5 +1,4 @@
 using System.Linq;
-using BelroTo.Game;
 using BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Ai.Orders;
 using BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Types.Actions;
 using BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Types.SettingUp;

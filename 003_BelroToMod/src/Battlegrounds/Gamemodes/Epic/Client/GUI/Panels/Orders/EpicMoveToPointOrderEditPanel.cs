@@ -1,4 +1,3 @@
-using BelroTo.Game;
 using BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Ai.Orders;
 using BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Entities;
 using BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Types.SettingUp;

@@ -1,7 +1,6 @@
 using System;
 using System.Linq;
 using BelroTo.Common;
-using BelroTo.Game;
 using BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Ai.Orders;
 using BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Entities;
 
@@ -9,6 +8,7 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Client.GUI.Panels.Orders
 {
     internal class EpicSelectingOrderTypePanel : GuiPanel
     {
+        private static global::BelroTo.Mod.GuiControls.GuiManager GuiManager => global::BelroTo.Mod.BelroTo.Game.GuiManager;
         #region ELEMENTS
 
         public const string Name = "SelectingOrderType";

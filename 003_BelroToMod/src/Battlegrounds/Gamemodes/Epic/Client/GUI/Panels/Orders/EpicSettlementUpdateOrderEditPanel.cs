@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Linq;
-using BelroTo.Game;
 using BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Ai.Orders;
 using BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Entities;
 using BelroTo.Sdk.Internals;

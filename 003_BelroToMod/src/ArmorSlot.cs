@@ -1,0 +1,16 @@
+namespace BelroTo.Mod
+{
+    /// <summary>
+    /// Slot an armour blueprint is worn in (AbstractArmorBlueprint.Slot, AgentItems.Armor).
+    /// </summary>
+    public enum ArmorSlot
+    {
+        Head,
+        BodyMail,
+        BodyPadded,
+        BodyClothing,
+        BodyTop,
+        LegArmor,
+        Gloves
+    }
+}

@@ -1,0 +1,14 @@
+namespace BelroTo.Mod
+{
+    /// <summary>
+    /// Keys of HumanAgentData.AgentBodyParts.
+    /// </summary>
+    public enum BodyParts
+    {
+        Head,
+        Torso,
+        Hands,
+        Legs,
+        Feet
+    }
+}

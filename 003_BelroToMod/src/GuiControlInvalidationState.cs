@@ -1,0 +1,12 @@
+namespace BelroTo.Mod
+{
+    /// <summary>
+    /// Work a GuiControl's next Render has to do: nothing, an update of its widget, or a rebuild.
+    /// </summary>
+    public enum GuiControlInvalidationState
+    {
+        None,
+        RequiresUpdate,
+        RequiresRedraw
+    }
+}

@@ -1,0 +1,53 @@
+namespace BelroTo.Mod
+{
+    /// <summary>
+    /// Web colour names of the Gui toolkit; each value is the colour itself as 0xAARRGGBB.
+    /// </summary>
+    public enum GuiNamedColor : uint
+    {
+        AliceBlue = 0xFFF0F8FFu,
+        Aquamarine = 0xFF7FFFD4u,
+        Beige = 0xFFF5F5DCu,
+        Black = 0xFF000000u,
+        Blue = 0xFF0000FFu,
+        Brown = 0xFFA52A2Au,
+        DarkBlue = 0xFF00008Bu,
+        DarkGray = 0xFFA9A9A9u,
+        DarkGreen = 0xFF006400u,
+        DarkMagenta = 0xFF8B008Bu,
+        DarkOliveGreen = 0xFF556B2Fu,
+        DarkOrange = 0xFFFF8C00u,
+        DarkRed = 0xFF8B0000u,
+        DarkSlateGray = 0xFF2F4F4Fu,
+        DimGray = 0xFF696969u,
+        Gold = 0xFFFFD700u,
+        Goldenrod = 0xFFDAA520u,
+        Gray = 0xFF808080u,
+        Green = 0xFF008000u,
+        GreenYellow = 0xFFADFF2Fu,
+        Honeydew = 0xFFF0FFF0u,
+        LightBlue = 0xFFADD8E6u,
+        LightCyan = 0xFFE0FFFFu,
+        LightGray = 0xFFD3D3D3u,
+        LightGreen = 0xFF90EE90u,
+        LightSalmon = 0xFFFFA07Au,
+        LightSeaGreen = 0xFF20B2AAu,
+        LightSkyBlue = 0xFF87CEFAu,
+        LightSlateGray = 0xFF778899u,
+        LightYellow = 0xFFFFFFE0u,
+        MediumPurple = 0xFF9370DBu,
+        OliveDrab = 0xFF6B8E23u,
+        Orange = 0xFFFFA500u,
+        OrangeRed = 0xFFFF4500u,
+        PaleVioletRed = 0xFFDB7093u,
+        Purple = 0xFF800080u,
+        Red = 0xFFFF0000u,
+        Salmon = 0xFFFA8072u,
+        SeaGreen = 0xFF2E8B57u,
+        Transparent = 0x00FFFFFFu,
+        White = 0xFFFFFFFFu,
+        WhiteSmoke = 0xFFF5F5F5u,
+        Yellow = 0xFFFFFF00u,
+        YellowGreen = 0xFF9ACD32u,
+    }
+}
