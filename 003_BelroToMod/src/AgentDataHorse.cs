@@ -69,7 +69,7 @@ namespace BelroTo.Mod
                 _rider.Child.Get<HumanAgentData>().LinkedTo = Agent;
             }
 
-            TransformHelper.GetAgentAlignmentToGround(Agent);
+            TransformHelper.GetAgentAlignmentToGround(Agent, 1f);
             
             var control = AgentControlFlags.None;
 

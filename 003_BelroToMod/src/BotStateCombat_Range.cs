@@ -123,8 +123,8 @@ using global::BelroTo.Sdk.Internals;
           // Raises the aim point to make up for drop, e.g. a bow at 20 units adds 1 unit.
           target.Z += GetProjectileDropCompensation(bot, tDistToTarget);
 
-          Vector3 normBotFwd = new Vector3(bot.Agent.Position.Forward.XY, 0).TryNormalize() ;
-          Vector3 normWeaponDir2D = new Vector3(weaponDir.XY, 0).TryNormalize();
+          Vector3 normBotFwd = new Vector3(bot.Agent.Position.Forward.XY, 0).Normalize();
+          Vector3 normWeaponDir2D = new Vector3(weaponDir.XY, 0).Normalize();
           var dotBotWeapon2D = normBotFwd.Dot(normWeaponDir2D);
           var angleBotWeapon2D = Mathf.Acos(Mathf.Clamp(dotBotWeapon2D, -1, 1));
           // Signs the angle by turn direction so the look direction can be rotated to undo the
@@ -132,9 +132,9 @@ using global::BelroTo.Sdk.Internals;
           if (normBotFwd.Cross(normWeaponDir2D).Z < 0) { angleBotWeapon2D = -angleBotWeapon2D; }
 
           var fromWeaponToTargetDir = target - weaponBone.Translation;
-          var normWeaponToTargetDir = fromWeaponToTargetDir.TryNormalize();
+          var normWeaponToTargetDir = fromWeaponToTargetDir.Normalize();
 
-          var weaponDirUp = new Vector3(1, 0, normWeaponToTargetDir.Z).TryNormalize();
+          var weaponDirUp = new Vector3(1, 0, normWeaponToTargetDir.Z).Normalize();
           var xAxis = new Vector3(1, 0, 0);
 
           var dotWeaponDirUp = weaponDirUp.Dot(xAxis);

@@ -76,7 +76,7 @@ namespace BelroTo.Mod
               var dir = new Vector3(towardsNextTarget.XY, 0);
               // Unit move direction used to split the path step into forward/back and strafe flags
               // relative to where the bot looks.
-              var normalizedMoveVel = dir.TryNormalize();
+              var normalizedMoveVel = dir.Normalize();
 
               var dotBotTgt = toTarget.Dot(normalizedMoveVel);
               var angleBotTgt = Mathf.Acos(Mathf.Clamp(dotBotTgt, -1, 1));

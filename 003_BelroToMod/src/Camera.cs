@@ -1130,6 +1130,15 @@ namespace BelroTo.Mod
             }
         }
 
+        /// <summary>
+        /// Takes both rotations from the transform itself, as the constructor does for a
+        /// "CameraPosition" prop.
+        /// </summary>
+        internal void SetCameraPos(Transform tPos)
+        {
+            SetCameraPos(tPos, TransformHelper.GetUpRotation(tPos), -TransformHelper.GetRightRotation(tPos));
+        }
+
         internal void SetCameraPos(Transform tPos, float h, float v)
         {
             _mPrevCameraTransform = tPos;

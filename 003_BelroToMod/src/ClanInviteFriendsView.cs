@@ -201,7 +201,7 @@ namespace BelroTo.Mod
 		{
 			for (int i = 0; i < FriendsList.Items.Count; i++)
 			{
-				FriendsList.SetSelected(i, value: true);
+				FriendsList.SetSelected(i, selected: true);
 			}
 		}
 

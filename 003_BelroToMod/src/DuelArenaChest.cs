@@ -26,7 +26,7 @@ namespace BelroTo.Mod
                     // give 2.8 × 9 = 25.2, which rounds to 25. With one player or none, the chest
                     // gives a Common reward instead.
                     var intensity = (int)Mathf.Round(2.8f * Mathf.Pow(playerCount, 2));
-                    SelectedReward = BelroTo.Game.RewardsManager.GenerateRarity(Rarity.Epic, def_level_bonus: intensity);
+                    SelectedReward = BelroTo.Game.RewardsManager.GenerateRarity(Rarity.Epic, rarity_roll_bonus: intensity);
                 }
             }
             else

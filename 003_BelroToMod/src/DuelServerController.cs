@@ -76,7 +76,7 @@ namespace BelroTo.Mod {
             
             for (int i = 0; i < _spawnPoints.Count; i++)
             {
-                var pos = new SpawnpointPositions(_spawnPoints[i].Position.Translation, positionsPerStep: 2);
+                var pos = new SpawnpointPositions(_spawnPoints[i].Position.Translation);
                 _spawnPointPositions.Add(_spawnPoints[i], pos);
             }
 
@@ -109,7 +109,7 @@ namespace BelroTo.Mod {
             arenaSpawnPoints = World.Props.Where(prop => prop.Name() == ARENA_SPAWN_POINTS_NAMES).ToList();
             foreach (var spawn in arenaSpawnPoints)
             {
-                arenaSpawnPositions.Add(new SpawnpointPositions(spawn.Position.Translation, positionsPerStep: 2));
+                arenaSpawnPositions.Add(new SpawnpointPositions(spawn.Position.Translation));
             }
 
             BattleEvent.NetworkPlayerConnected(BelroTo.Game.BattlegroundsServerController.OnPlayerConnected);

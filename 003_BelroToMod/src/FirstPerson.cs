@@ -53,6 +53,36 @@ namespace BelroTo.Mod
 			}
 		}
 
+		/// <summary>
+		/// True while no character is placed, i.e. the map is being edited.
+		/// </summary>
+		public bool Editing => _agent == null;
+
+		/// <summary>
+		/// Places the controlled character on the given prop, or where the mouse points (Start)
+		/// when no prop is given.
+		/// </summary>
+		public void PlaceChar(Prop prop)
+		{
+			if (prop == null)
+			{
+				Start();
+				return;
+			}
+			if (_agent != null)
+				return;
+
+			_agent = SuperKludge.SpawnAgent(TransformHelper.GetAlignedToGround(prop.Position), "/mod/characters/newmale/guy_rigged/guy3_skeleton", false);
+			var humanAgentData = new HumanAgentData();
+			humanAgentData.AssignAgent(_agent);
+			_agent.UserData = humanAgentData;
+			_agent.Get<HumanAgentData>().CharacterModel = ItemModels.ItemModelsListByName["human_male_alt3_full"];
+			_agent.Get<HumanAgentData>().Spawn();
+			_agent.Player = Network.Network.MyPlayer;
+			BelroTo.Game.GuiManager.HideControl("_propMenuMainPanel");
+			BattleEvent.BattleFrameStarted(CheckLeave, true);
+		}
+
 		private void CheckLeave(float time)
 		{
 

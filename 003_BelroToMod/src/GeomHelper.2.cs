@@ -8,7 +8,7 @@ namespace BelroTo.Mod
     {
         #region Public Methods
 
-        public static float Get2DAngleDifferenceInDegrees(Vector2 aV, Vector2 bV)
+        public static float Get2DAngleDifferenceInDegrees(this Vector2 aV, Vector2 bV)
         {
             return Mathf.Degrees(Get2DAngleDifference(aV, bV));
         }
@@ -37,7 +37,7 @@ namespace BelroTo.Mod
             return (float) (Math.Atan2(bV.Y, bV.X) - Math.Atan2(aV.Y, aV.X));
         }
 
-        public static float Get2DAngleFromX(Vector2 aV)
+        public static float Get2DAngleFromX(this Vector2 aV)
         {
             return Mathf.Atan2(aV.Y, aV.X);
         }

@@ -10,14 +10,14 @@ namespace BelroTo.Mod
     {
         #region Public Methods
 
-        public static float GetAngleDifference(Vector3 aV, Vector3 bV)
+        public static float GetAngleDifference(this Vector3 aV, Vector3 bV)
         {
             var angle = MathHelper.SafeAcos(aV.Normalize().Dot(bV.Normalize()));
             // Acos never exceeds pi, so this branch always returns the acos result unchanged.
             return (float) (Math.PI > angle ? angle : Math.PI * 2 - angle);
         }
 
-        public static float GetAngleDifferenceInDegrees(Vector3 aV, Vector3 bV)
+        public static float GetAngleDifferenceInDegrees(this Vector3 aV, Vector3 bV)
         {
             return Mathf.Degrees(GetAngleDifference(aV, bV));
         }

@@ -64,7 +64,16 @@ namespace BelroTo.Mod
 
         public GuiVerticalAlignment VerticalAlignment { get; set; } = GuiVerticalAlignment.Center;
 
-        public bool Visible => VisibleFunc == null || VisibleFunc();
+        private bool _visible = true;
+
+        /// <summary>
+        /// VisibleFunc, while set, decides; otherwise the value last set.
+        /// </summary>
+        public bool Visible
+        {
+            get => VisibleFunc != null ? VisibleFunc() : _visible;
+            set => _visible = value;
+        }
 
         protected bool RelayoutingNeeded = true;
 
@@ -72,7 +81,7 @@ namespace BelroTo.Mod
 
         protected abstract GuiSize CalculateSize();
 
-        public void Invalidate(bool requiresRedraw, bool invalidateParent)
+        public void Invalidate(bool requiresRedraw = false, bool invalidateParent = false)
         {
             if (requiresRedraw)
             {

@@ -1,12 +1,14 @@
 namespace BelroTo.Mod
 {
     /// <summary>
-    /// Work a GuiControl's next Render has to do: nothing, an update of its widget, or a rebuild.
+    /// Work a GuiControl's next Render has to do: nothing (Valid), an update of its widget, or a
+    /// rebuild.
     /// </summary>
     public enum GuiControlInvalidationState
     {
         None,
         RequiresUpdate,
-        RequiresRedraw
+        RequiresRedraw,
+        Valid = None
     }
 }

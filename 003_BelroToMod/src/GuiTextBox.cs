@@ -129,7 +129,7 @@ namespace BelroTo.Mod
             }
         }
 
-        public GuiTextBox(string text)
+        public GuiTextBox(string text = "")
         {
             _value = text;
             _initialValue = text;

@@ -92,7 +92,7 @@ namespace BelroTo.Mod
 			return GetRangedHitAnimation(DeathRangedAnimations, agent, bone, projectile, damage);
 		}
 
-		public AgentAction GetFallDeathAnimation(Agent agent, int damage)
+		public AgentAction GetFallDeathAnimation(Agent agent, int damage = 100)
 		{
 			return GetFallHitAnimation(DeathFallAnimations, agent, damage);
 		}

@@ -42,9 +42,8 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Server
         {
             Self = this;
             // Placeholder token used until InitialLoad replaces it with the one returned by the
-            // master server. The original encrypted "UninitGS" with a SimpleAES key that is not in
-            // the sources; the stand-in is the token the server was started with ("token:").
-            My.MasterServer.AuthToken = BattlegroundsServerController.UninitAuthToken;
+            // master server.
+            My.MasterServer.AuthToken = new SimpleAES().EncryptToString("UninitGS");
             this.Types = EpicTypesClassesSetup.Load(BelroTo.GetMapPath(SuperKludge.MapName + "/Data/Grid/resources_export.json"));
             EpicTypesClassesSetup.Initiate(Types);
             Ownerships = new ReusableList<EpicOwnership>(500);
