@@ -9,6 +9,8 @@ namespace BelroTo.Mod
 {
     partial class PropMenuMainPanel : GuiPanel
     {
+        private string _currentTrailTab = "Trail";
+
         /// <summary>
         /// Builds the trail editor panel: a trail picker, a Trail/Mesh tab switch, and the contents
         /// of both tabs. The panel object is reused across calls and cleared with Invalidate, so
@@ -28,9 +30,7 @@ namespace BelroTo.Mod
             _pathToolPanel.MaxSize = new GuiSize(24, 90);
             _pathToolPanel.Size = new GuiSize(24, 60);
             _pathToolPanel.BackColor = GuiColor.Gray;
-            // The panel starts hidden, with VisibleFunc always returning false; it only shows once
-            // something elsewhere replaces this function.
-            _pathToolPanel.VisibleFunc = () => false;
+            _pathToolPanel.VisibleFunc = IsPathTool;
 
             var layout = new GuiVBoxLayout();
             _pathToolPanel.Layout = layout;
@@ -59,7 +59,7 @@ namespace BelroTo.Mod
             
             // Picking a trail clears ActivePoint, so a point from the old trail is never left
             // selected against the new one.
-            layout.AddChild(DropdownList("Trails", pathTool.Trails, t => t != pathTool.ActiveTrail, t => { pathTool.ActiveTrail = t; pathTool.ActivePoint = null; return true; }, () => pathTool.AddTrail()));
+            layout.AddChild(DropdownList("Trails", pathTool.Trails, t => { if (t == null || t == pathTool.ActiveTrail) return false; pathTool.ActiveTrail = t; pathTool.ActivePoint = null; CreateRightMenu(); return true; }, null, () => { pathTool.CreateNewTrail(true); return pathTool.Trails.Last(); }));
 
             hbox = new GuiHBoxLayout();
 
@@ -78,19 +78,16 @@ namespace BelroTo.Mod
             if (pathTool.ActiveTrail != null)
             {
 
-                trailTab.AddChild(Button("Clone", null, null, null, () => { pathTool.CloneTrail(pathTool.ActiveTrail); }));
+                trailTab.AddChild(Button("Clone", null, null, null, () => { pathTool.CloneActiveTrail(); }));
 
-                trailTab.AddChild(DropdownList("Points", pathTool.ActiveTrail.Points, p => p != pathTool.ActivePoint, p => { pathTool.ActivePoint = p; return true; }));
+                trailTab.AddChild(DropdownList("Points", pathTool.ActiveTrail.Points, p => { if (p == null || p == pathTool.ActivePoint) return false; pathTool.ActivePoint = p; CreateRightMenu(); return true; }));
 
                 hbox = new GuiHBoxLayout();
 
                 foreach (var button in ButtonList(t =>
                 {
-                    // Each button label is a ValidPoints key, and the button resolves it to a type
-                    // by adding it to the TrailPoint name in the BelroTo.Mod.Trail
-                    // namespace. A key whose combined name is not a type in that namespace gets no
-                    // match.
-                    pathTool.AddPoint(Type.GetType("BelroTo.Mod.Trail.TrailPoint" + t));
+                    // Each button label is a ValidPoints key; it picks the type of the points added next.
+                    pathTool.AddType = pathTool.ActiveTrail.ValidPoints[t];
                 }, 20, pathTool.ActiveTrail.ValidPoints.Select(v => v.Key).ToArray()))
                 {
                     hbox.AddChild(button.Value);
@@ -105,13 +102,10 @@ namespace BelroTo.Mod
 
                 foreach (var button in ButtonListDoubleClick(i =>
                 {
-                    // pos is worked out from the button label (before = 0, after = 1, replace =
-                    // 2), but the call below does not take it, so all three buttons add the same
-                    // point at the origin.
                     var pos = 0;
                     if (i.Contains("after")) pos = 1;
                     if (i.Contains("replace")) pos = 2;
-                    pathTool.AddPoint(new TrailPoint(new GuiV3(), 0));
+                    pathTool.AddPoint(i);
                 }, 16, "before", "after", "replace"))
                 {
                     hbox.AddChild(button.Value);
@@ -129,7 +123,7 @@ namespace BelroTo.Mod
                 if (pathTool.ActivePoint != null)
                 {
 
-                    trailTab.AddChild(BoolField("Manual Height", () => { pathTool.ActivePoint.ManualHeight = !pathTool.ActivePoint.ManualHeight; }, () => { return pathTool.ActivePoint.ManualHeight; }));
+                    trailTab.AddChild(BoolField("Manual Height", () => { pathTool.ActivePoint.HasHeight = !pathTool.ActivePoint.HasHeight; }, () => { return pathTool.ActivePoint.HasHeight; }));
                     // The field is bound by ref to the active point. Any change marks the trail
                     // for update, which is how a new rotation takes effect.
                     trailTab.AddChild(FloatField("Force Sideways Rotation", ref pathTool.ActivePoint.ForceRotation, (v) => { pathTool.ActiveTrail.NeedsUpdate = true; }, -180.0f, 180.0f, 1.0f));
@@ -142,9 +136,9 @@ namespace BelroTo.Mod
                 var biArcPoint = pathTool.ActivePoint as Trail.TrailPointBiArc;
                 if (biArcPoint != null)
                 {
-                    trailTab.AddChild(BoolField("ControlPoint: Auto", () => { biArcPoint.ControlPointMode = Trail.TrailPointBiArc.ControlPointModeType.auto; }, () => { return biArcPoint.ControlPointMode == Trail.TrailPointBiArc.ControlPointModeType.auto; }));
-                    trailTab.AddChild(BoolField("ControlPoint: Limited", () => { biArcPoint.ControlPointMode = Trail.TrailPointBiArc.ControlPointModeType.limited; }, () => { return biArcPoint.ControlPointMode == Trail.TrailPointBiArc.ControlPointModeType.limited; }));
-                    trailTab.AddChild(BoolField("ControlPoint: Free", () => { biArcPoint.ControlPointMode = Trail.TrailPointBiArc.ControlPointModeType.free; }, () => { return biArcPoint.ControlPointMode == Trail.TrailPointBiArc.ControlPointModeType.free; }));
+                    trailTab.AddChild(BoolField("ControlPoint: Auto", () => { biArcPoint.ManualControlPoint = 0; }, () => { return biArcPoint.ManualControlPoint == 0; }));
+                    trailTab.AddChild(BoolField("ControlPoint: Limited", () => { biArcPoint.ManualControlPoint = 1; }, () => { return biArcPoint.ManualControlPoint == 1; }));
+                    trailTab.AddChild(BoolField("ControlPoint: Free", () => { biArcPoint.ManualControlPoint = 2; }, () => { return biArcPoint.ManualControlPoint == 2; }));
                     trailTab.AddSeparator(0.5f);
                 }
 
@@ -152,7 +146,7 @@ namespace BelroTo.Mod
                 // The 0.1 lower bound keeps the segment size above zero for the trail rebuild that
                 // NeedsUpdate triggers.
                 trailTab.AddChild(FloatField("Split into size (m)", ref pathTool.ActiveTrail.TrailSegmentDistance, (v) => { pathTool.ActiveTrail.NeedsUpdate = true; }, 0.1f, 1000.0f, 1.0f));
-                trailTab.AddChild(BoolField("Account for ZDistance", () => { pathTool.ActiveTrail.CorrectZDistance = !pathTool.ActiveTrail.CorrectZDistance; }, () => { return pathTool.ActiveTrail.CorrectZDistance; }));
+                trailTab.AddChild(BoolField("Account for ZDistance", () => { pathTool.ActiveTrail.TrailSegmentAccountForZDistance = !pathTool.ActiveTrail.TrailSegmentAccountForZDistance; }, () => { return pathTool.ActiveTrail.TrailSegmentAccountForZDistance; }));
                 trailTab.AddChild(FloatField("Vertical Offset", ref pathTool.ActiveTrail.VerticalOffset, (v) => { pathTool.ActiveTrail.NeedsUpdate = true; }, -100.0f, 100.0f, 0.1f));
                 trailTab.AddChild(BoolField("LeadingTransformRotate", () => { pathTool.ActiveTrail.LeadingTransformRotate = !pathTool.ActiveTrail.LeadingTransformRotate; }, () => { return pathTool.ActiveTrail.LeadingTransformRotate; }));
                 trailTab.AddChild(BoolField("RotateNormal", () => { pathTool.ActiveTrail.RotateNormal = !pathTool.ActiveTrail.RotateNormal; }, () => { return pathTool.ActiveTrail.RotateNormal; }));
@@ -208,7 +202,7 @@ namespace BelroTo.Mod
                 meshTab.AddChild(AssetPicker("Decals", trailMesh.Decals, true, () => { _mapEditor.TrailTool.ActiveTrail.NeedsUpdate = true; _mapEditor.TrailTool.Update(0.0f); }));
                 meshTab.AddChild(AssetPicker("Material", trailMesh.Materials, false, () => { _mapEditor.TrailTool.ActiveTrail.NeedsUpdate = true; _mapEditor.TrailTool.Update(0.0f); }, 1));
                 meshTab.AddChild(IntField("Seed", ref trailMesh.Seed, (v) => { _mapEditor.TrailTool.ActiveTrail.NeedsUpdate = true; _mapEditor.TrailTool.Update(0.0f); }, 0, int.MaxValue, 1));
-                meshTab.AddChild(BoolField("Terraforming", () => { trailMesh.Terraforming = !trailMesh.Terraforming; _mapEditor.TrailTool.ActiveTrail.NeedsUpdate = true; _mapEditor.TrailTool.Update(0.0f); }, () => { return trailMesh.Terraforming; }));
+                meshTab.AddChild(BoolField("Terraforming", () => { trailMesh.IsTerraforming = !trailMesh.IsTerraforming; _mapEditor.TrailTool.ActiveTrail.NeedsUpdate = true; _mapEditor.TrailTool.Update(0.0f); }, () => { return trailMesh.IsTerraforming; }));
                 meshTab.AddChild(FloatField("Terraforming Hard (m)", ref trailMesh.TerraformingDistance.X, (v) =>
                 {
                     // Keeps falloff (Y) at least as large as the hard radius (X). For example,

@@ -278,7 +278,7 @@ namespace BelroTo.Mod
 
                 // The wheel event goes to the registered field handlers only while the cursor is
                 // over the UI and the panel layout is valid.
-                if (MouseOnUi() && InvalidationState == InvalidationState.Valid)
+                if (MouseOnUi() && InvalidationState == GuiControlInvalidationState.Valid)
                     ScrollMouseWheel?.Invoke(this, Input.MouseDelta.Z);
                 switch (_mapEditor.ActiveMapTool)
                 {

@@ -114,6 +114,19 @@ namespace BelroTo.Mod
 				_trails = new List<Trail.Trail3D>(TrailManager.Trails.Cast<Trail.Trail3D>());
 			}
 			Reload(_trails);
+			BattleEvent.BattleFrameStarted(Update);
+		}
+
+		/// <summary>
+		/// Runs every frame; rebuilds the active trail once after its settings marked it with NeedsUpdate.
+		/// </summary>
+		public void Update(float time)
+		{
+			if (ActiveTrail != null && ActiveTrail.NeedsUpdate)
+			{
+				ActiveTrail.NeedsUpdate = false;
+				FinalTrailUpdate();
+			}
 		}
 
 		private Transform startPos;

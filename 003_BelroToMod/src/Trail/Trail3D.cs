@@ -19,6 +19,11 @@ namespace BelroTo.Mod.Trail
 
         public bool RotateNormal;
 
+        /// <summary>
+        /// Set by editors after a setting changed; TrailTool.Update rebuilds the trail and clears it.
+        /// </summary>
+        public bool NeedsUpdate;
+
         public Trail3D() : base("UNNAMED")
         {
         }
@@ -341,7 +346,21 @@ namespace BelroTo.Mod.Trail
             this.HeightOverride = oldPoint.HeightOverride;
         }
 
-        public bool HasHeight => HeightOverride != Single.MinValue;
+        /// <summary>
+        /// Turning it on starts the override at the current ground height; turning it off clears it.
+        /// Setting the value it already has changes nothing (as when a saved trail is read back).
+        /// </summary>
+        public bool HasHeight
+        {
+            get => HeightOverride != Single.MinValue;
+            set
+            {
+                if (value != HasHeight)
+                {
+                    HeightOverride = value ? GetGroundTransform().Translation.Z : Single.MinValue;
+                }
+            }
+        }
 
         public virtual IEnumerable<TrailSegment> GetSegmentTo(TrailPoint trailPoint)
         {
