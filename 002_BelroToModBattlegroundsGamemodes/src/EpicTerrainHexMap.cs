@@ -94,9 +94,9 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.TheEpic
             // The first quarter-turn of minus pi over 6 lines up the edge directions; each
             // direction then adds a further 2·pi/6, so direction 2 turns by a further 2·pi/3
             // before moving half a hex forward.
-            t = t.RotateUp(-MathHelper.PiOver6);
+            t = t.RotateUp(-MathHelper.Rad30Degrees);
             // Unlike HexEdgePosition2d, the result is also aligned to the ground.
-            t = TransformHelper.GetAlignedToGround(t.RotateUp(-2 * MathHelper.PiOver6 * coords.Direction)
+            t = TransformHelper.GetAlignedToGround(t.RotateUp(-2 * MathHelper.Rad30Degrees * coords.Direction)
                 .Translate(t.Forward * (float)TheEpicVariables.HexSize / 2), true);
             return t;
         }
@@ -105,8 +105,8 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.TheEpic
         {
             var hex = Board.GetHexCenter(Board.Convert(coords.Coordinates));
             var t = new Transform(new Vector3(Offset(hex), 0));
-            t = t.RotateUp(-MathHelper.PiOver6);
-            t = t.RotateUp(-2 * MathHelper.PiOver6 * coords.Direction).Translate(t.Forward * (float)TheEpicVariables.HexSize / 2);
+            t = t.RotateUp(-MathHelper.Rad30Degrees);
+            t = t.RotateUp(-2 * MathHelper.Rad30Degrees * coords.Direction).Translate(t.Forward * (float)TheEpicVariables.HexSize / 2);
             return t;
         }
 

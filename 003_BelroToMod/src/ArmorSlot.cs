@@ -11,6 +11,11 @@ namespace BelroTo.Mod
         BodyClothing,
         BodyTop,
         LegArmor,
-        Gloves
+        Gloves,
+        // Names the troop designer (BelroTo.EpicClient) uses for the same slots.
+        Helmet = Head,
+        ChestPiece = BodyTop,
+        Greaves = LegArmor,
+        Gauntlet = Gloves
     }
 }

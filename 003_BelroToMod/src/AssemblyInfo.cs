@@ -14,3 +14,5 @@ using System.Runtime.Versioning;
 [assembly: AssemblyVersion("1.0.6565.18481")]
 [assembly: AssemblyFileVersion("1.0.6565.18481")]
 [assembly: ComVisible(false)]
+[assembly: System.Runtime.CompilerServices.InternalsVisibleTo("BelroTo.EpicClient")]
+[assembly: System.Runtime.CompilerServices.InternalsVisibleTo("BelroTo.Tests")]

@@ -43,7 +43,7 @@ namespace BelroTo.Mod
         public static readonly string ModFolder = @"Mods\BelroTo\";
         public static readonly string DataFolder = Path.Combine(ModFolder, "Data" + @"\");
         public static readonly string MapFolder = Path.Combine(ModFolder, "Maps" + @"\");
-        public static readonly string EpicDll = Path.Combine(ModFolder, @"Bin\BelroTo.EpicClient.dll");
+        public static readonly string EpicDll = Path.Combine(ModFolder, @"Bin\BelroTo.EpicClient.dll").Replace('\\', Path.DirectorySeparatorChar);
 
         public static readonly string EpicDllNew = GetUserDataPath(@"Epic\BelroTo.EpicClient.dll");
         public static readonly string EpicMdbNew = GetUserDataPath(@"Epic\BelroTo.EpicClient.dll.mdb");
@@ -418,9 +418,9 @@ namespace BelroTo.Mod
             BattleEvent.End();
         }
 
-        public static string GetDataPath(string path) { return Path.Combine(DataFolder, path); }
+        public static string GetDataPath(string path) { return Path.Combine(DataFolder, path).Replace('\\', Path.DirectorySeparatorChar); }
         public static string GetUserDataPath(string path) { return Path.Combine(Sdk.Internals.Game.UserDirectoryPath, path); }
-        public static string GetMapPath(string path) { return Path.Combine(MapFolder, path); }
+        public static string GetMapPath(string path) { return Path.Combine(MapFolder, path).Replace('\\', Path.DirectorySeparatorChar); }
 
         public static void ConnectToServer(string hostPortMode, int reconnectAttempt = 0, long eventID = -1)
         {

@@ -9,6 +9,8 @@ namespace BelroTo.Mod
         Torso,
         Hands,
         Legs,
-        Feet
+        Feet,
+        // The troop designer's name for the clothed torso.
+        Cloth = Torso
     }
 }

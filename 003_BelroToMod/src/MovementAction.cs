@@ -66,5 +66,7 @@ namespace BelroTo.Mod
         /// Default is the last value, 46, not 0, so an unset field reads as Stand.
         /// </summary>
         Default = 46,
+        // The troop designer's (BelroTo.EpicClient) name for the standing idle.
+        Stop = Stand,
     }
 }

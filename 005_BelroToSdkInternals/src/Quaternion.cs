@@ -8,6 +8,7 @@ namespace BelroTo.Sdk.Internals
 	/// Parent turns a local value into the parent's space, Local turns it back.
 	/// </summary>
 	[StructLayout(LayoutKind.Sequential)]
+	[Newtonsoft.Json.JsonObject(Newtonsoft.Json.MemberSerialization.Fields)]
 	public struct Quaternion
 	{
 		public float X;

@@ -7,6 +7,7 @@ namespace BelroTo.Sdk.Internals
 	/// Two ints, blittable: the engine reads and writes it by ref (terrain cells, pixels).
 	/// </summary>
 	[StructLayout(LayoutKind.Sequential)]
+	[Newtonsoft.Json.JsonObject(Newtonsoft.Json.MemberSerialization.Fields)]
 	public struct Vector2Int
 	{
 		public int X;

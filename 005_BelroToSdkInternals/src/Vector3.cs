@@ -7,6 +7,7 @@ namespace BelroTo.Sdk.Internals
 	/// Three floats, blittable: the engine reads and writes it by ref. X is right, Y forward, Z up.
 	/// </summary>
 	[StructLayout(LayoutKind.Sequential)]
+	[Newtonsoft.Json.JsonObject(Newtonsoft.Json.MemberSerialization.Fields)]
 	public struct Vector3
 	{
 		public float X;

@@ -7,6 +7,7 @@ namespace BelroTo.Sdk.Internals
 	/// Four floats, blittable: the engine reads and writes it by ref.
 	/// </summary>
 	[StructLayout(LayoutKind.Sequential)]
+	[Newtonsoft.Json.JsonObject(Newtonsoft.Json.MemberSerialization.Fields)]
 	public struct Vector4
 	{
 		public float X;

@@ -1,7 +1,8 @@
 /* Stands in for the native game engine that hosts the mod: binds every INTL_ internal call of
  * BelroTo.Sdk to a C function. Most answer zero / false / null by return kind; a few give the
- * answers the mod needs to run (command line, log, time, user directory, handles, user data,
- * window, screen size, blank art). No physics, rendering or networking.
+ * answers the mod needs to run (command line, log, time, user directory, the signed-in Steam
+ * account, handles, user data, window, screen size, the world's scene and terrain, blank art and
+ * models, empty asset folders). No physics, rendering or networking.
  * Built by build.sh; not linked against libmono: the symbols come from the running mono. */
 #include <mono/metadata/appdomain.h>
 #include <mono/metadata/class.h>
@@ -43,10 +44,11 @@ static int g_verbose;
 static MonoImage *g_image;
 
 /* ---- native objects: handle = HANDLE_BASE + index * HANDLE_STEP ---- */
-typedef struct { uint32_t obj, user; int live, open; intptr_t parent; float pos[2], size[2]; } Obj;
+typedef struct { uint32_t obj, user; int live, open, blank; intptr_t parent; float pos[2], size[2]; } Obj;
 static Obj *objs;
 static int nobjs, capobjs;
 static intptr_t g_focus;
+static int g_blank; /* objects made now are blank placeholder art */
 static int32_t g_pressed[8], g_raised[8];
 static int g_npressed, g_nraised;
 static float g_mouse[2];
@@ -73,6 +75,7 @@ static intptr_t new_handle(MonoObject *o)
 	memset(e, 0, sizeof *e);
 	e->live = 1;
 	e->obj = o ? mono_gchandle_new(o, 0) : 0;
+	e->blank = g_blank;
 	intptr_t h = HANDLE_BASE + (intptr_t)nobjs++ * HANDLE_STEP;
 	pthread_mutex_unlock(&lock);
 	return h;
@@ -328,6 +331,9 @@ static MonoString *r_cmdline(MonoString *key)
 static int32_t r_dedicated(void) { return g_dedicated; }
 static MonoString *r_user_dir(void) { return mstr(g_user_dir); }
 static MonoString *r_version(void) { return mstr(g_version ? g_version : "1.0.0"); }
+/* Signed in to Steam: one fixed account. */
+static MonoString *r_steam_name(void) { return mstr("Player"); }
+static uint64_t r_steam_id(void) { return 76561197960265729ULL; }
 static V2i r_ui_size(void) { V2i r = { 1920, 1080 }; return r; }
 static V2i r_texture_size(intptr_t p) { V2i r = { 64, 64 }; return r; }
 static int32_t r_one(void) { return 1; }
@@ -398,7 +404,15 @@ static void raise0(intptr_t p, const char *name)
 	if (m) mono_runtime_invoke(m, o, NULL, &exc);
 	if (exc) mono_raise_exception((MonoException *)exc);
 }
-static void r_open(intptr_t p) { Obj *e = obj_of(p); if (e) e->open = 1; raise0(p, "OnOpened"); }
+/* A window that was never sized opens at the screen size. */
+static void r_open(intptr_t p)
+{
+	Obj *e = obj_of(p);
+	V2i screen = r_ui_size();
+	if (e && !e->size[0] && !e->size[1]) { e->size[0] = screen.x; e->size[1] = screen.y; }
+	if (e) e->open = 1;
+	raise0(p, "OnOpened");
+}
 static void r_close(intptr_t p) { Obj *e = obj_of(p); if (e) e->open = 0; raise0(p, "OnClosed"); }
 static void r_add_widget(intptr_t p, intptr_t child) { Obj *e = obj_of(child); if (e) e->parent = p; }
 static void r_remove_widget(intptr_t p, intptr_t child) { Obj *e = obj_of(child); if (e && e->parent == p) e->parent = 0; }
@@ -409,6 +423,42 @@ static F2 r_screen_pos(intptr_t p)
 	return r;
 }
 
+static MonoObject *blank_cached(const char *key, MonoClass *k)
+{
+	g_blank = 1;
+	MonoObject *o = cached(key, k);
+	g_blank = 0;
+	return o;
+}
+
+/* A blank model (an asset) has one part whose mesh is a cube of side 2 around the origin: the mod
+ * reads model shapes (torch spots on the towers of the main menu's movie). */
+typedef struct { float pos[3], normal[3], tangent[3], tangent_dir, uv[2]; uint32_t color; } Vertex;
+static const float box_v[8][3] = { {-1,-1,-1}, {1,-1,-1}, {1,1,-1}, {-1,1,-1}, {-1,-1,1}, {1,-1,1}, {1,1,1}, {-1,1,1} };
+static const uint32_t box_i[36] = { 0,2,1, 0,3,2, 4,5,6, 4,6,7, 0,1,5, 0,5,4, 2,3,7, 2,7,6, 3,0,4, 3,4,7, 1,2,6, 1,6,5 };
+static int is_blank(intptr_t p) { Obj *e = obj_of(p); return e && e->blank; }
+static int32_t r_part_count(intptr_t p, int32_t lod) { return is_blank(p) && lod == 0; }
+static MonoObject *r_model_mesh(intptr_t p, int32_t lod, int32_t part)
+{
+	return is_blank(p) && lod == 0 && part == 0
+		? blank_cached("blank mesh", mono_class_from_name(g_image, "BelroTo.Sdk.Internals", "Mesh")) : NULL;
+}
+static void r_model_bounds(intptr_t p, float *min, float *max)
+{
+	for (int i = 0; is_blank(p) && i < 3; i++) { min[i] = -1; max[i] = 1; }
+}
+static int32_t r_vertex_count(intptr_t p) { return is_blank(p) ? 8 : 0; }
+static int32_t r_index_count(intptr_t p) { return is_blank(p) ? 36 : 0; }
+static int32_t r_index(intptr_t p, int32_t i) { return is_blank(p) && i >= 0 && i < 36 ? (int32_t)box_i[i] : 0; }
+static Vertex r_vertex(intptr_t p, int32_t i)
+{
+	Vertex v;
+	memset(&v, 0, sizeof v);
+	if (is_blank(p) && i >= 0 && i < 8) memcpy(v.pos, box_v[i], sizeof v.pos);
+	return v;
+}
+static int32_t r_vertex_next(intptr_t p, int32_t *i) { return ++*i < r_vertex_count(p); }
+
 static MonoObject *r_asset_path(MonoReflectionType *type, MonoString *path, MonoBoolean allow_null)
 {
 	if (!type || !path) return NULL;
@@ -416,7 +466,7 @@ static MonoObject *r_asset_path(MonoReflectionType *type, MonoString *path, Mono
 	char *p = utf8(path), key[1024];
 	snprintf(key, sizeof key, "%s.%s|%s", mono_class_get_namespace(k), mono_class_get_name(k), p);
 	mono_free(p);
-	return cached(key, k);
+	return blank_cached(key, k);
 }
 
 typedef struct { uint64_t a, b; } Guid;
@@ -427,7 +477,13 @@ static MonoObject *r_asset_guid(MonoReflectionType *type, Guid guid, MonoBoolean
 	char key[256];
 	snprintf(key, sizeof key, "%s.%s|%016llx%016llx", mono_class_get_namespace(k), mono_class_get_name(k),
 		 (unsigned long long)guid.a, (unsigned long long)guid.b);
-	return cached(key, k);
+	return blank_cached(key, k);
+}
+
+/* No art is authored: every asset folder is empty. */
+static MonoArray *r_asset_many(MonoReflectionType *type, MonoString *path, MonoBoolean recursive)
+{
+	return type ? mono_array_new(mono_domain_get(), mono_class_from_mono_type(mono_reflection_type_get_type(type)), 0) : NULL;
 }
 
 static MonoObject *r_asset_copy(intptr_t p)
@@ -459,15 +515,24 @@ static void *slot_fn[NSLOTS] = {
 static int nslots;
 
 #define SINGLE ((void *)1)
+#define NEW ((void *)2)
 /* Class "*" matches any class (then a differing signature is passed over silently). */
-static const struct { const char *cls, *name, *sig; void *fn; } answers[] = {
+/* A SINGLE answer is one object per method, or per key when one is given (a getter and its creator);
+ * a NEW answer is a fresh blank object of the return class per call. */
+static const struct { const char *cls, *name, *sig; void *fn; const char *key; } answers[] = {
 	{ "Engine", "INTL_Log", "v:is", r_log },
 	{ "Engine", "INTL_Fatal", "v:ss", r_fatal },
 	{ "Engine", "INTL_Exit", "v:", r_exit },
 	{ "Engine", "INTL_GetAppTime", "d:", r_time },
 	{ "Engine", "INTL_GetCommandLine", "s:s", r_cmdline },
+	{ "Engine", "INTL_GetSteamName", "s:", r_steam_name },
+	{ "Engine", "INTL_GetSteamId", "l:", r_steam_id },
 	{ "World", "INTL_GetTime", "d:", r_time },
 	{ "World", "INTL_GetWindow", "o:", SINGLE },
+	{ "World", "INTL_GetScene", "o:", SINGLE },
+	{ "World", "INTL_GetView", "o:", SINGLE },
+	{ "Scene", "INTL_GetTerrain", "o:p", SINGLE, "Scene.Terrain" },
+	{ "Scene", "INTL_CreateTerrain", "o:prfr", SINGLE, "Scene.Terrain" },
 	{ "Game", "INTL_Message", "v:si", r_message },
 	{ "Game", "INTL_IsDedicatedServer", "b:", r_dedicated },
 	{ "Game", "INTL_GetUserDirectoryPath", "s:", r_user_dir },
@@ -479,7 +544,18 @@ static const struct { const char *cls, *name, *sig; void *fn; } answers[] = {
 	{ "ScriptingObject", "INTL_Finalize", "v:po", r_finalize },
 	{ "Assets", "INTL_GetFromPath", "o:osb", r_asset_path },
 	{ "Assets", "INTL_GetFromGuid", "o:o{ihhBBBBBBBB}b", r_asset_guid },
+	{ "Assets", "INTL_GetMany", "o:osb", r_asset_many },
 	{ "Assets", "INTL_CreateCopy", "o:p", r_asset_copy },
+	{ "Entity", "INTL_GetLightInstanceLight", "o:pi", NEW },
+	{ "Model", "INTL_GetPartCount", "i:pi", r_part_count },
+	{ "Model", "INTL_GetMesh", "o:pii", r_model_mesh },
+	{ "Model", "INTL_GetBoundingVolume", "v:prr", r_model_bounds },
+	{ "MeshVertexCollection", "INTL_GetCount", "i:p", r_vertex_count },
+	{ "MeshVertexCollection", "INTL_Get", "{{fff}{fff}{fff}f{ff}i}:pi", r_vertex },
+	{ "MeshVertexEnumerator", "INTL_MoveNext", "b:pr", r_vertex_next },
+	{ "MeshVertexEnumerator", "INTL_GetCurrent", "{{fff}{fff}{fff}f{ff}i}:pi", r_vertex },
+	{ "MeshIndexCollection", "INTL_GetCount", "i:p", r_index_count },
+	{ "MeshIndexCollection", "INTL_Get", "i:pi", r_index },
 	{ "Material", "INTL_GetTextureCount", "i:p", r_one },
 	{ "Material", "INTL_GetTexture", "o:pi", SINGLE },
 	{ "Texture", "INTL_GetSize", "{ii}:p", r_texture_size },
@@ -508,11 +584,11 @@ static void *answer_for(MonoMethod *m, MonoClass *k, const char *cls, const char
 			if (!any) fprintf(stderr, "enginestandin: %s has signature %s, expected %s: answers by return kind\n", full, sig, answers[i].sig);
 			continue;
 		}
-		if (answers[i].fn != SINGLE) return answers[i].fn;
+		if (answers[i].fn != SINGLE && answers[i].fn != NEW) return answers[i].fn;
 		if (nslots == NSLOTS) break;
 		slot_class[nslots] = mono_class_from_mono_type(mono_signature_get_return_type(mono_method_signature(m)));
-		slot_single[nslots] = 1;
-		slot_name[nslots] = strdup(full);
+		slot_single[nslots] = answers[i].fn == SINGLE;
+		slot_name[nslots] = strdup(answers[i].key ? answers[i].key : full);
 		return slot_fn[nslots++];
 	}
 	return NULL;

@@ -73,8 +73,8 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.TheEpic.Map
             }
 
             var path = MarkersHelper.CreateLineMarker(p, colors.ToArray(),
-                0, lineWidth: 10f, startWidth: 0f, endSegmentHesitation: true,
-                markerHeight: TheEpicVariables.TileLods[0] / 2f);
+                0, 10f, 0f, true,
+                TheEpicVariables.TileLods[0] / 2f);
 
             if (path == null)
             {

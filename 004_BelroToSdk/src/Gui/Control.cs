@@ -561,8 +561,10 @@ namespace BelroTo.Sdk.Gui
             switch (child.Dock)
             {
                 case DockStyle.Fill:
+                    // A filling child covers the area without taking it: later docked siblings lie
+                    // over it (the main menu's fader panel covers the strip and screen area).
                     child.SetBounds(remaining - margin);
-                    return new Rect(remaining.X, remaining.Y, 0, 0);
+                    return remaining;
 
                 case DockStyle.Top:
                     child.SetBounds(remaining.X + margin.Left, remaining.Y2 - margin.Top - child.Height, remaining.Width - margin.LeftRight, null);

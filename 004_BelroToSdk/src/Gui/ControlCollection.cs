@@ -70,7 +70,8 @@ namespace BelroTo.Sdk.Gui
         /// <summary>
         /// Adds the control and places it in the owner's display area by the alignment, kept
         /// away from the edges it is aligned to by the spacing. An axis without a flag in the
-        /// alignment keeps the control's own position on that axis.
+        /// alignment keeps the control's own position on that axis; without a vertical flag, a
+        /// top spacing places it that far below the top (menu buttons at given offsets).
         /// </summary>
         public void Add(Control control, Alignment align, Padding spacing)
         {
@@ -93,6 +94,8 @@ namespace BelroTo.Sdk.Gui
                 y = rect.Y + spacing.Bottom;
             else if ((align & Alignment.Middle) != 0)
                 y = rect.Y + (rect.Height - control.Height) / 2 + spacing.Bottom - spacing.Top;
+            else if (spacing.Top != 0)
+                y = rect.Y2 - spacing.Top - control.Height;
 
             control.SetBounds(x, y, null, null);
         }

@@ -27,6 +27,7 @@ namespace BelroTo.EngineStandin
 		[DllImport("enginestandin")] static extern uint enginestandin_focus();
 		[DllImport("enginestandin")] static extern uint enginestandin_parent(uint widget);
 		[DllImport("enginestandin")] static extern uint enginestandin_hit(float x, float y, int topWindow);
+		[DllImport("libc")] static extern void _exit(int status);
 		[DllImport("enginestandin")] static extern void enginestandin_input(int npressed, int[] pressed, int nraised, int[] raised, float x, float y);
 
 		static readonly uint[] _handles = new uint[65536];
@@ -101,6 +102,16 @@ namespace BelroTo.EngineStandin
 			_unhandled = engine.GetMethod("OnUnhandledException", Any);
 			_widgetFrame = _widget?.GetMethod("OnFrame", Any);
 
+			// The main menu's map is not authored: a blank one, made and written by the mod's own map file,
+			// and its folder (the mod writes the map's config.cfg there).
+			string menuMap = Path.Combine("Mods", "BelroTo", "Maps", "MainMenu_2017.fxmap");
+			Directory.CreateDirectory(Path.ChangeExtension(menuMap, null));
+			if (mod != null && !File.Exists(menuMap))
+			{
+				object map = Activator.CreateInstance(mod.GetType("BelroTo.Mod.MapFile", true));
+				Call(map.GetType().GetMethod("LoadBlank"), map);
+				Call(map.GetType().GetMethod("Save"), map, menuMap);
+			}
 			if (mod != null)
 			{
 				Type entry = mod.GetType("BelroTo.Mod.BelroTo");
@@ -155,7 +166,10 @@ namespace BelroTo.EngineStandin
 				int sleep = (int)(frame * Step * 1000 - clock.ElapsedMilliseconds);
 				if (sleep > 0) Thread.Sleep(sleep);
 			}
+			// As on Engine.Exit: the process ends at once, the mod's background threads still waiting.
 			Call(game?.GetMethod("OnExiting", Any), null);
+			Console.Out.Flush();
+			_exit(0);
 			return 0;
 		}
 
