@@ -2,7 +2,7 @@
  * BelroTo.Sdk to a C function. Most answer zero / false / null by return kind; a few give the
  * answers the mod needs to run (command line, log, time, user directory, the signed-in Steam
  * account, handles, user data, window, screen size, the world's scene and terrain, blank art and
- * models, empty asset folders). No physics, rendering or networking.
+ * models, the models an entity holds, empty asset folders). No physics, rendering or networking.
  * Built by build.sh; not linked against libmono: the symbols come from the running mono. */
 #include <mono/metadata/appdomain.h>
 #include <mono/metadata/class.h>
@@ -44,7 +44,9 @@ static int g_verbose;
 static MonoImage *g_image;
 
 /* ---- native objects: handle = HANDLE_BASE + index * HANDLE_STEP ---- */
-typedef struct { uint32_t obj, user; int live, open, blank; intptr_t parent; float pos[2], size[2]; } Obj;
+typedef struct { int64_t id; intptr_t model; } ModelInst;
+typedef struct { uint32_t obj, user; int live, open, blank; intptr_t parent; float pos[2], size[2];
+	ModelInst *models; int nmodels; int64_t model_seq; } Obj;
 static Obj *objs;
 static int nobjs, capobjs;
 static intptr_t g_focus;
@@ -371,10 +373,48 @@ static void r_finalize(intptr_t p, MonoObject *o)
 		if (e->user) mono_gchandle_free(e->user);
 		e->obj = e->user = 0;
 		e->live = 0;
+		free(e->models);
+		e->models = NULL;
+		e->nmodels = 0;
 	}
 	if (g_focus == p) g_focus = 0;
 	pthread_mutex_unlock(&lock);
 }
+
+/* An entity keeps the models added to it, in order, each under an id unique in the entity. */
+static int64_t r_add_model(intptr_t p, intptr_t model)
+{
+	pthread_mutex_lock(&lock);
+	Obj *e = obj_of(p);
+	int64_t id = 0;
+	if (e) {
+		e->models = realloc(e->models, (e->nmodels + 1) * sizeof(ModelInst));
+		e->models[e->nmodels++] = (ModelInst){ id = ++e->model_seq, model };
+	}
+	pthread_mutex_unlock(&lock);
+	return id;
+}
+static int64_t r_add_model_ref(intptr_t p, intptr_t model, void *transform) { return r_add_model(p, model); }
+static int64_t r_add_animated_model(intptr_t p, intptr_t model, int32_t bone, void *transform) { return r_add_model(p, model); }
+static ModelInst *model_at(intptr_t p, int32_t i) { Obj *e = obj_of(p); return e && i >= 0 && i < e->nmodels ? &e->models[i] : NULL; }
+static int32_t r_model_count(intptr_t p) { Obj *e = obj_of(p); return e ? e->nmodels : 0; }
+static MonoObject *r_model_at(intptr_t p, int32_t i) { ModelInst *m = model_at(p, i); return m ? handle_object(m->model) : NULL; }
+static int64_t r_model_id(intptr_t p, int32_t i) { ModelInst *m = model_at(p, i); return m ? m->id : 0; }
+static void r_set_model(intptr_t p, int32_t i, intptr_t model) { ModelInst *m = model_at(p, i); if (m) m->model = model; }
+static int32_t r_find_model(intptr_t p, int64_t id)
+{
+	Obj *e = obj_of(p);
+	for (int i = 0; e && i < e->nmodels; i++) if (e->models[i].id == id) return i;
+	return -1;
+}
+static void r_remove_model(intptr_t p, int32_t i)
+{
+	Obj *e = obj_of(p);
+	if (!model_at(p, i)) return;
+	memmove(&e->models[i], &e->models[i + 1], (e->nmodels - i - 1) * sizeof(ModelInst));
+	e->nmodels--;
+}
+static void r_clear_models(intptr_t p) { Obj *e = obj_of(p); if (e) e->nmodels = 0; }
 
 static void r_focus(intptr_t p) { g_focus = p; }
 static void r_unfocus(intptr_t p) { if (g_focus == p) g_focus = 0; }
@@ -458,6 +498,18 @@ static Vertex r_vertex(intptr_t p, int32_t i)
 	return v;
 }
 static int32_t r_vertex_next(intptr_t p, int32_t *i) { return ++*i < r_vertex_count(p); }
+
+/* A blank action spans frame 0 to 0: the frame markers the mod reads from an action's metadata all
+ * answer "0"; other keys are absent. */
+static MonoString *r_metadata(intptr_t p, MonoString *key)
+{
+	static const char *frames[] = { "ssStart", "ssMiddle", "ssEnd", "end" };
+	char *k = utf8(key);
+	int hit = 0;
+	for (size_t i = 0; k && is_blank(p) && i < sizeof frames / sizeof *frames; i++) hit |= !strcmp(k, frames[i]);
+	if (k) mono_free(k);
+	return hit ? mstr("0") : NULL;
+}
 
 static MonoObject *r_asset_path(MonoReflectionType *type, MonoString *path, MonoBoolean allow_null)
 {
@@ -546,7 +598,17 @@ static const struct { const char *cls, *name, *sig; void *fn; const char *key; }
 	{ "Assets", "INTL_GetFromGuid", "o:o{ihhBBBBBBBB}b", r_asset_guid },
 	{ "Assets", "INTL_GetMany", "o:osb", r_asset_many },
 	{ "Assets", "INTL_CreateCopy", "o:p", r_asset_copy },
+	{ "Asset", "INTL_GetMetadata", "s:ps", r_metadata },
 	{ "Entity", "INTL_GetLightInstanceLight", "o:pi", NEW },
+	{ "Entity", "INTL_AddModelInstance", "{l}:ppr", r_add_model_ref },
+	{ "Entity", "INTL_AddAnimatedModelInstance", "{l}:ppir", r_add_animated_model },
+	{ "Entity", "INTL_GetModelInstanceCount", "i:p", r_model_count },
+	{ "Entity", "INTL_GetModelInstanceModel", "o:pi", r_model_at },
+	{ "Entity", "INTL_GetModelInstanceId", "{l}:pi", r_model_id },
+	{ "Entity", "INTL_SetModelInstanceModel", "v:pip", r_set_model },
+	{ "Entity", "INTL_FindModelInstance", "i:p{l}", r_find_model },
+	{ "Entity", "INTL_RemoveModelInstance", "v:pi", r_remove_model },
+	{ "Entity", "INTL_ClearModelInstances", "v:p", r_clear_models },
 	{ "Model", "INTL_GetPartCount", "i:pi", r_part_count },
 	{ "Model", "INTL_GetMesh", "o:pii", r_model_mesh },
 	{ "Model", "INTL_GetBoundingVolume", "v:prr", r_model_bounds },
@@ -558,6 +620,8 @@ static const struct { const char *cls, *name, *sig; void *fn; const char *key; }
 	{ "MeshIndexCollection", "INTL_Get", "i:pi", r_index },
 	{ "Material", "INTL_GetTextureCount", "i:p", r_one },
 	{ "Material", "INTL_GetTexture", "o:pi", SINGLE },
+	{ "AgentAction", "INTL_GetAnimation", "o:p", SINGLE },
+	{ "AgentAction", "INTL_GetSkeleton", "o:p", SINGLE },
 	{ "Texture", "INTL_GetSize", "{ii}:p", r_texture_size },
 	{ "Input", "INTL_KeyDown", "b:i", r_key_down },
 	{ "Input", "INTL_KeyClicked", "b:i", r_key_down },

@@ -29,7 +29,6 @@ namespace BelroTo.Mod
         ProjectilePack,
         arrow_pack,
         AttackWeapon,
-        Blade,
         BodyClothing,
         BodyCovering,
         BodyLength,
@@ -41,7 +40,6 @@ namespace BelroTo.Mod
         BodyPaddedSleeveCutout,
         BodyTop,
         BodyUndergarment,
-        Bow,
         chainmail_patch,
         Coat,
         DefaultShield,
@@ -62,12 +60,10 @@ namespace BelroTo.Mod
         lower_body_cloth_sleeves_short,
         lower_body_leather,
         Mail,
-        PackMaterial,
         Padded,
         PaddedBodyLength,
         Pants,
         Projectile,
-        ShieldItemPart,
         Shirt,
         ShirtUnderPad,
         upper_body_cloth,
@@ -78,5 +74,11 @@ namespace BelroTo.Mod
         Weapon_RangedRigidBody,
         shield = Shield,
         weapon = Weapon,
+        // The blueprints read a weapon, shield or quiver part under these names; the loader files it
+        // under the part's own name.
+        Blade = Weapon,
+        Bow = Weapon,
+        ShieldItemPart = Shield,
+        PackMaterial = arrow_pack,
     }
 }
