@@ -321,14 +321,14 @@ namespace BelroTo.Mod
             Health = MaxHealth;
 
             var attributes = System.Enum.GetValues(typeof(CombatStats))
-                .Cast<CombatStats>()
+                .Cast<CombatStats>().Distinct()
                 .ToDictionary(
                     skill => skill,
                     skill => 15
                 );
 
             var skills = System.Enum.GetValues(typeof(Common.Common.CombatSkills))
-                .Cast<Common.Common.CombatSkills>()
+                .Cast<Common.Common.CombatSkills>().Distinct()
                 .ToDictionary(
                     skill => skill,
                     skill => 3

@@ -59,7 +59,9 @@ namespace MasterServer
 
 		static int Main(string[] args)
 		{
-			string catalog = null;
+			// The catalog shipped beside the stand-in (built into its folder) is the default when present.
+			string catalog = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "catalog.json");
+			if (!File.Exists(catalog)) catalog = null;
 			for (int i = 0; i < args.Length; i++)
 			{
 				var next = i + 1 < args.Length ? args[i + 1] : null;

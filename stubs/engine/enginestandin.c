@@ -1,8 +1,8 @@
 /* Stands in for the native game engine that hosts the mod: binds every INTL_ internal call of
  * BelroTo.Sdk to a C function. Most answer zero / false / null by return kind; a few give the
  * answers the mod needs to run (command line, log, time, user directory, the signed-in Steam
- * account, handles, user data, window, screen size, the world's scene and terrain, blank art and
- * models, the models an entity holds, empty asset folders). No physics, rendering or networking.
+ * account, handles, user data, window, screen size, the world's scene and terrain, spawned props and agents,
+ * blank art and models, the models an entity holds, asset folders empty but for one marker blueprint). No physics, rendering or networking.
  * Built by build.sh; not linked against libmono: the symbols come from the running mono. */
 #include <mono/metadata/appdomain.h>
 #include <mono/metadata/class.h>
@@ -483,6 +483,11 @@ static MonoObject *r_model_mesh(intptr_t p, int32_t lod, int32_t part)
 	return is_blank(p) && lod == 0 && part == 0
 		? blank_cached("blank mesh", mono_class_from_name(g_image, "BelroTo.Sdk.Internals", "Mesh")) : NULL;
 }
+static MonoObject *r_model_material(intptr_t p, int32_t lod, int32_t part)
+{
+	return is_blank(p) && lod == 0 && part == 0
+		? blank_cached("blank material", mono_class_from_name(g_image, "BelroTo.Sdk.Internals", "Material")) : NULL;
+}
 static void r_model_bounds(intptr_t p, float *min, float *max)
 {
 	for (int i = 0; is_blank(p) && i < 3; i++) { min[i] = -1; max[i] = 1; }
@@ -521,22 +526,114 @@ static MonoObject *r_asset_path(MonoReflectionType *type, MonoString *path, Mono
 	return blank_cached(key, k);
 }
 
+/* The one named asset the stand-in holds: the marker blueprint on which the barracks stands its
+ * character (a prop of the main menu's map). An asset found by path has a GUID made from its path. */
+static const char *known_blueprint = "/mod/x-misc/spawn_point";
 typedef struct { uint64_t a, b; } Guid;
+static Guid path_guid(const char *s)
+{
+	Guid g = { 14695981039346656037ULL, 7809847782465536322ULL };
+	for (; *s; s++) { g.a = (g.a ^ (unsigned char)*s) * 1099511628211ULL; g.b = (g.b ^ (unsigned char)*s) * 1099511628211ULL; }
+	return g;
+}
 static MonoObject *r_asset_guid(MonoReflectionType *type, Guid guid, MonoBoolean allow_null)
 {
 	if (!type) return NULL;
 	MonoClass *k = mono_class_from_mono_type(mono_reflection_type_get_type(type));
+	Guid kg = path_guid(known_blueprint);
+	if (kg.a == guid.a && kg.b == guid.b) return r_asset_path(type, mstr(known_blueprint), allow_null);
 	char key[256];
-	snprintf(key, sizeof key, "%s.%s|%016llx%016llx", mono_class_get_namespace(k), mono_class_get_name(k),
+	snprintf(key, sizeof key, "%s.%s|#%016llx%016llx", mono_class_get_namespace(k), mono_class_get_name(k),
 		 (unsigned long long)guid.a, (unsigned long long)guid.b);
 	return blank_cached(key, k);
 }
 
-/* No art is authored: every asset folder is empty. */
+/* No art is authored: an asset folder holds only the known blueprint, when it lies in it. */
 static MonoArray *r_asset_many(MonoReflectionType *type, MonoString *path, MonoBoolean recursive)
 {
-	return type ? mono_array_new(mono_domain_get(), mono_class_from_mono_type(mono_reflection_type_get_type(type)), 0) : NULL;
+	if (!type) return NULL;
+	MonoClass *k = mono_class_from_mono_type(mono_reflection_type_get_type(type));
+	char *p = utf8(path);
+	size_t n = p ? strlen(p) : 0;
+	int hit = p && !strcmp(mono_class_get_name(k), "Blueprint") && !strncmp(known_blueprint, p, n) && known_blueprint[n] == '/'
+		&& (recursive || !strchr(known_blueprint + n + 1, '/'));
+	if (p) mono_free(p);
+	MonoArray *a = mono_array_new(mono_domain_get(), k, hit);
+	if (hit) mono_array_setref(a, 0, r_asset_path(type, mstr(known_blueprint), 0));
+	return a;
 }
+
+/* The key an asset was looked up by: its path, or '#' and its GUID. */
+static const char *asset_key(intptr_t p)
+{
+	MonoObject *o = handle_object(p);
+	for (int i = 0; o && i < ncache; i++)
+		if (mono_gchandle_get_target(cache[i].obj) == o && strchr(cache[i].key, '|')) return strchr(cache[i].key, '|') + 1;
+	return NULL;
+}
+static MonoString *r_asset_get_path(intptr_t p) { const char *k = asset_key(p); return k && *k != '#' ? mstr(k) : NULL; }
+static Guid r_asset_get_guid(intptr_t p)
+{
+	const char *k = asset_key(p);
+	Guid g = { 0, 0 };
+	if (k && *k != '#') return path_guid(k);
+	if (k) sscanf(k + 1, "%16llx%16llx", (unsigned long long *)&g.a, (unsigned long long *)&g.b);
+	return g;
+}
+
+/* The terrain the scene made: its tile count, tile size and offset. */
+static V2i g_tiles;
+static float g_tile_size;
+static F2 g_terrain_offset;
+static MonoObject *r_create_terrain(intptr_t scene, V2i *tiles, float size, F2 *offset)
+{
+	g_tiles = *tiles;
+	g_tile_size = size;
+	g_terrain_offset = *offset;
+	return cached("Scene.Terrain", mono_class_from_name(g_image, "BelroTo.Sdk.Internals", "Terrain"));
+}
+static V2i r_terrain_tiles(intptr_t p) { return g_tiles; }
+static float r_terrain_tile_size(intptr_t p) { return g_tile_size; }
+static F2 r_terrain_offset(intptr_t p) { return g_terrain_offset; }
+
+/* Props and agents spawned in the world, by id (one id space): their place, blueprint or creature,
+ * and entity. Kind 0 is a prop, 1 an agent, 2 a local agent. */
+typedef struct { uint32_t obj, asset, entity; int live, kind; B40 t; } Placed;
+static Placed *placed;
+static int nplaced;
+static Placed *placed_of(int32_t id) { return id >= 0 && id < nplaced && placed[id].live ? &placed[id] : NULL; }
+static MonoObject *target(uint32_t h) { return h ? mono_gchandle_get_target(h) : NULL; }
+static MonoObject *spawn(const char *cls, int kind, B40 *t, intptr_t asset)
+{
+	MonoClass *k = mono_class_from_name(g_image, "BelroTo.Sdk.Internals", cls), *g = k;
+	MonoObject *o = mono_object_new(mono_domain_get(), k), *a = handle_object(asset);
+	MonoObject *e = make_object(mono_class_from_name(g_image, "BelroTo.Sdk.Internals", "Entity"));
+	int32_t id = nplaced;
+	while (g && strcmp(mono_class_get_name(g), "GameObject")) g = mono_class_get_parent(g);
+	if (g) mono_field_set_value(o, mono_class_get_field_from_name(g, "_id"), &id);
+	placed = realloc(placed, ++nplaced * sizeof *placed);
+	placed[id] = (Placed){ mono_gchandle_new(o, 0), a ? mono_gchandle_new(a, 0) : 0, e ? mono_gchandle_new(e, 0) : 0, 1, kind, *t };
+	return o;
+}
+static int32_t iterate(int32_t *id, int kind)
+{
+	for (int32_t i = *id + 1; i < nplaced; i++) if (placed[i].live && placed[i].kind == kind) { *id = i; return 1; }
+	return 0;
+}
+static MonoObject *r_spawn_prop(B40 *t, intptr_t bp) { return spawn("Prop", 0, t, bp); }
+static MonoObject *r_spawn_agent(B40 *t, intptr_t creature, int32_t local) { return spawn("Agent", local ? 2 : 1, t, creature); }
+static int32_t r_iterate_prop(int32_t *id) { return iterate(id, 0); }
+static int32_t r_iterate_agent(int32_t *id) { return iterate(id, 1); }
+static int32_t r_iterate_local_agent(int32_t *id) { return iterate(id, 2); }
+static MonoObject *r_placed(int32_t id) { Placed *r = placed_of(id); return r ? target(r->obj) : NULL; }
+static B40 r_placed_pos(int32_t id) { Placed *r = placed_of(id); B40 z = z_B40(); return r ? r->t : z; }
+static void r_placed_set_pos(int32_t id, B40 *t) { Placed *r = placed_of(id); if (r && t) r->t = *t; }
+static MonoObject *r_placed_asset(int32_t id) { Placed *r = placed_of(id); return r ? target(r->asset) : NULL; }
+static MonoObject *r_placed_entity(int32_t id) { Placed *r = placed_of(id); return r ? target(r->entity) : NULL; }
+static void r_placed_remove(int32_t id, int32_t keep) { Placed *r = placed_of(id); if (r) r->live = 0; }
+static void clear(int kind, int kind2) { for (int i = 0; i < nplaced; i++) if (placed[i].kind == kind || placed[i].kind == kind2) placed[i].live = 0; }
+static void r_clear_props(void) { clear(0, 0); }
+static void r_clear_agents(void) { clear(1, 2); }
 
 static MonoObject *r_asset_copy(intptr_t p)
 {
@@ -584,7 +681,10 @@ static const struct { const char *cls, *name, *sig; void *fn; const char *key; }
 	{ "World", "INTL_GetScene", "o:", SINGLE },
 	{ "World", "INTL_GetView", "o:", SINGLE },
 	{ "Scene", "INTL_GetTerrain", "o:p", SINGLE, "Scene.Terrain" },
-	{ "Scene", "INTL_CreateTerrain", "o:prfr", SINGLE, "Scene.Terrain" },
+	{ "Scene", "INTL_CreateTerrain", "o:prfr", r_create_terrain },
+	{ "Terrain", "INTL_GetNumTiles", "{ii}:p", r_terrain_tiles },
+	{ "Terrain", "INTL_GetTileSize", "f:p", r_terrain_tile_size },
+	{ "Terrain", "INTL_GetOffset", "{ff}:p", r_terrain_offset },
 	{ "Game", "INTL_Message", "v:si", r_message },
 	{ "Game", "INTL_IsDedicatedServer", "b:", r_dedicated },
 	{ "Game", "INTL_GetUserDirectoryPath", "s:", r_user_dir },
@@ -599,6 +699,23 @@ static const struct { const char *cls, *name, *sig; void *fn; const char *key; }
 	{ "Assets", "INTL_GetMany", "o:osb", r_asset_many },
 	{ "Assets", "INTL_CreateCopy", "o:p", r_asset_copy },
 	{ "Asset", "INTL_GetMetadata", "s:ps", r_metadata },
+	{ "Asset", "INTL_GetPath", "s:p", r_asset_get_path },
+	{ "Asset", "INTL_GetGuid", "{ihhBBBBBBBB}:p", r_asset_get_guid },
+	{ "World", "INTL_SpawnProp", "o:rp", r_spawn_prop },
+	{ "World", "INTL_IterateProp", "b:r", r_iterate_prop },
+	{ "World", "INTL_GetPropById", "o:i", r_placed },
+	{ "World", "INTL_ClearProps", "v:", r_clear_props },
+	{ "World", "INTL_SpawnAgent", "o:rpb", r_spawn_agent },
+	{ "World", "INTL_IterateAgent", "b:r", r_iterate_agent },
+	{ "World", "INTL_GetAgentById", "o:i", r_placed },
+	{ "World", "INTL_IterateLocalAgent", "b:r", r_iterate_local_agent },
+	{ "World", "INTL_GetLocalAgentById", "o:i", r_placed },
+	{ "World", "INTL_ClearAgents", "v:", r_clear_agents },
+	{ "Prop", "INTL_GetBlueprint", "o:i", r_placed_asset },
+	{ "*", "INTL_GetPosition", "{{ffff}{fff}{fff}}:i", r_placed_pos },
+	{ "*", "INTL_SetPosition", "v:ir", r_placed_set_pos },
+	{ "*", "INTL_GetEntity", "o:i", r_placed_entity },
+	{ "*", "INTL_Remove", "v:ib", r_placed_remove },
 	{ "Entity", "INTL_GetLightInstanceLight", "o:pi", NEW },
 	{ "Entity", "INTL_AddModelInstance", "{l}:ppr", r_add_model_ref },
 	{ "Entity", "INTL_AddAnimatedModelInstance", "{l}:ppir", r_add_animated_model },
@@ -611,6 +728,7 @@ static const struct { const char *cls, *name, *sig; void *fn; const char *key; }
 	{ "Entity", "INTL_ClearModelInstances", "v:p", r_clear_models },
 	{ "Model", "INTL_GetPartCount", "i:pi", r_part_count },
 	{ "Model", "INTL_GetMesh", "o:pii", r_model_mesh },
+	{ "Model", "INTL_GetMaterial", "o:pii", r_model_material },
 	{ "Model", "INTL_GetBoundingVolume", "v:prr", r_model_bounds },
 	{ "MeshVertexCollection", "INTL_GetCount", "i:p", r_vertex_count },
 	{ "MeshVertexCollection", "INTL_Get", "{{fff}{fff}{fff}f{ff}i}:pi", r_vertex },

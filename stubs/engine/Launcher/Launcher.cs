@@ -110,6 +110,13 @@ namespace BelroTo.EngineStandin
 			{
 				object map = Activator.CreateInstance(mod.GetType("BelroTo.Mod.MapFile", true));
 				Call(map.GetType().GetMethod("LoadBlank"), map);
+				// The barracks stands its character on the menu map's spawn_point prop (a blueprint the library holds).
+				object prop = Activator.CreateInstance(mod.GetType("BelroTo.Mod.MapProp", true));
+				object blueprint = _sdk.GetType("BelroTo.Sdk.Internals.Assets").GetMethod("Get", new[] { typeof(string) })
+					.MakeGenericMethod(_sdk.GetType("BelroTo.Sdk.Internals.Blueprint")).Invoke(null, new object[] { "/mod/x-misc/spawn_point" });
+				prop.GetType().GetProperty("Blueprint").SetValue(prop, blueprint.GetType().GetProperty("Guid").GetValue(blueprint));
+				prop.GetType().GetProperty("Transform").SetValue(prop, _sdk.GetType("BelroTo.Sdk.Internals.Transform").GetField("Identity").GetValue(null));
+				((System.Collections.IList)map.GetType().GetProperty("Props").GetValue(map)).Add(prop);
 				Call(map.GetType().GetMethod("Save"), map, menuMap);
 			}
 			if (mod != null)

@@ -81,7 +81,7 @@ namespace BelroTo.Mod.Systems.Barracks
             _value = new CurrencyLabel
             {
                 LargeIcon  = true,
-                IconAlign  = Alignment.MiddleRight,
+                IconAlign  = Alignment.Right,
                 TextAlign  = Alignment.BottomCenter,
                 Size       = new Size(0f, 30f),
                 Dock       = DockStyle.Top,
