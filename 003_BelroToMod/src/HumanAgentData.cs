@@ -112,8 +112,8 @@ namespace BelroTo.Mod
         /// The raw value goes into CombatStats before clamping, so a negative value is stored and
         /// sent to clients as is, while the derived modifiers use it clamped to zero. With Strength
         /// 15, DamageModifier = 0.775 + 0.15 = 0.925. With Dexterity 15, SpeedModifier = 0.93 +
-        /// 0.08 = 1.01. With Constitution 15, HpModifier = 24.9. Any stat without a case here
-        /// throws, so every CombatStats member needs one, because AssignAgent sets them all.
+        /// 0.08 = 1.01. With Constitution 15, HpModifier = 24.9. A stat without a case here is
+        /// only stored (AssignAgent sets them all).
         /// </summary>
         public void SetStat(CombatStats stats,int value)
         {
@@ -140,7 +140,7 @@ namespace BelroTo.Mod
                 break;
            
                 default:
-                    throw new ArgumentOutOfRangeException(nameof (stats), stats, null);
+                    break;
             }
         }
 
