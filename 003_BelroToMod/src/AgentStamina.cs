@@ -85,13 +85,41 @@ internal class AgentStamina
         }
     }
 
+    /// <summary>
+    /// True when the stamina left covers the loss. Deplete takes the loss even when it does not
+    /// (UpdateStamina clamps at 0); a drain restarts the refill cooldown.
+    /// </summary>
     public bool DrainStaminaCheck(float loss, bool deplete = true, bool sync = false)
     {
-        return true;
+        var enough = _stamina >= loss;
+        if (enough || deplete)
+        {
+            _stamina -= loss;
+            _lastStaminaDrain = World.Time;
+            if (sync)
+                SendToPlayer();
+        }
+        return enough;
     }
 
+    /// <summary>
+    /// Balance never drops below minValue by a drain, e.g. 0.5 lost with minimum 0.5 from full
+    /// leaves 0.5.
+    /// </summary>
     public void DrainBalance(float loss, float minValue = 0, bool sync = true)
     {
+        _balance = Math.Max(minValue, _balance - loss);
+        if (sync)
+            SendToPlayer();
+    }
+
+    /// <summary>
+    /// The server tells the agent's own player, whose client takes the values through Override.
+    /// </summary>
+    private void SendToPlayer()
+    {
+        if (Sdk.Internals.Network.Network.IsServer && _agent.Player != null)
+            BelroTo.Game.LogicStamina?.SendStaminaLossMessage.SendToClient(_agent.Player, _balance, _stamina, _longStamina);
     }
 
     /// <summary>

@@ -145,10 +145,13 @@ namespace BelroTo.Mod
         {
         }
 
+        /// <summary>
+        /// The running states stop while the old agent is still set, since their OnStop acts on it.
+        /// </summary>
         public override void SetAgent(Agent agent)
         {
-            base.SetAgent(agent);
             _hsm.StopHSM();
+            base.SetAgent(agent);
             if (agent != null)
             {
                 _hsm.StartHSM();

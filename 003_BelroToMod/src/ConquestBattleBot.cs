@@ -107,6 +107,8 @@ namespace BelroTo.Mod
         public override Agent SpawnAgent(Transform pos)
         {
             Agent agent = SuperKludge.SpawnFighter(pos);
+            // The fighter's agent data, as PlayerData.SpawnAgent gives a player's agent.
+            agent.CreateAndGet<HumanAgentData>();
             BotAgent = agent;
             _duellingAi.BotAgent = agent;
             _bowmanAi.BotAgent = agent;

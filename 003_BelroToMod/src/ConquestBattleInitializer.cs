@@ -1,6 +1,7 @@
 using System.IO;
 using System.Linq;
 using Newtonsoft.Json;
+using BelroTo.Mod.GameModes.ConquestBattle;
 using BelroTo.Sdk.Internals;
 
 // ReSharper disable ArrangeAccessorOwnerBody
@@ -117,6 +118,9 @@ namespace BelroTo.Mod
                 firstTeam,
                 secondTeam
             };
+            // Each team's main spawnpoint stands at its configured spawn position.
+            ConquestControllers.Spawnpoints.Spawnpoints.Add(new ConquestBattleMainSpawpoint(_firstTeamSpawn) { Id = 0, Team = firstTeam, SpawnPointType = ConquestBattleSpawnpointType.MainSpawnpointType });
+            ConquestControllers.Spawnpoints.Spawnpoints.Add(new ConquestBattleMainSpawpoint(_secondTeamSpawn) { Id = 1, Team = secondTeam, SpawnPointType = ConquestBattleSpawnpointType.MainSpawnpointType });
         }
 
         private void SetUpMap()

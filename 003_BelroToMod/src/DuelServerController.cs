@@ -82,9 +82,9 @@ namespace BelroTo.Mod {
 
             for (int i = 0; i < _duelBotSpawnPositions.Length; i++)
             {
-                // Slot 0 maps to difficulty value 2, so the three slots cover difficulty values 2,
-                // 3 and 4. RespawnPlayer undoes this with "- 2".
-                Bot.Difficulty diff = (Bot.Difficulty) (i + 2);
+                // Slot 0 maps to difficulty Easy, so the three slots cover Easy, Normal and Hard,
+                // the difficulties the bots are drawn from. RespawnPlayer undoes this with "- Easy".
+                Bot.Difficulty diff = (Bot.Difficulty) (i + (int) Bot.Difficulty.Easy);
 
                 // Each difficulty gets the shared "spawn_point" props plus the props whose name
                 // contains its lowercase difficulty name, such as "spawn_point_easy".
@@ -229,10 +229,9 @@ namespace BelroTo.Mod {
                 {
                     if (data.Bot is DuelistBot duelistBot)
                     {
-                        // Difficulties start at value 2, so subtracting 2 maps them onto the three
-                        // bot spawn slots. A difficulty below 2 or above 4 would index outside the
-                        // three arrays.
-                        var index = (int) duelistBot.SelectedDifficulty - 2;
+                        // Subtracting Easy maps the difficulties onto the three bot spawn slots. A
+                        // difficulty below Easy would index outside the three arrays.
+                        var index = (int) duelistBot.SelectedDifficulty - (int) Bot.Difficulty.Easy;
 
                         // Rotates through the spawn points for this difficulty: the counter
                         // advances once per spawn and the modulo picks the point. With 3 points

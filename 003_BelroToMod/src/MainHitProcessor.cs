@@ -302,7 +302,7 @@ namespace BelroTo.Mod
                     SpeedBonus = speedBonus,
 
                     FinalDamage = dmg,
-                    WeaponName = sourceData.Inventory.MeleeWeapon.Blueprint.Parts[ItemPartEnum.Flags].Item1.Key,
+                    WeaponName = sourceData.Inventory.MeleeWeapon.Blueprint.Parts[ItemPartEnum.Blade].Item1.Key,
                     RawDamage = multiplier * (weaponDamage.Pierce + weaponDamage.Cut + weaponDamage.Blunt),
                     AttackerPlayerSteamId = source.Player?.SteamId ?? 0,
                     VictimPlayerSteamId = (ulong)(victimData.Agent?.Player?.SteamId ?? 0),

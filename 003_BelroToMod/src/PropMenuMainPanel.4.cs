@@ -124,9 +124,9 @@ namespace BelroTo.Mod
                 {
 
                     trailTab.AddChild(BoolField("Manual Height", () => { pathTool.ActivePoint.HasHeight = !pathTool.ActivePoint.HasHeight; }, () => { return pathTool.ActivePoint.HasHeight; }));
-                    // The field is bound by ref to the active point. Any change marks the trail
-                    // for update, which is how a new rotation takes effect.
-                    trailTab.AddChild(FloatField("Force Sideways Rotation", ref pathTool.ActivePoint.ForceRotation, (v) => { pathTool.ActiveTrail.NeedsUpdate = true; }, -180.0f, 180.0f, 1.0f));
+                    // The typed value is stored in the active point, and the change marks the
+                    // trail for update, which is how a new rotation takes effect.
+                    trailTab.AddChild(FloatField("Force Sideways Rotation", ref pathTool.ActivePoint.ForceRotation, (v) => { pathTool.ActivePoint.ForceRotation = v; pathTool.ActiveTrail.NeedsUpdate = true; }, -180.0f, 180.0f, 1.0f));
                 }
 
 
@@ -145,12 +145,12 @@ namespace BelroTo.Mod
 
                 // The 0.1 lower bound keeps the segment size above zero for the trail rebuild that
                 // NeedsUpdate triggers.
-                trailTab.AddChild(FloatField("Split into size (m)", ref pathTool.ActiveTrail.TrailSegmentDistance, (v) => { pathTool.ActiveTrail.NeedsUpdate = true; }, 0.1f, 1000.0f, 1.0f));
+                trailTab.AddChild(FloatField("Split into size (m)", ref pathTool.ActiveTrail.TrailSegmentDistance, (v) => { pathTool.ActiveTrail.TrailSegmentDistance = v; pathTool.ActiveTrail.NeedsUpdate = true; }, 0.1f, 1000.0f, 1.0f));
                 trailTab.AddChild(BoolField("Account for ZDistance", () => { pathTool.ActiveTrail.TrailSegmentAccountForZDistance = !pathTool.ActiveTrail.TrailSegmentAccountForZDistance; }, () => { return pathTool.ActiveTrail.TrailSegmentAccountForZDistance; }));
-                trailTab.AddChild(FloatField("Vertical Offset", ref pathTool.ActiveTrail.VerticalOffset, (v) => { pathTool.ActiveTrail.NeedsUpdate = true; }, -100.0f, 100.0f, 0.1f));
+                trailTab.AddChild(FloatField("Vertical Offset", ref pathTool.ActiveTrail.VerticalOffset, (v) => { pathTool.ActiveTrail.VerticalOffset = v; pathTool.ActiveTrail.NeedsUpdate = true; }, -100.0f, 100.0f, 0.1f));
                 trailTab.AddChild(BoolField("LeadingTransformRotate", () => { pathTool.ActiveTrail.LeadingTransformRotate = !pathTool.ActiveTrail.LeadingTransformRotate; }, () => { return pathTool.ActiveTrail.LeadingTransformRotate; }));
                 trailTab.AddChild(BoolField("RotateNormal", () => { pathTool.ActiveTrail.RotateNormal = !pathTool.ActiveTrail.RotateNormal; }, () => { return pathTool.ActiveTrail.RotateNormal; }));
-                trailTab.AddChild(FloatField("Max Sideways Rotation", ref pathTool.ActiveTrail.MaxSidewaysRotation, (v) => { pathTool.ActiveTrail.NeedsUpdate = true; }, -180.0f, 180.0f, 1.0f));
+                trailTab.AddChild(FloatField("Max Sideways Rotation", ref pathTool.ActiveTrail.MaxSidewaysRotation, (v) => { pathTool.ActiveTrail.MaxSidewaysRotation = v; pathTool.ActiveTrail.NeedsUpdate = true; }, -180.0f, 180.0f, 1.0f));
 
 
                 trailTab.AddSeparator(0.5f);
@@ -201,10 +201,11 @@ namespace BelroTo.Mod
                 meshTab.AddChild(AssetPicker("Blueprints", trailMesh.Blueprints, true, () => { _mapEditor.TrailTool.ActiveTrail.NeedsUpdate = true; _mapEditor.TrailTool.Update(0.0f); }));
                 meshTab.AddChild(AssetPicker("Decals", trailMesh.Decals, true, () => { _mapEditor.TrailTool.ActiveTrail.NeedsUpdate = true; _mapEditor.TrailTool.Update(0.0f); }));
                 meshTab.AddChild(AssetPicker("Material", trailMesh.Materials, false, () => { _mapEditor.TrailTool.ActiveTrail.NeedsUpdate = true; _mapEditor.TrailTool.Update(0.0f); }, 1));
-                meshTab.AddChild(IntField("Seed", ref trailMesh.Seed, (v) => { _mapEditor.TrailTool.ActiveTrail.NeedsUpdate = true; _mapEditor.TrailTool.Update(0.0f); }, 0, int.MaxValue, 1));
+                meshTab.AddChild(IntField("Seed", ref trailMesh.Seed, (v) => { trailMesh.Seed = v; _mapEditor.TrailTool.ActiveTrail.NeedsUpdate = true; _mapEditor.TrailTool.Update(0.0f); }, 0, int.MaxValue, 1));
                 meshTab.AddChild(BoolField("Terraforming", () => { trailMesh.IsTerraforming = !trailMesh.IsTerraforming; _mapEditor.TrailTool.ActiveTrail.NeedsUpdate = true; _mapEditor.TrailTool.Update(0.0f); }, () => { return trailMesh.IsTerraforming; }));
                 meshTab.AddChild(FloatField("Terraforming Hard (m)", ref trailMesh.TerraformingDistance.X, (v) =>
                 {
+                    trailMesh.TerraformingDistance.X = v;
                     // Keeps falloff (Y) at least as large as the hard radius (X). For example,
                     // setting hard to 3 while falloff is 2 raises falloff to 3.
                     trailMesh.TerraformingDistance.Y = Math.Max(trailMesh.TerraformingDistance.X, trailMesh.TerraformingDistance.Y);
@@ -213,16 +214,18 @@ namespace BelroTo.Mod
                 }, -10.0f, 10.0f, 0.1f));
                 meshTab.AddChild(FloatField("Terraforming Falloff (m)", ref trailMesh.TerraformingDistance.Y, (v) =>
                 {
+                    trailMesh.TerraformingDistance.Y = v;
                     // The same clamp is applied when falloff itself is edited: lowering it below
                     // the hard radius snaps it back up to X.
                     trailMesh.TerraformingDistance.Y = Math.Max(trailMesh.TerraformingDistance.X, trailMesh.TerraformingDistance.Y);
                     _mapEditor.TrailTool.ActiveTrail.NeedsUpdate = true;
                     _mapEditor.TrailTool.Update(0.0f);
                 }, 0.0f, 10.0f, 0.1f));
-                meshTab.AddChild(FloatField("Terraforming Vertical (m)", ref trailMesh.TerraformingDistance.Z, (v) => { _mapEditor.TrailTool.ActiveTrail.NeedsUpdate = true; _mapEditor.TrailTool.Update(0.0f); }, -10.0f, 10.0f, 0.1f));
-                meshTab.AddChild(FloatField("Common Minimum Meshsize", ref trailMesh.TrailMeshSegmentDistance, (v) => { _mapEditor.TrailTool.ActiveTrail.NeedsUpdate = true; _mapEditor.TrailTool.Update(0.0f); }, 0.1f, 100.0f, 0.5f));
+                meshTab.AddChild(FloatField("Terraforming Vertical (m)", ref trailMesh.TerraformingDistance.Z, (v) => { trailMesh.TerraformingDistance.Z = v; _mapEditor.TrailTool.ActiveTrail.NeedsUpdate = true; _mapEditor.TrailTool.Update(0.0f); }, -10.0f, 10.0f, 0.1f));
+                meshTab.AddChild(FloatField("Common Minimum Meshsize", ref trailMesh.TrailMeshSegmentDistance, (v) => { trailMesh.TrailMeshSegmentDistance = v; _mapEditor.TrailTool.ActiveTrail.NeedsUpdate = true; _mapEditor.TrailTool.Update(0.0f); }, 0.1f, 100.0f, 0.5f));
                 meshTab.AddChild(FloatField("Vegetation Displ. min", ref trailMesh.VegetationDisplacement.X, (v) =>
                 {
+                    trailMesh.VegetationDisplacement.X = v;
                     // Keeps the maximum displacement at least equal to the minimum. For example,
                     // setting min to 4 when max is 2 raises max to 4.
                     trailMesh.VegetationDisplacement.Y = Math.Max(trailMesh.VegetationDisplacement.X, trailMesh.VegetationDisplacement.Y);
@@ -231,6 +234,7 @@ namespace BelroTo.Mod
                 }, 0.0f, 10.0f, 0.1f));
                 meshTab.AddChild(FloatField("Vegetation Displ. max", ref trailMesh.VegetationDisplacement.Y, (v) =>
                 {
+                    trailMesh.VegetationDisplacement.Y = v;
                     // Lowering the maximum below the minimum snaps it back up to the minimum.
                     trailMesh.VegetationDisplacement.Y = Math.Max(trailMesh.VegetationDisplacement.X, trailMesh.VegetationDisplacement.Y);
                     _mapEditor.TrailTool.ActiveTrail.NeedsUpdate = true;
@@ -238,21 +242,21 @@ namespace BelroTo.Mod
                 }, 0.0f, 10.0f, 0.1f));
                 meshTab.AddChild(AssetPicker("Inner Models", trailMesh.InnerModels, true, () => { _mapEditor.TrailTool.ActiveTrail.NeedsUpdate = true; _mapEditor.TrailTool.Update(0.0f); }, 128));
 
-                // The detail fields bind by ref to whichever inner model is currently selected in
+                // The detail fields edit whichever inner model is currently selected in
                 // the picker. Choosing another entry only shows up after the panel is rebuilt.
                 var inner = AssetPickerActiveSelection(trailMesh.InnerModels, true);
                 if (inner != null)
                 {
 
                     meshTab.AddSeparator(0.5f);
-                    meshTab.AddChild(FloatField("Steptype at min Z", ref inner.StepMinOffset, (v) => { _mapEditor.TrailTool.ActiveTrail.NeedsUpdate = true; _mapEditor.TrailTool.Update(0.0f); }, -10.0f, 10.0f, 0.1f));
-                    meshTab.AddChild(FloatField("Distance between", ref inner.DistanceBetweenModels, (v) => { _mapEditor.TrailTool.ActiveTrail.NeedsUpdate = true; _mapEditor.TrailTool.Update(0.0f); }, -10.0f, 10.0f, 0.1f));
-                    meshTab.AddChild(FloatField("X Offset", ref inner.Offset.X, (v) => { _mapEditor.TrailTool.ActiveTrail.NeedsUpdate = true; _mapEditor.TrailTool.Update(0.0f); }, -10.0f, 10.0f, 0.1f));
-                    meshTab.AddChild(FloatField("Y Offset", ref inner.Offset.Y, (v) => { _mapEditor.TrailTool.ActiveTrail.NeedsUpdate = true; _mapEditor.TrailTool.Update(0.0f); }, -10.0f, 10.0f, 0.1f));
-                    meshTab.AddChild(FloatField("Z Offset", ref inner.Offset.Z, (v) => { _mapEditor.TrailTool.ActiveTrail.NeedsUpdate = true; _mapEditor.TrailTool.Update(0.0f); }, -10.0f, 10.0f, 0.1f));
-                    meshTab.AddChild(FloatField("X Rot", ref inner.Rotation.X, (v) => { _mapEditor.TrailTool.ActiveTrail.NeedsUpdate = true; _mapEditor.TrailTool.Update(0.0f); }, -360.0f, 360.0f, 1.0f));
-                    meshTab.AddChild(FloatField("Y Rot", ref inner.Rotation.Y, (v) => { _mapEditor.TrailTool.ActiveTrail.NeedsUpdate = true; _mapEditor.TrailTool.Update(0.0f); }, -360.0f, 360.0f, 1.0f));
-                    meshTab.AddChild(FloatField("Z Rot", ref inner.Rotation.Z, (v) => { _mapEditor.TrailTool.ActiveTrail.NeedsUpdate = true; _mapEditor.TrailTool.Update(0.0f); }, -360.0f, 360.0f, 1.0f));
+                    meshTab.AddChild(FloatField("Steptype at min Z", ref inner.StepMinOffset, (v) => { inner.StepMinOffset = v; _mapEditor.TrailTool.ActiveTrail.NeedsUpdate = true; _mapEditor.TrailTool.Update(0.0f); }, -10.0f, 10.0f, 0.1f));
+                    meshTab.AddChild(FloatField("Distance between", ref inner.DistanceBetweenModels, (v) => { inner.DistanceBetweenModels = v; _mapEditor.TrailTool.ActiveTrail.NeedsUpdate = true; _mapEditor.TrailTool.Update(0.0f); }, -10.0f, 10.0f, 0.1f));
+                    meshTab.AddChild(FloatField("X Offset", ref inner.Offset.X, (v) => { inner.Offset.X = v; _mapEditor.TrailTool.ActiveTrail.NeedsUpdate = true; _mapEditor.TrailTool.Update(0.0f); }, -10.0f, 10.0f, 0.1f));
+                    meshTab.AddChild(FloatField("Y Offset", ref inner.Offset.Y, (v) => { inner.Offset.Y = v; _mapEditor.TrailTool.ActiveTrail.NeedsUpdate = true; _mapEditor.TrailTool.Update(0.0f); }, -10.0f, 10.0f, 0.1f));
+                    meshTab.AddChild(FloatField("Z Offset", ref inner.Offset.Z, (v) => { inner.Offset.Z = v; _mapEditor.TrailTool.ActiveTrail.NeedsUpdate = true; _mapEditor.TrailTool.Update(0.0f); }, -10.0f, 10.0f, 0.1f));
+                    meshTab.AddChild(FloatField("X Rot", ref inner.Rotation.X, (v) => { inner.Rotation.X = v; _mapEditor.TrailTool.ActiveTrail.NeedsUpdate = true; _mapEditor.TrailTool.Update(0.0f); }, -360.0f, 360.0f, 1.0f));
+                    meshTab.AddChild(FloatField("Y Rot", ref inner.Rotation.Y, (v) => { inner.Rotation.Y = v; _mapEditor.TrailTool.ActiveTrail.NeedsUpdate = true; _mapEditor.TrailTool.Update(0.0f); }, -360.0f, 360.0f, 1.0f));
+                    meshTab.AddChild(FloatField("Z Rot", ref inner.Rotation.Z, (v) => { inner.Rotation.Z = v; _mapEditor.TrailTool.ActiveTrail.NeedsUpdate = true; _mapEditor.TrailTool.Update(0.0f); }, -360.0f, 360.0f, 1.0f));
                 }
 
                 meshTab.AddChild(AssetPicker("Outer Models", trailMesh.OuterModels, true, () => { _mapEditor.TrailTool.ActiveTrail.NeedsUpdate = true; _mapEditor.TrailTool.Update(0.0f); }, 128, false));
@@ -264,20 +268,20 @@ namespace BelroTo.Mod
                 {
 
                     meshTab.AddSeparator(0.5f);
-                    meshTab.AddChild(FloatField("Steptype at min Z", ref outer.StepMinOffset, (v) => { _mapEditor.TrailTool.ActiveTrail.NeedsUpdate = true; _mapEditor.TrailTool.Update(0.0f); }, -10.0f, 10.0f, 0.1f));
-                    meshTab.AddChild(FloatField("Distance between", ref outer.DistanceBetweenModels, (v) => { _mapEditor.TrailTool.ActiveTrail.NeedsUpdate = true; _mapEditor.TrailTool.Update(0.0f); }, -10.0f, 10.0f, 0.1f));
-                    meshTab.AddChild(FloatField("X Offset", ref outer.Offset.X, (v) => { _mapEditor.TrailTool.ActiveTrail.NeedsUpdate = true; _mapEditor.TrailTool.Update(0.0f); }, -10.0f, 10.0f, 0.1f));
-                    meshTab.AddChild(FloatField("Y Offset", ref outer.Offset.Y, (v) => { _mapEditor.TrailTool.ActiveTrail.NeedsUpdate = true; _mapEditor.TrailTool.Update(0.0f); }, -10.0f, 10.0f, 0.1f));
-                    meshTab.AddChild(FloatField("Z Offset", ref outer.Offset.Z, (v) => { _mapEditor.TrailTool.ActiveTrail.NeedsUpdate = true; _mapEditor.TrailTool.Update(0.0f); }, -10.0f, 10.0f, 0.1f));
-                    meshTab.AddChild(FloatField("X Rot", ref outer.Rotation.X, (v) => { _mapEditor.TrailTool.ActiveTrail.NeedsUpdate = true; _mapEditor.TrailTool.Update(0.0f); }, -360.0f, 360.0f, 1.0f));
-                    meshTab.AddChild(FloatField("Y Rot", ref outer.Rotation.Y, (v) => { _mapEditor.TrailTool.ActiveTrail.NeedsUpdate = true; _mapEditor.TrailTool.Update(0.0f); }, -360.0f, 360.0f, 1.0f));
-                    meshTab.AddChild(FloatField("Z Rot", ref outer.Rotation.Z, (v) => { _mapEditor.TrailTool.ActiveTrail.NeedsUpdate = true; _mapEditor.TrailTool.Update(0.0f); }, -360.0f, 360.0f, 1.0f));
+                    meshTab.AddChild(FloatField("Steptype at min Z", ref outer.StepMinOffset, (v) => { outer.StepMinOffset = v; _mapEditor.TrailTool.ActiveTrail.NeedsUpdate = true; _mapEditor.TrailTool.Update(0.0f); }, -10.0f, 10.0f, 0.1f));
+                    meshTab.AddChild(FloatField("Distance between", ref outer.DistanceBetweenModels, (v) => { outer.DistanceBetweenModels = v; _mapEditor.TrailTool.ActiveTrail.NeedsUpdate = true; _mapEditor.TrailTool.Update(0.0f); }, -10.0f, 10.0f, 0.1f));
+                    meshTab.AddChild(FloatField("X Offset", ref outer.Offset.X, (v) => { outer.Offset.X = v; _mapEditor.TrailTool.ActiveTrail.NeedsUpdate = true; _mapEditor.TrailTool.Update(0.0f); }, -10.0f, 10.0f, 0.1f));
+                    meshTab.AddChild(FloatField("Y Offset", ref outer.Offset.Y, (v) => { outer.Offset.Y = v; _mapEditor.TrailTool.ActiveTrail.NeedsUpdate = true; _mapEditor.TrailTool.Update(0.0f); }, -10.0f, 10.0f, 0.1f));
+                    meshTab.AddChild(FloatField("Z Offset", ref outer.Offset.Z, (v) => { outer.Offset.Z = v; _mapEditor.TrailTool.ActiveTrail.NeedsUpdate = true; _mapEditor.TrailTool.Update(0.0f); }, -10.0f, 10.0f, 0.1f));
+                    meshTab.AddChild(FloatField("X Rot", ref outer.Rotation.X, (v) => { outer.Rotation.X = v; _mapEditor.TrailTool.ActiveTrail.NeedsUpdate = true; _mapEditor.TrailTool.Update(0.0f); }, -360.0f, 360.0f, 1.0f));
+                    meshTab.AddChild(FloatField("Y Rot", ref outer.Rotation.Y, (v) => { outer.Rotation.Y = v; _mapEditor.TrailTool.ActiveTrail.NeedsUpdate = true; _mapEditor.TrailTool.Update(0.0f); }, -360.0f, 360.0f, 1.0f));
+                    meshTab.AddChild(FloatField("Z Rot", ref outer.Rotation.Z, (v) => { outer.Rotation.Z = v; _mapEditor.TrailTool.ActiveTrail.NeedsUpdate = true; _mapEditor.TrailTool.Update(0.0f); }, -360.0f, 360.0f, 1.0f));
                 }
 
-                meshTab.AddChild(FloatField("Inner Models Distance", ref trailMesh.InnerModelsDistance, (v) => { _mapEditor.TrailTool.ActiveTrail.NeedsUpdate = true; _mapEditor.TrailTool.Update(0.0f); }, 0.0f, 10.0f, 0.1f));
+                meshTab.AddChild(FloatField("Inner Models Distance", ref trailMesh.InnerModelsDistance, (v) => { trailMesh.InnerModelsDistance = v; _mapEditor.TrailTool.ActiveTrail.NeedsUpdate = true; _mapEditor.TrailTool.Update(0.0f); }, 0.0f, 10.0f, 0.1f));
                 // Density is limited to the range 0 to 1, in steps of 0.01.
-                meshTab.AddChild(FloatField("Inner Models Density", ref trailMesh.InnerModelsDensity, (v) => { _mapEditor.TrailTool.ActiveTrail.NeedsUpdate = true; _mapEditor.TrailTool.Update(0.0f); }, 0.0f, 1.0f, 0.01f));
-                meshTab.AddChild(FloatField("Outer Models Distance", ref trailMesh.OuterModelsDistance, (v) => { _mapEditor.TrailTool.ActiveTrail.NeedsUpdate = true; _mapEditor.TrailTool.Update(0.0f); }, 0.0f, 10.0f, 0.1f));
+                meshTab.AddChild(FloatField("Inner Models Density", ref trailMesh.InnerModelsDensity, (v) => { trailMesh.InnerModelsDensity = v; _mapEditor.TrailTool.ActiveTrail.NeedsUpdate = true; _mapEditor.TrailTool.Update(0.0f); }, 0.0f, 1.0f, 0.01f));
+                meshTab.AddChild(FloatField("Outer Models Distance", ref trailMesh.OuterModelsDistance, (v) => { trailMesh.OuterModelsDistance = v; _mapEditor.TrailTool.ActiveTrail.NeedsUpdate = true; _mapEditor.TrailTool.Update(0.0f); }, 0.0f, 10.0f, 0.1f));
             }
 
 

@@ -273,7 +273,7 @@ namespace BelroTo.Mod
                 SpeedBonus = 0f,
                 DistanceTraveled = distance2D,
                 FinalDamage = calcDmg,
-                WeaponName = projectileData.Weapon.Blueprint.Parts[ItemPartEnum.Projectile].Item1.Key,
+                WeaponName = projectileData.Weapon.Blueprint.Parts[ItemPartEnum.Bow].Item1.Key,
                 HeightDifference = heightDifference,
                 RawDamage = speedMultiplier * powerMaxSpeedModifier *
                             (pureDmg.Pierce + pureDmg.Cut + pureDmg.Blunt),

@@ -77,15 +77,13 @@ namespace MasterServer
 				return item;
 			});
 
-			// the shop's price is the unlockable's Threshold, a sale gives half of it back (at least 1),
-			// as the client's ShopModel shows them
+			// the prices the client shows (ShopModel.SyncItems): Cost = the unlockable's Threshold, a sale
+			// gives Max(Cost / 2, 1)
 			On("POST", "api/Battlegrounds/Shop/Buy/{id}", r =>
 			{
 				var u = Store.Template.MasterData.Unlockables.FirstOrDefault(x => x.Id == r.QL("masterdataitemid"));
 				if (u == null)
 					return Fail(400, "Unknown item");
-				if (r.Player.Inventory.Any(i => i.UnlockedItemId == u.Id))
-					return Fail(400, "Already owned");
 				var points = r.Player.Character.Points;
 				if (points.Currency < u.Threshold)
 					return Fail(400, "Not enough currency");

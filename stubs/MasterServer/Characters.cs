@@ -1,6 +1,6 @@
 // Stands in for the master server's character actions (BelroTo.Mod's CharactersModel): leveling
-// changesets checked with BelroTo.Common's own leveling model, respecs, appearance, title, retirement,
-// loot chests and quest claims. The answer is an empty 200 (the client then reloads the barracks data).
+// changesets checked with BelroTo.Common's own leveling model, respec tokens, appearance, title,
+// retirement, loot chests and quest claims. The answer is an empty 200 (the client then reloads the barracks data).
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -27,38 +27,20 @@ namespace MasterServer
 				Keep(c, m, m.NewPoints.ToDto());
 				return null;
 			});
-			// for a FullRespec token: every stat, skill and perk back to the minimum, their points refunded
-			// by the leveling model (which would ask a respec token for each lowered level: not here)
+			// a full respec token or a Masterwort root is used up; what it gives back is the real backend's
+			// rule (the stand-in keeps none): the character stays as it is
 			Act("ApplyFullRespec", (r, c) =>
 			{
 				if (c.Points.FullRespec <= 0)
 					return "No full respec left";
-				var stats = CharacterStatsDto.CreateWithMinValues();
-				var skills = CharacterSkillsDto.CreateWithMinValues();
-				var points = Store.Copy(c.Points);
-				points.Respec = 1000000;
-				var m = Leveling(c, new CharacterLevelingChangesetDto
-				{
-					Stats = new CharacterStatsDto { Health = stats.Health - c.Stats.Health, Damage = stats.Damage - c.Stats.Damage,
-						MovementSpeed = stats.MovementSpeed - c.Stats.MovementSpeed, AttackSpeed = stats.AttackSpeed - c.Stats.AttackSpeed },
-					Skills = new CharacterSkillsDto { Melee = skills.Melee - c.Skills.Melee, Ranged = skills.Ranged - c.Skills.Ranged,
-						Cavalry = skills.Cavalry - c.Skills.Cavalry, Armor = skills.Armor - c.Skills.Armor },
-					SoldPerks = new List<CharacterPerk>(c.Perks)
-				}, points);
-				points = c.Points;
-				points.FullRespec--;
-				points.Stat = m.NewPoints.Stat;
-				points.Skill = m.NewPoints.Skill;
-				Keep(c, m, points);
+				c.Points.FullRespec--;
 				return null;
 			});
-			// a Masterwort root: "refund 5 respec points" as the character screen tells
 			Act("ApplyRespecItem", (r, c) =>
 			{
 				if (c.Points.RespecItems <= 0)
 					return "No respec item left";
 				c.Points.RespecItems--;
-				c.Points.Respec += 5;
 				return null;
 			});
 			Act("SetAppearance", (r, c) =>
@@ -74,23 +56,10 @@ namespace MasterServer
 				c.SelectedTitle = title ?? c.SelectedTitle;
 				return title == null ? "Unknown title" : null;
 			});
-			// a new generation from level 1 with the chosen bonus (Two...: +2), the unlocked perk and item
+			// the character starts its next generation; what the choice gives is the real backend's rule
 			Act("Retire", (r, c) =>
 			{
-				var dto = r.BodyAs<CharacterRetirementDto>() ?? new CharacterRetirementDto();
-				var choice = dto.RetirementChoice.ToString();
-				var stat = choice.Replace("Two", "");
-				if (stat != "None")
-					c.Stats[(CharacterStat)Enum.Parse(typeof(CharacterStat), stat)] += choice.StartsWith("Two") ? 2 : 1;
 				c.Generation++;
-				c.Level = 1;
-				c.Xp = 0;
-				var perk = Store.Template.MasterData.Perks.FirstOrDefault(x => x.Id == dto.UnlockedPerkId);
-				if (perk != null && !c.UnlockedPerks.Contains(perk.Type))
-					c.UnlockedPerks.Add(perk.Type);
-				var u = Store.Template.MasterData.Unlockables.FirstOrDefault(x => x.Id == dto.ItemId);
-				if (u != null)
-					r.Player.Inventory.Add(Barracks.ItemFrom(u));
 				return null;
 			});
 

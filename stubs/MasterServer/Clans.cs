@@ -44,7 +44,7 @@ namespace MasterServer
 					ClanName = clan?.Details.Name,
 					ClanID = clan?.Details.Id ?? p.PendingClanId,
 					Rank = clan != null ? p.Rank : ClanRank.None,
-					JoinMessage = clan != null ? ClanMessageType.None : p.JoinMessage,
+					JoinMessage = clan != null ? ClanMessageType.InClan : p.JoinMessage,
 					PreferredDataCenterID = Matchmaking.DataCenters.FirstOrDefault(d => d.Name == clan?.Details.PreferredDataCenter)?.Id ?? 0,
 					ChestCurrency = clan?.ChestCurrency ?? 0
 				};
@@ -81,8 +81,9 @@ namespace MasterServer
 					return Msg(StringID.NameTooShort);
 				if (string.IsNullOrWhiteSpace(d.Tag))
 					return Msg(StringID.TagTooShort);
-				if (All.Values.Any(c => c.Details.Privacy != ClanPrivacy.Disbanded && string.Equals(c.Details.Name, d.Name, StringComparison.OrdinalIgnoreCase)))
-					return Msg(StringID.ClanAlreadyExists);
+				var taken = All.Values.FirstOrDefault(c => c.Details.Privacy != ClanPrivacy.Disbanded && string.Equals(c.Details.Name, d.Name, StringComparison.OrdinalIgnoreCase));
+				if (taken != null)
+					return Msg(StringID.ClanAlreadyExists, taken.Details.Name, taken.Details.Tag);
 				d.Id = All.Count + 1;
 				All[d.Id] = new Clan { Details = d };
 				Join(r.Player, d.Id, ClanRank.Leader);

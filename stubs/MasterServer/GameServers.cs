@@ -25,6 +25,22 @@ namespace MasterServer
 				}).ToList(), false);
 
 			On("GET", "api/BattlegroundsServers/Heartbeat", r => new List<EventDto>(), false);
+
+			// the Epic mode's world server: one tile of an empty world (no players, settlements, props or walls
+			// stored here), its token in the header, and blocks of a thousand new item and prop ids
+			On("GET", "api/GameServerInit/InitServer", r => new Resp
+			{
+				Text = Newtonsoft.Json.JsonConvert.SerializeObject(new EpicServerInitResultDto { TileId = 1, Servers = new Dictionary<int, string>() }),
+				Token = "epic-world-server"
+			}, false);
+			On("GET", "api/Item/GetThousandsIdsQuota", r => Text("1000"), false);
+			On("GET", "api/PropObject/GetIdsQuota", r => Text("1000"), false);
+			On("GET", "api/yield/GetYieldsForServer", r => new List<object>(), false);
+			On("GET", "api/Settlement/GetForServer", r => new List<object>(), false);
+			On("GET", "api/Players/GetForServer", r => new List<object>(), false);
+			On("GET", "api/propobject/GetPropsForTile/{id}", r => new List<object>(), false);
+			On("GET", "api/Walls/GetForServer", r => new Dictionary<long, object>(), false);
+			On("GET", "api/Events/GetEpicEventsForServer", r => new List<object>(), false);
 			On("POST", "api/BattlegroundsServers/PrepTimeComplete", Logged, false);
 			On("POST", "api/Statistics/PlayerCountNotificationSent", Logged, false);
 			On("POST", "api/Statistics/PlayerCountNotificationClientResult", Logged, false);

@@ -1,19 +1,130 @@
-// Stands in for the master server's strategic map (raid mode status per region), the epic global map
-// and the epic battles list. The stand-in holds no map objectives, settlements or epic battles, so
-// their lists stay empty and the actions on them are refused (orders, garrisons and SelectBattle get
-// the unknown path's 404).
+// Stands in for the master server's strategic map (Militari: its regions, the clans' strongholds, the
+// armies players enlist), the epic global map, the epic battles list and the Epic mode's campaign
+// (sign-up to a kingdom, the world). No battles are fought here: armies stay enlisting. The epic global
+// map holds no settlements (orders and garrisons get the unknown path's 404); the epic battles list
+// holds one battle to join.
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using BelroTo.Common;
 using BelroTo.Common.Battlegrounds.Dto;
 using BelroTo.Common.EpicBattle;
+using BelroTo.Common.Master.Dto.Epic;
+using BelroTo.Common.Master.Dto.EpicNew;
+using ArmyOrderDto = BelroTo.Common.Battlegrounds.Dto.ArmyOrderDto;
 using static MasterServer.Server;
 
 namespace MasterServer
 {
 	static class Maps
 	{
+		/// <summary>The epic battles open to join: the stand-in starts with one (no campaign makes more).</summary>
+		public static readonly List<EpicBattleShortInformationDto> EpicBattles = new List<EpicBattleShortInformationDto>
+		{
+			new EpicBattleShortInformationDto
+			{
+				Id = 1, Attacker = 1, Defender = 2, AttackersName = "Northmen", DefendersName = "Southmen",
+				AttackersTroopsCount = 100, DefendersTroopsCount = 100, Status = EpicBattleShortInformationDto.EpicBattleStatus.Scheduled,
+				StartingTime = DateTime.UtcNow.Date.AddDays(1)
+			}
+		};
+
+		// the Epic campaign: two regions (instances), a kingdom in each and the land around their starts
+		static readonly List<EpicInstanceDto> Instances = new List<EpicInstanceDto>
+		{
+			new EpicInstanceDto { InstanceId = 1, Name = "North", TurnTime = 12, TickTime = TimeSpan.FromHours(1), PeasantsConvertTileCost = 10 },
+			new EpicInstanceDto { InstanceId = 2, Name = "South", TurnTime = 12, TickTime = TimeSpan.FromHours(1), PeasantsConvertTileCost = 10 }
+		};
+		static readonly List<KingdomDto> Kingdoms = new List<KingdomDto>
+		{
+			new KingdomDto { Id = 1, InstanceId = 1, Name = "Highlands", Color = 0xFF2040A0, PlayerIds = new List<long>(), StartPosition = new DiscretePointDto(0, 0) },
+			new KingdomDto { Id = 2, InstanceId = 2, Name = "Lowlands", Color = 0xFFA02020, PlayerIds = new List<long>(), StartPosition = new DiscretePointDto(5, 3) }
+		};
+		static readonly List<TileDto> Tiles = Enumerable.Range(0, 24).Select(i => new TileDto
+		{
+			Id = i + 1, Position = new DiscretePointDto(i % 6, i / 6), TerrainType = TileTerrainType.Field,
+			KingdomOwnerId = i % 6 < 2 ? 1 : i % 6 > 3 ? 2 : 0, IsOwnedByKingdom = i % 6 < 2 || i % 6 > 3
+		}).ToList();
+		static readonly EpicTickInfoDto Tick = new EpicTickInfoDto { LastTick = DateTime.UtcNow, LastTurn = DateTime.UtcNow };
+
+		static EpicPlayerWithPassphraseDto EpicPlayer(Player p)
+		{
+			var kingdom = Kingdoms.FirstOrDefault(k => k.PlayerIds.Contains(p.Id));
+			return kingdom == null ? null : new EpicPlayerWithPassphraseDto { Id = p.Id, Name = p.Name, KingdomId = kingdom.Id };
+		}
+
+		static EpicRegisterDto EpicRegister(Player p)
+		{
+			var me = EpicPlayer(p);
+			return new EpicRegisterDto
+			{
+				EpicInstance = Instances.First(i => i.InstanceId == (Kingdoms.FirstOrDefault(k => k.Id == me?.KingdomId)?.InstanceId ?? 1)),
+				EpicTickInfo = Tick, Kingdoms = Kingdoms, EpicInstances = Instances, SignedUp = me != null, MyPlayer = me
+			};
+		}
+
+		// the strategic map (Militari): its regions, one stronghold per clan (placed when the clan is first seen on
+		// the map) and the armies the players enlist
+		static readonly List<MapObjectiveDto> Regions = new[] { "Greyford", "Oakhill", "Stonebridge" }.Select((name, i) => new MapObjectiveDto
+		{
+			Id = i + 1, Name = name, Type = i == 2 ? MapObjectiveType.AbandonedVillage : MapObjectiveType.InnerFief,
+			MaxTeamSize = 10, MinimumTroops = 50, MaximumTroops = 1000, TroopsGeneratedPerDay = 10, LocationX = 60 + 6 * i, LocationY = 70 + 4 * (i % 2),
+			BattleMap = "raid"
+		}).ToList();
+		static readonly Dictionary<int, MapObjectiveDto> Strongholds = new Dictionary<int, MapObjectiveDto>();
+		static readonly List<MapArmyDto> Armies = new List<MapArmyDto>();
+
+		static MapObjectiveDto StrongholdOf(Clan clan)
+		{
+			if (!Strongholds.TryGetValue(clan.Details.Id, out var home))
+				Strongholds[clan.Details.Id] = home = new MapObjectiveDto
+				{
+					Id = 100 + clan.Details.Id, Name = clan.Details.Name, Type = MapObjectiveType.Stronghold, StrongholdID = 100 + clan.Details.Id,
+					MaxTeamSize = 10, MinimumTroops = 50, MaximumTroops = 1000, LocationX = 56 + 8 * (clan.Details.Id % 6), LocationY = 84
+				};
+			return home;
+		}
+
+		static ClanMapStatusDto MapStatus(Clan c) => new ClanMapStatusDto
+		{
+			Id = c.Details.Id, Name = c.Details.Name, Emblem = c.Details.Emblem, BackgroundColour = c.Details.BackgroundColour, MemberCount = c.Members.Count()
+		};
+
+		/// <summary>An army as one player sees it: the regiments are shown to the army's own clan.</summary>
+		static MapArmyDto ForPlayer(MapArmyDto army, Player p)
+		{
+			var a = Store.Copy(army);
+			a.RegimentCount = army.OurClanRegiments.Count;
+			a.TroopTotal = army.OurClanRegiments.Sum(g => g.Troops);
+			a.PlayerHasRegiment = army.OurClanRegiments.Any(g => g.PlayerId == p.Id);
+			if (army.InitiatingClanID != p.ClanId)
+				a.OurClanRegiments = new List<RegimentDto>();
+			return a;
+		}
+
+		/// <summary>The player's regiment in an army holds the troops given; the player's points pay the difference.</summary>
+		static void SetRegiment(MapArmyDto army, Player p, int troops)
+		{
+			var regiment = army.OurClanRegiments.FirstOrDefault(g => g.PlayerId == p.Id);
+			if (regiment == null)
+				army.OurClanRegiments.Add(regiment = new RegimentDto { ArmyID = army.Id, PlayerId = p.Id, PlayerName = p.Name, PlayerTitle = p.Character.SelectedTitle });
+			p.Character.Points.Troops -= troops - regiment.Troops;
+			regiment.Troops = troops;
+		}
+
+		static object Regiment(Req r)
+		{
+			var army = Armies.FirstOrDefault(a => a.Id == r.QL("armyID"));
+			var troops = (int)r.QL("troops", 0);
+			var had = army?.OurClanRegiments.FirstOrDefault(g => g.PlayerId == r.Player.Id)?.Troops ?? 0;
+			if (army == null || army.InitiatingClanID != r.Player.ClanId)
+				return Msg(StringID.CannotFindAttackArmy);
+			if (troops <= 0 || troops - had > r.Player.Character.Points.Troops)
+				return Msg(StringID.StrategicMap_NotEnoughTroopsToJoin, troops);
+			SetRegiment(army, r.Player, troops);
+			return Msg(StringID.StrategicMap_JoinedOrCancelBattle, army.Id, r.Player.Id);
+		}
+
 		public static void Register()
 		{
 			On("GET", "api/Battlegrounds/Map/GetRaidModeStatus", r =>
@@ -22,38 +133,125 @@ namespace MasterServer
 				var clan = Store.ClanOf(p);
 				var dc = Matchmaking.DataCenters.FirstOrDefault(d => d.Id == r.QL("dataCenterID")) ?? Matchmaking.DataCenters[0];
 				var clanDc = Matchmaking.DataCenters.FirstOrDefault(d => d.Name == clan?.Details.PreferredDataCenter);
+				var stronghold = clan == null ? null : StrongholdOf(clan);
+				var objectives = Regions.Concat(Strongholds.Values).ToList();
 				return new RaidStatusDto
 				{
 					DataCenterName = dc.Name,
 					PlayerAvailableTroops = p.Character.Points.Troops,
+					PlayerCommittedTroops = Armies.SelectMany(a => a.OurClanRegiments).Where(g => g.PlayerId == p.Id).Sum(g => g.Troops),
 					ClanDataCenterName = clanDc?.Name,
 					ClanDataCenterID = clanDc?.Id ?? 0,
 					ClanMemberCount = clan?.Members.Count() ?? 0,
 					ClanID = clan?.Details.Id ?? 0,
 					ClanTag = clan?.Details.Tag,
+					ClanStrongholdID = stronghold?.Id ?? 0,
 					PlayerID = p.Id,
 					HighestTitle = p.Character.SelectedTitle,
-					Clans = Clans.All.Values.Where(c => c.Details.Privacy != BelroTo.Common.Battlegrounds.ClanPrivacy.Disbanded)
-						.Select(c => new ClanMapStatusDto
-						{
-							Id = c.Details.Id, Name = c.Details.Name, Emblem = c.Details.Emblem,
-							BackgroundColour = c.Details.BackgroundColour, MemberCount = c.Members.Count()
-						}).ToList(),
-					Statuses = new List<MapObjectiveStatusDto>(),
-					Objectives = new List<MapObjectiveDto>(),
-					Armies = new List<MapArmyDto>(),
+					Clans = Clans.All.Values.Where(c => c.Details.Privacy != BelroTo.Common.Battlegrounds.ClanPrivacy.Disbanded).Select(MapStatus).ToList(),
+					Objectives = objectives,
+					Statuses = objectives.Select(o => new MapObjectiveStatusDto
+					{
+						Id = o.Id,
+						OccupyingClan = Strongholds.Where(h => h.Value == o && Clans.All.ContainsKey(h.Key)).Select(h => MapStatus(Clans.All[h.Key])).FirstOrDefault(),
+						CanInitiateAttack = StringID.Zero
+					}).ToList(),
+					Armies = Armies.Select(a => ForPlayer(a, p)).ToList(),
 					ClanChestCurrency = clan?.ChestCurrency ?? 0,
 					PlayerCurrency = p.Character.Points.Currency
 				};
 			});
-			// CreateArmy, CreateRegiment, ModifyRegiment, DisbandArmy: there is no objective or army to act on
-			On("POST", "api/Battlegrounds/Map/{id}", r => Msg(r.Id == "DisbandArmy" ? StringID.CannotDisband : StringID.CannotFindAttackArmy));
+			// enlisting: an army of the player's clan gathers at its stronghold for a region (its commander's regiment
+			// holds the troops given); others join with their own regiment. Troops leave the player's points while enlisted.
+			On("POST", "api/Battlegrounds/Map/CreateArmy", r =>
+			{
+				var clan = Store.ClanOf(r.Player);
+				var target = Regions.FirstOrDefault(o => o.Id == r.QL("objectiveID"));
+				var troops = (int)r.QL("troops", 0);
+				if (clan == null)
+					return Msg(StringID.NotAMember);
+				if (target == null)
+					return Msg(StringID.ERROR_UNABLE_TO_SCHEDULE_ATTACK);
+				if (troops <= 0 || troops > r.Player.Character.Points.Troops)
+					return Msg(StringID.StrategicMap_NotEnoughTroopsToJoin, target.CalcMinimumCreateArmyTroops());
+				var home = StrongholdOf(clan);
+				var army = new MapArmyDto
+				{
+					Id = Armies.Count == 0 ? 1 : Armies.Max(a => a.Id) + 1,
+					InitiatingClanID = clan.Details.Id,
+					CommanderName = r.Player.Name,
+					OurClanRegiments = new List<RegimentDto>(),
+					Order = new ArmyOrderDto
+					{
+						Type = ArmyOrderState.ENLIST,
+						StartLocation = new ArmyLocationDto { ObjectiveID = home.Id, X = home.LocationX, Y = home.LocationY },
+						TargetLocation = new ArmyLocationDto { ObjectiveID = target.Id, X = target.LocationX, Y = target.LocationY },
+						StartTime = DateTime.UtcNow,
+						EndTime = DateTime.UtcNow.AddHours(24)
+					}
+				};
+				Armies.Add(army);
+				SetRegiment(army, r.Player, troops);
+				return Msg(StringID.StrategicMap_JoinedOrCancelBattle, army.Id, r.Player.Id, army.Order.EndTime.ToString("yyyy-MM-dd HH:mm"));
+			});
+			On("POST", "api/Battlegrounds/Map/CreateRegiment", r => Regiment(r));
+			On("POST", "api/Battlegrounds/Map/ModifyRegiment", r => Regiment(r));
+			On("POST", "api/Battlegrounds/Map/DisbandArmy", r =>
+			{
+				var army = Armies.FirstOrDefault(a => a.Id == r.QL("armyID"));
+				if (army == null || army.CommanderName != r.Player.Name)
+					return Msg(StringID.CannotDisband);
+				foreach (var g in army.OurClanRegiments)
+					Store.ById(g.PlayerId).Character.Points.Troops += g.Troops;
+				Armies.Remove(army);
+				return Msg(StringID.VALID);
+			});
 			// raid servers report the troops used
 			On("POST", "api/Battlegrounds/Map/UpdateTroopsUsed", r => Text(""), false);
 
 			On("GET", "Api/GlobalMap/MapInfo", r => new GlobalMapInfoDto { Armies = new List<DeprecatedArmyDto>(), Settlements = new List<GlobalMapSettlementDto>() });
 
-			On("GET", "api/EpicBattles/GetBattlesToJoinList", r => new List<EpicBattleShortInformationDto>());
+			On("GET", "api/EpicBattles/GetBattlesToJoinList", r => EpicBattles);
+			// a side of a listed battle: the game server of epic battles, as ConnectToServer takes it
+			On("GET", "api/EpicBattles/SelectBattle", r =>
+			{
+				var battle = EpicBattles.FirstOrDefault(b => b.Id == r.QL("battleId"));
+				var team = r.QL("teamId");
+				if (battle == null || (team != battle.Attacker && team != battle.Defender))
+					return Fail(404, "No such battle or side");
+				if (team == battle.Attacker) battle.AttackerPlayersCount++;
+				else battle.DefenderPlayersCount++;
+				return Text($"{Matchmaking.AddressFor(ServerType.EpicBattle)}:{ServerType.EpicBattle}:{Matchmaking.DataCenters[0].Name}");
+			});
+			// the Epic mode (002, `em`): its campaign sign-up and world. The world is the stand-in's start data and
+			// the players who joined a kingdom; orders are taken and logged, nothing moves (no turns are run).
+			On("GET", "api/TheEpic/Register", r => EpicRegister(r.Player));
+			On("POST", "api/TheEpic/Register", r =>
+			{
+				var kingdom = Kingdoms.FirstOrDefault(k => k.Id == (r.BodyAs<KingdomDto>()?.Id ?? 0));
+				if (kingdom == null)
+					return Fail(400, "No such kingdom");
+				foreach (var k in Kingdoms)
+					k.PlayerIds.Remove(r.Player.Id);
+				kingdom.PlayerIds.Add(r.Player.Id);
+				return EpicRegister(r.Player);
+			});
+			On("GET", "api/TheEpic/World", r =>
+			{
+				var players = Kingdoms.SelectMany(k => k.PlayerIds.Select(id => new EpicPlayerDto { Id = id, Name = Store.ById(id)?.Name, KingdomId = k.Id })).ToList();
+				return new WorldSummaryDto
+				{
+					TickInfo = Tick, MyPlayer = EpicPlayer(r.Player), Kingdoms = Kingdoms, Players = players, Tiles = Tiles,
+					Armies = new List<ArmyDto>(), Castles = new List<CastleDto>(), Peasants = new List<PeasantDto>(),
+					TroopLoadout = new List<TroopLoadoutDto>(), TileClaimInProgress = new List<TileClaimInProgressDto>(), Battles = new List<BattleDto>()
+				};
+			});
+			On("POST", "api/TheEpic/{id}", r =>
+			{
+				Console.WriteLine($"epic order {r.Id}{r.RawQuery} from {r.Player.Name}");
+				return Text("");
+			});
+
 			// epic battle servers: no battle to host, so GetEpicBattle answers empty (the server asks again)
 			On("GET", "api/EpicBattle/GetEpicBattle", r => Text(""), false);
 			On("POST", "api/EpicBattle/Heartbeat", r => Text(""), false);

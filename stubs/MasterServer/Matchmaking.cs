@@ -22,7 +22,9 @@ namespace MasterServer
 	{
 		public static readonly List<DataCenterDto> DataCenters = new List<DataCenterDto>
 		{
-			new DataCenterDto { Id = 1, Name = "Local", HostToPing = "127.0.0.1" }
+			// a region key the client knows (MasterServer.knownRegionNames): the clan and battle screens map the
+			// shown region name back to it
+			new DataCenterDto { Id = 1, Name = "WestEU", HostToPing = "127.0.0.1", LobbyIsLive = true }
 		};
 		/// <summary>Game servers registered with AddToServersList: key ("host:port" when they give one) to params.</summary>
 		public static readonly Dictionary<string, ServerHostParamsDto> Servers = new Dictionary<string, ServerHostParamsDto>();
@@ -146,7 +148,7 @@ namespace MasterServer
 		}
 
 		/// <summary>A registered game server of that type that gave its "host:port" as key, else the default one.</summary>
-		static string AddressFor(ServerType type) =>
+		public static string AddressFor(ServerType type) =>
 			Servers.Where(s => s.Value.ServerType == type && s.Key.Contains(":")).Select(s => s.Key).FirstOrDefault() ?? GameServer;
 
 		public static Squad SquadOf(Player p) => p.SquadId != 0 && Squads.TryGetValue(p.SquadId, out var s) ? s : null;

@@ -167,7 +167,9 @@ namespace MasterServer
 			e.DefendPlayerCount = l.Count(s => s.Team == 2);
 			e.AttackPlayerCountApprovedOnly = l.Count(s => s.Team == 1 && s.Status == ScheduledEventPlayerStatus.Approved);
 			e.DefendPlayerCountApprovedOnly = l.Count(s => s.Team == 2 && s.Status == ScheduledEventPlayerStatus.Approved);
-			e.QueryingPlayerStatus = mine?.Status ?? ScheduledEventPlayerStatus.NotSignedUp;
+			// the list's buttons: NotInvolvedYet offers SIGN UP, Confirmed is signed up (as the client's own update after SignUp)
+			e.QueryingPlayerStatus = mine == null ? ScheduledEventPlayerStatus.NotInvolvedYet
+				: mine.Status == ScheduledEventPlayerStatus.Declined ? ScheduledEventPlayerStatus.Declined : ScheduledEventPlayerStatus.Confirmed;
 			e.HasAttackMessage = Messages[ev.Id].ContainsKey(MT.AttackSignUp);
 			e.HasDefendMessage = Messages[ev.Id].ContainsKey(MT.DefendSignUp);
 			return e;

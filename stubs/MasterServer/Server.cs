@@ -31,6 +31,8 @@ namespace MasterServer
 	{
 		public int Status = 200;
 		public string Text = "", ContentType = "application/json";
+		/// <summary>Sent as the X-AUTH-TOKEN header when set (a game server's token).</summary>
+		public string Token;
 	}
 
 	static class Server
@@ -145,6 +147,7 @@ namespace MasterServer
 				var bytes = Encoding.UTF8.GetBytes(resp.Text);
 				ctx.Response.StatusCode = resp.Status;
 				ctx.Response.ContentType = resp.ContentType + "; charset=utf-8";
+				if (resp.Token != null) ctx.Response.AddHeader("X-AUTH-TOKEN", resp.Token);
 				ctx.Response.ContentLength64 = bytes.Length;
 				ctx.Response.OutputStream.Write(bytes, 0, bytes.Length);
 				ctx.Response.Close();

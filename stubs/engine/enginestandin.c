@@ -1,7 +1,8 @@
 /* Stands in for the native game engine that hosts the mod: binds every INTL_ internal call of
  * BelroTo.Sdk to a C function. Most answer zero / false / null by return kind; a few give the
  * answers the mod needs to run (command line, log, time, user directory, the signed-in Steam
- * account, handles, user data, window, screen size, the world's scene and terrain, spawned props and agents,
+ * account, handles, user data, window, screen size, a hosted session's mode and own player, the world's scene and terrain (its tiles' heights), spawned props and agents, a text widget's text, an entity's view filter flags
+ * (an agent: alive until it dies, its action progress as set), body instance ids,
  * blank art and models, the models an entity holds, asset folders empty but for one marker blueprint). No physics, rendering or networking.
  * Built by build.sh; not linked against libmono: the symbols come from the running mono. */
 #include <mono/metadata/appdomain.h>
@@ -46,13 +47,15 @@ static MonoImage *g_image;
 /* ---- native objects: handle = HANDLE_BASE + index * HANDLE_STEP ---- */
 typedef struct { int64_t id; intptr_t model; } ModelInst;
 typedef struct { uint32_t obj, user; int live, open, blank; intptr_t parent; float pos[2], size[2];
-	ModelInst *models; int nmodels; int64_t model_seq; } Obj;
+	ModelInst *models; int nmodels; int64_t model_seq; char *text; uint32_t hidden_flags; } Obj;
 static Obj *objs;
 static int nobjs, capobjs;
 static intptr_t g_focus;
 static int g_blank; /* objects made now are blank placeholder art */
 static int32_t g_pressed[8], g_raised[8];
 static int g_npressed, g_nraised;
+static int32_t g_was_pressed[8];
+static int g_nwas_pressed;
 static float g_mouse[2];
 
 typedef struct { char *key; uint32_t obj; } Cached;
@@ -331,6 +334,27 @@ static MonoString *r_cmdline(MonoString *key)
 }
 
 static int32_t r_dedicated(void) { return g_dedicated; }
+/* The session the engine keeps: a server once Host succeeds (it always does: no sockets are opened),
+ * none after Stop. No connection is made and no player joins. */
+static int32_t g_net_mode;
+static uint32_t r_net_host(int32_t port, MonoString *pw, MonoString *over, MonoArray *files) { g_net_mode = 2; return 0; }
+/* A client once Connect succeeds (it always does: no connection is made), as Host makes a server. */
+static uint32_t r_net_connect(MonoString *addr, int32_t port, MonoString *pw, MonoString *over, MonoArray *files) { g_net_mode = 1; return 0; }
+static void r_net_stop(void) { g_net_mode = 0; }
+static int32_t r_net_mode(void) { return g_net_mode; }
+/* In a session the local machine is a player of it: the server's own player (id 0). */
+static MonoObject *r_my_player(void)
+{
+	return g_net_mode ? cached("Network.MyPlayer", mono_class_from_name(g_image, "BelroTo.Sdk.Internals.Network", "Player")) : NULL;
+}
+/* Player 0 is the server's: on a server its own player, on a client the server it is connected to. */
+static MonoObject *r_player_by_id(int32_t id)
+{
+	if (id != 0 || !g_net_mode) return NULL;
+	return cached(g_net_mode == 2 ? "Network.MyPlayer" : "Network.ServerPlayer", mono_class_from_name(g_image, "BelroTo.Sdk.Internals.Network", "Player"));
+}
+/* A network message holds what was put in it (no bits are kept; nothing is sent): never empty. */
+static uint32_t r_msg_size(intptr_t p) { return 1; }
 static MonoString *r_user_dir(void) { return mstr(g_user_dir); }
 static MonoString *r_version(void) { return mstr(g_version ? g_version : "1.0.0"); }
 /* Signed in to Steam: one fixed account. */
@@ -395,6 +419,37 @@ static int64_t r_add_model(intptr_t p, intptr_t model)
 	return id;
 }
 static int64_t r_add_model_ref(intptr_t p, intptr_t model, void *transform) { return r_add_model(p, model); }
+/* An entity made from a blueprint holds the blueprint's model: a blank one at the blueprint's path. */
+static MonoObject *blank_cached(const char *key, MonoClass *k);
+static const char *asset_key(intptr_t p);
+static intptr_t ptr_of(MonoObject *o)
+{
+	intptr_t h = 0;
+	MonoClassField *f = NULL;
+	for (MonoClass *c = o ? mono_object_get_class(o) : NULL; c && !f; c = mono_class_get_parent(c))
+		f = mono_class_get_field_from_name(c, "_ptr");
+	if (f) mono_field_get_value(o, f, &h);
+	return h;
+}
+static MonoObject *r_blueprint_entity(intptr_t blueprint, int32_t mode, int32_t physics, void *interactions)
+{
+	MonoObject *e = make_object(mono_class_from_name(g_image, "BelroTo.Sdk.Internals", "Entity"));
+	const char *path = asset_key(blueprint);
+	char key[1024];
+	snprintf(key, sizeof key, "BelroTo.Sdk.Internals.Model|%s", path && *path != '#' ? path : "/blank");
+	MonoObject *model = blank_cached(key, mono_class_from_name(g_image, "BelroTo.Sdk.Internals", "Model"));
+	if (ptr_of(e) && ptr_of(model)) r_add_model(ptr_of(e), ptr_of(model));
+	return e;
+}
+/* Body instances added to an entity get ids unique in the process (no physics runs). */
+static int64_t r_add_body(void)
+{
+	static int64_t seq;
+	pthread_mutex_lock(&lock);
+	int64_t id = ++seq;
+	pthread_mutex_unlock(&lock);
+	return id;
+}
 static int64_t r_add_animated_model(intptr_t p, intptr_t model, int32_t bone, void *transform) { return r_add_model(p, model); }
 static ModelInst *model_at(intptr_t p, int32_t i) { Obj *e = obj_of(p); return e && i >= 0 && i < e->nmodels ? &e->models[i] : NULL; }
 static int32_t r_model_count(intptr_t p) { Obj *e = obj_of(p); return e ? e->nmodels : 0; }
@@ -433,6 +488,15 @@ static int32_t r_key_raised(int32_t key)
 	for (int i = 0; i < g_nraised; i++) if (g_raised[i] == key) return 1;
 	return 0;
 }
+/* A key is clicked on the first frame it is down: it was not down the frame before, or it was
+ * released since. */
+static int32_t r_key_clicked(int32_t key)
+{
+	if (!r_key_down(key)) return 0;
+	if (r_key_raised(key)) return 1;
+	for (int i = 0; i < g_nwas_pressed; i++) if (g_was_pressed[i] == key) return 0;
+	return 1;
+}
 
 /* The engine's raisers on a wrapper (Window.OnOpened ...); an exception goes on into the caller. */
 static void raise0(intptr_t p, const char *name)
@@ -454,6 +518,18 @@ static void r_open(intptr_t p)
 	raise0(p, "OnOpened");
 }
 static void r_close(intptr_t p) { Obj *e = obj_of(p); if (e) e->open = 0; raise0(p, "OnClosed"); }
+/* An entity is seen by every view until its view filter flags are set (kept as the flags it lacks). */
+static uint32_t r_view_filter(intptr_t p) { Obj *e = obj_of(p); return e ? ~e->hidden_flags : ~0u; }
+static void r_set_view_filter(intptr_t p, uint32_t flags) { Obj *e = obj_of(p); if (e) e->hidden_flags = ~flags; }
+/* A text widget keeps the text set on it (a text box: what was typed into it). */
+static MonoString *r_get_text(intptr_t p) { Obj *e = obj_of(p); return e && e->text ? mstr(e->text) : NULL; }
+static void r_set_text(intptr_t p, MonoString *text)
+{
+	Obj *e = obj_of(p);
+	char *t = utf8(text);
+	if (e) { free(e->text); e->text = t ? strdup(t) : NULL; }
+	if (t) mono_free(t);
+}
 static void r_add_widget(intptr_t p, intptr_t child) { Obj *e = obj_of(child); if (e) e->parent = p; }
 static void r_remove_widget(intptr_t p, intptr_t child) { Obj *e = obj_of(child); if (e && e->parent == p) e->parent = 0; }
 static F2 r_screen_pos(intptr_t p)
@@ -478,6 +554,8 @@ static const float box_v[8][3] = { {-1,-1,-1}, {1,-1,-1}, {1,1,-1}, {-1,1,-1}, {
 static const uint32_t box_i[36] = { 0,2,1, 0,3,2, 4,5,6, 4,6,7, 0,1,5, 0,5,4, 2,3,7, 2,7,6, 3,0,4, 3,4,7, 1,2,6, 1,6,5 };
 static int is_blank(intptr_t p) { Obj *e = obj_of(p); return e && e->blank; }
 static int32_t r_part_count(intptr_t p, int32_t lod) { return is_blank(p) && lod == 0; }
+/* A blank agent action runs from 0 to 1 over one second. */
+static float r_blank_one(intptr_t p) { return is_blank(p) ? 1 : 0; }
 static MonoObject *r_model_mesh(intptr_t p, int32_t lod, int32_t part)
 {
 	return is_blank(p) && lod == 0 && part == 0
@@ -543,23 +621,39 @@ static MonoObject *r_asset_guid(MonoReflectionType *type, Guid guid, MonoBoolean
 	Guid kg = path_guid(known_blueprint);
 	if (kg.a == guid.a && kg.b == guid.b) return r_asset_path(type, mstr(known_blueprint), allow_null);
 	char key[256];
+	/* An asset looked up by its path before is the asset its GUID names. */
+	size_t n = snprintf(key, sizeof key, "%s.%s|", mono_class_get_namespace(k), mono_class_get_name(k));
+	for (int i = 0; i < ncache; i++) {
+		if (strncmp(cache[i].key, key, n) || cache[i].key[n] == '#') continue;
+		Guid pg = path_guid(cache[i].key + n);
+		if (pg.a == guid.a && pg.b == guid.b) return mono_gchandle_get_target(cache[i].obj);
+	}
 	snprintf(key, sizeof key, "%s.%s|#%016llx%016llx", mono_class_get_namespace(k), mono_class_get_name(k),
 		 (unsigned long long)guid.a, (unsigned long long)guid.b);
 	return blank_cached(key, k);
 }
 
-/* No art is authored: an asset folder holds only the known blueprint, when it lies in it. */
+/* No art is authored: an asset folder holds only the known blueprint, when it lies in it, and the
+ * blueprints looked up by path before that lie in it (the props a placeholder map names). */
 static MonoArray *r_asset_many(MonoReflectionType *type, MonoString *path, MonoBoolean recursive)
 {
 	if (!type) return NULL;
 	MonoClass *k = mono_class_from_mono_type(mono_reflection_type_get_type(type));
-	char *p = utf8(path);
-	size_t n = p ? strlen(p) : 0;
-	int hit = p && !strcmp(mono_class_get_name(k), "Blueprint") && !strncmp(known_blueprint, p, n) && known_blueprint[n] == '/'
-		&& (recursive || !strchr(known_blueprint + n + 1, '/'));
+	char *p = utf8(path), prefix[1024];
+	size_t m = 0;
+	int blueprints = p && !strcmp(mono_class_get_name(k), "Blueprint"), listed = p != NULL, hit = 0;
+	MonoObject *found[256];
+	if (blueprints) r_asset_path(type, mstr(known_blueprint), 0);
+	if (listed) { /* any kind of asset looked up by path before lies in its folder */
+		m = snprintf(prefix, sizeof prefix, "%s.%s|%s/", mono_class_get_namespace(k), mono_class_get_name(k), p);
+		if (m >= 2 && prefix[m - 2] == '/') prefix[--m] = 0; /* a folder given as "/mod/" or the root "/" */
+	}
+	for (int i = 0; listed && i < ncache && hit < 256; i++)
+		if (!strncmp(cache[i].key, prefix, m) && cache[i].key[m] && (recursive || !strchr(cache[i].key + m, '/')))
+			found[hit++] = mono_gchandle_get_target(cache[i].obj);
 	if (p) mono_free(p);
 	MonoArray *a = mono_array_new(mono_domain_get(), k, hit);
-	if (hit) mono_array_setref(a, 0, r_asset_path(type, mstr(known_blueprint), 0));
+	for (int i = 0; i < hit; i++) mono_array_setref(a, i, found[i]);
 	return a;
 }
 
@@ -585,20 +679,63 @@ static Guid r_asset_get_guid(intptr_t p)
 static V2i g_tiles;
 static float g_tile_size;
 static F2 g_terrain_offset;
+/* Its tiles (below). */
+typedef struct { intptr_t h; V2i at; int32_t res; float *height; } TTile;
+static TTile *ttiles;
+static int nttiles;
 static MonoObject *r_create_terrain(intptr_t scene, V2i *tiles, float size, F2 *offset)
 {
 	g_tiles = *tiles;
+	for (int i = 0; i < nttiles; i++) free(ttiles[i].height);
+	nttiles = 0;
 	g_tile_size = size;
 	g_terrain_offset = *offset;
 	return cached("Scene.Terrain", mono_class_from_name(g_image, "BelroTo.Sdk.Internals", "Terrain"));
 }
 static V2i r_terrain_tiles(intptr_t p) { return g_tiles; }
+
+/* The terrain's tiles, as the mod made them: coordinates, resolution and heights (row by row),
+ * which the terrain painter reads and writes. A new terrain starts with none. */
+static TTile *ttile_of(intptr_t h) { for (int i = 0; i < nttiles; i++) if (ttiles[i].h == h) return &ttiles[i]; return NULL; }
+static TTile *ttile_at(V2i *c) { for (int i = 0; c && i < nttiles; i++) if (ttiles[i].at.x == c->x && ttiles[i].at.y == c->y) return &ttiles[i]; return NULL; }
+static intptr_t r_tile_create(MonoObject *o, intptr_t terrain, V2i *at, int32_t res, intptr_t material, MonoArray *physics, MonoArray *heights, MonoArray *materials)
+{
+	ttiles = realloc(ttiles, ++nttiles * sizeof *ttiles);
+	TTile *t = &ttiles[nttiles - 1];
+	V2i zero = { 0, 0 };
+	t->h = new_handle(o);
+	t->at = at ? *at : zero;
+	t->res = res > 0 ? res : 0;
+	t->height = calloc((size_t)t->res * t->res + 1, sizeof(float));
+	size_t n = heights ? mono_array_length(heights) : 0;
+	if (n > (size_t)t->res * t->res) n = (size_t)t->res * t->res;
+	if (n) memcpy(t->height, mono_array_addr(heights, float, 0), n * sizeof(float));
+	return t->h;
+}
+static float *ttile_px(intptr_t p, V2i *c)
+{
+	TTile *t = ttile_of(p);
+	return t && c && c->x >= 0 && c->y >= 0 && c->x < t->res && c->y < t->res ? &t->height[(size_t)c->y * t->res + c->x] : NULL;
+}
+static V2i r_tile_coords(intptr_t p) { TTile *t = ttile_of(p); V2i z = { 0, 0 }; return t ? t->at : z; }
+static int32_t r_tile_res(intptr_t p) { TTile *t = ttile_of(p); return t ? t->res : 0; }
+static float r_tile_height(intptr_t p, V2i *c) { float *f = ttile_px(p, c); return f ? *f : 0; }
+static void r_tile_set_height(intptr_t p, V2i *c, float v) { float *f = ttile_px(p, c); if (f) *f = v; }
+static void r_tile_set_heights(intptr_t p, MonoArray *a)
+{
+	TTile *t = ttile_of(p);
+	size_t n = t && a ? mono_array_length(a) : 0;
+	if (n > (size_t)t->res * t->res) n = (size_t)t->res * t->res;
+	if (n) memcpy(t->height, mono_array_addr(a, float, 0), n * sizeof(float));
+}
+static int32_t r_has_tile(intptr_t terrain, V2i *c) { return ttile_at(c) != NULL; }
+static MonoObject *r_get_tile(intptr_t terrain, V2i *c) { TTile *t = ttile_at(c); return t ? handle_object(t->h) : NULL; }
 static float r_terrain_tile_size(intptr_t p) { return g_tile_size; }
 static F2 r_terrain_offset(intptr_t p) { return g_terrain_offset; }
 
 /* Props and agents spawned in the world, by id (one id space): their place, blueprint or creature,
  * and entity. Kind 0 is a prop, 1 an agent, 2 a local agent. */
-typedef struct { uint32_t obj, asset, entity; int live, kind; B40 t; } Placed;
+typedef struct { uint32_t obj, asset, entity; int live, kind; B40 t; float progress[4]; int dead; int player; } Placed;
 static Placed *placed;
 static int nplaced;
 static Placed *placed_of(int32_t id) { return id >= 0 && id < nplaced && placed[id].live ? &placed[id] : NULL; }
@@ -630,10 +767,37 @@ static B40 r_placed_pos(int32_t id) { Placed *r = placed_of(id); B40 z = z_B40()
 static void r_placed_set_pos(int32_t id, B40 *t) { Placed *r = placed_of(id); if (r && t) r->t = *t; }
 static MonoObject *r_placed_asset(int32_t id) { Placed *r = placed_of(id); return r ? target(r->asset) : NULL; }
 static MonoObject *r_placed_entity(int32_t id) { Placed *r = placed_of(id); return r ? target(r->entity) : NULL; }
-static void r_placed_remove(int32_t id, int32_t keep) { Placed *r = placed_of(id); if (r) r->live = 0; }
-static void clear(int kind, int kind2) { for (int i = 0; i < nplaced; i++) if (placed[i].kind == kind || placed[i].kind == kind2) placed[i].live = 0; }
+/* A removed prop or agent is no longer valid: its Id reads -1. */
+static void unplace(Placed *r)
+{
+	MonoObject *o = target(r->obj);
+	MonoClass *g = o ? mono_object_get_class(o) : NULL;
+	int32_t none = -1;
+	while (g && strcmp(mono_class_get_name(g), "GameObject")) g = mono_class_get_parent(g);
+	if (g) mono_field_set_value(o, mono_class_get_field_from_name(g, "_id"), &none);
+	r->live = 0;
+}
+static void r_placed_remove(int32_t id, int32_t keep) { Placed *r = placed_of(id); if (r) unplace(r); }
+/* An agent's action progress per channel, kept as the code sets it (no animation runs). */
+static float r_action_progress(int32_t id, int32_t ch) { Placed *r = placed_of(id); return r && ch >= 0 && ch < 4 ? r->progress[ch] : 0; }
+static void r_set_action_progress(int32_t id, int32_t ch, float v) { Placed *r = placed_of(id); if (r && ch >= 0 && ch < 4) r->progress[ch] = v; }
+/* A spawned agent is alive until it dies. */
+static int32_t r_agent_alive(int32_t id) { Placed *r = placed_of(id); return r && !r->dead; }
+static void r_agent_die(int32_t id) { Placed *r = placed_of(id); if (r) r->dead = 1; }
+/* The player an agent is controlled by (kept as id + 1; 0: none), and a player's agent. */
+static MonoObject *r_player_by_id(int32_t id);
+static void r_agent_set_player(int32_t id, int32_t player) { Placed *r = placed_of(id); if (r) r->player = player + 1; }
+static MonoObject *r_agent_player(int32_t id) { Placed *r = placed_of(id); return r && r->player ? r_player_by_id(r->player - 1) : NULL; }
+static MonoObject *r_player_agent(int32_t player)
+{
+	for (int i = 0; i < nplaced; i++)
+		if (placed[i].live && placed[i].kind && placed[i].player == player + 1) return target(placed[i].obj);
+	return NULL;
+}
+static void clear(int kind, int kind2) { for (int i = 0; i < nplaced; i++) if (placed[i].live && (placed[i].kind == kind || placed[i].kind == kind2)) unplace(&placed[i]); }
 static void r_clear_props(void) { clear(0, 0); }
 static void r_clear_agents(void) { clear(1, 2); }
+static void r_clear_world(void) { clear(0, 0); clear(1, 2); }
 
 static MonoObject *r_asset_copy(intptr_t p)
 {
@@ -685,8 +849,24 @@ static const struct { const char *cls, *name, *sig; void *fn; const char *key; }
 	{ "Terrain", "INTL_GetNumTiles", "{ii}:p", r_terrain_tiles },
 	{ "Terrain", "INTL_GetTileSize", "f:p", r_terrain_tile_size },
 	{ "Terrain", "INTL_GetOffset", "{ff}:p", r_terrain_offset },
+	{ "Terrain", "INTL_HasTile", "b:pr", r_has_tile },
+	{ "Terrain", "INTL_GetTile", "o:pr", r_get_tile },
+	{ "TerrainTile", "INTL_Create", "p:opripooo", r_tile_create },
+	{ "TerrainTile", "INTL_GetCoords", "{ii}:p", r_tile_coords },
+	{ "TerrainTile", "INTL_GetResolution", "i:p", r_tile_res },
+	{ "TerrainTile", "INTL_GetHeight", "f:pr", r_tile_height },
+	{ "TerrainTile", "INTL_SetHeight", "v:prf", r_tile_set_height },
+	{ "TerrainTile", "INTL_SetAllHeights", "v:po", r_tile_set_heights },
 	{ "Game", "INTL_Message", "v:si", r_message },
 	{ "Game", "INTL_IsDedicatedServer", "b:", r_dedicated },
+	{ "Network", "INTL_Host", "i:isso", r_net_host },
+	{ "Network", "INTL_Connect", "i:sisso", r_net_connect },
+	{ "Network", "INTL_Stop", "v:", r_net_stop },
+	{ "Network", "INTL_GetMode", "i:", r_net_mode },
+	{ "Network", "INTL_GetMyPlayer", "o:", r_my_player },
+	{ "Message", "INTL_GetSize", "i:p", r_msg_size },
+	{ "Network", "INTL_GetPlayerById", "o:i", r_player_by_id },
+	{ "Player", "INTL_GetName", "s:i", r_steam_name },
 	{ "Game", "INTL_GetUserDirectoryPath", "s:", r_user_dir },
 	{ "Game", "INTL_GetReleaseVersion", "s:", r_version },
 	{ "UI", "INTL_GetSize", "{ii}:", r_ui_size },
@@ -711,12 +891,24 @@ static const struct { const char *cls, *name, *sig; void *fn; const char *key; }
 	{ "World", "INTL_IterateLocalAgent", "b:r", r_iterate_local_agent },
 	{ "World", "INTL_GetLocalAgentById", "o:i", r_placed },
 	{ "World", "INTL_ClearAgents", "v:", r_clear_agents },
+	{ "World", "INTL_Clear", "v:", r_clear_world },
 	{ "Prop", "INTL_GetBlueprint", "o:i", r_placed_asset },
 	{ "*", "INTL_GetPosition", "{{ffff}{fff}{fff}}:i", r_placed_pos },
 	{ "*", "INTL_SetPosition", "v:ir", r_placed_set_pos },
 	{ "*", "INTL_GetEntity", "o:i", r_placed_entity },
 	{ "*", "INTL_Remove", "v:ib", r_placed_remove },
+	{ "Agent", "INTL_GetActionProgress", "f:ii", r_action_progress },
+	{ "Agent", "INTL_SetActionProgress", "v:iif", r_set_action_progress },
+	{ "Agent", "INTL_IsAlive", "b:i", r_agent_alive },
+	{ "Agent", "INTL_Die", "v:i", r_agent_die },
+	{ "Agent", "INTL_SetPlayer", "v:ii", r_agent_set_player },
+	{ "Agent", "INTL_GetPlayer", "o:i", r_agent_player },
+	{ "Player", "INTL_GetAgent", "o:i", r_player_agent },
+	{ "Body", "INTL_GetShape", "o:pi", SINGLE },
+	{ "Entity", "INTL_AddBodyInstance", "{l}:pprir", r_add_body },
+	{ "Entity", "INTL_AddAnimatedBodyInstance", "{l}:ppirir", r_add_body },
 	{ "Entity", "INTL_GetLightInstanceLight", "o:pi", NEW },
+	{ "Blueprint", "INTL_CreateEntity", "o:piir", r_blueprint_entity },
 	{ "Entity", "INTL_AddModelInstance", "{l}:ppr", r_add_model_ref },
 	{ "Entity", "INTL_AddAnimatedModelInstance", "{l}:ppir", r_add_animated_model },
 	{ "Entity", "INTL_GetModelInstanceCount", "i:p", r_model_count },
@@ -726,6 +918,8 @@ static const struct { const char *cls, *name, *sig; void *fn; const char *key; }
 	{ "Entity", "INTL_FindModelInstance", "i:p{l}", r_find_model },
 	{ "Entity", "INTL_RemoveModelInstance", "v:pi", r_remove_model },
 	{ "Entity", "INTL_ClearModelInstances", "v:p", r_clear_models },
+	{ "Entity", "INTL_GetViewFilterFlags", "i:p", r_view_filter },
+	{ "Entity", "INTL_SetViewFilterFlags", "v:pi", r_set_view_filter },
 	{ "Model", "INTL_GetPartCount", "i:pi", r_part_count },
 	{ "Model", "INTL_GetMesh", "o:pii", r_model_mesh },
 	{ "Model", "INTL_GetMaterial", "o:pii", r_model_material },
@@ -736,15 +930,20 @@ static const struct { const char *cls, *name, *sig; void *fn; const char *key; }
 	{ "MeshVertexEnumerator", "INTL_GetCurrent", "{{fff}{fff}{fff}f{ff}i}:pi", r_vertex },
 	{ "MeshIndexCollection", "INTL_GetCount", "i:p", r_index_count },
 	{ "MeshIndexCollection", "INTL_Get", "i:pi", r_index },
+	{ "Font", "INTL_GetMaterial", "o:p", SINGLE },
 	{ "Material", "INTL_GetTextureCount", "i:p", r_one },
 	{ "Material", "INTL_GetTexture", "o:pi", SINGLE },
 	{ "AgentAction", "INTL_GetAnimation", "o:p", SINGLE },
 	{ "AgentAction", "INTL_GetSkeleton", "o:p", SINGLE },
+	{ "AgentAction", "INTL_GetEndTime", "f:p", r_blank_one },
+	{ "AgentAction", "INTL_GetDuration", "f:p", r_blank_one },
 	{ "Texture", "INTL_GetSize", "{ii}:p", r_texture_size },
 	{ "Input", "INTL_KeyDown", "b:i", r_key_down },
-	{ "Input", "INTL_KeyClicked", "b:i", r_key_down },
+	{ "Input", "INTL_KeyClicked", "b:i", r_key_clicked },
 	{ "Input", "INTL_KeyRaised", "b:i", r_key_raised },
 	{ "Window", "INTL_Open", "v:p", r_open },
+	{ "TextWidget", "INTL_GetText", "s:p", r_get_text },
+	{ "TextWidget", "INTL_SetText", "v:ps", r_set_text },
 	{ "Window", "INTL_Close", "v:p", r_close },
 	{ "ContainerWidget", "INTL_AddWidget", "v:pp", r_add_widget },
 	{ "ContainerWidget", "INTL_RemoveWidget", "v:pp", r_remove_widget },
@@ -918,6 +1117,8 @@ uint32_t enginestandin_focus(void)
 /* Keys pressed and released this frame and the mouse position, as the launcher's input lines set them. */
 void enginestandin_input(int npressed, const int32_t *pressed, int nraised, const int32_t *raised, float mouse_x, float mouse_y)
 {
+	g_nwas_pressed = g_npressed;
+	memcpy(g_was_pressed, g_pressed, sizeof g_pressed);
 	g_npressed = npressed < 8 ? npressed : 8;
 	memcpy(g_pressed, pressed, g_npressed * sizeof(int32_t));
 	g_nraised = nraised < 8 ? nraised : 8;
@@ -942,6 +1143,18 @@ uint32_t enginestandin_parent(uint32_t widget)
 
 /* GC handle of the deepest widget of an open window under a screen point, or 0; with top_window,
  * the newest open window instead. */
+/* A scroll view shows (and takes clicks for) only the part of its content inside its own rect. */
+static int clipped_out(Obj *e, float x, float y)
+{
+	for (Obj *a = obj_of(e->parent); a; a = obj_of(a->parent)) {
+		MonoObject *o = a->obj ? mono_gchandle_get_target(a->obj) : NULL;
+		if (!o || strcmp(mono_class_get_name(mono_object_get_class(o)), "ScrollableWidget")) continue;
+		F2 p = r_screen_pos(HANDLE_BASE + (intptr_t)(a - objs) * HANDLE_STEP);
+		if (x < p.v[0] || y < p.v[1] || x >= p.v[0] + a->size[0] || y >= p.v[1] + a->size[1]) return 1;
+	}
+	return 0;
+}
+
 uint32_t enginestandin_hit(float x, float y, int top_window)
 {
 	uint32_t best = 0;
@@ -955,7 +1168,7 @@ uint32_t enginestandin_hit(float x, float y, int top_window)
 		if (!root->open) continue;
 		if (top_window) { if (e == root) best = e->obj; continue; }
 		F2 p = r_screen_pos(HANDLE_BASE + (intptr_t)i * HANDLE_STEP);
-		if (x >= p.v[0] && y >= p.v[1] && x < p.v[0] + e->size[0] && y < p.v[1] + e->size[1] && depth >= best_depth) {
+		if (x >= p.v[0] && y >= p.v[1] && x < p.v[0] + e->size[0] && y < p.v[1] + e->size[1] && depth >= best_depth && !clipped_out(e, x, y)) {
 			best = e->obj;
 			best_depth = depth;
 		}

@@ -17,10 +17,10 @@ namespace BelroTo.Common.Battlegrounds {
 		Hands,
 		Item3,
 		LGrip,
-		MainHand,
-		Melee,
-		OffHand,
 		RGrip,
 		Torso,
+		MainHand = Weapon,
+		Melee = Weapon,
+		OffHand = Shield,
 	}
 }

@@ -84,6 +84,7 @@ namespace BelroTo.EngineStandin
 			enginestandin_configure(engineArgs.Length, engineArgs, user, dedicated ? 1 : 0, null);
 			if (enginestandin_bind("BelroTo.Sdk") < 0) return Fail("BelroTo.Sdk could not be bound");
 			Environment.CurrentDirectory = run;
+			_maps = root == null ? null : Path.Combine(root, "stubs", "engine", "maps.txt");
 			return Run(noMod ? null : Assembly.LoadFrom(modPath));
 		}
 
@@ -104,21 +105,13 @@ namespace BelroTo.EngineStandin
 
 			// The main menu's map is not authored: a blank one, made and written by the mod's own map file,
 			// and its folder (the mod writes the map's config.cfg there).
-			string menuMap = Path.Combine("Mods", "BelroTo", "Maps", "MainMenu_2017.fxmap");
-			Directory.CreateDirectory(Path.ChangeExtension(menuMap, null));
-			if (mod != null && !File.Exists(menuMap))
-			{
-				object map = Activator.CreateInstance(mod.GetType("BelroTo.Mod.MapFile", true));
-				Call(map.GetType().GetMethod("LoadBlank"), map);
-				// The barracks stands its character on the menu map's spawn_point prop (a blueprint the library holds).
-				object prop = Activator.CreateInstance(mod.GetType("BelroTo.Mod.MapProp", true));
-				object blueprint = _sdk.GetType("BelroTo.Sdk.Internals.Assets").GetMethod("Get", new[] { typeof(string) })
-					.MakeGenericMethod(_sdk.GetType("BelroTo.Sdk.Internals.Blueprint")).Invoke(null, new object[] { "/mod/x-misc/spawn_point" });
-				prop.GetType().GetProperty("Blueprint").SetValue(prop, blueprint.GetType().GetProperty("Guid").GetValue(blueprint));
-				prop.GetType().GetProperty("Transform").SetValue(prop, _sdk.GetType("BelroTo.Sdk.Internals.Transform").GetField("Identity").GetValue(null));
-				((System.Collections.IList)map.GetType().GetProperty("Props").GetValue(map)).Add(prop);
-				Call(map.GetType().GetMethod("Save"), map, menuMap);
-			}
+			// The barracks stands its character on the menu map's spawn_point prop (a blueprint the library holds).
+			if (mod != null) BlankMap(mod, "MainMenu_2017", "/mod/x-misc/spawn_point");
+			// The modes' maps likewise: stubs/engine/maps.txt names each (a line: NAME [blueprint path ...]) with the
+			// props the modes look up by name (their spawn points; none: a spawn_point).
+			if (mod != null && File.Exists(_maps ?? ""))
+				foreach (var words in File.ReadAllLines(_maps).Select(l => l.Split((char[])null, StringSplitOptions.RemoveEmptyEntries)).Where(w => w.Length > 0 && !w[0].StartsWith("#")))
+					BlankMap(mod, words[0], words.Length > 1 ? words.Skip(1).ToArray() : new[] { "/mod/x-misc/spawn_point" });
 			if (mod != null)
 			{
 				Type entry = mod.GetType("BelroTo.Mod.BelroTo");
@@ -178,6 +171,34 @@ namespace BelroTo.EngineStandin
 			Console.Out.Flush();
 			_exit(0);
 			return 0;
+		}
+
+		static string _maps;
+
+		// A blank map made and written by the mod's own map file, its folder (the mod writes the map's config.cfg
+		// there), and one prop per blueprint, the Nth at x = 20 * N. The stand-in answers a blueprint's GUID with
+		// the blueprint once its path was looked up: each start looks them up.
+		static void BlankMap(Assembly mod, string name, params string[] blueprints)
+		{
+			string path = Path.Combine("Mods", "BelroTo", "Maps", name + ".fxmap");
+			Directory.CreateDirectory(Path.ChangeExtension(path, null));
+			Type transform = _sdk.GetType("BelroTo.Sdk.Internals.Transform"), vector = _sdk.GetType("BelroTo.Sdk.Internals.Vector3");
+			MethodInfo get = _sdk.GetType("BelroTo.Sdk.Internals.Assets").GetMethod("Get", new[] { typeof(string) })
+				.MakeGenericMethod(_sdk.GetType("BelroTo.Sdk.Internals.Blueprint"));
+			object[] guids = blueprints.Select(b => { object bp = get.Invoke(null, new object[] { b }); return bp.GetType().GetProperty("Guid").GetValue(bp); }).ToArray();
+			if (File.Exists(path)) return;
+			object map = Activator.CreateInstance(mod.GetType("BelroTo.Mod.MapFile", true));
+			Call(map.GetType().GetMethod("LoadBlank"), map);
+			for (int i = 0; i < guids.Length; i++)
+			{
+				object prop = Activator.CreateInstance(mod.GetType("BelroTo.Mod.MapProp", true));
+				prop.GetType().GetProperty("Blueprint").SetValue(prop, guids[i]);
+				object place = transform.GetField("Identity").GetValue(null);
+				place = transform.GetMethod("ReplaceTranslation", new[] { vector }).Invoke(place, new[] { Activator.CreateInstance(vector, 20f * i, 0f, 0f) });
+				prop.GetType().GetProperty("Transform").SetValue(prop, place);
+				((System.Collections.IList)map.GetType().GetProperty("Props").GetValue(map)).Add(prop);
+			}
+			Call(map.GetType().GetMethod("Save"), map, path);
 		}
 
 		static void Frame(float dt)

@@ -1,8 +1,15 @@
 using System;
+using System.Collections.Generic;
+using System.Diagnostics;
 using System.IO;
+using System.Linq;
+using System.Reflection;
 using System.Runtime.CompilerServices;
 using BelroTo.Mod;
+using BelroTo.Mod.Systems.MainMenu;
+using BelroTo.Sdk.Gui;
 using BelroTo.Sdk.Internals;
+using Newtonsoft.Json.Linq;
 using Xunit;
 
 namespace BelroTo.Tests
@@ -32,28 +39,88 @@ namespace BelroTo.Tests
 			File.WriteAllText(config, File.ReadAllText(config).Replace("\"DisableChat\": false", "\"DisableChat\": true"));
 			ManualConfig.LoadConfig();
 			Assert.True(ManualConfig.MyConfig.DisableChat);
+			ManualConfig.MyConfig.DisableChat = false;
+			ManualConfig.SaveConfig();
 		}
 
 		[Fact]
-		public void TypedGamemodeLineSwitchesTheGamemode()
+		public void GameSettingsCheckboxAndApplySaveTheSetting()
 		{
-			// Init's steps before the console: config and sounds (a gamemode starts its ambience). The
-			// sound data is read from Mods/BelroTo/Data under the current directory: the repository's.
-			string cwd = Environment.CurrentDirectory, data = Path.Combine(Path.GetTempPath(), "BelroTo.Tests.Run", "Mods", "BelroTo", "Data", "Sounds");
-			Directory.CreateDirectory(data);
-			foreach (var file in Directory.GetFiles(Path.Combine(Repository(), "003_BelroToMod", "Data", "Sounds")))
-				File.Copy(file, Path.Combine(data, Path.GetFileName(file)), true);
 			ManualConfig.LoadConfig();
-			Environment.CurrentDirectory = Path.Combine(data, "..", "..", "..", "..");
-			Engine.ConsoleCommand += ConsoleCommand.Engine_ConsoleCommand;
+			bool stored = ManualConfig.MyConfig.DisableChat;
+			ManualConfig.MyConfig.DisableChat = false;
+			ManualConfig.SaveConfig();
 			try
 			{
-				SoundSystem.Initialize();
-				_engine.Console("gamemode development");
+				// Options -> Game: the screen as the main menu builds it; its first row is "Disable in-game chat".
+				var screen = new GameSettingsScreen(My.MainMenu);
+				Click(Descendants(screen).OfType<CheckBox>().First());
+				Assert.True(ManualConfig.MyConfig.DisableChat);
+				Assert.False((bool)Setting("DisableChat"));
+
+				Click((Control)typeof(BaseOptionsScreen).GetField("_apply", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(screen));
+				Assert.True((bool)Setting("DisableChat"));
 			}
-			finally { Engine.ConsoleCommand -= ConsoleCommand.Engine_ConsoleCommand; Environment.CurrentDirectory = cwd; }
-			Assert.Equal("Development", Gamemode.GetGamemode());
-			Assert.Equal("development", ManualConfig.MyConfig.Gamemode);
+			finally
+			{
+				ManualConfig.MyConfig.DisableChat = stored;
+				ManualConfig.SaveConfig();
+			}
+		}
+
+		static void Click(Control control) => typeof(Control).GetMethod("OnClick", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(control, null);
+
+		static IEnumerable<Control> Descendants(Control control) => control.Children.SelectMany(c => new[] { c }.Concat(Descendants(c)));
+
+		static JToken Setting(string name) => JObject.Parse(File.ReadAllText(Path.Combine(EngineFixture.UserDirectory, "myConfig.cfg")))[name];
+
+		[Fact]
+		public void StartShowsTheMainMenuAndItsExitEndsTheProgram()
+		{
+			// The engine's start (the stand-in's launcher): Init, the main-menu map's frames, then the menu
+			// strip's Exit (Play, Options, Credits, Exit from the top; the screen is 1920x1080, y up).
+			string run = Path.Combine(Path.GetTempPath(), "BelroTo.Tests.Launch");
+			if (Directory.Exists(Path.Combine(run, "User"))) Directory.Delete(Path.Combine(run, "User"), true);
+			var (code, output) = Launch(run, "!wait 200", "!click 340 560", "!wait 60");
+
+			Assert.Equal(0, code);
+			Assert.Contains("[Message] Switching gamemode to MainMenu", output);
+			Assert.EndsWith("[Engine] exit", output.Trim());
+			foreach (var file in new[] { "myConfig.cfg", "keyBindings.json", "voiceCommandsKeyBindings.json", "emoteCommandsKeyBindings.json" })
+				Assert.True(File.Exists(Path.Combine(run, "User", file)), file);
+			Assert.NotEmpty(Directory.GetFiles(Path.Combine(run, "User", "Logs"), "epic_client_*"));
+		}
+
+		[Fact]
+		public void TypedExitEndsTheProgram()
+		{
+			var (code, output) = Launch(Path.Combine(Path.GetTempPath(), "BelroTo.Tests.Launch"), "exit", "!wait 600", "gm");
+
+			Assert.Equal(0, code);
+			Assert.EndsWith("[Engine] exit", output.Trim());
+		}
+
+		/// <summary>Runs the built launcher with the mod built beside the tests, the lines on its stdin.</summary>
+		static (int, string) Launch(string run, params string[] lines)
+		{
+			string launcher = null;
+			for (var dir = new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory); dir != null && launcher == null; dir = dir.Parent)
+				foreach (var candidate in new[] { Path.Combine(dir.FullName, "Launcher", "debug", "Launcher.exe"), Path.Combine(dir.FullName, "stubs", "engine", "bin", "Launcher.exe") })
+					if (launcher == null && File.Exists(candidate)) launcher = candidate;
+			launcher = launcher ?? Path.Combine(Repository(), "stubs", "engine", "bin", "Launcher.exe");
+			var process = new Process
+			{
+				StartInfo = new ProcessStartInfo("mono", $"\"{launcher}\" --run \"{run}\" --bin \"{AppDomain.CurrentDomain.BaseDirectory}\"")
+				{
+					UseShellExecute = false, RedirectStandardInput = true, RedirectStandardOutput = true, WorkingDirectory = Repository()
+				}
+			};
+			process.Start();
+			foreach (var line in lines) process.StandardInput.WriteLine(line);
+			process.StandardInput.Close();
+			string output = process.StandardOutput.ReadToEnd();
+			if (!process.WaitForExit(30000)) process.Kill();
+			return (process.ExitCode, output);
 		}
 
 		static string Repository([CallerFilePath] string path = null) => Path.GetFullPath(Path.Combine(Path.GetDirectoryName(path), "..", "..", ".."));

@@ -236,7 +236,7 @@ namespace BelroTo.Mod.GameModes.Barracks
             inventory.Clear();
 
             foreach (var value in
-                Enum.GetValues(typeof(EquipmentSlot)))
+                Enum.GetValues(typeof(EquipmentSlot)).Cast<EquipmentSlot>().Distinct())
             {
                 var itemModel = My.Barracks.Items.Equipment[(EquipmentSlot)value];
                 var item = itemModel.Item;

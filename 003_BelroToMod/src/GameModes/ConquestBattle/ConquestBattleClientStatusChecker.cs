@@ -113,7 +113,8 @@ namespace BelroTo.Mod.GameModes.ConquestBattle
         }
         public string RespawnCountDownString()
         {
-            if (BelroTo.ConquestBattle.Client.SelectedSpawnpoint == null) return "Spawnpoint is not selected";
+            // The label is made in the client's constructor, before BelroTo.ConquestBattle.Client is set.
+            if (BelroTo.ConquestBattle.Client?.SelectedSpawnpoint == null) return "Spawnpoint is not selected";
             var nextWave = BelroTo.ConquestBattle.Client.SelectedSpawnpoint.NextWave;
             // Clamped to 0 once the wave time has passed; e.g. NextWave 130.7 at time 125.2 shows
             // 5 seconds, truncated by the int cast.

@@ -26,6 +26,8 @@ namespace BelroTo.Mod
         public ConquestBattleServer()
         {
             Self = this;
+            // The controllers initialized below read the server through the gamemode.
+            BelroTo.ConquestBattle.Server = this;
 
             Controllers = new ConquestControllers();
             AiManager = new ConquestBattleAi();

@@ -46,8 +46,9 @@ namespace BelroTo.Mod
         public AgentBodyMorph PlayerBodyMorph;
         public Dictionary<string, string> VisualFeatures;
         internal List<AbstractItemBlueprint> SelectedItems = new List<AbstractItemBlueprint>();
-        public Dictionary<CombatStats, int> CombatStats = new Dictionary<CombatStats, int>();
-        public Dictionary<CombatSkills, int> CombatSkills = new Dictionary<CombatSkills, int>();
+        // Every stat starts at 15 and every skill at 3, as an agent's (HumanAgentData.AssignAgent); bots adjust them.
+        public Dictionary<CombatStats, int> CombatStats = Enum.GetValues(typeof(CombatStats)).Cast<CombatStats>().Distinct().ToDictionary(s => s, s => 15);
+        public Dictionary<CombatSkills, int> CombatSkills = Enum.GetValues(typeof(CombatSkills)).Cast<CombatSkills>().Distinct().ToDictionary(s => s, s => 3);
 
         public BattlegroundsPlayerData(Player player) : base(player)
         {

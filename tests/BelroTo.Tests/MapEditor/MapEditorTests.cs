@@ -1,0 +1,336 @@
+// The map editor as the client starts it: `gm mapeditor`, then `host MAP` loads a small map (written
+// with the editor's own MapFile) and starts it. Each test switches a tool with the panel's button,
+// acts through the engine's input (mouse held outside the panel) and reads what changed on the map.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Runtime.CompilerServices;
+using System.Runtime.InteropServices;
+using BelroTo.Mod;
+using BelroTo.Mod.Trail;
+using BelroTo.Sdk.Internals;
+using Xunit;
+using Editor = BelroTo.Mod.MapEditor;
+using ModBelroTo = BelroTo.Mod.BelroTo;
+
+namespace BelroTo.Tests.MapEditing
+{
+	[Collection("Engine")]
+	public class MapEditorTests : IDisposable
+	{
+		const string Map = "editortest";
+		[DllImport("enginestandin")] static extern void enginestandin_input(int npressed, int[] pressed, int nraised, int[] raised, float x, float y);
+
+		readonly EngineFixture _engine;
+		readonly string _cwd = Environment.CurrentDirectory;
+		readonly Gamemode _previous = ModBelroTo.Game;
+		readonly Editor _editor;
+
+		static string Run => Path.Combine(Path.GetTempPath(), "BelroTo.Tests.MapEditor");
+		static string Maps => Path.Combine(Run, "Mods", "BelroTo", "Maps");
+
+		public MapEditorTests(EngineFixture engine)
+		{
+			_engine = engine;
+			if (Directory.Exists(Run)) Directory.Delete(Run, true);
+			Copy(Path.Combine(Repository(), "003_BelroToMod", "Data"), Path.Combine(Run, "Mods", "BelroTo", "Data"));
+			Directory.CreateDirectory(Path.Combine(Maps, Map));
+			WriteMap(Path.Combine(Maps, Map + ".fxmap"));
+			Environment.CurrentDirectory = Run;
+			Engine.ConsoleCommand += ConsoleCommand.Engine_ConsoleCommand;
+			try
+			{
+				// The client's start: config, then the sound device and list (a mode starts its
+				// ambience), made once per process unless an earlier test made them as a server does.
+				EngineFixture.Configure();
+				ManualConfig.LoadConfig();
+				if (typeof(SoundSystem).GetField("__system", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null) == null)
+				{
+					SoundSystem._soundsDictionary?.Clear();
+					SoundSystem.Initialize();
+				}
+				// No battle handlers of an earlier game: the editor's start is the only one.
+				BattleEvent.CleanBattleEnd();
+				_engine.Console("gm mapeditor");
+				_engine.Console("host " + Map);
+				_engine.Frame();
+				_engine.Frame();
+				_editor = (Editor)ModBelroTo.Game;
+			}
+			catch
+			{
+				Dispose();
+				throw;
+			}
+		}
+
+		public void Dispose()
+		{
+			Input(new int[0], new int[0]);
+			Engine.ConsoleCommand -= ConsoleCommand.Engine_ConsoleCommand;
+			// The mode before, or (the sound system's frames need a mode) the plain development mode.
+			// No battle start of it is left waiting.
+			Gamemode.SwitchGamemode(_previous?.GetType() ?? typeof(Development), true);
+			BattleEvent.CleanBattleEnd();
+			Sdk.Internals.Network.Network.Stop();
+			World.Clear();
+			Environment.CurrentDirectory = _cwd;
+		}
+
+		[Fact]
+		public void GamemodeLineStartsTheEditorOnTheHostedMap()
+		{
+			Assert.Equal("MapEditor", Gamemode.GetGamemode());
+			Assert.NotNull(_editor.MainPanel);
+			Assert.Equal(Editor.MapEditingTools.Main, _editor.ActiveMapTool);
+			Assert.Equal(new[] { "/mod/x-misc/spawn_point" }, World.Props.Select(p => p.Blueprint.Path));
+		}
+
+		[DllImport("enginestandin")] static extern uint enginestandin_hit(float x, float y, int top);
+		[Fact]
+		public void DbgHit()
+		{
+			uint h = enginestandin_hit(1500, 15, 0);
+			var o = h == 0 ? null : System.Runtime.InteropServices.GCHandle.FromIntPtr((IntPtr)h).Target;
+			Console.WriteLine("DBG hit " + (o == null ? "none" : o.GetType().Name + " " + ((o as TextWidget)?.Text)));
+			var b = Button("Terrain");
+			var w = (Widget)typeof(GuiLabel).GetField("Widget", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(b);
+			Console.WriteLine("DBG same " + (o == w));
+			Console.WriteLine("DBG hit2 " + enginestandin_hit(1500, 15, 1));
+		}
+
+		[Fact]
+		public void PropPainterErasesTheRulesPropsUnderTheBrush()
+		{
+			Click("PropPaint");
+			Assert.Equal(Editor.MapEditingTools.PropPainting, _editor.ActiveMapTool);
+			var bush = _editor.PropPainter.ActiveRule.PropsToSpawn[0].Blueprints[0];
+			SuperKludge.SpawnProp(new Transform(new Vector3(1, 2, 0)), bush);
+			SuperKludge.SpawnProp(new Transform(new Vector3(30, 30, 0)), bush);
+			_editor.PropsFramer.Update();
+
+			// Shift and a held left button outside the panel: the eraser under the brush (at the
+			// cursor, radius 8); the stroke ends when the button is let go.
+			Hold(KeyCode.MouseLeft, 3, KeyCode.LeftShift);
+			Release(KeyCode.MouseLeft);
+
+			Assert.Equal(new[] { new Vector3(5, 5, 0), new Vector3(30, 30, 0) }, World.Props.Select(p => p.Position.Translation));
+		}
+
+		[Fact]
+		public void TerrainPainterRaisesTheTerrainUnderTheBrush()
+		{
+			Click("Terrain");
+			Assert.Equal(Editor.MapEditingTools.TerrainPainter, _editor.ActiveMapTool);
+			var tile = World.Scene.Terrain.GetTile(new Vector2Int(0, 0));
+			var centre = new Vector2Int(32, 32);
+			float before = tile.GetHeight(centre);
+
+			Hold(KeyCode.MouseLeft, 4);
+			Release(KeyCode.MouseLeft);
+
+			Assert.True(tile.GetHeight(centre) > before);
+			Assert.Equal(0f, tile.GetHeight(new Vector2Int(0, 0)));
+		}
+
+		[Fact]
+		public void PathToolAddsATrailPointAndItsPanelStoresTypedValues()
+		{
+			Click("Path");
+			Assert.Equal(Editor.MapEditingTools.PathTool, _editor.ActiveMapTool);
+			DoubleClick("<Add new>");
+			var trail = _editor.TrailTool.Trails.Single();
+			// A click on the map (not on the panel) rebuilds the panel, which then lists the new trail.
+			Hold(KeyCode.MouseLeft, 1);
+			Release(KeyCode.MouseLeft);
+			Click(trail.ToString());
+			Assert.Same(trail, _editor.TrailTool.ActiveTrail);
+			Click(trail.ValidPoints.Keys.First());
+			DoubleClick("after");
+			Assert.Single(trail.Points);
+
+			Slide("Split into size (m)", 25);
+			Assert.Equal(25f, trail.TrailSegmentDistance);
+		}
+
+		[Fact]
+		public void GrassPainterShowsTheGrassTheTerrainPainterHid()
+		{
+			var layer = Grass.GetGrassTiles().Single().GrassLayers.Single();
+			Click("Terrain");
+			Assert.True(layer.Hidden);
+
+			Click("Grass");
+			Assert.Equal(Editor.MapEditingTools.GrassPainter, _editor.ActiveMapTool);
+			Assert.False(layer.Hidden);
+		}
+
+		[Fact]
+		public void MovieToolPlaysAndStopsTheChosenMovie()
+		{
+			Click("Movie");
+			Assert.Equal(Editor.MapEditingTools.MovieTool, _editor.ActiveMapTool);
+			// A movie with one path of two points, as a movie file of the map holds it.
+			var movie = _editor.MovieTool.DataList.Single();
+			var walk = new MovieTrail("walk");
+			walk.Add(new MoviePointBiArc(new Vector2(0, 0)));
+			walk.Add(new MoviePointBiArc(new Vector2(20, 0)));
+			movie.Paths.Add(walk);
+			Click(movie.ToString());
+			Assert.Same(movie, _editor.MovieTool.ActiveData);
+
+			Click("Play");
+			for (int i = 0; i < 30; i++) _engine.Frame(0.1f);
+			Assert.InRange(_editor.MovieTool.Time, 2.9f, 3.1f);
+
+			Click("Stop");
+			_engine.Frame(0.1f);
+			Assert.InRange(_editor.MovieTool.Time, 2.9f, 3.1f);
+		}
+
+		[Fact]
+		public void AssetBrowserDragsABlueprintOntoTheMap()
+		{
+			Click("+ mod");
+			Click("+ x-misc");
+			// The pointer over the blueprint's entry, a click: the editor drags the blueprint and
+			// drops it where the button is let go (outside the panel).
+			Button("spawn_point").MouseEnter();
+			Hold(KeyCode.MouseLeft, 2);
+			Release(KeyCode.MouseLeft);
+
+			var dropped = World.Props.Last();
+			Assert.Equal(2, World.Props.Count());
+			Assert.Equal("/mod/x-misc/spawn_point", dropped.Blueprint.Path);
+			Assert.Equal(new[] { dropped }, _editor.Selected);
+		}
+
+		[Fact]
+		public void TransformDeleteRemovesTheSelectedPropAndUndoBringsItBack()
+		{
+			var find = Controls().OfType<GuiTextBox>().First(b => b.Parent is GuiManualPlacingLayout && b.Value == "");
+			((TextWidget)typeof(GuiTextBox).GetField("Widget", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(find)).Text = "spawn_point";
+			Click("Sel");
+			Assert.Equal("/mod/x-misc/spawn_point", _editor.Selected.Single().Blueprint.Path);
+			Click("Translation [W]");
+
+			Press(KeyCode.Delete);
+			Assert.Empty(World.Props);
+
+			Press(KeyCode.Z, KeyCode.ControlLeft);
+			Assert.Equal(new Vector3(5, 5, 0), World.Props.Single().Position.Translation);
+		}
+
+		[Fact]
+		public void SavemapWritesAMapFileThatLoadsBack()
+		{
+			_editor.TrailTool.CreateNewTrail(true);
+			_engine.Console("savemap t1");
+
+			var saved = new MapFile();
+			saved.Load(Path.Combine(Maps, Map, "map_t1.fxmapdata"));
+			Assert.Equal("t1", saved.Name);
+			Assert.Equal(World.Props.Single().Blueprint.Guid, saved.Props.Single().Blueprint);
+			Assert.Single(saved.Trails);
+			Assert.Equal(new Vector2Int(1, 1), saved.Terrain.TileCount);
+		}
+
+		[Fact]
+		public void ExportmapWritesTheMapWithTheEditedPropsAndTheMapLoaderReadsIt()
+		{
+			SuperKludge.SpawnProp(new Transform(new Vector3(3, 4, 0)), Assets.Get<Blueprint>("/mod/x-misc/spawn_point"));
+			_engine.Console("exportmap");
+
+			MapLoader.LoadMap(Map);
+			Assert.Equal(2, World.Props.Count());
+			Assert.Contains(World.Props, p => p.Position.Translation == new Vector3(3, 4, 0));
+		}
+
+		[Fact]
+		public void WipemapRemovesEveryProp()
+		{
+			_engine.Console("wipemap");
+			Assert.Empty(World.Props);
+		}
+
+		// ---- input and the panel, as the user works them ----
+
+		static void Input(int[] pressed, int[] raised) =>
+			enginestandin_input(pressed.Length, pressed, raised.Length, raised, 960, 1000);
+
+		void Hold(KeyCode key, int frames, params KeyCode[] with)
+		{
+			for (int i = 0; i < frames; i++)
+			{
+				Input(with.Select(k => (int)k).Concat(new[] { (int)key }).ToArray(), new int[0]);
+				_engine.Frame();
+			}
+		}
+
+		void Press(KeyCode key, params KeyCode[] with)
+		{
+			Hold(key, 1, with);
+			Release(key);
+		}
+
+		void Release(KeyCode key)
+		{
+			Input(new int[0], new[] { (int)key });
+			_engine.Frame();
+			Input(new int[0], new int[0]);
+		}
+
+		IEnumerable<object> Controls() => Walk(_editor.MainPanel);
+
+		static IEnumerable<object> Walk(object node)
+		{
+			if (node == null) yield break;
+			yield return node;
+			var children = node is AbstractGuiPanel panel ? new object[] { panel.Layout } : node is GuiAbstractLayout layout ? layout.Children.Cast<object>() : new object[0];
+			foreach (var child in children)
+				foreach (var n in Walk(child)) yield return n;
+		}
+
+		// A list entry over the list's header (which shows the selected entry's name too).
+		GuiButton Button(string text) => Controls().OfType<GuiButton>().Where(b => b.Text == text).OrderBy(b => b.SelectedFunc == null).First();
+
+		void Click(string text) => Button(text).LeftMouseButtonAction();
+
+		void DoubleClick(string text) => Button(text).DoubleLeftMouseButtonAction();
+
+		// Drags the slider under a labelled number field to a value.
+		void Slide(string label, float value)
+		{
+			_engine.Frame();
+			var field = Controls().OfType<GuiAbstractLayout>().First(l => l.Children.OfType<GuiAbstractLayout>().Any(row => row.Children.OfType<GuiLabel>().Any(c => c.Text == label)));
+			field.Children.OfType<GuiProgressBar>().Single().OnMouseDown(value);
+		}
+
+		// ---- the map ----
+
+		static void WriteMap(string path)
+		{
+			var map = new MapFile { Name = Map, Min = new Vector3(-32, -32, 0), Max = new Vector3(32, 32, 0) };
+			map.Terrain = new MapTerrain { Size = 64, TileCount = new Vector2Int(1, 1), Offset = new Vector2(-32, -32) };
+			var tile = new MapTerrainTile(65) { Coords = new Vector2Int(0, 0), Material = Assets.Get<Material>("/mod/maps/ttr/ttr").Guid };
+			var grass = new MapVegetationLayer { Name = "grass", Resolution = 64 };
+			grass.DensityData = new float[64 * 64];
+			grass.ColorData = new uint[64 * 64];
+			tile.VegetationLayers.Add(grass);
+			map.Terrain.Tiles.Add(tile.Coords, tile);
+			map.Props.Add(new MapProp { Blueprint = Assets.Get<Blueprint>("/mod/x-misc/spawn_point").Guid, Transform = new Transform(new Vector3(5, 5, 0)) });
+			map.Save(path);
+		}
+
+		static void Copy(string from, string to)
+		{
+			Directory.CreateDirectory(to);
+			foreach (var file in Directory.GetFiles(from)) File.Copy(file, Path.Combine(to, Path.GetFileName(file)), true);
+			foreach (var dir in Directory.GetDirectories(from)) Copy(dir, Path.Combine(to, Path.GetFileName(dir)));
+		}
+
+		static string Repository([CallerFilePath] string path = null) => Path.GetFullPath(Path.Combine(Path.GetDirectoryName(path), "..", "..", ".."));
+	}
+}

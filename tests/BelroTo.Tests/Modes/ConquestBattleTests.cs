@@ -1,0 +1,53 @@
+using System.Linq;
+using BelroTo.Common;
+using BelroTo.Common.Battlegrounds.Dto;
+using BelroTo.Mod;
+using BelroTo.Sdk.Internals;
+using Xunit;
+
+namespace BelroTo.Tests.Modes
+{
+	[Collection("Engine")]
+	public class ConquestBattleTests : IClassFixture<MasterServerFixture>
+	{
+		readonly EngineFixture _engine;
+
+		public ConquestBattleTests(EngineFixture engine, MasterServerFixture master)
+		{
+			_engine = engine;
+			MasterServerFixture.PointModAt(master.Address);
+		}
+
+		[Fact]
+		public void DedicatedServerStartsTheBattleAndItsBotsJoinBothTeams()
+		{
+			var init = BattlegroundsServerController.ServerInitParams;
+			BattlegroundsServerController.ServerInitParams = null;
+			try
+			{
+				using (var run = new ModesBRun(_engine, "conquestbattle", true))
+				{
+					_engine.Console("addtoserverlist modesb type:SequentialBattle map:conquestbattle");
+					Assert.True(MasterServerFixture.Until(_engine, () => BattlegroundsServerController.ServerInitParams != null));
+					run.Host("conquestbattle", "flag_big_1", "flag_big_2");
+					var battle = global::BelroTo.Mod.BelroTo.ConquestBattle;
+					Assert.Same(ConquestBattleServer.Self, battle.Server);
+					// conquestBattleConfig.json: Blue and Red, 50 troops and 5 bots each.
+					Assert.Equal(new[] { "Blue", "Red" }, battle.ConquestTeams.Select(t => t.Name));
+					Assert.Equal(50, battle.GetTeam(1).Troops);
+
+					battle.State.BattleStarts = (long)World.Time - 1;
+					run.Frames(2);
+					Assert.Equal(ConquestBattleStatus.Started, battle.State.BattleStatus);
+					Assert.Equal(new[] { 5, 5 }, battle.Server.AiManager.Bots.GroupBy(b => b.Team.Id).OrderBy(g => g.Key).Select(g => g.Count()));
+					// The first wave queues them at their team's spawnpoint, each taking a troop; the
+					// queue spawns one every third frame.
+					run.Frames(30);
+					Assert.Equal(10, World.Agents.Count());
+					Assert.Equal(45, battle.GetTeam(1).Troops);
+				}
+			}
+			finally { BattlegroundsServerController.ServerInitParams = init; }
+		}
+	}
+}

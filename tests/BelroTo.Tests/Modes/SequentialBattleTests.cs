@@ -1,0 +1,53 @@
+using System.Linq;
+using BelroTo.Common;
+using BelroTo.Common.Battlegrounds.Dto;
+using BelroTo.Mod;
+using BelroTo.Mod.GameModes.SequentialBattle;
+using BelroTo.Sdk.Internals;
+using Xunit;
+
+namespace BelroTo.Tests.Modes
+{
+	[Collection("Engine")]
+	public class SequentialBattleTests : IClassFixture<MasterServerFixture>
+	{
+		readonly EngineFixture _engine;
+
+		public SequentialBattleTests(EngineFixture engine, MasterServerFixture master)
+		{
+			_engine = engine;
+			MasterServerFixture.PointModAt(master.Address);
+		}
+
+		[Fact]
+		public void DedicatedServerStartsTheBattleWhenItsStartTimeHasPassed()
+		{
+			var init = BattlegroundsServerController.ServerInitParams;
+			BattlegroundsServerController.ServerInitParams = null;
+			try
+			{
+				using (var run = new ModesBRun(_engine, "sequentialbattle", true))
+				{
+					// The server registers with the master server, which answers what it is to host.
+					_engine.Console("addtoserverlist modesb type:SequentialBattle map:sequentialbattle");
+					Assert.True(MasterServerFixture.Until(_engine, () => BattlegroundsServerController.ServerInitParams != null));
+					run.Host("sequentialbattle", "base_attackers", "area_0", "area_1", "base_defenders");
+					var battle = global::BelroTo.Mod.BelroTo.SequentialBattle;
+					Assert.NotNull(battle.Server);
+					// The map's area_N flags became the capturable points A, B.
+					Assert.Equal(new[] { "A", "B" }, battle.CapturablePointsManager.SequentialBattlePoints.Select(p => p.Name));
+					// The battle waits TimeForBattleToStart (sequentialBattleNewConfig.json: 30 s).
+					Assert.Equal(SequentialBattleStatus.NotStarted, battle.State.BattleStatus);
+					Assert.InRange(battle.State.BattleStarts - World.Time, 28, 30);
+					run.Frames(2);
+					Assert.Equal(SequentialBattleStatus.NotStarted, battle.State.BattleStatus);
+
+					battle.State.BattleStarts = (long)World.Time - 1;
+					run.Frames(1);
+					Assert.Equal(SequentialBattleStatus.Started, battle.State.BattleStatus);
+				}
+			}
+			finally { BattlegroundsServerController.ServerInitParams = init; }
+		}
+	}
+}

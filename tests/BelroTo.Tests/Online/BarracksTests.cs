@@ -1,0 +1,252 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Net;
+using System.Linq;
+using System.Runtime.CompilerServices;
+using System.Reflection;
+using BelroTo.Common;
+using BelroTo.Common.Battlegrounds;
+using BelroTo.Common.Battlegrounds.Models;
+using BelroTo.Mod;
+using BelroTo.Mod.GameModes.Barracks;
+using BelroTo.Mod.Systems.Barracks;
+using Newtonsoft.Json.Linq;
+using Xunit;
+
+namespace BelroTo.Tests
+{
+	/// <summary>The barracks jobs against a stand-in with fresh state for each test: its catalogue (a sword,
+	/// shop items, a perk) and a new character's start (points, currency, a chest, a title, a finished quest).</summary>
+	[Collection("Engine")]
+	public class BarracksTests : IDisposable
+	{
+		/// <summary>The stand-in's own catalog (the client keeps the first master data it gets in a run) and
+		/// a new character's start.</summary>
+		static string Catalog([CallerFilePath] string source = null)
+		{
+			var catalog = JObject.Parse(File.ReadAllText(Path.Combine(Path.GetDirectoryName(source), "..", "..", "..", "stubs", "MasterServer", "catalog.json")));
+			catalog["Character"] = JObject.Parse(@"{ ""Points"": { ""Stat"": 3, ""Skill"": 6, ""Currency"": 100, ""CommonChests"": 1 },
+				""Titles"": [ { ""Id"": 1, ""Type"": ""Suffix"", ""Text"": ""the Brave"" } ] }");
+			catalog["Quests"] = JArray.Parse(@"[ { ""QuestId"": 7, ""QuestType"": ""BlitzTheBots"", ""Difficulty"": 0, ""ObjectiveProgress"": [ 3, 5 ] } ]");
+			return catalog.ToString();
+		}
+
+		readonly EngineFixture _engine;
+		readonly MasterServerFixture _master;
+		readonly Gamemode _before = BelroTo.Mod.BelroTo.Game;
+		readonly string _cwd = Environment.CurrentDirectory;
+
+		public BarracksTests(EngineFixture engine)
+		{
+			_engine = engine;
+			_master = new MasterServerFixture(Catalog());
+		}
+
+		public void Dispose()
+		{
+			_master.Dispose();
+			Environment.CurrentDirectory = _cwd;
+			// the barracks window's frames need a game mode: without one before, the plain development mode
+			Gamemode.SwitchGamemode(_before?.GetType() ?? typeof(Development), true);
+		}
+
+		[Fact]
+		public void SignedInBarracksLoadsItsInitialData()
+		{
+			var barracks = Open();
+			Assert.Equal(Sdk.Internals.Engine.SteamName, barracks.Characters.General.Name);
+			Assert.Equal(100, barracks.Characters.Points.Currency);
+			Assert.Contains(barracks.MasterData.Unlockables, u => u.Id == 10);
+		}
+
+		[Fact]
+		public void SavedAppearanceIsKeptForTheCharacter()
+		{
+			var c = Open().Characters;
+			c.SetMorph(new byte[] { 1, 2, 3 }, new List<string> { "beard" });
+			Assert.True(MasterServerFixture.Until(_engine, () => c.General.Morph == Convert.ToBase64String(new byte[] { 1, 2, 3 })), Error());
+			Assert.Equal(new[] { "beard" }, c.General.VisualFeatures);
+		}
+
+		[Fact]
+		public void SelectedTitleIsKept()
+		{
+			var c = Open().Characters;
+			c.SetTitle(c.General.Titles.Single());
+			Assert.True(MasterServerFixture.Until(_engine, () => c.General.SelectedTitle?.Text == "the Brave"), Error());
+		}
+
+		[Fact]
+		public void RetiringStartsTheNextGeneration()
+		{
+			var c = Open().Characters;
+			c.Retire(RetirementChoice.TwoHealth);
+			Assert.True(MasterServerFixture.Until(_engine, () => c.General.Generation == 1), Error());
+		}
+
+		[Fact]
+		public void LevelingChangesetIsSavedAndReadBack()
+		{
+			var barracks = Open();
+			var c = barracks.Characters;
+			// the character screen's respec panel: a leveling model over the character, applied with its changeset
+			var leveling = new CharacterLevelingModel(barracks.MasterData.Perks.ToList())
+			{
+				CurrentPoints = c.Points, CurrentStats = c.Stats, CurrentSkills = c.Skills, CurrentPerks = c.General.Perks
+			};
+			leveling.ChangeHealthStat(1);
+			leveling.ChangeMeleeSkill(1);
+			leveling.BuyPerk(CharacterPerk.Parry);
+			Assert.True(leveling.Valid);
+			var expected = new { leveling.NewStats.Health, leveling.NewSkills.Melee, leveling.NewPoints.Stat, leveling.NewPoints.Skill };
+			c.ApplyLevelingChangeset(leveling.Changeset);
+			Assert.True(MasterServerFixture.Until(_engine, () => c.General.Perks.Contains(CharacterPerk.Parry)), Error());
+			Assert.Equal(expected, new { c.Stats.Health, c.Skills.Melee, c.Points.Stat, c.Points.Skill });
+		}
+
+		[Fact]
+		public void UnequippedAndEquippedSwordFollowsTheSlot()
+		{
+			var items = Open().Items;
+			var slot = items.Equipment[EquipmentSlot.MainHand];
+			var sword = slot.Item;
+			Assert.NotNull(sword);
+			items.Unequip(sword);
+			Assert.True(MasterServerFixture.Until(_engine, () => slot.Item == null), Error());
+			items.Equip(sword);
+			Assert.True(MasterServerFixture.Until(_engine, () => slot.Item == sword), Error());
+		}
+
+		[Fact]
+		public void BoughtItemIsOwnedAndSoldBack()
+		{
+			var shop = Open().Shop;
+			var item = ShopItem(shop, 10);
+			Assert.Equal(40, item.Cost);
+			shop.BuyItem(item);
+			Assert.True(MasterServerFixture.Until(_engine, () => item.Owned), Error());
+			Assert.Equal(60, shop.Character.Points.Currency);
+			shop.SellItem(item);
+			Assert.True(MasterServerFixture.Until(_engine, () => !item.Owned), Error());
+			Assert.Equal(80, shop.Character.Points.Currency);
+		}
+
+		[Fact]
+		public void OpenedChestIsUsedUp()
+		{
+			var c = Open().Characters;
+			Assert.Equal(1, c.Points.CommonChests);
+			c.OpenChest(Rarity.Common);
+			Assert.True(MasterServerFixture.Until(_engine, () => c.Points.CommonChests == 0), Error());
+		}
+
+		[Fact]
+		public void ClaimedQuestIsStored()
+		{
+			var barracks = Open();
+			var quest = barracks.QuestManager.Quests.Single();
+			barracks.Characters.CompleteQuest(quest);
+			Assert.True(MasterServerFixture.Until(_engine, () => Stored().Contains("\"RewardsClaimed\":true")), Error());
+			string Stored()
+			{
+				using (var web = new WebClient())
+					return web.DownloadString(_master.Address + "/api/Battlegrounds/Quest/GetPlayerQuests/" + barracks.Characters.General.Id);
+			}
+		}
+
+		// what the client shows when the stand-in refuses: the reply's text, on the barracks' error banner
+		[Fact]
+		public void RefusedCharacterActionShowsTheReply()
+		{
+			var c = Open().Characters;
+			c.ApplyRespecItem();
+			Assert.True(MasterServerFixture.Until(_engine, () => Error() == "No respec item left"), Error());
+		}
+
+		[Fact]
+		public void RefusedEquipShowsTheReply()
+		{
+			var items = Open().Items;
+			var sword = items.Equipment[EquipmentSlot.MainHand].Item;
+			// the same player drops the sword from another session: the client still lists it
+			using (var web = new WebClient())
+			{
+				web.Headers["X-AUTH-TOKEN"] = My.MasterServer.AuthToken;
+				web.DownloadString(_master.Address + "/api/Battlegrounds/Items/Drop?itemId=2");
+			}
+			items.Equip(sword);
+			Assert.True(MasterServerFixture.Until(_engine, () => Error() == "Item not in inventory"), Error());
+		}
+
+		[Fact]
+		public void RefusedPurchaseShowsTheReply()
+		{
+			var shop = Open().Shop;
+			shop.BuyItem(ShopItem(shop, 11));
+			Assert.True(MasterServerFixture.Until(_engine, () => Error() == "Not enough currency"), Error());
+			Assert.Equal(100, shop.Character.Points.Currency);
+		}
+
+		[Fact]
+		public void FailedSignInShowsWhy()
+		{
+			Open();
+			var port = _master.Address;
+			_master.Dispose(); // nothing listens there now
+			MasterServerFixture.PointModAt(port);
+			Assert.Equal(Mod.Systems.Account.AuthenticationStatus.AuthenticationFailed, MasterServerFixture.SignIn(_engine));
+			Assert.StartsWith("Could not connect to the master server.", Error());
+		}
+
+		/// <summary>The shop's entry for a catalogue item. Each test loads the barracks again, so the shop lists the
+		/// catalogue again; an owned item is matched to the catalogue's first entry of its id.</summary>
+		static ShopModel.ItemModel ShopItem(ShopModel shop, long id) =>
+			shop.Items.Last(i => i.MasterDataItem == shop.MasterData.Unlockables.First(u => u.Id == id));
+
+		/// <summary>The barracks' error banner, while it shows.</summary>
+		static string Error()
+		{
+			var label = (Sdk.Gui.Label)typeof(BarracksSystem).GetField("_error", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(My.Barracks);
+			return label.Visible ? label.Text : null;
+		}
+
+		/// <summary>A run folder holding the repository's Mods/BelroTo/Data.</summary>
+		static string RunFolder([CallerFilePath] string source = null)
+		{
+			string run = Path.Combine(Path.GetTempPath(), "BelroTo.Tests.Barracks"), from = Path.Combine(Path.GetDirectoryName(source), "..", "..", "..", "003_BelroToMod", "Data");
+			foreach (var file in Directory.GetFiles(from, "*", SearchOption.AllDirectories))
+			{
+				var to = Path.Combine(run, "Mods", "BelroTo", "Data", file.Substring(from.Length + 1));
+				Directory.CreateDirectory(Path.GetDirectoryName(to));
+				File.Copy(file, to, true);
+			}
+			return run;
+		}
+
+		/// <summary>Signs in to this test's stand-in and waits for the barracks' initial data.</summary>
+		internal BarracksSystem Open()
+		{
+			// the mod reads Mods/BelroTo/Data under the current directory (the morph sliders, the item data)
+			Environment.CurrentDirectory = RunFolder();
+			// a game mode starts its ambience (Init's sound step)
+			if (SoundRules.SoundRuleDict == null || SoundRules.SoundRuleDict.Count == 0)
+				SoundSystem.Initialize();
+			// Play enters the barracks (BarracksGameMode.EnterBarracks): the barracks mode and the item data
+			Gamemode.SwitchGamemode(typeof(BarracksGameMode), true);
+			My.HACK_Items = new Items();
+			MasterServerFixture.PointModAt(_master.Address);
+			var barracks = My.Barracks;
+			// a battle mode's quest log (QuestSideLog) stays subscribed to the barracks' quests after its mode ended
+			if (QuestSideLog.I != null)
+			{
+				barracks.QuestManager.OnQuestsUpdated -= QuestSideLog.I.UpdateQuests;
+				barracks.QuestManager.OnQuestVisibilityChanged -= QuestSideLog.I.UpdateQuests;
+			}
+			typeof(CharactersModel).GetProperty(nameof(CharactersModel.Initialized)).SetValue(barracks.Characters, false);
+			Assert.Equal(Mod.Systems.Account.AuthenticationStatus.Authenticated, MasterServerFixture.SignIn(_engine));
+			Assert.True(MasterServerFixture.Until(_engine, () => barracks.Characters.Initialized), _master.Log);
+			return barracks;
+		}
+	}
+}

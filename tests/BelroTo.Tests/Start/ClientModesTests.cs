@@ -1,0 +1,138 @@
+// The game modes' client side as a client starts them: connected to a server (the engine stand-in
+// answers Connect by making the engine a client; no connection is made), the server's "setGamemode"
+// message names the mode and its map, and the client loads the map, switches to the mode and
+// starts its battle. Each case checks the mode's client controller or HUD and puts the state back.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Reflection;
+using System.Runtime.CompilerServices;
+using BelroTo.Mod;
+using BelroTo.Mod.Systems.Barracks;
+using BelroTo.Sdk.Internals;
+using Xunit;
+using Network = BelroTo.Sdk.Internals.Network.Network;
+
+namespace BelroTo.Tests.Start
+{
+	[Collection("Engine")]
+	public class ClientModesTests : IDisposable
+	{
+		const string Map = "start_blank";
+		static readonly string Run = Path.Combine(Path.GetTempPath(), "BelroTo.Tests.Start");
+
+		readonly EngineFixture _engine;
+		readonly string _cwd = Environment.CurrentDirectory;
+		readonly Gamemode _previous = global::BelroTo.Mod.BelroTo.Game;
+		readonly QuestSideLog _questLog = QuestSideLog.I;
+
+		public ClientModesTests(EngineFixture engine)
+		{
+			_engine = engine;
+			LayOut();
+			Environment.CurrentDirectory = Run;
+			EngineFixture.Configure();
+			ManualConfig.LoadConfig();
+			MappedInputConfig.LoadConfig();
+			VoiceCommandsInputConfig.LoadConfig();
+			EmoteCommandInputConfig.LoadConfig();
+			ClientSound();
+		}
+
+		/// <summary>Init's step before any mode on a client: the sound device (FMOD), the sound list and rules (a mode
+		/// starts its ambience). Made again when an earlier test made them as a dedicated server does (no device).</summary>
+		internal static void ClientSound()
+		{
+			if (typeof(SoundSystem).GetField("__system", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null) != null) return;
+			SoundSystem._soundsDictionary?.Clear();
+			SoundSystem.Initialize();
+		}
+
+		public void Dispose()
+		{
+			// A battle's HUD quest log listens to the barracks' quests until the next one replaces it.
+			if (QuestSideLog.I != _questLog)
+			{
+				BattleEvent.GameFrameStarted(QuestSideLog.I.Update, false);
+				BarracksSystem.Instance.QuestManager.OnQuestsUpdated -= QuestSideLog.I.UpdateQuests;
+				BarracksSystem.Instance.QuestManager.OnQuestVisibilityChanged -= QuestSideLog.I.UpdateQuests;
+				QuestSideLog.I = _questLog;
+			}
+			Network.Stop();
+			World.Clear();
+			BattleEvent.CleanBattleEnd();
+			BattleEvent.ResetBattleState();
+			global::BelroTo.Mod.BelroTo.Game = _previous;
+			Environment.CurrentDirectory = _cwd;
+		}
+
+		// Every name of Gamemode.SetGamemode's table a server sends, but: "barracks" and "strategicmap"/"sm", which
+		// a client enters from its own menus (no server names them); "lobby", whose start closes the main menu
+		// (a client's main menu, not built in the test process); "epic"/"e", which reads its map's grid data
+		// (Maps/NAME/Data/Grid: no map is authored).
+		[Theory]
+		[InlineData("duel", typeof(DuelGamemode))]
+		[InlineData("cb", typeof(ConquestBattle))]
+		[InlineData("sb", typeof(global::BelroTo.Mod.GameModes.SequentialBattle.SequentialBattle))]
+		[InlineData("dm", typeof(Deathmatch))]
+		[InlineData("movie", typeof(global::BelroTo.Mod.Movie.MoviePlayer))]
+		[InlineData("dev", typeof(Development))]
+		[InlineData("eb", typeof(EpicBattle))]
+		[InlineData("skirmish", typeof(Skirmish))]
+		[InlineData("map", typeof(MapEditor))]
+		[InlineData("mainmenu", typeof(MainMenuGameMode))]
+		[InlineData("tutorial_old", typeof(global::BelroTo.Mod.GameModes.Tutorial.TutorialGameMode_Old))]
+		[InlineData("waves", typeof(WavesGamemode))]
+		[InlineData("arena", typeof(ArenaGamemode))]
+		[InlineData("tutorial", typeof(TutorialGamemode))]
+		[InlineData("raid", typeof(RaidGamemode))]
+		public void ServerNamedModeStartsItsClientSide(string name, Type type)
+		{
+			if (global::BelroTo.Mod.BelroTo.Game == null) Gamemode.SetGamemode("mainmenu");
+			Network.Connect("127.0.0.1", 41447);
+			Assert.True(Network.IsClient);
+
+			// What the client does with the server's "setGamemode" message.
+			var message = global::BelroTo.Mod.BelroTo.Game.NetMsg.SetGamemode;
+			Set(message, "_mode", name);
+			Set(message, "_map", Map);
+			message.OnMessageReceived(null, NetmsgConnection.Client);
+			for (int i = 0; i < 5; i++) _engine.Frame();
+
+			var mode = global::BelroTo.Mod.BelroTo.Game;
+			Assert.IsType(type, mode);
+			Assert.True(mode.ClientEntity != null || mode.LogicCamera != null, "no client side");
+		}
+
+		static void Set(AbstractNetmsgAction message, string element, string value)
+		{
+			object e = message.GetType().GetField(element, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(message);
+			e.GetType().GetProperty("Value").SetValue(e, value);
+		}
+
+		// The run folder: the repository's data and a blank placeholder map made by the mod's own map file.
+		internal static void LayOut()
+		{
+			string mod = Path.Combine(Run, "Mods", "BelroTo"), data = Path.Combine(Repository(), "003_BelroToMod", "Data");
+			foreach (var file in Directory.GetFiles(data, "*", SearchOption.AllDirectories))
+			{
+				string target = Path.Combine(mod, "Data", file.Substring(data.Length + 1));
+				Directory.CreateDirectory(Path.GetDirectoryName(target));
+				File.Copy(file, target, true);
+			}
+			// The stand-in knows a blueprint by its GUID, and lists it in its folder, once it was looked up by its
+			// path; the map's loader keeps the folder's list from its first use (maybe an earlier test's).
+			var spawn = Assets.Get<Blueprint>("/mod/x-misc/spawn_point").Guid;
+			((HashSet<Guid>)typeof(PropChunker).GetField("_xMiscBlueprints", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null)).Add(spawn);
+			string map = Path.Combine(mod, "Maps", Map + ".fxmap");
+			Directory.CreateDirectory(Path.ChangeExtension(map, null));
+			if (File.Exists(map)) return;
+			var blank = new MapFile();
+			blank.LoadBlank();
+			blank.Props.Add(new MapProp { Blueprint = spawn, Transform = Transform.Identity });
+			blank.Save(map);
+		}
+
+		static string Repository([CallerFilePath] string path = null) => Path.GetFullPath(Path.Combine(Path.GetDirectoryName(path), "..", "..", ".."));
+	}
+}
