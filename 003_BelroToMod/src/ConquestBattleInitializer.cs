@@ -1,7 +1,6 @@
 using System.IO;
 using System.Linq;
 using Newtonsoft.Json;
-using BelroTo.Mod.GameModes.ConquestBattle;
 using BelroTo.Sdk.Internals;
 
 // ReSharper disable ArrangeAccessorOwnerBody

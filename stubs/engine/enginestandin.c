@@ -634,7 +634,7 @@ static MonoObject *r_asset_guid(MonoReflectionType *type, Guid guid, MonoBoolean
 }
 
 /* No art is authored: an asset folder holds only the known blueprint, when it lies in it, and the
- * blueprints looked up by path before that lie in it (the props a placeholder map names). */
+ * assets looked up by path before that lie in it (the props a placeholder map names). */
 static MonoArray *r_asset_many(MonoReflectionType *type, MonoString *path, MonoBoolean recursive)
 {
 	if (!type) return NULL;
@@ -724,7 +724,8 @@ static void r_tile_set_height(intptr_t p, V2i *c, float v) { float *f = ttile_px
 static void r_tile_set_heights(intptr_t p, MonoArray *a)
 {
 	TTile *t = ttile_of(p);
-	size_t n = t && a ? mono_array_length(a) : 0;
+	if (!t || !a) return;
+	size_t n = mono_array_length(a);
 	if (n > (size_t)t->res * t->res) n = (size_t)t->res * t->res;
 	if (n) memcpy(t->height, mono_array_addr(a, float, 0), n * sizeof(float));
 }

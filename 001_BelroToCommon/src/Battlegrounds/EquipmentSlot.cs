@@ -15,12 +15,12 @@ namespace BelroTo.Common.Battlegrounds {
 		Projectiles,
 		Feet,
 		Hands,
-		Item3,
 		LGrip,
 		RGrip,
 		Torso,
 		MainHand = Weapon,
 		Melee = Weapon,
 		OffHand = Shield,
+		Item3 = Weapon,
 	}
 }

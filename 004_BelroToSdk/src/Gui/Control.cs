@@ -796,7 +796,9 @@ namespace BelroTo.Sdk.Gui
         /// </summary>
         public void Invalidate(bool invalidateChildren)
         {
-            _invalidated = true;
+            // While its own OnCreate/OnUpdate runs the control is being redrawn already.
+            if (!_redrawing)
+                _invalidated = true;
 
             if (invalidateChildren)
             {

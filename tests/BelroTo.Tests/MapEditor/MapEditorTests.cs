@@ -26,6 +26,7 @@ namespace BelroTo.Tests.MapEditing
 		readonly EngineFixture _engine;
 		readonly string _cwd = Environment.CurrentDirectory;
 		readonly Gamemode _previous = ModBelroTo.Game;
+		readonly MyConfig _config = ManualConfig.MyConfig;
 		readonly Editor _editor;
 
 		static string Run => Path.Combine(Path.GetTempPath(), "BelroTo.Tests.MapEditor");
@@ -76,6 +77,7 @@ namespace BelroTo.Tests.MapEditing
 			BattleEvent.CleanBattleEnd();
 			Sdk.Internals.Network.Network.Stop();
 			World.Clear();
+			ManualConfig.MyConfig = _config;
 			Environment.CurrentDirectory = _cwd;
 		}
 
@@ -86,19 +88,6 @@ namespace BelroTo.Tests.MapEditing
 			Assert.NotNull(_editor.MainPanel);
 			Assert.Equal(Editor.MapEditingTools.Main, _editor.ActiveMapTool);
 			Assert.Equal(new[] { "/mod/x-misc/spawn_point" }, World.Props.Select(p => p.Blueprint.Path));
-		}
-
-		[DllImport("enginestandin")] static extern uint enginestandin_hit(float x, float y, int top);
-		[Fact]
-		public void DbgHit()
-		{
-			uint h = enginestandin_hit(1500, 15, 0);
-			var o = h == 0 ? null : System.Runtime.InteropServices.GCHandle.FromIntPtr((IntPtr)h).Target;
-			Console.WriteLine("DBG hit " + (o == null ? "none" : o.GetType().Name + " " + ((o as TextWidget)?.Text)));
-			var b = Button("Terrain");
-			var w = (Widget)typeof(GuiLabel).GetField("Widget", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(b);
-			Console.WriteLine("DBG same " + (o == w));
-			Console.WriteLine("DBG hit2 " + enginestandin_hit(1500, 15, 1));
 		}
 
 		[Fact]
@@ -136,7 +125,7 @@ namespace BelroTo.Tests.MapEditing
 		}
 
 		[Fact]
-		public void PathToolAddsATrailPointAndItsPanelStoresTypedValues()
+		public void PathToolAddsATrailPointAndItsPanelStoresTheValuesSet()
 		{
 			Click("Path");
 			Assert.Equal(Editor.MapEditingTools.PathTool, _editor.ActiveMapTool);

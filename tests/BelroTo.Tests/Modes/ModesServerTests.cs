@@ -28,6 +28,7 @@ namespace BelroTo.Tests.Modes
 		readonly MasterServerFixture _master;
 		readonly string _cwd = Environment.CurrentDirectory;
 		readonly Gamemode _previous = global::BelroTo.Mod.BelroTo.Game;
+		readonly string _configuredMode;
 
 		public ModesServerTests(EngineFixture engine)
 		{
@@ -38,6 +39,7 @@ namespace BelroTo.Tests.Modes
 			Environment.CurrentDirectory = Run;
 			EngineFixture.Configure(dedicated: true);
 			Engine.ConsoleCommand += ConsoleCommand.Engine_ConsoleCommand;
+			_configuredMode = ManualConfig.MyConfig.Gamemode;
 		}
 
 		public void Dispose()
@@ -51,8 +53,10 @@ namespace BelroTo.Tests.Modes
 			EngineFixture.Configure();
 			Environment.CurrentDirectory = _cwd;
 			_master.Dispose();
-			// A battle's start loads its map's settings over the user's.
+			// A battle's start loads its map's settings over the user's; `gamemode` stores the mode in the user's.
 			ManualConfig.LoadConfig();
+			ManualConfig.MyConfig.Gamemode = _configuredMode;
+			ManualConfig.SaveConfig();
 		}
 
 		/// <summary>`gamemode NAME`; a battlegrounds server registers with the master server (its answer names
@@ -171,6 +175,23 @@ namespace BelroTo.Tests.Modes
 		}
 
 		[Fact]
+		public void WavesFirstWaveSendsTwoPeasantsPerPlayer()
+		{
+			var waves = Host<WavesGamemode>("waves", ServerType.Waves);
+			// What wave 1's start asks of the bots with one player alive (the stand-in has none).
+			waves.WavesAIManager.SetNewWave(0, 1);
+			_engine.Frame(0.5f);
+			Assert.Single(waves.WavesAIManager.WaveBots);
+			// The next 0.5 to 2 s later; none after the wave's two.
+			for (int i = 0; i < 8; i++) _engine.Frame(0.5f);
+
+			var bots = waves.WavesAIManager.WaveBots;
+			Assert.Equal(2, bots.Count);
+			Assert.All(bots, b => Assert.Equal(WavesClass.Peasant, b.WavesDuelBlackboard.Class));
+			Assert.All(bots, b => Assert.True(b.Agent.Valid));
+		}
+
+		[Fact]
 		public void LobbyServerSpawnsItsDuelBots()
 		{
 			var lobby = Host<LobbyGamemode>("lobby", ServerType.Lobby, 4);
@@ -246,6 +267,8 @@ namespace BelroTo.Tests.Modes
 		internal static string Repository([CallerFilePath] string path = null) => Path.GetFullPath(Path.Combine(Path.GetDirectoryName(path), "..", "..", ".."));
 	}
 
+	// In the engine's collection: not beside its tests, whose waits are timed.
+	[Collection("Engine")]
 	public class DeathmatchMenuTests
 	{
 		[Fact]

@@ -20,7 +20,7 @@ namespace BelroTo.Tests.Modes
 		}
 
 		[Fact]
-		public void DedicatedServerStartsTheBattleWhenItsStartTimeHasPassed()
+		public void DedicatedServerStartsTheBattleAtItsStartTimeAndEndsItInADrawAtItsEnd()
 		{
 			var init = BattlegroundsServerController.ServerInitParams;
 			BattlegroundsServerController.ServerInitParams = null;
@@ -45,6 +45,12 @@ namespace BelroTo.Tests.Modes
 					battle.State.BattleStarts = (long)World.Time - 1;
 					run.Frames(1);
 					Assert.Equal(SequentialBattleStatus.Started, battle.State.BattleStatus);
+
+					// At the end of its time the battle is a draw: finished with no winner.
+					battle.State.BattleEnds = (long)World.Time - 1;
+					run.Frames(1);
+					Assert.Equal(SequentialBattleStatus.Finished, battle.State.BattleStatus);
+					Assert.Null(battle.State.WinnerTeam);
 				}
 			}
 			finally { BattlegroundsServerController.ServerInitParams = init; }

@@ -21,14 +21,13 @@ namespace BelroTo.Tests.Start
 		const string Map = "start_blank";
 		static readonly string Run = Path.Combine(Path.GetTempPath(), "BelroTo.Tests.Start");
 
-		readonly EngineFixture _engine;
 		readonly string _cwd = Environment.CurrentDirectory;
 		readonly Gamemode _previous = global::BelroTo.Mod.BelroTo.Game;
 		readonly QuestSideLog _questLog = QuestSideLog.I;
 
+		// The fixture binds the engine stand-in.
 		public ClientModesTests(EngineFixture engine)
 		{
-			_engine = engine;
 			LayOut();
 			Environment.CurrentDirectory = Run;
 			EngineFixture.Configure();
@@ -66,42 +65,46 @@ namespace BelroTo.Tests.Start
 			Environment.CurrentDirectory = _cwd;
 		}
 
+		// The mode, and its member the client side makes (its client controller, or its HUD entity or camera).
 		// Every name of Gamemode.SetGamemode's table a server sends, but: "barracks" and "strategicmap"/"sm", which
 		// a client enters from its own menus (no server names them); "lobby", whose start closes the main menu
-		// (a client's main menu, not built in the test process); "epic"/"e", which reads its map's grid data
-		// (Maps/NAME/Data/Grid: no map is authored).
+		// (a client's main menu, not built in the test process); "epic"/"e", whose client's wall tool looks up gate
+		// blueprints no asset holds (WallToolPlacingGates).
 		[Theory]
-		[InlineData("duel", typeof(DuelGamemode))]
-		[InlineData("cb", typeof(ConquestBattle))]
-		[InlineData("sb", typeof(global::BelroTo.Mod.GameModes.SequentialBattle.SequentialBattle))]
-		[InlineData("dm", typeof(Deathmatch))]
-		[InlineData("movie", typeof(global::BelroTo.Mod.Movie.MoviePlayer))]
-		[InlineData("dev", typeof(Development))]
-		[InlineData("eb", typeof(EpicBattle))]
-		[InlineData("skirmish", typeof(Skirmish))]
-		[InlineData("map", typeof(MapEditor))]
-		[InlineData("mainmenu", typeof(MainMenuGameMode))]
-		[InlineData("tutorial_old", typeof(global::BelroTo.Mod.GameModes.Tutorial.TutorialGameMode_Old))]
-		[InlineData("waves", typeof(WavesGamemode))]
-		[InlineData("arena", typeof(ArenaGamemode))]
-		[InlineData("tutorial", typeof(TutorialGamemode))]
-		[InlineData("raid", typeof(RaidGamemode))]
-		public void ServerNamedModeStartsItsClientSide(string name, Type type)
+		[InlineData("duel", typeof(DuelGamemode), "DuelClientController")]
+		[InlineData("cb", typeof(ConquestBattle), "Client")]
+		[InlineData("sb", typeof(global::BelroTo.Mod.GameModes.SequentialBattle.SequentialBattle), "Client")]
+		[InlineData("dm", typeof(Deathmatch), "ClientEntity")]
+		[InlineData("movie", typeof(global::BelroTo.Mod.Movie.MoviePlayer), "MovieTool")]
+		[InlineData("dev", typeof(Development), "ClientEntity")]
+		[InlineData("eb", typeof(EpicBattle), "ClientController")]
+		[InlineData("skirmish", typeof(Skirmish), "Client")]
+		[InlineData("map", typeof(MapEditor), "ClientEntity")]
+		[InlineData("mainmenu", typeof(MainMenuGameMode), "LogicCamera")]
+		[InlineData("tutorial_old", typeof(global::BelroTo.Mod.GameModes.Tutorial.TutorialGameMode_Old), "ClientEntity")]
+		[InlineData("waves", typeof(WavesGamemode), "WavesClientController")]
+		[InlineData("arena", typeof(ArenaGamemode), "ArenaClientController")]
+		[InlineData("tutorial", typeof(TutorialGamemode), "TutorialClientController")]
+		[InlineData("raid", typeof(RaidGamemode), "Client")]
+		public void ServerNamedModeStartsItsClientSide(string name, Type type, string controller)
 		{
 			if (global::BelroTo.Mod.BelroTo.Game == null) Gamemode.SetGamemode("mainmenu");
 			Network.Connect("127.0.0.1", 41447);
 			Assert.True(Network.IsClient);
+			// A new connection's player: nothing of an earlier session's.
+			Network.MyPlayer.UserData = null;
 
 			// What the client does with the server's "setGamemode" message.
 			var message = global::BelroTo.Mod.BelroTo.Game.NetMsg.SetGamemode;
 			Set(message, "_mode", name);
 			Set(message, "_map", Map);
 			message.OnMessageReceived(null, NetmsgConnection.Client);
-			for (int i = 0; i < 5; i++) _engine.Frame();
 
 			var mode = global::BelroTo.Mod.BelroTo.Game;
 			Assert.IsType(type, mode);
-			Assert.True(mode.ClientEntity != null || mode.LogicCamera != null, "no client side");
+			var member = (MemberInfo)type.GetField(controller, BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance)
+				?? type.GetProperty(controller, BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance);
+			Assert.NotNull(member is FieldInfo field ? field.GetValue(mode) : ((PropertyInfo)member).GetValue(mode));
 		}
 
 		static void Set(AbstractNetmsgAction message, string element, string value)

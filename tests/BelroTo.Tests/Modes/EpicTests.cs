@@ -1,0 +1,43 @@
+using BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Controllers;
+using BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Server;
+using System.Threading;
+using Xunit;
+
+namespace BelroTo.Tests.Modes
+{
+	[Collection("Engine")]
+	public class EpicTests : IClassFixture<MasterServerFixture>
+	{
+		readonly EngineFixture _engine;
+
+		public EpicTests(EngineFixture engine, MasterServerFixture master)
+		{
+			_engine = engine;
+			MasterServerFixture.PointModAt(master.Address);
+		}
+
+		[Fact]
+		public void WorldServerLoadsItsTileAndNumbersNewItemsFromTheMasterServersBlock()
+		{
+			using (var run = new ModesBRun(_engine, "epic", true, "epic"))
+			{
+				var epic = (global::BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Epic)global::BelroTo.Mod.BelroTo.Game;
+				try
+				{
+					Assert.True(epic.IsServer);
+					Assert.True(EpicServerController.Self.IsLoaded);
+					run.Frames(2);
+					// The master-server stand-in hands out the block 1000..1999.
+					Assert.Equal(1000, EpicServerController.Self.ObtainItemId());
+					Assert.Equal(1001, EpicServerController.Self.ObtainItemId());
+				}
+				finally
+				{
+					// The resource spawner's thread ends after its current one-second pass.
+					EpicControllers.ResourceSpawn.Stop();
+					Thread.Sleep(1100);
+				}
+			}
+		}
+	}
+}
