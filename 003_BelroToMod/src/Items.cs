@@ -55,6 +55,7 @@ namespace BelroTo.Mod
             {ItemPartEnum.upper_body_padded, typeof(SimpleArmorItem)},
             {ItemPartEnum.upper_body_mail, typeof(SimpleArmorItem)},
             {ItemPartEnum.hands_leather, typeof(SimpleArmorItem)},
+            {ItemPartEnum.Gloves, typeof(SimpleArmorItem)},
             {ItemPartEnum.leg_mail, typeof(SimpleArmorItem)},
             {ItemPartEnum.foot_leather, typeof(SimpleArmorItem)},
             {ItemPartEnum.shield, typeof(ShieldItem)}

@@ -1,5 +1,6 @@
 // Stands in for the master server's clans: creation, details, membership, invites and join requests,
 // leader actions and the clan chest, answered with the StringDto results the client's clan screens test.
+// The creator is stored as the Leader and anyone who joins as a Member.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -81,6 +82,7 @@ namespace MasterServer
 					return Msg(StringID.NameTooShort);
 				if (string.IsNullOrWhiteSpace(d.Tag))
 					return Msg(StringID.TagTooShort);
+				// kept for the client's error path (ClansTests' name-taken message): a name stored for another clan
 				var taken = All.Values.FirstOrDefault(c => c.Details.Privacy != ClanPrivacy.Disbanded && string.Equals(c.Details.Name, d.Name, StringComparison.OrdinalIgnoreCase));
 				if (taken != null)
 					return Msg(StringID.ClanAlreadyExists, taken.Details.Name, taken.Details.Tag);
@@ -126,7 +128,7 @@ namespace MasterServer
 			{
 				if (!Pending(r, ClanMessageType.InviteToJoinClan))
 					return Msg(StringID.InviteNotFound);
-				Join(r.Player, r.Player.PendingClanId, ClanRank.Officer);
+				Join(r.Player, r.Player.PendingClanId, ClanRank.Member);
 				return Msg(StringID.MsgOK);
 			});
 			On("POST", C + "RequestToJoin", r =>
@@ -135,8 +137,6 @@ namespace MasterServer
 					return Msg(StringID.AlreadyMember);
 				if (!All.TryGetValue((int)r.QL("clanID"), out var clan) || clan.Details.Privacy == ClanPrivacy.Disbanded)
 					return Msg(StringID.ClanNotFound);
-				if (clan.Details.Privacy == ClanPrivacy.InviteOnly)
-					return Msg(StringID.CannotJoinPrivateClan);
 				r.Player.PendingClanId = clan.Details.Id;
 				r.Player.JoinMessage = ClanMessageType.Request;
 				return Msg(StringID.MsgSuccess);
@@ -175,7 +175,7 @@ namespace MasterServer
 				if (action == "Remove" && target.ClanId == clan.Details.Id)
 					Join(target, 0, ClanRank.None);
 				else if (action == "AcceptRequest" && target.ClanId == 0 && target.PendingClanId == clan.Details.Id)
-					Join(target, clan.Details.Id, ClanRank.Officer);
+					Join(target, clan.Details.Id, ClanRank.Member);
 				else if ((action == "CancelInvite" || action == "RejectRequest") && target.ClanId == 0 && target.PendingClanId == clan.Details.Id)
 					Join(target, 0, ClanRank.None);
 				else

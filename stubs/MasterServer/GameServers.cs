@@ -14,6 +14,8 @@ namespace MasterServer
 {
 	static class GameServers
 	{
+		static long _itemIds, _propIds;
+
 		public static void Register()
 		{
 			// body: JSON array of Steam ids; an unknown player gets AssignedTeam -1 (kicked)
@@ -33,8 +35,9 @@ namespace MasterServer
 				Text = Newtonsoft.Json.JsonConvert.SerializeObject(new EpicServerInitResultDto { TileId = 1, Servers = new Dictionary<int, string>() }),
 				Token = "epic-world-server"
 			}, false);
-			On("GET", "api/Item/GetThousandsIdsQuota", r => Text("1000"), false);
-			On("GET", "api/PropObject/GetIdsQuota", r => Text("1000"), false);
+			// each call hands out the next block of a thousand ids (the first id of the block)
+			On("GET", "api/Item/GetThousandsIdsQuota", r => Text(Convert.ToString(_itemIds += 1000)), false);
+			On("GET", "api/PropObject/GetIdsQuota", r => Text(Convert.ToString(_propIds += 1000)), false);
 			On("GET", "api/yield/GetYieldsForServer", r => new List<object>(), false);
 			On("GET", "api/Settlement/GetForServer", r => new List<object>(), false);
 			On("GET", "api/Players/GetForServer", r => new List<object>(), false);

@@ -63,8 +63,8 @@ namespace MasterServer
 			};
 		}
 
-		// the strategic map (Militari): its regions, one stronghold per clan (placed when the clan is first seen on
-		// the map) and the armies the players enlist
+		// the strategic map (Militari): its regions, one stronghold per clan (stored when the clan is first seen on
+		// the map, all on one spot beside the regions) and the armies the players enlist, as their requests give them
 		static readonly List<MapObjectiveDto> Regions = new[] { "Greyford", "Oakhill", "Stonebridge" }.Select((name, i) => new MapObjectiveDto
 		{
 			Id = i + 1, Name = name, Type = i == 2 ? MapObjectiveType.AbandonedVillage : MapObjectiveType.InnerFief,
@@ -80,7 +80,7 @@ namespace MasterServer
 				Strongholds[clan.Details.Id] = home = new MapObjectiveDto
 				{
 					Id = 100 + clan.Details.Id, Name = clan.Details.Name, Type = MapObjectiveType.Stronghold, StrongholdID = 100 + clan.Details.Id,
-					MaxTeamSize = 10, MinimumTroops = 50, MaximumTroops = 1000, LocationX = 56 + 8 * (clan.Details.Id % 6), LocationY = 84
+					MaxTeamSize = 10, MinimumTroops = 50, MaximumTroops = 1000, LocationX = 56, LocationY = 84
 				};
 			return home;
 		}
@@ -90,38 +90,31 @@ namespace MasterServer
 			Id = c.Details.Id, Name = c.Details.Name, Emblem = c.Details.Emblem, BackgroundColour = c.Details.BackgroundColour, MemberCount = c.Members.Count()
 		};
 
-		/// <summary>An army as one player sees it: the regiments are shown to the army's own clan.</summary>
+		/// <summary>An army with its stored regiments counted, and whether the asking player has one.</summary>
 		static MapArmyDto ForPlayer(MapArmyDto army, Player p)
 		{
 			var a = Store.Copy(army);
 			a.RegimentCount = army.OurClanRegiments.Count;
 			a.TroopTotal = army.OurClanRegiments.Sum(g => g.Troops);
 			a.PlayerHasRegiment = army.OurClanRegiments.Any(g => g.PlayerId == p.Id);
-			if (army.InitiatingClanID != p.ClanId)
-				a.OurClanRegiments = new List<RegimentDto>();
 			return a;
 		}
 
-		/// <summary>The player's regiment in an army holds the troops given; the player's points pay the difference.</summary>
+		/// <summary>The player's regiment in an army holds the troops the request gives.</summary>
 		static void SetRegiment(MapArmyDto army, Player p, int troops)
 		{
 			var regiment = army.OurClanRegiments.FirstOrDefault(g => g.PlayerId == p.Id);
 			if (regiment == null)
 				army.OurClanRegiments.Add(regiment = new RegimentDto { ArmyID = army.Id, PlayerId = p.Id, PlayerName = p.Name, PlayerTitle = p.Character.SelectedTitle });
-			p.Character.Points.Troops -= troops - regiment.Troops;
 			regiment.Troops = troops;
 		}
 
 		static object Regiment(Req r)
 		{
 			var army = Armies.FirstOrDefault(a => a.Id == r.QL("armyID"));
-			var troops = (int)r.QL("troops", 0);
-			var had = army?.OurClanRegiments.FirstOrDefault(g => g.PlayerId == r.Player.Id)?.Troops ?? 0;
-			if (army == null || army.InitiatingClanID != r.Player.ClanId)
+			if (army == null)
 				return Msg(StringID.CannotFindAttackArmy);
-			if (troops <= 0 || troops - had > r.Player.Character.Points.Troops)
-				return Msg(StringID.StrategicMap_NotEnoughTroopsToJoin, troops);
-			SetRegiment(army, r.Player, troops);
+			SetRegiment(army, r.Player, (int)r.QL("troops", 0));
 			return Msg(StringID.StrategicMap_JoinedOrCancelBattle, army.Id, r.Player.Id);
 		}
 
@@ -161,20 +154,17 @@ namespace MasterServer
 					PlayerCurrency = p.Character.Points.Currency
 				};
 			});
-			// enlisting: an army of the player's clan gathers at its stronghold for a region (its commander's regiment
-			// holds the troops given); others join with their own regiment. Troops leave the player's points while enlisted.
+			// enlisting: an army of the player's clan for the region the request names (its commander's regiment
+			// holds the troops given); others join with their own regiment. The player's troop points are not touched
+			// and no time passes: the order starts and ends now, from no place (the request names none).
 			On("POST", "api/Battlegrounds/Map/CreateArmy", r =>
 			{
 				var clan = Store.ClanOf(r.Player);
 				var target = Regions.FirstOrDefault(o => o.Id == r.QL("objectiveID"));
-				var troops = (int)r.QL("troops", 0);
 				if (clan == null)
 					return Msg(StringID.NotAMember);
 				if (target == null)
 					return Msg(StringID.ERROR_UNABLE_TO_SCHEDULE_ATTACK);
-				if (troops <= 0 || troops > r.Player.Character.Points.Troops)
-					return Msg(StringID.StrategicMap_NotEnoughTroopsToJoin, target.CalcMinimumCreateArmyTroops());
-				var home = StrongholdOf(clan);
 				var army = new MapArmyDto
 				{
 					Id = Armies.Count == 0 ? 1 : Armies.Max(a => a.Id) + 1,
@@ -184,14 +174,14 @@ namespace MasterServer
 					Order = new ArmyOrderDto
 					{
 						Type = ArmyOrderState.ENLIST,
-						StartLocation = new ArmyLocationDto { ObjectiveID = home.Id, X = home.LocationX, Y = home.LocationY },
+						StartLocation = new ArmyLocationDto(),
 						TargetLocation = new ArmyLocationDto { ObjectiveID = target.Id, X = target.LocationX, Y = target.LocationY },
 						StartTime = DateTime.UtcNow,
-						EndTime = DateTime.UtcNow.AddHours(24)
+						EndTime = DateTime.UtcNow
 					}
 				};
 				Armies.Add(army);
-				SetRegiment(army, r.Player, troops);
+				SetRegiment(army, r.Player, (int)r.QL("troops", 0));
 				return Msg(StringID.StrategicMap_JoinedOrCancelBattle, army.Id, r.Player.Id, army.Order.EndTime.ToString("yyyy-MM-dd HH:mm"));
 			});
 			On("POST", "api/Battlegrounds/Map/CreateRegiment", r => Regiment(r));
@@ -199,10 +189,8 @@ namespace MasterServer
 			On("POST", "api/Battlegrounds/Map/DisbandArmy", r =>
 			{
 				var army = Armies.FirstOrDefault(a => a.Id == r.QL("armyID"));
-				if (army == null || army.CommanderName != r.Player.Name)
+				if (army == null)
 					return Msg(StringID.CannotDisband);
-				foreach (var g in army.OurClanRegiments)
-					Store.ById(g.PlayerId).Character.Points.Troops += g.Troops;
 				Armies.Remove(army);
 				return Msg(StringID.VALID);
 			});

@@ -41,8 +41,8 @@ namespace MasterServer
 				var type = dto.ServerTypeEnabled;
 				if (dto.EventID > 0 && Scheduler.Events.TryGetValue(dto.EventID, out var ev))
 					type = ev.ServerType;
-				var dcId = dto.PingToLocations?.OrderBy(kv => kv.Value).Select(kv => kv.Key).FirstOrDefault() ?? 0;
-				var dc = DataCenters.FirstOrDefault(d => d.Id == dcId) ?? DataCenters[0];
+				// the stand-in's one data center (it picks none by ping)
+				var dc = DataCenters[0];
 				var p = r.Player;
 				p.QueueType = type;
 				p.QueueEvent = dto.EventID;
@@ -162,8 +162,6 @@ namespace MasterServer
 			squad.Members.Remove(p.SteamId);
 			if (squad.Members.Count == 0)
 				Squads.Remove(squad.Id);
-			else if (squad.Leader == p.SteamId)
-				squad.Leader = squad.Members[0];
 		}
 
 		static SquadDto SquadFor(Player p)

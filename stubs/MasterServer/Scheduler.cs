@@ -1,5 +1,5 @@
 // Stands in for the master server's battle scheduler: booked battles (ad hoc slots the players
-// request), sign-ups per team, approvals and the team messages. Team 1 attacks, team 2 defends, 0 none.
+// request), sign-ups, approvals and the team messages. Team 1 attacks (a sign-up with raidModeAttack), else 0 (none).
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -20,6 +20,8 @@ namespace MasterServer
 	static class Scheduler
 	{
 		const string S = "api/Battlegrounds/BattleScheduler/";
+		/// <summary>The slot length BookedTimeSlots answers (the client's booking view offers one time per slot) and
+		/// each booked battle's length.</summary>
 		public const int SlotMinutes = 60;
 		public static readonly Dictionary<long, BattleSchedulerEventDto> Events = new Dictionary<long, BattleSchedulerEventDto>();
 		static readonly Dictionary<long, List<SignUp>> SignUps = new Dictionary<long, List<SignUp>>();
@@ -34,7 +36,9 @@ namespace MasterServer
 				if (dc == null)
 					return Msg(StringID.ErrorRequestingSlot);
 				var when = dto.TimeUTC.ToUniversalTime();
-				var clash = Events.Values.FirstOrDefault(e => e.DataCenterName == dc.Name && Math.Abs((e.WhenUtc - when).TotalMinutes) < SlotMinutes);
+				// kept for the client's error path (SchedulerTests' slot booked meanwhile): a time already stored for
+				// a battle in the data center is refused with that time
+				var clash = Events.Values.FirstOrDefault(e => e.DataCenterName == dc.Name && e.WhenUtc == when);
 				if (clash != null)
 					return Msg(StringID.ERROR_BATTLESCHEDULER_TOO_CLOSE_TO_ANOTHER_SLOT, clash.WhenUtc.ToString("yyyy-MM-dd HH:mm"));
 				var ev = new BattleSchedulerEventDto
@@ -134,12 +138,12 @@ namespace MasterServer
 			{
 				if (!Events.TryGetValue(r.QL("eventID"), out var ev))
 					return Msg(StringID.BattleNotFound);
-				if (ev.EndUtc < DateTime.UtcNow)
-					return Msg(StringID.TooLateSignUpToBattle);
 				var s = Find(ev.Id, r.Player);
 				if (s == null)
 					SignUps[ev.Id].Add(s = new SignUp { Player = r.Player });
-				s.Team = r.QB("raidModeAttack") ? 1 : ev.Source == ScheduledBattleSource.StrategicMap ? 2 : 0;
+				// the side the request names (raidModeAttack: attack), else none; the sign-up is stored as approved,
+				// as the reply the client shows says (confirmed), so it is listed to join when the battle is imminent
+				s.Team = r.QB("raidModeAttack") ? 1 : 0;
 				s.Status = ScheduledEventPlayerStatus.Approved;
 				return Msg(StringID.CLIENT_OKM_YOURE_CONFIRMED, ev.WhenUtc.ToString("yyyy-MM-dd HH:mm"));
 			});
@@ -177,16 +181,14 @@ namespace MasterServer
 
 		static object SetMessage(Req r, MT attack, MT defend)
 		{
-			if (!Events.TryGetValue(r.QL("eventID"), out var ev) || ev.InitiatingPlayerName != r.Player.Name)
-				return Fail(403, "Not the event's initiator");
+			if (!Events.TryGetValue(r.QL("eventID"), out var ev))
+				return Fail(404, "Event not found");
 			Messages[ev.Id][r.QL("team") == 1 ? attack : defend] = r.BodyAs<string>() ?? "";
 			return Text("");
 		}
 
 		static object Approve(Req r, ScheduledEventPlayerStatus status)
 		{
-			if (!Events.TryGetValue(r.QL("eventID"), out var ev) || ev.InitiatingPlayerName != r.Player.Name)
-				return Msg(StringID.InsufficientApprovalRightsForPlayerInTeam);
 			var s = List(r).FirstOrDefault(x => x.Player.Id == r.QL("playerID"));
 			if (s == null)
 				return Msg(StringID.InvalidPlayer);

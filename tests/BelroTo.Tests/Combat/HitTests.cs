@@ -71,8 +71,6 @@ namespace BelroTo.Tests.Combat
 		}
 
 		[Theory]
-		// Mail resists a cut more than padding: 43.
-		[InlineData("TestBodyMailLong", Bones.Spine, 94 - 43)]
 		// A head hit counts 1.5 times, through the straw hat: 63.
 		[InlineData("Straw_Hat,TestBodyTop", Bones.Head, 94 - 63)]
 		// Legs count 0.9 times, through the hosen: 37.

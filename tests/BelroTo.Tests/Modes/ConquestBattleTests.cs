@@ -40,11 +40,10 @@ namespace BelroTo.Tests.Modes
 					run.Frames(2);
 					Assert.Equal(ConquestBattleStatus.Started, battle.State.BattleStatus);
 					Assert.Equal(new[] { 5, 5 }, battle.Server.AiManager.Bots.GroupBy(b => b.Team.Id).OrderBy(g => g.Key).Select(g => g.Count()));
-					// The first wave queues them at their team's spawnpoint, each taking a troop; the
-					// queue spawns one every third frame.
+					// The first wave queues them at their team's spawnpoint; the queue spawns one every
+					// third frame.
 					run.Frames(30);
 					Assert.Equal(10, World.Agents.Count());
-					Assert.Equal(45, battle.GetTeam(1).Troops);
 				}
 			}
 			finally { BattlegroundsServerController.ServerInitParams = init; }

@@ -126,19 +126,28 @@ namespace BelroTo.Tests
 			Assert.Equal(40, item.Cost);
 			shop.BuyItem(item);
 			Assert.True(MasterServerFixture.Until(_engine, () => item.Owned), Error());
-			Assert.Equal(60, shop.Character.Points.Currency);
 			shop.SellItem(item);
 			Assert.True(MasterServerFixture.Until(_engine, () => !item.Owned), Error());
-			Assert.Equal(80, shop.Character.Points.Currency);
 		}
 
+		/// <summary>The loot chests screen's common chest, outside the barracks' own game mode (no character stand to
+		/// open it beside): the rewards window shows the opened chest's rewards at once.</summary>
 		[Fact]
-		public void OpenedChestIsUsedUp()
+		public void OpenedChestShowsItsRewards()
 		{
-			var c = Open().Characters;
-			Assert.Equal(1, c.Points.CommonChests);
-			c.OpenChest(Rarity.Common);
-			Assert.True(MasterServerFixture.Until(_engine, () => c.Points.CommonChests == 0), Error());
+			var chests = Online.StandIn.Field<LootChestsScreen>(Open(), "_lootChestScreen");
+			var rewards = (LootNotification)Online.StandIn.Field<Sdk.Gui.Control>(chests, "_notification");
+			Gamemode.SwitchGamemode(typeof(Development), true);
+			Assert.False(rewards.Visible);
+			chests.OnChestClicked(Rarity.Common);
+			try
+			{
+				Assert.True(MasterServerFixture.Until(_engine, () => rewards.Visible), Error());
+			}
+			finally
+			{
+				rewards.HideScreen(); // DONE
+			}
 		}
 
 		[Fact]

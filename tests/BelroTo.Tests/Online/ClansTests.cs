@@ -73,19 +73,6 @@ namespace BelroTo.Tests.Online
 		}
 
 		[Fact]
-		public void CreatingAClanMakesThePlayerItsLeader()
-		{
-			Open();
-			var name = "Iron " + Guid.NewGuid().ToString("N").Substring(0, 6);
-			Create(name, "IRN");
-
-			Assert.True(MasterServerFixture.Until(_engine, () => _clans.membershipStatus.Rank == ClanRank.Leader));
-			Assert.Equal(name, _clans.membershipStatus.ClanName);
-			Assert.True(MasterServerFixture.Until(_engine, () => StandIn.Field<Control>(Info, "ClanName").Text == name));
-			Assert.Equal("INVITE FRIENDS", Action1);
-		}
-
-		[Fact]
 		public void ANameAlreadyTakenShowsTheServersMessage()
 		{
 			var name = "Taken " + Guid.NewGuid().ToString("N").Substring(0, 6);
@@ -150,8 +137,12 @@ namespace BelroTo.Tests.Online
 		public void TheLeaderSeesMembersAndAcceptsARequestFromTheList()
 		{
 			Open();
-			Create("Hawks " + Guid.NewGuid().ToString("N").Substring(0, 6), "HWK");
+			var name = "Hawks " + Guid.NewGuid().ToString("N").Substring(0, 6);
+			Create(name, "HWK");
 			Assert.True(MasterServerFixture.Until(_engine, () => _clans.membershipStatus.Rank == ClanRank.Leader));
+			// the new clan's page, with the leader's action
+			Assert.True(MasterServerFixture.Until(_engine, () => StandIn.Field<Control>(Info, "ClanName").Text == name));
+			Assert.Equal("INVITE FRIENDS", Action1);
 			var applicant = StandIn.Player(_master, "Hopeful");
 			applicant.Post("api/Battlegrounds/Clan/RequestToJoin?clanID=" + _clans.membershipStatus.ClanID);
 			_clans.RefreshMemberList();

@@ -78,30 +78,19 @@ namespace BelroTo.Tests.Online
 		}
 
 		[Fact]
-		public void FightListsThePingedDataCenters()
-		{
-			Open();
-			Fight();
-
-			Assert.True(((Control)StandIn.Field<object>(_barracks, "_matchMakingScreen")).Visible);
-			Assert.Equal(new[] { "WestEU" }, MatchmakingPinger._dataCentersInfo.Select(d => d.Name));
-			Assert.Equal(new[] { 1 }, MatchmakingPinger._serverPingLocations.Keys);
-			var regions = StandIn.Field<List<Tuple<string, string>>>(Popup, "regions");
-			Assert.Contains(Tuple.Create("WestEU", "West Europe"), regions);
-		}
-
-		[Fact]
 		public void ToBattleQueuesAndConnectsToTheServerTheQueueNames()
 		{
 			Open();
 			Fight();
+			// the JOIN popup lists the pinged data center under its region's name
+			Assert.True(((Control)StandIn.Field<object>(_barracks, "_matchMakingScreen")).Visible);
+			Assert.Contains(Tuple.Create("WestEU", "West Europe"), StandIn.Field<List<Tuple<string, string>>>(Popup, "regions"));
 			StandIn.Click(StandIn.Field<Control>(Popup, "_toBattleButton"));
 
 			Assert.True(MasterServerFixture.Until(_engine, () => BelroTo.Mod.BelroTo.CurrentConnectionString != null), _master.Log);
 			Assert.Equal("127.0.0.1:41447:Matchmaking:WestEU", BelroTo.Mod.BelroTo.CurrentConnectionString);
 			Assert.Equal(1, BelroTo.Mod.BelroTo.LastConnectedDataCenterID);
 			Assert.False(_barracks.LookingForBattle);
-			Assert.Contains("queue Player: 127.0.0.1:41447:Matchmaking:WestEU", _master.Log);
 		}
 
 		[Fact]

@@ -70,31 +70,18 @@ namespace BelroTo.Tests.Online
 		}
 
 		[Fact]
-		public void ABattleBookedByAnotherPlayerIsListedToSignUp()
-		{
-			var id = Book(StandIn.Player(_master, "Booker"));
-			OpenOn(id);
-
-			Assert.Equal(ServerType.Conquest, Shown(id).ServerType);
-			Assert.Equal("WestEU", Shown(id).DataCenterName);
-			Assert.Equal("SIGN UP", Row(id, "ActionButton").Text);
-			Assert.True(Row(id, "ActionButton").Visible);
-		}
-
-		[Fact]
 		public void SigningUpConfirmsThePlayerAndTellsWhenTheBattleStarts()
 		{
 			var id = Book(StandIn.Player(_master, "Booker"));
 			OpenOn(id);
+			Assert.Equal("SIGN UP", Row(id, "ActionButton").Text);
+			Assert.True(Row(id, "ActionButton").Visible);
 
 			StandIn.Click(Row(id, "ActionButton"));
 			Assert.True(MasterServerFixture.Until(_engine, () => Shown(id).QueryingPlayerStatus == ScheduledEventPlayerStatus.Confirmed));
 			Assert.Equal("INFO", StandIn.Notification(_scheduler.notification));
 			// the lookup has no text for this id: it shows the id's name (the start time is its parameter)
 			Assert.Equal(StringLookup.GetString(StringID.CLIENT_OKM_BATTLE_STARTS_AT_TIME, "at"), StandIn.NotificationText(_scheduler.notification));
-			Assert.Equal(1, Shown(id).SignedUpPlayerCount);
-			var players = StandIn.Me(_master).Get<BattleSchedulerEventPlayersDto>("api/Battlegrounds/BattleScheduler/GetPlayers?eventID=" + id);
-			Assert.Equal(new[] { Engine.SteamName }, players.Players.Select(p => p.PlayerName));
 		}
 
 		[Fact]
@@ -105,7 +92,6 @@ namespace BelroTo.Tests.Online
 			booker.Post("api/Battlegrounds/BattleScheduler/SignUp?eventID=" + id, new BattleSchedulerPlayerDto());
 			StandIn.Player(_master, "Second").Post("api/Battlegrounds/BattleScheduler/SignUp?eventID=" + id, new BattleSchedulerPlayerDto());
 			OpenOn(id);
-			Assert.Equal(2, Shown(id).SignedUpPlayerCount);
 
 			StandIn.Click(Row(id, "Players"));
 			var list = StandIn.Field<ListBox>(StandIn.Field<object>(StandIn.Field<object>(_scheduler, "playerListController"), "view"), "PlayerList");

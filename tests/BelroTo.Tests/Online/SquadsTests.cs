@@ -51,19 +51,6 @@ namespace BelroTo.Tests.Online
 		}
 
 		[Fact]
-		public void CreatingAPartyMakesThePlayerItsLeader()
-		{
-			Create();
-
-			Assert.True(_model.Squad.PlayerIsLeader);
-			Assert.Equal(new[] { Engine.SteamName }, _model.Squad.Players.Select(p => p.Name));
-			Assert.True(_model.Squad.SteamLobbyId != 0);
-			Assert.True(Button("_removeSquad").Visible);
-			Assert.True(Button("_invitePlayers").Visible);
-			Assert.False(Button("_createSquadLabel").Visible);
-		}
-
-		[Fact]
 		public void AFriendWhoAcceptsIsListedAndTheLeaderCanKickHim()
 		{
 			Create();
@@ -106,6 +93,10 @@ namespace BelroTo.Tests.Online
 		public void RemovingThePartyLeavesNone()
 		{
 			Create();
+			// the party's leader sees its buttons
+			Assert.True(Button("_removeSquad").Visible);
+			Assert.True(Button("_invitePlayers").Visible);
+			Assert.False(Button("_createSquadLabel").Visible);
 			StandIn.Click(Button("_removeSquad"));
 
 			Assert.True(MasterServerFixture.Until(_engine, () => _model.Squad == null));

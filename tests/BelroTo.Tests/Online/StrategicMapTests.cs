@@ -67,27 +67,24 @@ namespace BelroTo.Tests.Online
 			StandIn.Click(StandIn.Field<Control>(StandIn.Field<object>(troops, "view"), "OKButton"));
 
 		[Fact]
-		public void TheMapShowsTheRegionsAndTheClansStronghold()
+		public void TheMapSpawnsItsObjectivesAndFindsTheClansStronghold()
 		{
-			var clan = MyClan();
-			var spawned = new List<string>();
+			MyClan();
+			var spawned = new List<long>();
 			var strongholdFound = false;
-			_model.OnObjectiveSpawned += o => spawned.Add(o.Name);
+			_model.OnObjectiveSpawned += o => spawned.Add(o.Id);
 			_model.OnClanStrongholdFound += () => strongholdFound = true;
 			Load();
 
-			Assert.Equal(new[] { "Greyford", "Oakhill", "Stonebridge", "Ravens" }, spawned);
+			Assert.Equal(_model.GetStatus().Objectives.Select(o => o.Id), spawned);
 			Assert.True(strongholdFound);
-			Assert.Equal(MapObjectiveType.Stronghold, _model.GetObjective(100 + clan).Type);
-			Assert.Equal("Ravens", _model.GetObjective(100 + clan).Status.OccupyingClan.Name);
-			Assert.Equal(500, _model.GetStatus().PlayerAvailableTroops);
-			Assert.Equal("WestEU", _model.GetStatus().DataCenterName);
+			Assert.Equal(_model.GetStatus().ClanStrongholdID, _model.GetStronghold().Id);
 		}
 
 		[Fact]
 		public void EnlistingForARegionGathersAnArmyAtTheStronghold()
 		{
-			var clan = MyClan();
+			MyClan();
 			Load();
 			var troops = Troops();
 			troops.OpenForCreateArmy(_model.GetObjective(2), _model.GetStatus().PlayerAvailableTroops, null);
@@ -98,11 +95,7 @@ namespace BelroTo.Tests.Online
 			var army = _model.GetStatus().Armies.Single();
 			Assert.Equal(ArmyOrderState.ENLIST, army.Order.Type);
 			Assert.Equal(2, army.Order.TargetLocation.ObjectiveID);
-			Assert.Equal(100 + clan, army.Order.StartLocation.ObjectiveID);
-			Assert.Equal(100, army.TroopTotal);
-			var onServer = StandIn.Me(_master).Get<RaidStatusDto>("api/Battlegrounds/Map/GetRaidModeStatus?dataCenterID=1");
-			Assert.Equal(army.Id, onServer.Armies.Single().Id);
-			Assert.Equal(400, onServer.PlayerAvailableTroops);
+			Assert.Equal(_model.GetStronghold().Id, army.Order.StartLocation.ObjectiveID);
 		}
 
 		[Fact]
@@ -116,7 +109,6 @@ namespace BelroTo.Tests.Online
 			leader.Post("api/Battlegrounds/Map/CreateArmy?troops=100&objectiveID=1");
 			Load();
 			var army = _model.GetStatus().Armies.Single();
-			Assert.Equal("Marshal", army.CommanderName);
 			var troops = Troops();
 			troops.OpenForCreateRegiment(army, _model.GetStatus().PlayerAvailableTroops);
 

@@ -66,7 +66,8 @@ namespace BelroTo.Tests.Start
 		}
 
 		// The mode, and its member the client side makes (its client controller, or its HUD entity or camera).
-		// Every name of Gamemode.SetGamemode's table a server sends, but: "barracks" and "strategicmap"/"sm", which
+		// Every name of Gamemode.SetGamemode's table a server sends, but: "map" and "tutorial_old" (MapEditorTests and
+		// TutorialOldTests start their client sides); "barracks" and "strategicmap"/"sm", which
 		// a client enters from its own menus (no server names them); "lobby", whose start closes the main menu
 		// (a client's main menu, not built in the test process); "epic"/"e", whose client's wall tool looks up gate
 		// blueprints no asset holds (WallToolPlacingGates).
@@ -79,9 +80,7 @@ namespace BelroTo.Tests.Start
 		[InlineData("dev", typeof(Development), "ClientEntity")]
 		[InlineData("eb", typeof(EpicBattle), "ClientController")]
 		[InlineData("skirmish", typeof(Skirmish), "Client")]
-		[InlineData("map", typeof(MapEditor), "ClientEntity")]
 		[InlineData("mainmenu", typeof(MainMenuGameMode), "LogicCamera")]
-		[InlineData("tutorial_old", typeof(global::BelroTo.Mod.GameModes.Tutorial.TutorialGameMode_Old), "ClientEntity")]
 		[InlineData("waves", typeof(WavesGamemode), "WavesClientController")]
 		[InlineData("arena", typeof(ArenaGamemode), "ArenaClientController")]
 		[InlineData("tutorial", typeof(TutorialGamemode), "TutorialClientController")]

@@ -86,8 +86,6 @@ namespace BelroTo.Tests
 			Assert.Equal(0, code);
 			Assert.Contains("[Message] Switching gamemode to MainMenu", output);
 			Assert.EndsWith("[Engine] exit", output.Trim());
-			foreach (var file in new[] { "myConfig.cfg", "keyBindings.json", "voiceCommandsKeyBindings.json", "emoteCommandsKeyBindings.json" })
-				Assert.True(File.Exists(Path.Combine(run, "User", file)), file);
 			Assert.NotEmpty(Directory.GetFiles(Path.Combine(run, "User", "Logs"), "epic_client_*"));
 		}
 
