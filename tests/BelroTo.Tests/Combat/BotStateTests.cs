@@ -15,12 +15,7 @@ namespace BelroTo.Tests.Combat
 	[Collection("Engine")]
 	public class BotStateTests : IDisposable
 	{
-		static readonly FieldInfo ModClient = typeof(My).GetField("_masterServer", BindingFlags.NonPublic | BindingFlags.Static);
-
 		readonly EngineFixture _engine;
-		// The mod makes its one master-server client at its first use; the Epic tests' fixture makes it itself
-		// when there is none yet, so one this test made is dropped again.
-		readonly bool _noClient = ModClient.GetValue(null) == null;
 		readonly MasterServerFixture _master;
 
 		public BotStateTests(EngineFixture engine)
@@ -41,11 +36,6 @@ namespace BelroTo.Tests.Combat
 		{
 			BattlegroundsServerController.ServerInitParams = null;
 			_master.Dispose();
-			if (_noClient && ModClient.GetValue(null) is Mod.Utils.MasterServer client)
-			{
-				Game.FrameEnded -= (FrameEventHandler)Delegate.CreateDelegate(typeof(FrameEventHandler), client, "ExecuteResponseTasks");
-				ModClient.SetValue(null, null);
-			}
 		}
 
 		/// <summary>A dedicated duel server as ModesServerTests starts one: `gamemode duel`, its registration

@@ -231,10 +231,7 @@ namespace BelroTo.Tests.Epic
 				_listener.Start();
 				Task.Run(() => { while (true) Answer(_listener.GetContext()); });
 
-				ManualConfig.MyConfig = ManualConfig.MyConfig ?? new MyConfig();
-				EngineFixture.Configure(new[] { "--master", "http://127.0.0.1:" + port });
-				My.MasterServer.GetType();
-				EngineFixture.Configure();
+				MasterServerFixture.PointModAt("http://127.0.0.1:" + port);
 			}
 
 			public void Clear()
