@@ -18,14 +18,6 @@ namespace BelroTo.Tests.Online
 	[Collection("Engine")]
 	public class FightTests : IDisposable
 	{
-		// a character whose weapon is in the slot FIGHT looks at (BarracksSystem.IsEquippedToFight)
-		const string Catalog = @"{
-  ""MasterData"": { ""Parts"": [ { ""Id"": 1, ""ItemKey"": ""sword"", ""Type"": ""Weapon"", ""WeaponType"": ""OneHand"" } ] },
-  ""Items"": {
-    ""Inventory"": [ { ""Id"": 2, ""Type"": ""MeleeWeapon"", ""Name"": ""Sword"", ""PartIds"": [ 1 ] } ],
-    ""Equipment"": [ { ""Id"": 3, ""Slot"": ""Item3"", ""ItemId"": 2 } ]
-  }
-}";
 		readonly EngineFixture _engine;
 		readonly MasterServerFixture _master;
 		readonly Action _leave;
@@ -35,7 +27,8 @@ namespace BelroTo.Tests.Online
 		public FightTests(EngineFixture engine)
 		{
 			_engine = engine;
-			_master = new MasterServerFixture(Catalog);
+			// the shipped catalog: the sword equipped in MainHand, the slot FIGHT looks at as Item3
+			_master = new MasterServerFixture();
 			_leave = StandIn.InBarracks();
 			_onboardShown = ManualConfig.MyConfig.ToBattleOnboardShown;
 			ManualConfig.MyConfig.ToBattleOnboardShown = true;
