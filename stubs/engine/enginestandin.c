@@ -514,10 +514,20 @@ static void r_open(intptr_t p)
 	Obj *e = obj_of(p);
 	V2i screen = r_ui_size();
 	if (e && !e->size[0] && !e->size[1]) { e->size[0] = screen.x; e->size[1] = screen.y; }
-	if (e) e->open = 1;
+	static int seq;
+	if (e) e->open = ++seq;
 	raise0(p, "OnOpened");
 }
 static void r_close(intptr_t p) { Obj *e = obj_of(p); if (e) e->open = 0; raise0(p, "OnClosed"); }
+/* A window is on top while it is open and no window opened after it is still open. */
+static int r_on_top(intptr_t p)
+{
+	Obj *e = obj_of(p);
+	if (!e || !e->open) return 0;
+	for (int i = 0; i < nobjs; i++)
+		if (objs[i].open > e->open) return 0;
+	return 1;
+}
 /* An entity is seen by every view until its view filter flags are set (kept as the flags it lacks). */
 static uint32_t r_view_filter(intptr_t p) { Obj *e = obj_of(p); return e ? ~e->hidden_flags : ~0u; }
 static void r_set_view_filter(intptr_t p, uint32_t flags) { Obj *e = obj_of(p); if (e) e->hidden_flags = ~flags; }
@@ -946,6 +956,7 @@ static const struct { const char *cls, *name, *sig; void *fn; const char *key; }
 	{ "TextWidget", "INTL_GetText", "s:p", r_get_text },
 	{ "TextWidget", "INTL_SetText", "v:ps", r_set_text },
 	{ "Window", "INTL_Close", "v:p", r_close },
+	{ "Window", "INTL_GetOnTop", "b:p", r_on_top },
 	{ "ContainerWidget", "INTL_AddWidget", "v:pp", r_add_widget },
 	{ "ContainerWidget", "INTL_RemoveWidget", "v:pp", r_remove_widget },
 	{ "Widget", "INTL_GetScreenPosition", "{ff}:p", r_screen_pos },
