@@ -133,7 +133,7 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.TheEpic
         private void Store<T>(IList<T> list, Func<T, long> id) where T : class
         {
             var old = GetDictionary<T>();
-            var now = (list ?? new List<T>()).ToDictionary(id);
+            var now = list.ToDictionary(id);
             _entities[typeof(T)] = now;
 
             if (!Loaded || UpdatedDtoMapEntity == null || !typeof(IMapEntity).IsAssignableFrom(typeof(T)) || typeof(T) == typeof(HomeCastleDto))

@@ -197,7 +197,7 @@ namespace BelroTo.Mod
                 return;
             foreach (var keyValuePair in _debugPanel.DebugInformation)
             {
-                Sdk.Internals.Game.Message(keyValuePair.Value?.ToString(), uint.MaxValue);
+                Sdk.Internals.Game.Message(keyValuePair.Value, uint.MaxValue);
             }
         }
     }

@@ -41,9 +41,6 @@ namespace BelroTo.Sdk.Gui
 
         public void Add(Control control)
         {
-            if (control == null)
-                throw new ArgumentNullException(nameof(control));
-
             // A control has one parent, so it leaves the one it had.
             control.Parent?.Children.Remove(control);
 
@@ -114,7 +111,7 @@ namespace BelroTo.Sdk.Gui
 
         public void Remove(Control control)
         {
-            if (control == null || !_items.Remove(control))
+            if (!_items.Remove(control))
                 return;
 
             control.DestroyWidgets();

@@ -14,7 +14,7 @@ namespace BelroTo.Sdk.Gui
             if (drawInfos == null)
                 return;
 
-            int[] offsets = GetUtf8Offsets(text ?? string.Empty);
+            int[] offsets = GetUtf8Offsets(text);
             for (int i = 0; i < drawInfos.Length; i++)
             {
                 int index = drawInfos[i].Index;
@@ -28,7 +28,7 @@ namespace BelroTo.Sdk.Gui
             if (drawInfos == null)
                 return;
 
-            int[] offsets = GetUtf8Offsets(text ?? string.Empty);
+            int[] offsets = GetUtf8Offsets(text);
             for (int i = 0; i < drawInfos.Length; i++)
             {
                 // Offsets never decrease, so the first string index with this offset is the start

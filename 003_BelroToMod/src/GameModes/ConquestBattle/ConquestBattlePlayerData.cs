@@ -57,7 +57,7 @@ namespace BelroTo.Mod
         /// </summary>
         public void LoadGear()
         {
-            Gear = (GearKeys ?? new string[0])
+            Gear = GearKeys
                 .Select(Items.PartByKey)
                 .Where(part => part != null)
                 .ToList();

@@ -40,7 +40,7 @@ namespace BelroTo.Mod
         {
             get
             {
-                var type = SpawnPointType ?? ConquestBattleSpawnpointType.OrdinalSpawnpointType;
+                var type = SpawnPointType;
                 return type.BaseDelay + type.PlayersFactor * PlayersToSpawn.Count;
             }
         }

@@ -101,7 +101,7 @@ namespace BelroTo.Mod.Systems.Barracks
 
         public void SetAwardedItems(List<AwardedItemDto> awardedItems)
         {
-            General.AwardedItems = awardedItems ?? new List<AwardedItemDto>();
+            General.AwardedItems = awardedItems;
         }
 
         // Controllers
@@ -387,11 +387,11 @@ namespace BelroTo.Mod.Systems.Barracks
                 Generation = dto.Generation;
                 Level = dto.Level;
                 Xp = dto.Xp;
-                Perks = dto.Perks ?? new List<CharacterPerk>();
-                Titles = dto.Titles ?? new List<TitleDto>();
+                Perks = dto.Perks;
+                Titles = dto.Titles;
                 SelectedTitle = dto.SelectedTitle;
                 Morph = dto.CharMorphData;
-                VisualFeatures = dto.VisualFeatures?.Select(feature => feature.Feature).ToList() ?? new List<string>();
+                VisualFeatures = dto.VisualFeatures.Select(feature => feature.Feature).ToList();
                 ClanEmblem = dto.ClanEmblem;
                 ClanEmblemColour = new Color(dto.ClanEmblemColour);
 

@@ -73,18 +73,18 @@ namespace BelroTo.Mod
             ClanEmblem = dto.ClanEmblem;
             ClanEmblemColour = new Color(dto.ClanEmblemColour);
             IsEventInitiator = dto.IsEventInitiator;
-            Quests = dto.Quests ?? new List<QuestDto>();
+            Quests = dto.Quests;
             MostRecentFirstWin = dto.MostRecentFirstWin;
             PlayerBodyMorph = new AgentBodyMorph(dto.CharMorphData);
             VisualFeatures = GetDataSourceFeatures(dto.VisualFeatures);
 
             SelectedItems = new List<AbstractItemBlueprint>();
-            foreach (var item in dto.Inventory ?? new List<ItemDto>())
+            foreach (var item in dto.Inventory)
             {
                 var blueprint = ItemsHelper.CreateBlueprint(item.Type);
-                foreach (var partId in item.PartIds ?? new List<long>())
+                foreach (var partId in item.PartIds)
                 {
-                    var partDto = dto.Parts?.FirstOrDefault(p => p.Id == partId);
+                    var partDto = dto.Parts.FirstOrDefault(p => p.Id == partId);
                     var part = partDto == null ? null : Items.PartByKey(partDto.ItemKey);
                     if (part != null)
                         blueprint.Parts[part.Part] = Tuple.Create(part, 0);

@@ -227,7 +227,7 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Entities
         /// </summary>
         public bool EquipItem(EpicItem item)
         {
-            if (item?.Type == null || !item.Type.IsWieldable || !ContainedItems.Contains(item))
+            if (!item.Type.IsWieldable || !ContainedItems.Contains(item))
                 return false;
 
             if (UsedItems.TryGetValue(WieldingSlots.PrimaryWeapon, out var current))
@@ -267,7 +267,7 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Entities
         /// </summary>
         public void SpawnItemOnCharacter(EpicItem item)
         {
-            if (item?.Type == null || EngineAgent == null || !EngineAgent.Valid || _spawnedItems.ContainsKey(item.Type))
+            if (EngineAgent == null || !EngineAgent.Valid || _spawnedItems.ContainsKey(item.Type))
                 return;
             var blueprint = Items.BlueprintByKey(item.Type.MachineName);
             if (blueprint == null)
@@ -279,7 +279,7 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Entities
 
         public void RemoveItemFromCharacter(EpicItem item)
         {
-            if (item?.Type == null || !_spawnedItems.TryGetValue(item.Type, out var instance))
+            if (!_spawnedItems.TryGetValue(item.Type, out var instance))
                 return;
             _spawnedItems.Remove(item.Type);
             if (EngineAgent != null && EngineAgent.Valid)

@@ -59,8 +59,8 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Processes
         /// </summary>
         public bool CheckEligibility()
         {
-            return (Tools ?? new List<EpicItem>()).All(tool => Character.ContainedItems.Contains(tool))
-                   && (Ingredients ?? new List<IInventoryElement>()).All(HasIngredient)
+            return Tools.All(tool => Character.ContainedItems.Contains(tool))
+                   && Ingredients.All(HasIngredient)
                    && (Blueprint == null || Character.ContainedResources.Any(IsBlueprint))
                    && (Character.PositionOrigin - AgentInitialPosition).Length() <= MaxMoveDistance;
         }

@@ -50,7 +50,7 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Processes
         /// </summary>
         public bool CheckEligibility()
         {
-            return (Tools ?? new List<EpicItem>()).All(tool => Character.ContainedItems.Contains(tool))
+            return Tools.All(tool => Character.ContainedItems.Contains(tool))
                    && (Character.PositionOrigin - AgentsPosition).Length() <= MaxMoveDistance;
         }
 

@@ -24,9 +24,9 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Construction.WallTool
                 {
                     CornerA = segment.CornerA,
                     CornerB = segment.CornerB,
-                    Props = (segment.Props ?? new List<PropDraft>()).Select(prop => new PropDraftDto
+                    Props = segment.Props.Select(prop => new PropDraftDto
                     {
-                        Prop = prop.PropObject?.GridTileId(),
+                        Prop = prop.PropObject.GridTileId(),
                         PropType = prop.Type.Id
                     }).ToList()
                 }).ToList()
@@ -47,7 +47,7 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Construction.WallTool
                 {
                     CornerA = segment.CornerA,
                     CornerB = segment.CornerB,
-                    Props = (segment.Props ?? new List<PropDraftDto>()).Select(Map).ToList()
+                    Props = segment.Props.Select(Map).ToList()
                 });
             }
             draft.RestoreNextIds();
@@ -56,13 +56,13 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Construction.WallTool
 
         private static PropDraft Map(PropDraftDto dto)
         {
-            var propObject = dto.Prop?.GetProp();
+            var propObject = dto.Prop.GetProp();
             return new PropDraft
             {
                 Type = EpicTypesClasses.Self.Props.First(type => type.Id == dto.PropType),
                 PropObject = propObject,
-                ModelId = propObject?.ModelId ?? 0,
-                Position = propObject?.Position.GetGlobalTransform() ?? Sdk.Internals.Transform.Identity
+                ModelId = propObject.ModelId,
+                Position = propObject.Position.GetGlobalTransform()
             };
         }
     }

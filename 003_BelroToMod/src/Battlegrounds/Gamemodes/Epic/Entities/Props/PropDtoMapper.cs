@@ -73,9 +73,9 @@ namespace BelroTo.Mod
             EpicServerController.Self.Settlements.TryGetValue(id, out var settlement) ? settlement : null;
 
         private static List<EpicItem> Items(List<EpicItemDto> dtos) =>
-            (dtos ?? new List<EpicItemDto>()).Select(dto => dto.Map()).ToList();
+            dtos.Select(dto => dto.Map()).ToList();
 
         private static List<EpicResource> Resources(List<EpicResourceDto> dtos) =>
-            (dtos ?? new List<EpicResourceDto>()).Select(dto => dto.Map()).ToList();
+            dtos.Select(dto => dto.Map()).ToList();
     }
 }
