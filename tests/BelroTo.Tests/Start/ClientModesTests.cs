@@ -69,8 +69,7 @@ namespace BelroTo.Tests.Start
 		// Every name of Gamemode.SetGamemode's table a server sends, but: "map" and "tutorial_old" (MapEditorTests and
 		// TutorialOldTests start their client sides); "barracks" and "strategicmap"/"sm", which
 		// a client enters from its own menus (no server names them); "lobby", whose start closes the main menu
-		// (a client's main menu, not built in the test process); "epic"/"e", whose client's wall tool looks up gate
-		// blueprints no asset holds (WallToolPlacingGates).
+		// (a client's main menu, not built in the test process).
 		[Theory]
 		[InlineData("duel", typeof(DuelGamemode), "DuelClientController")]
 		[InlineData("cb", typeof(ConquestBattle), "Client")]
@@ -85,6 +84,7 @@ namespace BelroTo.Tests.Start
 		[InlineData("arena", typeof(ArenaGamemode), "ArenaClientController")]
 		[InlineData("tutorial", typeof(TutorialGamemode), "TutorialClientController")]
 		[InlineData("raid", typeof(RaidGamemode), "Client")]
+		[InlineData("e", typeof(global::BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Epic), "EpicClientGameplay")]
 		public void ServerNamedModeStartsItsClientSide(string name, Type type, string controller)
 		{
 			if (global::BelroTo.Mod.BelroTo.Game == null) Gamemode.SetGamemode("mainmenu");
@@ -126,8 +126,10 @@ namespace BelroTo.Tests.Start
 			// path; the map's loader keeps the folder's list from its first use (maybe an earlier test's).
 			var spawn = Assets.Get<Blueprint>("/mod/x-misc/spawn_point").Guid;
 			((HashSet<Guid>)typeof(PropChunker).GetField("_xMiscBlueprints", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null)).Add(spawn);
-			string map = Path.Combine(mod, "Maps", Map + ".fxmap");
-			Directory.CreateDirectory(Path.ChangeExtension(map, null));
+			string map = Path.Combine(mod, "Maps", Map + ".fxmap"), grid = Path.Combine(Path.ChangeExtension(map, null), "Data", "Grid");
+			// The Epic mode's types: the epic map's (003_BelroToMod/Maps/epic).
+			Directory.CreateDirectory(grid);
+			File.Copy(Path.Combine(Repository(), "003_BelroToMod", "Maps", "epic", "Data", "Grid", "resources_export.json"), Path.Combine(grid, "resources_export.json"), true);
 			if (File.Exists(map)) return;
 			var blank = new MapFile();
 			blank.LoadBlank();

@@ -38,7 +38,7 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Client.GUI.Panels.Orders
             GuiVBoxLayout mainLayout = new GuiVBoxLayout();
             mainLayout.AddChild(new GuiLabel {Text = "Select order type", Size = new GuiSize(15, 5), TextSize = 1.5f});
             _list = new GuiItemList<EpicAiOrderType>(true, 20, 50) {ElementSize = new GuiSize(20, 4)};
-            _list.SetItems(Enum.GetValues(typeof(EpicAiOrderType)).OfType<EpicAiOrderType>().ToList());
+            _list.SetItems(Enum.GetValues(typeof(EpicAiOrderType)).OfType<EpicAiOrderType>().Distinct().ToList());
             mainLayout.AddChild(_list);
             mainLayout.AddSeparator(0.5f);
             GuiHBoxLayout exitLayout = new GuiHBoxLayout();
