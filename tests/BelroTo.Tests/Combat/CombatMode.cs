@@ -6,7 +6,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Runtime.CompilerServices;
 using BelroTo.Mod;
 using BelroTo.Sdk.Internals;
 
@@ -21,7 +20,7 @@ namespace BelroTo.Tests.Combat
 
 		public CombatMode()
 		{
-			string data = Path.Combine(Repository(), "003_BelroToMod", "Data");
+			string data = Path.Combine(EngineFixture.Repository(), "003_BelroToMod", "Data");
 			foreach (var file in Directory.GetFiles(data, "*", SearchOption.AllDirectories))
 			{
 				var target = Path.Combine(Run, "Mods", "BelroTo", "Data", file.Substring(data.Length + 1));
@@ -89,7 +88,5 @@ namespace BelroTo.Tests.Combat
 			Sdk.Internals.Network.Network.Stop();
 			EngineFixture.Configure();
 		}
-
-		static string Repository([CallerFilePath] string path = null) => Path.GetFullPath(Path.Combine(Path.GetDirectoryName(path), "..", "..", ".."));
 	}
 }

@@ -26,6 +26,9 @@ namespace BelroTo.Tests
 
 		public static string UserDirectory => Path.Combine(Path.GetTempPath(), "BelroTo.Tests.User");
 
+		/// <summary>The repository's root (its data, maps and stand-ins).</summary>
+		internal static string Repository([CallerFilePath] string path = null) => Path.GetFullPath(Path.Combine(Path.GetDirectoryName(path), "..", "..", ".."));
+
 		// Runs when the test assembly loads: the calls must be bound before any method that uses
 		// them is compiled, whichever test runs first. The runner may run a shadow copy of the
 		// tests, so the library is loaded from the build folder before a call to it is compiled.

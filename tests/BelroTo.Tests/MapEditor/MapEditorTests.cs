@@ -6,7 +6,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
-using System.Runtime.CompilerServices;
 using System.Runtime.InteropServices;
 using BelroTo.Mod;
 using BelroTo.Mod.Trail;
@@ -36,7 +35,7 @@ namespace BelroTo.Tests.MapEditing
 		{
 			_engine = engine;
 			if (Directory.Exists(Run)) Directory.Delete(Run, true);
-			Copy(Path.Combine(Repository(), "003_BelroToMod", "Data"), Path.Combine(Run, "Mods", "BelroTo", "Data"));
+			Copy(Path.Combine(EngineFixture.Repository(), "003_BelroToMod", "Data"), Path.Combine(Run, "Mods", "BelroTo", "Data"));
 			Directory.CreateDirectory(Path.Combine(Maps, Map));
 			WriteMap(Path.Combine(Maps, Map + ".fxmap"));
 			Environment.CurrentDirectory = Run;
@@ -319,7 +318,5 @@ namespace BelroTo.Tests.MapEditing
 			foreach (var file in Directory.GetFiles(from)) File.Copy(file, Path.Combine(to, Path.GetFileName(file)), true);
 			foreach (var dir in Directory.GetDirectories(from)) Copy(dir, Path.Combine(to, Path.GetFileName(dir)));
 		}
-
-		static string Repository([CallerFilePath] string path = null) => Path.GetFullPath(Path.Combine(Path.GetDirectoryName(path), "..", "..", ".."));
 	}
 }

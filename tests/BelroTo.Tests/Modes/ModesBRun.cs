@@ -3,7 +3,6 @@
 // `gamemode NAME` and `host MAP` typed on the console. Disposing puts back what the start changed.
 using System;
 using System.IO;
-using System.Runtime.CompilerServices;
 using BelroTo.Mod;
 using BelroTo.Sdk.Internals;
 using Xunit;
@@ -25,8 +24,8 @@ namespace BelroTo.Tests.Modes
 		{
 			_engine = engine;
 			string run = Path.Combine(Path.GetTempPath(), "BelroTo.Tests.ModesB");
-			CopyTree(Path.Combine(Repository(), "003_BelroToMod", "Data"), Path.Combine(run, "Mods", "BelroTo", "Data"));
-			CopyTree(Path.Combine(Repository(), "003_BelroToMod", "Maps"), Path.Combine(run, "Mods", "BelroTo", "Maps"));
+			CopyTree(Path.Combine(EngineFixture.Repository(), "003_BelroToMod", "Data"), Path.Combine(run, "Mods", "BelroTo", "Data"));
+			CopyTree(Path.Combine(EngineFixture.Repository(), "003_BelroToMod", "Maps"), Path.Combine(run, "Mods", "BelroTo", "Maps"));
 			Environment.CurrentDirectory = run;
 			ManualConfig.LoadConfig();
 			MappedInputConfig.LoadConfig();
@@ -108,7 +107,5 @@ namespace BelroTo.Tests.Modes
 				File.Copy(file, target, true);
 			}
 		}
-
-		static string Repository([CallerFilePath] string path = null) => Path.GetFullPath(Path.Combine(Path.GetDirectoryName(path), "..", "..", ".."));
 	}
 }

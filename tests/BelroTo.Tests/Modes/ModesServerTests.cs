@@ -4,11 +4,9 @@
 // and puts the previous mode back.
 using System;
 using System.Collections.Generic;
-using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Reflection;
-using System.Runtime.CompilerServices;
 using BelroTo.Common;
 using BelroTo.Mod;
 using BelroTo.Sdk.Internals;
@@ -240,7 +238,7 @@ namespace BelroTo.Tests.Modes
 			string mod = Path.Combine(Run, "Mods", "BelroTo");
 			foreach (var folder in new[] { "Data", "Maps" })
 			{
-				string from = Path.Combine(Repository(), "003_BelroToMod", folder);
+				string from = Path.Combine(EngineFixture.Repository(), "003_BelroToMod", folder);
 				foreach (var file in Directory.GetFiles(from, "*", SearchOption.AllDirectories))
 				{
 					string target = Path.Combine(mod, folder, file.Substring(from.Length + 1));
@@ -250,7 +248,7 @@ namespace BelroTo.Tests.Modes
 			}
 			// The stand-in knows a blueprint by its GUID, and lists it in its folder, once it was looked up by its
 			// path; the map's loader keeps the folder's list from its first use (maybe an earlier test's).
-			string[] props = File.ReadAllLines(Path.Combine(Repository(), "stubs", "engine", "maps.txt"))
+			string[] props = File.ReadAllLines(Path.Combine(EngineFixture.Repository(), "stubs", "engine", "maps.txt"))
 				.Select(l => l.Split((char[])null, StringSplitOptions.RemoveEmptyEntries)).First(w => w.Length > 0 && w[0] == Map).Skip(1).ToArray();
 			var xMisc = (HashSet<Guid>)typeof(PropChunker).GetField("_xMiscBlueprints", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
 			foreach (var path in props) xMisc.Add(Assets.Get<Blueprint>(path).Guid);
@@ -263,8 +261,6 @@ namespace BelroTo.Tests.Modes
 				blank.Props.Add(new MapProp { Blueprint = Assets.Get<Blueprint>(props[i]).Guid, Transform = Transform.Identity.ReplaceTranslation(new Vector3(20f * i, 0f, 0f)) });
 			blank.Save(map);
 		}
-
-		internal static string Repository([CallerFilePath] string path = null) => Path.GetFullPath(Path.Combine(Path.GetDirectoryName(path), "..", "..", ".."));
 	}
 
 	// In the engine's collection: not beside its tests, whose waits are timed.
@@ -277,30 +273,11 @@ namespace BelroTo.Tests.Modes
 			// The engine's start (the stand-in's launcher) to the main menu, then its "Deathmatch Mode" button (top
 			// left; the screen is 1920x1080, y up): three frames of the loading screen, then the server on one of
 			// the mode's maps.
-			var process = new Process
-			{
-				StartInfo = new ProcessStartInfo("mono", $"\"{Launcher()}\" --run \"{Path.Combine(Path.GetTempPath(), "BelroTo.Tests.Modes.Launch")}\" --bin \"{AppDomain.CurrentDomain.BaseDirectory}\"")
-				{
-					UseShellExecute = false, RedirectStandardInput = true, RedirectStandardOutput = true, WorkingDirectory = ModesServerTests.Repository()
-				}
-			};
-			process.Start();
-			foreach (var line in new[] { "!wait 200", "!click 282 30", "!wait 10", "exit" }) process.StandardInput.WriteLine(line);
-			process.StandardInput.Close();
-			string output = process.StandardOutput.ReadToEnd();
-			if (!process.WaitForExit(30000)) process.Kill();
+			var (_, output) = StartTests.Launch(Path.Combine(Path.GetTempPath(), "BelroTo.Tests.Modes.Launch"), "!wait 200", "!click 282 30", "!wait 10", "exit");
 
 			Assert.Contains("[Message] Switching gamemode to Deathmatch", output);
 			Assert.Contains("[Message] Starting server", output);
 			Assert.DoesNotContain("[Fatal]", output);
-		}
-
-		static string Launcher()
-		{
-			for (var dir = new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory); dir != null; dir = dir.Parent)
-				foreach (var candidate in new[] { Path.Combine(dir.FullName, "Launcher", "debug", "Launcher.exe"), Path.Combine(dir.FullName, "stubs", "engine", "bin", "Launcher.exe") })
-					if (File.Exists(candidate)) return candidate;
-			return Path.Combine(ModesServerTests.Repository(), "stubs", "engine", "bin", "Launcher.exe");
 		}
 	}
 }

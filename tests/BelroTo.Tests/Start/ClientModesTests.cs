@@ -6,7 +6,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Reflection;
-using System.Runtime.CompilerServices;
 using BelroTo.Mod;
 using BelroTo.Mod.Systems.Barracks;
 using BelroTo.Sdk.Internals;
@@ -115,7 +114,7 @@ namespace BelroTo.Tests.Start
 		// The run folder: the repository's data and a blank placeholder map made by the mod's own map file.
 		internal static void LayOut()
 		{
-			string mod = Path.Combine(Run, "Mods", "BelroTo"), data = Path.Combine(Repository(), "003_BelroToMod", "Data");
+			string mod = Path.Combine(Run, "Mods", "BelroTo"), data = Path.Combine(EngineFixture.Repository(), "003_BelroToMod", "Data");
 			foreach (var file in Directory.GetFiles(data, "*", SearchOption.AllDirectories))
 			{
 				string target = Path.Combine(mod, "Data", file.Substring(data.Length + 1));
@@ -129,14 +128,12 @@ namespace BelroTo.Tests.Start
 			string map = Path.Combine(mod, "Maps", Map + ".fxmap"), grid = Path.Combine(Path.ChangeExtension(map, null), "Data", "Grid");
 			// The Epic mode's types: the epic map's (003_BelroToMod/Maps/epic).
 			Directory.CreateDirectory(grid);
-			File.Copy(Path.Combine(Repository(), "003_BelroToMod", "Maps", "epic", "Data", "Grid", "resources_export.json"), Path.Combine(grid, "resources_export.json"), true);
+			File.Copy(Path.Combine(EngineFixture.Repository(), "003_BelroToMod", "Maps", "epic", "Data", "Grid", "resources_export.json"), Path.Combine(grid, "resources_export.json"), true);
 			if (File.Exists(map)) return;
 			var blank = new MapFile();
 			blank.LoadBlank();
 			blank.Props.Add(new MapProp { Blueprint = spawn, Transform = Transform.Identity });
 			blank.Save(map);
 		}
-
-		static string Repository([CallerFilePath] string path = null) => Path.GetFullPath(Path.Combine(Path.GetDirectoryName(path), "..", "..", ".."));
 	}
 }

@@ -4,7 +4,6 @@ using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Reflection;
-using System.Runtime.CompilerServices;
 using BelroTo.Mod;
 using BelroTo.Mod.Systems.MainMenu;
 using BelroTo.Sdk.Gui;
@@ -99,18 +98,18 @@ namespace BelroTo.Tests
 		}
 
 		/// <summary>Runs the built launcher with the mod built beside the tests, the lines on its stdin.</summary>
-		static (int, string) Launch(string run, params string[] lines)
+		internal static (int, string) Launch(string run, params string[] lines)
 		{
 			string launcher = null;
 			for (var dir = new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory); dir != null && launcher == null; dir = dir.Parent)
 				foreach (var candidate in new[] { Path.Combine(dir.FullName, "Launcher", "debug", "Launcher.exe"), Path.Combine(dir.FullName, "stubs", "engine", "bin", "Launcher.exe") })
 					if (launcher == null && File.Exists(candidate)) launcher = candidate;
-			launcher = launcher ?? Path.Combine(Repository(), "stubs", "engine", "bin", "Launcher.exe");
+			launcher = launcher ?? Path.Combine(EngineFixture.Repository(), "stubs", "engine", "bin", "Launcher.exe");
 			var process = new Process
 			{
 				StartInfo = new ProcessStartInfo("mono", $"\"{launcher}\" --run \"{run}\" --bin \"{AppDomain.CurrentDomain.BaseDirectory}\"")
 				{
-					UseShellExecute = false, RedirectStandardInput = true, RedirectStandardOutput = true, WorkingDirectory = Repository()
+					UseShellExecute = false, RedirectStandardInput = true, RedirectStandardOutput = true, WorkingDirectory = EngineFixture.Repository()
 				}
 			};
 			process.Start();
@@ -120,7 +119,5 @@ namespace BelroTo.Tests
 			if (!process.WaitForExit(30000)) process.Kill();
 			return (process.ExitCode, output);
 		}
-
-		static string Repository([CallerFilePath] string path = null) => Path.GetFullPath(Path.Combine(Path.GetDirectoryName(path), "..", "..", ".."));
 	}
 }
