@@ -33,11 +33,8 @@ namespace BelroTo.Tests.Combat
 				// Init's steps before a mode: config, then the sounds, loaded once per process and
 				// as a client (see the note in tests of the modes), whichever test runs first.
 				ManualConfig.LoadConfig();
-				if (SoundRules.SoundRuleDict == null)
-				{
-					EngineFixture.Configure();
-					SoundSystem.Initialize();
-				}
+				EngineFixture.Configure();
+				Start.ClientModesTests.ClientSound();
 				// A dedicated server that hosts its session, as BelroTo.StartMultiplayerServer does.
 				EngineFixture.Configure(dedicated: true);
 				Sdk.Internals.Network.Network.Host(7777);

@@ -46,11 +46,7 @@ namespace BelroTo.Tests.MapEditing
 				// ambience), made once per process unless an earlier test made them as a server does.
 				EngineFixture.Configure();
 				ManualConfig.LoadConfig();
-				if (typeof(SoundSystem).GetField("__system", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null) == null)
-				{
-					SoundSystem._soundsDictionary?.Clear();
-					SoundSystem.Initialize();
-				}
+				Start.ClientModesTests.ClientSound();
 				// No battle handlers of an earlier game: the editor's start is the only one.
 				BattleEvent.CleanBattleEnd();
 				_engine.Console("gm mapeditor");

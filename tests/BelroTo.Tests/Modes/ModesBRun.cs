@@ -34,7 +34,7 @@ namespace BelroTo.Tests.Modes
 			// Init's sound step, once per process (a second one would add the sounds again), as a
 			// client's (with its sound device), so that client modes of later tests have one.
 			EngineFixture.Configure();
-			if (SoundSystem._soundsDictionary.Count == 0) SoundSystem.Initialize();
+			Start.ClientModesTests.ClientSound();
 
 			EngineFixture.Configure(dedicated: dedicated);
 			Engine.ConsoleCommand += ConsoleCommand.Engine_ConsoleCommand;

@@ -239,8 +239,7 @@ namespace BelroTo.Tests
 			// the mod reads Mods/BelroTo/Data under the current directory (the morph sliders, the item data)
 			Environment.CurrentDirectory = RunFolder();
 			// a game mode starts its ambience (Init's sound step)
-			if (SoundRules.SoundRuleDict == null || SoundRules.SoundRuleDict.Count == 0)
-				SoundSystem.Initialize();
+			Start.ClientModesTests.ClientSound();
 			// Play enters the barracks (BarracksGameMode.EnterBarracks): the barracks mode and the item data
 			Gamemode.SwitchGamemode(typeof(BarracksGameMode), true);
 			My.HACK_Items = new Items();

@@ -252,8 +252,7 @@ namespace BelroTo.Tests.Online
 			}
 			Environment.CurrentDirectory = run;
 			var before = BelroTo.Mod.BelroTo.Game;
-			if (SoundRules.SoundRuleDict == null || SoundRules.SoundRuleDict.Count == 0)
-				SoundSystem.Initialize();
+			Start.ClientModesTests.ClientSound();
 			if (typeof(SteamHelper).GetField("m_lobbyCreated", Any).GetValue(null) == null)
 				SteamHelper.Init();
 			Gamemode.SwitchGamemode(typeof(BelroTo.Mod.GameModes.Barracks.BarracksGameMode));
