@@ -229,6 +229,9 @@ namespace BelroTo.Mod
 
                 BelroTo.Port = s_port;
 
+                // An epic battle server first takes its battle from the master server, then hosts "epic".
+                if (BelroTo.Game is EpicBattle) { EpicBattleServerController.StartServer(); return; }
+
                 BelroTo.StartMultiplayerServer(s_port, gametype);
                 return;
             }

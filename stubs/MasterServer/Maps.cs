@@ -2,7 +2,7 @@
 // armies players enlist), the epic global map, the epic battles list and the Epic mode's campaign
 // (sign-up to a kingdom, the world). No battles are fought here: armies stay enlisting. The epic global
 // map holds no settlements (orders and garrisons get the unknown path's 404); the epic battles list
-// holds one battle to join.
+// holds one battle to join, which an epic battle server is given to host.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -35,6 +35,19 @@ namespace MasterServer
 			new EpicInstanceDto { InstanceId = 1, Name = "North", TurnTime = 12, TickTime = TimeSpan.FromHours(1), PeasantsConvertTileCost = 10 },
 			new EpicInstanceDto { InstanceId = 2, Name = "South", TurnTime = 12, TickTime = TimeSpan.FromHours(1), PeasantsConvertTileCost = 10 }
 		};
+		static BattleServerDataDto BattleToHost(EpicBattleShortInformationDto battle) => new BattleServerDataDto
+		{
+			Id = battle.Id, Name = battle.AttackersName + " - " + battle.DefendersName, MapName = "epic", StartTime = battle.StartingTime,
+			AttackerKingdom = new KingdomDto { Id = battle.Attacker, Name = battle.AttackersName },
+			DefenderKingdom = new KingdomDto { Id = battle.Defender, Name = battle.DefendersName },
+			AttackerUnits = new List<BattleServerTroopsDto> { Troops(battle.AttackersTroopsCount) },
+			DefenderUnits = new List<BattleServerTroopsDto> { Troops(battle.DefendersTroopsCount) }
+		};
+		static BattleServerTroopsDto Troops(int amount) => new BattleServerTroopsDto
+		{
+			Position = new PointDto(), TroopAmount = amount, TroopLoadout = new TroopLoadoutDto { Weapon = "knightly_sword" }
+		};
+
 		static readonly List<KingdomDto> Kingdoms = new List<KingdomDto>
 		{
 			new KingdomDto { Id = 1, InstanceId = 1, Name = "Highlands", Color = 0xFF2040A0, PlayerIds = new List<long>(), StartPosition = new DiscretePointDto(0, 0) },
@@ -240,8 +253,8 @@ namespace MasterServer
 				return Text("");
 			});
 
-			// epic battle servers: no battle to host, so GetEpicBattle answers empty (the server asks again)
-			On("GET", "api/EpicBattle/GetEpicBattle", r => Text(""), false);
+			// epic battle servers: the listed battle to host, each side one company of its troops, with its token in the header
+			On("GET", "api/EpicBattle/GetEpicBattle", r => new Resp { Text = Newtonsoft.Json.JsonConvert.SerializeObject(BattleToHost(EpicBattles[0])), Token = "epic-battle-server" }, false);
 			On("POST", "api/EpicBattle/Heartbeat", r => Text(""), false);
 			On("POST", "api/EpicBattle/GetPlayerForServerBatch", r => new List<object>(), false);
 		}
