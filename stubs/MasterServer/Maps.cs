@@ -37,9 +37,9 @@ namespace MasterServer
 		};
 		static BattleServerDataDto BattleToHost(EpicBattleShortInformationDto battle) => new BattleServerDataDto
 		{
-			Id = battle.Id, Name = battle.AttackersName + " - " + battle.DefendersName, MapName = "epic", StartTime = battle.StartingTime,
-			AttackerKingdom = new KingdomDto { Id = battle.Attacker, Name = battle.AttackersName },
-			DefenderKingdom = new KingdomDto { Id = battle.Defender, Name = battle.DefendersName },
+			Id = battle.Id,
+			AttackerKingdom = new KingdomDto { Id = battle.Attacker },
+			DefenderKingdom = new KingdomDto { Id = battle.Defender },
 			AttackerUnits = new List<BattleServerTroopsDto> { Troops(battle.AttackersTroopsCount) },
 			DefenderUnits = new List<BattleServerTroopsDto> { Troops(battle.DefendersTroopsCount) }
 		};
