@@ -138,6 +138,7 @@ namespace BelroTo.Mod
             MappedInputConfig.LoadConfig();
             VoiceCommandsInputConfig.LoadConfig();
             EmoteCommandInputConfig.LoadConfig();
+            ModelExplosionData.Init();
             Profile.Message("BelroTo init!!!");
 
             if (string.IsNullOrEmpty(ManualConfig.MyConfig.TrackingID))

@@ -85,6 +85,14 @@ namespace BelroTo.Mod
                 }
                 return;
             }
+            if (command == "loadmap")
+            {
+                if (BelroTo.Game.Name == "MapEditor")
+                {
+                    ((MapEditor)BelroTo.Game).Load(array.Length >= 2 ? array[1] : "", array.Length >= 3 ? array[2] : null);
+                }
+                return;
+            }
             if (command == "exportmap")
             {
                 if (BelroTo.Game.Name == "MapEditor")

@@ -575,7 +575,7 @@ namespace BelroTo.Mod
             if (!Directory.Exists(new FileInfo(path).Directory.FullName))
                 Directory.CreateDirectory(new FileInfo(path).Directory.FullName);
 
-            using (FileStream fileStream = File.OpenWrite(path))
+            using (FileStream fileStream = File.Create(path))
             {
                 using (MapBinaryWriter stream = new MapBinaryWriter(fileStream, ownsStream: false))
                 {

@@ -104,7 +104,6 @@ namespace BelroTo.Common.Common
     LeftShin,
     LeftShoulder,
     LeftWrist,
-    Leg,
     LFemur,
     LFemur_C,
     LFemur_LC,
@@ -171,10 +170,11 @@ namespace BelroTo.Common.Common
     Spine3_RCT,
     SpineDown,
     Thorax,
-    Torso,
     TOTAL_NBONES,
     head = Head,
     Spine_1 = Spine1,
     Spine_2 = Spine2,
+    Torso = SpineDown,
+    Leg = Hip,
   }
 }

@@ -3,6 +3,7 @@
 // the target's hit processor, and the frame applies the hit results (hurt, block, stagger) to the
 // agents. The bots are of two teams, so they are enemies.
 using System;
+using System.IO;
 using System.Linq;
 using BelroTo.Common.Common;
 using BelroTo.Mod;
@@ -215,6 +216,21 @@ namespace BelroTo.Tests.Combat
 
 			Assert.Equal(shieldHp, victim.Inventory.ShieldEquipped.Hp);
 			Assert.Equal(94, victim.Health);
+		}
+
+		[Fact]
+		public void ItemBalancerWeaponAndBowTestsPrintARowPerWeapon()
+		{
+			// `it weapontest` and `it bowtest`: the balancer's fighters; its rows also go to Data/weapontest.json.
+			string log = global::BelroTo.Mod.BelroTo.GetDataPath("weapontest.json");
+			File.Delete(log);
+			ConsoleCommand.Engine_ConsoleCommand("it weapontest");
+			ConsoleCommand.Engine_ConsoleCommand("it bowtest");
+
+			string rows = File.ReadAllText(log);
+			Assert.Matches(@"Th:\t\d+\tSw:\t\d+\tgreat_sword", rows);
+			Assert.Contains("**Bow** bow", rows);
+			Assert.Contains(" Leg hit:", rows);
 		}
 	}
 }

@@ -239,6 +239,29 @@ namespace BelroTo.Tests.MapEditing
 			Assert.Empty(World.Props);
 		}
 
+		[Fact]
+		public void LoadmapBringsBackTheSavedProps()
+		{
+			_engine.Console("savemap t1");
+			_engine.Console("wipemap");
+
+			_engine.Console("loadmap t1");
+
+			Assert.Equal(new[] { new Vector3(5, 5, 0) }, World.Props.Select(p => p.Position.Translation));
+		}
+
+		[Fact]
+		public void ExportmapAfterWipemapWritesNoBytesOfTheLongerMap()
+		{
+			string file = Path.Combine(Maps, Map + ".fxmap");
+			_engine.Console("exportmap");
+			long before = new FileInfo(file).Length;
+			_engine.Console("wipemap");
+			_engine.Console("exportmap");
+
+			Assert.True(new FileInfo(file).Length < before);
+		}
+
 		// ---- input and the panel, as the user works them ----
 
 		static void Input(int[] pressed, int[] raised) =>

@@ -1,3 +1,4 @@
+using System.IO;
 using BelroTo.Mod;
 using Xunit;
 
@@ -25,6 +26,16 @@ namespace BelroTo.Tests.Modes
 				Assert.True(dev.GuiManager.IsControlShown("development"));
 				Assert.Equal(Development.DevModeType.None, dev.DevMode);
 			}
+		}
+
+		[Fact]
+		public void KeyTwoStartsTheConstructionDemo()
+		{
+			// The engine's start (Init loads the data), the development mode on a client, then its key 2.
+			var (code, output) = StartTests.Launch(Path.Combine(Path.GetTempPath(), "BelroTo.Tests.Development"), "gm dev", "host refuge", "!wait 5", "!key Number2", "!wait 5", "exit");
+
+			Assert.Equal(0, code);
+			Assert.EndsWith("[Engine] exit", output.Trim());
 		}
 
 		[Fact]

@@ -67,6 +67,26 @@ namespace BelroTo.Tests
 			}
 		}
 
+		[Fact]
+		public void EmoteBindingsApplySavesTheEmoteKeys()
+		{
+			EmoteCommandInputConfig.LoadConfig();
+			var stored = EmoteCommandInputConfig.Bindings[EmoteCommandsAction.Wave];
+			try
+			{
+				// Options -> Emote bindings: Wave bound to F6 (as the screen's key capture stores it), then Apply.
+				var screen = new EmoteCommandsBindings(My.MainMenu);
+				EmoteCommandInputConfig.Bindings[EmoteCommandsAction.Wave] = KeyCode.F6;
+				Click((Control)typeof(BaseOptionsScreen).GetField("_apply", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(screen));
+				Assert.Equal((int)KeyCode.F6, (int)JObject.Parse(File.ReadAllText(Path.Combine(EngineFixture.UserDirectory, "emoteCommandsKeyBindings.json")))["Wave"]);
+			}
+			finally
+			{
+				EmoteCommandInputConfig.Bindings[EmoteCommandsAction.Wave] = stored;
+				EmoteCommandInputConfig.SaveConfig();
+			}
+		}
+
 		static void Click(Control control) => typeof(Control).GetMethod("OnClick", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(control, null);
 
 		static IEnumerable<Control> Descendants(Control control) => control.Children.SelectMany(c => new[] { c }.Concat(Descendants(c)));

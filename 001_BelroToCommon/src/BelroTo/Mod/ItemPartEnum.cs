@@ -28,7 +28,6 @@ namespace BelroTo.Mod
         Shield,
         ProjectilePack,
         arrow_pack,
-        AttackWeapon,
         BodyClothing,
         BodyCovering,
         BodyLength,
@@ -70,6 +69,7 @@ namespace BelroTo.Mod
         // under the part's own name.
         Blade = Weapon,
         Bow = Weapon,
+        AttackWeapon = Weapon,
         ShieldItemPart = Shield,
         PackMaterial = arrow_pack,
         // The armour blueprints read these names; the loader files the part under the data's name.

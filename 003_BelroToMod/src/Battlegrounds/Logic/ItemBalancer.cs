@@ -46,6 +46,8 @@ namespace BelroTo.Mod.Battlegrounds.Logic
 
 			attacker = SuperKludge.SpawnFighter(new Transform(new Vector3(100, 100, 100)));
 			defender = SuperKludge.SpawnFighter(new Transform(new Vector3(100, 100, 100)));
+			attacker.CreateAndGet<HumanAgentData>();
+			defender.CreateAndGet<HumanAgentData>();
 
 			BarracksInitialized = true;
 		}

@@ -63,7 +63,7 @@ namespace BelroTo.Mod.Systems.MainMenu
 
         protected override void BackClick(Control sender)
         {
-            VoiceCommandsInputConfig.SaveConfig();
+            EmoteCommandInputConfig.SaveConfig();
             System.OptionsAction();
             // Cleared so a capture left open does not block clicks the next time the screen is
             // shown.
@@ -73,7 +73,7 @@ namespace BelroTo.Mod.Systems.MainMenu
 
         protected override void ApplyClick(Control sender)
         {
-            VoiceCommandsInputConfig.SaveConfig();
+            EmoteCommandInputConfig.SaveConfig();
             BelroTo.Game?.VoiceCommands?.InitializeSoundEvents();
         }
         
