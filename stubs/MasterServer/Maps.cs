@@ -81,7 +81,7 @@ namespace MasterServer
 		static readonly List<MapObjectiveDto> Regions = new[] { "Greyford", "Oakhill", "Stonebridge" }.Select((name, i) => new MapObjectiveDto
 		{
 			Id = i + 1, Name = name, Type = i == 2 ? MapObjectiveType.AbandonedVillage : MapObjectiveType.InnerFief,
-			MaxTeamSize = 10, MinimumTroops = 50, MaximumTroops = 1000, TroopsGeneratedPerDay = 10, LocationX = 60 + 6 * i, LocationY = 70 + 4 * (i % 2),
+			MaxTeamSize = 10, MinimumTroops = 50, MaximumTroops = 1000, TroopsGeneratedPerDay = 10, LocationX = 20 + 6 * i, LocationY = 10 + 4 * (i % 2),
 			BattleMap = "raid"
 		}).ToList();
 		static readonly Dictionary<int, MapObjectiveDto> Strongholds = new Dictionary<int, MapObjectiveDto>();
@@ -93,7 +93,7 @@ namespace MasterServer
 				Strongholds[clan.Details.Id] = home = new MapObjectiveDto
 				{
 					Id = 100 + clan.Details.Id, Name = clan.Details.Name, Type = MapObjectiveType.Stronghold, StrongholdID = 100 + clan.Details.Id,
-					MaxTeamSize = 10, MinimumTroops = 50, MaximumTroops = 1000, LocationX = 56, LocationY = 84
+					MaxTeamSize = 10, MinimumTroops = 50, MaximumTroops = 1000, LocationX = 16, LocationY = 24
 				};
 			return home;
 		}
@@ -110,6 +110,7 @@ namespace MasterServer
 			a.RegimentCount = army.OurClanRegiments.Count;
 			a.TroopTotal = army.OurClanRegiments.Sum(g => g.Troops);
 			a.PlayerHasRegiment = army.OurClanRegiments.Any(g => g.PlayerId == p.Id);
+			a.PlayerCanSchedule = army.CommanderName == p.Name && army.EventID <= 0;
 			return a;
 		}
 
@@ -121,6 +122,10 @@ namespace MasterServer
 				army.OurClanRegiments.Add(regiment = new RegimentDto { ArmyID = army.Id, PlayerId = p.Id, PlayerName = p.Name, PlayerTitle = p.Character.SelectedTitle });
 			regiment.Troops = troops;
 		}
+
+		/// <summary>The player's army on the objective that holds no booked raid yet, for a map slot.</summary>
+		public static MapArmyDto ToSchedule(Player p, long objectiveId) =>
+			Armies.FirstOrDefault(a => a.CommanderName == p.Name && a.Order.TargetLocation.ObjectiveID == objectiveId && a.EventID <= 0);
 
 		static object Regiment(Req r)
 		{
@@ -140,7 +145,9 @@ namespace MasterServer
 				var dc = Matchmaking.DataCenters.FirstOrDefault(d => d.Id == r.QL("dataCenterID")) ?? Matchmaking.DataCenters[0];
 				var clanDc = Matchmaking.DataCenters.FirstOrDefault(d => d.Name == clan?.Details.PreferredDataCenter);
 				var stronghold = clan == null ? null : StrongholdOf(clan);
-				var objectives = Regions.Concat(Strongholds.Values).ToList();
+				// a member's regions are under its clan's stronghold
+				var objectives = Regions.Select(Store.Copy).Concat(Strongholds.Values).ToList();
+				objectives.Where(o => o.Type != MapObjectiveType.Stronghold).ToList().ForEach(o => o.StrongholdID = stronghold?.Id ?? 0);
 				return new RaidStatusDto
 				{
 					DataCenterName = dc.Name,
@@ -160,7 +167,8 @@ namespace MasterServer
 					{
 						Id = o.Id,
 						OccupyingClan = Strongholds.Where(h => h.Value == o && Clans.All.ContainsKey(h.Key)).Select(h => MapStatus(Clans.All[h.Key])).FirstOrDefault(),
-						CanInitiateAttack = StringID.Zero
+						AttackEvent = Armies.Where(a => a.Order.TargetLocation.ObjectiveID == o.Id).Max(a => (long?)a.EventID) ?? 0,
+						CanInitiateAttack = clan != null && o.Type != MapObjectiveType.Stronghold ? StringID.SelectAttack : StringID.None
 					}).ToList(),
 					Armies = Armies.Select(a => ForPlayer(a, p)).ToList(),
 					ClanChestCurrency = clan?.ChestCurrency ?? 0,
@@ -169,7 +177,7 @@ namespace MasterServer
 			});
 			// enlisting: an army of the player's clan for the region the request names (its commander's regiment
 			// holds the troops given); others join with their own regiment. The player's troop points are not touched
-			// and no time passes: the order starts and ends now, from no place (the request names none).
+			// and no time passes: the order starts and ends now, from the clan's stronghold.
 			On("POST", "api/Battlegrounds/Map/CreateArmy", r =>
 			{
 				var clan = Store.ClanOf(r.Player);
@@ -178,16 +186,18 @@ namespace MasterServer
 					return Msg(StringID.NotAMember);
 				if (target == null)
 					return Msg(StringID.ERROR_UNABLE_TO_SCHEDULE_ATTACK);
+				var home = StrongholdOf(clan);
 				var army = new MapArmyDto
 				{
 					Id = Armies.Count == 0 ? 1 : Armies.Max(a => a.Id) + 1,
 					InitiatingClanID = clan.Details.Id,
 					CommanderName = r.Player.Name,
+					PlayerCanAmbush = new StringDto { Id = StringID.NONE },
 					OurClanRegiments = new List<RegimentDto>(),
 					Order = new ArmyOrderDto
 					{
 						Type = ArmyOrderState.ENLIST,
-						StartLocation = new ArmyLocationDto(),
+						StartLocation = new ArmyLocationDto { ObjectiveID = home.Id, X = home.LocationX, Y = home.LocationY },
 						TargetLocation = new ArmyLocationDto { ObjectiveID = target.Id, X = target.LocationX, Y = target.LocationY },
 						StartTime = DateTime.UtcNow,
 						EndTime = DateTime.UtcNow

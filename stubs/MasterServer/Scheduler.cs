@@ -1,5 +1,5 @@
 // Stands in for the master server's battle scheduler: booked battles (ad hoc slots the players
-// request), sign-ups, approvals and the team messages. Team 1 attacks (a sign-up with raidModeAttack), else 0 (none).
+// request, and the strategic map's raids), sign-ups, approvals and the team messages. Team 1 attacks (a sign-up with raidModeAttack), else 0 (none).
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -29,7 +29,7 @@ namespace MasterServer
 
 		public static void Register()
 		{
-			On("POST", S + "RequestAdhocSlot", r =>
+			Func<Req, object> adhoc = r =>
 			{
 				var dto = r.BodyAs<BattleSchedulerRequestAdhocSlotDto>() ?? new BattleSchedulerRequestAdhocSlotDto();
 				var dc = Matchmaking.DataCenters.FirstOrDefault(d => d.Id == dto.DataCenterID);
@@ -57,9 +57,27 @@ namespace MasterServer
 				SignUps[ev.Id] = new List<SignUp>();
 				Messages[ev.Id] = new Dictionary<MT, string>();
 				return Msg(StringID.RESULT_BATTLESCHEDULER_SLOT_REQUESTED, ev.Id);
+			};
+			On("POST", S + "RequestAdhocSlot", adhoc);
+			// a map slot: the raid of the asking commander's army on the objective, booked as an ad hoc slot is, in the
+			// clan's data center; the army holds the event, and the reply names the army after the event
+			On("POST", S + "RequestMapSlot", r =>
+			{
+				var dto = r.BodyAs<BattleSchedulerRequestMapSlotDto>() ?? new BattleSchedulerRequestMapSlotDto();
+				var army = Maps.ToSchedule(r.Player, dto.ObjectiveID);
+				if (army == null)
+					return Msg(StringID.ERROR_UNABLE_TO_SCHEDULE_ATTACK);
+				var dc = Matchmaking.DataCenters.FirstOrDefault(d => d.Name == Store.ClanOf(r.Player)?.Details.PreferredDataCenter);
+				r.Body = Newtonsoft.Json.JsonConvert.SerializeObject(new BattleSchedulerRequestAdhocSlotDto { DataCenterID = dc?.Id ?? 0, ServerType = ServerType.Raid, TimeUTC = dto.TimeUTC });
+				var reply = (StringDto)adhoc(r);
+				if (reply.Id == StringID.RESULT_BATTLESCHEDULER_SLOT_REQUESTED)
+				{
+					army.EventID = Convert.ToInt64(reply.Params[0]);
+					reply.Params.Add(Convert.ToString(army.Id));
+				}
+				return reply;
 			});
-			// map and ambush slots need strategic map objectives, which the stand-in has none of
-			On("POST", S + "RequestMapSlot", r => Msg(StringID.ERROR_UNABLE_TO_SCHEDULE_ATTACK));
+			// no ambush is offered (armies answer PlayerCanAmbush NONE)
 			On("POST", S + "RequestAmbushSlot", r => Msg(StringID.ERROR_UNABLE_TO_SCHEDULE_ATTACK));
 
 			// the slots (SlotMinutes each, counted from StartSlotUTC) already booked in the data center

@@ -42,6 +42,7 @@ namespace BelroTo.Tests.Online
 		public void Dispose()
 		{
 			BattleEvent.BattleFrameStarted(_model.Update, false);
+			if (_ui != null) { BattleEvent.BattleFrameStarted(_ui.Update, false); _ui.CleanupOnQuit(); }
 			StandIn.Drop(_gui);
 			_master.Dispose();
 			_leave();
@@ -65,6 +66,42 @@ namespace BelroTo.Tests.Online
 
 		void Ok(StrategicMapRegimentTroopsController troops) =>
 			StandIn.Click(StandIn.Field<Control>(StandIn.Field<object>(troops, "view"), "OKButton"));
+
+		StrategicMapUI _ui;
+		StrategicMapFogOfWar _fog;
+
+		/// <summary>MILITARI's map as its mode builds it (StrategicMapGameMode.GenerateMap's grid, terrain and fog,
+		/// BattleFirstFrame's screen), then the model's first status.</summary>
+		void OpenMap()
+		{
+			// Init's key bindings, which the map's messages read
+			MappedInputConfig.LoadConfig();
+			var grid = new StrategicMapHexGrid(new Vector2(-500, -500), 1000);
+			_fog = new StrategicMapFogOfWar(grid, _model, new StrategicMapTerrain(new MapFile(), grid, new Vector2(-500, -500), 1000));
+			_ui = new StrategicMapUI(grid, _model, _fog, false);
+			Load();
+		}
+
+		/// <summary>What a click on a region or an army selects (StrategicMapUI.Update's pick; the click's ray is the
+		/// engine stand-in's): its info panel opened; returns the panel's controller.</summary>
+		object Select(MapObjectiveDto region)
+		{
+			var info = StandIn.Field<object>(_ui, "infoController");
+			StandIn.Call(info, "Open", region, Vector3.Zero, 0, _fog.IsRevealed(region));
+			return info;
+		}
+
+		object Select(MapArmyDto army)
+		{
+			var info = StandIn.Field<object>(_ui, "armyInfoController");
+			StandIn.Call(info, "Open", army.Id, Vector3.Zero);
+			return info;
+		}
+
+		static Control Action(object info) => StandIn.Field<Control>(StandIn.Field<object>(info, "buttonsView"), "ActionButton3");
+
+		/// <summary>The player's army for region 2, as CREATE ARMY asks for it.</summary>
+		void MyArmy() => StandIn.Me(_master).Post("api/Battlegrounds/Map/CreateArmy?troops=100&objectiveID=2");
 
 		[Fact]
 		public void TheMapSpawnsItsObjectivesAndFindsTheClansStronghold()
@@ -116,6 +153,81 @@ namespace BelroTo.Tests.Online
 			Ok(troops);
 			Assert.True(MasterServerFixture.Until(_engine, () => _shown.Count > 0));
 			Assert.Equal("ERROR: " + StringLookup.GetString(StringID.CannotFindAttackArmy), _shown.Single());
+		}
+
+		[Fact]
+		public void TheMapRevealsTheClansRegionsAroundItsStronghold()
+		{
+			MyClan();
+			OpenMap();
+
+			Assert.All(_model.GetAllObjectives(), o => Assert.True(_fog.IsRevealed(o), o.Name));
+		}
+
+		[Fact]
+		public void ARegionsAttackButtonOpensCreateArmy()
+		{
+			MyClan();
+			OpenMap();
+			var info = Select(_model.GetObjective(2));
+			StandIn.Click(Action(info));
+
+			var troops = StandIn.Field<StrategicMapRegimentTroopsController>(StandIn.Field<object>(info, "enlistController"), "troopsController");
+			Assert.True(troops.IsVisible());
+			Assert.Equal(StrategicMapRegimentTroopsController.EditMode.CreateArmy, StandIn.Field<object>(troops, "mode"));
+		}
+
+		[Fact]
+		public void AddingTroopsToARegimentChangesTheArmy()
+		{
+			MyClan();
+			MyArmy();
+			Load();
+			var army = _model.GetStatus().Armies.Single();
+			var troops = Troops();
+			troops.OpenForModifyRegiment(army, army.OurClanRegiments.Single(), _model.GetStatus().PlayerAvailableTroops);
+			StandIn.Click(StandIn.Field<Control>(StandIn.Field<object>(troops, "view"), "TroopsNextButton"));
+			Ok(troops);
+
+			Assert.True(MasterServerFixture.Until(_engine, () => !troops.IsVisible()), string.Join("\n", _shown));
+			Assert.Equal(110, _model.GetArmy(army.Id).TroopTotal);
+			_model.RequestRefresh();
+			Assert.True(MasterServerFixture.Until(_engine, () => _model.GetArmy(army.Id).OurClanRegiments.Single().Troops == 110));
+		}
+
+		[Fact]
+		public void RetreatDisbandsTheArmy()
+		{
+			MyClan();
+			MyArmy();
+			OpenMap();
+			var info = Select(_model.GetStatus().Armies.Single());
+			StandIn.Call(info, "Retreat");
+
+			Assert.True(MasterServerFixture.Until(_engine, () => _model.GetStatus().Armies.Count == 0), _master.Log);
+			_model.RequestRefresh();
+			Assert.True(MasterServerFixture.Until(_engine, () => _model.GetStatus().Armies.Count == 0 && _model.GetStatus().PlayerCommittedTroops == 0));
+		}
+
+		[Fact]
+		public void ScheduleAttackBooksTheRaidOnTheRegion()
+		{
+			MyClan();
+			MyArmy();
+			OpenMap();
+			var info = Select(_model.GetStatus().Armies.Single());
+			Assert.Equal("SCHEDULE ATTACK", Action(info).Text);
+			StandIn.Click(Action(info));
+			var create = StandIn.Field<RaidCreateAttackView>(info, "createView");
+			Assert.True(MasterServerFixture.Until(_engine, () => create.GetTime() != ""), _master.Log);
+			StandIn.Click(StandIn.Field<Control>(create, "ScheduleButton"));
+
+			Assert.True(MasterServerFixture.Until(_engine, () => _model.GetObjective(2).Status.AttackEvent > 0), _master.Log);
+			var raid = StandIn.Me(_master).Get<List<BattleSchedulerEventDto>>("api/Battlegrounds/BattleScheduler/GetEvents?dataCenterID=1").Single();
+			Assert.Equal(_model.GetObjective(2).Status.AttackEvent, raid.Id);
+			Assert.Equal(ServerType.Raid, raid.ServerType);
+			_model.RequestRefresh();
+			Assert.True(MasterServerFixture.Until(_engine, () => !_model.GetStatus().Armies.Single().PlayerCanSchedule && _model.GetObjective(2).Status.AttackEvent == raid.Id));
 		}
 	}
 }
