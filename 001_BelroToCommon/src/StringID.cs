@@ -325,7 +325,7 @@ namespace BelroTo.Common {
         YouHaveInsufficientTroops,
         YouMayAttackBattleForInProgress,
         YourClanCannotSendOrReceiveLordOrMilitary,
-        Zero,
+        Zero = None,
         NONE = None,
     }
 }
