@@ -47,6 +47,23 @@ namespace BelroTo.Tests.Online
 		}
 
 		[Fact]
+		public void TheBarracksMenuOpensTheList()
+		{
+			var leave = StandIn.InBarracks();
+			try
+			{
+				var barracks = StandIn.OpenBarracks(_engine, _master);
+				var menu = StandIn.Field<Control>(StandIn.Field<object>(barracks, "_menu"), "actualPanel");
+				StandIn.Click(menu.Children.Single(c => Equals(c.Tag, "epicbattles")));
+
+				var screen = StandIn.Field<EpicBattlesScreen>(barracks, "_epicBattlesScreen");
+				Assert.True(screen.Visible);
+				Assert.True(MasterServerFixture.Until(_engine, () => StandIn.Field<Control>(StandIn.Field<object>(screen, "_panel"), "_content").Children.Count > 0), _master.Log);
+			}
+			finally { leave(); }
+		}
+
+		[Fact]
 		public void TheListShowsTheBattlesToJoin()
 		{
 			Open();

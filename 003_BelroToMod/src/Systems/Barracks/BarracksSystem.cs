@@ -928,6 +928,7 @@ namespace BelroTo.Mod.Systems.Barracks
 			_menu.AddSecondaryAction("CLAN", "clan");
 			_menu.AddSecondaryAction("BATTLES", "battles");
 			_menu.AddSecondaryAction("MILITARI", "stratmap", false, true);
+			_menu.AddSecondaryAction("EPIC BATTLES", "epicbattles");
 
 			_menu.SetOptionGreyed("shop", true);
 
