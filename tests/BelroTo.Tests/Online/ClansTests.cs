@@ -101,6 +101,8 @@ namespace BelroTo.Tests.Online
 			Assert.True(MasterServerFixture.Until(_engine, () => StandIn.Field<Control>(Info, "ClanName").Text == name && Info is Control c && c.Visible));
 			Assert.Equal("Wolf", StandIn.Field<Control>(Info, "Leader").Text);
 			Assert.Equal("1", StandIn.Field<Control>(Info, "Members").Text);
+			// no invite or request: no status line
+			Assert.Equal("", StandIn.Field<Control>(Info, "Status").Text);
 			Assert.Equal("JOIN", Action1);
 		}
 
