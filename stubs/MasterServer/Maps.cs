@@ -133,6 +133,7 @@ namespace MasterServer
 			if (army == null)
 				return Msg(StringID.CannotFindAttackArmy);
 			SetRegiment(army, r.Player, (int)r.QL("troops", 0));
+			Console.WriteLine($"army {army.Id}: regiment of {r.Player.Name}, {r.QL("troops", 0)} troops");
 			return Msg(StringID.StrategicMap_JoinedOrCancelBattle, army.Id, r.Player.Id);
 		}
 
@@ -205,6 +206,7 @@ namespace MasterServer
 				};
 				Armies.Add(army);
 				SetRegiment(army, r.Player, (int)r.QL("troops", 0));
+				Console.WriteLine($"army {army.Id} of {clan.Details.Name} for {target.Name} from {home.Name}: {r.Player.Name}, {r.QL("troops", 0)} troops");
 				return Msg(StringID.StrategicMap_JoinedOrCancelBattle, army.Id, r.Player.Id, army.Order.EndTime.ToString("yyyy-MM-dd HH:mm"));
 			});
 			On("POST", "api/Battlegrounds/Map/CreateRegiment", r => Regiment(r));
@@ -215,6 +217,7 @@ namespace MasterServer
 				if (army == null)
 					return Msg(StringID.CannotDisband);
 				Armies.Remove(army);
+				Console.WriteLine($"army {army.Id} disbanded by {r.Player.Name}");
 				return Msg(StringID.VALID);
 			});
 			// raid servers report the troops used

@@ -74,6 +74,7 @@ namespace MasterServer
 				{
 					army.EventID = Convert.ToInt64(reply.Params[0]);
 					reply.Params.Add(Convert.ToString(army.Id));
+					Console.WriteLine($"raid {army.EventID} of army {army.Id} on objective {dto.ObjectiveID} at {dto.TimeUTC:yyyy-MM-dd HH:mm}");
 				}
 				return reply;
 			});
