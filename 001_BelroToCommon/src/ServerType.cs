@@ -16,8 +16,6 @@ namespace BelroTo.Common {
         BattlegroundsDmArena,
         Conquest,
         Matchmaking,
-        Tutorial,
-        Unknown,
         War,
         CHRONOS,
         TEAMDEATHMATCH,

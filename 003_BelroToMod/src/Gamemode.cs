@@ -174,6 +174,8 @@ namespace BelroTo.Mod
 
 		public GuiManager GuiManager;
 
+		public void Message(string text) => Game.Message(text);
+
 		public const string INVISIBLE_OBJECT_NAME = "invisible_wall";
 
 		public Team GetTeamById(int id)

@@ -17,8 +17,6 @@ namespace BelroTo.Sdk.Internals
 		AdjustBoth = ScaleSingle,
 		AdjustBothAxis = ScaleSingle,
 		Auto = ScaleSingle,
-
-		// Other spellings callers use
 		Default = ScaleSingle,
 		Fit = ScaleSingle,
 		FitText = ScaleSingle,

@@ -82,7 +82,7 @@ namespace MasterServer
 					return Msg(StringID.NameTooShort);
 				if (string.IsNullOrWhiteSpace(d.Tag))
 					return Msg(StringID.TagTooShort);
-				// kept for the client's error path (ClansTests' name-taken message): a name stored for another clan
+				// a name stored for another clan: the client's create form shows the refusal with that clan's name and tag
 				var taken = All.Values.FirstOrDefault(c => c.Details.Privacy != ClanPrivacy.Disbanded && string.Equals(c.Details.Name, d.Name, StringComparison.OrdinalIgnoreCase));
 				if (taken != null)
 					return Msg(StringID.ClanAlreadyExists, taken.Details.Name, taken.Details.Tag);

@@ -33,7 +33,7 @@ namespace MasterServer
 		public static void Register()
 		{
 			On("GET", "api/Matchmaking/GetDataCentersToPing", r => DataCenters, false);
-			On("GET", "api/Matchmaking/GetBypassAllowed", r => new { Allowed = true });
+			On("GET", "api/Matchmaking/GetBypassAllowed", r => new { Allowed = false });
 
 			On("POST", "api/Matchmaking/AddToQueue", r =>
 			{

@@ -36,8 +36,8 @@ namespace MasterServer
 				if (dc == null)
 					return Msg(StringID.ErrorRequestingSlot);
 				var when = dto.TimeUTC.ToUniversalTime();
-				// kept for the client's error path (SchedulerTests' slot booked meanwhile): a time already stored for
-				// a battle in the data center is refused with that time
+				// a time already stored for a battle in the data center is refused with that time, which the client's
+				// create dialog reads (UTC, "yyyy-MM-dd HH:mm") and shows in local time
 				var clash = Events.Values.FirstOrDefault(e => e.DataCenterName == dc.Name && e.WhenUtc == when);
 				if (clash != null)
 					return Msg(StringID.ERROR_BATTLESCHEDULER_TOO_CLOSE_TO_ANOTHER_SLOT, clash.WhenUtc.ToString("yyyy-MM-dd HH:mm"));

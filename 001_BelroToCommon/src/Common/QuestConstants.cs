@@ -28,11 +28,11 @@ namespace BelroTo.Common.Common
         /// </summary>
         public static List<Tuple<QuestType, int, List<QuestObjective>, List<int>>> QuestObjectives = new List<Tuple<QuestType, int, List<QuestObjective>, List<int>>>()
         {
-            {new Tuple<QuestType, int, List<QuestObjective>, List<int>>(QuestType.BlitzTheBots, 0, new List<QuestObjective>{QuestObjective.ArenaBots, QuestObjective.WavesBots }, new List<int>{3, 5} ) },
-            {new Tuple<QuestType, int, List<QuestObjective>, List<int>>(QuestType.BlitzTheBots, 1, new List<QuestObjective>{QuestObjective.ArenaBots, QuestObjective.WavesBots }, new List<int>{5, 8} ) },
-            {new Tuple<QuestType, int, List<QuestObjective>, List<int>>(QuestType.BlitzTheBots, 2, new List<QuestObjective>{QuestObjective.ArenaBots, QuestObjective.WavesBots }, new List<int>{8, 12} ) },
-            {new Tuple<QuestType, int, List<QuestObjective>, List<int>>(QuestType.BlitzTheBots, 3, new List<QuestObjective>{QuestObjective.ArenaBots, QuestObjective.WavesBots }, new List<int>{12, 15} ) },
-            {new Tuple<QuestType, int, List<QuestObjective>, List<int>>(QuestType.BlitzTheBots, 4, new List<QuestObjective>{QuestObjective.ArenaBots, QuestObjective.WavesBots }, new List<int>{15, 18} ) },
+            {new Tuple<QuestType, int, List<QuestObjective>, List<int>>(QuestType.BasicOneHanded, 0, new List<QuestObjective>{QuestObjective.ArenaBots, QuestObjective.WavesBots }, new List<int>{3, 5} ) },
+            {new Tuple<QuestType, int, List<QuestObjective>, List<int>>(QuestType.BasicOneHanded, 1, new List<QuestObjective>{QuestObjective.ArenaBots, QuestObjective.WavesBots }, new List<int>{5, 8} ) },
+            {new Tuple<QuestType, int, List<QuestObjective>, List<int>>(QuestType.BasicOneHanded, 2, new List<QuestObjective>{QuestObjective.ArenaBots, QuestObjective.WavesBots }, new List<int>{8, 12} ) },
+            {new Tuple<QuestType, int, List<QuestObjective>, List<int>>(QuestType.BasicOneHanded, 3, new List<QuestObjective>{QuestObjective.ArenaBots, QuestObjective.WavesBots }, new List<int>{12, 15} ) },
+            {new Tuple<QuestType, int, List<QuestObjective>, List<int>>(QuestType.BasicOneHanded, 4, new List<QuestObjective>{QuestObjective.ArenaBots, QuestObjective.WavesBots }, new List<int>{15, 18} ) },
             {new Tuple<QuestType, int, List<QuestObjective>, List<int>>(QuestType.TwoHandMaster, 0, new List<QuestObjective>{QuestObjective.TwoHandedAssists, QuestObjective.TwoHandedDamage }, new List<int>{10, 750} ) },
             {new Tuple<QuestType, int, List<QuestObjective>, List<int>>(QuestType.TwoHandMaster, 1, new List<QuestObjective>{QuestObjective.TwoHandedAssists, QuestObjective.TwoHandedDamage }, new List<int>{15, 2500} ) },
             {new Tuple<QuestType, int, List<QuestObjective>, List<int>>(QuestType.TwoHandMaster, 2, new List<QuestObjective>{QuestObjective.TwoHandedKills, QuestObjective.TwoHandedBlocked, QuestObjective.TwoHandedStabKills }, new List<int>{5, 50, 5} ) },

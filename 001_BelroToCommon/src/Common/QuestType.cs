@@ -37,6 +37,7 @@ namespace BelroTo.Common.Common
         OneHandedMaster = OneHandMaster,
         TwoHandedMaster = TwoHandMaster,
         KillBots = BlitzTheBots,
+        BasicOneHanded = BlitzTheBots,
         BattleDuel = BasicDuel,
         BattleArena = BasicArena,
         BattleHYG = BasicWaves,

@@ -52,7 +52,7 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.TheEpic.DynamicRenderBatch
                         // keep the default of 0.6.
                         switch (ty)
                         {
-                            case TileTerrainType.Field:
+                            case TileTerrainType.Farm:
                                 batches[i,j][(int) ty]._randomThreshold = 0.4f;
                                 break;
                             case TileTerrainType.Forest:
@@ -89,11 +89,11 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.TheEpic.DynamicRenderBatch
                 tiles[(int) ty] = new List<List<Tuple<Mesh, Material, List<Sdk.Internals.Transform>>>>();
 
 
-                // Types with no case, such as Water, leave the name null, so the file names
+                // Types with no case, such as Settlement, leave the name null, so the file names
                 // have no terrain part.
                 string tipech = null;
                 switch (ty) {
-                    case TileTerrainType.Field:
+                    case TileTerrainType.Farm:
                         tipech = "farm";
                         break;
 
@@ -158,6 +158,8 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.TheEpic.DynamicRenderBatch
         public static Sdk.Internals.MeshRenderBatch[] GetTileBatch(DiscretePointDto coordinates, TileTerrainType type)
         {
             if (Batches == null)
+                return null;
+            if (type == TileTerrainType.Settlement)
                 return null;
             // X % 10 is negative for negative coordinates, which would fail the array index.
             var x = coordinates.X % 10;

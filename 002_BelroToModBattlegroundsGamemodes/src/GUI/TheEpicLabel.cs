@@ -94,7 +94,7 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.TheEpic.Gui
             {
                 unitText=((PeasantDto)unit).Amount + " Peasants";
                 // Castle and claim orders outrank recruitment, which outranks movement.
-                if (isPeasant.PeasantOrder == PeasantOrder.Castle)
+                if (isPeasant.PeasantOrder == PeasantOrder.Capitalize)
                     unitOrder = "Castle";
                 else if (isPeasant.PeasantOrder == PeasantOrder.Claim)
                     unitOrder = "Claim";

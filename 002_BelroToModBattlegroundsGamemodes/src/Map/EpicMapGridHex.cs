@@ -480,7 +480,7 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.TheEpic.Map
             uint num4;
             switch (Tile.TerrainType)
             {
-                case TileTerrainType.Field:
+                case TileTerrainType.Plain:
                     num4 = 0x04CCFFCCU;
                     break;
                 case TileTerrainType.Water:
@@ -490,10 +490,10 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.TheEpic.Map
                     num4 = 0x030000FFU;
                     num4 = 0x400000FFU;
                     break;
-                case TileTerrainType.Forest:
+                case TileTerrainType.Forrest:
                     num4 = 0x04FF0000U;
                     break;
-                case TileTerrainType.Hill:
+                case TileTerrainType.Plateau:
                     num4 = 0x04FFFF00U;
                     break;
                 default:

@@ -16,7 +16,7 @@ namespace BelroTo.EngineStandin
 {
 	static class Launcher
 	{
-		const string Usage = "usage: mono Launcher.exe [--run DIR] [--bin DIR]... [--dedicated] [--no-mod] [--] [engine command line]\n"
+		const string Usage = "usage: mono Launcher.exe [--run DIR] [--bin DIR]... [--dedicated] [--] [engine command line]\n"
 			+ "stdin: console lines; '!key NAME' presses a key for one frame, '!click X Y' clicks there, '!wait N' runs N frames.";
 		const float Step = 1f / 60f;
 		const BindingFlags Any = BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Static | BindingFlags.Instance;
@@ -39,14 +39,13 @@ namespace BelroTo.EngineStandin
 		{
 			string run = "run", here = Path.GetDirectoryName(typeof(Launcher).Assembly.Location);
 			var bins = new List<string>();
-			bool dedicated = false, noMod = false;
+			bool dedicated = false;
 			int i = 0;
 			for (; i < args.Length; i++)
 			{
 				if (args[i] == "--run" && i + 1 < args.Length) run = args[++i];
 				else if (args[i] == "--bin" && i + 1 < args.Length) bins.Add(Path.GetFullPath(args[++i]));
 				else if (args[i] == "--dedicated") dedicated = true;
-				else if (args[i] == "--no-mod") noMod = true;
 				else if (args[i] == "--help") { Console.WriteLine(Usage); return 0; }
 				else { if (args[i] == "--") i++; break; }
 			}
@@ -72,7 +71,7 @@ namespace BelroTo.EngineStandin
 
 			string sdkPath = Path.Combine(bin, "BelroTo.Sdk.dll"), modPath = Path.Combine(bin, "BelroTo.Mod.dll");
 			if (!File.Exists(sdkPath)) return Fail("BelroTo.Sdk.dll not found (build it first, or give --bin DIR)");
-			if (!noMod && !File.Exists(modPath)) return Fail("BelroTo.Mod.dll not found (build it first, or give --bin DIR; --no-mod runs the SDK alone)");
+			if (!File.Exists(modPath)) return Fail("BelroTo.Mod.dll not found (build it first, or give --bin DIR)");
 			AppDomain.CurrentDomain.AssemblyResolve += (s, e) =>
 			{
 				string path = Path.Combine(bin, new AssemblyName(e.Name).Name + ".dll");
@@ -85,7 +84,7 @@ namespace BelroTo.EngineStandin
 			if (enginestandin_bind("BelroTo.Sdk") < 0) return Fail("BelroTo.Sdk could not be bound");
 			Environment.CurrentDirectory = run;
 			_maps = root == null ? null : Path.Combine(root, "stubs", "engine", "maps.txt");
-			return Run(noMod ? null : Assembly.LoadFrom(modPath));
+			return Run(Assembly.LoadFrom(modPath));
 		}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
@@ -106,19 +105,16 @@ namespace BelroTo.EngineStandin
 			// The main menu's map is not authored: a blank one, made and written by the mod's own map file,
 			// and its folder (the mod writes the map's config.cfg there).
 			// The barracks stands its character on the menu map's spawn_point prop (a blueprint the library holds).
-			if (mod != null) BlankMap(mod, "MainMenu_2017", "/mod/x-misc/spawn_point");
+			BlankMap(mod, "MainMenu_2017", "/mod/x-misc/spawn_point");
 			// The modes' maps likewise: stubs/engine/maps.txt names each (a line: NAME [blueprint path ...]) with the
 			// props the modes look up by name (their spawn points; none: a spawn_point).
-			if (mod != null && File.Exists(_maps ?? ""))
+			if (File.Exists(_maps ?? ""))
 				foreach (var words in File.ReadAllLines(_maps).Select(l => l.Split((char[])null, StringSplitOptions.RemoveEmptyEntries)).Where(w => w.Length > 0 && !w[0].StartsWith("#")))
 					BlankMap(mod, words[0], words.Length > 1 ? words.Skip(1).ToArray() : new[] { "/mod/x-misc/spawn_point" });
-			if (mod != null)
-			{
-				Type entry = mod.GetType("BelroTo.Mod.BelroTo");
-				MethodInfo init = entry?.GetMethod("Init", Any);
-				if (init == null) return Fail("BelroTo.Mod.BelroTo.Init() not found in BelroTo.Mod.dll");
-				Call(init, null);
-			}
+			Type entry = mod.GetType("BelroTo.Mod.BelroTo");
+			MethodInfo init = entry?.GetMethod("Init", Any);
+			if (init == null) return Fail("BelroTo.Mod.BelroTo.Init() not found in BelroTo.Mod.dll");
+			Call(init, null);
 
 			var lines = new BlockingCollection<string>();
 			new Thread(() => { string line; while ((line = Console.In.ReadLine()) != null) lines.Add(line); lines.CompleteAdding(); }) { IsBackground = true }.Start();

@@ -146,7 +146,7 @@ namespace BelroTo.Tests
 			}
 			finally
 			{
-				rewards.HideScreen(); // DONE
+				rewards.HideScreen();
 			}
 		}
 

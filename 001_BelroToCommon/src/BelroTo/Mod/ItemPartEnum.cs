@@ -37,7 +37,6 @@ namespace BelroTo.Mod
         chainmail_patch,
         Coat,
         DefaultShield,
-        Flags,
         foot_cloth,
         foot_leather,
         hands_cloth,

@@ -22,8 +22,8 @@ namespace BelroTo.Mod.GameModes.ConquestBattle
 
         private void Update(float time)
         {
-            var squad = global::BelroTo.Mod.BelroTo.ConquestBattle.Client?.PlayerSquad;
-            var members = squad?.Members?.Select(member => member.PlayerId).Where(id => id != Network.MyPlayer.Id).ToList()
+            var squad = global::BelroTo.Mod.BelroTo.ConquestBattle.Client.PlayerSquad;
+            var members = squad?.Members.Select(member => member.PlayerId).Where(id => id != Network.MyPlayer.Id).ToList()
                           ?? new List<int>();
 
             foreach (var playerId in members)

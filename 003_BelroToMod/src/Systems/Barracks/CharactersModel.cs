@@ -291,7 +291,7 @@ namespace BelroTo.Mod.Systems.Barracks
                 message = task.Response.Content.ReadAsStringAsync().Result;
 
             if (string.IsNullOrEmpty(message))
-                message = task.Response?.StatusCode.ToString();
+                message = task.Response.StatusCode.ToString();
 
             if (string.IsNullOrEmpty(message))
                 message = "Unknown error";

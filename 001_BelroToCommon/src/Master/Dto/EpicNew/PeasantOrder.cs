@@ -9,6 +9,7 @@ namespace BelroTo.Common.Master.Dto.EpicNew {
 		Convert,
 		Castle,
 		TeleportCheat,
-		Claim
+		Claim,
+		Capitalize = Castle,
 	}
 }

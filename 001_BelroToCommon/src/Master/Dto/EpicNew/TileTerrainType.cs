@@ -7,6 +7,11 @@ namespace BelroTo.Common.Master.Dto.EpicNew {
 		Forest = 1,
 		Water = 2,
 		Mountain = 3,
-		Hill = 4
+		Hill = 4,
+		Settlement = 5,
+		Farm = Field,
+		Plain = Field,
+		Forrest = Forest,
+		Plateau = Hill,
 	}
 }

@@ -178,7 +178,7 @@ namespace BelroTo.Mod
         {
             if (IsBot)
                 return;
-            BelroTo.Game.BattlegroundsServerController?.AddXp(this, 0, cp);
+            BelroTo.Game.BattlegroundsServerController.AddXp(this, 0, cp);
             if (Player != null && Player.Valid)
                 BattlegroundsNetworkMessages.CpReceived.SendToClient(Player, cp, reason);
         }
@@ -191,7 +191,7 @@ namespace BelroTo.Mod
         {
             if (IsBot)
                 return;
-            BelroTo.Game.BattlegroundsServerController?.AddXp(this, xp, cp);
+            BelroTo.Game.BattlegroundsServerController.AddXp(this, xp, cp);
             if (Player == null || !Player.Valid)
                 return;
             BattlegroundsNetworkMessages.XpReceived.SendToClient(Player, xp, xpReason);

@@ -25,6 +25,7 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Client
 {
     class EpicClientGameplay
     {
+        private static global::BelroTo.Mod.Gamemode Game => global::BelroTo.Mod.BelroTo.Game;
         /// <summary>
         /// This holds the most recently constructed instance. Static callers reach the client
         /// gameplay through it.
@@ -107,7 +108,7 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Client
             
             // The aim is a small red widget at 50%/50% of the screen, which marks the point the
             // ray is cast toward.
-            _aim = BelroTo.Game.ClientEntity.Gui.Add("");
+            _aim = Game.ClientEntity.Gui.Add("");
             _aim.WidgetPosition = new Vector2(50f, 50f);
             _aim.WidgetSize = new Vector2(0.3F, 0.3F);
             _aim.BackgroundColor = new Color(204, 255, 0, 0).Value;
@@ -115,11 +116,11 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Client
 
             // add panels
 
-            BelroTo.Game.GuiManager.AddControl("statusPanel", CreateEpicStatusPanel());
+            Game.GuiManager.AddControl("statusPanel", CreateEpicStatusPanel());
 
             EpicGui.AddEpicGuiControls();
             // The status panel is registered but hidden at start.
-            BelroTo.Game.GuiManager.ShowControl("statusPanel", false);
+            Game.GuiManager.ShowControl("statusPanel", false);
             ShowAuthorization(false);
 
             BattleEvent.BattleFrameStarted(Update, true);
@@ -131,41 +132,41 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Client
 
         private void CreateGuiPanels()
         {
-            BelroTo.Game.GuiManager.AddControl("InventoryManagement", new EpicGuiInventoryManagement());
-            BelroTo.Game.GuiManager.AddControl("InteractionWithContainer", new EpicGuiInteractionWithContainer());
-            BelroTo.Game.GuiManager.AddControl("AuthorizationPanel", new EpicGuiAuthorizationPanel());
-            BelroTo.Game.GuiManager.AddControl("Building", new EpicGuiConstructionProcessPanel());
-            BelroTo.Game.GuiManager.AddControl("ActionsPanel", new EpicGuiActionsPanel());
-            BelroTo.Game.GuiManager.AddControl("ProductionProp", new EpicProductionPropPanel());
-            BelroTo.Game.GuiManager.AddControl("InteractionWithHomeProp", new EpicGuiInteractionWithHomeProp());
-            BelroTo.Game.GuiManager.AddControl("FamilyManagement", new EpicFamilyManagementPanel());
-            BelroTo.Game.GuiManager.AddControl("CreateCharacter", new EpicCreateCharacterPanel());
-            BelroTo.Game.GuiManager.AddControl("WaypointsManagement", new EpicWaypointsManagementPanel());
-            BelroTo.Game.GuiManager.AddControl("WaypointEdit", new EpicWaypointEditPanel());
-            BelroTo.Game.GuiManager.AddControl("CharacterManagement", new EpicCharacterManagementPanel());
-            BelroTo.Game.GuiManager.AddControl("SelectingOrderType", new EpicSelectingOrderTypePanel());
-            BelroTo.Game.GuiManager.AddControl("MoveToPointOrderEdit", new EpicMoveToPointOrderEditPanel());
-            BelroTo.Game.GuiManager.AddControl("CraftOrderEdit", new EpicCraftOrderEditPanel());
-            BelroTo.Game.GuiManager.AddControl("HarvestingOrderEdit", new EpicHarvestingOrderEditPanel());
-            BelroTo.Game.GuiManager.AddControl("ProductionOrderEdit", new EpicProductionOrderEditPanel());
-            BelroTo.Game.GuiManager.AddControl("ContainerInteractionOrderEdit", new EpicContainerInteractionOrderEditPanel());
-            BelroTo.Game.GuiManager.AddControl("SettlementUpdateOrderEdit", new EpicSettlementUpdateOrderEditPanel());
-            BelroTo.Game.GuiManager.AddControl("ConstructionSiteUpdateOrderEdit", new EpicConstructionSiteUpdateOrderEditPanel());
-            BelroTo.Game.GuiManager.AddControl("SettlementCreate", new EpicGuiSettlementCreatePanel());
-            BelroTo.Game.GuiManager.AddControl("SettlementManagement", new EpicGuiSettlementManagementPanel());
-            BelroTo.Game.GuiManager.AddControl("ArmyPanel", new GlobalMapArmyManagementPanel());
-            BelroTo.Game.GuiManager.AddControl("SettlementPanel", new GlobalMapSettlementManagementPanel());
-            BelroTo.Game.GuiManager.AddControl("ContextMenuPanel", new GlobalMapContextMenu());
-            BelroTo.Game.GuiManager.AddControl("FactionCreate", new EpicFactionCreatePanel());
-            BelroTo.Game.GuiManager.AddControl("FactionApllications", new EpicFactionApplicationsPanel());
-            BelroTo.Game.GuiManager.AddControl("FactionManagement", new EpicFactionManagementPanel());
-            BelroTo.Game.GuiManager.AddControl("FactionList", new EpicFactionListPanel());
-            BelroTo.Game.GuiManager.AddControl("ChangeFactionRank", new EpicFactionChangeRankPanel());
+            Game.GuiManager.AddControl("InventoryManagement", new EpicGuiInventoryManagement());
+            Game.GuiManager.AddControl("InteractionWithContainer", new EpicGuiInteractionWithContainer());
+            Game.GuiManager.AddControl("AuthorizationPanel", new EpicGuiAuthorizationPanel());
+            Game.GuiManager.AddControl("Building", new EpicGuiConstructionProcessPanel());
+            Game.GuiManager.AddControl("ActionsPanel", new EpicGuiActionsPanel());
+            Game.GuiManager.AddControl("ProductionProp", new EpicProductionPropPanel());
+            Game.GuiManager.AddControl("InteractionWithHomeProp", new EpicGuiInteractionWithHomeProp());
+            Game.GuiManager.AddControl("FamilyManagement", new EpicFamilyManagementPanel());
+            Game.GuiManager.AddControl("CreateCharacter", new EpicCreateCharacterPanel());
+            Game.GuiManager.AddControl("WaypointsManagement", new EpicWaypointsManagementPanel());
+            Game.GuiManager.AddControl("WaypointEdit", new EpicWaypointEditPanel());
+            Game.GuiManager.AddControl("CharacterManagement", new EpicCharacterManagementPanel());
+            Game.GuiManager.AddControl("SelectingOrderType", new EpicSelectingOrderTypePanel());
+            Game.GuiManager.AddControl("MoveToPointOrderEdit", new EpicMoveToPointOrderEditPanel());
+            Game.GuiManager.AddControl("CraftOrderEdit", new EpicCraftOrderEditPanel());
+            Game.GuiManager.AddControl("HarvestingOrderEdit", new EpicHarvestingOrderEditPanel());
+            Game.GuiManager.AddControl("ProductionOrderEdit", new EpicProductionOrderEditPanel());
+            Game.GuiManager.AddControl("ContainerInteractionOrderEdit", new EpicContainerInteractionOrderEditPanel());
+            Game.GuiManager.AddControl("SettlementUpdateOrderEdit", new EpicSettlementUpdateOrderEditPanel());
+            Game.GuiManager.AddControl("ConstructionSiteUpdateOrderEdit", new EpicConstructionSiteUpdateOrderEditPanel());
+            Game.GuiManager.AddControl("SettlementCreate", new EpicGuiSettlementCreatePanel());
+            Game.GuiManager.AddControl("SettlementManagement", new EpicGuiSettlementManagementPanel());
+            Game.GuiManager.AddControl("ArmyPanel", new GlobalMapArmyManagementPanel());
+            Game.GuiManager.AddControl("SettlementPanel", new GlobalMapSettlementManagementPanel());
+            Game.GuiManager.AddControl("ContextMenuPanel", new GlobalMapContextMenu());
+            Game.GuiManager.AddControl("FactionCreate", new EpicFactionCreatePanel());
+            Game.GuiManager.AddControl("FactionApllications", new EpicFactionApplicationsPanel());
+            Game.GuiManager.AddControl("FactionManagement", new EpicFactionManagementPanel());
+            Game.GuiManager.AddControl("FactionList", new EpicFactionListPanel());
+            Game.GuiManager.AddControl("ChangeFactionRank", new EpicFactionChangeRankPanel());
             
             // The authorization panel is shown one second after creation. Activate hides it with
             // ShowAuthorization(false), so the delayed task can show it again if Activate runs
             // within that second.
-            BelroTo.Game.DelayedActionController.AddTask(()=>{ShowAuthorization(true);}, 1f);
+            Game.DelayedActionController.AddTask(()=>{ShowAuthorization(true);}, 1f);
         }
 
         /// <summary>
@@ -189,7 +190,7 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Client
                     break;
                 case EpicClientController.EpicClientState.InQuickMenu:break;
                 case EpicClientController.EpicClientState.Crafting:
-                    (BelroTo.Game.GuiManager.GetControl("ActionProgressBar") as DurableActionProgressBar).Update();
+                    (Game.GuiManager.GetControl("ActionProgressBar") as DurableActionProgressBar).Update();
                     break;
                 case EpicClientController.EpicClientState.SelectingPlaceForConstruction:break;
                 case EpicClientController.EpicClientState.PlacingConstruction:
@@ -229,7 +230,7 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Client
                 case EpicClientController.EpicClientState.InQuickMenu:
                     if (!Input.KeyDown(KeyCode.R)){
                         EpicClientController.Self.CurrentState = EpicClientController.EpicClientState.Spawned;
-                        BelroTo.Game.GuiManager.RemoveControl("CraftingPanel");
+                        Game.GuiManager.RemoveControl("CraftingPanel");
                     }
                     break;
                     
@@ -315,10 +316,10 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Client
         /// </summary>
         private void ShowFactionsList(){
             EpicClientController.Self.CurrentState = EpicClientController.EpicClientState.GuiPanelOpened;
-            var panel = BelroTo.Game.GuiManager.GetControl<EpicFactionListPanel>("FactionList");
+            var panel = Game.GuiManager.GetControl<EpicFactionListPanel>("FactionList");
             panel.FactionInfo = EpicClientController.Self.MyPlayer.Faction;
             panel.InitialFill();
-            BelroTo.Game.GuiManager.ShowControl("FactionList", true);
+            Game.GuiManager.ShowControl("FactionList", true);
         }
 
         private void ShowFactionManagement(){
@@ -330,10 +331,10 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Client
                 return;
             }
             EpicClientController.Self.CurrentState = EpicClientController.EpicClientState.GuiPanelOpened;
-            var panel = BelroTo.Game.GuiManager.GetControl<EpicFactionManagementPanel>("FactionManagement");
+            var panel = Game.GuiManager.GetControl<EpicFactionManagementPanel>("FactionManagement");
             panel.FactionInfo = EpicClientController.Self.MyPlayer.Faction;
             panel.InitialFill();
-            BelroTo.Game.GuiManager.ShowControl("FactionManagement", true);
+            Game.GuiManager.ShowControl("FactionManagement", true);
         }
 
         private void CheckEntityRaycast(){
@@ -342,7 +343,7 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Client
             // HidePropNameLabel touches this widget, and every caller of it runs from the Spawned
             // input path after this method.
             if (_entityRaycastDescription == null){
-                _entityRaycastDescription = BelroTo.Game.ClientEntity.Gui.Add("");
+                _entityRaycastDescription = Game.ClientEntity.Gui.Add("");
                 _entityRaycastDescription.WidgetSize = new Vector2(1f, 1f);
             }
 
@@ -472,10 +473,10 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Client
                 return;
             }
 
-            ((EpicGuiInteractionWithContainer) BelroTo.Game.GuiManager.GetControl("InteractionWithContainer")).InitialFill(prop);
+            ((EpicGuiInteractionWithContainer) Game.GuiManager.GetControl("InteractionWithContainer")).InitialFill(prop);
             CurrentPanelName = "InteractionWithContainer";
             EpicClientController.Self.CurrentState = EpicClientController.EpicClientState.GuiPanelOpened;
-            BelroTo.Game.GuiManager.ShowControl("InteractionWithContainer", true);
+            Game.GuiManager.ShowControl("InteractionWithContainer", true);
             EpicNetworkContainers.StartInteraction.SendToServer(prop.Position.GridId, prop.Position.TileId, prop.LocalId);
         }
 
@@ -485,10 +486,10 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Client
                 return;
             }
 
-            ((EpicGuiInteractionWithHomeProp) BelroTo.Game.GuiManager.GetControl("InteractionWithHomeProp")).InitialFill(prop);
+            ((EpicGuiInteractionWithHomeProp) Game.GuiManager.GetControl("InteractionWithHomeProp")).InitialFill(prop);
             CurrentPanelName = "InteractionWithHomeProp";
             EpicClientController.Self.CurrentState = EpicClientController.EpicClientState.GuiPanelOpened;
-            BelroTo.Game.GuiManager.ShowControl("InteractionWithHomeProp", true);
+            Game.GuiManager.ShowControl("InteractionWithHomeProp", true);
             EpicNetworkContainers.StartInteraction.SendToServer(prop.Position.GridId, prop.Position.TileId, prop.LocalId);
         }
 
@@ -498,10 +499,10 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Client
                 return;
             }
 
-            ((EpicProductionPropPanel) BelroTo.Game.GuiManager.GetControl("ProductionProp")).InitialFill(prop);
+            ((EpicProductionPropPanel) Game.GuiManager.GetControl("ProductionProp")).InitialFill(prop);
             CurrentPanelName = "ProductionProp";
             EpicClientController.Self.CurrentState = EpicClientController.EpicClientState.GuiPanelOpened;
-            BelroTo.Game.GuiManager.ShowControl("ProductionProp", true);
+            Game.GuiManager.ShowControl("ProductionProp", true);
         }
 
         private void InteractWithConstructionSite(PropGridCellObject prop){
@@ -513,7 +514,7 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Client
             // Unlike the other interactions, this one does not call ShowControl. It fills the
             // Building panel and sends a request identified by grid, tile and local id.
             EpicClientController.Self.CurrentState = EpicClientController.EpicClientState.GuiPanelOpened;
-            ((EpicGuiConstructionProcessPanel) BelroTo.Game.GuiManager.GetControl("Building")).InitialFill(prop);
+            ((EpicGuiConstructionProcessPanel) Game.GuiManager.GetControl("Building")).InitialFill(prop);
             CurrentPanelName = "Building";
             
             EpicNetworkConstructing.ConstructionSiteInteractionRequest.SendToServer(
@@ -534,45 +535,45 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Client
 
             EpicNetworkSettlement.RequestSettlementManagementProp.SendToServer(gridTile);
             
-            BelroTo.Game.GuiManager.GetControl<EpicGuiSettlementCreatePanel>("SettlementCreate").InitialFill(prop);
-            BelroTo.Game.GuiManager.GetControl<EpicGuiSettlementManagementPanel>("SettlementManagement").InitialFill(prop);
+            Game.GuiManager.GetControl<EpicGuiSettlementCreatePanel>("SettlementCreate").InitialFill(prop);
+            Game.GuiManager.GetControl<EpicGuiSettlementManagementPanel>("SettlementManagement").InitialFill(prop);
         }
 
         private void ShowQuickMenu(){
             EpicClientController.Self.CurrentState = EpicClientController.EpicClientState.InQuickMenu;
             // The panel is built around the prop currently under the crosshair, which may be null.
-            BelroTo.Game.GuiManager.AddControl("CraftingPanel", new EpicQuickMenuPanel(_lastEntityRaycastProp));
-            BelroTo.Game.GuiManager.ShowControl("CraftingPanel", true);
+            Game.GuiManager.AddControl("CraftingPanel", new EpicQuickMenuPanel(_lastEntityRaycastProp));
+            Game.GuiManager.ShowControl("CraftingPanel", true);
         }
 
         private void ShowInventory(bool show){
             if (!show){
-                BelroTo.Game.GuiManager.HideControl("InventoryManagement");
+                Game.GuiManager.HideControl("InventoryManagement");
                 return;
             }
 
-            ((EpicGuiInventoryManagement) BelroTo.Game.GuiManager.GetControl("InventoryManagement")).FillInfo();
+            ((EpicGuiInventoryManagement) Game.GuiManager.GetControl("InventoryManagement")).FillInfo();
             CurrentPanelName = "InventoryManagement";
             EpicClientController.Self.CurrentState = EpicClientController.EpicClientState.GuiPanelOpened;
-            BelroTo.Game.GuiManager.ShowControl("InventoryManagement", true);
+            Game.GuiManager.ShowControl("InventoryManagement", true);
         }
 
         private void ShowAuthorization(bool show){
             if (!show){
-                BelroTo.Game.GuiManager.HideControl("AuthorizationPanel");
+                Game.GuiManager.HideControl("AuthorizationPanel");
                 return;
             }
 
-            BelroTo.Game.GuiManager.ShowControl("AuthorizationPanel", true);
+            Game.GuiManager.ShowControl("AuthorizationPanel", true);
         }
 
         private void ShowActionsPanel(bool show){
             if (!show){
-                BelroTo.Game.GuiManager.HideControl("ActionsPanel");
+                Game.GuiManager.HideControl("ActionsPanel");
                 return;
             }
 
-            BelroTo.Game.GuiManager.ShowControl("ActionsPanel", true);
+            Game.GuiManager.ShowControl("ActionsPanel", true);
         }
 
         /// <summary>
@@ -599,11 +600,11 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Client
         /// by GetContextMenu.
         /// </summary>
         private void OnPlayerConnected(Player player){
-            BelroTo.Game.GuiManager.RefreshControl("statusPanel");
+            Game.GuiManager.RefreshControl("statusPanel");
         }
 
         private void OnPlayerDisconnected(Player player){
-            BelroTo.Game.GuiManager.RefreshControl("statusPanel");
+            Game.GuiManager.RefreshControl("statusPanel");
         }
 
         /// <summary>
