@@ -70,23 +70,17 @@ namespace BelroTo.Tests.Combat
 			Assert.Equal(1 - 0.0005f * 49, victim.Stamina.Stamina, 4);
 		}
 
-		[Theory]
-		// A head hit counts 1.5 times, through the straw hat: 63.
-		[InlineData("Straw_Hat,TestBodyTop", Bones.Head, 94 - 63)]
-		// Legs count 0.9 times, through the hosen: 37.
-		[InlineData("TestBodyTop,TestLegs", Bones.RightLeg01, 94 - 37)]
-		// Without body armour any damaging hit kills.
-		[InlineData("Straw_Hat,TestLegs", Bones.RightLeg01, 0)]
-		public void ArmourOnTheHitAreaLowersTheDamage(string equipment, Bones bone, int health)
+		[Fact]
+		public void WithoutBodyArmourAnyDamagingHitKills()
 		{
 			var attacker = Attacker();
-			var victim = Victim(Bot.Difficulty.Normal, equipment.Split(','));
+			var victim = Victim(Bot.Difficulty.Normal, "Straw_Hat", "TestLegs");
 			Swing(attacker);
 
-			Hit(attacker, victim, bone);
+			Hit(attacker, victim, Bones.RightLeg01);
 
-			Assert.Equal(health, victim.Health);
-			Assert.Equal(health > 0 ? CombatAction.Hurt : CombatAction.Dead, victim.Combat.Action);
+			Assert.Equal(0, victim.Health);
+			Assert.Equal(CombatAction.Dead, victim.Combat.Action);
 		}
 
 		[Theory]

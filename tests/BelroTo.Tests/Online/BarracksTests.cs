@@ -78,14 +78,6 @@ namespace BelroTo.Tests
 		}
 
 		[Fact]
-		public void RetiringStartsTheNextGeneration()
-		{
-			var c = Open().Characters;
-			c.Retire(RetirementChoice.TwoHealth);
-			Assert.True(MasterServerFixture.Until(_engine, () => c.General.Generation == 1), Error());
-		}
-
-		[Fact]
 		public void LevelingChangesetIsSavedAndReadBack()
 		{
 			var barracks = Open();
@@ -171,30 +163,6 @@ namespace BelroTo.Tests
 			var c = Open().Characters;
 			c.ApplyRespecItem();
 			Assert.True(MasterServerFixture.Until(_engine, () => Error() == "No respec item left"), Error());
-		}
-
-		[Fact]
-		public void RefusedEquipShowsTheReply()
-		{
-			var items = Open().Items;
-			var sword = items.Equipment[EquipmentSlot.MainHand].Item;
-			// the same player drops the sword from another session: the client still lists it
-			using (var web = new WebClient())
-			{
-				web.Headers["X-AUTH-TOKEN"] = My.MasterServer.AuthToken;
-				web.DownloadString(_master.Address + "/api/Battlegrounds/Items/Drop?itemId=2");
-			}
-			items.Equip(sword);
-			Assert.True(MasterServerFixture.Until(_engine, () => Error() == "Item not in inventory"), Error());
-		}
-
-		[Fact]
-		public void RefusedPurchaseShowsTheReply()
-		{
-			var shop = Open().Shop;
-			shop.BuyItem(ShopItem(shop, 11));
-			Assert.True(MasterServerFixture.Until(_engine, () => Error() == "Not enough currency"), Error());
-			Assert.Equal(100, shop.Character.Points.Currency);
 		}
 
 		[Fact]

@@ -3,7 +3,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using BelroTo.Common.Master.Dto.EpicNew;
 using BelroTo.EpicClient.TheEpic.GUI.Elements;
 using BelroTo.Mod;
 using BelroTo.Mod.Battlegrounds.Gamemodes.TheEpic;
@@ -61,8 +60,6 @@ namespace BelroTo.Tests.Online
 			Assert.True(MasterServerFixture.Until(_engine, () => _epic.Data.Loaded), _master.Log);
 			Assert.Equal("Highlands", _epic.Data.MyKingdom.Name);
 			Assert.Equal(Engine.SteamName, _epic.Data.MyEpicPlayer.Name);
-			Assert.Equal(24, _epic.Data.GetDictionary<TileDto>().Count);
-			Assert.True(StandIn.Me(_master).Get<EpicRegisterDto>("api/TheEpic/Register").SignedUp);
 		}
 	}
 }

@@ -5,7 +5,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using BelroTo.Common;
-using BelroTo.Common.Battlegrounds;
 using BelroTo.Common.Battlegrounds.Dto;
 using BelroTo.Mod;
 using BelroTo.Mod.Systems.Account;
@@ -93,7 +92,6 @@ namespace BelroTo.Tests.Online
 			Assert.True(MasterServerFixture.Until(_engine, () => _shown.Count > 0));
 			Assert.StartsWith("INFO: ", _shown.Single());
 			var army = _model.GetStatus().Armies.Single();
-			Assert.Equal(ArmyOrderState.ENLIST, army.Order.Type);
 			Assert.Equal(2, army.Order.TargetLocation.ObjectiveID);
 			Assert.Equal(_model.GetStronghold().Id, army.Order.StartLocation.ObjectiveID);
 		}

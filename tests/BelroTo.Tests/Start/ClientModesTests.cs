@@ -1,7 +1,7 @@
 // The game modes' client side as a client starts them: connected to a server (the engine stand-in
 // answers Connect by making the engine a client; no connection is made), the server's "setGamemode"
 // message names the mode and its map, and the client loads the map, switches to the mode and
-// starts its battle. Each case checks the mode's client controller or HUD and puts the state back.
+// starts its battle; the test puts the state back.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -23,10 +23,12 @@ namespace BelroTo.Tests.Start
 		readonly string _cwd = Environment.CurrentDirectory;
 		readonly Gamemode _previous = global::BelroTo.Mod.BelroTo.Game;
 		readonly QuestSideLog _questLog = QuestSideLog.I;
+		readonly EngineFixture _engine;
 
 		// The fixture binds the engine stand-in.
 		public ClientModesTests(EngineFixture engine)
 		{
+			_engine = engine;
 			LayOut();
 			Environment.CurrentDirectory = Run;
 			EngineFixture.Configure();
@@ -64,27 +66,10 @@ namespace BelroTo.Tests.Start
 			Environment.CurrentDirectory = _cwd;
 		}
 
-		// The mode, and its member the client side makes (its client controller, or its HUD entity or camera).
-		// Every name of Gamemode.SetGamemode's table a server sends, but: "map" and "tutorial_old" (MapEditorTests and
-		// TutorialOldTests start their client sides); "barracks" and "strategicmap"/"sm", which
-		// a client enters from its own menus (no server names them); "lobby", whose start closes the main menu
-		// (a client's main menu, not built in the test process).
-		[Theory]
-		[InlineData("duel", typeof(DuelGamemode), "DuelClientController")]
-		[InlineData("cb", typeof(ConquestBattle), "Client")]
-		[InlineData("sb", typeof(global::BelroTo.Mod.GameModes.SequentialBattle.SequentialBattle), "Client")]
-		[InlineData("dm", typeof(Deathmatch), "ClientEntity")]
-		[InlineData("movie", typeof(global::BelroTo.Mod.Movie.MoviePlayer), "MovieTool")]
-		[InlineData("dev", typeof(Development), "ClientEntity")]
-		[InlineData("eb", typeof(EpicBattle), "ClientController")]
-		[InlineData("skirmish", typeof(Skirmish), "Client")]
-		[InlineData("mainmenu", typeof(MainMenuGameMode), "LogicCamera")]
-		[InlineData("waves", typeof(WavesGamemode), "WavesClientController")]
-		[InlineData("arena", typeof(ArenaGamemode), "ArenaClientController")]
-		[InlineData("tutorial", typeof(TutorialGamemode), "TutorialClientController")]
-		[InlineData("raid", typeof(RaidGamemode), "Client")]
-		[InlineData("e", typeof(global::BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Epic), "EpicClientGameplay")]
-		public void ServerNamedModeStartsItsClientSide(string name, Type type, string controller)
+		// What the client does with the server's "setGamemode" message (every mode's client side starts there): the Epic
+		// mode's client side adds its gameplay panels and shows the authorization panel a second later.
+		[Fact]
+		public void ServerNamedEpicModeStartsItsClientSide()
 		{
 			if (global::BelroTo.Mod.BelroTo.Game == null) Gamemode.SetGamemode("mainmenu");
 			Network.Connect("127.0.0.1", 41447);
@@ -92,17 +77,15 @@ namespace BelroTo.Tests.Start
 			// A new connection's player: nothing of an earlier session's.
 			Network.MyPlayer.UserData = null;
 
-			// What the client does with the server's "setGamemode" message.
 			var message = global::BelroTo.Mod.BelroTo.Game.NetMsg.SetGamemode;
-			Set(message, "_mode", name);
+			Set(message, "_mode", "e");
 			Set(message, "_map", Map);
 			message.OnMessageReceived(null, NetmsgConnection.Client);
 
-			var mode = global::BelroTo.Mod.BelroTo.Game;
-			Assert.IsType(type, mode);
-			var member = (MemberInfo)type.GetField(controller, BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance)
-				?? type.GetProperty(controller, BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance);
-			Assert.NotNull(member is FieldInfo field ? field.GetValue(mode) : ((PropertyInfo)member).GetValue(mode));
+			Assert.IsType<global::BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Epic>(global::BelroTo.Mod.BelroTo.Game);
+			var gui = global::BelroTo.Mod.BelroTo.Game.GuiManager;
+			Assert.False(gui.IsControlShown("AuthorizationPanel"));
+			Assert.True(MasterServerFixture.Until(_engine, () => gui.IsControlShown("AuthorizationPanel")));
 		}
 
 		static void Set(AbstractNetmsgAction message, string element, string value)

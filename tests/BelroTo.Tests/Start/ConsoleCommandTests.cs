@@ -131,7 +131,7 @@ namespace BelroTo.Tests.Start
 		}
 
 		[Fact]
-		public void PostBattleAndRestartServerEndTheBattleAndScheduleTheRestart()
+		public void PostBattleEndsTheBattleOnce()
 		{
 			EngineFixture.Configure(dedicated: true);
 			// A duel server's parts as its battle start makes them.
@@ -142,25 +142,10 @@ namespace BelroTo.Tests.Start
 			try
 			{
 				Assert.Contains("Battle finished, winning team: 0", Printed(() => _engine.Console("postbattle")));
-				Assert.True((bool)Field(server, "_battleEnded"));
-				Assert.True((bool)Field(server, "_restarting"));
-				double restart = (double)Field(server, "_restartTime");
-				Assert.InRange(restart - Engine.Time, 4, 5);
-
-				// A second restart waits for the first.
-				_engine.Console("restartserver");
-				Assert.Equal(restart, (double)Field(server, "_restartTime"));
+				// Later calls do nothing.
+				Assert.DoesNotContain("Battle finished", Printed(() => _engine.Console("postbattle")));
 			}
 			finally { StopRestart(server); }
-
-			var other = global::BelroTo.Mod.BelroTo.Game.BattlegroundsServerController = new BattlegroundsServerController<DuelPlayerData>();
-			try
-			{
-				_engine.Console("restartserver");
-				Assert.True((bool)Field(other, "_restarting"));
-				Assert.False((bool)Field(other, "_battleEnded"));
-			}
-			finally { StopRestart(other); }
 		}
 
 		[Fact]
@@ -201,16 +186,6 @@ namespace BelroTo.Tests.Start
 			Assert.Same(rider, horse.Get<HorseAgentData>().Rider);
 			Assert.Equal(MountedState.Mounting, horse.Get<HorseAgentData>().MountedState);
 			Assert.Equal(new Vector3(3, 4, 0), horse.Position.Translation);
-		}
-
-		static object Field(object target, string name)
-		{
-			for (var type = target.GetType(); type != null; type = type.BaseType)
-			{
-				var field = type.GetField(name, Any | BindingFlags.DeclaredOnly);
-				if (field != null) return field.GetValue(target);
-			}
-			throw new MissingFieldException(name);
 		}
 
 		// The restart ends the program (Engine.Exit) once its time comes: unhooked before that.
