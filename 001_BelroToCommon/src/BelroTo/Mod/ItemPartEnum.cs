@@ -36,7 +36,6 @@ namespace BelroTo.Mod
         chainmail_patch,
         Coat,
         DefaultShield,
-        Flags,
         foot_cloth,
         foot_leather,
         hands_cloth,
