@@ -29,6 +29,7 @@ namespace MasterServer
 					AwardedItems = part.AwardedItems,
 					Quests = part.Quests,
 					HasCompletedTutorial = part.HasCompletedTutorial,
+					QuestProgression = part.QuestProgression,
 					HallOfFameEntries = Store.Template.HallOfFameEntries
 				};
 			});

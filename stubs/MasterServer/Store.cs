@@ -40,7 +40,7 @@ namespace MasterServer
 	{
 		public static readonly Dictionary<long, Player> Players = new Dictionary<long, Player>();
 		/// <summary>The catalogue and the start of each new character: a file shaped like the
-		/// barracks' initial data (MasterData, Character, Items), or empty lists.</summary>
+		/// barracks' initial data (MasterData, Character, Items, QuestProgression), or empty lists.</summary>
 		public static BarracksInitialDataDto Template;
 		static long _nextId = 1;
 
@@ -122,7 +122,8 @@ namespace MasterServer
 			Items = Items(p),
 			AwardedItems = p.Awarded,
 			Quests = p.Quests,
-			HasCompletedTutorial = p.Tutorials.Count > 0
+			HasCompletedTutorial = p.Tutorials.Count > 0,
+			QuestProgression = Template.QuestProgression
 		};
 
 		public static Clan ClanOf(Player p) => p.ClanId != 0 && Clans.All.TryGetValue(p.ClanId, out var c) ? c : null;

@@ -419,7 +419,7 @@ static int64_t r_add_model(intptr_t p, intptr_t model)
 	return id;
 }
 static int64_t r_add_model_ref(intptr_t p, intptr_t model, void *transform) { return r_add_model(p, model); }
-/* An entity made from a blueprint holds the blueprint's model: a blank one at the blueprint's path. */
+/* A blueprint's model is a blank one at the blueprint's path; an entity made from it holds that model. */
 static MonoObject *blank_cached(const char *key, MonoClass *k);
 static const char *asset_key(intptr_t p);
 static intptr_t ptr_of(MonoObject *o)
@@ -431,15 +431,40 @@ static intptr_t ptr_of(MonoObject *o)
 	if (f) mono_field_get_value(o, f, &h);
 	return h;
 }
-static MonoObject *r_blueprint_entity(intptr_t blueprint, int32_t mode, int32_t physics, void *interactions)
+static MonoObject *r_blueprint_model(intptr_t blueprint, int32_t index)
 {
-	MonoObject *e = make_object(mono_class_from_name(g_image, "BelroTo.Sdk.Internals", "Entity"));
 	const char *path = asset_key(blueprint);
 	char key[1024];
 	snprintf(key, sizeof key, "BelroTo.Sdk.Internals.Model|%s", path && *path != '#' ? path : "/blank");
-	MonoObject *model = blank_cached(key, mono_class_from_name(g_image, "BelroTo.Sdk.Internals", "Model"));
+	return blank_cached(key, mono_class_from_name(g_image, "BelroTo.Sdk.Internals", "Model"));
+}
+static MonoObject *r_blueprint_entity(intptr_t blueprint, int32_t mode, int32_t physics, void *interactions)
+{
+	MonoObject *e = make_object(mono_class_from_name(g_image, "BelroTo.Sdk.Internals", "Entity"));
+	MonoObject *model = r_blueprint_model(blueprint, 0);
 	if (ptr_of(e) && ptr_of(model)) r_add_model(ptr_of(e), ptr_of(model));
 	return e;
+}
+/* An entity keeps the animator set on it (nothing animates it). */
+typedef struct { intptr_t entity, animator; } Animated;
+static Animated *animated;
+static int nanimated;
+static void r_set_animator(intptr_t p, intptr_t animator)
+{
+	pthread_mutex_lock(&lock);
+	int i = 0;
+	while (i < nanimated && animated[i].entity != p) i++;
+	if (i == nanimated) animated = realloc(animated, ++nanimated * sizeof(Animated));
+	animated[i] = (Animated){ p, animator };
+	pthread_mutex_unlock(&lock);
+}
+static MonoObject *r_get_animator(intptr_t p)
+{
+	intptr_t a = 0;
+	pthread_mutex_lock(&lock);
+	for (int i = 0; i < nanimated; i++) if (animated[i].entity == p) a = animated[i].animator;
+	pthread_mutex_unlock(&lock);
+	return handle_object(a);
 }
 /* Body instances added to an entity get ids unique in the process (no physics runs). */
 static int64_t r_add_body(void)
@@ -855,6 +880,7 @@ static const struct { const char *cls, *name, *sig; void *fn; const char *key; }
 	{ "World", "INTL_GetWindow", "o:", SINGLE },
 	{ "World", "INTL_GetScene", "o:", SINGLE },
 	{ "World", "INTL_GetView", "o:", SINGLE },
+	{ "ModelWidget", "INTL_GetView", "o:p", NEW },
 	{ "Scene", "INTL_GetTerrain", "o:p", SINGLE, "Scene.Terrain" },
 	{ "Scene", "INTL_CreateTerrain", "o:prfr", r_create_terrain },
 	{ "Terrain", "INTL_GetNumTiles", "{ii}:p", r_terrain_tiles },
@@ -920,6 +946,9 @@ static const struct { const char *cls, *name, *sig; void *fn; const char *key; }
 	{ "Entity", "INTL_AddAnimatedBodyInstance", "{l}:ppirir", r_add_body },
 	{ "Entity", "INTL_GetLightInstanceLight", "o:pi", NEW },
 	{ "Blueprint", "INTL_CreateEntity", "o:piir", r_blueprint_entity },
+	{ "Blueprint", "INTL_GetModel", "o:pi", r_blueprint_model },
+	{ "Entity", "INTL_SetAnimator", "v:pp", r_set_animator },
+	{ "Entity", "INTL_GetAnimator", "o:p", r_get_animator },
 	{ "Entity", "INTL_AddModelInstance", "{l}:ppr", r_add_model_ref },
 	{ "Entity", "INTL_AddAnimatedModelInstance", "{l}:ppir", r_add_animated_model },
 	{ "Entity", "INTL_GetModelInstanceCount", "i:p", r_model_count },

@@ -910,6 +910,7 @@ namespace BelroTo.Mod.Systems.Barracks
                 Init_Layout();
                 Init_Actions();
                 Init_Stats();
+                Init_Skills();
                 Init_AvailablePoints();
 
                 // Initialize
@@ -1261,6 +1262,7 @@ namespace BelroTo.Mod.Systems.Barracks
                 _model = model;
 
                 Init_PointsControl();
+                Init_PerksControl();
             }
 
             public string Hint { get; set; }
