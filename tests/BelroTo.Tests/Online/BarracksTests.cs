@@ -256,5 +256,93 @@ namespace BelroTo.Tests
 			Assert.True(MasterServerFixture.Until(_engine, () => barracks.Characters.Initialized), _master.Log);
 			return barracks;
 		}
+
+		/// <summary>CHARACTER's respec button, Melee's +, its Parry perk, then Apply. Each sign-in builds the respec
+		/// panel's controls again: its last content holds the ones bound to the current character.</summary>
+		[Fact]
+		public void SkillAndPerkRaisedOnTheRespecPanelAreSaved()
+		{
+			var barracks = Open();
+			var screen = Online.StandIn.Field<Sdk.Gui.Control>(barracks, "_characterScreen");
+			Click(Online.StandIn.Field<Sdk.Gui.Control>(Online.StandIn.Field<object>(screen, "_sheet"), "_respec"));
+			var respec = Online.StandIn.Field<Sdk.Gui.Control>(screen, "_respec");
+			var melee = Online.StandIn.Field<Sdk.Gui.Control>(respec, "_content").Children
+				.Single(c => c.GetType().Name == "RespecSkillControl" && Online.StandIn.Field<CharacterSkill>(c, "_skill") == CharacterSkill.Melee);
+			Click(Online.StandIn.Field<Sdk.Gui.Control>(Online.StandIn.Field<object>(melee, "_pointsControl"), "_increase"));
+			Click(Controls(melee).OfType<Sdk.Gui.CheckBox>().First());
+			Click(Online.StandIn.Field<Sdk.Gui.Control>(respec, "_actionApply"));
+			var c = barracks.Characters;
+			Assert.True(MasterServerFixture.Until(_engine, () => c.General.Perks.Contains(CharacterPerk.Parry)), Error());
+			Assert.Equal(2, c.Skills.Melee);
+		}
+
+		/// <summary>GEAR: the head slot, the hat in the list, EQUIP, then UNEQUIP.</summary>
+		[Fact]
+		public void HatIsEquippedAndUnequippedOnTheGearScreen()
+		{
+			var barracks = Open();
+			var gear = Online.StandIn.Field<Sdk.Gui.Control>(barracks, "_gearScreen");
+			var slot = barracks.Items.Equipment[EquipmentSlot.Head];
+			Click(Online.StandIn.Field<Sdk.Gui.Control>(Online.StandIn.Field<object>(gear, "_equipment"), "_slotHead"));
+			Click(Controls(Online.StandIn.Field<Sdk.Gui.Control>(gear, "_inventory")).Single(c => (c.Tag as ItemsModel.ItemModel)?.Name == "Straw hat"));
+			var details = Online.StandIn.Field<object>(gear, "_itemDetails");
+			Click(Online.StandIn.Field<Sdk.Gui.Control>(details, "_equip"));
+			Assert.True(MasterServerFixture.Until(_engine, () => slot.Item?.Name == "Straw hat"), Error());
+			Click(Online.StandIn.Field<Sdk.Gui.Control>(details, "_unequip"));
+			Assert.True(MasterServerFixture.Until(_engine, () => slot.Item == null), Error());
+		}
+
+		/// <summary>SHOP (open at the catalog's quest progression), a tile, then its BUY and SELL button.</summary>
+		[Fact]
+		public void ShopScreenBuysAndSellsTheSelectedItem()
+		{
+			var barracks = Open();
+			var action = ShopTile(barracks, 10);
+			var item = ShopItem(barracks.Shop, 10);
+			Click(action);
+			Assert.True(MasterServerFixture.Until(_engine, () => item.Owned), Error());
+			Click(action);
+			Assert.True(MasterServerFixture.Until(_engine, () => !item.Owned), Error());
+			Assert.Equal(80, barracks.Characters.Points.Currency);
+		}
+
+		[Fact]
+		public void ShopScreenRefusesAnItemDearerThanTheCurrency()
+		{
+			var action = ShopTile(Open(), 11);
+			Assert.Equal("BUY (500c)", action.Text);
+			Assert.False(action.Enabled);
+		}
+
+		/// <summary>CHARACTER's Appearance, then Random and Done; Done outside the barracks' own game mode (no
+		/// character stand to dress again).</summary>
+		[Fact]
+		public void RandomAppearanceIsSavedWithDone()
+		{
+			var barracks = Open();
+			Click(Online.StandIn.Field<Sdk.Gui.Control>(Online.StandIn.Field<object>(Online.StandIn.Field<object>(barracks, "_characterScreen"), "_sheet"), "_appearance"));
+			var buttons = Controls(Online.StandIn.Field<Sdk.Gui.Control>(barracks, "_appearanceScreen")).OfType<Sdk.Gui.Button>().ToList();
+			Click(buttons.Last(b => b.Text == "Random"));
+			Gamemode.SwitchGamemode(typeof(Development), true);
+			Click(buttons.Last(b => b.Text == "Done"));
+			Assert.True(MasterServerFixture.Until(_engine, () => !string.IsNullOrEmpty(barracks.Characters.General.Morph)), Error());
+		}
+
+		/// <summary>The SHOP button's action, a click on the catalogue item's tile; returns the details' BUY/SELL button.</summary>
+		static Sdk.Gui.Control ShopTile(BarracksSystem barracks, long id)
+		{
+			var screen = Online.StandIn.Field<Sdk.Gui.Control>(barracks, "_shopScreen");
+			screen.Visible = false;
+			Online.StandIn.Call(barracks, "MenuAction", barracks, "shop");
+			Assert.True(screen.Visible);
+			var item = ShopItem(barracks.Shop, id);
+			var tile = Controls(screen).OfType<SelectableModelBoxControl>().Single(t => Online.StandIn.Field<object>(t, "Item") == item);
+			((Delegate)typeof(Sdk.Gui.Control).GetField("MouseClick", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(tile)).DynamicInvoke(tile, null);
+			return Online.StandIn.Field<Sdk.Gui.Control>(Online.StandIn.Field<object>(screen, "_details"), "_action");
+		}
+
+		static void Click(Sdk.Gui.Control control) => Online.StandIn.Call(control, "OnClick");
+
+		static IEnumerable<Sdk.Gui.Control> Controls(Sdk.Gui.Control control) => control.Children.SelectMany(c => new[] { c }.Concat(Controls(c)));
 	}
 }
