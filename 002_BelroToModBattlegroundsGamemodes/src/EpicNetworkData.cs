@@ -6,11 +6,16 @@ using Newtonsoft.Json;
 using BelroTo.Common.Battlegrounds.Dto;
 using BelroTo.Common.Master.Dto.Epic;
 using BelroTo.Common.Master.Dto.EpicNew;
+using BelroTo.Mod;
+using BelroTo.Mod.Battlegrounds.Gamemodes.TheEpic;
 using BelroTo.Mod.Utils;
 using BelroTo.Sdk.Internals;
 
-namespace BelroTo.Mod.Battlegrounds.Gamemodes.TheEpic
+namespace BelroTo.EpicClient.EpicSignalR
 {
+    // The namespace BelroTo.EpicClient.TheEpic would hide the mode's class of that name.
+    using TheEpic = global::BelroTo.Mod.Battlegrounds.Gamemodes.TheEpic.TheEpic;
+
     /// <summary>
     /// The mode's data from the backend, asked through the master server client of the mod (its
     /// address comes from the mod's settings). Entities are kept per DTO type by id; the world is

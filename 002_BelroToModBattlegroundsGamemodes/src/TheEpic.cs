@@ -5,6 +5,7 @@ using Newtonsoft.Json;
 using BelroTo.Common.Common.Helpers;
 using BelroTo.Common.Master.Dto.Epic;
 using BelroTo.Common.Master.Dto.EpicNew;
+using BelroTo.EpicClient.EpicSignalR;
 using BelroTo.EpicClient.TheEpic.GUI;
 using BelroTo.EpicClient.TheEpic.GUI.Elements;
 using BelroTo.Mod.Battlegrounds.Gamemodes.TheEpic.GameEntities;

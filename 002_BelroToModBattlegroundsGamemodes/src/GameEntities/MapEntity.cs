@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using BelroTo.Common.Master.Dto.Epic;
 using BelroTo.Common.Master.Dto.EpicNew;
+using BelroTo.EpicClient.EpicSignalR;
 using BelroTo.Sdk.Internals;
 using BelroTo.Mod.Battlegrounds.Gamemodes.TheEpic.Map;
 

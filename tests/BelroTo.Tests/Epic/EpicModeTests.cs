@@ -15,6 +15,7 @@ using BelroTo.Common.Battlegrounds.Dto;
 using BelroTo.Common.HexagonMap;
 using BelroTo.Common.Master.Dto.Epic;
 using BelroTo.Common.Master.Dto.EpicNew;
+using BelroTo.EpicClient.EpicSignalR;
 using BelroTo.EpicClient.TheEpic.GUI.Elements;
 using BelroTo.Mod;
 using BelroTo.Mod.Battlegrounds.Gamemodes.TheEpic;

@@ -4,6 +4,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using BelroTo.Common.Master.Dto.EpicNew;
+using BelroTo.EpicClient.EpicSignalR;
 using BelroTo.EpicClient.TheEpic.GUI.Elements;
 using BelroTo.Mod;
 using BelroTo.Mod.Battlegrounds.Gamemodes.TheEpic;
