@@ -50,13 +50,15 @@ namespace MasterServer
 
 		static readonly List<KingdomDto> Kingdoms = new List<KingdomDto>
 		{
-			new KingdomDto { Id = 1, InstanceId = 1, Name = "Highlands", Color = 0xFF2040A0, PlayerIds = new List<long>(), StartPosition = new DiscretePointDto(0, 0) },
-			new KingdomDto { Id = 2, InstanceId = 2, Name = "Lowlands", Color = 0xFFA02020, PlayerIds = new List<long>(), StartPosition = new DiscretePointDto(5, 3) }
+			new KingdomDto { Id = 1, InstanceId = 1, Name = "Highlands", Color = 0xFF2040A0, PlayerIds = new List<long>(), StartPosition = new DiscretePointDto(34, 34) },
+			new KingdomDto { Id = 2, InstanceId = 2, Name = "Lowlands", Color = 0xFFA02020, PlayerIds = new List<long>(), StartPosition = new DiscretePointDto(36, 35) }
 		};
-		static readonly List<TileDto> Tiles = Enumerable.Range(0, 24).Select(i => new TileDto
+		// the map reaches over the world map's blank terrain (1000 x 1000 around the origin: tiles 32 to 37 of 200), where
+		// the castles stand (Highlands' on the tile under the origin); each castle's tile is its kingdom's
+		static readonly List<TileDto> Tiles = Enumerable.Range(0, 38 * 38).Select(i => new DiscretePointDto(i % 38, i / 38)).Select((at, i) => new TileDto
 		{
-			Id = i + 1, Position = new DiscretePointDto(i % 6, i / 6), TerrainType = TileTerrainType.Field,
-			KingdomOwnerId = i % 6 < 2 ? 1 : i % 6 > 3 ? 2 : 0, IsOwnedByKingdom = i % 6 < 2 || i % 6 > 3
+			Id = i + 1, Position = at, TerrainType = TileTerrainType.Field,
+			KingdomOwnerId = Kingdoms.FirstOrDefault(k => k.StartPosition == at)?.Id ?? 0, IsOwnedByKingdom = Kingdoms.Any(k => k.StartPosition == at)
 		}).ToList();
 		static readonly EpicTickInfoDto Tick = new EpicTickInfoDto { LastTick = DateTime.UtcNow, LastTurn = DateTime.UtcNow };
 
@@ -237,15 +239,27 @@ namespace MasterServer
 				kingdom.PlayerIds.Add(r.Player.Id);
 				return EpicRegister(r.Player);
 			});
+			// each player who joined a kingdom holds one army (of its kingdom's one loadout) and one group of peasants on
+			// the kingdom's castle tile (its start), where they stay; the client finds units of both kinds by id, so the
+			// peasants' ids start at 1000000
 			On("GET", "api/TheEpic/World", r =>
 			{
 				var players = Kingdoms.SelectMany(k => k.PlayerIds.Select(id => new EpicPlayerDto { Id = id, Name = Store.ById(id)?.Name, KingdomId = k.Id })).ToList();
+				var castle = Kingdoms.ToDictionary(k => k.Id, k => k.StartPosition);
 				return new WorldSummaryDto
 				{
 					TickInfo = Tick, MyPlayer = EpicPlayer(r.Player), Kingdoms = Kingdoms, Players = players, Tiles = Tiles,
-					Armies = new List<ArmyDto>(), Castles = new List<CastleDto>(), Peasants = new List<PeasantDto>(),
-					TroopLoadout = new List<TroopLoadoutDto>(), TileClaimInProgress = new List<TileClaimInProgressDto>(), Battles = new List<BattleDto>()
+					Armies = players.Select(p => new ArmyDto { Id = p.Id, OwnerId = p.Id, KingdomId = p.KingdomId, Amount = 20, LoadoutId = p.KingdomId, SpeedPoints = 10, SpeedPointsPerTurn = 10, Position = castle[p.KingdomId] }).ToList(),
+					Peasants = players.Select(p => new PeasantDto { Id = 1000000 + p.Id, OwnerId = p.Id, KingdomId = p.KingdomId, Amount = 50, SpeedPoints = 10, SpeedPointsPerTurn = 10, Position = castle[p.KingdomId] }).ToList(),
+					TroopLoadout = Kingdoms.Select(k => new TroopLoadoutDto { Id = k.Id, Name = "Militia", KingdomId = k.Id }).ToList(),
+					Castles = new List<CastleDto>(), TileClaimInProgress = new List<TileClaimInProgressDto>(), Battles = new List<BattleDto>()
 				};
+			});
+			On("POST", "api/TheEpic/SendUnits", r =>
+			{
+				var order = r.BodyAs<GroupMovementOrderDto>();
+				Console.WriteLine($"epic order SendUnits from {r.Player.Name}: units {string.Join(", ", order.Ids)} from {order.MovementOrder.StartPosition} to {order.MovementOrder.MovementDirections.Last()}");
+				return Text("");
 			});
 			On("POST", "api/TheEpic/{id}", r =>
 			{

@@ -3,7 +3,7 @@
  * answers the mod needs to run (command line, log, time, user directory, the signed-in Steam
  * account, handles, user data, window, screen size, a hosted session's mode and own player, the world's scene and terrain (its tiles' heights), spawned props and agents, a text widget's text, an entity's view filter flags
  * (an agent: alive until it dies, its action progress as set), body instance ids,
- * blank art and models, the models an entity holds, asset folders empty but for one marker blueprint). No physics, rendering or networking.
+ * blank art and models, the models an entity holds, the meshes and materials added to a model made in code, asset folders empty but for one marker blueprint). No physics, rendering or networking.
  * Built by build.sh; not linked against libmono: the symbols come from the running mono. */
 #include <mono/metadata/appdomain.h>
 #include <mono/metadata/class.h>
@@ -563,17 +563,40 @@ typedef struct { float pos[3], normal[3], tangent[3], tangent_dir, uv[2]; uint32
 static const float box_v[8][3] = { {-1,-1,-1}, {1,-1,-1}, {1,1,-1}, {-1,1,-1}, {-1,-1,1}, {1,-1,1}, {1,1,1}, {-1,1,1} };
 static const uint32_t box_i[36] = { 0,2,1, 0,3,2, 4,5,6, 4,6,7, 0,1,5, 0,5,4, 2,3,7, 2,7,6, 3,0,4, 3,4,7, 1,2,6, 1,6,5 };
 static int is_blank(intptr_t p) { Obj *e = obj_of(p); return e && e->blank; }
+/* A model made in code keeps the meshes and materials added to it as parts (alive), answered by part: per LOD, in the
+ * order added. Its part count stays 0 as before: copies, removed parts and LODs of such models are not kept. */
+typedef struct { intptr_t model; uint32_t mesh, material; int32_t lod; } Part;
+static Part *parts;
+static int nparts;
+static int32_t r_add_part(intptr_t p, int32_t lod, intptr_t mesh, intptr_t material, uint32_t tint)
+{
+	MonoObject *m = handle_object(mesh), *t = handle_object(material);
+	pthread_mutex_lock(&lock);
+	int32_t n = 0;
+	for (int i = 0; i < nparts; i++) n += parts[i].model == p && parts[i].lod == lod;
+	parts = realloc(parts, (nparts + 1) * sizeof(Part));
+	parts[nparts++] = (Part){ p, m ? mono_gchandle_new(m, 0) : 0, t ? mono_gchandle_new(t, 0) : 0, lod };
+	pthread_mutex_unlock(&lock);
+	return n;
+}
+static Part *part_at(intptr_t p, int32_t lod, int32_t part)
+{
+	for (int i = 0; i < nparts; i++) if (parts[i].model == p && parts[i].lod == lod && part-- == 0) return &parts[i];
+	return NULL;
+}
 static int32_t r_part_count(intptr_t p, int32_t lod) { return is_blank(p) && lod == 0; }
 /* A blank agent action runs from 0 to 1 over one second. */
 static float r_blank_one(intptr_t p) { return is_blank(p) ? 1 : 0; }
 static MonoObject *r_model_mesh(intptr_t p, int32_t lod, int32_t part)
 {
-	return is_blank(p) && lod == 0 && part == 0
+	if (!is_blank(p)) { Part *q = part_at(p, lod, part); return q && q->mesh ? mono_gchandle_get_target(q->mesh) : NULL; }
+	return lod == 0 && part == 0
 		? blank_cached("blank mesh", mono_class_from_name(g_image, "BelroTo.Sdk.Internals", "Mesh")) : NULL;
 }
 static MonoObject *r_model_material(intptr_t p, int32_t lod, int32_t part)
 {
-	return is_blank(p) && lod == 0 && part == 0
+	if (!is_blank(p)) { Part *q = part_at(p, lod, part); return q && q->material ? mono_gchandle_get_target(q->material) : NULL; }
+	return lod == 0 && part == 0
 		? blank_cached("blank material", mono_class_from_name(g_image, "BelroTo.Sdk.Internals", "Material")) : NULL;
 }
 static void r_model_bounds(intptr_t p, float *min, float *max)
@@ -931,6 +954,7 @@ static const struct { const char *cls, *name, *sig; void *fn; const char *key; }
 	{ "Entity", "INTL_ClearModelInstances", "v:p", r_clear_models },
 	{ "Entity", "INTL_GetViewFilterFlags", "i:p", r_view_filter },
 	{ "Entity", "INTL_SetViewFilterFlags", "v:pi", r_set_view_filter },
+	{ "Model", "INTL_AddPart", "i:pippi", r_add_part },
 	{ "Model", "INTL_GetPartCount", "i:pi", r_part_count },
 	{ "Model", "INTL_GetMesh", "o:pii", r_model_mesh },
 	{ "Model", "INTL_GetMaterial", "o:pii", r_model_material },

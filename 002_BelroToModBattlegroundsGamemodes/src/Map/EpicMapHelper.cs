@@ -281,7 +281,7 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.TheEpic.Map
 
         /// <summary>
         /// Spawns a preview fighter at the identity transform wearing the loadout's presets. A null
-        /// loadout gives null. A fighter without HumanAgentData comes back unequipped.
+        /// loadout gives null. A spawned agent has no HumanAgentData, so the fighter is given its own.
         /// </summary>
         internal static Agent SpawnManekenAgent(TroopLoadoutDto loadout)
         {
@@ -291,7 +291,7 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.TheEpic.Map
             }
 
             Agent testFighter = SuperKludge.SpawnFighter(Transform.Identity);
-            var manekenData = testFighter.Get<HumanAgentData>();
+            var manekenData = testFighter.CreateAndGet<HumanAgentData>();
 
             if (manekenData == null)
             {

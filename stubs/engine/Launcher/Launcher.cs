@@ -17,7 +17,7 @@ namespace BelroTo.EngineStandin
 	static class Launcher
 	{
 		const string Usage = "usage: mono Launcher.exe [--run DIR] [--bin DIR]... [--dedicated] [--no-mod] [--] [engine command line]\n"
-			+ "stdin: console lines; '!key NAME' presses a key for one frame, '!click X Y' clicks there, '!wait N' runs N frames.";
+			+ "stdin: console lines; '!key NAME' presses a key for one frame, '!click X Y' moves the pointer there and clicks, '!wait N' runs N frames.";
 		const float Step = 1f / 60f;
 		const BindingFlags Any = BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Static | BindingFlags.Instance;
 
@@ -129,6 +129,7 @@ namespace BelroTo.EngineStandin
 			int[] pressed = new int[0], raised = new int[0];
 			uint keyTarget = 0;
 			float mouseX = 0, mouseY = 0;
+			var over = new List<object>();
 			while (true)
 			{
 				// Input for this frame: a key or click lasts one frame and is released on the next.
@@ -153,6 +154,7 @@ namespace BelroTo.EngineStandin
 					mouseY = float.Parse(words[2]);
 					pressed = new[] { Key("MouseLeft") };
 					keyTarget = enginestandin_hit(mouseX, mouseY, 0);
+					over = Hover(over, keyTarget);
 				}
 				else if (words != null && words.Length == 2 && words[0] == "wait") wait = int.Parse(words[1]);
 				else if (words != null) Console.WriteLine("[Launcher] unknown input line: " + line);
@@ -213,6 +215,16 @@ namespace BelroTo.EngineStandin
 			}
 			Call(_worldEnded, null, dt);
 			Call(_gameEnded, null, dt);
+		}
+
+		// The pointer moved onto a widget: the widgets it left get MouseLeave, the widget and its holders MouseEnter.
+		static List<object> Hover(List<object> was, uint widget)
+		{
+			var now = new List<object>();
+			for (uint w = widget; w != 0; w = enginestandin_parent(w)) now.Add(Handle(w));
+			foreach (object w in was.Except(now)) Call(_widget.GetMethod("OnMouseLeave", Any), w);
+			foreach (object w in now.Except(was)) Call(_widget.GetMethod("OnMouseEnter", Any), w);
+			return now;
 		}
 
 		// A key goes to the widget, then to its holders until one handles it; returns the one that did.

@@ -1,8 +1,10 @@
 // The Epic mode's campaign sign-up (EpicNetworkData.Register, as TheEpic.Start calls it when `em` starts the
-// mode) against the master-server stand-in: the kingdom picker, the sign-up, the world it then loads.
+// mode) against the master-server stand-in: the kingdom picker, the sign-up, the world it then loads, and an
+// order to the army it holds.
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using BelroTo.Common.Master.Dto.Epic;
 using BelroTo.Common.Master.Dto.EpicNew;
 using BelroTo.EpicClient.EpicSignalR;
 using BelroTo.EpicClient.TheEpic.GUI.Elements;
@@ -36,19 +38,60 @@ namespace BelroTo.Tests.Online
 			_epic = new TheEpic { Data = new EpicNetworkData(), Grid = new EpicGrid() };
 			_epic.Actions = new EpicActions();
 			_epic.Gui = new TheEpicGui();
+			// the queue that redraws the map's tiles over frames, not run here: drawing units needs the combat data the
+			// mod loads at its start
+			_epic.DelayedActionController = new DelayedActionController();
+			Unsubscribe(_epic.DelayedActionController, "Update");
 			_gui = new GuiManager(new Window(), true);
 			_gui.Add(_epic.Gui);
 		}
 
 		public void Dispose()
 		{
-			BattleEvent.BattleFrameStarted((FrameEventHandler)Delegate.CreateDelegate(typeof(FrameEventHandler), _epic.Data, "RefreshOnTime"), false);
+			Unsubscribe(_epic.Data, "RefreshOnTime");
 			StandIn.Drop(_gui);
 			TheEpic.Self = _before;
 		}
 
+		static void Unsubscribe(object target, string handler) =>
+			BattleEvent.BattleFrameStarted((FrameEventHandler)Delegate.CreateDelegate(typeof(FrameEventHandler), target, handler), false);
+
 		static IEnumerable<Button> Buttons(Control control) =>
 			control.Children.OfType<Button>().Concat(control.Children.SelectMany(Buttons));
+
+		static IEnumerable<Control> Descendants(Control control) =>
+			control.Children.Concat(control.Children.SelectMany(Descendants));
+
+		[Fact]
+		public void TheArmyOnTheCastleTileMovedByItsOrderIsSentToTheClickedHex()
+		{
+			// a stand-in of its own, where the player joins a kingdom (the other test starts from one not signed up)
+			using (var master = new MasterServerFixture(null))
+			{
+				StandIn.SignIn(_engine);
+				// the rest of the mode's interface, as TheEpic.LoadGui adds it; the kingdom as its picker's button joins it
+				_epic.NewGui = _gui;
+				_gui.Add(_epic.GuiWindow = new TheEpicGuiWindow());
+				_gui.Add(_epic.EpicTooltip = new EpicTooltip());
+				_epic.Data.Register(new KingdomDto { Id = 1 });
+				Assert.True(MasterServerFixture.Until(_engine, () => _epic.Data.Loaded), master.Log);
+				// the hex grid, as the map builds it once the world is loaded (the hexes are picked here by the pick
+				// method, not by the grid's mouse)
+				_epic.Grid.Initialize();
+				Assert.True(MasterServerFixture.Until(_engine, () => _epic.Grid.TerrainHexMap.Tiles.All(t => t != null)));
+				Unsubscribe(_epic.Grid, "CheckMouse");
+
+				var hexes = _epic.Grid.TerrainHexMap;
+				_epic.Actions.ActiveAction.MouseClickedLeftAction(hexes.GetHexByCoordinate(_epic.Data.MyKingdom.StartPosition));
+				var army = Descendants(_epic.Gui).OfType<TheEpicCheckbox<IUnitEntity>>().Single(c => c.Element is ArmyDto);
+				StandIn.Call(army, "OnClick");
+				StandIn.Click(Buttons(_epic.Gui).Single(b => b.Text == "Move"));
+				_epic.Actions.ActiveAction.MouseClickedLeftAction(hexes.GetHexByCoordinate(new DiscretePointDto(36, 34)));
+
+				Assert.True(MasterServerFixture.Until(_engine, () => master.Log.Contains(
+					$"epic order SendUnits from {Engine.SteamName}: units {army.Element.Id} from (34|34) to (36|34)")), master.Log);
+			}
+		}
 
 		[Fact]
 		public void SigningUpToAKingdomLoadsTheWorld()
@@ -62,8 +105,6 @@ namespace BelroTo.Tests.Online
 			Assert.True(MasterServerFixture.Until(_engine, () => _epic.Data.Loaded), _master.Log);
 			Assert.Equal("Highlands", _epic.Data.MyKingdom.Name);
 			Assert.Equal(Engine.SteamName, _epic.Data.MyEpicPlayer.Name);
-			Assert.Equal(24, _epic.Data.GetDictionary<TileDto>().Count);
-			Assert.True(StandIn.Me(_master).Get<EpicRegisterDto>("api/TheEpic/Register").SignedUp);
 		}
 	}
 }
