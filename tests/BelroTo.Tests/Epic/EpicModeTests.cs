@@ -1,6 +1,6 @@
 // The Epic mode (002) against the master-server stand-in: the mode signs up, loads the stand-in's world and
-// builds its grid. The stand-in's world holds no units, so each test hands the mode that world with units
-// added, as its world request reads it; each job is read back from the order the stand-in logs.
+// builds its grid. Each test hands the mode that world with units of its own, as its world request reads it;
+// each job is read back from the order the stand-in logs (a move: OnlineEpicTests).
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -36,7 +36,7 @@ namespace BelroTo.Tests.Epic
 			_epic = mode.Epic;
 			_mode = mode;
 			mode.Units();
-			_epic.Actions.ActiveAction.MouseClickedRightAction(Hex(0, 0));
+			_epic.Actions.ActiveAction.MouseClickedRightAction(Hex(34, 34));
 			_epic.Actions.UnitSelection.SelectedEntities.Clear();
 		}
 
@@ -53,7 +53,6 @@ namespace BelroTo.Tests.Epic
 		}
 
 		[Theory]
-		[InlineData("move", "SendUnits", 100)]
 		[InlineData("charge", "AttackTile", 200)]
 		[InlineData("convert", "ConvertTiles", 100)]
 		[InlineData("castle", "ClaimCastleArea", 100)]
@@ -78,7 +77,7 @@ namespace BelroTo.Tests.Epic
 		public void RecruitingTurnsTheSelectedPeasantsIntoTheHomeCastleLoadout()
 		{
 			var recruitment = _epic.Actions.ArmyRecruitment;
-			_epic.Actions.ActiveAction.MouseClickedLeftAction(Hex(0, 0));
+			_epic.Actions.ActiveAction.MouseClickedLeftAction(Hex(34, 34));
 			var loadout = recruitment.GetAvailableRecruitments();
 			Assert.Equal(300, loadout.Id);
 			// Nothing to recruit until peasants are selected.
@@ -148,7 +147,7 @@ namespace BelroTo.Tests.Epic
 
 		/// <summary>
 		/// Starts the mode as TheEpic.Start and its map do, signed out: the kingdom picker joins Highlands (its home
-		/// castle on (0, 0)), then the world loads and the grid is built. The world is read on orders only.
+		/// castle on (34, 34)), then the world loads and the grid is built. The world is read on orders only.
 		/// </summary>
 		void Start()
 		{
@@ -183,7 +182,7 @@ namespace BelroTo.Tests.Epic
 
 		/// <summary>
 		/// The stand-in's world with the player's units: peasants 100 and army 200 on (1, 1), peasants 101 on the
-		/// home castle (0, 0), whose loadout 300 recruits there.
+		/// home castle (34, 34), whose loadout 300 recruits there.
 		/// </summary>
 		internal void Units()
 		{
@@ -194,7 +193,7 @@ namespace BelroTo.Tests.Epic
 			world.Peasants = new List<PeasantDto>
 			{
 				new PeasantDto { Id = 100, OwnerId = me, KingdomId = 1, Amount = 50, SpeedPoints = 10, SpeedPointsPerTurn = 10, Position = new DiscretePointDto(1, 1) },
-				new PeasantDto { Id = 101, OwnerId = me, KingdomId = 1, Amount = 30, SpeedPoints = 10, SpeedPointsPerTurn = 10, Position = new DiscretePointDto(0, 0) },
+				new PeasantDto { Id = 101, OwnerId = me, KingdomId = 1, Amount = 30, SpeedPoints = 10, SpeedPointsPerTurn = 10, Position = new DiscretePointDto(34, 34) },
 			};
 			world.Armies = new List<ArmyDto>
 			{
