@@ -1,8 +1,9 @@
 /* Stands in for the native game engine that hosts the mod: binds every INTL_ internal call of
  * BelroTo.Sdk to a C function. Most answer zero / false / null by return kind; a few give the
  * answers the mod needs to run (command line, log, time, user directory, the signed-in Steam
- * account, handles, user data, window, screen size, a hosted session's mode and own player, the world's scene and terrain (its tiles' heights), spawned props and agents, a text widget's text, an entity's view filter flags
- * (an agent: alive until it dies, its action progress as set), body instance ids,
+ * account, handles, user data, window, screen size, a hosted session's mode and own player, the world's scene (its bounds) and terrain (its tiles' heights), spawned props and agents, a text widget's text, an entity's view filter flags
+ * (an agent: alive until it dies, its actions' progress over their duration), body instance ids, a blank animator,
+ * the view's camera and the ray through a screen point, a ray's hit on the terrain, the widget on top under a point,
  * blank art and models, the models an entity holds, asset folders empty but for one marker blueprint). No physics, rendering or networking.
  * Built by build.sh; not linked against libmono: the symbols come from the running mono. */
 #include <mono/metadata/appdomain.h>
@@ -14,6 +15,7 @@
 #include <mono/metadata/object.h>
 #include <mono/metadata/reflection.h>
 #include <mono/metadata/tokentype.h>
+#include <math.h>
 #include <pthread.h>
 #include <stdint.h>
 #include <stdio.h>
@@ -46,7 +48,7 @@ static MonoImage *g_image;
 
 /* ---- native objects: handle = HANDLE_BASE + index * HANDLE_STEP ---- */
 typedef struct { int64_t id; intptr_t model; } ModelInst;
-typedef struct { uint32_t obj, user; int live, open, blank; intptr_t parent; float pos[2], size[2];
+typedef struct { uint32_t obj, user; int live, open, blank, added; intptr_t parent; float pos[2], size[2];
 	ModelInst *models; int nmodels; int64_t model_seq; char *text; uint32_t hidden_flags; } Obj;
 static Obj *objs;
 static int nobjs, capobjs;
@@ -540,7 +542,8 @@ static void r_set_text(intptr_t p, MonoString *text)
 	if (e) { free(e->text); e->text = t ? strdup(t) : NULL; }
 	if (t) mono_free(t);
 }
-static void r_add_widget(intptr_t p, intptr_t child) { Obj *e = obj_of(child); if (e) e->parent = p; }
+/* A widget added to a container is drawn over the ones added before it. */
+static void r_add_widget(intptr_t p, intptr_t child) { static int seq; Obj *e = obj_of(child); if (e) { e->parent = p; e->added = ++seq; } }
 static void r_remove_widget(intptr_t p, intptr_t child) { Obj *e = obj_of(child); if (e && e->parent == p) e->parent = 0; }
 static F2 r_screen_pos(intptr_t p)
 {
@@ -685,6 +688,11 @@ static Guid r_asset_get_guid(intptr_t p)
 	return g;
 }
 
+/* The world's bounds as World.Create sets them: the scene's bounding volume. */
+static float g_bounds[6];
+static void r_world_create(float *min, float *max) { memcpy(g_bounds, min, 3 * sizeof(float)); memcpy(g_bounds + 3, max, 3 * sizeof(float)); }
+static void r_scene_bounds(intptr_t p, float *min, float *max) { memcpy(min, g_bounds, 3 * sizeof(float)); memcpy(max, g_bounds + 3, 3 * sizeof(float)); }
+
 /* The terrain the scene made: its tile count, tile size and offset. */
 static V2i g_tiles;
 static float g_tile_size;
@@ -740,13 +748,61 @@ static void r_tile_set_heights(intptr_t p, MonoArray *a)
 	if (n) memcpy(t->height, mono_array_addr(a, float, 0), n * sizeof(float));
 }
 static int32_t r_has_tile(intptr_t terrain, V2i *c) { return ttile_at(c) != NULL; }
+/* The terrain's height at a place: its tile's nearest height point, as TerrainPixel maps them
+ * (none where no tile lies). */
+static int terrain_height(float x, float y, float *h)
+{
+	x -= g_terrain_offset.v[0];
+	y -= g_terrain_offset.v[1];
+	V2i c = { (int)floorf(x / g_tile_size), (int)floorf(y / g_tile_size) };
+	TTile *t = ttile_at(&c);
+	if (!t) return 0;
+	float per = (t->res - 1) / g_tile_size;
+	V2i px = { (int)lroundf((x - c.x * g_tile_size) * per), (int)lroundf((y - c.y * g_tile_size) * per) };
+	*h = t->height[(size_t)px.y * t->res + px.x];
+	return 1;
+}
+/* A ray (its direction as long as the ray) meets the terrain where it first reaches the tiles'
+ * heights from above (or on) them, walked in steps of a quarter of the height points' spacing
+ * over the terrain's extent; props and agents are not met. A query meets it when its filter's mask
+ * asks for the terrain (bit 2, the mod's PhysicsObjectFlags.Terrain) or for anything (0). The hit
+ * holds the position (RaycastFlags.Position) and no entity or body. */
+static int32_t r_raycast(intptr_t scene, float *o, float *d, int32_t flags, uint32_t *filter, void *hit)
+{
+	if ((filter[1] && !(filter[1] & 4)) || !nttiles) return 0;
+	float lo = 0, hi = 1, h;
+	for (int a = 0; a < 2; a++) {
+		float min = g_terrain_offset.v[a], max = min + (a ? g_tiles.y : g_tiles.x) * g_tile_size;
+		if (!d[a] && (o[a] < min || o[a] > max)) return 0;
+		if (!d[a]) continue;
+		float f0 = (min - o[a]) / d[a], f1 = (max - o[a]) / d[a];
+		if (f0 > f1) { float f = f0; f0 = f1; f1 = f; }
+		if (f0 > lo) lo = f0;
+		if (f1 < hi) hi = f1;
+	}
+	float step = g_tile_size / (ttiles[0].res - 1) / 4 / sqrtf(d[0] * d[0] + d[1] * d[1] + d[2] * d[2]);
+	int above = 0;
+	for (float f = lo; f <= hi; f += step) {
+		float p[3] = { o[0] + d[0] * f, o[1] + d[1] * f, o[2] + d[2] * f };
+		if (!terrain_height(p[0], p[1], &h)) continue;
+		if (p[2] >= h) above = 1;
+		if (p[2] > h || !above) continue;
+		MonoClass *k = mono_class_from_name(g_image, "BelroTo.Sdk.Internals", "RaycastHit");
+		int32_t position = 1, header = 2 * sizeof(void *);
+		memset(hit, 0, mono_class_value_size(k, NULL));
+		memcpy((char *)hit + mono_field_get_offset(mono_class_get_field_from_name(k, "Position")) - header, p, sizeof p);
+		memcpy((char *)hit + mono_field_get_offset(mono_class_get_field_from_name(k, "Flags")) - header, &position, sizeof position);
+		return 1;
+	}
+	return 0;
+}
 static MonoObject *r_get_tile(intptr_t terrain, V2i *c) { TTile *t = ttile_at(c); return t ? handle_object(t->h) : NULL; }
 static float r_terrain_tile_size(intptr_t p) { return g_tile_size; }
 static F2 r_terrain_offset(intptr_t p) { return g_terrain_offset; }
 
 /* Props and agents spawned in the world, by id (one id space): their place, blueprint or creature,
  * and entity. Kind 0 is a prop, 1 an agent, 2 a local agent. */
-typedef struct { uint32_t obj, asset, entity; int live, kind; B40 t; float progress[4]; int dead; int player; } Placed;
+typedef struct { uint32_t obj, asset, entity; int live, kind; B40 t; double played[4]; float duration[4]; int dead; int player; } Placed;
 static Placed *placed;
 static int nplaced;
 static Placed *placed_of(int32_t id) { return id >= 0 && id < nplaced && placed[id].live ? &placed[id] : NULL; }
@@ -789,9 +845,23 @@ static void unplace(Placed *r)
 	r->live = 0;
 }
 static void r_placed_remove(int32_t id, int32_t keep) { Placed *r = placed_of(id); if (r) unplace(r); }
-/* An agent's action progress per channel, kept as the code sets it (no animation runs). */
-static float r_action_progress(int32_t id, int32_t ch) { Placed *r = placed_of(id); return r && ch >= 0 && ch < 4 ? r->progress[ch] : 0; }
-static void r_set_action_progress(int32_t id, int32_t ch, float v) { Placed *r = placed_of(id); if (r && ch >= 0 && ch < 4) r->progress[ch] = v; }
+/* An agent's action per channel runs from 0 to 1 over its duration from the time it was played (no
+ * animation runs), on the frames' clock (below); a progress set moves that time. A channel nothing
+ * was played on stays at 0. */
+static double g_frames_time;
+static int32_t r_play_action(int32_t id, int32_t ch, intptr_t action, int32_t mode, float speed, float weight, float progress)
+{
+	Placed *r = placed_of(id);
+	if (r && ch >= 0 && ch < 4) { r->played[ch] = g_frames_time; r->duration[ch] = r_blank_one(action); }
+	return r != NULL;
+}
+static float r_action_progress(int32_t id, int32_t ch)
+{
+	Placed *r = placed_of(id);
+	float p = r && ch >= 0 && ch < 4 && r->duration[ch] ? (g_frames_time - r->played[ch]) / r->duration[ch] : 0;
+	return p < 1 ? p : 1;
+}
+static void r_set_action_progress(int32_t id, int32_t ch, float v) { Placed *r = placed_of(id); if (r && ch >= 0 && ch < 4) r->played[ch] = g_frames_time - v * r->duration[ch]; }
 /* A spawned agent is alive until it dies. */
 static int32_t r_agent_alive(int32_t id) { Placed *r = placed_of(id); return r && !r->dead; }
 static void r_agent_die(int32_t id) { Placed *r = placed_of(id); if (r) r->dead = 1; }
@@ -809,6 +879,49 @@ static void clear(int kind, int kind2) { for (int i = 0; i < nplaced; i++) if (p
 static void r_clear_props(void) { clear(0, 0); }
 static void r_clear_agents(void) { clear(1, 2); }
 static void r_clear_world(void) { clear(0, 0); clear(1, 2); }
+
+/* The view keeps the camera the code sets: its transform (rotation x y z w, translation, scale) and its
+ * vertical aperture in degrees. */
+static float g_camera[10] = { 0, 0, 0, 1, 0, 0, 0, 1, 1, 1 }, g_aperture = 90;
+static void r_set_camera(intptr_t p, float *t, float aperture, float near, float far) { memcpy(g_camera, t, sizeof g_camera); g_aperture = aperture; }
+/* v rotated by the quaternion q (x y z w). */
+static void rotate(const float *q, const float *v, float *out)
+{
+	float t[3] = { 2 * (q[1] * v[2] - q[2] * v[1]), 2 * (q[2] * v[0] - q[0] * v[2]), 2 * (q[0] * v[1] - q[1] * v[0]) };
+	for (int i = 0; i < 3; i++) out[i] = v[i] + q[3] * t[i] + q[(i + 1) % 3] * t[(i + 2) % 3] - q[(i + 2) % 3] * t[(i + 1) % 3];
+}
+/* The ray from the camera through a point of the screen (0..1 of its size, from the top left): a
+ * transform at the camera whose forward (y) points along the ray, the camera's rotation turned
+ * onto it. */
+static B40 r_unproject(intptr_t p, float *at)
+{
+	static const float axes[3][3] = { { 1, 0, 0 }, { 0, 1, 0 }, { 0, 0, 1 } };
+	V2i screen = r_ui_size();
+	float right[3], forward[3], up[3], d[3], q[4], r[10], n = 0;
+	float tan_y = tanf(g_aperture * (float)M_PI / 360), tan_x = tan_y * screen.x / screen.y;
+	rotate(g_camera, axes[0], right);
+	rotate(g_camera, axes[1], forward);
+	rotate(g_camera, axes[2], up);
+	for (int i = 0; i < 3; i++) d[i] = forward[i] + (2 * at[0] - 1) * tan_x * right[i] + (1 - 2 * at[1]) * tan_y * up[i];
+	for (int i = 0; i < 3; i++) n += d[i] * d[i];
+	for (int i = 0; i < 3; i++) d[i] /= sqrtf(n);
+	/* The turn from the camera's forward onto the ray (cross and 1 + dot, normalised), then the camera's. */
+	float turn[4] = { forward[1] * d[2] - forward[2] * d[1], forward[2] * d[0] - forward[0] * d[2], forward[0] * d[1] - forward[1] * d[0],
+			  1 + forward[0] * d[0] + forward[1] * d[1] + forward[2] * d[2] };
+	n = sqrtf(turn[0] * turn[0] + turn[1] * turn[1] + turn[2] * turn[2] + turn[3] * turn[3]);
+	for (int i = 0; i < 4; i++) turn[i] /= n;
+	const float *c = g_camera;
+	q[3] = turn[3] * c[3] - turn[0] * c[0] - turn[1] * c[1] - turn[2] * c[2];
+	for (int i = 0; i < 3; i++) q[i] = turn[3] * c[i] + c[3] * turn[i] + turn[(i + 1) % 3] * c[(i + 2) % 3] - turn[(i + 2) % 3] * c[(i + 1) % 3];
+	memcpy(r, q, sizeof q);
+	memcpy(r + 4, g_camera + 4, 3 * sizeof(float));
+	r[7] = r[8] = r[9] = 1;
+	B40 b;
+	memcpy(&b, r, sizeof b);
+	return b;
+}
+/* A blank animator: every bone the root's child, at the identity. */
+static B40 r_identity(intptr_t p, int32_t bone) { float t[10] = { 0, 0, 0, 1, 0, 0, 0, 1, 1, 1 }; B40 b; memcpy(&b, t, sizeof b); return b; }
 
 static MonoObject *r_asset_copy(intptr_t p)
 {
@@ -856,6 +969,8 @@ static const struct { const char *cls, *name, *sig; void *fn; const char *key; }
 	{ "World", "INTL_GetScene", "o:", SINGLE },
 	{ "World", "INTL_GetView", "o:", SINGLE },
 	{ "Scene", "INTL_GetTerrain", "o:p", SINGLE, "Scene.Terrain" },
+	{ "World", "INTL_Create", "v:rr", r_world_create },
+	{ "Scene", "INTL_GetBoundingVolume", "v:prr", r_scene_bounds },
 	{ "Scene", "INTL_CreateTerrain", "o:prfr", r_create_terrain },
 	{ "Terrain", "INTL_GetNumTiles", "{ii}:p", r_terrain_tiles },
 	{ "Terrain", "INTL_GetTileSize", "f:p", r_terrain_tile_size },
@@ -908,6 +1023,7 @@ static const struct { const char *cls, *name, *sig; void *fn; const char *key; }
 	{ "*", "INTL_SetPosition", "v:ir", r_placed_set_pos },
 	{ "*", "INTL_GetEntity", "o:i", r_placed_entity },
 	{ "*", "INTL_Remove", "v:ib", r_placed_remove },
+	{ "Agent", "INTL_PlayAction", "b:iipifff", r_play_action },
 	{ "Agent", "INTL_GetActionProgress", "f:ii", r_action_progress },
 	{ "Agent", "INTL_SetActionProgress", "v:iif", r_set_action_progress },
 	{ "Agent", "INTL_IsAlive", "b:i", r_agent_alive },
@@ -916,6 +1032,12 @@ static const struct { const char *cls, *name, *sig; void *fn; const char *key; }
 	{ "Agent", "INTL_GetPlayer", "o:i", r_agent_player },
 	{ "Player", "INTL_GetAgent", "o:i", r_player_agent },
 	{ "Body", "INTL_GetShape", "o:pi", SINGLE },
+	{ "Entity", "INTL_GetAnimator", "o:p", SINGLE },
+	{ "Animator", "INTL_GetBoneLocalTransform", "{{ffff}{fff}{fff}}:pi", r_identity },
+	{ "Animator", "INTL_GetBoneTransform", "{{ffff}{fff}{fff}}:pi", r_identity },
+	{ "View", "INTL_SetCamera", "v:prfff", r_set_camera },
+	{ "View", "INTL_Unproject", "{{ffff}{fff}{fff}}:pr", r_unproject },
+	{ "Scene", "INTL_Raycast", "b:prrirr", r_raycast },
 	{ "Entity", "INTL_AddBodyInstance", "{l}:pprir", r_add_body },
 	{ "Entity", "INTL_AddAnimatedBodyInstance", "{l}:ppirir", r_add_body },
 	{ "Entity", "INTL_GetLightInstanceLight", "o:pi", NEW },
@@ -1119,11 +1241,18 @@ int enginestandin_objects(uint32_t *out, int max)
 	return n;
 }
 
-/* GC handle of the focused widget, or 0. */
+/* A widget is shown while it is in an open window (a hidden control's widget is taken out of it). */
+static int shown(Obj *e)
+{
+	while (obj_of(e->parent)) e = obj_of(e->parent);
+	return e->open;
+}
+
+/* GC handle of the focused widget while it is shown, or 0. */
 uint32_t enginestandin_focus(void)
 {
 	Obj *e = obj_of(g_focus);
-	return e && e->live ? e->obj : 0;
+	return e && e->live && shown(e) ? e->obj : 0;
 }
 
 /* Keys pressed and released this frame and the mouse position, as the launcher's input lines set them. */
@@ -1139,6 +1268,9 @@ void enginestandin_input(int npressed, const int32_t *pressed, int nraised, cons
 	g_mouse[1] = mouse_y;
 }
 
+/* A frame ran for dt seconds: the engine's animations move on after the frame's scripts ran. */
+void enginestandin_frame(float dt) { g_frames_time += dt; }
+
 /* GC handle of the widget that holds a widget (for raisers that pass an unhandled event on), or 0. */
 uint32_t enginestandin_parent(uint32_t widget)
 {
@@ -1153,7 +1285,22 @@ uint32_t enginestandin_parent(uint32_t widget)
 	return r;
 }
 
-/* GC handle of the deepest widget of an open window under a screen point, or 0; with top_window,
+/* Widgets are drawn window by window in the order they opened, each container before the widgets
+ * in it, in the order they were added: whether a is drawn after (over) b. */
+static int path(Obj *e, int *seq)
+{
+	int n = 0;
+	for (; e && n < 256; e = obj_of(e->parent)) seq[n++] = e->parent ? e->added : e->open;
+	return n;
+}
+static int drawn_after(Obj *a, Obj *b)
+{
+	int sa[256], sb[256], na = path(a, sa), nb = path(b, sb);
+	while (na && nb && sa[na - 1] == sb[nb - 1]) { na--; nb--; }
+	return !nb || (na && sa[na - 1] > sb[nb - 1]);
+}
+
+/* GC handle of the widget of an open window on top under a screen point, or 0; with top_window,
  * the newest open window instead. */
 /* A scroll view shows (and takes clicks for) only the part of its content inside its own rect. */
 static int clipped_out(Obj *e, float x, float y)
@@ -1170,19 +1317,16 @@ static int clipped_out(Obj *e, float x, float y)
 uint32_t enginestandin_hit(float x, float y, int top_window)
 {
 	uint32_t best = 0;
-	int best_depth = -1;
+	Obj *top = NULL;
 	pthread_mutex_lock(&lock);
 	for (int i = 0; i < nobjs; i++) {
-		Obj *e = &objs[i], *root = e;
-		if (!e->live || !e->obj) continue;
-		int depth = 0;
-		while (obj_of(root->parent)) { root = obj_of(root->parent); depth++; }
-		if (!root->open) continue;
-		if (top_window) { if (e == root) best = e->obj; continue; }
+		Obj *e = &objs[i];
+		if (!e->live || !e->obj || !shown(e)) continue;
+		if (top_window) { if (!obj_of(e->parent)) best = e->obj; continue; }
 		F2 p = r_screen_pos(HANDLE_BASE + (intptr_t)i * HANDLE_STEP);
-		if (x >= p.v[0] && y >= p.v[1] && x < p.v[0] + e->size[0] && y < p.v[1] + e->size[1] && depth >= best_depth && !clipped_out(e, x, y)) {
+		if (x >= p.v[0] && y >= p.v[1] && x < p.v[0] + e->size[0] && y < p.v[1] + e->size[1] && (!top || drawn_after(e, top)) && !clipped_out(e, x, y)) {
 			best = e->obj;
-			best_depth = depth;
+			top = e;
 		}
 	}
 	pthread_mutex_unlock(&lock);

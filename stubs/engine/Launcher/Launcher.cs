@@ -28,6 +28,7 @@ namespace BelroTo.EngineStandin
 		[DllImport("enginestandin")] static extern uint enginestandin_parent(uint widget);
 		[DllImport("enginestandin")] static extern uint enginestandin_hit(float x, float y, int topWindow);
 		[DllImport("libc")] static extern void _exit(int status);
+		[DllImport("enginestandin")] static extern void enginestandin_frame(float dt);
 		[DllImport("enginestandin")] static extern void enginestandin_input(int npressed, int[] pressed, int nraised, int[] raised, float x, float y);
 
 		static readonly uint[] _handles = new uint[65536];
@@ -213,6 +214,7 @@ namespace BelroTo.EngineStandin
 			}
 			Call(_worldEnded, null, dt);
 			Call(_gameEnded, null, dt);
+			enginestandin_frame(dt);
 		}
 
 		// A key goes to the widget, then to its holders until one handles it; returns the one that did.

@@ -35,7 +35,7 @@ namespace BelroTo.Tests.Combat
 
 		/// <summary>
 		/// Takes the weapon system's first attack stance and releases it; the swing stands at its sweet
-		/// spot. (Readying reads the weapon bone from the engine's animator, which the stand-in has not.)
+		/// spot.
 		/// </summary>
 		static void Swing(HumanAgentData attacker)
 		{
@@ -51,6 +51,17 @@ namespace BelroTo.Tests.Combat
 		{
 			attacker.Combat.Hit = Tuple.Create(victim.Agent, bone, isHitbox, victim.Agent.Position.Translation + new Vector3(0, 0.5f, 1.2f));
 			_engine.Frame();
+		}
+
+		[Fact]
+		public void SpawnedBotDrawsItsWeaponForItsActionsSecondThenGoesIdle()
+		{
+			var bot = Attacker();
+			Assert.Equal(CombatAction.Unsheathing, bot.Combat.Action);
+
+			// The unsheathing action (a blank one: a second) runs over 60 frames; the next one ends it.
+			for (int i = 0; i < 61; i++) _engine.Frame();
+			Assert.Equal(CombatAction.Idle, bot.Combat.Action);
 		}
 
 		[Fact]

@@ -18,6 +18,7 @@ namespace BelroTo.Tests
 		[DllImport("enginestandin")] static extern void enginestandin_configure(int argc, string[] argv, string userDir, int dedicated, string version);
 		[DllImport("enginestandin")] static extern int enginestandin_bind(string assemblyName);
 		[DllImport("enginestandin")] static extern int enginestandin_objects(uint[] handles, int max);
+		[DllImport("enginestandin")] static extern void enginestandin_frame(float dt);
 		[DllImport("libdl.so.2")] static extern IntPtr dlopen(string path, int flags);
 
 		static bool _bound;
@@ -56,7 +57,7 @@ namespace BelroTo.Tests
 			enginestandin_configure(commandLine.Length, commandLine, UserDirectory, dedicated ? 1 : 0, null);
 		}
 
-		/// <summary>One engine frame: Game and World frame starts, live widgets' frames, World and Game frame ends.</summary>
+		/// <summary>One engine frame: Game and World frame starts, live widgets' frames, World and Game frame ends, then the animations' step.</summary>
 		public void Frame(float dt = 1f / 60f)
 		{
 			Raise(typeof(Game), "OnFrameStarted", null, dt);
@@ -68,6 +69,7 @@ namespace BelroTo.Tests
 					Raise(typeof(Widget), "OnFrame", widget, dt);
 			Raise(typeof(World), "OnFrameEnded", null, dt);
 			Raise(typeof(Game), "OnFrameEnded", null, dt);
+			enginestandin_frame(dt);
 		}
 
 		/// <summary>A line typed on the engine's console.</summary>

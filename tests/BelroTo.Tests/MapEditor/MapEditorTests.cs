@@ -104,19 +104,20 @@ namespace BelroTo.Tests.MapEditing
 		}
 
 		[Fact]
-		public void TerrainPainterRaisesTheTerrainUnderTheBrush()
+		public void TerrainPainterRaisesTheTerrainUnderTheMouse()
 		{
 			Click("Terrain");
 			Assert.Equal(Editor.MapEditingTools.TerrainPainter, _editor.ActiveMapTool);
+			// The editor's camera looks at (10, 10) on the ground (height point 42, 42), where the
+			// mouse in the middle of the screen points.
+			_editor.LogicCamera.SetCameraPos(Transform.CreateLookAt(new Vector3(10, -20, 30), new Vector3(10, 10, 0)));
 			var tile = World.Scene.Terrain.GetTile(new Vector2Int(0, 0));
-			var centre = new Vector2Int(32, 32);
-			float before = tile.GetHeight(centre);
 
 			Hold(KeyCode.MouseLeft, 4);
 			Release(KeyCode.MouseLeft);
 
-			Assert.True(tile.GetHeight(centre) > before);
-			Assert.Equal(0f, tile.GetHeight(new Vector2Int(0, 0)));
+			Assert.True(tile.GetHeight(new Vector2Int(42, 42)) > 0);
+			Assert.Equal(0f, tile.GetHeight(new Vector2Int(32, 32)));
 		}
 
 		[Fact]
@@ -242,7 +243,7 @@ namespace BelroTo.Tests.MapEditing
 		// ---- input and the panel, as the user works them ----
 
 		static void Input(int[] pressed, int[] raised) =>
-			enginestandin_input(pressed.Length, pressed, raised.Length, raised, 960, 1000);
+			enginestandin_input(pressed.Length, pressed, raised.Length, raised, 960, 540);
 
 		void Hold(KeyCode key, int frames, params KeyCode[] with)
 		{
@@ -313,6 +314,22 @@ namespace BelroTo.Tests.MapEditing
 			Directory.CreateDirectory(to);
 			foreach (var file in Directory.GetFiles(from)) File.Copy(file, Path.Combine(to, Path.GetFileName(file)), true);
 			foreach (var dir in Directory.GetDirectories(from)) Copy(dir, Path.Combine(to, Path.GetFileName(dir)));
+		}
+	}
+
+	// A launcher run (in the engine's collection: not beside its tests, whose waits are timed).
+	[Collection("Engine")]
+	public class MapEditorClickTests
+	{
+		[Fact]
+		public void ClickOnTheTerrainButtonSwitchesToTheTerrainPainter()
+		{
+			// The editor on the main menu's map: a click on the Terrain button (the panel's right menu,
+			// x 1440-1555, y 0-32), which lies over the main menu's window, then one on the map.
+			var (_, output) = StartTests.Launch(Path.Combine(Path.GetTempPath(), "BelroTo.Tests.MapEditor.Launch"),
+				"!wait 5", "gm mapeditor", "host MainMenu_2017", "!wait 30", "!click 1497 16", "!wait 5", "!click 960 600", "!wait 5", "exit");
+
+			Assert.Contains("[Message] start terrain paint", output);
 		}
 	}
 }
