@@ -28,6 +28,7 @@ namespace BelroTo.EngineStandin
 		[DllImport("enginestandin")] static extern uint enginestandin_parent(uint widget);
 		[DllImport("enginestandin")] static extern uint enginestandin_hit(float x, float y, int topWindow);
 		[DllImport("libc")] static extern void _exit(int status);
+		[DllImport("enginestandin")] static extern void enginestandin_frame(float dt);
 		[DllImport("enginestandin")] static extern void enginestandin_input(int npressed, int[] pressed, int nraised, int[] raised, float x, float y);
 
 		static readonly uint[] _handles = new uint[65536];
@@ -211,6 +212,7 @@ namespace BelroTo.EngineStandin
 			}
 			Call(_worldEnded, null, dt);
 			Call(_gameEnded, null, dt);
+			enginestandin_frame(dt);
 		}
 
 		// The pointer moved onto a widget: the widgets it left get MouseLeave, the widget and its holders MouseEnter.
