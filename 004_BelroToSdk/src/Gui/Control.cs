@@ -9,7 +9,9 @@ namespace BelroTo.Sdk.Gui
     /// Base of every GUI control. A control keeps its bounds, look and children in managed state and
     /// is drawn into engine widgets by <see cref="Render"/>: it owns a ControlContainer widget (its
     /// background and skin) holding a ContentContainer widget (its content and its children's
-    /// widgets), both in the control's own units with Y growing upward from the lower-left corner.
+    /// widgets). A control's position is its top-left corner within its parent's content, with Y
+    /// growing downward; its widgets are placed in the engine's coordinates, Y growing upward from
+    /// the lower-left corner of the widget that holds them.
     /// Any change calls <see cref="Invalidate()"/>; the next render of the tree redraws only what
     /// was invalidated.
     /// </summary>
@@ -282,7 +284,7 @@ namespace BelroTo.Sdk.Gui
         #region Bounds and layout
 
         /// <summary>
-        /// The lower-left corner within the parent's content, in scaled units.
+        /// The top-left corner within the parent's content, in scaled units; Y grows downward.
         /// </summary>
         public Point Position
         {
@@ -440,15 +442,9 @@ namespace BelroTo.Sdk.Gui
                         sizesWidth = true;
                         break;
 
-                    case DockStyle.Center:
-                        freeWidth = Math.Max(freeWidth, bounds.Width + margin.LeftRight);
-                        freeHeight = Math.Max(freeHeight, bounds.Height + margin.TopBottom);
-                        sizesWidth = sizesHeight = true;
-                        break;
-
                     case DockStyle.None:
                         freeWidth = Math.Max(freeWidth, bounds.X2 + margin.Right - rect.X);
-                        freeHeight = Math.Max(freeHeight, rect.Y2 - (bounds.Y - margin.Bottom));
+                        freeHeight = Math.Max(freeHeight, bounds.Y2 + margin.Bottom - rect.Y);
                         sizesWidth = sizesHeight = true;
                         break;
                 }
@@ -490,15 +486,17 @@ namespace BelroTo.Sdk.Gui
             _layoutPending = false;
             var current = DisplayRect;
             var previous = _layoutRect ?? current;
-            _layoutRect = current;
+            if (current.Width > 0 && current.Height > 0)
+                _layoutRect = current;
             LayoutChildren(previous);
             Invalidate();
         }
 
         /// <summary>
         /// Docked children take their place in child order from the area the earlier ones left;
-        /// the others move with the edges they are anchored to. An axis on which the previous area
-        /// was empty moves nothing, so children placed before the control got its size stay put.
+        /// the others move with the edges they are anchored to, from the last area that was not
+        /// empty. While the area is empty they stay put, and children placed before the control got
+        /// its size stay put too.
         /// </summary>
         protected virtual void LayoutChildren(Rect previousDisplayRect)
         {
@@ -517,7 +515,7 @@ namespace BelroTo.Sdk.Gui
                 var bounds = child.Bounds;
                 var anchor = child.Anchor;
 
-                if (previousDisplayRect.Width > 0)
+                if (rect.Width > 0 && rect.Height > 0)
                 {
                     bool left = (anchor & AnchorStyle.Left) != 0;
                     bool right = (anchor & AnchorStyle.Right) != 0;
@@ -534,7 +532,7 @@ namespace BelroTo.Sdk.Gui
                         bounds.X += (rect.X + rect.X2 - previousDisplayRect.X - previousDisplayRect.X2) / 2;
                 }
 
-                if (previousDisplayRect.Height > 0)
+                if (rect.Width > 0 && rect.Height > 0)
                 {
                     bool bottom = (anchor & AnchorStyle.Bottom) != 0;
                     bool top = (anchor & AnchorStyle.Top) != 0;
@@ -543,9 +541,9 @@ namespace BelroTo.Sdk.Gui
                         bounds.Y += rect.Y - previousDisplayRect.Y;
                         bounds.Height += rect.Height - previousDisplayRect.Height;
                     }
-                    else if (bottom)
-                        bounds.Y += rect.Y - previousDisplayRect.Y;
                     else if (top)
+                        bounds.Y += rect.Y - previousDisplayRect.Y;
+                    else if (bottom)
                         bounds.Y += rect.Y2 - previousDisplayRect.Y2;
                     else
                         bounds.Y += (rect.Y + rect.Y2 - previousDisplayRect.Y - previousDisplayRect.Y2) / 2;
@@ -567,29 +565,25 @@ namespace BelroTo.Sdk.Gui
                     return remaining;
 
                 case DockStyle.Top:
-                    child.SetBounds(remaining.X + margin.Left, remaining.Y2 - margin.Top - child.Height, remaining.Width - margin.LeftRight, null);
-                    remaining.Height -= child.Height + margin.TopBottom;
-                    return remaining;
-
-                case DockStyle.Bottom:
-                    child.SetBounds(remaining.X + margin.Left, remaining.Y + margin.Bottom, remaining.Width - margin.LeftRight, null);
+                    child.SetBounds(remaining.X + margin.Left, remaining.Y + margin.Top, remaining.Width - margin.LeftRight, null);
                     remaining.Y += child.Height + margin.TopBottom;
                     remaining.Height -= child.Height + margin.TopBottom;
                     return remaining;
 
+                case DockStyle.Bottom:
+                    child.SetBounds(remaining.X + margin.Left, remaining.Y2 - margin.Bottom - child.Height, remaining.Width - margin.LeftRight, null);
+                    remaining.Height -= child.Height + margin.TopBottom;
+                    return remaining;
+
                 case DockStyle.Left:
-                    child.SetBounds(remaining.X + margin.Left, remaining.Y + margin.Bottom, null, remaining.Height - margin.TopBottom);
+                    child.SetBounds(remaining.X + margin.Left, remaining.Y + margin.Top, null, remaining.Height - margin.TopBottom);
                     remaining.X += child.Width + margin.LeftRight;
                     remaining.Width -= child.Width + margin.LeftRight;
                     return remaining;
 
                 case DockStyle.Right:
-                    child.SetBounds(remaining.X2 - margin.Right - child.Width, remaining.Y + margin.Bottom, null, remaining.Height - margin.TopBottom);
+                    child.SetBounds(remaining.X2 - margin.Right - child.Width, remaining.Y + margin.Top, null, remaining.Height - margin.TopBottom);
                     remaining.Width -= child.Width + margin.LeftRight;
-                    return remaining;
-
-                case DockStyle.Center:
-                    child.SetBounds(remaining.X + (remaining.Width - child.Width) / 2, remaining.Y + (remaining.Height - child.Height) / 2, null, null);
                     return remaining;
 
                 default:
@@ -855,6 +849,10 @@ namespace BelroTo.Sdk.Gui
                 _invalidated = false;
 
                 PlaceWidgets();
+                // The children's widgets count their Y up from the bottom of this control's content.
+                foreach (var child in _children)
+                    if (child._controlContainer != null)
+                        child.PlaceWidgets();
                 _controlContainer.ClearParts();
                 _controlContainer.BackgroundTint = BackColor.Value;
                 _controlContainer.AddSkinParts(_controlStyle?.Skin, scaleFactor: _scaleFactor);
@@ -921,11 +919,13 @@ namespace BelroTo.Sdk.Gui
         }
 
         /// <summary>
-        /// Moves and sizes the widgets to the control's bounds.
+        /// Moves and sizes the widgets to the control's bounds: the engine counts a widget's Y upward
+        /// from the bottom of the widget that holds it (the parent's content; the root stands at the
+        /// bottom of its container, which may be larger than the screen).
         /// </summary>
         internal virtual void PlaceWidgets()
         {
-            _controlContainer.Position = new Vector2(_x, _y);
+            _controlContainer.Position = new Vector2(_x, (Parent != null ? _parentContainer.Size.Y : _height) - _y - _height);
             _controlContainer.Size = new Vector2(_width, _height);
             _contentContainer.Position = new Vector2(0, 0);
             _contentContainer.Size = new Vector2(_width, _height);
@@ -953,7 +953,7 @@ namespace BelroTo.Sdk.Gui
         }
 
         /// <summary>
-        /// The mouse position from the control's lower-left corner.
+        /// The mouse position from the control's top-left corner.
         /// </summary>
         private Point MousePosition
         {
@@ -963,7 +963,7 @@ namespace BelroTo.Sdk.Gui
                     return new Point(0, 0);
 
                 var position = UI.MousePosition - _controlContainer.ScreenPosition;
-                return new Point(position.X, position.Y);
+                return new Point(position.X, _height - position.Y);
             }
         }
 

@@ -86,13 +86,13 @@ namespace BelroTo.Sdk.Gui
                 x = rect.X + (rect.Width - control.Width) / 2 + spacing.Left - spacing.Right;
 
             if ((align & Alignment.Top) != 0)
-                y = rect.Y2 - spacing.Top - control.Height;
+                y = rect.Y + spacing.Top;
             else if ((align & Alignment.Bottom) != 0)
-                y = rect.Y + spacing.Bottom;
+                y = rect.Y2 - spacing.Bottom - control.Height;
             else if ((align & Alignment.Middle) != 0)
-                y = rect.Y + (rect.Height - control.Height) / 2 + spacing.Bottom - spacing.Top;
+                y = rect.Y + (rect.Height - control.Height) / 2 + spacing.Top - spacing.Bottom;
             else if (spacing.Top != 0)
-                y = rect.Y2 - spacing.Top - control.Height;
+                y = rect.Y + spacing.Top;
 
             control.SetBounds(x, y, null, null);
         }

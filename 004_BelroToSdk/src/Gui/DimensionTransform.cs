@@ -23,7 +23,6 @@ namespace BelroTo.Sdk.Gui
         Fit = None,
         Clamp = None,
         ShrinkWrap = None,
-        PreferFlow = None,
         KeepChildWidthConstant = None,
         VerticalOnly = None,
         Height = None,
@@ -31,6 +30,7 @@ namespace BelroTo.Sdk.Gui
         // Other spellings used by callers: the child takes the whole display area.
         Fill = Full,
         FillSpace = Full,
+        PreferFlow = Full,
         AfterFill = Full,
         Parent = Full,
         ScaleToParent = Full,

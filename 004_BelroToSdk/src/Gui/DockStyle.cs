@@ -2,8 +2,8 @@ namespace BelroTo.Sdk.Gui
 {
     /// <summary>
     /// The parent edge a control is docked to. Docked controls take their place in child order,
-    /// each from the area the earlier ones left; Fill takes all of what is left and Center keeps the
-    /// control's size, centred in it.
+    /// each from the area the earlier ones left; Fill (or Center) takes all of what is left, in the
+    /// centre of the docked edges.
     /// </summary>
     public enum DockStyle
     {
@@ -13,10 +13,10 @@ namespace BelroTo.Sdk.Gui
         Left,
         Right,
         Fill,
-        Center,
 
         // Other spellings used by callers.
         Custom = None,
-        Centre = Center,
+        Center = Fill,
+        Centre = Fill,
     }
 }

@@ -126,6 +126,11 @@ namespace BelroTo.Sdk.Gui {
 					throw new InvalidOperationException($"Unknown flow direction {FlowDirection}.");
 			}
 
+			// The flows count Y upward (Y2 is their top edge); a child's position counts it down from
+			// the top, so each placed child is mirrored within the display area.
+			foreach(var child in Children.Where(e => e.Visible))
+				child.Y = DisplayRect.Y + DisplayRect.Y2 - child.Y - child.Height;
+
 			AdaptScrollSize(true, true);
 		}
 

@@ -264,14 +264,15 @@ namespace BelroTo.Sdk.Gui
             var height = Math.Max(ContentSize.Height, ItemsTotalHeight);
             ScrollSize = new Size(width, height);
 
-            // Items are laid out from the bottom of the scroll area upwards. When the content is
-            // shorter than the view, the items sit at the bottom. Example: height 300 with two
-            // 20-high items places them at 280 and 260.
+            // Items are laid out from the top of the scroll area downwards. When the content is
+            // shorter than the view, the items sit at the top. Example: two 20-high items are
+            // placed at 0 and 20.
+            var top = 0f;
             for (int i = 0; i < _controls.Count; i++)
             {
                 var control = _controls[i];
-                height -= control.Height;
-                control.SetBounds(0, height, width, null);
+                control.SetBounds(0, top, width, null);
+                top += control.Height;
             }
         }
 

@@ -1,7 +1,7 @@
 namespace BelroTo.Sdk.Gui
 {
     /// <summary>
-    /// A position in GUI units; Y grows upward.
+    /// A position in GUI units; Y grows downward.
     /// </summary>
     public struct Point
     {

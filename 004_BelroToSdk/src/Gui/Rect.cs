@@ -3,8 +3,8 @@ using BelroTo.Sdk.Internals;
 namespace BelroTo.Sdk.Gui
 {
     /// <summary>
-    /// A rectangle given by its lower-left corner (X, Y) and its size; Y grows upward, so Y2 is the
-    /// top edge.
+    /// A rectangle given by its top-left corner (X, Y) and its size; Y grows downward, so Y2 is the
+    /// bottom edge.
     /// </summary>
     public struct Rect
     {
@@ -30,25 +30,25 @@ namespace BelroTo.Sdk.Gui
         public float X2 => X + Width;
 
         /// <summary>
-        /// The top edge.
+        /// The bottom edge.
         /// </summary>
         public float Y2 => Y + Height;
 
         public Vector2 XY => new Vector2(X, Y);
 
         /// <summary>
-        /// The lower-left corner.
+        /// The top-left corner.
         /// </summary>
         public Point Position => new Point(X, Y);
 
         public Vector2 WH => new Vector2(Width, Height);
 
         /// <summary>
-        /// Shrinks the rectangle by the padding on each side; the bottom padding raises Y.
+        /// Shrinks the rectangle by the padding on each side; the top padding lowers Y.
         /// </summary>
         public static Rect operator -(Rect rect, Padding padding)
         {
-            return new Rect(rect.X + padding.Left, rect.Y + padding.Bottom, rect.Width - padding.LeftRight, rect.Height - padding.TopBottom);
+            return new Rect(rect.X + padding.Left, rect.Y + padding.Top, rect.Width - padding.LeftRight, rect.Height - padding.TopBottom);
         }
     }
 }

@@ -117,7 +117,7 @@ namespace BelroTo.Sdk.Gui
 
         /// <summary>
         /// Sets ScrollSize to hold every visible child with its margin, on the axes asked for. The
-        /// area starts at zero, so children that reach below or left of it are moved in by the
+        /// area starts at zero, so children that reach above or left of it are moved in by the
         /// overhang.
         /// </summary>
         protected void AdaptScrollSize(bool adaptWidth, bool adaptHeight)
@@ -130,9 +130,9 @@ namespace BelroTo.Sdk.Gui
                 var bounds = child.Bounds;
                 var margin = child.Margin;
                 minX = Math.Min(minX, bounds.X - margin.Left);
-                minY = Math.Min(minY, bounds.Y - margin.Bottom);
+                minY = Math.Min(minY, bounds.Y - margin.Top);
                 maxX = Math.Max(maxX, bounds.X2 + margin.Right);
-                maxY = Math.Max(maxY, bounds.Y2 + margin.Top);
+                maxY = Math.Max(maxY, bounds.Y2 + margin.Bottom);
             }
 
             if (!adaptWidth)
@@ -178,7 +178,7 @@ namespace BelroTo.Sdk.Gui
 
             var rect = base.DisplayRect;
             var widget = (ScrollableWidget)ContentContainer;
-            widget.Position = new Vector2(rect.X, rect.Y);
+            widget.Position = new Vector2(rect.X, Height - rect.Y2);
             widget.Size = new Vector2(rect.Width, rect.Height);
 
             if (!_autoScroll)

@@ -378,11 +378,11 @@ namespace BelroTo.Sdk.Gui
                 var rect = DisplayRect;
 
                 _pages.Size = new Size(rect.Width, rect.Height - height - margin.TopBottom);
-                _pages.Position = new Point(rect.X, rect.Y);
+                _pages.Position = new Point(rect.X, rect.Y + height + margin.TopBottom);
                 _pages.Anchor = AnchorStyle.All;
 
                 _strip.Size = new Size(rect.Width, height);
-                _strip.Position = new Point(rect.X, rect.Y2 - height);
+                _strip.Position = new Point(rect.X, rect.Y);
                 _strip.Anchor = AnchorStyle.Top | AnchorStyle.Left | AnchorStyle.Right;
             }
             finally
@@ -402,11 +402,11 @@ namespace BelroTo.Sdk.Gui
                 var rect = DisplayRect;
 
                 _pages.Size = new Size(rect.Width, rect.Height - height - margin.TopBottom);
-                _pages.Position = new Point(rect.X, rect.Y + height + margin.TopBottom);
+                _pages.Position = new Point(rect.X, rect.Y);
                 _pages.Anchor = AnchorStyle.All;
 
                 _strip.Size = new Size(rect.Width, height);
-                _strip.Position = new Point(rect.X, rect.Y);
+                _strip.Position = new Point(rect.X, rect.Y2 - height);
                 _strip.Anchor = AnchorStyle.Bottom | AnchorStyle.Left | AnchorStyle.Right;
             }
             finally
@@ -652,9 +652,9 @@ namespace BelroTo.Sdk.Gui
             if (tab_selected)
                 button.Selected = true;
 
-            // Buttons stack upward from the bottom of the strip. Example: strip height 200, top
-            // margin 2, bottom margin 2, height 24 puts index 0 at y 174 and index 1 at y 148.
-            button.Position = new Point(rect.X, rect.Height - margin.Top - size.Height - pageIndex * (button.Height + margin.Bottom));
+            // Buttons stack downward from the top of the strip. Example: top margin 2, bottom
+            // margin 2, height 24 puts index 0 at y 2 and index 1 at y 28.
+            button.Position = new Point(rect.X, rect.Y + margin.Top + pageIndex * (button.Height + margin.Bottom));
             button.Click += TabStripButtonClick;
             button.Visible = pageControl.Enabled;
             _strip.Children.Add(button);

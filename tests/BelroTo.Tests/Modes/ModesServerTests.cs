@@ -273,7 +273,7 @@ namespace BelroTo.Tests.Modes
 			// The engine's start (the stand-in's launcher) to the main menu, then its "Deathmatch Mode" button (top
 			// left; the screen is 1920x1080, y up): three frames of the loading screen, then the server on one of
 			// the mode's maps.
-			var (_, output) = StartTests.Launch(Path.Combine(Path.GetTempPath(), "BelroTo.Tests.Modes.Launch"), "!wait 200", "!click 282 30", "!wait 10", "exit");
+			var (_, output) = StartTests.Launch(Path.Combine(Path.GetTempPath(), "BelroTo.Tests.Modes.Launch"), "!wait 200", "!click 282 1050", "!wait 10", "exit");
 
 			Assert.Contains("[Message] Switching gamemode to Deathmatch", output);
 			Assert.Contains("[Message] Starting server", output);
