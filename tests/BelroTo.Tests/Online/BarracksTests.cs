@@ -142,12 +142,12 @@ namespace BelroTo.Tests
 			}
 		}
 
+		/// <summary>QUESTS: the finished quest's Claim Rewards.</summary>
 		[Fact]
 		public void ClaimedQuestIsStored()
 		{
 			var barracks = Open();
-			var quest = barracks.QuestManager.Quests.Single();
-			barracks.Characters.CompleteQuest(quest);
+			Click(Controls(Online.StandIn.Field<Sdk.Gui.Control>(barracks, "_questsScreen")).Single(c => c.Text == "Claim Rewards"));
 			Assert.True(MasterServerFixture.Until(_engine, () => Stored().Contains("\"RewardsClaimed\":true")), Error());
 			string Stored()
 			{

@@ -68,6 +68,29 @@ namespace BelroTo.Tests
 		}
 
 		[Fact]
+		public void OptionsBackAndApplyStandFiftyFromTheTop()
+		{
+			// Options -> Game as the main menu shows it (docked in the screen with its margins): Back and Apply are at
+			// Position y 50, anchored to the top, so their tops stand 50 below the screen's top (the engine counts y up).
+			var gui = new GuiManager(World.Window, true);
+			var screen = new GameSettingsScreen(My.MainMenu) { Visible = true };
+			gui.Children.Add(screen);
+			try
+			{
+				_engine.Frame();
+				foreach (var name in new[] { "_back", "_apply" })
+				{
+					var button = (Control)typeof(BaseOptionsScreen).GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(screen);
+					Assert.Equal(screen.ControlContainer.ScreenPosition.Y + screen.Height - 50, button.ControlContainer.ScreenPosition.Y + button.Height);
+				}
+			}
+			finally
+			{
+				gui.Children.Remove(screen);
+			}
+		}
+
+		[Fact]
 		public void EmoteBindingsApplySavesTheEmoteKeys()
 		{
 			EmoteCommandInputConfig.LoadConfig();
