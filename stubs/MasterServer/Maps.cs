@@ -83,7 +83,7 @@ namespace MasterServer
 		static readonly List<MapObjectiveDto> Regions = new[] { "Greyford", "Oakhill", "Stonebridge" }.Select((name, i) => new MapObjectiveDto
 		{
 			Id = i + 1, Name = name, Type = i == 2 ? MapObjectiveType.AbandonedVillage : MapObjectiveType.InnerFief,
-			MaxTeamSize = 10, MinimumTroops = 50, MaximumTroops = 1000, TroopsGeneratedPerDay = 10, LocationX = 20 + 6 * i, LocationY = 10 + 4 * (i % 2),
+			MaxTeamSize = 10, MinimumTroops = 50, MaximumTroops = 1000, TroopsGeneratedPerDay = 10, LocationX = 19 + 3 * i, LocationY = 20 + 4 * (i % 2),
 			BattleMap = "raid"
 		}).ToList();
 		static readonly Dictionary<int, MapObjectiveDto> Strongholds = new Dictionary<int, MapObjectiveDto>();
@@ -190,6 +190,7 @@ namespace MasterServer
 				if (target == null)
 					return Msg(StringID.ERROR_UNABLE_TO_SCHEDULE_ATTACK);
 				var home = StrongholdOf(clan);
+				var now = DateTime.UtcNow;
 				var army = new MapArmyDto
 				{
 					Id = Armies.Count == 0 ? 1 : Armies.Max(a => a.Id) + 1,
@@ -202,8 +203,8 @@ namespace MasterServer
 						Type = ArmyOrderState.ENLIST,
 						StartLocation = new ArmyLocationDto { ObjectiveID = home.Id, X = home.LocationX, Y = home.LocationY },
 						TargetLocation = new ArmyLocationDto { ObjectiveID = target.Id, X = target.LocationX, Y = target.LocationY },
-						StartTime = DateTime.UtcNow,
-						EndTime = DateTime.UtcNow
+						StartTime = now,
+						EndTime = now
 					}
 				};
 				Armies.Add(army);

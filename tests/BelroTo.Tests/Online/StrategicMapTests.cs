@@ -4,6 +4,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Runtime.InteropServices;
 using BelroTo.Common;
 using BelroTo.Common.Battlegrounds.Dto;
 using BelroTo.Mod;
@@ -81,13 +82,22 @@ namespace BelroTo.Tests.Online
 			Load();
 		}
 
-		/// <summary>What a click on a region or an army selects (StrategicMapUI.Update's pick; the click's ray is the
-		/// engine stand-in's): its info panel opened; returns the panel's controller.</summary>
-		object Select(MapObjectiveDto region)
+		[DllImport("enginestandin")] static extern void enginestandin_input(int npressed, int[] pressed, int nraised, int[] raised, float x, float y);
+
+		/// <summary>A click on a region: the mouse in the middle of the screen, the camera looking at the region
+		/// over a flat terrain, StrategicMapUI.Update's pick on the button's release; returns the info panel's controller.</summary>
+		object Pick(MapObjectiveDto region)
 		{
-			var info = StandIn.Field<object>(_ui, "infoController");
-			StandIn.Call(info, "Open", region, Vector3.Zero, 0, _fog.IsRevealed(region));
-			return info;
+			World.Scene.CreateTerrain(new Vector2Int(1, 1), 1000, new Vector2(-500, -500));
+			new TerrainTile(World.Scene.Terrain, new Vector2Int(0, 0), 257, null, new PhysicsMaterial[0]);
+			var at = StandIn.Field<StrategicMapHexGrid>(_ui, "hexGrid").HexCoordsToWorldPos(region.LocationX, region.LocationY);
+			Camera.ViewerPosition = Transform.CreateLookAt(at + new Vector3(0, -20, 30), at);
+			World.View.SetCamera(Camera.ViewerPosition, 90, 1, 5000);
+			enginestandin_input(0, new int[0], 1, new[] { (int)KeyCode.MouseLeft }, 960, 540);
+			_ui.Update(0);
+			enginestandin_input(0, new int[0], 0, new int[0], 960, 540);
+			World.Scene.CreateTerrain(new Vector2Int(0, 0), 1000, new Vector2(-500, -500));
+			return StandIn.Field<object>(_ui, "infoController");
 		}
 
 		object Select(MapArmyDto army)
@@ -167,7 +177,7 @@ namespace BelroTo.Tests.Online
 		{
 			MyClan();
 			OpenMap();
-			var info = Select(_model.GetObjective(2));
+			var info = Pick(_model.GetObjective(2));
 			StandIn.Click(Action(info));
 
 			var troops = StandIn.Field<StrategicMapRegimentTroopsController>(StandIn.Field<object>(info, "enlistController"), "troopsController");

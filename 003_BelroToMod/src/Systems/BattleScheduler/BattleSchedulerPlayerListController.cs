@@ -57,7 +57,7 @@ namespace BelroTo.Mod.Systems.BattleScheduler
 
         public bool IsVisible()
         {
-            return view.Visible;
+            return playerListContainer.Visible;
         }
         protected virtual void OnOKButtonPressed(Control sender)
         {
