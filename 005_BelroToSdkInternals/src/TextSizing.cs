@@ -9,6 +9,8 @@ namespace BelroTo.Sdk.Internals
 		ScaleSingle = 0,
 		CropSingle = 1,
 		Multi = 2,
+		// A button with this sizing is as wide as its text.
+		FitSizeToText = 3,
 
 		// Other spellings callers use
 		MultiLine = Multi,
@@ -36,7 +38,6 @@ namespace BelroTo.Sdk.Internals
 		ByWidth = ScaleSingle,
 		SizeToFit = ScaleSingle,
 		SizeToText = ScaleSingle,
-		FitSizeToText = ScaleSingle,
 		GrowAndShrink = ScaleSingle,
 		GrowOrFit = ScaleSingle,
 		Both = ScaleSingle,

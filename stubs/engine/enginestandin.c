@@ -1352,8 +1352,6 @@ static int drawn_after(Obj *a, Obj *b)
 	return !nb || (na && sa[na - 1] > sb[nb - 1]);
 }
 
-/* GC handle of the widget of an open window on top under a screen point, or 0; with top_window,
- * the newest open window instead. */
 /* A scroll view shows (and takes clicks for) only the part of its content inside its own rect. */
 static int clipped_out(Obj *e, float x, float y)
 {
@@ -1366,14 +1364,25 @@ static int clipped_out(Obj *e, float x, float y)
 	return 0;
 }
 
-uint32_t enginestandin_hit(float x, float y, int top_window)
+/* Whether a widget holds another (or is it). */
+static int holds(Obj *e, Obj *w)
+{
+	for (; w; w = obj_of(w->parent)) if (w == e) return 1;
+	return 0;
+}
+
+/* GC handle of the widget of an open window on top under a screen point, or 0; with top_window,
+ * the newest open window instead; with below, of the widgets drawn under that one and not holding it
+ * (a click passes through a widget none of whose holders listens to keys). */
+uint32_t enginestandin_hit(float x, float y, int top_window, uint32_t below)
 {
 	uint32_t best = 0;
-	Obj *top = NULL;
+	Obj *top = NULL, *under = NULL;
 	pthread_mutex_lock(&lock);
+	for (int i = 0; i < nobjs && below; i++) if (objs[i].live && objs[i].obj == below) under = &objs[i];
 	for (int i = 0; i < nobjs; i++) {
 		Obj *e = &objs[i];
-		if (!e->live || !e->obj || !shown(e)) continue;
+		if (!e->live || !e->obj || !shown(e) || (under && (holds(e, under) || !drawn_after(under, e)))) continue;
 		if (top_window) { if (!obj_of(e->parent)) best = e->obj; continue; }
 		F2 p = r_screen_pos(HANDLE_BASE + (intptr_t)i * HANDLE_STEP);
 		if (x >= p.v[0] && y >= p.v[1] && x < p.v[0] + e->size[0] && y < p.v[1] + e->size[1] && (!top || drawn_after(e, top)) && !clipped_out(e, x, y)) {

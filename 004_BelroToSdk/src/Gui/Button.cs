@@ -117,6 +117,8 @@ namespace BelroTo.Sdk.Gui
         /// </summary>
         void Draw()
         {
+            if (TextSizing == TextSizing.FitSizeToText)
+                Width = Font.MeasureText(Text) + ContentMargin.LeftRight + Padding.LeftRight;
             _widgetLabel.Position = DisplayRect.XY;
             _widgetLabel.Size = DisplayRect.WH;
             _widgetLabel.TextSizing = this.TextSizing;

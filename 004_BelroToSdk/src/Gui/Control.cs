@@ -414,9 +414,10 @@ namespace BelroTo.Sdk.Gui
 
         /// <summary>
         /// Fits the height to the visible children, and the width too when width is true. Children
-        /// docked to the top or bottom (left or right) stack; the others count from the top (left)
-        /// edge of the display area to their far side, as the layout keeps them; margins included.
-        /// An axis that no child sizes keeps its size.
+        /// docked to the top or bottom (left or right) stack; a filling child stacks in height at the
+        /// size its own children give it; the others count from the top (left) edge of the display
+        /// area to their far side, as the layout keeps them; margins included. An axis that no child
+        /// sizes keeps its size.
         /// </summary>
         public void AutoSize(bool width = false)
         {
@@ -433,6 +434,12 @@ namespace BelroTo.Sdk.Gui
                     case DockStyle.Top:
                     case DockStyle.Bottom:
                         stackedHeight += bounds.Height + margin.TopBottom;
+                        sizesHeight = true;
+                        break;
+
+                    case DockStyle.Fill:
+                        child.AutoSize(width);
+                        stackedHeight += child.Height + margin.TopBottom;
                         sizesHeight = true;
                         break;
 

@@ -26,7 +26,7 @@ namespace BelroTo.EngineStandin
 		[DllImport("enginestandin")] static extern int enginestandin_objects(uint[] handles, int max);
 		[DllImport("enginestandin")] static extern uint enginestandin_focus();
 		[DllImport("enginestandin")] static extern uint enginestandin_parent(uint widget);
-		[DllImport("enginestandin")] static extern uint enginestandin_hit(float x, float y, int topWindow);
+		[DllImport("enginestandin")] static extern uint enginestandin_hit(float x, float y, int topWindow, uint below);
 		[DllImport("libc")] static extern void _exit(int status);
 		[DllImport("enginestandin")] static extern void enginestandin_frame(float dt);
 		[DllImport("enginestandin")] static extern void enginestandin_input(int npressed, int[] pressed, int nraised, int[] raised, float x, float y);
@@ -34,6 +34,7 @@ namespace BelroTo.EngineStandin
 		static readonly uint[] _handles = new uint[65536];
 		static Assembly _sdk;
 		static Type _keyCode, _widget;
+		static FieldInfo _keyDown;
 		static MethodInfo _gameStarted, _gameEnded, _worldStarted, _worldEnded, _console, _unhandled, _widgetFrame;
 
 		static int Main(string[] args)
@@ -102,6 +103,7 @@ namespace BelroTo.EngineStandin
 			_console = engine.GetMethod("OnConsoleCommand", Any);
 			_unhandled = engine.GetMethod("OnUnhandledException", Any);
 			_widgetFrame = _widget?.GetMethod("OnFrame", Any);
+			_keyDown = _widget?.GetField("KeyDown", Any);
 
 			// The main menu's map is not authored: a blank one, made and written by the mod's own map file,
 			// and its folder (the mod writes the map's config.cfg there).
@@ -143,14 +145,18 @@ namespace BelroTo.EngineStandin
 				{
 					pressed = new[] { Key(words[1]) };
 					keyTarget = enginestandin_focus();
-					if (keyTarget == 0) keyTarget = enginestandin_hit(0, 0, 1);
+					if (keyTarget == 0) keyTarget = enginestandin_hit(0, 0, 1, 0);
 				}
 				else if (words != null && words.Length == 3 && words[0] == "click")
 				{
 					mouseX = float.Parse(words[1]);
 					mouseY = float.Parse(words[2]);
 					pressed = new[] { Key("MouseLeft") };
-					keyTarget = enginestandin_hit(mouseX, mouseY, 0);
+					// A click passes through widgets none of whose holders listens to keys (a text shown over the
+					// screen) to the widgets under them.
+					uint top = keyTarget = enginestandin_hit(mouseX, mouseY, 0, 0);
+					while (keyTarget != 0 && !Listens(keyTarget)) keyTarget = enginestandin_hit(mouseX, mouseY, 0, keyTarget);
+					if (keyTarget == 0) keyTarget = top;
 					over = Hover(over, keyTarget);
 				}
 				else if (words != null && words.Length == 2 && words[0] == "wait") wait = int.Parse(words[1]);
@@ -231,6 +237,13 @@ namespace BelroTo.EngineStandin
 			for (uint w = widget; w != 0; w = enginestandin_parent(w))
 				if (Call(_widget.GetMethod(name, Any), Handle(w), Enum.ToObject(_keyCode, key)) is bool handled && handled) return w;
 			return widget;
+		}
+
+		static bool Listens(uint widget)
+		{
+			for (uint w = widget; w != 0; w = enginestandin_parent(w))
+				if (_keyDown.GetValue(Handle(w)) != null) return true;
+			return false;
 		}
 
 		static int Key(string name) => Convert.ToInt32(Enum.Parse(_keyCode, name, true));

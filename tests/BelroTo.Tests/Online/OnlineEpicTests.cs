@@ -85,7 +85,14 @@ namespace BelroTo.Tests.Online
 				_epic.Actions.ActiveAction.MouseClickedLeftAction(hexes.GetHexByCoordinate(_epic.Data.MyKingdom.StartPosition));
 				var army = Descendants(_epic.Gui).OfType<TheEpicCheckbox<IUnitEntity>>().Single(c => c.Element is ArmyDto);
 				StandIn.Call(army, "OnClick");
-				StandIn.Click(Buttons(_epic.Gui).Single(b => b.Text == "Move"));
+				// Move is as wide as its text (with its border and padding: the stand-in measures text 0 wide) and lies in
+				// the Units panel, which grows to hold the orders under the units
+				var move = Buttons(_epic.Gui).Single(b => b.Text == "Move");
+				Control units = move;
+				while (!(units is TheEpicPanel)) units = units.Parent;
+				Assert.True(MasterServerFixture.Until(_engine, () => move.Width > 0));
+				Assert.True(move.ScreenPosition.Y + move.Height <= units.ScreenPosition.Y + units.Height);
+				StandIn.Click(move);
 				_epic.Actions.ActiveAction.MouseClickedLeftAction(hexes.GetHexByCoordinate(new DiscretePointDto(36, 34)));
 
 				Assert.True(MasterServerFixture.Until(_engine, () => master.Log.Contains(
