@@ -317,7 +317,7 @@ namespace BelroTo.Sdk.Gui {
 				}
 
 				r.X = offsetX + child.Margin.Left;
-				r.Y = offsetY - child.Size.Height - child.Margin.Top;
+				r.Y = offsetY - r.Height - child.Margin.Top;
 
 				child.SetBounds(r);
 

@@ -225,8 +225,9 @@ namespace BelroTo.Tests
 			return barracks;
 		}
 
-		/// <summary>CHARACTER's respec button, Melee's +, its Parry perk, then Apply. Each sign-in builds the respec
-		/// panel's controls again: its last content holds the ones bound to the current character.</summary>
+		/// <summary>CHARACTER's respec button, Melee's +, its Parry perk (both shown inside the skill's row, where a
+		/// click reaches them), then Apply. Each sign-in builds the respec panel's controls again: its last content holds
+		/// the ones bound to the current character.</summary>
 		[Fact]
 		public void SkillAndPerkRaisedOnTheRespecPanelAreSaved()
 		{
@@ -234,10 +235,17 @@ namespace BelroTo.Tests
 			var screen = Online.StandIn.Field<Sdk.Gui.Control>(barracks, "_characterScreen");
 			Click(Online.StandIn.Field<Sdk.Gui.Control>(Online.StandIn.Field<object>(screen, "_sheet"), "_respec"));
 			var respec = Online.StandIn.Field<Sdk.Gui.Control>(screen, "_respec");
+			// a client signs in once: the earlier sign-ins' content (4 children each) leaves the panel
+			foreach (var earlier in respec.Children.Take(respec.Children.Count - 4).ToList())
+				respec.Children.Remove(earlier);
 			var melee = Online.StandIn.Field<Sdk.Gui.Control>(respec, "_content").Children
 				.Single(c => c.GetType().Name == "RespecSkillControl" && Online.StandIn.Field<CharacterSkill>(c, "_skill") == CharacterSkill.Melee);
-			Click(Online.StandIn.Field<Sdk.Gui.Control>(Online.StandIn.Field<object>(melee, "_pointsControl"), "_increase"));
-			Click(Controls(melee).OfType<Sdk.Gui.CheckBox>().First());
+			var plus = Online.StandIn.Field<Sdk.Gui.Control>(Online.StandIn.Field<object>(melee, "_pointsControl"), "_increase");
+			var parry = Controls(melee).OfType<Sdk.Gui.CheckBox>().First();
+			_engine.Frame();
+			Assert.True(Inside(plus, melee) && Inside(parry, melee));
+			Click(plus);
+			Click(parry);
 			Click(Online.StandIn.Field<Sdk.Gui.Control>(respec, "_actionApply"));
 			var c = barracks.Characters;
 			Assert.True(MasterServerFixture.Until(_engine, () => c.General.Perks.Contains(CharacterPerk.Parry)), Error());
@@ -310,6 +318,13 @@ namespace BelroTo.Tests
 		}
 
 		static void Click(Sdk.Gui.Control control) => Online.StandIn.Call(control, "OnClick");
+
+		/// <summary>Whether a control's widget lies within another's on the engine's screen.</summary>
+		static bool Inside(Sdk.Gui.Control inner, Sdk.Gui.Control outer)
+		{
+			Sdk.Internals.Vector2 a = inner.ControlContainer.ScreenPosition, b = outer.ControlContainer.ScreenPosition;
+			return a.X >= b.X && a.Y >= b.Y && a.X + inner.Width <= b.X + outer.Width && a.Y + inner.Height <= b.Y + outer.Height;
+		}
 
 		static IEnumerable<Sdk.Gui.Control> Controls(Sdk.Gui.Control control) => control.Children.SelectMany(c => new[] { c }.Concat(Controls(c)));
 	}

@@ -1254,7 +1254,7 @@ namespace BelroTo.Mod.Systems.Barracks
             public RespecSkillControl(CharacterSkill skill, CharacterLevelingModel model)
             {
                 FlowDirection = FlowDirection.Left;
-                WidthTransform = DimensionTransform.Parent;
+                WidthTransform = DimensionTransform.None;
                 Size = new Size(400f, 68);
                 Margin = new Padding(0, 15, 0, 0);
 
