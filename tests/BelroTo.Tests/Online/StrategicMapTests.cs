@@ -227,6 +227,8 @@ namespace BelroTo.Tests.Online
 			Assert.Equal("SCHEDULE ATTACK", Action(info).Text);
 			StandIn.Click(Action(info));
 			var create = StandIn.Field<RaidCreateAttackView>(info, "createView");
+			// the dialog stands on the screen, so its SCHEDULE takes clicks
+			Assert.True(create.ScreenPosition.X >= 0 && create.ScreenPosition.Y >= 0);
 			Assert.True(MasterServerFixture.Until(_engine, () => create.GetTime() != ""), _master.Log);
 			StandIn.Click(StandIn.Field<Control>(create, "ScheduleButton"));
 

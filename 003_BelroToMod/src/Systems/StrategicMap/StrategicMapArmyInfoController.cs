@@ -110,10 +110,9 @@ namespace BelroTo.Mod.Systems.StrategicMap
             createView.Dock = DockStyle.None;
             lastContainer.Children.Add(createView);
             gui.Add(createViewContainer);
-            // The view is centred on its parent by offsetting by half its size. This uses
-            // createView.Size as it is right after creation, so a later resize will not re-centre
-            // it.
-            createView.Position = new Point(-createView.Size.Width * 0.5f, -createView.Size.Height * 0.5f);
+            // The view is centred on its parent. This uses createView.Size as it is right after
+            // creation, so a later resize will not re-centre it.
+            createView.Position = new Point((createViewContainer.Size.Width - createView.Size.Width) * 0.5f, (createViewContainer.Size.Height - createView.Size.Height) * 0.5f);
 
             notification = new NotificationScreen(25);
             notification.Visible = false;
