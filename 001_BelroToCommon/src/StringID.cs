@@ -212,7 +212,6 @@ namespace BelroTo.Common {
         BATTLEGROUNDS_MAP_OTHERS_MARCHING,
         BATTLEGROUNDS_MAP_SHARE_WITH_FAIL,
         BATTLEGROUNDS_MAP_SHARE_WITH_NOOB_FAIL,
-        BATTLEGROUNDS_SUCCESS,
         ClanAcceptInviteFailed,
         ClanActionFailed,
         ClanConfirmRemoveMember,
@@ -319,7 +318,6 @@ namespace BelroTo.Common {
         UI_CLAN_DISBAND_CONFIRM,
         unadded_troops_notification,
         UnknownPleaseCheckItemIsProtected,
-        VALID,
         waiting_for_minimum_players_server_message,
         YouCanNextInitiateAnAttackOn,
         YouHaveInsufficientTroops,
@@ -327,5 +325,7 @@ namespace BelroTo.Common {
         YourClanCannotSendOrReceiveLordOrMilitary,
         Zero = None,
         NONE = None,
+        BATTLEGROUNDS_SUCCESS = Success,
+        VALID = Success,
     }
 }

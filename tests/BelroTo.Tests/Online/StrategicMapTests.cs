@@ -218,6 +218,19 @@ namespace BelroTo.Tests.Online
 		}
 
 		[Fact]
+		public void DisbandingFromTheEnlistingListRemovesTheArmy()
+		{
+			MyClan();
+			MyArmy();
+			Load();
+			var enlisting = new StrategicMapEnlistingController((title, text, closed) => _shown.Add(title + ": " + text), _gui, _model, troops => { }, (c, e) => { });
+			StandIn.Call(enlisting, "DisbandConfirmed", _model.GetStatus().Armies.Single());
+
+			Assert.True(MasterServerFixture.Until(_engine, () => _model.GetStatus().Armies.Count == 0 || _shown.Count > 0), _master.Log);
+			Assert.Empty(_shown);
+		}
+
+		[Fact]
 		public void ScheduleAttackBooksTheRaidOnTheRegion()
 		{
 			MyClan();
