@@ -73,6 +73,8 @@ namespace MasterServer
 				if (reply.Id == StringID.RESULT_BATTLESCHEDULER_SLOT_REQUESTED)
 				{
 					army.EventID = Convert.ToInt64(reply.Params[0]);
+					// the commander attacks in his army's raid
+					SignUps[army.EventID].Add(new SignUp { Player = r.Player, Team = 1, Status = ScheduledEventPlayerStatus.Approved });
 					reply.Params.Add(Convert.ToString(army.Id));
 					Console.WriteLine($"raid {army.EventID} of army {army.Id} on objective {dto.ObjectiveID} at {dto.TimeUTC:yyyy-MM-dd HH:mm}");
 				}
@@ -190,9 +192,11 @@ namespace MasterServer
 			e.DefendPlayerCount = l.Count(s => s.Team == 2);
 			e.AttackPlayerCountApprovedOnly = l.Count(s => s.Team == 1 && s.Status == ScheduledEventPlayerStatus.Approved);
 			e.DefendPlayerCountApprovedOnly = l.Count(s => s.Team == 2 && s.Status == ScheduledEventPlayerStatus.Approved);
-			// the list's buttons: NotInvolvedYet offers SIGN UP, Confirmed is signed up (as the client's own update after SignUp)
+			// the list's buttons: NotInvolvedYet offers SIGN UP, Confirmed is signed up (as the client's own update after SignUp);
+			// a raid's sign-up is SignedIn, which the map's raid panel reads (TO BATTLE! while it runs)
 			e.QueryingPlayerStatus = mine == null ? ScheduledEventPlayerStatus.NotInvolvedYet
-				: mine.Status == ScheduledEventPlayerStatus.Declined ? ScheduledEventPlayerStatus.Declined : ScheduledEventPlayerStatus.Confirmed;
+				: mine.Status == ScheduledEventPlayerStatus.Declined ? ScheduledEventPlayerStatus.Declined
+				: ev.ServerType == ServerType.Raid ? ScheduledEventPlayerStatus.SignedIn : ScheduledEventPlayerStatus.Confirmed;
 			e.HasAttackMessage = Messages[ev.Id].ContainsKey(MT.AttackSignUp);
 			e.HasDefendMessage = Messages[ev.Id].ContainsKey(MT.DefendSignUp);
 			return e;

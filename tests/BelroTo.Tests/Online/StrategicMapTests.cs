@@ -239,5 +239,21 @@ namespace BelroTo.Tests.Online
 			_model.RequestRefresh();
 			Assert.True(MasterServerFixture.Until(_engine, () => !_model.GetStatus().Armies.Single().PlayerCanSchedule && _model.GetObjective(2).Status.AttackEvent == raid.Id));
 		}
+
+		[Fact]
+		public void TheBookedRaidsToBattleOpensTheSchedulerToJoinIt()
+		{
+			MyClan();
+			MyArmy();
+			// the army's raid, booked to start now as SCHEDULE books it
+			StandIn.Me(_master).Post("api/Battlegrounds/BattleScheduler/RequestMapSlot", new BattleSchedulerRequestMapSlotDto { ObjectiveID = 2, TimeUTC = DateTime.UtcNow });
+			OpenMap();
+			var info = Select(_model.GetStatus().Armies.Single());
+			Assert.True(MasterServerFixture.Until(_engine, () => Action(info).Text == "TO BATTLE!"), _master.Log);
+			StandIn.Click(Action(info));
+
+			// the battle scheduler opens to join it (its queue answers the Raid server, as a run shows)
+			Assert.Equal(_model.GetStatus().Armies.Single().EventID, StandIn.Field<BelroTo.Mod.Systems.BattleScheduler.BattleSchedulerController>(_ui, "BattleSchedulerController").JoinEventOnOpen);
+		}
 	}
 }
