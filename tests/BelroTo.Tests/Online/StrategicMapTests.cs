@@ -186,6 +186,20 @@ namespace BelroTo.Tests.Online
 		}
 
 		[Fact]
+		public void ANewArmyIsSelectedBeforeTheMapsNextStatus()
+		{
+			MyClan();
+			OpenMap();
+			var troops = Troops();
+			troops.OpenForCreateArmy(_model.GetObjective(2), _model.GetStatus().PlayerAvailableTroops, null);
+			Ok(troops);
+			Assert.True(MasterServerFixture.Until(_engine, () => _model.GetStatus().Armies.Count == 1), _master.Log);
+
+			var info = Select(_model.GetStatus().Armies.Single());
+			Assert.False(StandIn.Field<Control>(info, "buttonsView").Visible);
+		}
+
+		[Fact]
 		public void AddingTroopsToARegimentChangesTheArmy()
 		{
 			MyClan();

@@ -292,6 +292,7 @@ namespace BelroTo.Mod.Systems.StrategicMap
                 PlayerHasRegiment = true,
                 TroopTotal = troops,
                 FiefDefenders = false,
+                PlayerCanAmbush = new StringDto { Id = StringID.NONE },
                 OurClanRegiments = new List<RegimentDto>
                 {
                     new RegimentDto
