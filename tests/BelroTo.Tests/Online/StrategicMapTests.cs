@@ -131,7 +131,7 @@ namespace BelroTo.Tests.Online
 		public void EnlistingForARegionGathersAnArmyAtTheStronghold()
 		{
 			MyClan();
-			Load();
+			OpenMap();
 			var troops = Troops();
 			troops.OpenForCreateArmy(_model.GetObjective(2), _model.GetStatus().PlayerAvailableTroops, null);
 			Ok(troops);
@@ -141,6 +141,8 @@ namespace BelroTo.Tests.Online
 			var army = _model.GetStatus().Armies.Single();
 			Assert.Equal(2, army.Order.TargetLocation.ObjectiveID);
 			Assert.Equal(_model.GetStronghold().Id, army.Order.StartLocation.ObjectiveID);
+			// the client's own copy, selected before the map's next status
+			Assert.False(StandIn.Field<Control>(Select(army), "buttonsView").Visible);
 		}
 
 		[Fact]
@@ -183,20 +185,6 @@ namespace BelroTo.Tests.Online
 			var troops = StandIn.Field<StrategicMapRegimentTroopsController>(StandIn.Field<object>(info, "enlistController"), "troopsController");
 			Assert.True(troops.IsVisible());
 			Assert.Equal(StrategicMapRegimentTroopsController.EditMode.CreateArmy, StandIn.Field<object>(troops, "mode"));
-		}
-
-		[Fact]
-		public void ANewArmyIsSelectedBeforeTheMapsNextStatus()
-		{
-			MyClan();
-			OpenMap();
-			var troops = Troops();
-			troops.OpenForCreateArmy(_model.GetObjective(2), _model.GetStatus().PlayerAvailableTroops, null);
-			Ok(troops);
-			Assert.True(MasterServerFixture.Until(_engine, () => _model.GetStatus().Armies.Count == 1), _master.Log);
-
-			var info = Select(_model.GetStatus().Armies.Single());
-			Assert.False(StandIn.Field<Control>(info, "buttonsView").Visible);
 		}
 
 		[Fact]
