@@ -192,11 +192,9 @@ namespace MasterServer
 			e.DefendPlayerCount = l.Count(s => s.Team == 2);
 			e.AttackPlayerCountApprovedOnly = l.Count(s => s.Team == 1 && s.Status == ScheduledEventPlayerStatus.Approved);
 			e.DefendPlayerCountApprovedOnly = l.Count(s => s.Team == 2 && s.Status == ScheduledEventPlayerStatus.Approved);
-			// the list's buttons: NotInvolvedYet offers SIGN UP, Confirmed is signed up (as the client's own update after SignUp);
-			// a raid's sign-up is SignedIn, which the map's raid panel reads (TO BATTLE! while it runs)
+			// the list's buttons: NotInvolvedYet offers SIGN UP, Confirmed is signed up (as the client's own update after SignUp)
 			e.QueryingPlayerStatus = mine == null ? ScheduledEventPlayerStatus.NotInvolvedYet
-				: mine.Status == ScheduledEventPlayerStatus.Declined ? ScheduledEventPlayerStatus.Declined
-				: ev.ServerType == ServerType.Raid ? ScheduledEventPlayerStatus.SignedIn : ScheduledEventPlayerStatus.Confirmed;
+				: mine.Status == ScheduledEventPlayerStatus.Declined ? ScheduledEventPlayerStatus.Declined : ScheduledEventPlayerStatus.Confirmed;
 			e.HasAttackMessage = Messages[ev.Id].ContainsKey(MT.AttackSignUp);
 			e.HasDefendMessage = Messages[ev.Id].ContainsKey(MT.DefendSignUp);
 			return e;

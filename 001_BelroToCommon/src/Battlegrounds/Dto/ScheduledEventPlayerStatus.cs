@@ -15,7 +15,6 @@ namespace BelroTo.Common.Battlegrounds.Dto {
 		NotSignedUp,
 		Owner,
 		RequestingToJoin,
-		SignedIn,
 		SignedInObserverOnly,
 		Team1,
 		Team2,
@@ -23,5 +22,6 @@ namespace BelroTo.Common.Battlegrounds.Dto {
 		Unconfirmed,
 		APPROVED = Approved,
 		DECLINED = Declined,
+		SignedIn = Confirmed,
 	}
 }
