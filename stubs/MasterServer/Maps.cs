@@ -53,8 +53,9 @@ namespace MasterServer
 			new KingdomDto { Id = 1, InstanceId = 1, Name = "Highlands", Color = 0xFF2040A0, PlayerIds = new List<long>(), StartPosition = new DiscretePointDto(34, 34) },
 			new KingdomDto { Id = 2, InstanceId = 2, Name = "Lowlands", Color = 0xFFA02020, PlayerIds = new List<long>(), StartPosition = new DiscretePointDto(36, 35) }
 		};
-		// the map reaches over the world map's blank terrain (1000 x 1000 around the origin: tiles 32 to 37 of 200), where
-		// the castles stand (Highlands' on the tile under the origin); each castle's tile is its kingdom's
+		// the world map's placeholder terrain (15000 wide round the origin: stubs/engine/maps.txt) lies under the whole map
+		// (tiles of 200 from -7000); the castles stand near the origin (Highlands' on the tile under it); each castle's tile
+		// is its kingdom's
 		static readonly List<TileDto> Tiles = Enumerable.Range(0, 38 * 38).Select(i => new DiscretePointDto(i % 38, i / 38)).Select((at, i) => new TileDto
 		{
 			Id = i + 1, Position = at, TerrainType = TileTerrainType.Field,

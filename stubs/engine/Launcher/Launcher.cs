@@ -108,12 +108,16 @@ namespace BelroTo.EngineStandin
 			// The main menu's map is not authored: a blank one, made and written by the mod's own map file,
 			// and its folder (the mod writes the map's config.cfg there).
 			// The barracks stands its character on the menu map's spawn_point prop (a blueprint the library holds).
-			BlankMap(mod, "MainMenu_2017", "/mod/x-misc/spawn_point");
-			// The modes' maps likewise: stubs/engine/maps.txt names each (a line: NAME [blueprint path ...]) with the
-			// props the modes look up by name (their spawn points; none: a spawn_point).
+			BlankMap(mod, "MainMenu_2017", 0, "/mod/x-misc/spawn_point");
+			// The modes' maps likewise: stubs/engine/maps.txt names each (a line: NAME [terrain:SIZE] [blueprint path ...])
+			// with the props the modes look up by name (their spawn points; none: a spawn_point).
 			if (File.Exists(_maps ?? ""))
 				foreach (var words in File.ReadAllLines(_maps).Select(l => l.Split((char[])null, StringSplitOptions.RemoveEmptyEntries)).Where(w => w.Length > 0 && !w[0].StartsWith("#")))
-					BlankMap(mod, words[0], words.Length > 1 ? words.Skip(1).ToArray() : new[] { "/mod/x-misc/spawn_point" });
+				{
+					string[] props = words.Skip(1).Where(w => !w.StartsWith("terrain:")).ToArray();
+					float size = words.Where(w => w.StartsWith("terrain:")).Select(w => float.Parse(w.Substring(8))).FirstOrDefault();
+					BlankMap(mod, words[0], size, props.Length > 0 ? props : new[] { "/mod/x-misc/spawn_point" });
+				}
 			Type entry = mod.GetType("BelroTo.Mod.BelroTo");
 			MethodInfo init = entry?.GetMethod("Init", Any);
 			if (init == null) return Fail("BelroTo.Mod.BelroTo.Init() not found in BelroTo.Mod.dll");
@@ -181,9 +185,10 @@ namespace BelroTo.EngineStandin
 		static string _maps;
 
 		// A blank map made and written by the mod's own map file, its folder (the mod writes the map's config.cfg
-		// there), and one prop per blueprint, the Nth at x = 20 * N. The stand-in answers a blueprint's GUID with
-		// the blueprint once its path was looked up: each start looks them up.
-		static void BlankMap(Assembly mod, string name, params string[] blueprints)
+		// there), and one prop per blueprint, the Nth at x = 20 * N; a terrain size (not 0) makes its terrain that wide
+		// round the origin in place of the blank map's 1000. The stand-in answers a blueprint's GUID with the blueprint
+		// once its path was looked up: each start looks them up.
+		static void BlankMap(Assembly mod, string name, float size, params string[] blueprints)
 		{
 			string path = Path.Combine("Mods", "BelroTo", "Maps", name + ".fxmap");
 			Directory.CreateDirectory(Path.ChangeExtension(path, null));
@@ -194,6 +199,12 @@ namespace BelroTo.EngineStandin
 			if (File.Exists(path)) return;
 			object map = Activator.CreateInstance(mod.GetType("BelroTo.Mod.MapFile", true));
 			Call(map.GetType().GetMethod("LoadBlank"), map);
+			if (size != 0)
+			{
+				object terrain = map.GetType().GetProperty("Terrain").GetValue(map);
+				terrain.GetType().GetProperty("Size").SetValue(terrain, size);
+				terrain.GetType().GetProperty("Offset").SetValue(terrain, Activator.CreateInstance(_sdk.GetType("BelroTo.Sdk.Internals.Vector2"), -size / 2));
+			}
 			for (int i = 0; i < guids.Length; i++)
 			{
 				object prop = Activator.CreateInstance(mod.GetType("BelroTo.Mod.MapProp", true));
