@@ -627,9 +627,15 @@ static MonoObject *r_model_material(intptr_t p, int32_t lod, int32_t part)
 	return lod == 0 && part == 0
 		? blank_cached("blank material", mono_class_from_name(g_image, "BelroTo.Sdk.Internals", "Material")) : NULL;
 }
+/* The one named model the stand-in holds: the keep, a building (the model Data/ModelExplosionData.json lists), its
+ * bounds a box of side 8 round the origin (radius 6.9: the construction demo keeps the models over 2); its mesh is the
+ * blank cube. */
+static const char *known_model = "/mod/buildings/fortifications/keep/keep";
 static void r_model_bounds(intptr_t p, float *min, float *max)
 {
-	for (int i = 0; is_blank(p) && i < 3; i++) { min[i] = -1; max[i] = 1; }
+	const char *k = asset_key(p);
+	float half = k && !strcmp(k, known_model) ? 4 : 1;
+	for (int i = 0; is_blank(p) && i < 3; i++) { min[i] = -half; max[i] = half; }
 }
 static int32_t r_vertex_count(intptr_t p) { return is_blank(p) ? 8 : 0; }
 static int32_t r_index_count(intptr_t p) { return is_blank(p) ? 36 : 0; }
