@@ -193,6 +193,7 @@ namespace MasterServer
 					return Msg(StringID.NotEnoughGold);
 				points.Currency -= amount;
 				clan.ChestCurrency += amount;
+				Console.WriteLine($"clan chest of {clan.Details.Name}: {r.Player.Name} adds {amount}, now {clan.ChestCurrency} ({r.Player.Name} keeps {points.Currency})");
 				return Msg(StringID.Success);
 			});
 		}

@@ -171,7 +171,9 @@ namespace MasterServer
 						Id = o.Id,
 						OccupyingClan = Strongholds.Where(h => h.Value == o && Clans.All.ContainsKey(h.Key)).Select(h => MapStatus(Clans.All[h.Key])).FirstOrDefault(),
 						AttackEvent = Armies.Where(a => a.Order.TargetLocation.ObjectiveID == o.Id).Max(a => (long?)a.EventID) ?? 0,
-						CanInitiateAttack = clan != null && o.Type != MapObjectiveType.Stronghold ? StringID.SelectAttack : StringID.None
+						// the own stronghold answers the id the objective panel offers its treasury (and enlisting) under
+						CanInitiateAttack = clan == null ? StringID.None : o == stronghold ? StringID.UnknownPleaseCheckItemIsProtected
+							: o.Type != MapObjectiveType.Stronghold ? StringID.SelectAttack : StringID.None
 					}).ToList(),
 					Armies = Armies.Select(a => ForPlayer(a, p)).ToList(),
 					ClanChestCurrency = clan?.ChestCurrency ?? 0,

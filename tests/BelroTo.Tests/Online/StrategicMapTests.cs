@@ -19,8 +19,8 @@ namespace BelroTo.Tests.Online
 	[Collection("Engine")]
 	public class StrategicMapTests : IDisposable
 	{
-		// a new character starts with troops to enlist
-		const string Catalog = @"{ ""Character"": { ""Points"": { ""Troops"": 500 } } }";
+		// a new character starts with troops to enlist and currency
+		const string Catalog = @"{ ""Character"": { ""Points"": { ""Troops"": 500, ""Currency"": 100 } } }";
 
 		readonly EngineFixture _engine;
 		readonly MasterServerFixture _master;
@@ -230,6 +230,22 @@ namespace BelroTo.Tests.Online
 
 			Assert.True(MasterServerFixture.Until(_engine, () => _model.GetStatus().Armies.Count == 0 || _shown.Count > 0), _master.Log);
 			Assert.Empty(_shown);
+		}
+
+		[Fact]
+		public void AddToTreasuryOnTheStrongholdFillsTheClanChest()
+		{
+			MyClan();
+			OpenMap();
+			var info = Pick(_model.GetStronghold());
+			Assert.Equal("ADD TO TREASURY", Action(info).Text);
+			StandIn.Click(Action(info));
+			var view = StandIn.Field<object>(StandIn.Field<object>(info, "contributeController"), "view");
+			StandIn.Click(StandIn.Field<Control>(view, "AmountNextButton"));
+			StandIn.Click(StandIn.Field<Control>(view, "ContribueButton"));
+
+			Assert.True(MasterServerFixture.Until(_engine, () => _model.GetStatus().ClanChestCurrency == 10), _master.Log);
+			Assert.Equal(10, StandIn.Me(_master).Get<ClanMembershipStatusDto>("api/Battlegrounds/Clan/GetMembershipStatus").ChestCurrency);
 		}
 
 		[Fact]
