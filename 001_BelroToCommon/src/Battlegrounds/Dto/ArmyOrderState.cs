@@ -21,10 +21,11 @@ namespace BelroTo.Common.Battlegrounds.Dto {
 		Arrived,
 		Attack,
 		ENGAGED,
+		// the map draws the armies in the states before InCombat (StrategicMapUI.UpdateArmies): a moving army is among them
+		Moving,
 		InCombat,
 		InObjective,
 		InRetreat,
-		Moving,
 		RespawningRaiders,
 		SIEGE,
 		AMBUSHED = Ambushed,
