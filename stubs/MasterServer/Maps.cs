@@ -1,6 +1,8 @@
 // Stands in for the master server's strategic map (Militari: its regions, the clans' strongholds, the
 // armies players enlist), the epic global map, the epic battles list and the Epic mode's campaign
-// (sign-up to a kingdom, the world). No battles are fought here: armies stay enlisting. The epic global
+// (sign-up to a kingdom, the world). No battles are fought here: armies stay enlisting, and the states only
+// the backend's timed rules make (a region held by a clan, marched on; an army marching, moving, retreating)
+// are those the catalog's "Map" section gives, served as given (nothing moves them on). The epic global
 // map holds no settlements (orders and garrisons get the unknown path's 404); the epic battles list
 // holds one battle to join, which an epic battle server is given to host.
 using System;
@@ -88,6 +90,30 @@ namespace MasterServer
 		}).ToList();
 		static readonly Dictionary<int, MapObjectiveDto> Strongholds = new Dictionary<int, MapObjectiveDto>();
 		static readonly List<MapArmyDto> Armies = new List<MapArmyDto>();
+		static List<MapObjectiveStatusDto> _givenStatuses = new List<MapObjectiveStatusDto>();
+
+		/// <summary>The catalog's "Map" section: objectives' statuses by the objective's Id (the regions 1 to 3, a clan's
+		/// stronghold 100 + the clan's id) with OccupyingClan (its Id: the clans made in the run, 1 the first) and MarchedOn;
+		/// armies as MapArmyDto (Id, InitiatingClanID, CommanderName, Order: Type, Progress, StartLocation and TargetLocation
+		/// with ObjectiveID, X, Y; OurClanRegiments: PlayerId, PlayerName, Troops), stored as CreateArmy stores its own.</summary>
+		public class Given
+		{
+			public List<MapObjectiveStatusDto> Statuses = new List<MapObjectiveStatusDto>();
+			public List<MapArmyDto> Armies = new List<MapArmyDto>();
+		}
+
+		public static void Load(Given map)
+		{
+			if (map == null)
+				return;
+			_givenStatuses = map.Statuses;
+			foreach (var army in map.Armies)
+			{
+				army.PlayerCanAmbush = army.PlayerCanAmbush ?? new StringDto { Id = StringID.NONE };
+				army.OurClanRegiments.ForEach(g => g.ArmyID = army.Id);
+				Armies.Add(army);
+			}
+		}
 
 		static MapObjectiveDto StrongholdOf(Clan clan)
 		{
@@ -163,17 +189,27 @@ namespace MasterServer
 					ClanTag = clan?.Details.Tag,
 					ClanStrongholdID = stronghold?.Id ?? 0,
 					PlayerID = p.Id,
-					HighestTitle = p.Character.SelectedTitle,
+					// the client reads the title's text and how many other members' armies the player may join
+					HighestTitle = p.Character.SelectedTitle ?? new TitleDto(),
+					MaxShareArmies = 1,
 					Clans = Clans.All.Values.Where(c => c.Details.Privacy != BelroTo.Common.Battlegrounds.ClanPrivacy.Disbanded).Select(MapStatus).ToList(),
 					Objectives = objectives,
-					Statuses = objectives.Select(o => new MapObjectiveStatusDto
+					Statuses = objectives.Select(o =>
 					{
-						Id = o.Id,
-						OccupyingClan = Strongholds.Where(h => h.Value == o && Clans.All.ContainsKey(h.Key)).Select(h => MapStatus(Clans.All[h.Key])).FirstOrDefault(),
-						AttackEvent = Armies.Where(a => a.Order.TargetLocation.ObjectiveID == o.Id).Max(a => (long?)a.EventID) ?? 0,
-						// the own stronghold answers the id the objective panel offers its treasury (and enlisting) under
-						CanInitiateAttack = clan == null ? StringID.None : o == stronghold ? StringID.UnknownPleaseCheckItemIsProtected
-							: o.Type != MapObjectiveType.Stronghold ? StringID.SelectAttack : StringID.None
+						// the holder: the clan the catalog names, else a stronghold's own clan
+						var given = _givenStatuses.FirstOrDefault(s => s.Id == o.Id);
+						var holder = Clans.All.TryGetValue(given?.OccupyingClan?.Id ?? Strongholds.FirstOrDefault(h => h.Value == o).Key, out var c) ? c : null;
+						return new MapObjectiveStatusDto
+						{
+							Id = o.Id,
+							OccupyingClan = holder == null ? null : MapStatus(holder),
+							MarchedOn = given?.MarchedOn ?? false,
+							AttackEvent = Armies.Where(a => a.Order.TargetLocation.ObjectiveID == o.Id).Max(a => (long?)a.EventID) ?? 0,
+							// what the clan holds (its stronghold, a region) answers the id the objective panel offers its treasury
+							// and enlisting under
+							CanInitiateAttack = clan == null ? StringID.None : holder == clan ? StringID.UnknownPleaseCheckItemIsProtected
+								: o.Type != MapObjectiveType.Stronghold ? StringID.SelectAttack : StringID.None
+						};
 					}).ToList(),
 					Armies = Armies.Select(a => ForPlayer(a, p)).ToList(),
 					ClanChestCurrency = clan?.ChestCurrency ?? 0,

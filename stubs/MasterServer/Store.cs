@@ -1,5 +1,5 @@
 // Stands in for the master server's database: players, their character, items and quests, kept in
-// memory for one run; the item catalogue comes from an optional file.
+// memory for one run; the item catalogue (and the strategic map's given states) comes from an optional file.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -40,7 +40,8 @@ namespace MasterServer
 	{
 		public static readonly Dictionary<long, Player> Players = new Dictionary<long, Player>();
 		/// <summary>The catalogue and the start of each new character: a file shaped like the
-		/// barracks' initial data (MasterData, Character, Items, QuestProgression), or empty lists.</summary>
+		/// barracks' initial data (MasterData, Character, Items, QuestProgression), or empty lists;
+		/// its "Map" section gives the strategic map's states (Maps.Given).</summary>
 		public static BarracksInitialDataDto Template;
 		static long _nextId = 1;
 
@@ -48,9 +49,9 @@ namespace MasterServer
 
 		public static void Load(string file)
 		{
-			Template = file != null
-				? JsonConvert.DeserializeObject<BarracksInitialDataDto>(File.ReadAllText(file))
-				: new BarracksInitialDataDto();
+			var json = file != null ? File.ReadAllText(file) : "{}";
+			Template = JsonConvert.DeserializeObject<BarracksInitialDataDto>(json);
+			Maps.Load(Newtonsoft.Json.Linq.JObject.Parse(json)["Map"]?.ToObject<Maps.Given>());
 			Template.MasterData = Template.MasterData ?? new BarracksMasterDataDto();
 			Template.MasterData.Parts = Template.MasterData.Parts ?? new List<ItemPartDto>();
 			Template.MasterData.Unlockables = Template.MasterData.Unlockables ?? new List<UnlockableItemDto>();

@@ -1,6 +1,7 @@
 // Militari, the strategic map, against the master-server stand-in: the map screen's data model (what the
 // MILITARI button's map starts on its first frame: StrategicMapDataModel.Start) and the enlisting dialog
-// (StrategicMapRegimentTroopsController, opened from a region's or an army's info).
+// (StrategicMapRegimentTroopsController, opened from a region's or an army's info), the enlisting list, RETREAT and
+// the treasury on map states the stand-in's catalog gives.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -19,11 +20,17 @@ namespace BelroTo.Tests.Online
 	[Collection("Engine")]
 	public class StrategicMapTests : IDisposable
 	{
-		// a new character starts with troops to enlist and currency
-		const string Catalog = @"{ ""Character"": { ""Points"": { ""Troops"": 500, ""Currency"": 100 } } }";
+		// a new character starts with troops to enlist and currency; map: the catalog's "Map" section, or none
+		static string Catalog(string map = null) =>
+			@"{ ""Character"": { ""Points"": { ""Troops"": 500, ""Currency"": 100 } }" + (map == null ? "" : @", ""Map"": " + map) + " }";
+
+		/// <summary>An army of clan 1 (the first made) for the catalog, the player's regiment first.</summary>
+		static string Army(int id, int player, string order, int from, int to, int x = 0, int y = 0) =>
+			$@"{{ ""Id"": {id}, ""InitiatingClanID"": 1, ""OurClanRegiments"": [ {{ ""PlayerId"": {player}, ""PlayerName"": ""Member"", ""Troops"": 100 }} ],
+				""Order"": {{ ""Type"": ""{order}"", ""StartLocation"": {{ ""ObjectiveID"": {from}, ""X"": {x}, ""Y"": {y} }}, ""TargetLocation"": {{ ""ObjectiveID"": {to} }} }} }}";
 
 		readonly EngineFixture _engine;
-		readonly MasterServerFixture _master;
+		MasterServerFixture _master;
 		readonly GuiManager _gui = new GuiManager(new Window(), true);
 		readonly StrategicMapDataModel _model = new StrategicMapDataModel(1);
 		readonly List<string> _shown = new List<string>();
@@ -31,13 +38,21 @@ namespace BelroTo.Tests.Online
 		public StrategicMapTests(EngineFixture engine)
 		{
 			_engine = engine;
-			_master = new MasterServerFixture(Catalog);
+			_master = new MasterServerFixture(Catalog());
 			// the map is reached from the barracks, whose character it names
 			_leave = StandIn.InBarracks();
 			StandIn.OpenBarracks(engine, _master);
 		}
 
 		readonly Action _leave;
+
+		/// <summary>A new stand-in whose catalog gives the map's states, the client signed in to it (player 1).</summary>
+		void Given(string map)
+		{
+			_master.Dispose();
+			_master = new MasterServerFixture(Catalog(map));
+			StandIn.OpenBarracks(_engine, _master);
+		}
 
 		public void Dispose()
 		{
@@ -84,21 +99,24 @@ namespace BelroTo.Tests.Online
 
 		[DllImport("enginestandin")] static extern void enginestandin_input(int npressed, int[] pressed, int nraised, int[] raised, float x, float y);
 
-		/// <summary>A click on a region: the mouse in the middle of the screen, the camera looking at the region
-		/// over a flat terrain, StrategicMapUI.Update's pick on the button's release; returns the info panel's controller.</summary>
-		object Pick(MapObjectiveDto region)
+		/// <summary>A click on a hex: the mouse in the middle of the screen, the camera looking at the hex over a flat
+		/// terrain, StrategicMapUI.Update's pick on the button's release; returns the info panel's controller (a region's,
+		/// or the army's there).</summary>
+		object Pick(int x, int y, string panel = "infoController")
 		{
 			World.Scene.CreateTerrain(new Vector2Int(1, 1), 1000, new Vector2(-500, -500));
 			new TerrainTile(World.Scene.Terrain, new Vector2Int(0, 0), 257, null, new PhysicsMaterial[0]);
-			var at = StandIn.Field<StrategicMapHexGrid>(_ui, "hexGrid").HexCoordsToWorldPos(region.LocationX, region.LocationY);
+			var at = StandIn.Field<StrategicMapHexGrid>(_ui, "hexGrid").HexCoordsToWorldPos(x, y);
 			Camera.ViewerPosition = Transform.CreateLookAt(at + new Vector3(0, -20, 30), at);
 			World.View.SetCamera(Camera.ViewerPosition, 90, 1, 5000);
 			enginestandin_input(0, new int[0], 1, new[] { (int)KeyCode.MouseLeft }, 960, 540);
 			_ui.Update(0);
 			enginestandin_input(0, new int[0], 0, new int[0], 960, 540);
 			World.Scene.CreateTerrain(new Vector2Int(0, 0), 1000, new Vector2(-500, -500));
-			return StandIn.Field<object>(_ui, "infoController");
+			return StandIn.Field<object>(_ui, panel);
 		}
+
+		object Pick(MapObjectiveDto region) => Pick(region.LocationX, region.LocationY);
 
 		object Select(MapArmyDto army)
 		{
@@ -206,13 +224,15 @@ namespace BelroTo.Tests.Online
 		}
 
 		[Fact]
-		public void RetreatDisbandsTheArmy()
+		public void RetreatOnAMovingArmyDisbandsIt()
 		{
+			Given(@"{ ""Armies"": [ " + Army(1, 1, "Moving", 101, 2, 19, 24) + " ] }");
 			MyClan();
-			MyArmy();
 			OpenMap();
-			var info = Select(_model.GetStatus().Armies.Single());
-			StandIn.Call(info, "Retreat");
+			var info = Pick(19, 24, "armyInfoController");
+			Assert.Equal("RETREAT", Action(info).Text);
+			StandIn.Click(Action(info));
+			StandIn.Confirm(_ui);
 
 			Assert.True(MasterServerFixture.Until(_engine, () => _model.GetStatus().Armies.Count == 0), _master.Log);
 			_model.RequestRefresh();
@@ -220,16 +240,31 @@ namespace BelroTo.Tests.Online
 		}
 
 		[Fact]
-		public void DisbandingFromTheEnlistingListRemovesTheArmy()
+		public void TheEnlistingListOfAHeldRegionJoinsAnotherMembersArmyAndDisbandsTheOwn()
 		{
+			// the clan holds Oakhill (2), marched on; from it march Marshal's army (player 9) and the player's, on Greyford (1), marched on too
+			Given(@"{ ""Statuses"": [ { ""Id"": 2, ""OccupyingClan"": { ""Id"": 1 }, ""MarchedOn"": true }, { ""Id"": 1, ""MarchedOn"": true } ],
+				""Armies"": [ " + Army(1, 9, "March", 2, 3) + ", " + Army(2, 1, "March", 2, 1) + " ] }");
 			MyClan();
-			MyArmy();
-			Load();
-			var enlisting = new StrategicMapEnlistingController((title, text, closed) => _shown.Add(title + ": " + text), _gui, _model, troops => { }, (c, e) => { });
-			StandIn.Call(enlisting, "DisbandConfirmed", _model.GetStatus().Armies.Single());
+			OpenMap();
+			var info = Pick(_model.GetObjective(2));
+			Assert.Equal("ENLIST TROOPS TO DEFEND", Action(info).Text);
+			StandIn.Click(Action(info));
+			var enlisting = StandIn.Field<object>(info, "enlistController");
+			Func<int, string, Control> row = (i, button) => StandIn.Field<Control>(StandIn.Field<List<Control>>(StandIn.Field<object>(StandIn.Field<object>(enlisting, "view"), "ArmyList"), "_controls")
+				.OfType<StrategicMapEnlistingArmyItemView>().ElementAt(i), button);
 
-			Assert.True(MasterServerFixture.Until(_engine, () => _model.GetStatus().Armies.Count == 0 || _shown.Count > 0), _master.Log);
-			Assert.Empty(_shown);
+			StandIn.Click(row(0, "TroopsButton"));
+			var troops = StandIn.Field<StrategicMapRegimentTroopsController>(enlisting, "troopsController");
+			Assert.Equal(StrategicMapRegimentTroopsController.EditMode.CreateRegiment, StandIn.Field<object>(troops, "mode"));
+			Ok(troops);
+			Assert.True(MasterServerFixture.Until(_engine, () => !troops.IsVisible()), _master.Log);
+
+			StandIn.Click(row(1, "DisbandButton"));
+			StandIn.Confirm(_ui);
+			Assert.True(MasterServerFixture.Until(_engine, () => _model.GetArmy(2) == null), _master.Log);
+			var left = StandIn.Me(_master).Get<RaidStatusDto>("api/Battlegrounds/Map/GetRaidModeStatus").Armies.Single();
+			Assert.True(left.Id == 1 && left.PlayerHasRegiment, _master.Log);
 		}
 
 		[Fact]
