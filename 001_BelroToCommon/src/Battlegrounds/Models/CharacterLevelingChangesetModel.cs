@@ -25,9 +25,11 @@ namespace BelroTo.Common.Battlegrounds.Models
             Stats.FromDto(dto.Stats);
             Skills.FromDto(dto.Skills);
 
-            // Appends without clearing, so a second call adds the same perks again; a null list
+            // Clears before adding, so a second call replaces the perks; a null list
             // throws ArgumentNullException.
+            BoughtPerks.Clear();
             BoughtPerks.AddRange(dto.BoughtPerks);
+            SoldPerks.Clear();
             SoldPerks.AddRange(dto.SoldPerks);
         }
 
