@@ -164,6 +164,7 @@ namespace BelroTo.Common.Battlegrounds.Models
         public void CopyFrom(CharacterLevelingChangesetPointsModel model)
         {
             Respec       = model.Respec;
+            RespecItems  = model.RespecItems;
             StatToSkill  = model.StatToSkill;
             SkillToStat  = model.SkillToStat;
         }
