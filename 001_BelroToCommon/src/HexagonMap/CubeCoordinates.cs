@@ -49,7 +49,7 @@ namespace BelroTo.Common.HexagonMap
 
         public CubeCoordinates(int row, int column)
         {
-            CubeCoordinates point = (CubeCoordinates)new DiscretePointDto { X = row, Y = column };
+            CubeCoordinates point = (CubeCoordinates)new DiscretePointDto { X = column, Y = row };
 
             X = point.X;
             Y = point.Y;
