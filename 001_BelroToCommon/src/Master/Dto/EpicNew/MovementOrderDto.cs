@@ -75,7 +75,9 @@ namespace BelroTo.Common.Master.Dto.EpicNew
                     if (i == 0 && last == (CubeCoordinates)dto)
                         continue;
                     // Each point must be an adjacent hex of the one before. Steps past the 21st
-                    // overflow and get lost.
+                    // do not fit and are dropped.
+                    if (i >= 21)
+                        break;
                     long direction = last.Direction((CubeCoordinates)dto) + 1;
                     MovementDirectionsData |= direction << (i * 3);
                     last = (CubeCoordinates)dto;
