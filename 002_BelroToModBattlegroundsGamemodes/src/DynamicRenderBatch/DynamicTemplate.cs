@@ -235,6 +235,8 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.TheEpic.DynamicRenderBatch
                 if (rand.NextFloat() > this._randomThreshold)
                     continue;
                 var loadnum = rand.Next(Templates.Length);
+                if (selectloadlist.Contains(loadnum))
+                    continue;
                 selectloadlist.Add(loadnum);
                 vector.X = transform.Translation.X + (i * 40);
                 vector.Y = transform.Translation.Y + (k * 40);
@@ -256,8 +258,8 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.TheEpic.DynamicRenderBatch
                         if (height < TheEpicVariables.WaterHeight)
                             height = -1000;
                         tran = tran.TranslateZ(height);
-                        // Picking the same template twice overwrites its transforms, so only the
-                        // last placement shows, yet the batch appears twice in the result.
+                        // Each template is placed at most once per tile, since its batches hold
+                        // one set of transforms.
                         RenderMeshes[loadnum][j].SetTransform(p, tran);
                     }
                 }
