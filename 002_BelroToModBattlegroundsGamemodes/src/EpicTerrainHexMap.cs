@@ -229,6 +229,7 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.TheEpic
                 TypeSwitch.Do(mapEntity,
                     TypeSwitch.Case<Army>(x => mapEntity.RegisteredToTile.Armies.Remove(x)),
                     TypeSwitch.Case<Peasant>(x => mapEntity.RegisteredToTile.Peasants.Remove(x)),
+                    TypeSwitch.Case<HomeCastle>(x => mapEntity.RegisteredToTile.HomeCastles.Remove(x)),
                     TypeSwitch.Case<Castle>(x => mapEntity.RegisteredToTile.Castles.Remove(x)),
                     TypeSwitch.Case<Battle>(x => mapEntity.RegisteredToTile.Battles.Remove(x)),
                     TypeSwitch.Case<TileClaimInProgress>(x => mapEntity.RegisteredToTile.TileClaimsInProgress.Remove(x))

@@ -224,9 +224,9 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.TheEpic.Map
 
         public bool ContainsEntity(MapEntity mapEntity)
         {
-            // Matches by SourceId across armies, peasants, castles, battles and tile claims.
+            // Matches by SourceId across armies, peasants, castles, home castles, battles and tile claims.
             return Armies.Any(x => x.SourceId == mapEntity.SourceId) ||
-                   Peasants.Any(x => x.SourceId == mapEntity.SourceId) || Castles.Any(x => x.SourceId == mapEntity.SourceId)|| Battles.Any(x => x.SourceId == mapEntity.SourceId) || TileClaimsInProgress.Any(x => x.SourceId == mapEntity.SourceId);
+                   Peasants.Any(x => x.SourceId == mapEntity.SourceId) || Castles.Any(x => x.SourceId == mapEntity.SourceId)|| HomeCastles.Any(x => x.SourceId == mapEntity.SourceId) || Battles.Any(x => x.SourceId == mapEntity.SourceId) || TileClaimsInProgress.Any(x => x.SourceId == mapEntity.SourceId);
         }
 
         private void RecreateLineOfSight()
