@@ -71,6 +71,7 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.TheEpic.Gui
 			TheEpicPanel window = new TheEpicPanel(() => true, new TheEpicHeader(_originalTroop.Name), treePanel, wineLine);
 
 			Children.Add(window);
+			Children.Add(_attributes);
 			Recreate();
 		}
 
@@ -155,6 +156,8 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.TheEpic.Gui
 			var dto = (EpicItemTreeDesignNodeDto) sender.Tag;
 
 			var designNode = dto.Element;
+			if (designNode == null)
+				return;
 
 			var item = Items.GetInstanceFromBlueprint(designNode?.ItemKey);
 			// A melee weapon is previewed in place of the one held, so the current weapon leaves
