@@ -115,8 +115,8 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.TheEpic.Gui
             var padding = new Padding(0);
             for (var index = 0; index < _visualisationNodes.Length; index++)
             {
-                // A null node leaves its slot in lines null, so the tab click loops that set
-                // page.Visible would throw on it.
+                // A null node leaves its slot in lines null, which the tab click loops that set
+                // page.Visible skip.
                 if (_visualisationNodes[index] == null)
                     continue;
 
@@ -290,10 +290,11 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.TheEpic.Gui
                     widget.MouseEnter += s =>
                     {
                         widget.BackColor = highlightColor;
-                        lines[innerX].Visible = true;
                         // On hover the line is shown only as a disabled preview; clicking the icon
                         // enables it.
-                        lines[innerX].Enabled = false;
+                        if (!lines[innerX].Visible)
+                            lines[innerX].Enabled = false;
+                        lines[innerX].Visible = true;
                         lines2.AutoSize(true);
                         // The auto-size is applied first to get the height, then the width is
                         // pinned back to the scroll width.
@@ -301,7 +302,8 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.TheEpic.Gui
                     };
                     widget.MouseLeave += s =>
                     {
-                        lines[innerX].Visible = false;
+                        if (!lines[innerX].Enabled)
+                            lines[innerX].Visible = false;
                         widget.BackColor = ((EpicItemTreeDesignNodeDto) widget.Tag).Active ? activeColor : inActiveColor;
                         Recreate();
                     };
@@ -325,7 +327,7 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.TheEpic.Gui
                 {
                     // Only one page is visible at a time: all pages are hidden, then the chosen
                     // one is shown.
-                    foreach (var page in lines)
+                    foreach (var page in lines.Where(p => p != null))
                         page.Visible = false;
                     lines[innerX].Visible = true;
                     lines[innerX].Enabled = true;
@@ -345,7 +347,7 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.TheEpic.Gui
                 };
                 weaponItem.Click += sender =>
                 {
-                    foreach (var page in lines)
+                    foreach (var page in lines.Where(p => p != null))
                         page.Visible = false;
                     // The Weapons tab shows the fixed line stored in the final slot of lines.
                     lines[_visualisationNodes.Length].Visible = true;
