@@ -170,8 +170,10 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.TheEpic.Map
         {
             if (panel == null)
             {
-                RefreshGui(_gui);
-                RefreshGui(TheEpic.Self.GuiWindow);
+                if (_gui != null)
+                    RefreshGui(_gui);
+                if (TheEpic.Self.GuiWindow != null)
+                    RefreshGui(TheEpic.Self.GuiWindow);
                 TheEpic.Self.NewGui.Children.Remove(TheEpic.Self.EpicTooltip);
                 TheEpic.Self.EpicTooltip = new EpicTooltip();
                 TheEpic.Self.NewGui.Children.Add(TheEpic.Self.EpicTooltip);
