@@ -61,6 +61,7 @@ namespace BelroTo.Mod
         // full damage; a higher ratio lowers the factor.
         damage = damage * (2.198f - Mathf.Log(resistanceRatio + 20) / 2.5f);
         damage = damage - ((resistanceRatio / 5));
+        damage = Math.Max(damage, 0f);
       }
       return (int)(this.GetHitAreaDamageModifier(targetArea) * damage);
     }
