@@ -100,9 +100,10 @@ namespace BelroTo.Mod {
                     }
                 }
                 else if (WeaponSystem.RightMouseMove == MainCombatMoveType.ShieldBlock) {
-                    // The shield raise does not return true, so callers still treat this frame as
-                    // having started nothing.
+                    // The shield raise returns true, so callers treat this frame as having
+                    // started an action.
                     GetHandler<MainShieldBlockRaiseHandler>(CombatAction.ShieldBlockRaise).StartRaising();
+                    return true;
                 }
             }
             else if (IntendedAction == CombatAction.Kick && World.Time < IntendedActionSetTime + 0.5 &&
