@@ -96,8 +96,7 @@ namespace BelroTo.Mod {
             ActivatedPlayerId = agent.GetPlayerData<PlayerData>().Id;
             this.LastInteractedAgent = agent;
             CapturablePointsNetworkMessages.PointActivatingStarted.SendToInitializedClients(Id, ActivatedPlayerId);
-            // The Died handler is attached here and not detached in the code shown, so an agent
-            // that activates several times gains one handler per activation.
+            // The Died handler is detached again once the activation completes or is stopped.
             agent.Died += StopPointInteractionInternal;
         }
         /// <summary>
@@ -123,6 +122,7 @@ namespace BelroTo.Mod {
             if (this.LastInteractedAgent != null && this.LastInteractedAgent.Valid) {
                 BelroTo.QuestEvents?.OnPlayerFlagCapture(this.LastInteractedAgent.Player);
             }
+            this.LastInteractedAgent.Died -= StopPointInteractionInternal;
             this.LastInteractedAgent = null;
             
         }
@@ -156,6 +156,9 @@ namespace BelroTo.Mod {
             // raises the cancel event directly below.
             CapturablePointsNetworkMessages.PointCapturingCanceled.SendToInitializedClientsExcludeServer(Id);
             PointStatus = Status.Inactive;
+            if (this.LastInteractedAgent != null) {
+                this.LastInteractedAgent.Died -= StopPointInteractionInternal;
+            }
             this.LastInteractedAgent = null;
             BelroTo.Game.NewCapturablePointsManager.CapturablePointsEvents.OnPointCapturingCanceledServer(Id);
             _activatingTimer = 0;
@@ -193,7 +196,7 @@ namespace BelroTo.Mod {
            
             // When the activating team differs from the holder, only the activating team is asked;
             // otherwise only the holding team is.
-            if (this.TeamHolder !=this.ActivatedTeam) {
+            if (this.ActivatedTeam != null && this.TeamHolder !=this.ActivatedTeam) {
                 if (this.ActivatedTeam.Id!= Network.MyPlayer.Get<PlayerData>().Team.Id) {
                     return false;
                 }
