@@ -181,7 +181,6 @@ namespace BelroTo.Mod
                         {
                             setManual = true;
                             manualPosition = ThisAgent.Position.ReplaceTranslation(currentState.Position);
-                            setManual = false;
                         }
                     }
                     else
@@ -196,7 +195,10 @@ namespace BelroTo.Mod
                     // take.
                     if (Timetable.Count > 100 && Skeleton != "skeleton_horse")
                     {
-                        ThisAgent.Get<HumanAgentData>().Combat.Die();
+                        if (ThisAgent.Get<HumanAgentData>().Combat != null)
+                        {
+                            ThisAgent.Get<HumanAgentData>().Combat.Die();
+                        }
                         break;
                     }
 
@@ -295,14 +297,14 @@ namespace BelroTo.Mod
                         var animation = Assets.TryGet<AgentAction>(anim);
                         var oldAct = ThisAgent.GetAction(1);
                         var action_progress = ThisAgent.GetActionProgress(1);
-                        if (oldAct != animation || action_progress < 1f)
+                        if (oldAct != animation)
                         {
                             ThisAgent.PlayAction((byte)1, animation, unchecked((AgentActionNetworkMode)(-1)));
                             Gui.Message(action_progress + ", " + anim + ", " + NextAnim, uint.MaxValue);
                         }
                         else
                         {
-                            // A finished action that is at least 80 percent done is cancelled and
+                            // The same action, once at least 80 percent done, is cancelled and
                             // "-1" is queued, so the next frame stops it instead of starting it
                             // again.
                             if (oldAct == animation && action_progress >= 0.8f)
@@ -482,7 +484,7 @@ namespace BelroTo.Mod
                 NextAnim = "-1";
             }
             else
-                if (CustomAnims.Length > i)
+                if (i >= 0 && CustomAnims.Length > i)
             {
                 NextAnim = CustomAnims[i];
             }
@@ -510,9 +512,9 @@ namespace BelroTo.Mod
             //record only when not dying
             if (ThisAgent.Get<HumanAgentData>().Combat != null && ThisAgent.Get<HumanAgentData>().Combat.Action == CombatAction.Dead) return;
 
-            // Combat is used here without a null check, even though the lines above allow it to be
-            // null.
-            ActorData currentState = new ActorData(currentTime, ThisAgent.Position.Translation, ThisAgent.LookDir, ThisAgent.Get<HumanAgentData>().ControlFlags, ThisAgent.Get<HumanAgentData>().Combat.IntendedAction, ThisAgent.Get<HumanAgentData>().Combat.IntendedAngle, thisActor.NextAnim);
+            // Without combat data, the default combat action and angle are recorded.
+            var combat = ThisAgent.Get<HumanAgentData>().Combat;
+            ActorData currentState = new ActorData(currentTime, ThisAgent.Position.Translation, ThisAgent.LookDir, ThisAgent.Get<HumanAgentData>().ControlFlags, combat != null ? combat.IntendedAction : CombatAction.Null, combat != null ? combat.IntendedAngle : -1, thisActor.NextAnim);
 
             if (thisActor.NextAnim != null)
             {
