@@ -262,14 +262,15 @@ namespace BelroTo.Mod
         }
         
         /// <summary>
-        /// For attackers the id is added even if already present; for defenders Remove drops only
-        /// one copy.
+        /// For attackers the id is added only if not already present; for defenders Remove drops
+        /// it.
         /// </summary>
         public void SetPointContested(int point_id, bool attackers_team)
         {
             if (attackers_team)
             {
-                AttackersContestedPoints.Add(point_id);
+                if (!AttackersContestedPoints.Contains(point_id))
+                    AttackersContestedPoints.Add(point_id);
                 return;   
             }
 
