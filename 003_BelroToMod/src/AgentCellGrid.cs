@@ -186,6 +186,9 @@ namespace BelroTo.Mod
 
         public void Enable()
         {
+            if (AgentCells == null)
+                AgentCells = new AgentCell[1000];
+
             BattleEvent.WorldAgentSpawned(AgentSpawned);
             BattleEvent.WorldAgentRemoved(AgentRemoved);
 
@@ -211,7 +214,7 @@ namespace BelroTo.Mod
             foreach (var agent in World.Agents)
             {
                 // Agents present before this grid was enabled are registered here on first sight.
-                var agentCell = AgentCells[agent.Id];
+                var agentCell = agent.Id < AgentCells.Length ? AgentCells[agent.Id] : null;
                 if (agentCell == null)
                 {
                     AgentSpawned(agent);
@@ -223,7 +226,10 @@ namespace BelroTo.Mod
                 if (agentCell.XY != foundIndex)
                 {
                     RemoveCellPosition(agentCell);
-                    AddCellPosition(agentCell, foundIndex);
+                    if (foundIndex != -1)
+                        AddCellPosition(agentCell, foundIndex);
+                    else
+                        agentCell.PrevPosition = agentCell.NextPosition = null;
                 }
             }
         }
@@ -305,8 +311,8 @@ namespace BelroTo.Mod
                 new Vector2Int(oMin.X < 0 ? -oMin.X : 0, oMin.Y < 0 ? -oMin.Y : 0) - tilesRadius;
 
             Vector2Int radiusMax =
-                new Vector2Int(oMax.X >= _size.X ? oMax.X - (_size.X + 1) : 0,
-                    oMax.Y >= _size.Y ? oMax.Y - (_size.Y + 1) : 0)
+                new Vector2Int(oMax.X >= _size.X ? (_size.X - 1) - oMax.X : 0,
+                    oMax.Y >= _size.Y ? (_size.Y - 1) - oMax.Y : 0)
                 + tilesRadius;
             
             // Squared once so the exact test compares squared lengths without a square root.
