@@ -93,6 +93,8 @@ namespace BelroTo.Mod
         }
 
         Child.Get<HumanAgentData>().LinkedTo = null;
+        if (Parent.Get<HumanAgentData>().LinkedTo == Child)
+          Parent.Get<HumanAgentData>().LinkedTo = null;
         Child.MovementPhysics = true;
         BelroTo.Game.LogicCarryAgents.Occupants.Remove(Child);
         Child = null;
