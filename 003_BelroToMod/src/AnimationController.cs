@@ -53,7 +53,7 @@ namespace BelroTo.Mod
         }
 
         /// <summary>
-        /// Cancels the action, removes the prop of the last step and respawns the items the
+        /// Cancels the action, removes the prop of the current step and respawns the items the
         /// character had in use before removing the process.
         /// </summary>
         public void StopAnimation(EpicCharacter character)
@@ -64,10 +64,10 @@ namespace BelroTo.Mod
             {
                 process.Character.EngineAgent.CancelAction(AnimationChannel);
 
-                // Only the last step's prop is removed, so stopping mid-list leaves an earlier
-                // step's prop in place.
-                if (process.AnimationList[process.AnimationList.Count - 1].ItemToUse != null)
-                    process.Character.RemoveItemFromCharacter(new EpicItem { Type = process.AnimationList[process.AnimationList.Count - 1].ItemToUse });
+                // Only the current step's prop is held, since earlier props are removed on each
+                // switch.
+                if (process.AnimationList[process.CurrentAnimation].ItemToUse != null)
+                    process.Character.RemoveItemFromCharacter(new EpicItem { Type = process.AnimationList[process.CurrentAnimation].ItemToUse });
 
                 // ToList copies the values first, so respawning cannot change the collection while
                 // it is being iterated.
