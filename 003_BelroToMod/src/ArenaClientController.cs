@@ -288,7 +288,7 @@ namespace BelroTo.Mod
         private void UpdateSpawned()
         {
             var agent = Network.MyPlayer.Agent;
-            if(agent.IsDead)
+            if(agent == null || agent.IsDead)
             {
                 SwitchToDeadStatus();
                 return;

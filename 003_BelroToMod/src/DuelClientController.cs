@@ -454,9 +454,9 @@ namespace BelroTo.Mod
         private void UpdateSpawned()
         {
             var agend = Network.MyPlayer.Agent;
-            if (agend.IsDead)
+            if (agend == null || agend.IsDead)
             {
-                SwitchToDeadStatus(true);
+                SwitchToDeadStatus(agend != null);
                 return;
             }
 

@@ -225,9 +225,7 @@ namespace BelroTo.Mod
         private void UpdateSpawned()
         {
             var agent = Network.MyPlayer.Agent;
-            // Assumes Spawned is entered only with a non-null agent, which UpdateDead and
-            // UpdateWaitingForRespawn check before switching.
-            if (agent.IsDead)
+            if (agent == null || agent.IsDead)
             {
                 _status = WavesClientStatus.Dead;
                 return;
