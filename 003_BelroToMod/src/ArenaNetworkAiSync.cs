@@ -105,8 +105,8 @@ namespace BelroTo.Mod
                 var data = BelroTo.Arena.Players.First( data1 => data1.Id == _botId.Value ) as ArenaPlayerData;
                 var agent = World.GetAgentById( _agentId.Value );
 
-                // An unknown agent id gives no agent here, so the Get call has nothing to run on.
-                var humanAgentData = agent.Get<HumanAgentData>();
+                // An unknown agent id gives no agent here, so there is no agent data to link.
+                var humanAgentData = agent != null ? agent.Get<HumanAgentData>() : null;
                 if(humanAgentData != null)
                 {
                     humanAgentData.PlayerData = data;

@@ -104,7 +104,7 @@ namespace BelroTo.Mod
                 DuelPlayerData player = BelroTo.Duel.Players.First<PlayerData>
                     (data => data.Id == _botId.Value) as DuelPlayerData;
                 Agent agent = World.GetAgentById(_agentId.Value);
-                HumanAgentData data2 = agent.Get<HumanAgentData>();
+                HumanAgentData data2 = agent != null ? agent.Get<HumanAgentData>() : null;
                 // The player is linked to the agent only if the agent carries HumanAgentData.
                 // Otherwise the bot stays without an agent.
                 if (data2 != null)

@@ -108,7 +108,7 @@ namespace BelroTo.Mod
 				// must be sent first.
 				var data = BelroTo.Lobby.Players.First(data1 => data1.Id == _botId.Value) as LobbyPlayerData;
 				var agent = World.GetAgentById(_agentId.Value);
-				var human = agent.Get<HumanAgentData>();
+				var human = agent != null ? agent.Get<HumanAgentData>() : null;
 				if (human != null)
 				{
 					human.PlayerData = data;

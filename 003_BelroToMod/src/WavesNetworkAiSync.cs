@@ -87,7 +87,7 @@ namespace BelroTo.Mod
 				// arrive before the spawned message.
 				var npc = BelroTo.Waves.Players.First(data => data.Id == _botId.Value) as WavesPlayerData;
 				var agent = World.GetAgentById(_agentId.Value);
-				var humanAgentData = AgentExtension.Get<HumanAgentData>(agent);
+				var humanAgentData = agent != null ? AgentExtension.Get<HumanAgentData>(agent) : null;
 				if (humanAgentData != null)
 				{
 					humanAgentData.PlayerData = npc;
