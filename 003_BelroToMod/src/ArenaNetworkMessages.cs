@@ -96,6 +96,10 @@ namespace BelroTo.Mod
 				// Join requests are handled only on the server side and ignored on a client.
 				if(connection != NetmsgConnection.Client)
 				{
+					// A player who is already in the arena is not added again.
+					if (BelroTo.Arena.ArenaServerController.PlayersInMode.Contains(sender))
+						return;
+
 					if (BelroTo.Arena.ArenaServerController.SpaceForNewPlayer())
 					{
 						// A living agent is killed before the player is added to the arena, so the

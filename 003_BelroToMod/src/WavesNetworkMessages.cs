@@ -67,6 +67,8 @@ namespace BelroTo.Mod
                 // This message only has an effect on the server, so a copy arriving on a client is
                 // ignored rather than treated as an error.
                 if (connection == NetmsgConnection.Client) return;
+                // A player who is already in the mode is not added again.
+                if (BelroTo.Waves.WavesServerController.PlayersInMode.Contains(sender)) return;
 
                 // A full mode answers only the requesting client with RequestJoinFailed, and the
                 // player is not added.
