@@ -568,6 +568,8 @@ namespace BelroTo.Mod
             // call.
             if (data.EndUtc < DateTime.UtcNow.AddMinutes(8))
             {
+                statusMessage1 = "";
+                statusMessage2 = "";
                 this.ActionButton.Visible = false;
                 this.StatusMessage.Visible = false;
                 this.ActionButton2.Visible = false;
