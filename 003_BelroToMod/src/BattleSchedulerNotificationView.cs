@@ -111,8 +111,8 @@ namespace BelroTo.Mod {
                 }
 
                 // Right and bottom edges meet the UI's. With a 1920x1080 UI and the menu open: X =
-                // 1920 - 434.85 = 1485.15, Y = 1080 - 239.589 - 55.5 = 784.911.
-                Position = new Point(UI.Size.X - Size.Width, UI.Size.Y - Size.Height - bgMenuOffset);
+                // 1920 - 434.85 = 1485.15, Y = 55.5, measured up from the bottom edge.
+                Position = new Point(UI.Size.X - Size.Width, bgMenuOffset);
                 // Overrides the Left alignment set in the constructor on every visible frame.
                 NotificationText.TextAlign = Alignment.Right;
             }
