@@ -46,7 +46,7 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Ai
         {
             character.CurrentAiTask.InterruptTask(character);
             character.CurrentAiTask = new EpicIdleAiTask();
-            CurrentOrder.StartWorkingOn(character);
+            CurrentOrder?.StartWorkingOn(character);
         }
 
         public AbstractEpicAiOrder CurrentOrder
