@@ -114,11 +114,13 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Ai.Orders
                 }
                 else
                 {
-                    if (!MovingToContainer)
+                    if (!MovingToContainer || character.CurrentAiTask == null ||
+                        character.CurrentAiTask.Type != EpicAiTaskType.MoveToPoint)
                     {
                         MovingToContainer = true;
                         character.CurrentAiTask = new EpicMoveToPointAiTask { Destination = DestinationWaypoint.Position, };
                     }
+                    return;
                 }
             }
 
