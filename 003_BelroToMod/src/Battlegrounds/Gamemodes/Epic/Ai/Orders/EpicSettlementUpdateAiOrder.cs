@@ -186,7 +186,7 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Ai.Orders
 
 				if (!((ContainerWaypoint.PropId == null ? null : GridHelper.GetProp(ContainerWaypoint.PropId)?.Prop) is EpicContainerProp container))
 				{
-					_constructions.RemoveAt(index);
+					_constructions.RemoveAt(index--);
 					continue;
 				}
 
@@ -195,7 +195,7 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Ai.Orders
 					.All(res =>
 						siteContainerResources.Any(containerRes => containerRes.CanBeUsedAs(res))))
 				{
-					_constructions.RemoveAt(index);
+					_constructions.RemoveAt(index--);
 					continue; //skip this site
 				}
 
@@ -208,7 +208,7 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Ai.Orders
 
 		private void GetToContainer(EpicCharacter character)
 		{
-			if (character.CurrentAiTask!.Type != EpicAiTaskType.GetFromContainer && GeomHelper.DistanceFromPointToPolygon2D(character.PositionOrigin,
+			if (character.CurrentAiTask?.Type != EpicAiTaskType.GetFromContainer && GeomHelper.DistanceFromPointToPolygon2D(character.PositionOrigin,
 				PropsHelper.GetPropBox(
 					GridHelper.GetProp(ContainerWaypoint!.PropId)!.Blueprint,
 					GridHelper.GetProp(ContainerWaypoint!.PropId)!.Transform)) < 5.0f)
