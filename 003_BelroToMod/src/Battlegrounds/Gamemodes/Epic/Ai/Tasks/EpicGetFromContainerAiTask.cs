@@ -82,11 +82,20 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Ai.Tasks
             var usedResources = Converters.ResourcesFromContents(Converters.TypeToAmount(Resources),
                 ((EpicContainerProp)Prop.Prop).Container.Resources.ToList(),
                 out resourcesExact, out resourcesLeft);
-            var bothIngredientsAndTools = Items.All(entry => ((EpicContainerProp) Prop.Prop).Container.Items.Any(entry.Matches));
+            var containerItems = ((EpicContainerProp) Prop.Prop).Container.Items.ToList();
+            var selectedItems = new List<EpicItem>();
+            var bothIngredientsAndTools = Items.All(entry =>
+            {
+                var index = containerItems.FindIndex(entry.Matches);
+                if (index < 0) return false;
+                selectedItems.Add(containerItems[index]);
+                containerItems.RemoveAt(index);
+                return true;
+            });
 
             if (resourcesExact && bothIngredientsAndTools)
             {
-                var items = Items.Select(entry => ((EpicContainerProp)Prop.Prop).Container.Items.First(entry.Matches)).ToList();
+                var items = selectedItems;
 
                 items.ForEach(item => TransferItem(item, bot));
                 usedResources.ForEach(res => TransferResource(res, bot));
