@@ -49,7 +49,7 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Ai.Tasks
             var distance = GeomHelper.GetDistance(bot.PositionOrigin, this.Destination);
             // Snap to the destination when this step would overshoot it, which also covers a
             // distance of zero.
-            if (distance < movementDistance)
+            if (distance <= movementDistance)
             {
                 bot.Position = new Transform(bot.Position.Rotation, this.Destination);
                 return;
