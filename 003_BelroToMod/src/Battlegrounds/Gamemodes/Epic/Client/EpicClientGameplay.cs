@@ -380,6 +380,7 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Client
 
                     if (prop != null){
                         _lastEntityRaycastProp = prop;
+                        _entityRaycastDescription.Content = "";
                     }
                     else{
                         _entityRaycastDescription.Content = "";
