@@ -62,6 +62,7 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Client.GUI.Panels.Orders
 
             _countInput.Value = Order.Count;
             _radiusInput.Value = Order.Radius;
+            _harvestLimit.Value = Order.HarvestLimit;
         }
 
         #region SETUP
