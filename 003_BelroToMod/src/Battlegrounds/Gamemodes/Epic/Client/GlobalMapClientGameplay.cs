@@ -74,12 +74,6 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Client
                 UpdateMapState();
             }
 
-            /*Lag fix*/
-            if (InputHandler.KeyDown(KeyCode.Shift))
-            {
-                return;
-            }
-
             // Holding the right button longer than 0.75 s opens the context menu; a shorter press
             // ends on release and issues the default move order below.
             if (InputHandler.KeyDown(KeyCode.RightButton))
@@ -471,6 +465,14 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Client
         private void FillOrderMarkers(DeprecatedArmyDto deprecatedArmy)
         {
             //Cleanup our dictionary
+            if (_globalMapOrderMarkers.TryGetValue(deprecatedArmy.Id, out var oldMarkers))
+            {
+                foreach (var oldMarker in oldMarkers)
+                {
+                    _selectedEntityMarkers.Remove(oldMarker);
+                    SuperKludge.RemoveEntity(oldMarker);
+                }
+            }
             _globalMapOrderMarkers.Remove(deprecatedArmy.Id);
             if (deprecatedArmy.Orders.Count == 0)
                 return;
