@@ -297,8 +297,8 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Construction
 
             ValidatePropPosition();
 
-            if ((!_placementValidationFailed && InputHandler.KeyClicked(KeyCode.ENTER)) ||
-                InputHandler.KeyClicked(KeyCode.KP_ENTER))
+            if (!_placementValidationFailed && (InputHandler.KeyClicked(KeyCode.ENTER) ||
+                InputHandler.KeyClicked(KeyCode.KP_ENTER)))
             {
                 // The placement is sent before End, because End removes the entity that
                 // StartPlacing passes on.
