@@ -36,7 +36,7 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Construction.WallTool
         /// Builds a new dictionary on each read, so changes to the result do not reach the draft.
         /// </summary>
         public Dictionary<int, Vector3> Corners => InitialDraft.Corners
-            .Where(pair => CornersToRemove.Contains(pair.Key))
+            .Where(pair => !CornersToRemove.Contains(pair.Key))
             .ToDictionary(pair => pair.Key, pair => pair.Value);
 
         /// <summary>
