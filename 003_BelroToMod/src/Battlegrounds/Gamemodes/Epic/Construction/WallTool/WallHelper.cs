@@ -102,7 +102,7 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Construction.WallTool
         /// <summary>
         /// Compares two corner sequences and collects each edge they share, including the closing
         /// edge from the last element back to the first. It returns null when no edge is shared or
-        /// when more than two corners appear only once among the shared edges.
+        /// when no corner or more than two corners appear only once among the shared edges.
         /// </summary>
         public static int[] MergeCircuits(int[] a, int[] b)
         {
@@ -173,7 +173,7 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Construction.WallTool
             // A corner that appears once is an endpoint of the shared chain, and a corner that
             // appears twice lies inside it.
             List<int> uniqueCorners = count.Where((pair) => pair.Value == 1).Select((pair) => pair.Key).ToList();
-            if (uniqueCorners.Count > 2)
+            if (uniqueCorners.Count > 2 || uniqueCorners.Count == 0)
             {
                 return null;
             }
