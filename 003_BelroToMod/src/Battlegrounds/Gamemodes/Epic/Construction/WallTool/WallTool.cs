@@ -87,8 +87,7 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Construction.WallTool
 
         void Update(float time)
         {
-            // Update stays subscribed after End, so this guard stops the tool from running once
-            // the client has left this state.
+            // This guard stops the tool from running once the client has left this state.
             if (EpicClientController.Self.CurrentState != EpicClientController.EpicClientState.WallTool)
             {
                 return;
@@ -123,7 +122,7 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Construction.WallTool
         /// </summary>
         public void End()
         {
-            BattleEvent.BattleFrameEnded(Update, false);
+            BattleEvent.BattleFrameStarted(Update, false);
             EpicClientController.Self.CurrentState = EpicClientController.EpicClientState.Spawned;
             
             foreach (var corner in PropEntities)
