@@ -95,14 +95,14 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Construction.WallTool
         public override void ProcessInput()
         {
             base.ProcessInput();
-            if (InputHandler.KeyClicked(KeyCode.EscapeMenu))
+            if (InputHandler.KeyClicked(KeyCode.Action))
             {
                 if (_canBeSet)
                 {
                     SetCorner();
                 }
             }
-            else if (InputHandler.KeyClicked(KeyCode.Action))
+            else if (InputHandler.KeyClicked(KeyCode.EscapeMenu))
             {
                 DiscardSelection();
             }

@@ -38,7 +38,7 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Construction.WallTool
 
         public override void ProcessInput()
         {
-            if (InputHandler.KeyClicked(KeyCode.EscapeMenu))
+            if (InputHandler.KeyClicked(KeyCode.Action))
             {
                 if (_isSelected)
                 {
@@ -49,7 +49,7 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Construction.WallTool
                  SelectSegment();   
                 }
             }
-            if (InputHandler.KeyClicked(KeyCode.Action))
+            if (InputHandler.KeyClicked(KeyCode.EscapeMenu))
             {
                 if (_isSelected)
                 {
