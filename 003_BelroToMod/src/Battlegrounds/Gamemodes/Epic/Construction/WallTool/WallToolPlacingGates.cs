@@ -44,7 +44,7 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Construction.WallTool
                 {
                     ConvertSelectedSegment();
                 }
-                else if (_focusedSegment != -1)
+                else if (_focusedSegment != -1 && _currentFocusedSegment.Count > 0)
                 {
                  SelectSegment();   
                 }
@@ -170,8 +170,10 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Construction.WallTool
             var firstGateCorner = cornerA + dir * reservedRadiusFromCorners;
             var secondGateCorner = cornerB - dir * reservedRadiusFromCorners;
 
+            _currentFocusedSegment.Clear();
+
             // If the two limits have crossed, the segment is too short for a gate; the method
-            // returns with the previous preview left unchanged.
+            // returns with an empty preview.
             if (GeomHelper.GetDistance2D(cornerA, firstGateCorner) >
                 GeomHelper.GetDistance2D(cornerA, secondGateCorner))
             {
@@ -179,7 +181,6 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Construction.WallTool
                 return;
             }
             
-            _currentFocusedSegment.Clear();
             
             Vector3 newGateCenter;
             // An aim point too near either corner is clamped to the nearest allowed gate centre.
