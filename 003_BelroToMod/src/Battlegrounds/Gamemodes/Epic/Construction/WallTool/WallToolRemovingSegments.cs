@@ -70,7 +70,7 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Construction.WallTool
 
             if (_selectedSegment != -1)
             {
-                WallTool.SetColor(_selectedSegment, GuiColor.Transparent.Value);
+                WallTool.SetColor(_selectedSegment, uint.MaxValue);
             }
         }
 
