@@ -51,6 +51,7 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Controllers
             // _processes, which would break enumeration over the live dictionary.
             foreach (var agentToCloseContainer in GetAgentsForContainers(container).ToList())
             {
+                if (agentToCloseContainer == exceptCharacter) continue;
                 StopInteractionsForAgent(agentToCloseContainer);
                 // The close message only goes to characters still in game. Every matching process
                 // is removed either way.

@@ -74,6 +74,7 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Ai.Tasks
             EpicControllers.Constructing.StartConstructionProcess(bot, Prop);
 
             EpicControllers.Containers.StopAllInteractionsWithContainer(((ConstructionSiteProp)Prop.Prop).Container, bot);
+            EpicControllers.Containers.StopInteractionsForAgent(bot);
         }
 
         public override void UpdateClient(EpicCharacter bot)
