@@ -69,10 +69,15 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Controllers
         public void StartHarvesting(EpicCharacter character, HarvestingAction action)
         {
             // The ground harvest checks ownership at the character's own position. The failure
-            // reply always goes through character.Player, including for AI characters.
+            // reply goes to the player's client, or re-evaluates the order of an AI character.
             if (!action.CanBeStartedByAgent(character) || OwnershipGrid.BelongsToSomeoneElse(character.PositionOrigin, character.Player))
             {
-                EpicNetworkHarvesting.StopHarvesting.SendToClient(character.Player.EnginePlayer);
+                if (character.ControlledState == ControlledState.Player)
+                {
+                    EpicNetworkHarvesting.StopHarvesting.SendToClient(character.Player.EnginePlayer);
+                } else {
+                    character.AiSettings.CurrentOrder.Update(character);
+                }
                 return;
             }
             var process = action.ForAgent(character);
