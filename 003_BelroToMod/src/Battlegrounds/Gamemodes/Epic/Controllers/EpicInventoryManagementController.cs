@@ -65,8 +65,8 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Controllers {
       }
 
       prop.RemoveProp();
-      // The picked item is rebuilt with its maximum quality set to its current quality.
-      var epicItem = new EpicItem { CurrentQuality = item.Item.CurrentQuality, MaxQuality = item.Item.CurrentQuality, Type = EpicTypesClasses.TypeById<EpicItemType>(item.Item.Type.Id) };
+      // The picked item is rebuilt with its current and maximum quality kept.
+      var epicItem = new EpicItem { CurrentQuality = item.Item.CurrentQuality, MaxQuality = item.Item.MaxQuality, Type = EpicTypesClasses.TypeById<EpicItemType>(item.Item.Type.Id) };
       character.AddItem(epicItem);
       character.SynchronizeAgent();
       My.Gamemode.MasterServer.Post(
