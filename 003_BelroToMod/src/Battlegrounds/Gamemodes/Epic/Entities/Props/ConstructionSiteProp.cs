@@ -286,6 +286,10 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Entities.Props
         /// </summary>
         private void ProcessSiteWithoutScaffoldings(float progress, bool isFinished)
         {
+            if (_siteEntity == null || _siteModel == null)
+            {
+                return;
+            }
             var transform = _siteEntity.Position.Translation;
             transform.Z = _initialSitePosition.Z + _siteModel.PhysicsBoundingVolume.Size.Z * progress;
             _siteEntity.Position = _siteEntity.Position.ReplaceTranslation(transform);
@@ -310,7 +314,7 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Entities.Props
                     null, null);
             }
 
-            if (!Game.IsDedicatedServer)
+            if (!Game.IsDedicatedServer && _siteEntity != null)
             {
                 var transform = _siteEntity.Position;
                 CreateEntityInternal(transform);
