@@ -133,7 +133,8 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.Epic
 
                 this.LogicHealthbar = new Healthbar();
                 // Polls each frame until the local agent exists, then unsubscribes itself.
-                BattleEvent.BattleFrameStarted(this.CheckInput, true);
+                if (this.EpicClientGameplay != null)
+                    BattleEvent.BattleFrameStarted(this.CheckInput, true);
             }
 
             this.PropSyncDebugger = new Debug.PropSyncDebugger();
