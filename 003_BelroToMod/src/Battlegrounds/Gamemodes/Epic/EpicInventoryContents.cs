@@ -131,7 +131,7 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.Epic
                         yield return resource;
                 if (_items is not null)
                 {
-                    foreach (var item in ContainedItemsNested)
+                    foreach (var item in ContainedItems)
                     {
                         foreach (var resource in item.ContainedResourcesNested)
                             yield return resource;
