@@ -57,7 +57,7 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.Epic
             // On the server the source prop is assumed to be a settlement prop; any other prop
             // type fails the cast.
             var settlement = ((SettlementBaseProp) ownership.Source.Prop).Settlement;
-            return ownership.Player != player && (settlement.InFaction || settlement.Owner.Faction.Id != player.Faction.Id);
+            return ownership.Player != player && (!settlement.InFaction || settlement.Owner.Faction.Id != player.Faction.Id);
         }
 
         public IEnumerable<OwnershipGridTile> AffectedTiles()
