@@ -75,7 +75,7 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Events
             // keeps each ownership from being sent more than once.
             var ownerships = OwnershipGrid.Grid.Tiles[player.GetEpicAgent().TileId].GetNearbyTiles(2, false)
                 .SelectMany(tile => tile.Ownerships)
-                .Where(ownership => ownership.Player.Faction.Id == faction.Id)
+                .Where(ownership => ownership.Player.Faction != null && ownership.Player.Faction.Id == faction.Id)
                 .Distinct().ToList();
 
             foreach (var ownership
