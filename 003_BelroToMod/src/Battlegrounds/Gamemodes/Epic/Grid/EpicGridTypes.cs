@@ -76,6 +76,7 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Grid
         public void RemoveProp()
         {
             if (Entity != null) SuperKludge.RemoveEntity(Entity);
+            Entity = null;
 
             // The slot goes back to the tile's pool for reuse. The sync below still bumps the
             // versions and notifies nearby players.
