@@ -59,7 +59,7 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Grid
             {
                 // Same-faction claims show as friendly only when the faction id is not 0. A
                 // faction id of 0 never counts as shared.
-                bool displayAsFriendly = epicPlayer == ownership.Player || epicPlayer.Faction?.Id != 0L && epicPlayer.Faction?.Id == ownership.Player.Faction?.Id;
+                bool displayAsFriendly = epicPlayer == ownership.Player || (epicPlayer.Faction?.Id ?? 0L) != 0L && epicPlayer.Faction?.Id == ownership.Player.Faction?.Id;
                 SyncOwnership.SendToClient(player, displayAsFriendly, ownership.LocalId, ownership.Polygon);
             }
         }
