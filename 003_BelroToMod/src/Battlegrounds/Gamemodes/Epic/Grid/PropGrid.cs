@@ -205,9 +205,9 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Grid
                 foreach (var tile in Tiles)
                 {
                     writer.WriteUInt(tile.Version, 32);
-                    // BitsTileMaxPropsId sets the width of both the slot count and each LocalId.
+                    // BitsTileMaxPropsId sets the width of both the used prop count and each LocalId.
                     // Values that need more bits than that do not fit.
-                    writer.WriteUInt(tile.Props.Count, BitsTileMaxPropsId);
+                    writer.WriteUInt(tile.Props.Count(o => o.IsUsed), BitsTileMaxPropsId);
 
                     writer.WriteInt(tile.Coordinate.X, GridTileCoordinateBitLength);
                     writer.WriteInt(tile.Coordinate.Y, GridTileCoordinateBitLength);
