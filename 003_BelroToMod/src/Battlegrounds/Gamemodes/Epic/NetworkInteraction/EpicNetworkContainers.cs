@@ -124,7 +124,7 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.Epic.NetworkInteraction
 						continue;
 
 					EpicNetworkContainers.RemoveItemContainer.SendToClient(epicCharacter.Player.EnginePlayer,
-						_itemId.Value);
+						(int)_itemId.Value);
 				}
 			}
 		}
@@ -216,7 +216,7 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.Epic.NetworkInteraction
 
 			public RemoveItemContainerNetworkAction()
 			{
-				_itemId = new IntNetworkElementBits(this, 16);
+				_itemId = new IntNetworkElementBits(this, 32);
 			}
 
 			public override string Name
