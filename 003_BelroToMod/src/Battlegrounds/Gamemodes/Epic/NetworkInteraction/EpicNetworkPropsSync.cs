@@ -189,6 +189,7 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.Epic.NetworkInteraction
         private class UpdateTilePropsNetworkAction : AbstractNetmsgAction
         {
             private readonly PropsUpdateNetworkElement _props;
+            private readonly object _messageLock = new object();
 
             public UpdateTilePropsNetworkAction()
             {
@@ -201,8 +202,11 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.Epic.NetworkInteraction
 
             public Message CreateMessage(List<PropGridCellObject> props)
             {
-                _props.OnRequest = true;
-                return CreateAndFillMessage(props);
+                lock (_messageLock)
+                {
+                    _props.OnRequest = true;
+                    return CreateAndFillMessage(props);
+                }
             }
 
             public void SendAsResponse(Player player, List<PropGridCellObject> props)
