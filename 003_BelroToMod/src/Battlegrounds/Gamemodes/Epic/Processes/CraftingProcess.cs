@@ -40,9 +40,6 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Processes
             return (byte)Battlegrounds.Gamemodes.Epic.MathParser.EpicMathParser.Calculate(entry.QualityFormula, this);
         }
 
-        /// <summary>
-        /// Unlike quality, the quantity formula is evaluated without this process as context.
-        /// </summary>
         public double CalculateQuantity(AbstractEpicInventoryOutputEntry entry)
         {
             if (entry.QuantityFormula == null)
@@ -50,7 +47,7 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Processes
                 return 1;
             }
 
-            return Battlegrounds.Gamemodes.Epic.MathParser.EpicMathParser.Calculate(entry.QuantityFormula);
+            return Battlegrounds.Gamemodes.Epic.MathParser.EpicMathParser.Calculate(entry.QuantityFormula, this);
         }
 
         /// <summary>

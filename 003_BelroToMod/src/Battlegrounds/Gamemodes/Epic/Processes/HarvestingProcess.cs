@@ -41,7 +41,7 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Processes
                 return 1;
             }
 
-            return Battlegrounds.Gamemodes.Epic.MathParser.EpicMathParser.Calculate(entry.QuantityFormula);
+            return Battlegrounds.Gamemodes.Epic.MathParser.EpicMathParser.Calculate(entry.QuantityFormula, this);
         }
 
         /// <summary>
