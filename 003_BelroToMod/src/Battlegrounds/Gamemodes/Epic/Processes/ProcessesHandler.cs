@@ -48,9 +48,9 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Processes
             // Processes may have been removed since the last call, so the resume index is clamped
             // to the current count.
             if (_lastIndexChecked > _processes.Count) _lastIndexChecked = _processes.Count;
-            // Lower index of this call's slice. Example: interval 1, 0.25 left, 8 processes gives
-            // bottom 2, so indices down to 2 are checked.
-            var bottom = Math.Floor(_lastIntervalPoint/_updatesInterval*_processes.Count);
+            // Lower index of this call's slice. Example: interval 1, 0.25 left after this step,
+            // 8 processes gives bottom 2, so indices down to 2 are checked.
+            var bottom = Math.Floor((_lastIntervalPoint - time)/_updatesInterval*_processes.Count);
             // Walks backwards so RemoveAt does not shift the indices still to be visited.
             for (int i = _lastIndexChecked - 1; i >= Math.Max(0, bottom); i--)
             {
