@@ -244,7 +244,7 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.Epic.RandomPropsSpawner
             }
             else
             {
-                // Weighted pick. Example: weights 3 and 5 give a score from 0 to 7; a score up to
+                // Weighted pick. Example: weights 3 and 5 give a score from 0 to 7; a score below
                 // 3 picks the first entry, and higher picks the second.
                 var score = _random.Next(PropsToSpawn.Sum(entrance => entrance.Weight));
                 var sum = 0;
@@ -252,7 +252,7 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.Epic.RandomPropsSpawner
                 var index = (byte)PropsToSpawn.IndexOf(PropsToSpawn.SkipWhile((entrance, i) =>
                 {
                     sum += entrance.Weight;
-                    return sum < score;
+                    return sum <= score;
                 }).First());
                 var toSpawn = PropsToSpawn[index];
                 BelroTo.Game.DelayedActionController.AddTask(() =>
@@ -285,16 +285,18 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.Epic.RandomPropsSpawner
             var index = (byte)Blueprints.IndexOf(Blueprints.SkipWhile((entrance, i) =>
             {
                 sum += entrance.Weight;
-                return sum < score;
+                return sum <= score;
             }).First());
             var toSpawn = Blueprints[index];
+            var quality = (byte)_random.Next(toSpawn.MinQuality, toSpawn.MaxQuality);
+            var quantity = _random.Next(toSpawn.MinQuantity, toSpawn.MaxQuantity);
             BelroTo.Game.DelayedActionController.AddTask(() =>
             {
                 var cell = Prop.Grid.AddProp(Prop, Prop.RandomModelIndex, RandomSpawnerHelper.RandomizePropTransform(pos, Prop, 50).GetAlignedToGround());
                 cell.UpdateProp();
                 // Random.Next uses an exclusive upper bound, so the Max values themselves are
                 // never rolled.
-                var contents = new List<EpicResource> { new EpicResource(toSpawn.Type, (byte)_random.Next(toSpawn.MinQuality, toSpawn.MaxQuality), _random.Next(toSpawn.MinQuantity, toSpawn.MaxQuantity)) };
+                var contents = new List<EpicResource> { new EpicResource(toSpawn.Type, quality, quantity) };
                 cell.Prop = new EpicContainerProp(cell, new EpicResourceContainer(contents));
                 // Sends the new container to the master server so it is registered as lootable.
                 My.Gamemode.MasterServer.SerializeAndPost("api/Containers/CreateLootingContainer/-1", PropObjectMapper.Map(cell));
@@ -382,6 +384,7 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.Epic.RandomPropsSpawner
             {
                 Type = token["GroupMachineName"].Type == JTokenType.Null ? null : EpicTypesClasses.TypeByName<GroupType>(token["GroupMachineName"].ToString()),
                 Weight = token["Weight"].ToObject<int>(),
+                Distance = token["Distance"].ToObject<int>(),
                 ExcludeType = token["GroupMachineName"].Type == JTokenType.Null ? ExcludeType.Player : ExcludeType.Group
             };
         }
