@@ -24,6 +24,8 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Settlement
         private float _borderUv;
         private float _borderHeight;
         private float _borderSize = 1.0f;
+        private List<bool> _pointHiddenFlags;
+        private List<bool> _builtHiddenPoints;
 
         public IReadOnlyList<AreaBorder.BorderPoint> BorderPoints => Points.Cast<AreaBorder.BorderPoint>().ToList().AsReadOnly();
 
@@ -72,12 +74,22 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Settlement
             int idx = Points.IndexOf(closestPoint);
             Helper.ShowArrowAtPoint(closestPoint.GetGroundTransform(), 0, -1);
 
-            // The point is inserted before validation and stays in place even when the outline is
+            // The point is inserted before validation and taken out again when the outline is
             // reported invalid.
             Add(newBorderPoint, idx + 1);
-            this.CalculatePolygon();
+            if (_pointHiddenFlags != null && idx >= 0 && idx < _pointHiddenFlags.Count)
+            {
+                _pointHiddenFlags.Insert(idx + 1, _pointHiddenFlags[idx]);
+            }
+            this.Recalculate();
             if (!ValidatePoints())
             {
+                this.RemovePoint(newBorderPoint);
+                if (_pointHiddenFlags != null && idx + 1 < _pointHiddenFlags.Count)
+                {
+                    _pointHiddenFlags.RemoveAt(idx + 1);
+                }
+                this.Recalculate();
                 SettlementAreaEditor.ErrorMessage("Polygon is not Valid");
                 return false;
             }
@@ -131,9 +143,15 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Settlement
             // The old flags are kept in a local and a fresh list is built, so every polygon vertex
             // gets a flag copied from the border point it came from.
             var hiddenPoints = this.HiddenPoints;
+            if (hiddenPoints != null && hiddenPoints != _builtHiddenPoints)
+            {
+                _pointHiddenFlags = new List<bool>(hiddenPoints);
+            }
             if (hiddenPoints != null)
             {
+                hiddenPoints = _pointHiddenFlags;
                 this.HiddenPoints = new List<bool>();
+                _builtHiddenPoints = this.HiddenPoints;
             }
 
             for (int i = 0; i < Points.Count; i++)
