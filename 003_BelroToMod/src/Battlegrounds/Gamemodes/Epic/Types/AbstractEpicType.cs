@@ -11,6 +11,8 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Types
         public bool EqualsIncludingGroup(AbstractEpicType obj)
         {
             if (this == obj) return true;
+            var group = obj as GroupType;
+            if (group != null && HasGroup(group)) return true;
             return false;
         }
 
