@@ -37,10 +37,10 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Controllers
         public void StartCrafting(EpicCharacter character, CraftingAction action, PropGridCellObject prop = null)
         {
             var craftingProcess = action.GetCraftingProcess(character, prop);
-            // The process is rejected when the action yields no process for this character, or
-            // when the prop sits on land owned by another player. Ground crafting (prop null)
-            // skips the ownership check.
-            if (craftingProcess == null || (prop != null && OwnershipGrid.BelongsToSomeoneElse(prop, character.Player)))
+            // The process is rejected when the action yields no process for this character, when
+            // it needs a production prop and none is given, or when the prop sits on land owned by
+            // another player. Ground crafting (prop null) skips the ownership check.
+            if (craftingProcess == null || (prop == null && action.PropForProduction != null) || (prop != null && OwnershipGrid.BelongsToSomeoneElse(prop, character.Player)))
             {
                 if (character.ControlledState == ControlledState.Player)
                 {

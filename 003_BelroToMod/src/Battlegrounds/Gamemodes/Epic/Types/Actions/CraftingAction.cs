@@ -93,7 +93,7 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Types.Actions
             if (tools.Contains(null)) return null;
             var cachedInventoryElements = new List<IInventoryElement>();
             // The prop restriction applies only when both a required prop and a prop are given; a
-            // null prop skips the check.
+            // null prop skips the check (the actions panel's colour), and StartCrafting refuses it.
             if (PropForProduction != null && prop != null)
             {
                 if (!PropForProduction.Matches(prop)) return null;
