@@ -13,9 +13,9 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Types.Actions.FormulasParsers
 
         protected override void Apply(HarvestingProcess context, Stack<float> stack)
         {
-            // Yield is null when the action has no yield type or none lies in range, so "yield"
-            // then dereferences null.
-            stack.Push(context.Yield.Quality);
+            // Yield is null when the action has no yield type or none lies in range; a missing
+            // yield then counts as quality zero.
+            stack.Push(context.Yield?.Quality ?? 0f);
         }
     }
 }
