@@ -134,8 +134,8 @@ namespace BelroTo.Mod.Battlegrounds.Logic.Battlegrounds
             this._currentRound.Timestamp = DateTime.UtcNow;
             this._currentRound.RoundDuration = (int)(DateTime.UtcNow - this.CurrentRoundStart).TotalSeconds;
             // Count team sizes
-            this._currentRound.Team1Players = this._players.Values.Count(a => a.Data.Team.Id == 1);
-            this._currentRound.Team2Players = this._players.Values.Count(a => a.Data.Team.Id == 2);
+            this._currentRound.Team1Players = this._players.Values.Count(a => a.Data.Team?.Id == 1);
+            this._currentRound.Team2Players = this._players.Values.Count(a => a.Data.Team?.Id == 2);
 
             this._currentRound.GameVersion = Game.ReleaseVersion;
             // Stats are mapped before disconnected players are removed, so players who left still
