@@ -59,7 +59,7 @@ namespace BelroTo.Mod.Battlegrounds.Logic
                 {
                     // Non-victim-team agents within 5 units, not counting the attacker, each get
                     // damage/6 + 1. For example, 15 damage gives each one 3.
-                    foreach (Agent agent in victim.Position.Translation.GetAgentInRange(AssistRadius, true).Where(agent => agent.IsAlive && agent.Get<HumanAgentData>().PlayerData.Team.Id != victim.Get<HumanAgentData>().PlayerData.Team.Id && agent.Get<HumanAgentData>() != source.Get<HumanAgentData>()).ToList())
+                    foreach (Agent agent in victim.Position.Translation.GetAgentInRange(AssistRadius, true).Where(agent => agent.IsAlive && agent.UserData is HumanAgentData && agent.Get<HumanAgentData>().PlayerData.Team.Id != victim.Get<HumanAgentData>().PlayerData.Team.Id && agent.Get<HumanAgentData>() != source.Get<HumanAgentData>()).ToList())
                     {
                         ((BattlegroundsPlayerData)agent.Get<HumanAgentData>().PlayerData).EarnXp(damage/6 + 1, Battlegrounds.XpRewards.Default);
                     }
@@ -70,6 +70,7 @@ namespace BelroTo.Mod.Battlegrounds.Logic
                 {
                     foreach (Agent agent in victim.Position.Translation.GetAgentInRange(RangedHitRadius, true).Where(agent =>
                         agent.IsAlive
+                        && agent.UserData is HumanAgentData
                         && agent.Get<HumanAgentData>().PlayerData.Team.Id != victim.Get<HumanAgentData>().PlayerData.Team.Id
                         && agent.Get<HumanAgentData>() != source.Get<HumanAgentData>()).ToList())
                     {
