@@ -102,6 +102,8 @@ namespace BelroTo.Mod.Battlegrounds.Logic.Combat.Horses
                 {
                     agent.Position = resultingTransform.ReplaceTranslation(resultingTransform.Translation - new Vector3(0, 0, hit.Distance));
                     data.IsOnGround = true;
+                    if (data.Velocity.Z < 0)
+                        data.Velocity = new Vector3(data.Velocity.XY, 0);
                     return;
                 }
                 else
@@ -116,6 +118,8 @@ namespace BelroTo.Mod.Battlegrounds.Logic.Combat.Horses
             // Past this point the target overlaps something, so the horse counts as grounded and
             // tries a step-up or slope follow.
             data.IsOnGround = true;
+            if (data.Velocity.Z < 0)
+                data.Velocity = new Vector3(data.Velocity.XY, 0);
 
             if (data.Velocity.LengthSqr() <= 0)
             {
@@ -163,8 +167,8 @@ namespace BelroTo.Mod.Battlegrounds.Logic.Combat.Horses
                 var diff = yPoint - oldY;
 
                 // Height moves toward the ground at 5 units per second; e.g. time 0.02 gives 0.1
-                // per sub-step, and a gap smaller than time snaps straight to the ground.
-                if (Math.Abs(diff) < time)
+                // per sub-step, and a gap smaller than one such step snaps straight to the ground.
+                if (Math.Abs(diff) < valueChange)
                 {
                     oldY = yPoint; //prevent value overshooting
                 }
