@@ -162,7 +162,9 @@ namespace BelroTo.Mod.Battlegrounds.Logic.Combat.Ranged.BowCombat.ActionHandlers
                     var pointergrabber = srcItem.Entity.Get<ProjectileData>();
                     if (agent != pointergrabber.SourceData.Agent) {
                         ArrowOnHitAgent(srcItem.Entity, agent, hitItem.EntityBodyInstance, data.Position);
-                        srcItem.Entity.TouchFound -= ArrowOnHitServer;
+                        if (pointergrabber.HitDetected) {
+                            srcItem.Entity.TouchFound -= ArrowOnHitServer;
+                        }
                     }
                 } else {
                     ArrowOnHitEntity(srcItem.Entity, hitItem.Entity, data.Position);
