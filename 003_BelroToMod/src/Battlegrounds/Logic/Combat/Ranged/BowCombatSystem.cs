@@ -67,9 +67,10 @@ namespace BelroTo.Mod.Battlegrounds.Logic.Combat.Ranged
 
             private void Update(float time)
             {
-                if (entity == null)
+                if (entity == null || !Helper.IsVisible(entity))
                 {
-                    BattleEvent.BattleFrameEnded(Update, false);
+                    entity = null;
+                    BattleEvent.BattleFrameStarted(Update, false);
                     return;
                 }
                 Life += time;
@@ -85,6 +86,10 @@ namespace BelroTo.Mod.Battlegrounds.Logic.Combat.Ranged
                     Velocity = Mathf.Clamp(length, 0, MAX_ARROW_SPEED) * direction;
                 }
                 lastPosition = entity.Position.Translation;
+                if (Life > 0.5f && Velocity.LengthSqr() < 0.1f)
+                {
+                    entity = null;
+                }
             }
         }
 
