@@ -134,9 +134,10 @@ namespace BelroTo.Mod.Battlegrounds.Logic.Combat.Ranged
 
             void Update(float time)
             {
-                if (entity == null)
+                if (entity == null || !entity.IsVisible())
                 {
-                    BattleEvent.BattleFrameEnded(Update, false);
+                    BattleEvent.BattleFrameStarted(Update, false);
+                    entity = null;
                     return;
                 }
 
@@ -152,6 +153,10 @@ namespace BelroTo.Mod.Battlegrounds.Logic.Combat.Ranged
                     Velocity = Mathf.Clamp(spd, 0, BOLT_MAX_SPEED) * nrom;
                 }
                 lastPosition = entity.Position.Translation;
+                if (Life > 0.5f && Velocity.LengthSqr() < 0.1f)
+                {
+                    entity = null;
+                }
             }
         }
     }
