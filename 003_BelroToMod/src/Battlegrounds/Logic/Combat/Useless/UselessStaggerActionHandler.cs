@@ -13,6 +13,7 @@ namespace BelroTo.Mod.Battlegrounds.Logic.Combat.Useless
         {
             if (Progress >= 1f)
             {
+                SetCollisions(true, true);
                 GetHandler<UselessIdleHandler>(CombatAction.Idle).SetIdle();
             }
         }
