@@ -114,10 +114,10 @@ namespace BelroTo.Mod.Battlegrounds.Logic.Commands
             if (menuOpen)
             {
                 // FastCommands that were not loaded from JSON are missing from _emoteActions, and
-                // pressing one throws KeyNotFoundException.
+                // pressing one does nothing.
                 foreach (var emoteCommand in EmoteCommandInputConfig.FastCommands)
                 {
-                    if (EmoteCommandInputHandler.KeyClicked(emoteCommand))
+                    if (EmoteCommandInputHandler.KeyClicked(emoteCommand) && _emoteActions.ContainsKey(emoteCommand))
                     {
                         EmoteCommand.SendToServer(_emoteActions[emoteCommand], _emoteNames[emoteCommand]);
 
@@ -132,7 +132,7 @@ namespace BelroTo.Mod.Battlegrounds.Logic.Commands
             {
                 foreach (var emoteCommand in EmoteCommandInputConfig.FastCommands)
                 {
-                    if (EmoteCommandInputHandler.KeyClicked(emoteCommand))
+                    if (EmoteCommandInputHandler.KeyClicked(emoteCommand) && _emoteActions.ContainsKey(emoteCommand))
                     {
                         EmoteCommand.SendToServer(_emoteActions[emoteCommand], _emoteNames[emoteCommand]);
                         PlayerControl.ResetMovement();
