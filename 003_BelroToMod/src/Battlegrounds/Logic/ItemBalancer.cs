@@ -209,11 +209,11 @@ namespace BelroTo.Mod.Battlegrounds.Logic
 				}
 			}
 
-			// This check runs after args[2] was already used as the weapon key, and args[3] is
-			// read even if fewer than four arguments were given.
-			if (args.Length > 2 && args[2] == "sort")
+			// args[2] is the weapon key, so the sort option follows it: "sort" at args[3] and the
+			// key at args[4].
+			if (args.Length > 4 && args[3] == "sort")
 			{
-				switch (args[3])
+				switch (args[4])
 				{
 					case "thdmg":
 						list = list.OrderBy(a => a.thurstDmg).ToList();
@@ -494,11 +494,10 @@ namespace BelroTo.Mod.Battlegrounds.Logic
 		{
 			public override void WriteJson(JsonWriter writer, object value, JsonSerializer serializer)
 			{
-				// JToken.FromObject serializes value with a fresh default serializer, not the one
-				// passed in, so this converter is not re-entered for the same object and
-				// Model/Body members inside are written with default settings, not through
-				// ModelBodyConverter.
-				JObject jo = (JObject)JToken.FromObject(value);
+				// JToken.FromObject serializes value with a separate serializer that carries only
+				// ModelBodyConverter, so this converter is not re-entered for the same object and
+				// Model/Body members inside are reduced to their paths.
+				JObject jo = (JObject)JToken.FromObject(value, JsonSerializer.Create(new JsonSerializerSettings { Converters = { new ModelBodyConverter() } }));
 				jo.WriteTo(writer);
 			}
 
