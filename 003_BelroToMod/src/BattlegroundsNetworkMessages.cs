@@ -399,9 +399,9 @@ namespace BelroTo.Mod {
 				if (connection != NetmsgConnection.Client) {
 					throw new Exception("Client-only method");
 				}
-				// First throws when no lobby player matches the id; the null-conditional below
-				// covers only a match that is not a LobbyPlayerData.
-				var player = BelroTo.Lobby.Players.First(data => data.Id == _playerId.Value) as LobbyPlayerData;
+				// The null-conditional below ignores the message when no lobby player matches the
+				// id or when the match is not a LobbyPlayerData.
+				var player = BelroTo.Lobby.Players.FirstOrDefault(data => data.Id == _playerId.Value) as LobbyPlayerData;
 				player?.SetProfession(_profession.Value);
 			}
 		}

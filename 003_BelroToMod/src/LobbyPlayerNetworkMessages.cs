@@ -37,9 +37,9 @@ namespace BelroTo.Mod
 					throw new Exception("Client-only method");
 				}
 				
-				// First throws when no player has the id; the null check only catches data that is
+				// The null check ignores the message when no player has the id or when the data is
 				// not LobbyPlayerData.
-				var playerData = BelroTo.Lobby.Players.First(data => data.Id == _playerId.Value) as LobbyPlayerData;
+				var playerData = BelroTo.Lobby.Players.FirstOrDefault(data => data.Id == _playerId.Value) as LobbyPlayerData;
 				if (playerData == null)
 					return;
 				
