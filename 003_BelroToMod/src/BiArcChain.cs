@@ -32,15 +32,16 @@ namespace BelroTo.Mod
             public static Vector2? intersectLines(Vector2 p1, Vector2 p2, Vector2 p3, Vector2 p4)
             {
                 // Reciprocal of the 2D cross product of the two line directions; parallel lines
-                // give a zero divisor, so denom is infinite and the guard below catches it.
-                var denom = 1.0f / ((p4.Y - p3.Y) * (p2.X - p1.X) - (p4.X - p3.X) * (p2.Y - p1.Y));
+                // give a zero divisor, which the guard below catches.
+                var cross = (p4.Y - p3.Y) * (p2.X - p1.X) - (p4.X - p3.X) * (p2.Y - p1.Y);
+                var denom = 1.0f / cross;
                 var ua = denom * ((p4.X - p3.X) * (p1.Y - p3.Y) - (p4.Y - p3.Y) * (p1.X - p3.X));
                 // This numerator is always zero, so ub is never a usable parameter and is only
                 // logged.
                 var ub = 1.0f / ((p4.Y - p3.Y) * (p4.X - p3.X) - (p4.X - p3.X) * (p4.Y - p3.Y));
                 DebugMessage.List(p1,p2,p3,p4,denom,ua,ub);
 
-                if (Math.Abs(denom) <1e-9) {
+                if (Math.Abs(cross) <1e-9 || float.IsNaN(ua) || float.IsInfinity(ua)) {
                     return null;
                 }
 
