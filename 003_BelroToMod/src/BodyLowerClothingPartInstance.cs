@@ -82,6 +82,9 @@ namespace BelroTo.Mod
 					{
 						Model sleeveCutoutModel = BasePart.GetSleevesCutoutModel(StyleId, 100, 100);
 
+						if (sleeveCutoutModel == null)
+							return;
+
 						if (AgentExtension.Get<HumanAgentData>(agent).BodyMorph != null)
 						{
 							sleeveCutoutModel = AgentExtension.Get<HumanAgentData>(agent).BodyMorph.GetBodyMorphModel(sleeveCutoutModel);
