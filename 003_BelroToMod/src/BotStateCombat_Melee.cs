@@ -307,6 +307,7 @@ using global::BelroTo.Sdk.Internals;
           break;
 
         case CombatAction.StanceSwitch:
+        case CombatAction.AttackReady:
           botOwner.HumanAgentData.Combat.SetIntendedAction(CombatAction.Null, -1);
           break;
 
