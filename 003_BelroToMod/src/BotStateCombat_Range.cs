@@ -92,7 +92,7 @@ using global::BelroTo.Sdk.Internals;
         {
           // Look at target, don't move
           var fromRotTransform = bot.Agent.Position;
-          fromRotTransform = fromRotTransform.LookAt(bot.Position);
+          fromRotTransform = fromRotTransform.LookAt(bot.TargetAgent.Position.Translation);
           bot.Agent.LookDir = fromRotTransform.Forward;
         }
       }
