@@ -79,14 +79,14 @@ namespace BelroTo.Mod
               var normalizedMoveVel = dir.Normalize();
 
               var dotBotTgt = toTarget.Dot(normalizedMoveVel);
-              var angleBotTgt = Mathf.Acos(Mathf.Clamp(dotBotTgt, -1, 1));
+              var angleBotTgt = Mathf.Acos(Mathf.Clamp(dotBotTgt, -1, 1)) * 180f / (float)global::System.Math.PI;
               var angleMargin = 15;
               if (angleBotTgt <= 90 - angleMargin || angleBotTgt >= 90 + angleMargin)
               {
                 moveflags |= dotBotTgt >= 0 ? AgentControlFlags.MoveForward : AgentControlFlags.MoveBackward;
               }
 
-              if ((angleBotTgt >= angleMargin) || (angleBotTgt <= 180 - angleMargin))
+              if ((angleBotTgt >= angleMargin) && (angleBotTgt <= 180 - angleMargin))
               {
                 var rightDirection = new Vector3(normalizedMoveVel.Y, -normalizedMoveVel.X, 0);
                 moveflags |= (toTarget.Dot(rightDirection) >= 0 ? AgentControlFlags.MoveRight : AgentControlFlags.MoveLeft);
