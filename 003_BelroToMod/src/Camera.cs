@@ -767,7 +767,7 @@ namespace BelroTo.Mod
             _mPanningCameraHorizontalRotationChange = Mathf.Clamp(_mPanningCameraHorizontalRotationChange, -maxRotationPerFrame, maxRotationPerFrame);
             _mPanningCameraVerticalRotationChange = Mathf.Clamp(_mPanningCameraVerticalRotationChange, -maxRotationPerFrame, maxRotationPerFrame);
 
-            AdvancedCameraControls = false;
+            AdvancedCameraControls = ToggleAdvancedCameraControls;
             if (AimingCamera)
             {
                 // While aiming, pitch is pinned to ±0.525 rad only when the change pushes further
@@ -1153,11 +1153,11 @@ namespace BelroTo.Mod
         {
             Gui.Message("Advanced Camera set: " + advanced, 0xffff0000);
             AdvancedCameraControls = advanced;
+            SetAdvancedCameraModeActive(advanced);
             // The frame-start update runs with zero frame time so the new mode takes effect at
             // once. The zero also reaches the listener-velocity division in SetCamera via
             // CameraOverride.
             BasicCameraUpdateFrameStart(0f);
-            SetAdvancedCameraModeActive(advanced);
         }
 
 
