@@ -193,7 +193,16 @@ namespace BelroTo.Mod
                 }
 
                 if (!task.canceled)
-                    task.function();
+                {
+                    // An exception from a queued function must not end the worker thread.
+                    try
+                    {
+                        task.function();
+                    }
+                    catch (Exception)
+                    {
+                    }
+                }
 
                 task.resetEvent.Set();
 
