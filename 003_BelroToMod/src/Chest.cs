@@ -199,8 +199,8 @@ namespace BelroTo.Mod
             CurrentStatus = Status.Opening;
             ActivatedPlayerId = agent.GetPlayerData<PlayerData>().Id;
             LastInteractedAgent = agent;
-            // If the agent dies mid-opening, it resets the chest. The handler is never removed, so
-            // it can fire again after the chest is open.
+            // If the agent dies mid-opening, it resets the chest. The handler is never removed; a
+            // later call for an agent that is no longer the opener is ignored.
             agent.Died += CancelInteraction;
         }
 
@@ -214,8 +214,14 @@ namespace BelroTo.Mod
         /// </summary>
         public void CancelInteraction(Agent a)
         {
+            // Calls for an agent other than the current opener are ignored.
+            if (a != LastInteractedAgent)
+            {
+                return;
+            }
+
             // The client or bot is told to stop only while the agent is still alive and valid. The
-            // chest state below is reset in every case.
+            // chest state below is reset in every other case.
             if (LastInteractedAgent != null && LastInteractedAgent.IsAlive && LastInteractedAgent.Id != -1)
             {
                 StopAgentOpening(false);
