@@ -185,13 +185,7 @@ namespace BelroTo.Mod
                 Vector3 directionChestFromPlayer = closest.VisualEntity.Position.Translation - Network.MyPlayer.Agent.Position.Translation;
                 float dot = Network.MyPlayer.Agent.Position.Forward.Dot(directionChestFromPlayer.Normalize());
                 float diffDot = (1 - dot);
-                if (diffDot > MAX_DOT)
-                {
-                    OpeningLabel.Visible = false;
-                    return;
-                }
-
-                OpeningLabel.Visible = true;
+                OpeningLabel.Visible = diffDot <= MAX_DOT;
 
                 var chestPos = closest.VisualEntity.Position.Translation;
                 Point chestScreenPos = new Point(World.View.Project(chestPos).XY);
