@@ -44,6 +44,8 @@ namespace BelroTo.Mod
         public List<RangedHitInfo> RangedHitInfos = new List<RangedHitInfo>();
         public string GameVersion = Sdk.Internals.Game.ReleaseVersion;
         private bool _statisticsTaskInProgress = false;
+        private List<MeleeHitInfo> _pendingMeleeHitInfos = new List<MeleeHitInfo>();
+        private List<RangedHitInfo> _pendingRangedHitInfos = new List<RangedHitInfo>();
         public double LastTimeSwitchedWeapon;
         public Battlegrounds.Logic.Combat.Melee.TargetLocker TargetLocker;
 
@@ -316,6 +318,10 @@ namespace BelroTo.Mod
                 if (CollectHitStatistics && (RangedHitInfos.Count > 20 || MeleeHitInfos.Count > 20) && !_statisticsTaskInProgress)
                 {
                     _statisticsTaskInProgress = true;
+                    _pendingMeleeHitInfos = MeleeHitInfos.ToList();
+                    _pendingRangedHitInfos = RangedHitInfos.ToList();
+                    MeleeHitInfos.Clear();
+                    RangedHitInfos.Clear();
                     new Task(() => SendHitStatistics()).Start();
                 }
             }
@@ -380,8 +386,8 @@ namespace BelroTo.Mod
         }
 
         /// <summary>
-        /// Builds the summary from the buffered hit records and then empties both lists. The lists
-        /// are shared with the frame loop while this runs on a task.
+        /// Builds the summary from the batch of hit records taken from the frame loop before the
+        /// task started, and then empties that batch.
         /// </summary>
         private void SendHitStatistics()
         {
@@ -394,14 +400,14 @@ namespace BelroTo.Mod
                 {
                     GameVersion = GameVersion
                 };
-                dataToSend.MeleeHitInfos = MeleeHitInfos
+                dataToSend.MeleeHitInfos = _pendingMeleeHitInfos
                     .Select(a => a.Map())
                     .ToList();
-                dataToSend.RangedHitInfos = RangedHitInfos
+                dataToSend.RangedHitInfos = _pendingRangedHitInfos
                     .Select(a => a.Map())
                     .ToList();
-                MeleeHitInfos.Clear();
-                RangedHitInfos.Clear();
+                _pendingMeleeHitInfos.Clear();
+                _pendingRangedHitInfos.Clear();
 
                 Logger.Info($"SendHitStatistics end, sent {dataToSend.MeleeHitInfos.Count + dataToSend.RangedHitInfos.Count}");
             }
