@@ -78,8 +78,8 @@ namespace BelroTo.Mod
             private IntNetworkElementBits _health;
             public SetAgentHealthNetworkAction()
             {
-                // The 10-bit agent id gives 1024 values.
-                _agent = new IntNetworkElementBits(this, 10);
+                // The 11-bit agent id gives 2048 values, the same width SpawnAgent uses.
+                _agent = new IntNetworkElementBits(this, 11);
                 // The -400 offset on health lets values below zero be sent within the 10-bit
                 // field.
                 _health = new IntNetworkElementBits(this, 10, -400);
@@ -105,7 +105,7 @@ namespace BelroTo.Mod
             private IntNetworkElementBits _hp;
             public SetAgentShieldNetworkAction()
             {
-                _agent = new IntNetworkElementBits(this, 10);
+                _agent = new IntNetworkElementBits(this, 11);
                 // Shield hp uses the same 10-bit, -400 encoding as agent health.
                 _hp = new IntNetworkElementBits(this, 10, -400);
             }
