@@ -107,8 +107,8 @@ namespace BelroTo.Mod
                 orderby p.Position.Translation.X * p.Position.Translation.Y
                 select p.Position.Translation).ToList();
             Game.Message("reinforcementFlags count " + reinforcementFlags.Count);
-            reinforcementFlags.First();
-            reinforcementFlags.Last();
+            reinforcementFlags.FirstOrDefault();
+            reinforcementFlags.LastOrDefault();
 
             // Index 0 is the unassigned team, so team ids 1 and 2 match their array positions.
             BelroTo.Game.Teams = new Team[]
