@@ -120,8 +120,8 @@ namespace BelroTo.Mod
         public DebugInformation(GuiHorizontalAlignment alignment, GuiVerticalAlignment vertical, bool disable = false)
         {
             Disabled = disable;
-            // Alignments stay at their defaults in this case, so ShowPanel would register a null
-            // panel under a name built from them.
+            // Alignments stay at their defaults in this case, and ShowPanel does nothing because
+            // no panel is created.
             if (Sdk.Internals.Game.IsDedicatedServer | disable)
             {
                 return;
@@ -133,7 +133,7 @@ namespace BelroTo.Mod
 
         public void ShowPanel()
         {
-            if (Sdk.Internals.Game.IsDedicatedServer)
+            if (Sdk.Internals.Game.IsDedicatedServer || _debugPanel == null)
             {
                 return;
             }
