@@ -133,15 +133,16 @@ namespace BelroTo.Mod
             point.PointStatus = ActivatableCapturablePoint.Status.Activating;
         }
 
-        public static void PointCapturedClient(int pointId, int playerId)
+        public static void PointCapturedClient(int pointId, int teamId)
         {
-            Sdk.Internals.Game.Message("PointCapturedClient " + pointId + " " + playerId);
+            Sdk.Internals.Game.Message("PointCapturedClient " + pointId + " " + teamId);
             var point = BelroTo.Game.NewCapturablePointsManager.ActivatableCapturablePoints.FirstOrDefault(p => p.Id == pointId);
             if (point == null)
                 throw new System.SystemException("PointCapturedClient fails");
 
             point.Enabled = true;
-            point.PointStatus = ActivatableCapturablePoint.Status.Activating;
+            point.TeamHolder = BelroTo.Game.Teams[teamId];
+            point.PointStatus = ActivatableCapturablePoint.Status.Inactive;
         }
 
         /// <summary>
