@@ -394,11 +394,12 @@ namespace BelroTo.Mod
             }
             else
             {
-                var files = Directory.GetFiles(Path.GetDirectoryName(backupMapPath + playerName + "/"), "*.*", SearchOption.AllDirectories);
+                var backupDir = Path.GetDirectoryName(backupMapPath + playerName + "/");
+                var files = Directory.GetFiles(backupDir, "*.*", SearchOption.AllDirectories);
                 foreach (var filePath in files)
                 {
                     if (!filePath.EndsWith(".gz") || filePath.StartsWith("_sync")) continue;
-                    ReadGzipFile(filePath, editingmapPath + "/" + filePath.Replace(backupMapPath + playerName + "\\", ""));
+                    ReadGzipFile(filePath, editingmapPath + "/" + filePath.Replace(backupDir + Path.DirectorySeparatorChar, ""));
                 }
             }
             return true;
