@@ -135,6 +135,8 @@ namespace BelroTo.Mod
             var availableChests = _remainingWorldSpawns.Where(a => GeomHelper.GetDistance(a.Position.Translation, lastWorldChestSpawn) > AverageChestDistance / 2.0f).ToList();
             if (availableChests.Count == 0)
                 availableChests = _remainingWorldSpawns;
+            if (availableChests.Count == 0)
+                return;
 
             // The chosen point is not taken out of the free list here, unlike arena spawns.
             var piontTube = availableChests[_random.Next(availableChests.Count)];
