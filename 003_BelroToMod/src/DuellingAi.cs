@@ -37,10 +37,10 @@ namespace BelroTo.Mod {
                 return;
 
             var botPosition = BotAgent.Position;
-            // When a rally point is set, the bot looks from the rally point toward the rally
-            // point's own position instead of toward the target.
+            // When a rally point is set, the bot looks from its own position toward the rally
+            // point instead of toward the target.
             if (BotsRallyPoint != Transform.Identity) {
-                botPosition = BotsRallyPoint;
+                botPosition = BotAgent.Position;
             }
 
             var targetPosition = TargetAgent.Position.Translation;
