@@ -33,7 +33,8 @@ namespace BelroTo.Mod
             // ignored once a request is pending, so repeated presses send a single ReadyToSpawn.
             if (Network.MyPlayer.Agent == null || Network.MyPlayer.Agent.IsDead)
             {
-                if (Network.MyPlayer.Get<EpicBattlePlayerData>().Company.Tickets > 0 && !Network.MyPlayer.Get<EpicBattlePlayerData>().AwaitingSpawn &&
+                if (Network.MyPlayer.Get<EpicBattlePlayerData>().Company != null &&
+                    Network.MyPlayer.Get<EpicBattlePlayerData>().Company.Tickets > 0 && !Network.MyPlayer.Get<EpicBattlePlayerData>().AwaitingSpawn &&
                     InputHandler.KeyClicked(KeyCode.Space))
                 {
                     // Set locally before sending so the GUI switches to "Respawn soon" at once,

@@ -57,7 +57,7 @@ namespace BelroTo.Mod
                 {
                     // Tickets are per company, so once the company reaches zero no member can
                     // respawn.
-                    if (Network.MyPlayer.Get<EpicBattlePlayerData>().Company.Tickets > 0)
+                    if (Network.MyPlayer.Get<EpicBattlePlayerData>().Company?.Tickets > 0)
                     {
                         if (Network.MyPlayer.Get<EpicBattlePlayerData>().AwaitingSpawn)
                         {

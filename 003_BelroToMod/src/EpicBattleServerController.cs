@@ -246,12 +246,12 @@ namespace BelroTo.Mod
             EpicBattleTeam team2 = BelroTo.EpicBattle.GetTeam(2);
             team1.CalculateSpawnsLeft();
             team2.CalculateSpawnsLeft();
-            // The cast assumes every player has EpicBattlePlayerData with a company; a player
-            // without one throws here.
+            // The cast assumes every player has EpicBattlePlayerData; a player without a company
+            // is sent 0 company tickets.
             foreach (PlayerData playerData in BelroTo.Game.Players)
             {
                 var battlePlayerData = (EpicBattlePlayerData)playerData;
-                EpicBattleStateSyncNetworkMessages.UpdateTickets.SendToClient(playerData.Player, team1.SpawnsLeft, team2.SpawnsLeft, battlePlayerData.Company.Tickets);
+                EpicBattleStateSyncNetworkMessages.UpdateTickets.SendToClient(playerData.Player, team1.SpawnsLeft, team2.SpawnsLeft, battlePlayerData.Company?.Tickets ?? 0);
             }
         }
 

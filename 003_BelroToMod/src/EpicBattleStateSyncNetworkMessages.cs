@@ -100,9 +100,10 @@ namespace BelroTo.Mod
                 BelroTo.EpicBattle.GetTeam(1).SpawnsLeft = _team1Tickets.Value;
                 BelroTo.EpicBattle.GetTeam(2).SpawnsLeft = _team2Tickets.Value;
 
-                // Assumes the local player already has EpicBattlePlayerData with a company; if
-                // either is missing, this throws.
-                Network.MyPlayer.Get<EpicBattlePlayerData>().Company.Tickets = _playersCompanyTickets.Value;
+                // Assumes the local player already has EpicBattlePlayerData, else this throws; a
+                // player without a company has no company tickets to set.
+                if (Network.MyPlayer.Get<EpicBattlePlayerData>().Company != null)
+                    Network.MyPlayer.Get<EpicBattlePlayerData>().Company.Tickets = _playersCompanyTickets.Value;
                 BelroTo.EpicBattle.ClientController.OnTicketsUpdated();
             }
         }
