@@ -91,7 +91,7 @@ namespace BelroTo.Mod
             CombatSkills = dto.CombatSkills;
             Team = BelroTo.EpicBattle.EpicBattleTeams.First(team => team.KingdomId == dto.KingdomId);
             // A matching join code takes priority over the automatic choice.
-            Company = EpicBattleTeam.Companies.FirstOrDefault(company => company.JoinCode == dto.JoinCode);
+            Company = EpicBattleTeam.Companies.FirstOrDefault(company => !string.IsNullOrWhiteSpace(dto.JoinCode) && company.JoinCode == dto.JoinCode);
 
             if (Company == null)
             {
