@@ -388,9 +388,9 @@ namespace BelroTo.Mod
                 return;
 
             Game.Message("Player connected: " + player.Name);
-            // The Steam id goes through SuperKludge.ProcessSteamId before use as a key. Add throws
-            // if the same player connects again before the batch is sent.
-            _playersToInit.Add(SuperKludge.ProcessSteamId(player.SteamId), player);
+            // The Steam id goes through SuperKludge.ProcessSteamId before use as a key. A player
+            // who connects again before the batch is sent replaces the earlier connection.
+            _playersToInit[SuperKludge.ProcessSteamId(player.SteamId)] = player;
         }
 
         public override void OnRoundEnd()

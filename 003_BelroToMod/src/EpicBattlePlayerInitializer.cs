@@ -39,9 +39,9 @@ namespace BelroTo.Mod
 
         private void OnPlayerConnected(Player player)
         {
-            // Add throws if the same processed id is already waiting, for example on a quick
-            // reconnect before the batch is sent.
-            _playersAwaitingInitialization.Add(SuperKludge.ProcessSteamId(player.SteamId), player);
+            // A newer connection replaces one with the same processed id that is already waiting,
+            // for example on a quick reconnect before the batch is sent.
+            _playersAwaitingInitialization[SuperKludge.ProcessSteamId(player.SteamId)] = player;
         }
 
         private void Update(float time)
@@ -77,9 +77,9 @@ namespace BelroTo.Mod
                         // Throws if the server returns a SteamId that was not in this request.
                         Player pl = copy[playerDto.SteamId];
 
-                        // This return also skips every later player in the batch, not just this
-                        // one.
-                        if (!pl.Valid) return;
+                        // Only this player is skipped; later players in the batch are still
+                        // handled.
+                        if (!pl.Valid) continue;
 
                         // A KingdomId of -1 marks a player who has no place in this battle.
                         if (playerDto.KingdomId == -1)
