@@ -169,8 +169,8 @@ namespace BelroTo.Mod
                 CreateSpawnPosition(troopsDto, teamOnePositionCounter++, companyIdCounter++, 2);
             }
 
-            // Divides by the number of companies with tickets, so a team whose companies all have
-            // zero tickets throws DivideByZeroException.
+            // Divides by the number of companies with tickets; a team whose companies all have
+            // zero tickets gets no slots.
             DefineMaxPlayersForTeam(battle.GetTeam(1));
             DefineMaxPlayersForTeam(battle.GetTeam(2));
 
@@ -181,7 +181,7 @@ namespace BelroTo.Mod
         {
             int notEmptyCompanies = team.Companies.Count(company => company.Tickets > 0);
 
-            int playersPerCompany = MapPlayersPerTeam / notEmptyCompanies;
+            int playersPerCompany = notEmptyCompanies > 0 ? MapPlayersPerTeam / notEmptyCompanies : 0;
             foreach (EpicBattleCompany company in team.Companies)
             {
                 company.MaxPlayers = playersPerCompany;
