@@ -34,9 +34,10 @@ namespace BelroTo.Mod
                 _company = value;
                 _company?.AddPlayer(this);
 
-                // Clients are sent the new company id, or -1 when the player has no company.
-                if(Network.IsServer)
-                    EpicBattleStateSyncNetworkMessages.PlayerChangedCompany.SendToInitializedClientsExcludeServer(_company == null ? -1 : _company.Id);
+                // Clients are sent the player's id and the new company id, or -1 when the player
+                // has no company; only once the player has its id, as clients know it.
+                if(Network.IsServer && Initialized)
+                    EpicBattleStateSyncNetworkMessages.PlayerChangedCompany.SendToInitializedClientsExcludeServer(Id, _company == null ? -1 : _company.Id);
             }
         }
         

@@ -17,7 +17,7 @@ namespace BelroTo.Mod
         public static AbstractNetmsgAction PlayerChangedCompany { get; private set; }
 
         /// <summary>
-        /// PlayerChangedCompany is never assigned here, so it stays null unless set elsewhere.
+        /// Creates one instance of each message and stores it in the static properties.
         /// </summary>
         public EpicBattleStateSyncNetworkMessages()
         {
@@ -25,6 +25,7 @@ namespace BelroTo.Mod
             StateChanged = new BattleStateChanged();
             UpdateTickets = new UpdateTicketsCount();
             CompanyChanhed = new CompanyChanged();
+            PlayerChangedCompany = new PlayerChangedCompanyNetworkAction();
         }
 
         /// <summary>
