@@ -66,9 +66,9 @@ namespace BelroTo.Mod.GameModes.ConquestBattle
         {
             Marker = MarkersHelper.CreateLandMarker(MarkersHelper.CreateSquarePolygon(Position),
                 GuiColor.Transparent.Value, 20);
-            // This writes to Entity, not Marker, so Entity must already be set before AddMarker is
-            // called.
-            Entity.UserData = BindedSpawnpoint;
+            // This writes to the marker just created, so the marker carries its bound
+            // spawnpoint.
+            Marker.UserData = BindedSpawnpoint;
             
         }
 
