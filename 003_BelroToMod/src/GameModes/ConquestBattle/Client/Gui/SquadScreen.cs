@@ -240,6 +240,7 @@ namespace BelroTo.Mod.GameModes.ConquestBattle.Client.Gui
             _checkboxInviteOnly.Checked = false;
             _buttonCreate.Visible = true;
             _buttonUpdate.Visible = false;
+            _buttonJoin.Visible = false;
             _panelSettings.Visible = true;
             _panelMemberList.Visible = false;
         }
