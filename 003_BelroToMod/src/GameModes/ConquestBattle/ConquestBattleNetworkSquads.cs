@@ -97,7 +97,7 @@ namespace BelroTo.Mod.GameModes.ConquestBattle
                 var squad = ConquestControllers.Squads.Squads.FirstOrDefault(s => s.Id == _squadId.Value);
                 var waypoint = _waypoint.Value;
 
-                if (connection == NetmsgConnection.Server)
+                if (connection == NetmsgConnection.Server && squad != null && squad.SquadLeader?.PlayerId == sender.Id)
                 {
                     ConquestControllers.Squads.SetSquadWaypoint(squad, waypoint);
                 }
@@ -155,7 +155,7 @@ namespace BelroTo.Mod.GameModes.ConquestBattle
                 var squad = ConquestControllers.Squads.Squads.FirstOrDefault(s => s.Id == _squadId.Value);
                 var playerId = _playerId.Value;
 
-                if (squad != null)
+                if (squad != null && squad.SquadLeader?.PlayerId == sender.Id)
                 {
                     ConquestControllers.Squads.PlayerLeftSquad(playerId, squad);
                 }
@@ -208,7 +208,7 @@ namespace BelroTo.Mod.GameModes.ConquestBattle
                 var squad = ConquestControllers.Squads.Squads.FirstOrDefault(s => s.Id == _squadId.Value);
                 var playerId = _playerId.Value;
 
-                if (squad != null)
+                if (squad != null && squad.SquadLeader?.PlayerId == sender.Id)
                 {
                     squad.BannedPlayers.Add(playerId);
 
@@ -368,7 +368,7 @@ namespace BelroTo.Mod.GameModes.ConquestBattle
 
                 if (connection == NetmsgConnection.Server)
                 {
-                    ConquestControllers.Squads.PlayerLeftSquad(memberId, squad);
+                    ConquestControllers.Squads.PlayerLeftSquad(sender.Id, squad);
                 }
 
                 if (connection == NetmsgConnection.Client)
@@ -452,6 +452,11 @@ namespace BelroTo.Mod.GameModes.ConquestBattle
                 var squadLeader = Network.Players.FirstOrDefault(p => p.Id == squadLeaderId);
 
                 string error = null;
+
+                if (!ConquestControllers.Squads.Squads.Any(s => s.SquadLeader != null && s.SquadLeader.PlayerId == squadLeaderId && s.Members.Any(m => m.PlayerId == sender.Id)))
+                {
+                    error = "not your squad leader!";
+                }
 
                 if (squadLeader == null || !squadLeader.Get<ConquestBattlePlayerData>().IsAlive())
                 {
