@@ -86,19 +86,18 @@ namespace BelroTo.Mod.GameModes.ConquestBattle
                 if (delta != 0)
                 {
                     var team = delta < 0 ? ConquestBattle.GetTeam(1) : ConquestBattle.GetTeam(2);
-                    // The drain is not clamped, so a team with 1 point and a delta of 3 ends at
-                    // -2.
+                    // The drain is clamped at zero, so a team with 1 point and a delta of 3 ends at
+                    // 0.
                     if (team.VictoryPoints > 0)
                     {
                         updated = true;
-                        team.VictoryPoints -= Math.Abs(delta);
+                        team.VictoryPoints = Math.Max(0, team.VictoryPoints - Math.Abs(delta));
                     }
                 }
 
                 if (updated) ConquestBattleNetworkTeamSync.SynchronizeVictoryPointsCount.SendToInitializedClientsExcludeServer(ConquestBattle.GetTeam(1).VictoryPoints, ConquestBattle.GetTeam(2).VictoryPoints);
 
-                // Depletion fires only on exactly zero and at most once per team, so an overshoot
-                // below zero never triggers it.
+                // Depletion fires when the points reach zero, at most once per team.
                 if (ConquestBattle.GetTeam(1).VictoryPoints == 0 && !_team1PointsDepleted)
                 {
                     _team1PointsDepleted = true;
