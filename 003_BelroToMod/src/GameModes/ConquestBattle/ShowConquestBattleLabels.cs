@@ -48,6 +48,7 @@ namespace BelroTo.Mod.GameModes.ConquestBattle
 
             // Starts at pi so the first agent within the right angle range sets the minimum.
             var minAngle = Math.PI;
+            var visibleAllies = new HashSet<int>();
 
             foreach (var agent in World.Agents
                 .Where(agent =>
@@ -65,18 +66,19 @@ namespace BelroTo.Mod.GameModes.ConquestBattle
                 // The result is the angle between the camera forward vector and the direction to
                 // the agent: 0 when straight ahead, pi when directly behind.
                 var angle = Math.Abs(MathHelper.SafeAcos(cameraRotation.Dot((cameraPosition - agent.Position.Translation).Normalize())) - Math.PI);
-                // minAngle is shared across the loop, so once one ally is in front, every later
-                // ally passes the check below even if it is behind the camera.
+                // minAngle is shared across the loop; the check below uses this ally's own angle,
+                // so an ally behind the camera gets no label.
                 if (angle < minAngle && angle < Math.PI / 2)
                 {
                     minAngle = angle;
                 }
 
 
-                if (minAngle < Math.PI / 2)
+                if (angle < Math.PI / 2)
                 {
-                    // Labels are cached per agent id and created once; they are only removed in
-                    // RemoveLeftoverLabel, not when the ally dies, leaves range or turns away.
+                    visibleAllies.Add(agent.Id);
+                    // Labels are cached per agent id and created once; they are removed when the
+                    // ally dies, leaves range or turns away, and in RemoveLeftoverLabel.
                     if (!_allyPlayers.TryGetValue(agent.Id, out GuiObject playerLabel))
                     {
                         playerLabel = BelroTo.Game.ClientEntity.Gui.Add(agent.Player.Name);
@@ -97,6 +99,12 @@ namespace BelroTo.Mod.GameModes.ConquestBattle
                     playerLabel.WidgetPosition = objectPosScreenSafe * 100;
                     playerLabel.UpdateWidget();
                 }
+            }
+
+            foreach (var id in _allyPlayers.Keys.Where(id => !visibleAllies.Contains(id)).ToList())
+            {
+                BelroTo.Game.ClientEntity.Gui.Remove(_allyPlayers[id]);
+                _allyPlayers.Remove(id);
             }
         }
 
@@ -125,7 +133,7 @@ namespace BelroTo.Mod.GameModes.ConquestBattle
                 var objectPosScreenSafe = World.View.Project(position + new Vector3(0, 0, 2)).XY;
 
                 // Distance on the ground plane, truncated to whole metres; currentAgent must be
-                // non-null, which every caller checks except the waypoint one.
+                // non-null, which every caller checks.
                 int distance = (int)position.GetDistance2D(currentAgent.Position.Translation);
 
                 if (widget == null)
@@ -159,7 +167,8 @@ namespace BelroTo.Mod.GameModes.ConquestBattle
         {
             if (Client.PlayerSquad == null
                 || Client.ClientState != ConquestClientState.InGame
-                || Client.PlayerSquad.Waypoint.Equals(Vector3.Zero))
+                || Client.PlayerSquad.Waypoint.Equals(Vector3.Zero)
+                || Network.MyPlayer.Agent == null)
             {
                 return;
             }

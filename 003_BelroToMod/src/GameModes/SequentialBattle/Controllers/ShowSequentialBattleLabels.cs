@@ -177,6 +177,7 @@ namespace BelroTo.Mod.GameModes.SequentialBattle.Controllers
 
             // Starts at pi so the first ally in view always sets the smallest deviation.
             double leastDeviation = Math.PI;
+            var visibleAllies = new HashSet<int>();
 
             foreach(Agent a in World.Agents.Where(agent =>
                     agent.IsAlive && agent.Valid &&
@@ -196,11 +197,12 @@ namespace BelroTo.Mod.GameModes.SequentialBattle.Controllers
                     leastDeviation = deviation;
                 }
 
-                // leastDeviation is kept across the loop, so once any ally is in front, later
-                // allies still get widgets even if they are behind the camera.
-                if(leastDeviation < Math.PI / 2)
+                // leastDeviation is kept across the loop; the check below uses this ally's own
+                // deviation, so an ally behind the camera gets no widget.
+                if(deviation < Math.PI / 2)
                 {
                     GuiObject allyWidget;
+                    visibleAllies.Add(a.Id);
 
                     // Widgets are cached by agent id and created only the first time an ally is
                     // seen.
@@ -223,6 +225,12 @@ namespace BelroTo.Mod.GameModes.SequentialBattle.Controllers
                     allyWidget.WidgetPosition = allyPosition * 100f;
                     allyWidget.UpdateWidget();
                 }
+            }
+
+            foreach(var id in _allyPlayers.Keys.Where(id => !visibleAllies.Contains(id)).ToList())
+            {
+                BelroTo.Game.ClientEntity.Gui.Remove(_allyPlayers[id]);
+                _allyPlayers.Remove(id);
             }
         }
 
