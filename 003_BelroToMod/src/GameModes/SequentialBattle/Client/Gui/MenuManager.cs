@@ -53,11 +53,11 @@ namespace BelroTo.Mod.GameModes.SequentialBattle.Client.Gui
         private void Update(float time)
         {
             // The scoreboard opens while its key is held or while the Scoreboard screen is
-            // selected, and closes only when both are false. ClientState is left alone in Menu and
+            // selected in the shown menu, and closes only when both are false. ClientState is left alone in Menu and
             // MapMode so the scoreboard never pulls the player out of those states.
             if (!_scoreboardScreen.Visible)
             {
-                if (MappedInputHandler.KeyDown(MappedInputKey.Scoreboard, true) || _selectedScreen == MenuAction.Scoreboard)
+                if (MappedInputHandler.KeyDown(MappedInputKey.Scoreboard, true) || IsInScoreboard())
                 {
                     // The data source is rebuilt each time the scoreboard opens, not every frame,
                     // so figures stay fixed until it is closed and reopened.
@@ -70,7 +70,7 @@ namespace BelroTo.Mod.GameModes.SequentialBattle.Client.Gui
             }
             else if (_scoreboardScreen.Visible
               && !MappedInputHandler.KeyDown(MappedInputKey.Scoreboard, true)
-              && _selectedScreen != MenuAction.Scoreboard)
+              && !IsInScoreboard())
             {
                 _scoreboardScreen.Visible = false;
 
