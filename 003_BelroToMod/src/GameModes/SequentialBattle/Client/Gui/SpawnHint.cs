@@ -25,7 +25,7 @@ namespace BelroTo.Mod.GameModes.SequentialBattle.Client.Gui
 
             _title = new Label { Font = Appearances.SongStd.Regular(35), ForeColor = Colors.TrueWhite, Size = new Size(0, 45), Dock = DockStyle.Fill };
 
-            _subTitle2 = new Label { Font = Appearances.SongStd.Regular(25), ForeColor = new Color(180, 180, 180), Size = new Size(0, -30), Dock = DockStyle.Bottom };
+            _subTitle2 = new Label { Font = Appearances.SongStd.Regular(25), ForeColor = new Color(180, 180, 180), Size = new Size(0, 30), Dock = DockStyle.Bottom };
 
             Children.Add(_subTitle, _title, _subTitle2);
         }
