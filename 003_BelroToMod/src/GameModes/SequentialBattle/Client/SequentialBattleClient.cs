@@ -246,7 +246,7 @@ namespace BelroTo.Mod.GameModes.SequentialBattle.Client {
 
             // Stops the per-frame Update, so input, HUD data and input locks are no longer
             // refreshed after the UI is hidden.
-            BattleEvent.BattleFrameEnded(Update, false);
+            BattleEvent.BattleFrameStarted(Update, false);
 
             if (StrategicMap.isActive)
             {
@@ -841,9 +841,9 @@ namespace BelroTo.Mod.GameModes.SequentialBattle.Client {
         public void SwitchToSpawnedMode()
         {
             // Spawning closes an open menu and forces ClientState to None, even from map mode.
-            if (Menu.Visible)
+            if (_menu.Visible)
             {
-                Menu.Visible = false;
+                _menu.Visible = false;
                 _menuWindow.Close();
             }
             ClientState = ClientState.None;
