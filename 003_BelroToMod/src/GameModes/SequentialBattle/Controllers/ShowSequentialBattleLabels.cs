@@ -51,11 +51,17 @@ namespace BelroTo.Mod.GameModes.SequentialBattle.Controllers
         public void RegisterEvents()
         {
             BattleEvent.BattleFrameStarted(UpdateSpawnPointFlags, true);
+            BattleEvent.BattleFrameStarted(UpdateContestedPoint, true);
+            BattleEvent.BattleFrameStarted(UpdateBases, true);
+            BattleEvent.BattleFrameStarted(UpdateAlliesLabels, true);
         }
 
         public void UnRegisterEvents()
         {
             BattleEvent.BattleFrameStarted(UpdateSpawnPointFlags, false);
+            BattleEvent.BattleFrameStarted(UpdateContestedPoint, false);
+            BattleEvent.BattleFrameStarted(UpdateBases, false);
+            BattleEvent.BattleFrameStarted(UpdateAlliesLabels, false);
         }
 
         /// <summary>
