@@ -46,7 +46,7 @@ namespace BelroTo.Mod.GameModes.SequentialBattle.NetworkInteraction
 				}
 				var id = this._playerDataId.Value;
 				var data = BelroTo.Game.Players.FirstOrDefault(l => l.Id == id);
-				if (data == null)
+				if (data == null || (sender != null && sender.Get<PlayerData>() != data))
 				{
 					return;
 				}
