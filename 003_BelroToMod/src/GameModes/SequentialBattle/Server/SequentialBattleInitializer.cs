@@ -134,11 +134,11 @@ namespace BelroTo.Mod.GameModes.SequentialBattle.Server
                 prefixLength = ObjectivePropNameRaid.Length;
             }
 
-            // Base lookup uses Contains, not StartsWith, so "raidbase_defenders" also matches
-            // "base_defenders". Whichever matching prop comes first is taken. If no base prop
+            // Base lookup uses Contains, not StartsWith, and skips raid base props such as
+            // "raidbase_defenders". Whichever matching prop comes first is taken. If no base prop
             // exists, the next lines throw.
-            Prop enemyBasePositionProp = World.Props.FirstOrDefault(p => Helper.Name(p).Contains(MainBasePropNameTeam2));
-            Prop playerBasePositionProp = World.Props.FirstOrDefault(p => Helper.Name(p).Contains(MainBasePropNameTeam1));
+            Prop enemyBasePositionProp = World.Props.FirstOrDefault(p => Helper.Name(p).Contains(MainBasePropNameTeam2) && !Helper.Name(p).Contains(MainBasePropNameTeam2Raid));
+            Prop playerBasePositionProp = World.Props.FirstOrDefault(p => Helper.Name(p).Contains(MainBasePropNameTeam1) && !Helper.Name(p).Contains(MainBasePropNameTeam1Raid));
             Prop enemyBasePositionPropRaid = null;
             Prop playerBasePositionPropRaid = null;
             if (Controllers.SequentialControllers.SequentialBattle.IsRaidMode)
