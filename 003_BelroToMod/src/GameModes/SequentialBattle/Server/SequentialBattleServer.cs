@@ -30,6 +30,8 @@ namespace BelroTo.Mod.GameModes.SequentialBattle.Server
 
         public List<Polygon> MapAreaPolygons;
 
+        private bool _skipBattleEndOnLoss;
+
         public SequentialBattleServer()
         {
             // Self is set first so that anything created below can already reach this instance.
@@ -123,9 +125,12 @@ namespace BelroTo.Mod.GameModes.SequentialBattle.Server
             }
 
             // Winner id 0 tells clients the battle ended with no winning team.
-            SequentialBattleState.BattleFinishedMessage
-                .SendToInitializedClientsExcludeServer(0);
-            My.Gamemode.BattlegroundsServerController.OnBattleEnd();
+            if (!_skipBattleEndOnLoss)
+            {
+                SequentialBattleState.BattleFinishedMessage
+                    .SendToInitializedClientsExcludeServer(0);
+                My.Gamemode.BattlegroundsServerController.OnBattleEnd();
+            }
         }
 
         public void OnTeamWin(SequentialBattleTeam team)
@@ -215,15 +220,23 @@ namespace BelroTo.Mod.GameModes.SequentialBattle.Server
         }
 
         /// <summary>
-        /// In raid mode a draw counts as a defender win: team 1 wins and team 2 loses, which ends
-        /// the battle on both calls.
+        /// In raid mode a draw counts as a defender win: team 1 wins and team 2 loses, and the
+        /// battle ends once, with team 1 as the winner.
         /// </summary>
         public void OnTeamsDraw(List<SequentialBattleTeam> teams)
         {
             if (SequentialControllers.SequentialBattle.IsRaidMode)
             {
                 OnTeamWin(BelroTo.SequentialBattle.GetTeam(1)); //Defender
-                OnTeamLost(BelroTo.SequentialBattle.GetTeam(2)); //Attacker
+                _skipBattleEndOnLoss = true;
+                try
+                {
+                    OnTeamLost(BelroTo.SequentialBattle.GetTeam(2)); //Attacker
+                }
+                finally
+                {
+                    _skipBattleEndOnLoss = false;
+                }
                 return;
             }
 
