@@ -114,7 +114,7 @@ internal class TutorialGameMode_Old : Gamemode
     if (InputHandler.KeyClicked(KeyCode.ESCAPE, false))
       this.SwitchMenu();
     // Space dismisses the current welcome screen and advances according to _lastTutorialStage.
-    if (!InputHandler.KeyClicked(KeyCode.Space, true))
+    if (!InputHandler.KeyClicked(KeyCode.Space, true) || !this._welcomeScreen.Visible)
       return;
     this.SwitchWelcomeScreen();
   }
@@ -223,7 +223,7 @@ internal class TutorialGameMode_Old : Gamemode
   {
     this.LogicCombat.CombatEvents.AgentReleasedAttack -= new AgentEventHandler(this.AgentStrikes);
     this._lastTutorialStage = TutorialGameMode_Old.TutorialStage.Striking;
-    BattleEvent.TimedEvent(new FrameEventHandler(this.ToBlockingPhase), 2f, true);
+    BattleEvent.TimedEvent(new FrameEventHandler(this.ToFeintingPhase), 2f, true);
   }
 
   private void ToFeintingPhase(float time)
