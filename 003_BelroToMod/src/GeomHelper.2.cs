@@ -32,9 +32,9 @@ namespace BelroTo.Mod
                 return 0;
             }
 
-            // The result is not wrapped, so it can fall outside -pi..pi. From an angle of 3 to one
-            // of -3 it gives -6, not about 0.28.
-            return (float) (Math.Atan2(bV.Y, bV.X) - Math.Atan2(aV.Y, aV.X));
+            // The result lies within -pi..pi. From an angle of 3 to one
+            // of -3 it gives about 0.28.
+            return (float) Math.Atan2((double) aV.X * bV.Y - (double) aV.Y * bV.X, (double) aV.X * bV.X + (double) aV.Y * bV.Y);
         }
 
         public static float Get2DAngleFromX(this Vector2 aV)
