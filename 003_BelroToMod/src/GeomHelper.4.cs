@@ -112,9 +112,8 @@ namespace BelroTo.Mod
             if (dotNumerator != 0)
             {
                 length = length / dotNumerator;
-                // The ratio is a multiple of lineVec, yet it scales the normalized vector. The two
-                // agree only when lineVec has unit length.
-                var lineIntersect = lineVec.Normalize() * length;
+                // The ratio is a multiple of lineVec, so it scales lineVec itself.
+                var lineIntersect = lineVec * length;
                 intersection = linePoint + lineIntersect;
                 return true;
             }
@@ -350,7 +349,7 @@ namespace BelroTo.Mod
                     poly2[2],
                     array[i + 1] - array[i],
                     array[i],
-                    (array[i + 1] - array[i]).Length());
+                    1f);
                 if (vector3 != null)
                 {
                     return true;
@@ -840,8 +839,8 @@ namespace BelroTo.Mod
                 distList.Add((l1 - hit).LengthSqr());
             }
 
-            // Min throws if no face gives a valid hit.
-            return distList.Min();
+            // No valid face hit means the segment misses the box.
+            return distList.Count > 0 ? distList.Min() : float.MinValue;
         }
 
         private static bool GetIntersection(float fDst1, float fDst2, Vector3 p1, Vector3 p2, ref Vector3 hit)
