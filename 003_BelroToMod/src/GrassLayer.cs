@@ -268,6 +268,10 @@ namespace BelroTo.Mod {
                             model.GetMesh(0, 0).Dispose();
                             model.RemovePart(0, 0);
                         }
+                        while (model.GetPartCount(1) > 0) {
+                            model.GetMesh(1, 0).Dispose();
+                            model.RemovePart(1, 0);
+                        }
                         model.Dispose();
                         current.ModelInstance = EntityModelId.Invalid;
 
@@ -358,10 +362,15 @@ namespace BelroTo.Mod {
                 chunk.ModelInstance = entity.AddModelInstance(result, Transform.Identity);
             } else {
                 result = entity.GetModelInstanceModel(index);
-                // Only level 0 parts are cleared when reusing an existing model.
+                // Level 0 and level 1 parts are cleared when reusing an existing model.
                 if (emptyModel) {
                     while (result.GetPartCount(0) > 0) {
+                        result.GetMesh(0, 0).Dispose();
                         result.RemovePart(0, 0);
+                    }
+                    while (result.GetPartCount(1) > 0) {
+                        result.GetMesh(1, 0).Dispose();
+                        result.RemovePart(1, 0);
                     }
                 }
             }
