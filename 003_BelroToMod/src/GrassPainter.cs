@@ -42,6 +42,7 @@ namespace BelroTo.Mod{
         private GrassPainterVegetationLayer _modelAddMode;
         private bool _onlyShowCurrentLayer;
         private Entity _colorShower;
+        private int _colorShowerResolution;
         private Dictionary<Vector2Int, MapEditorGrassChunk> _editedChunks = new Dictionary<Vector2Int, MapEditorGrassChunk>();
         private Dictionary<Vector2Int, GrassTile> _vegetationLayers;
 
@@ -358,7 +359,7 @@ namespace BelroTo.Mod{
         #region RulesPresets
 
         public void Save(){
-            File.WriteAllText(BelroTo.GetMapPath("GrassPainter.json"), JsonConvert.SerializeObject(_rules, Newtonsoft.Json.Formatting.Indented));
+            File.WriteAllText(BelroTo.GetMapPath("GrassPainter.json"), JsonConvert.SerializeObject(_templates, Newtonsoft.Json.Formatting.Indented));
         }
 
         public void Load(){
@@ -432,7 +433,7 @@ namespace BelroTo.Mod{
 
         public void DeleteTemplate(string name){
             _templates.Remove(name);
-            SaveTemplates();
+            Save();
         }
 
         #endregion
@@ -449,7 +450,7 @@ namespace BelroTo.Mod{
             get => _activeRule;
             set{
                 _activeRule = value;
-                if (_colorShower != null){
+                if (_colorShower != null && _activeRule != null){
                     UpdateColorShower();
                 }
             }
@@ -508,7 +509,13 @@ namespace BelroTo.Mod{
         }
 
         void UpdateColorShower(Vector2Int? minCoord = null, Vector2Int? maxCoord = null){
+            int resolution = _activeRule.GrassLayer.LayerInfo.Resolution;
+            if (_colorShower != null && _colorShowerResolution != resolution){
+                _colorShower.Scene = null;
+                _colorShower = null;
+            }
             if (_colorShower == null){
+                _colorShowerResolution = resolution;
                 // The overlay is built at the active layer's resolution; the loop below assumes
                 // one vertex for each density value.
                 _colorShower = MarkersHelper.CreateTerrainTileOverlay(_activeTile, _activeRule.GrassLayer.LayerInfo.Resolution, 3f);
@@ -632,6 +639,10 @@ namespace BelroTo.Mod{
         public bool DeleteGrassLayer(GrassPainterVegetationLayer layer){
             Edited = true;
             _vegetationLayers[_activeTile].RemoveLayer(layer.GrassLayer);
+            _rules.RemoveAll(x => x.GrassLayer == layer.GrassLayer);
+            if (_activeRule != null && _activeRule.GrassLayer == layer.GrassLayer){
+                _activeRule = null;
+            }
             LoadVegetationLayers();
             return true;
         }
