@@ -241,14 +241,14 @@ namespace BelroTo.Mod
 		public void SetResolution( int direction )
 		{
 			// Only exactly 1 doubles the resolution; any other value, including 0 or 2, halves it
-			// with integer division, so 1 becomes 0 and 3 becomes 1.
+			// with integer division, never below 1, so 3 becomes 1 and 1 stays 1.
 			if ( direction == 1 )
 			{
 				_grassLayer.LayerInfo.Resolution = _grassLayer.LayerInfo.Resolution * 2;
 			}
 			else
 			{
-				_grassLayer.LayerInfo.Resolution = _grassLayer.LayerInfo.Resolution / 2;
+				_grassLayer.LayerInfo.Resolution = Math.Max( 1, _grassLayer.LayerInfo.Resolution / 2 );
 			}
 
 			// Changing the resolution discards all painted density and colour data; both arrays
