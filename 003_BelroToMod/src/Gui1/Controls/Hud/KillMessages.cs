@@ -287,6 +287,8 @@ namespace BelroTo.Mod.Gui1.Controls.Hud
 			victim.Text = item.Victim.Name + "!";
 			victim.ForeColor = item.Victim.Color;
 			victim.Font = (item.Victim.IsPlayer ? Appearances.SongStd.Bold(20f * ScaleFactor) : Appearances.SongStd.Regular(20f * ScaleFactor));
+			victim.BackColor = Color.Black.Alpha(0);
+			victim.Size = new Size(150 * ScaleFactor, 20 * ScaleFactor);
 
 			// The width is measured at the unscaled 20pt Regular size, even when the victim is
 			// shown in Bold or at a scaled size.
@@ -319,6 +321,8 @@ namespace BelroTo.Mod.Gui1.Controls.Hud
 			victim.Text = item.Victim.Name + "!";
 			victim.ForeColor = item.Victim.Color;
 			victim.Font = (item.Victim.IsPlayer ? Appearances.SongStd.Bold(20f * ScaleFactor) : Appearances.SongStd.Regular(20f * ScaleFactor));
+			victim.BackColor = Color.Black.Alpha(0);
+			victim.Size = new Size(150 * ScaleFactor, 20 * ScaleFactor);
 
 			killer.Position = new Point((250 - TEXT_TEAMKILL_WIDTH / 2 - 150) * ScaleFactor, killer.Position.Y);
 			victim.Position = new Point((250 + TEXT_TEAMKILL_WIDTH / 2) * ScaleFactor, victim.Position.Y);
@@ -497,7 +501,7 @@ namespace BelroTo.Mod.Gui1.Controls.Hud
                         // While the key is held, every stored item, including ones that have
                         // already expired, gets a fresh lifetime, so expired notices come back
                         // into view.
-                        _items[i].RemoveAt = World.Time + MAX_DISPLAY_SECONDS;
+                        _items[i].RemoveAt = Engine.Time + MAX_DISPLAY_SECONDS;
                     }
 
                     if (InputHandler.KeyClicked(Sdk.Internals.KeyCode.UpArrow))
