@@ -128,7 +128,7 @@ namespace BelroTo.Mod.Gui1.Controls.Hud
 
             // Centres the timer over the centre section and lifts it 63 units, above the bar's top
             // edge since the bar is 45 high.
-            _labelTime.Position = new Point((_barWidth - CENTER_WIDTH * ScaleFactor) / 2 + 32.5f, BAR_HEIGHT * ScaleFactor - TIMER_OFFSET_Y * ScaleFactor);
+            _labelTime.Position = new Point((_barWidth - CENTER_WIDTH * ScaleFactor) / 2 + (CENTER_WIDTH - 75f) / 2 * ScaleFactor, BAR_HEIGHT * ScaleFactor - TIMER_OFFSET_Y * ScaleFactor);
 
             Invalidate();
         }
