@@ -177,6 +177,9 @@ namespace BelroTo.Mod.Gui1
 		/// </summary>
 		private void ShowHudKillMessages()
 		{
+			_gui.Children.Clear();
+			_showingSelection = false;
+
 			KillMessages widget = new KillMessages(false);
 			widget.Position = new Point(100, 100);
 			widget.Anchor = AnchorStyle.Bottom | AnchorStyle.Left;
