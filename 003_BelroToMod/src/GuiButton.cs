@@ -213,9 +213,13 @@ namespace BelroTo.Mod
 		{
 			if (SelectedFunc != null)
 			{
-				// Re-evaluated on each refresh; the Selected setter also cancels any press in
-				// progress and resets the tint.
-				Selected = SelectedFunc();
+				// Re-evaluated on each refresh; only a change goes through the Selected setter,
+				// which also cancels any press in progress and resets the tint.
+				bool selected = SelectedFunc();
+				if (selected != _selected)
+				{
+					Selected = selected;
+				}
 			}
 			base.Refresh();
 		}
