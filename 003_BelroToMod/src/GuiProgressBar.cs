@@ -198,6 +198,7 @@ namespace BelroTo.Mod
                 {
                     _zoomMinimum = float.MinValue;
                     _zoomMaximum = float.MinValue;
+                    _zoomMinimumSelected = float.MinValue;
                 }
                 else
                 {
