@@ -88,14 +88,14 @@ namespace BelroTo.Mod
                 button.Position = GetCirclePoint(i++, _children.Count, 10, center);
                 // Buttons on the left half are shifted left by their width so they extend away
                 // from the centre.
-                if (child.Position.X >= 50)
+                if (button.Position.X >= 50)
                 {
                     button.HorizontalAlignment = GuiHorizontalAlignment.Left;
                 }
                 else
                 {
                     button.HorizontalAlignment = GuiHorizontalAlignment.Right;
-                    child.Position = new GuiPoint(child.Position.X - width, child.Position.Y);
+                    button.Position = new GuiPoint(button.Position.X - width, button.Position.Y);
                 }
             }
 
