@@ -87,6 +87,8 @@ namespace BelroTo.Mod
                 _widget.Size = new Vector2(_widget.Size.X, _widget.Size.Y - ScrollbarWidth);
                 _widget.Position = new Vector2(_widget.Position.X, _widget.Position.Y + ScrollbarWidth);
                 _widget.HorizontalScrolling = _horizontalScrollPos;
+
+                Owner.AddWidget(_widget.HorizontalScrollbar);
             }
             if (_widget.ScrollAreaSize.Y > _widget.Size.Y)
             {
