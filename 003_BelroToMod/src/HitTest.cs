@@ -166,7 +166,7 @@ namespace BelroTo.Mod
                 // back to 0.
                 if (prevIndex < nextIndex) {
                     midIndex = (nextIndex + prevIndex + 360) / 2;
-                    if (_hitCheck[midIndex][0] != defVal) {
+                    if (midIndex >= _hitCheck.Count || _hitCheck[midIndex][0] != defVal) {
                         midIndex -= 360;
                     }
                 }
