@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Globalization;
 using BelroTo.Mod.Battlegrounds.Logic.Combat.Melee;
 
 namespace BelroTo.Mod
@@ -42,10 +43,15 @@ namespace BelroTo.Mod
 
             private bool CompareWith(int damage)
             {
-                // Only strict Higher and Lower are evaluated; "==", ">=" and "<=" parse
-                // successfully but throw here when the rule is first tested.
+                // Every operator accepted by the parser is evaluated here.
                 switch (_operator)
                 {
+                    case CompareOperator.Equal:
+                        return damage == _damage;
+                    case CompareOperator.HigherOrEqual:
+                        return damage >= _damage;
+                    case CompareOperator.LowerOrEqual:
+                        return damage <= _damage;
                     case CompareOperator.Higher:
                         return damage > _damage;
                     case CompareOperator.Lower:
@@ -76,6 +82,12 @@ namespace BelroTo.Mod
             {
                 switch (_operator)
                 {
+                    case CompareOperator.Equal:
+                        return progress == _progress;
+                    case CompareOperator.HigherOrEqual:
+                        return progress >= _progress;
+                    case CompareOperator.LowerOrEqual:
+                        return progress <= _progress;
                     case CompareOperator.Higher:
                         return progress > _progress;
                     case CompareOperator.Lower:
@@ -123,6 +135,12 @@ namespace BelroTo.Mod
             {
                 switch (_operator)
                 {
+                    case CompareOperator.Equal:
+                        return distance == _distance;
+                    case CompareOperator.HigherOrEqual:
+                        return distance >= _distance;
+                    case CompareOperator.LowerOrEqual:
+                        return distance <= _distance;
                     case CompareOperator.Higher:
                         return distance > _distance;
                     case CompareOperator.Lower:
@@ -167,14 +185,14 @@ namespace BelroTo.Mod
                 switch (subsplit[0])
                 {
                     case "damage":
-                        // The number is parsed with the current culture, so a decimal separator
-                        // other than '.' can change how progress and distance values are read.
+                        // Progress and distance values are parsed with the invariant culture, so
+                        // '.' is always the decimal separator.
                         instance.Entries.Add(new DamageDealtImpactOnHitConditionEntry(OperatorFromString(subsplit[1]),
                             int.Parse(subsplit[2])));
                         break;
                     case "progress":
                         instance.Entries.Add(new AnimationProgressEntry(OperatorFromString(subsplit[1]),
-                            float.Parse(subsplit[2])));
+                            float.Parse(subsplit[2], CultureInfo.InvariantCulture)));
                         break;
                     case "type":
                         // Type clauses take no operator: the second token is the enum name itself,
@@ -186,7 +204,7 @@ namespace BelroTo.Mod
                     case "distance":
                         // The constructor argument order here is distance first, then operator,
                         // unlike the other entries.
-                        instance.Entries.Add(new DistanceEntry(float.Parse(subsplit[2]),
+                        instance.Entries.Add(new DistanceEntry(float.Parse(subsplit[2], CultureInfo.InvariantCulture),
                             OperatorFromString(subsplit[1])));
                         break;
                     default:

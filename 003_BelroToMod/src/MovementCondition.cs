@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Globalization;
 using BelroTo.Sdk.Internals;
 
 namespace BelroTo.Mod
@@ -281,15 +282,15 @@ namespace BelroTo.Mod
                 switch (splittedString[0])
                 {
                     case "speed":
-                        // Expects three tokens: name, operator, value. float.Parse uses the
-                        // current culture, so decimal separators in the data must match it.
-                        movementCondition.Entries.Add(new AgentSpeedMovementCondition(OperatorFromString(splittedString[1]), float.Parse(splittedString[2])));
+                        // Expects three tokens: name, operator, value. Values are parsed with
+                        // the invariant culture, so '.' is always the decimal separator.
+                        movementCondition.Entries.Add(new AgentSpeedMovementCondition(OperatorFromString(splittedString[1]), float.Parse(splittedString[2], CultureInfo.InvariantCulture)));
                         break;
                     case "direction":
-                        movementCondition.Entries.Add(new AgentMovementDirBetweenAnglesCondition(float.Parse(splittedString[1]), float.Parse(splittedString[2])));
+                        movementCondition.Entries.Add(new AgentMovementDirBetweenAnglesCondition(float.Parse(splittedString[1], CultureInfo.InvariantCulture), float.Parse(splittedString[2], CultureInfo.InvariantCulture)));
                         break;
                     case "turnAngle":
-                        movementCondition.Entries.Add(new TurnAngleCondition(OperatorFromString(splittedString[1]), float.Parse(splittedString[2])));
+                        movementCondition.Entries.Add(new TurnAngleCondition(OperatorFromString(splittedString[1]), float.Parse(splittedString[2], CultureInfo.InvariantCulture)));
                         break;
                     case "currentState":
                         // Tokens from index 2 on are state names; index 1 is the true/false flag.
@@ -305,10 +306,10 @@ namespace BelroTo.Mod
                         movementCondition.Entries.Add(new OnGroundCondition());
                         break;
                     case "velocityZ":
-                        movementCondition.Entries.Add(new VelocityZCondition(OperatorFromString(splittedString[1]), float.Parse(splittedString[2])));
+                        movementCondition.Entries.Add(new VelocityZCondition(OperatorFromString(splittedString[1]), float.Parse(splittedString[2], CultureInfo.InvariantCulture)));
                         break;
                     case "height":
-                        movementCondition.Entries.Add(new HeightCondition(OperatorFromString(splittedString[1]), float.Parse(splittedString[2])));
+                        movementCondition.Entries.Add(new HeightCondition(OperatorFromString(splittedString[1]), float.Parse(splittedString[2], CultureInfo.InvariantCulture)));
                         break;
                     default:
                         throw new Exception("Wrong condition: " + s);
