@@ -139,11 +139,11 @@ namespace BelroTo.Mod
           Network.MyPlayer.Agent.GetPlayerData<BattlegroundsPlayerData>().Squad != 0 &&
           (
           sourcePlayer == null
-          || sourcePlayer.Agent.GetPlayerData<BattlegroundsPlayerData>().Squad != 0
+          || sourcePlayer.Agent?.GetPlayerData<BattlegroundsPlayerData>()?.Squad != 0
           )
-          && Network.MyPlayer.Agent.GetPlayerData<BattlegroundsPlayerData>().Squad == sourcePlayer?.Agent.GetPlayerData<BattlegroundsPlayerData>().Squad
+          && Network.MyPlayer.Agent.GetPlayerData<BattlegroundsPlayerData>().Squad == sourcePlayer?.Agent?.GetPlayerData<BattlegroundsPlayerData>()?.Squad
           )
-          _ingameChat.ReceiveMessageFromPlayer(sourcePlayer, message, IngameChatModular.ChatType.None);
+          _ingameChat.ReceiveMessageFromPlayer(sourcePlayer, message, IngameChatModular.ChatType.Team);
       }
     }
 
