@@ -35,6 +35,7 @@ namespace BelroTo.Mod
             Id = CurrentMaxId++;
             prop = p;
             InteractionMessage = interaction_message;
+            CooldownMessage = cooldown_message;
             OwningTeam = team;
             CooldownBlueprintPath = cooldown_blueprint;
             OffCooldownBlueprintPath = off_cooldown_blueprint;
