@@ -38,6 +38,7 @@ namespace BelroTo.Mod
 			Interactables.Add(new Tuple<string, string, EventHandler>("character_object", "Inspect Character", OnCharacterObjectInteracted));
 			Interactables.Add(new Tuple<string, string, EventHandler>("militari_object", "Join Militari", OnMilitariObjectInteracted));
 			Interactables.Add(new Tuple<string, string, EventHandler>("clans_object", "Browse Clans", OnClansObjectInteracted));
+			Interactables.Add(new Tuple<string, string, EventHandler>("battles_object", "Browse Battles", OnBattlesObjectInteracted));
 			// Hall of Fame passes the method directly, as it has no public field.
 			Interactables.Add(new Tuple<string, string, EventHandler>("hall_of_fame_object", "Browse Hall Of Fame", OnHallOfFameObjectInteracted));
 		}
