@@ -96,7 +96,7 @@ namespace BelroTo.Mod
         public static Dictionary<string, AbstractProjectile> ProjectilesByMachineName = new Dictionary<string, AbstractProjectile>();
         public static Dictionary<string, AbstractItemBlueprint> BlueprintListByKey = new Dictionary<string, AbstractItemBlueprint>();
         /// <summary>
-        /// Not cleared with the others, so building Items again adds duplicates here.
+        /// Cleared with the others, so building Items again starts this list afresh.
         /// </summary>
         public static List<KeyValuePair<int, AbstractItemBlueprint>> BlueprintListByThreshold = new List<KeyValuePair<int, AbstractItemBlueprint>>();
         public static AbstractItemBlueprint DefaultSecondaryWeapon;
@@ -114,6 +114,7 @@ namespace BelroTo.Mod
             ProjectilesById.Clear();
             ProjectilesByMachineName.Clear();
             BlueprintListByKey.Clear();
+            BlueprintListByThreshold.Clear();
             // Projectiles are read first, then parts; presets come last because FillParts looks up
             // parts by key.
             ReadProjectiles();
