@@ -6,6 +6,7 @@ namespace BelroTo.Mod
     internal class JoinTeam
     {
         private GuiObject _askPlayerToJoinTeam;
+        private bool _joinTeamShowQueued;
         private static AbstractNetmsgAction _joinTeamNetmsg;
 
         public JoinTeam()
@@ -44,10 +45,15 @@ namespace BelroTo.Mod
             }
             if (player.Get<PlayerData>().Team.Id == 0)
             {
-                DelayedActionController.Self.AddTask(()=>BelroTo.Game.GuiManager.ShowControl("joinTeam", true), 0.1f);
+                if (!_joinTeamShowQueued)
+                {
+                    _joinTeamShowQueued = true;
+                    DelayedActionController.Self.AddTask(()=>BelroTo.Game.GuiManager.ShowControl("joinTeam", true), 0.1f);
+                }
             }
             else
             {
+                _joinTeamShowQueued = false;
                 if (_askPlayerToJoinTeam != null)
                 {
                     BelroTo.Game.ClientEntity.Gui.Remove(_askPlayerToJoinTeam);
