@@ -97,7 +97,7 @@ namespace BelroTo.Mod
 
                         if (victimAgent != null && victimAgent.IsAlive && Combat.AgentCanAttackAgent(agent, victimAgent))
                         {
-                            BelroTo.Game.TeamhitsPunisher.AgentNonDamagingHitAgent(victimAgent, agent);
+                            BelroTo.Game.TeamhitsPunisher?.AgentNonDamagingHitAgent(victimAgent, agent);
                             Vector3 bashDirection = victimAgent.Position.Translation - agent.Position.Translation;
                             // Falls back to the +X direction when the two agents overlap, so the
                             // knockback never gets a zero-length direction.
