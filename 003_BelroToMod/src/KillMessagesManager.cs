@@ -233,13 +233,13 @@ namespace BelroTo.Mod
             {
                 string killer_col_hex = playerIsKiller
                     ? "\uE0000xFFFFA500\uE000"
-                    : "\uE000" + killer.Team.GuiColor.Value.ToString("X") + "\uE000";
-                string victim_col_hex = "\uE000" + victim.Team.GuiColor.Value.ToString("X") + "\uE000";
+                    : "\uE000" + (killer.Team?.GuiColor.Value.ToString("X") ?? "FFFFFFFF") + "\uE000";
+                string victim_col_hex = "\uE000" + (victim.Team?.GuiColor.Value.ToString("X") ?? "FFFFFFFF") + "\uE000";
                 string kill_act = IsFreeForAll(killer, victim) || !teamKill ? " killed " : " teamkilled ";
                 string msg =
-                    killer_col_hex + killer.GetName(killer.Team.Color, false) + "\uE0000xFFFFFFFF\uE000" +
+                    killer_col_hex + killer.GetName(killer.Team?.Color ?? Color.White, false) + "\uE0000xFFFFFFFF\uE000" +
                     kill_act +
-                    victim_col_hex + victim.GetName(victim.Team.Color, false);
+                    victim_col_hex + victim.GetName(victim.Team?.Color ?? Color.White, false);
                 var message = new TemporaryMessage { Message = msg, Color = GuiColor.White };
                 _killMessagesPanel.AddMessage(message);
             }
