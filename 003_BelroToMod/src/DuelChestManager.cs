@@ -138,8 +138,9 @@ namespace BelroTo.Mod
             if (availableChests.Count == 0)
                 return;
 
-            // The chosen point is not taken out of the free list here, unlike arena spawns.
+            // The chosen point is taken out of the free list, as arena spawns are.
             var piontTube = availableChests[_random.Next(availableChests.Count)];
+            _remainingWorldSpawns.Remove(piontTube);
             lastWorldChestSpawn = piontTube.Position.Translation;
 
             var chest = new WorldChest(Rarity.common);

@@ -63,6 +63,7 @@ namespace BelroTo.Mod
 				props = _remainingWorldSpawns;
 			}
 			var spawnSpot = props[_random.Next(props.Count)];
+			_remainingWorldSpawns.Remove(spawnSpot);
 
 			var chest = new WorldChest(Rarity.Common);
 
