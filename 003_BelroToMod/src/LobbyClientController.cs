@@ -425,7 +425,7 @@ namespace BelroTo.Mod
             // is waves, then arena, then tutorial.
             if (wavesPropDistance < MIN_DISTANCE_FROM_ENTRANCE)
             {
-                _wavesEntranceIndicator.Visible = false;
+                if (_wavesEntranceIndicator != null) _wavesEntranceIndicator.Visible = false;
                 _centerLabel.Visible = true;
                 // joiningOtherMode blocks a second switch request while one is pending; the label
                 // keeps its "Waiting" text.
@@ -458,7 +458,7 @@ namespace BelroTo.Mod
             }
             else if (arenaPropDistance < MIN_DISTANCE_FROM_ENTRANCE)
             {
-                _arenaEntranceIndicator.Visible = false;
+                if (_arenaEntranceIndicator != null) _arenaEntranceIndicator.Visible = false;
                 _centerLabel.Visible = true;
                 if (!joiningOtherMode)
                 {
@@ -484,7 +484,7 @@ namespace BelroTo.Mod
             }
             else if (tutorialPropDistance < MIN_DISTANCE_FROM_ENTRANCE)
             {
-                _tutorialEntranceIndicator.Visible = false;
+                if (_tutorialEntranceIndicator != null) _tutorialEntranceIndicator.Visible = false;
                 _centerLabel.Visible = true;
                 if (!joiningOtherMode)
                 {
@@ -670,7 +670,7 @@ namespace BelroTo.Mod
             // for here.
             if (Engine.Time > DuelStartTime)
             {
-                _currentStatus = LobbyClientStatus.DuelStarted;
+                _currentStatus = CurrentOpponent != null ? LobbyClientStatus.DuelStarted : LobbyClientStatus.Spawned;
 
                 _centerLabel.Visible = false;
                 _bottomLabel.Visible = false;
