@@ -42,10 +42,9 @@ namespace BelroTo.Mod
 
             ArcheryArea             = new LobbyServerController_ArcheryArea();
 
-            // Contains is called on the expected name, so this matches any prop whose name is a
-            // substring of it, not only an exact match. If no prop matches, the next line throws
-            // on null.
-            _playerSpawnPoint       = World.Props.FirstOrDefault(        prop   => PLAYER_SPAWN_POINT_NAME.Contains(Helper.Name(prop)));
+            // Only a prop whose name equals the expected name matches. If no prop matches, the
+            // next line throws on null.
+            _playerSpawnPoint       = World.Props.FirstOrDefault(        prop   => Helper.Name(prop) == PLAYER_SPAWN_POINT_NAME);
             // Each spawn area hands out positions around its prop's translation, built with the
             // arguments 5 and 3.
             _playerSpawnPosiitons   = new SpawnpointPositions(_playerSpawnPoint.Position.Translation, 5, 3);
