@@ -29,18 +29,17 @@ namespace BelroTo.Mod
 		public LobbyServerController_ArcheryArea()
 		{
 			_random = new Random();
-			// The match is reversed: a prop qualifies when its name is a substring of the marker
-			// name, so an empty-named prop would also match.
-			_archeryTrainingMarker = World.Props.FirstOrDefault(prop => ARCHERY_AREA_MARKER.Contains(prop.Name()));
+			// A prop qualifies when its name contains the marker name.
+			_archeryTrainingMarker = World.Props.FirstOrDefault(prop => prop.Name().Contains(ARCHERY_AREA_MARKER));
 			// Without a marker the combat events are never subscribed and _archeryTargets stays
 			// null, so GetRandomTarget would throw.
 			if (_archeryTrainingMarker == null)
 				return;
 
 			_archeryAreaCenter = _archeryTrainingMarker.Position.Translation;
-			// Only targets within 20 units of the marker count; same reversed substring match as
+			// Only targets within 20 units of the marker count; same substring match as
 			// for the marker.
-			_archeryTargets = World.Props.Where(prop => ARCHERY_TARGET_NAME.Contains(prop.Name()) && IsInRange(prop.Position.Translation)).ToList();
+			_archeryTargets = World.Props.Where(prop => prop.Name().Contains(ARCHERY_TARGET_NAME) && IsInRange(prop.Position.Translation)).ToList();
 			
 			BelroTo.Game.LogicCombat.CombatEvents.AgentShotEntity += AgentShotEntity;
 			BelroTo.Game.LogicCombat.CombatEvents.AgentShotAgent += AgentShotAgent;
@@ -58,8 +57,9 @@ namespace BelroTo.Mod
 			{
 				validTargets = _archeryTargets.Where(t => t.Entity != excluded).ToList();
 			}
-			// Throws when no target is left, e.g. a single target in range that is also the
-			// excluded one.
+			// When the excluded target is the only one, it is chosen again.
+			if (validTargets.Count == 0)
+				validTargets = _archeryTargets.ToList();
 			return validTargets[_random.Next(validTargets.Count)];
 		}
 
