@@ -16,10 +16,13 @@ namespace BelroTo.Mod.Logic.Trail.TrailMesh
         }
 
         /// <summary>
-        /// Stores the resolved material's Guid, not the argument directly.
+        /// Stores the resolved material's Guid; a client keeps the argument when no material is
+        /// registered for it.
         /// </summary>
         public TrailMaterial(Guid guid) : this(Assets.Get<Material>(guid))
         {
+            if (!Game.IsDedicatedServer && Guid == Guid.Empty)
+                Guid = guid;
         }
 
         public string Name => Helper.CleanPath(Assets.Get<Material>(Guid), false);
@@ -32,9 +35,9 @@ namespace BelroTo.Mod.Logic.Trail.TrailMesh
             set
             {
                 // Dedicated servers ignore this assignment, so Guid keeps its previous value.
-                if (!Game.IsDedicatedServer)
+                if (!Game.IsDedicatedServer && value is Material material)
                 {
-                    Guid = (value as Material).Guid;
+                    Guid = material.Guid;
                 }
             }
         }
