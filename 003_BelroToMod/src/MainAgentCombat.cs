@@ -146,7 +146,7 @@ namespace BelroTo.Mod
             // intendedDefense stays null and the defend branches that need it are skipped.
             var intendedDefense = WeaponSystem.RightMouseMove == MainCombatMoveType.DefensiveStance 
                 ? CombatHelper.GetMainStanceRelativeToPoint<MainCombatDefendStance>(WeaponSystem.RightMouseActions
-                .ConvertAll(input => input as MainCombatDefendStance), Stance as MainCombatDefendStance, InputPosition, CombatHelper.Invert(angle, invertX, invertY), true) 
+                .ConvertAll(input => input as MainCombatDefendStance), Stance as MainCombatDefendStance, InputPosition, CombatHelper.Invert(angle, invertXDef, invertYDef), true) 
                 : null;
             var intendedStance = Action == CombatAction.StanceSwitch ? NextStance : Stance;
 
@@ -426,7 +426,7 @@ namespace BelroTo.Mod
         /// <summary>
         /// Full 10 inside the good arc; in the outer bands the score falls linearly from 10 at the
         /// good edge to 5 at the outer edge, and 0 outside. For BlockStart 0, GoodBlockStart 40 and
-        /// an attack at 10, that is 5 + 30/40 * 5 = 8.75.
+        /// an attack at 10, that is 10 - 30/40 * 5 = 6.25.
         /// </summary>
         private float CalcBlockQualityForStance(int attackAngle, MainCombatStance stance)
         {
@@ -436,19 +436,19 @@ namespace BelroTo.Mod
             }
             else if (CombatHelper.BetweenAngles(attackAngle, stance.BlockStart, stance.GoodBlockStart))
             {
-                // diff1 is measured from the good edge, so the ratio shrinks toward the outer edge
+                // diff1 is measured from the good edge, so the ratio grows toward the outer edge
                 // and the score drops toward 5.
                 var diff1 = (float)CombatHelper.GetAngleDifference(attackAngle, stance.GoodBlockStart);
                 var diff2 = (float)CombatHelper.GetAngleDifference(stance.BlockStart, stance.GoodBlockStart);
                 var percentage = diff1 / diff2;
-                return 5f + percentage * 5f;
+                return 10f - percentage * 5f;
             }
             else if (CombatHelper.BetweenAngles(attackAngle, stance.GoodBlockEnd, stance.BlockEnd))
             {
                 var diff1 = (float)CombatHelper.GetAngleDifference(stance.GoodBlockEnd, attackAngle);
                 var diff2 = (float)CombatHelper.GetAngleDifference(stance.GoodBlockEnd, stance.BlockEnd);
                 var percentage = diff1 / diff2;
-                return 5f + percentage * 5f;
+                return 10f - percentage * 5f;
             }
             return 0f;
         }

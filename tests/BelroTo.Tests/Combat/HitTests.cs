@@ -112,7 +112,7 @@ namespace BelroTo.Tests.Combat
 		}
 
 		[Fact]
-		public void StanceFacingTheSwingBlocksItAtTheCostOfBalance()
+		public void StanceFarPastItsGoodArcOnlyLessensTheSwing()
 		{
 			var attacker = Attacker();
 			var victim = Victim(Bot.Difficulty.Normal, "tunic", "gambeson_upper", "hosen");
@@ -123,15 +123,16 @@ namespace BelroTo.Tests.Combat
 			Hit(attacker, victim, Bones.Spine);
 
 			// The swing at 90 meets the stance's block arc (0-359, good 60-120) mirrored at 270: past
-			// the good arc, quality 5 + 150/121 * 5 (angle differences are taken the short way round).
-			float quality = 5 + 150f / 121 * 5;
-			Assert.Equal(94, victim.Health);
-			Assert.Equal(CombatAction.Block, victim.Combat.Action);
-			Assert.Equal(1 - (12 - quality) * 0.1f, victim.Stamina.Balance, 3);
-			Assert.Equal(0.99f, victim.Stamina.Stamina, 4);
-			// The blocked attacker's weapon bounces off, which costs it balance.
-			Assert.Equal(CombatAction.AttackImpact, attacker.Combat.Action);
-			Assert.Equal(0.9f, attacker.Stamina.Balance, 4);
+			// the good arc, quality 10 - 150/121 * 5 = 3.8 (angle differences are taken the short way
+			// round), short of the 5 a block needs: the swing goes through at 1 - 3.8/5 of its force,
+			// 11 damage where the unblocked swing deals 49.
+			Assert.Equal(94 - 11, victim.Health);
+			Assert.Equal(CombatAction.Hurt, victim.Combat.Action);
+			Assert.Equal(1 - 0.02f * 11, victim.Stamina.Balance, 3);
+			Assert.Equal(1 - 0.0005f * 11, victim.Stamina.Stamina, 4);
+			// The attacker's swing goes on, at no cost to its balance.
+			Assert.Equal(CombatAction.AttackRelease, attacker.Combat.Action);
+			Assert.Equal(1f, attacker.Stamina.Balance, 4);
 		}
 
 		[Theory]
