@@ -59,9 +59,9 @@ namespace BelroTo.Mod
             // The peak timings come from ssStart, ssMiddle and ssEnd metadata on the release
             // animation, stored as a fraction of the action with small increasing offsets so that
             // start, middle and end stay in order.
-            atk.AnimationPeakStart = GetPercentageOfAction(atk.ReleaseAction, float.Parse(atk.ReleaseAction.GetMetadata("ssStart")), 0f);
-            atk.AnimationPeakMiddle = GetPercentageOfAction(atk.ReleaseAction, float.Parse(atk.ReleaseAction.GetMetadata("ssMiddle")), 0.0083333f);
-            atk.AnimationPeakEnd = GetPercentageOfAction(atk.ReleaseAction, float.Parse(atk.ReleaseAction.GetMetadata("ssEnd")), 0.0166666f);
+            atk.AnimationPeakStart = GetPercentageOfAction(atk.ReleaseAction, float.Parse(atk.ReleaseAction.GetMetadata("ssStart"), System.Globalization.CultureInfo.InvariantCulture), 0f);
+            atk.AnimationPeakMiddle = GetPercentageOfAction(atk.ReleaseAction, float.Parse(atk.ReleaseAction.GetMetadata("ssMiddle"), System.Globalization.CultureInfo.InvariantCulture), 0.0083333f);
+            atk.AnimationPeakEnd = GetPercentageOfAction(atk.ReleaseAction, float.Parse(atk.ReleaseAction.GetMetadata("ssEnd"), System.Globalization.CultureInfo.InvariantCulture), 0.0166666f);
 
             // Enum.Parse is case-sensitive here and throws on an unknown attack type name.
             atk.AttackType = (WeaponAttackType)System.Enum.Parse(typeof(WeaponAttackType), token["AttackType"].ToString());

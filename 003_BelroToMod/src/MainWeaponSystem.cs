@@ -139,7 +139,7 @@ namespace BelroTo.Mod
 
                 // Frame at which the blade starts its swing, counted from the start of the release
                 // clip. Throws if the release action has no "ssStart" metadata.
-                var swordSwingStart = float.Parse(releaseAction.GetMetadata("ssStart")) -
+                var swordSwingStart = float.Parse(releaseAction.GetMetadata("ssStart"), System.Globalization.CultureInfo.InvariantCulture) -
                                       releaseAction.StartTime;
 
                 var desiredAttackDuration =
