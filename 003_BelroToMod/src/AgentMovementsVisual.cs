@@ -200,7 +200,7 @@ namespace BelroTo.Mod
             string speedEntry = animation.GetMetadata("speed");
 
             // Calc animation speed
-            float animSpeed = string.IsNullOrWhiteSpace(speedEntry) ? 1f : Mathf.Clamp(walkSpeed / float.Parse(speedEntry), 0.9f, 1.1f);
+            float animSpeed = string.IsNullOrWhiteSpace(speedEntry) ? 1f : Mathf.Clamp(walkSpeed / float.Parse(speedEntry, System.Globalization.CultureInfo.InvariantCulture), 0.9f, 1.1f);
 
             // Same clip already playing, so only its rate is retuned without restarting it.
             if (animation == agent.GetAction(0))

@@ -1,3 +1,4 @@
+using System.Globalization;
 using Newtonsoft.Json.Linq;
 using BelroTo.Sdk.Internals;
 
@@ -12,7 +13,7 @@ internal class MainCombatParry : CombatMove
         parry.ParryAction = WeaponData.GetAgentAction((string)token["Parry"]);
         parry.ParryProgressStart = 0;
         // The end metadata must parse as a float or loading throws.
-        parry.ParryProgressEnd = float.Parse(parry.ParryAction.GetMetadata("end"));
+        parry.ParryProgressEnd = float.Parse(parry.ParryAction.GetMetadata("end"), CultureInfo.InvariantCulture);
         parry.ParryStart = token["ParryStart"].Value<int>();
         parry.ParryEnd = token["ParryEnd"].Value<int>();
         parry.RiposteAngle = token["RiposteAngle"].Value<int>();
