@@ -25,7 +25,7 @@ namespace BelroTo.Mod
             // shown.
             SendHitInfo += (MeleeHitInfo info, PlayerData source) =>
             {
-                if (source.ShowStats)
+                if (source != null && source.ShowStats)
                 {
                     CombatNetworkMessages.DebugMeleeHit.SendToClient(source.Player, info);
                 }

@@ -20,7 +20,7 @@ namespace BelroTo.Mod
             // The hit info goes only to a source whose ShowStats is set, and only to that source's
             // own client.
             SendHitInfo += (info, source) => {
-                if (source.ShowStats)
+                if (source != null && source.ShowStats)
                     CombatNetworkMessages.DebugMeleeHit.SendToClient(source.Player, info);
             };
         }

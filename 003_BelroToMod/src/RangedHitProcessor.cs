@@ -22,7 +22,7 @@ namespace BelroTo.Mod
             // display turned on.
             SendHitInfo += (info, source) =>
             {
-                if ( source.ShowStats )
+                if ( source != null && source.ShowStats )
                     CombatNetworkMessages.DebugRangedHit.SendToClient( source.Player, info );
             };
         }
