@@ -12,9 +12,9 @@ namespace BelroTo.Mod
 
 		public MapBinaryWriter(String path)
 		{
-			// OpenWrite does not truncate an existing file, so any older bytes past the written
-			// end remain.
-			_stream = File.OpenWrite(path);
+			// FileMode.Create truncates an existing file, so no older bytes remain past the written
+			// end.
+			_stream = new FileStream(path, FileMode.Create, FileAccess.Write, FileShare.None);
 			_own = true;
 		}
 
