@@ -874,7 +874,7 @@ namespace BelroTo.Mod
                 // pixel (2,1) maps to index 67.
                 for (int x = 0; x < World.Scene.Terrain.NumTiles.X; x++)
                 {
-                    for (int y = 0; y < World.Scene.Terrain.NumTiles.X; y++)
+                    for (int y = 0; y < World.Scene.Terrain.NumTiles.Y; y++)
                     {
                         var coords = new Vector2Int(x, y);
                         var t = World.Scene.Terrain.GetTile(coords);
@@ -943,13 +943,16 @@ namespace BelroTo.Mod
             if (merge == null || merge == "grass" || merge == "all")
             {
                 Grass.EnableGrass(false);
-                foreach (var tile in mapFile.Terrain.Tiles)
+                if (merge == null)
                 {
-                    var baseTile = MapLoader.LoadedMapFile.Terrain.Tiles[tile.Key];
-                    baseTile.VegetationLayers.Clear();
-                    baseTile.VegetationLayers.AddRange(tile.Value.VegetationLayers);
+                    foreach (var tile in mapFile.Terrain.Tiles)
+                    {
+                        var baseTile = MapLoader.LoadedMapFile.Terrain.Tiles[tile.Key];
+                        baseTile.VegetationLayers.Clear();
+                        baseTile.VegetationLayers.AddRange(tile.Value.VegetationLayers);
+                    }
+                    mapFile.Terrain = MapLoader.LoadedMapFile.Terrain;
                 }
-                mapFile.Terrain = MapLoader.LoadedMapFile.Terrain;
             }
 
             if (merge == null)
@@ -1080,14 +1083,16 @@ namespace BelroTo.Mod
             // copies are spawned where the originals are, and the originals stay selected and
             // move.
             var tempselection = new List<Prop>(Selected);
+            var newProps = new List<Prop>();
             ActionSelectProp(null);
             foreach (var propSelected in tempselection)
             {
                 var newProp = SuperKludge.SpawnProp(propSelected.Position, propSelected.Blueprint);
                 PropsFramer.UpdateProp(newProp, false);
+                newProps.Add(newProp);
                 ActionSelectProp(propSelected, true);
             }
-            PropHistoryManager.SaveSpawn(Selected);
+            PropHistoryManager.SaveSpawn(newProps);
         }
 
         /// <summary>
