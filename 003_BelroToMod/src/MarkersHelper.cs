@@ -225,9 +225,9 @@ namespace BelroTo.Mod
 
 					foreach (Vector3 vert in polygon.Vertices)
 					{
-						// Unlike the corner positions, these bounds are compared in cell indices,
-						// not in world units scaled by tileSize.
-						if (vert.X > (cellIndexX) && vert.X < (cellIndexX + 1) && vert.Y > (cellIndexY) && vert.Y < (cellIndexY + 1))
+						// Like the corner positions, these bounds are compared in world units
+						// scaled by tileSize.
+						if (vert.X > (cellIndexX) * tileSize && vert.X < (cellIndexX + 1) * tileSize && vert.Y > (cellIndexY) * tileSize && vert.Y < (cellIndexY + 1) * tileSize)
 						{
 							validTriPolygon.Vertices.Add(vert);
 						}
@@ -441,8 +441,8 @@ namespace BelroTo.Mod
 		/// <summary>
 		/// Builds an open ribbon. Each point gives a centre vertex at 3i and two side vertices at
 		/// 3i+1 and 3i+2, borderSize to either side. color is indexed per point; its last entry
-		/// repeats when it is too short, so it must not be empty. Colours are only written when
-		/// falloff is true.
+		/// repeats when it is too short, so it must not be empty. The side vertices fade to
+		/// transparent only when falloff is true.
 		/// </summary>
 		public static Entity CreateLineMarker(Vector2[] line, uint[] color, float alt = .1f, float borderSize = 1.1f, float uv = 0f, bool falloff = true, float lodStart = 0f)
 		{
@@ -471,10 +471,7 @@ namespace BelroTo.Mod
 				int j = i + 1;
 
 				meshVertex.Position = GeomHelper.ToGround(line[i]) + new Vector3(0, 0, alt);
-				if (falloff)
-				{
-					meshVertex.Color = color.Length > i ? color[i] : color.Last();
-				}
+				meshVertex.Color = color.Length > i ? color[i] : color.Last();
 
 				meshVertices.Add(meshVertex);
 
@@ -911,7 +908,9 @@ namespace BelroTo.Mod
 				indices[i * 3 + 1] = (uint)(i == 5 ? 0 : i + 1);
 				indices[i * 3 + 2] = 6u;
 			}
-			Mesh mesh = Mesh.Create(vertices, indices, new BoundingVolume(Vector3.Left, Vector3.Up));
+			Mesh mesh = Mesh.Create(vertices, indices, new BoundingVolume(
+				new Vector3(hexagonVertices.Take(6).Min(v => v.X), hexagonVertices.Take(6).Min(v => v.Y), 0f),
+				new Vector3(hexagonVertices.Take(6).Max(v => v.X), hexagonVertices.Take(6).Max(v => v.Y), 0f)));
 			_logger.Debug("Create mesh: hexagon");
 			mesh.EndUpdate(MeshUpdateFlags.UpdateTangentVectors);
 
@@ -936,7 +935,9 @@ namespace BelroTo.Mod
 				indices[i * 3 + 1] = (uint)i;
 				indices[i * 3 + 2] = (uint)(i == 5 ? 0 : i + 1);
 			}
-			Mesh mesh = Mesh.Create(vertices, indices, new BoundingVolume(Vector3.Left, Vector3.Up));
+			Mesh mesh = Mesh.Create(vertices, indices, new BoundingVolume(
+				new Vector3(hexagonVertices.Take(6).Min(v => v.X), hexagonVertices.Take(6).Min(v => v.Y), 0f),
+				new Vector3(hexagonVertices.Take(6).Max(v => v.X), hexagonVertices.Take(6).Max(v => v.Y), 0f)));
 			_logger.Debug("Create mesh: hexagon wireframe");
 			mesh.EndUpdate(MeshUpdateFlags.UpdateTangentVectors);
 
