@@ -56,9 +56,11 @@ namespace BelroTo.Mod
         public static void StartPing(List<DataCenterDto> pingAddresses, Action<IDictionary<int, int>> callback)
         {
             _callbackAction = callback;
-            _pingResultsList = pingAddresses.ToDictionary(dto => dto.Id, dto => new List<int>());
+            var resultsList = pingAddresses.ToDictionary(dto => dto.Id, dto => new List<int>());
             // Keys are data centre ids, so duplicate ids throw here.
-            _pingResultsCount = new ConcurrentDictionary<int, int>(pingAddresses.ToDictionary(dto => dto.Id, dto => 0));
+            var resultsCount = new ConcurrentDictionary<int, int>(pingAddresses.ToDictionary(dto => dto.Id, dto => 0));
+            _pingResultsList = resultsList;
+            _pingResultsCount = resultsCount;
 
             foreach (var pingAddress in pingAddresses)
             {
@@ -72,13 +74,13 @@ namespace BelroTo.Mod
                             // a 1000 ms timeout.
                             var res = Network.Ping(Dns.GetHostEntry(pingAddress.HostToPing).AddressList[0], 1000);
 
-                            _pingResultsList[pingAddress.Id].Add(res);
-                            _pingResultsCount[pingAddress.Id]++;
+                            resultsList[pingAddress.Id].Add(res);
+                            resultsCount[pingAddress.Id]++;
                         }
                         catch (Exception )
                         {
                             // A failed attempt still counts towards the 5 so polling can finish.
-                            _pingResultsCount[pingAddress.Id]++;
+                            resultsCount[pingAddress.Id]++;
                         }
                     }
                 });
