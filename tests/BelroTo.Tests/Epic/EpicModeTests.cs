@@ -118,6 +118,50 @@ namespace BelroTo.Tests.Epic
 			Assert.Equal(new[] { true, false }, canEquip);
 		}
 
+		[Fact]
+		public void ASingleChildCategoryOpenedByItsIconStaysOpenWhenThePointerLeavesTheIcon()
+		{
+			// the icon shows the item's model: a mode with the item data
+			if (ManualConfig.MyConfig == null) ManualConfig.LoadConfig();
+			var leave = StandIn.InBarracks();
+			try { SingleChildCategory(); } finally { leave(); }
+		}
+
+		void SingleChildCategory()
+		{
+			var sword = new EpicItemTreeNodeDto { ItemKey = "knightly_sword", PeasantCost = 5, Children = new List<EpicItemTreeNodeDto>() };
+			var tree = new EpicItemTreeDto
+			{
+				[ItemBlueprintType.MeleeOneHand] = new EpicItemTreeNodeDto
+				{
+					OnlyOneChild = true,
+					Children = new List<EpicItemTreeNodeDto> { new EpicItemTreeNodeDto { PeasantCost = 5, Children = new List<EpicItemTreeNodeDto> { sword } } }
+				}
+			};
+			var designer = new GuiTroopDesignerTree(tree, new TroopLoadoutDto());
+			// the icon on the fixed line above the pages, and its page
+			var area = designer.Children[0].Children[1];
+			var icon = area.Children[0].Children.Single();
+			var page = area.Children[1].Children.Single();
+
+			// hovering shows the page as a preview only
+			Raise(icon, "OnMouseEnter");
+			Assert.True(page.Visible);
+			Assert.False(page.Enabled);
+			Raise(icon, "OnMouseLeave");
+			Assert.False(page.Visible);
+
+			// a click opens it, and the pointer then moves on to it
+			Raise(icon, "OnMouseEnter");
+			EpicModeFixture.Click(icon);
+			Raise(icon, "OnMouseLeave");
+			Assert.True(page.Visible);
+			Assert.True(page.Enabled);
+		}
+
+		static void Raise(Control control, string handler) =>
+			typeof(Control).GetMethod(handler, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(control, null);
+
 		static IEnumerable<Control> Descendants(Control control) =>
 			control.Children.Concat(control.Children.SelectMany(Descendants));
 	}
