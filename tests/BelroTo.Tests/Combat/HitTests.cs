@@ -162,6 +162,25 @@ namespace BelroTo.Tests.Combat
 			Assert.Equal(action, victim.Combat.Action);
 		}
 
+		[Fact]
+		public void ShieldBearerStillDefendingRaisesTheShieldAgainWhenTheBlockImpactEnds()
+		{
+			var attacker = Attacker();
+			var victim = Victim(Bot.Difficulty.Normal, "tunic", "gambeson_upper", "hosen", "knightly_sword", "round_shield");
+			var defence = (MainShieldAgentCombat)victim.Combat.SpecificCombat;
+			defence.GetHandler<MainShieldBlockRaiseHandler>(CombatAction.ShieldBlockRaise).StartRaising();
+			defence.GetHandler<MainShieldBlockHoldHandler>(CombatAction.ShieldBlockHold).StartHolding();
+			Swing(attacker);
+			Hit(attacker, victim, Bones.Spine, false);
+
+			// Defend is held as the impact plays out: the shield goes up again, not to idle.
+			victim.Combat.IntendedAction = CombatAction.DefendRaise;
+			victim.Agent.SetActionProgress(1, 1);
+			_engine.Frame();
+
+			Assert.Equal(CombatAction.ShieldBlockRaise, victim.Combat.Action);
+		}
+
 		/// <summary>
 		/// An arrow from a bowman 10 units away meets one of the victim's bodies, handled by the victim's
 		/// ranged hit processor as the bow's release handler hands it on (ArrowOnHitAgent); the arrow
