@@ -117,6 +117,24 @@ namespace BelroTo.Tests.Modes
 		}
 
 		[Fact]
+		public void DeathmatchFramesGoOnWhileABotStandsOffTheTerrain()
+		{
+			var deathmatch = Host<Deathmatch>("deathmatch", ServerType.Uninit);
+			deathmatch.LogicAgentAi.BotNumber = 2;
+			Frames(102);
+			var bots = deathmatch.LogicAgentAi.BotPlayers;
+			Agent away = bots[0].Agent, near = bots[1].Agent;
+
+			// The blank map's terrain is 1000 wide: the agent cell grid has no tile out here.
+			away.Position = new Transform(new Vector3(5000, 5000, 0));
+			Frames(2);
+
+			var found = deathmatch.LogicAgentCellGrid.AgentsInRange(near.Position.Translation, 10).ToList();
+			Assert.Contains(near, found);
+			Assert.DoesNotContain(away, found);
+		}
+
+		[Fact]
 		public void DuelServerReplacesADeadBotWithOneOfItsKind()
 		{
 			var duel = Host<DuelGamemode>("duel", ServerType.Duel, 4);
