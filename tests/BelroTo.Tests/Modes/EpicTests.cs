@@ -39,5 +39,26 @@ namespace BelroTo.Tests.Modes
 				}
 			}
 		}
+
+		// A client's own `host epic`: a listen host, which the mode runs as its server; its frames run on.
+		[Fact]
+		public void ListenHostRunsItsFramesAsTheServer()
+		{
+			using (var run = new ModesBRun(_engine, "epic", false, "epic"))
+			{
+				var epic = (global::BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Epic)global::BelroTo.Mod.BelroTo.Game;
+				try
+				{
+					Assert.True(epic.IsServer);
+					run.Frames(2);
+					Assert.True(EpicServerController.Self.IsLoaded);
+				}
+				finally
+				{
+					EpicControllers.ResourceSpawn.Stop();
+					Thread.Sleep(1100);
+				}
+			}
+		}
 	}
 }
