@@ -4,8 +4,10 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
+using System.Runtime.InteropServices;
 using BelroTo.Common.Common;
 using BelroTo.Mod;
+using BelroTo.Mod.Battlegrounds.Logic.Commands;
 using BelroTo.Mod.Gui1.Controls.Hud;
 using BelroTo.Sdk.Gui;
 using BelroTo.Sdk.Internals;
@@ -110,6 +112,33 @@ namespace BelroTo.Tests.Modes
 				.GetValue(_mode.GeneralClientMessages);
 			var labels = (List<GuiLabel>)typeof(TemporaryMessagesPanel).GetField("_labels", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(panel);
 			Assert.Equal("You've lost a duel.", labels[0].Text);
+		}
+
+		[DllImport("enginestandin")] static extern void enginestandin_input(int npressed, int[] pressed, int nraised, int[] raised, float x, float y);
+
+		[Fact]
+		public void AFastEmoteKeyWithNoEmoteLoadedForItDoesNothing()
+		{
+			// The emote shortcuts as the battlegrounds modes make them on a client; the shipped
+			// Data/Emotes/emoteCommands.json loads no emote. The shortcut key held, then Wave's key with it.
+			_mode.EmoteCommands = new EmoteCommands();
+			int shortcut = (int)EmoteCommandInputConfig.Bindings[EmoteCommandsAction.Shortcut_Key];
+			int wave = (int)EmoteCommandInputConfig.Bindings[EmoteCommandsAction.Wave];
+			try
+			{
+				enginestandin_input(1, new[] { shortcut }, 0, new int[0], 960, 540);
+				_run.Frames(2);
+				enginestandin_input(2, new[] { shortcut, wave }, 0, new int[0], 960, 540);
+				_run.Frames(1);
+
+				Assert.False(_mode.EmoteCommands.Open);
+			}
+			finally
+			{
+				enginestandin_input(0, new int[0], 2, new[] { shortcut, wave }, 960, 540);
+				_run.Frames(1);
+				enginestandin_input(0, new int[0], 0, new int[0], 960, 540);
+			}
 		}
 
 		// A fighter of the given team, as a mode's spawn makes it: an agent with its agent data and player data.
