@@ -9,6 +9,7 @@ using System.Linq;
 using System.Reflection;
 using BelroTo.Common;
 using BelroTo.Mod;
+using BelroTo.Mod.Battlegrounds.Logic.Combat.Horses;
 using BelroTo.Sdk.Internals;
 using Xunit;
 using Network = BelroTo.Sdk.Internals.Network.Network;
@@ -247,6 +248,32 @@ namespace BelroTo.Tests.Modes
 			Assert.Equal(SkirmishRoundStatus.WaitingForRound, round.Status);
 			Assert.Equal(1, skirmish.GetTeam(1).WinCount);
 			Assert.Equal(0, skirmish.GetTeam(2).WinCount);
+		}
+
+		[Fact]
+		public void SkirmishHitBesideAHorseEarnsTheAttackerItsXp()
+		{
+			var skirmish = Host<Skirmish>("skirmish", ServerType.Skirmish);
+			// Two players' fighters of the two teams (the engine's own player, signed in as character N), and a
+			// horse (an agent without human data) beside the victim.
+			Agent Fighter(int team, Vector3 at)
+			{
+				var agent = SuperKludge.SpawnFighter(new Transform(at));
+				agent.CreateAndGet<HumanAgentData>().PlayerData = new BattlegroundsPlayerData(Network.MyPlayer) { Team = skirmish.Teams[team], SteamId = team, CharacterId = team };
+				return agent;
+			}
+			var attacker = Fighter(1, new Vector3(1, 0, 0));
+			attacker.Player = Network.MyPlayer;
+			var victim = Fighter(2, Vector3.Zero);
+			HorseAgentData.SpawnHorse(new Transform(new Vector3(0, 2, 0)));
+			// A frame: the agents' cell grid takes them in.
+			Frames(1);
+
+			// A hit of 15 or more also rewards the victim's enemies around it.
+			skirmish.AgentHit(victim, attacker, 20, false);
+
+			// The attacker earns half the damage.
+			Assert.Equal(10, ((BattlegroundsPlayerData)attacker.Get<HumanAgentData>().PlayerData).XpGained);
 		}
 
 		// The run folder as the launcher lays it out: the repository's data and map folders, and the blank placeholder
