@@ -46,5 +46,42 @@ namespace BelroTo.Tests.Modes
 			}
 			finally { EpicBattleServerController.CurrentBattleDto = battleDto; }
 		}
+
+		[Fact]
+		public void AJoiningPlayerGetsACompanyWithPlacesAndMovesWhenItsTicketsRunOut()
+		{
+			var battleDto = EpicBattleServerController.CurrentBattleDto;
+			try
+			{
+				using (var run = new ModesBRun(_engine, "epicbattle", true))
+				{
+					run.Host("epic");
+					run.Frames(2);
+					var team = global::BelroTo.Mod.BelroTo.EpicBattle.GetTeam(1);
+					var open = team.Companies[0];
+					// A company without a join code whose one place is taken, listed first.
+					team.Companies.Insert(0, new EpicBattleCompany { Tickets = 100, MaxPlayers = 1, AssignedPlayers = new List<EpicBattlePlayerData> { new EpicBattlePlayerData() } });
+
+					// The master server's answer for a joining player of kingdom 1 (no join code), handed
+					// on as EpicBattlePlayerInitializer does.
+					var player = BelroTo.Sdk.Internals.Network.Network.MyPlayer;
+					var data = new EpicBattlePlayerData(player);
+					data.Initialize(new BelroTo.Common.EpicBattle.EpicBattlePlayerDto { SteamId = 1, KingdomId = team.KingdomId }, player);
+					player.UserData = data;
+
+					Assert.Same(open, data.Company);
+					Assert.Equal(1, open.PlayersCount);
+
+					// Initialized (its id given), then its company runs out of tickets: the dead member
+					// moves to the company with the most places left, and the clients are told.
+					global::BelroTo.Mod.BelroTo.Game.PlayersEventsManager.OnPlayerConnected(player);
+					open.Tickets = 0;
+					open.SpawnPlayers();
+					Assert.Same(team.Companies[0], data.Company);
+					Assert.Equal(0, open.PlayersCount);
+				}
+			}
+			finally { EpicBattleServerController.CurrentBattleDto = battleDto; }
+		}
 	}
 }
