@@ -48,5 +48,26 @@ namespace BelroTo.Tests.Modes
 			}
 			finally { BattlegroundsServerController.ServerInitParams = init; }
 		}
+
+		[Fact]
+		public void AMapWithoutFlagsStillGetsBothTeamsAndTheirMainSpawnpoints()
+		{
+			var init = BattlegroundsServerController.ServerInitParams;
+			BattlegroundsServerController.ServerInitParams = null;
+			try
+			{
+				using (var run = new ModesBRun(_engine, "conquestbattle", true))
+				{
+					_engine.Console("addtoserverlist modesb type:SequentialBattle map:conquestbattle");
+					Assert.True(MasterServerFixture.Until(_engine, () => BattlegroundsServerController.ServerInitParams != null));
+					// No flag_big_ props on the map.
+					run.Host("conquestbattle");
+					var battle = global::BelroTo.Mod.BelroTo.ConquestBattle;
+					Assert.Equal(new[] { "Blue", "Red" }, battle.ConquestTeams.Select(t => t.Name));
+					Assert.Equal(new[] { 1, 2 }, ConquestControllers.Spawnpoints.Spawnpoints.Select(p => p.Team.Id));
+				}
+			}
+			finally { BattlegroundsServerController.ServerInitParams = init; }
+		}
 	}
 }
