@@ -3,6 +3,7 @@ using BelroTo.Common;
 using BelroTo.Common.Battlegrounds.Dto;
 using BelroTo.Mod;
 using BelroTo.Mod.GameModes.SequentialBattle;
+using BelroTo.Mod.GameModes.SequentialBattle.Controllers;
 using BelroTo.Sdk.Internals;
 using Xunit;
 
@@ -55,5 +56,30 @@ namespace BelroTo.Tests.Modes
 			}
 			finally { BattlegroundsServerController.ServerInitParams = init; }
 		}
+
+		[Fact]
+		public void OutsideARaidTheBasesStandOnTheBasePropsNotOnTheRaidBaseProps()
+		{
+			var init = BattlegroundsServerController.ServerInitParams;
+			BattlegroundsServerController.ServerInitParams = null;
+			try
+			{
+				using (var run = new ModesBRun(_engine, "sequentialbattle", true))
+				{
+					// A map that also serves raids: its raid bases stand before the plain bases.
+					_engine.Console("addtoserverlist modesb type:SequentialBattle map:sequentialbattle");
+					Assert.True(MasterServerFixture.Until(_engine, () => BattlegroundsServerController.ServerInitParams != null));
+					run.Host("sequentialbattle", "raidbase_attackers", "base_attackers", "area_0", "area_1", "raidbase_defenders", "base_defenders");
+					Assert.False(SequentialControllers.SequentialBattle.IsRaidMode);
+
+					// Each team's main spawnpoint stands on its plain base prop (the Nth prop 20 * N along).
+					Assert.Equal(Prop("base_attackers"), SequentialControllers.Spawnpoints.GetTeamMainSpawpoint(1).Position.Translation);
+					Assert.Equal(Prop("base_defenders"), SequentialControllers.Spawnpoints.GetTeamMainSpawpoint(2).Position.Translation);
+				}
+			}
+			finally { BattlegroundsServerController.ServerInitParams = init; }
+		}
+
+		static Vector3 Prop(string name) => World.Props.Single(p => Helper.Name(p) == name).Position.Translation;
 	}
 }
