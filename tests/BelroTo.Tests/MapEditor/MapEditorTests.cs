@@ -153,6 +153,36 @@ namespace BelroTo.Tests.MapEditing
 		}
 
 		[Fact]
+		public void OpeningTheGrassLayerListWhileTheColormapShowsClearsTheLayerWithoutAnError()
+		{
+			var painter = GrassOnTheTile();
+			Click("grass");
+			Controls().OfType<GuiHBoxLayout>().First(row => row.Children.OfType<GuiLabel>().Any(l => l.Text == "Show Colormap"))
+				.Children.OfType<GuiButton>().Single().LeftMouseButtonAction();
+			Assert.True(painter.ColorShower);
+
+			// The list's header opens the list, which clears the selection.
+			Controls().OfType<GuiButton>().First(b => b.Text.StartsWith("Painters")).LeftMouseButtonAction();
+
+			Assert.Null(painter.ActiveRule);
+			Assert.Contains(Controls().OfType<GuiButton>(), b => b.Text == "grass" && b.SelectedFunc != null);
+		}
+
+		[Fact]
+		public void AGrassLayerLoweredToTheLeastResolutionCanBeRaisedAgain()
+		{
+			var painter = GrassOnTheTile();
+			Click("grass");
+			// The resolution's - and + (a double click each), from 64 down past 1, then up once.
+			for (int i = 0; i < 7; i++)
+				Controls().OfType<GuiButton>().First(b => b.Text == "-" && b.DoubleLeftMouseButtonAction != null).DoubleLeftMouseButtonAction();
+			Assert.Equal(1, painter.ActiveRule.Resolution);
+			Controls().OfType<GuiButton>().First(b => b.Text == "+" && b.DoubleLeftMouseButtonAction != null).DoubleLeftMouseButtonAction();
+
+			Assert.Equal(2, painter.ActiveRule.Resolution);
+		}
+
+		[Fact]
 		public void MovieToolPlaysAndStopsTheChosenMovie()
 		{
 			Click("Movie");
@@ -314,6 +344,16 @@ namespace BelroTo.Tests.MapEditing
 			_engine.Frame();
 			var field = Controls().OfType<GuiAbstractLayout>().First(l => l.Children.OfType<GuiAbstractLayout>().Any(row => row.Children.OfType<GuiLabel>().Any(c => c.Text == label)));
 			field.Children.OfType<GuiProgressBar>().Single().OnMouseDown(value);
+		}
+
+		// The grass painter, its tile picked by a click on the terrain (the camera looks at (10, 10)).
+		GrassPainter GrassOnTheTile()
+		{
+			Click("Grass");
+			_editor.LogicCamera.SetCameraPos(Transform.CreateLookAt(new Vector3(10, -20, 30), new Vector3(10, 10, 0)));
+			Press(KeyCode.MouseLeft);
+			Assert.True(_editor.GrassPainter.IsTileActive);
+			return _editor.GrassPainter;
 		}
 
 		// ---- the map ----
