@@ -9,6 +9,7 @@ using BelroTo.Common.Common;
 using BelroTo.Mod;
 using BelroTo.Mod.Battlegrounds.Logic;
 using BelroTo.Sdk.Internals;
+using Newtonsoft.Json.Linq;
 using Xunit;
 
 namespace BelroTo.Tests.Combat
@@ -80,6 +81,31 @@ namespace BelroTo.Tests.Combat
 			Assert.Equal(CombatAction.Hurt, victim.Combat.Action);
 			Assert.Equal(1 - 0.02f * 49, victim.Stamina.Balance, 3);
 			Assert.Equal(1 - 0.0005f * 49, victim.Stamina.Stamina, 4);
+		}
+
+		[Theory]
+		// An ImpactOnHit rule of the attack move's data, read as MainCombatAttackMoveTemplate reads
+		// it: the swing's 49 damage meets each operator the parser takes, and the attacker plays
+		// the rule's reaction.
+		[InlineData("damage >= 49")]
+		[InlineData("damage <= 49")]
+		[InlineData("damage == 49")]
+		public void DamageMeetingAnImpactRulePlaysItsReaction(string condition)
+		{
+			var attacker = Attacker();
+			var victim = Victim(Bot.Difficulty.Normal, "tunic", "gambeson_upper", "hosen");
+			var rules = ((MainAgentCombat)attacker.Combat.SpecificCombat).WeaponSystem.Attacks[0].ImpactRules;
+			rules.Add(ImpactOnHitRule.FromJToken(new JProperty(condition, "/mod/characters/newmale/Animations/twohand/swing_impact")));
+			try
+			{
+				Swing(attacker);
+
+				Hit(attacker, victim, Bones.Spine);
+
+				Assert.Equal(94 - 49, victim.Health);
+				Assert.Equal(CombatAction.DamageDealt, attacker.Combat.Action);
+			}
+			finally { rules.RemoveAt(rules.Count - 1); }
 		}
 
 		[Fact]
