@@ -282,6 +282,21 @@ namespace BelroTo.Tests.MapEditing
 		}
 
 		[Fact]
+		public void LoadmapMergingGrassKeepsTheGrassPaintedSince()
+		{
+			_engine.Console("savemap t1");
+			// Grass painted after the save, in the layer the grass painter writes.
+			var painted = Grass.GetGrassTiles().Single().GrassLayers.Single().LayerInfo;
+			painted.DensityData[0] = 1;
+
+			_engine.Console("loadmap t1 grass");
+
+			// Merged by the larger density of each cell: the saved map's bare cell keeps the grass.
+			var grass = MapLoader.LoadedMapFile.Terrain.Tiles[new Vector2Int(0, 0)].VegetationLayers.Single(l => l.Name == "grass");
+			Assert.Equal(1, grass.DensityData[0]);
+		}
+
+		[Fact]
 		public void ExportmapAfterWipemapWritesNoBytesOfTheLongerMap()
 		{
 			string file = Path.Combine(Maps, Map + ".fxmap");
