@@ -9,6 +9,7 @@ using BelroTo.Common.Common;
 using BelroTo.Mod;
 using BelroTo.Mod.Battlegrounds.Logic;
 using BelroTo.Sdk.Internals;
+using Newtonsoft.Json.Linq;
 using Xunit;
 
 namespace BelroTo.Tests.Combat
@@ -82,6 +83,31 @@ namespace BelroTo.Tests.Combat
 			Assert.Equal(1 - 0.0005f * 49, victim.Stamina.Stamina, 4);
 		}
 
+		[Theory]
+		// An ImpactOnHit rule of the attack move's data, read as MainCombatAttackMoveTemplate reads
+		// it: the swing's 49 damage meets each operator the parser takes, and the attacker plays
+		// the rule's reaction.
+		[InlineData("damage >= 49")]
+		[InlineData("damage <= 49")]
+		[InlineData("damage == 49")]
+		public void DamageMeetingAnImpactRulePlaysItsReaction(string condition)
+		{
+			var attacker = Attacker();
+			var victim = Victim(Bot.Difficulty.Normal, "tunic", "gambeson_upper", "hosen");
+			var rules = ((MainAgentCombat)attacker.Combat.SpecificCombat).WeaponSystem.Attacks[0].ImpactRules;
+			rules.Add(ImpactOnHitRule.FromJToken(new JProperty(condition, "/mod/characters/newmale/Animations/twohand/swing_impact")));
+			try
+			{
+				Swing(attacker);
+
+				Hit(attacker, victim, Bones.Spine);
+
+				Assert.Equal(94 - 49, victim.Health);
+				Assert.Equal(CombatAction.DamageDealt, attacker.Combat.Action);
+			}
+			finally { rules.RemoveAt(rules.Count - 1); }
+		}
+
 		[Fact]
 		public void WithoutBodyArmourAnyDamagingHitKills()
 		{
@@ -112,7 +138,7 @@ namespace BelroTo.Tests.Combat
 		}
 
 		[Fact]
-		public void StanceFacingTheSwingBlocksItAtTheCostOfBalance()
+		public void StanceFarPastItsGoodArcOnlyLessensTheSwing()
 		{
 			var attacker = Attacker();
 			var victim = Victim(Bot.Difficulty.Normal, "tunic", "gambeson_upper", "hosen");
@@ -123,15 +149,16 @@ namespace BelroTo.Tests.Combat
 			Hit(attacker, victim, Bones.Spine);
 
 			// The swing at 90 meets the stance's block arc (0-359, good 60-120) mirrored at 270: past
-			// the good arc, quality 5 + 150/121 * 5 (angle differences are taken the short way round).
-			float quality = 5 + 150f / 121 * 5;
-			Assert.Equal(94, victim.Health);
-			Assert.Equal(CombatAction.Block, victim.Combat.Action);
-			Assert.Equal(1 - (12 - quality) * 0.1f, victim.Stamina.Balance, 3);
-			Assert.Equal(0.99f, victim.Stamina.Stamina, 4);
-			// The blocked attacker's weapon bounces off, which costs it balance.
-			Assert.Equal(CombatAction.AttackImpact, attacker.Combat.Action);
-			Assert.Equal(0.9f, attacker.Stamina.Balance, 4);
+			// the good arc, quality 10 - 150/121 * 5 = 3.8 (angle differences are taken the short way
+			// round), short of the 5 a block needs: the swing goes through at 1 - 3.8/5 of its force,
+			// 11 damage where the unblocked swing deals 49.
+			Assert.Equal(94 - 11, victim.Health);
+			Assert.Equal(CombatAction.Hurt, victim.Combat.Action);
+			Assert.Equal(1 - 0.02f * 11, victim.Stamina.Balance, 3);
+			Assert.Equal(1 - 0.0005f * 11, victim.Stamina.Stamina, 4);
+			// The attacker's swing goes on, at no cost to its balance.
+			Assert.Equal(CombatAction.AttackRelease, attacker.Combat.Action);
+			Assert.Equal(1f, attacker.Stamina.Balance, 4);
 		}
 
 		[Theory]
@@ -159,6 +186,25 @@ namespace BelroTo.Tests.Combat
 			Assert.Equal(shieldHp, victim.Inventory.ShieldEquipped.Hp);
 			Assert.Equal(health, victim.Health);
 			Assert.Equal(action, victim.Combat.Action);
+		}
+
+		[Fact]
+		public void ShieldBearerStillDefendingRaisesTheShieldAgainWhenTheBlockImpactEnds()
+		{
+			var attacker = Attacker();
+			var victim = Victim(Bot.Difficulty.Normal, "tunic", "gambeson_upper", "hosen", "knightly_sword", "round_shield");
+			var defence = (MainShieldAgentCombat)victim.Combat.SpecificCombat;
+			defence.GetHandler<MainShieldBlockRaiseHandler>(CombatAction.ShieldBlockRaise).StartRaising();
+			defence.GetHandler<MainShieldBlockHoldHandler>(CombatAction.ShieldBlockHold).StartHolding();
+			Swing(attacker);
+			Hit(attacker, victim, Bones.Spine, false);
+
+			// Defend is held as the impact plays out: the shield goes up again, not to idle.
+			victim.Combat.IntendedAction = CombatAction.DefendRaise;
+			victim.Agent.SetActionProgress(1, 1);
+			_engine.Frame();
+
+			Assert.Equal(CombatAction.ShieldBlockRaise, victim.Combat.Action);
 		}
 
 		/// <summary>
