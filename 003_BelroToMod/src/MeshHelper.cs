@@ -77,7 +77,7 @@ namespace BelroTo.Mod {
                 UV = new Vector2( 0, 0 )
             } );
             mesh.Vertices.Add( new MeshVertex {
-                Position = new Vector3( upperRightCorner.X, upperRightCorner.Y, lowerLeftCorner.Z ),
+                Position = new Vector3( upperRightCorner.X, upperRightCorner.Y, upperRightCorner.Z ),
                 UV = new Vector2( uv, 0 )
             } );
             mesh.Vertices.Add( new MeshVertex {
@@ -300,7 +300,7 @@ namespace BelroTo.Mod {
                         float v3 = v0 * Mathf.Sin( angle2 );
 
                         Vector3 r = f.ParentPos( new Vector3( v2, v3, v1 ) * radius );
-                        Vector3 n = f.ParentDir( r.Normalize() );
+                        Vector3 n = f.ParentDir( new Vector3( v2, v3, v1 ).Normalize() );
                         Vector2 uv = new Vector2( 1.0f - (float) circularSegment / numSegments, (float) verticalSegment / numSegments );
 
                         mesh.Vertices.Add( new MeshVertex {
@@ -351,7 +351,7 @@ namespace BelroTo.Mod {
                         float v3 = v0 * Mathf.Sin( angle2 );
 
                         Vector3 r = f.ParentPos( new Vector3( v2, v3, v1 ) * radius );
-                        Vector3 n = f.ParentDir( r.Normalize() );
+                        Vector3 n = f.ParentDir( new Vector3( v2, v3, v1 ).Normalize() );
                         Vector2 uv = new Vector2( 1.0f - (float) circularSegment / numSegments, (float) verticalSegment / numSegments );
 
                         mesh.Vertices.Add( new MeshVertex {
