@@ -181,9 +181,9 @@ namespace BelroTo.Mod
 
                     //слоев 
                     const float step = 0.1f;
-                    // The layers are 0.1 units thick. Because the float step adds up rounding
-                    // error, the last layer near meshMaxZ may be skipped.
-                    for (float z = meshMinZ; z <= meshMaxZ; z += step)
+                    // The layers are 0.1 units thick. The loop runs one step past meshMaxZ, so
+                    // the vertices at meshMaxZ still fall inside a layer.
+                    for (float z = meshMinZ; z <= meshMaxZ + step; z += step)
                     {
                         DebugMessage.List(z, 0, meshHalfZ, meshMinZ, meshMaxZ);
 
@@ -295,9 +295,11 @@ namespace BelroTo.Mod
                 _splitModel = null;
 
                 DebugMessage.Add(e.Message, GuiColor.Red);
-                // The constructor's result is discarded here, so this instance and _data keep the
-                // cached layout that failed. Only the file gets written again.
-                new ModelExplosionData(_model);
+                // The layout is rebuilt and copied into this instance, so _data and the file get
+                // the new layout.
+                var rebuilt = new ModelExplosionData(_model);
+                _modelExplodeData = rebuilt._modelExplodeData;
+                _splitModel = rebuilt._splitModel;
                 DebugMessage.Add("model " + path + " updated", GuiColor.Red);
 
                 ConstructionOrder.DeleteCache(path);
