@@ -202,8 +202,8 @@ namespace BelroTo.Mod
                 }
                 else
                 {
-                    Actor targetActor = ActorList.Where(x => x.ThisAgent == targetAgent).First();
-                    if (targetActor.Skeleton == "skeleton_horse")
+                    Actor targetActor = ActorList.Where(x => x.ThisAgent == targetAgent).FirstOrDefault();
+                    if (targetActor == null || targetActor.Skeleton == "skeleton_horse")
                     {
                         // no horse control
                         return;
@@ -636,8 +636,8 @@ namespace BelroTo.Mod
                         if (angles.Count > 0)
                         {
                             Agent nearest = angles.OrderBy(kvp => kvp.Value).First().Key;
-                            Actor nearestActor = (ActorList.Where(x => x.ThisAgent == nearest).First());
-                            nearestActor.SetAnimation(k);
+                            Actor nearestActor = (ActorList.Where(x => x.ThisAgent == nearest).FirstOrDefault());
+                            nearestActor?.SetAnimation(k);
                         }
                     }
                 }
@@ -848,6 +848,10 @@ namespace BelroTo.Mod
         {
 
             OccupyClosestActor();
+            if (_currentActor == null)
+            {
+                return;
+            }
 
             // save original
             if (pickTemplate)
@@ -1000,7 +1004,11 @@ namespace BelroTo.Mod
                 }
                 else
                 {
-                    Actor target = ActorList.Where(x => x.ThisAgent == agent).First();
+                    Actor target = ActorList.Where(x => x.ThisAgent == agent).FirstOrDefault();
+                    if (target == null)
+                    {
+                        return;
+                    }
                     _currentActor = target;
                     CurrentActorDebug = target;
                     target.ThisAgent.Player = Network.MyPlayer;
@@ -1423,7 +1431,7 @@ namespace BelroTo.Mod
                     }
 
                     int maxId = 0;
-                if (merge)
+                if (merge && ActorList.Count > 0)
                 {
                     maxId = ActorList.Max(x => x.Id)+100;
                 }
