@@ -35,6 +35,10 @@ namespace BelroTo.Mod
                 Data = new MoviePointData(((MoviePointBiArc) point).Data);
             if (point is MoviePoint)
                 Data = new MoviePointData(((MoviePoint) point).Data);
+            if (point is MoviePointBiArc)
+                lookDirection = ((MoviePointBiArc) point).lookDirection;
+            if (point is MoviePoint)
+                lookDirection = ((MoviePoint) point).lookDirection;
         }
         public override IEnumerable<Vector2> GetControlPoints()
         {
@@ -130,6 +134,10 @@ namespace BelroTo.Mod
                 Data = new MoviePointData(((MoviePointBiArc) point).Data);
             if (point is MoviePoint)
                 Data = new MoviePointData(((MoviePoint) point).Data);
+            if (point is MoviePointBiArc)
+                lookDirection = ((MoviePointBiArc) point).lookDirection;
+            if (point is MoviePoint)
+                lookDirection = ((MoviePoint) point).lookDirection;
         }
         public override TrailPoint Clone()
         {
