@@ -142,7 +142,7 @@ namespace BelroTo.Mod
         /// Counts the constructions per grass cell over all construction paths, main blueprint plus
         /// Additional props, and zeroes the finished counts. Requires a first path with at least
         /// one point; otherwise the grass layer falls back to a dummy, and the final
-        /// ShowAllGrassHack still indexes that path.
+        /// ShowAllGrassHack is skipped.
         /// </summary>
         private void ResetGrassHack()
         {
@@ -208,7 +208,7 @@ namespace BelroTo.Mod
                 }
             }
 
-            if (Grass.GetGrassTiles().Any())
+            if (Grass.GetGrassTiles().Any() && ActiveData.Paths[0].Points.Count > 0)
                 ShowAllGrassHack(Grass.GetGrassTile(TerrainHelper
                                                         .PosToTerrainPixel(ActiveData.Paths[0].Points[0].p.XYY).Tile));
         }
@@ -282,9 +282,10 @@ namespace BelroTo.Mod
                     Grass.EnableGrass(true);
                     Grass.LoadGrass(mapFile);
 
-                    ShowAllGrassHack(Grass.GetGrassTile(TerrainHelper
-                                                            .PosToTerrainPixel(ActiveData.Paths[0].Points[0].p.XYY)
-                                                            .Tile));
+                    if (ActiveData.Paths[0].Points.Count > 0)
+                        ShowAllGrassHack(Grass.GetGrassTile(TerrainHelper
+                                                                .PosToTerrainPixel(ActiveData.Paths[0].Points[0].p.XYY)
+                                                                .Tile));
                 }
             }
         }
@@ -869,14 +870,15 @@ namespace BelroTo.Mod
             ActiveData.Paths.Add(trail);
             _mapEditor?.MainPanel.CreateRightMenu();
 
-            // lookat is never null here, because of the early return above. The actor ends two
-            // units short of the lookat point, facing it, and waits 100 there.
+            // lookat is never null here, because of the early return above. The actor passes two
+            // units short of the lookat point, ends on it and waits 100 there.
             if (lookat != null)
             {
                 trail.Points[0].a = trail.Points[0].CalculateAngleFromPos(lookat.Points[0].p);
 
-                var newTransform = new Transform(new Vector3(lookat.Points[0].p, 0));
+                var newTransform = new Transform(pos.Translation);
                 newTransform = newTransform.LookAt(new Vector3(lookat.Points[0].p, pos.Translation.Z));
+                newTransform = newTransform.ReplaceTranslation(new Vector3(lookat.Points[0].p, pos.Translation.Z));
 
                 Helper.ShowArrowAtPoint("asdf", new Vector3(lookat.Position.Translation.XY, pos.Translation.Z + 20), 0);
                 trail.Add(new MoviePoint((newTransform.Translation - newTransform.Forward * 2).XY));
@@ -1497,6 +1499,7 @@ namespace BelroTo.Mod
             if (!loadHack)
             {
                 _torchTransform = new Dictionary<Model, List<Transform>>();
+                _mapTorchPositions = new List<Transform>();
                 loadHack = true;
                 LoadHack();
 
@@ -1568,7 +1571,7 @@ namespace BelroTo.Mod
                 MapLoader.LoadedMapFile.Props.Where(x => propBp.Contains(x.Blueprint)).ToList()
                          .ForEach(x =>
                                   {
-                                      _torchPositions.Enqueue(x.Transform);
+                                      _mapTorchPositions.Add(x.Transform);
                                   });
 
 
@@ -1583,10 +1586,11 @@ namespace BelroTo.Mod
             }
 
 
-            // These queues are rebuilt on every restart. The torch positions queued above during
-            // the first pass are therefore discarded here on that same call.
+            // These queues are rebuilt on every restart. The map prop torch positions collected
+            // during the first pass are queued again each time.
             _torchAgents = new Queue<Agent>();
             _torchPositions = new Queue<Transform>();
+            _mapTorchPositions.ForEach(x => _torchPositions.Enqueue(x));
             _spawnedTorchAgents = new Queue<Agent>();
             _spawnedTorches = new Queue<Entity>();
             __torchStatus = 0;
@@ -1725,7 +1729,7 @@ namespace BelroTo.Mod
                         World.TimeScale =
                             (float) Math.Round(
                                               World.TimeScale /
-                                              2 * 100) / 100;
+                                              2 * 100, MidpointRounding.AwayFromZero) / 100;
                         DebugMessage.Add("Timescale: " + World.TimeScale, GuiColor.Red);
                     }
                 }
@@ -2500,9 +2504,6 @@ namespace BelroTo.Mod
                     point1p.HeightOverride = Camera.ViewerPosition.Translation.Z;
                     point1p.HeightOverrideSigmoid = point1.HeightOverrideSigmoid;
 
-                    // The point is not in the list yet, so this always gives -1. The target loop
-                    // below then runs with point = -1 and adds no target point.
-                    point = actor.Points.IndexOf(point1p);
                     var md = MoviePointData.PointData(point1p);
 
                     md.Speed =
@@ -2512,6 +2513,7 @@ namespace BelroTo.Mod
                     md.WaitAtPoint = 0;
                     md.CamRotation = viewerPosition;
                     actor.Points.Add(point1p);
+                    point = actor.Points.IndexOf(point1p);
                     md.ElapsedTimeAtPosition = _time;
                     DebugMessage.Add("added point to cam");
                     actor.Recalculate();
@@ -2755,6 +2757,7 @@ namespace BelroTo.Mod
         private Random2 _rnd = new Random2(1, 2);
         private Queue<Agent> _torchAgents = new Queue<Agent>();
         private Queue<Transform> _torchPositions = new Queue<Transform>();
+        private List<Transform> _mapTorchPositions = new List<Transform>();
         public bool IsConstructionTimelapse;
         private Queue<Agent> _spawnedTorchAgents = new Queue<Agent>();
         private Queue<Entity> _spawnedTorches = new Queue<Entity>();
