@@ -13,7 +13,7 @@ namespace BelroTo.Mod
 	{
 		private static MovieTool _movieTool =>BelroTo.Game is MapEditor
 			? (BelroTo.Game as MapEditor).MovieTool
-			: (BelroTo.Game as MoviePlayer).MovieTool;
+			: (BelroTo.Game as MoviePlayer)?.MovieTool;
 
 		public List<MovieActorCreature> Creature = new List<MovieActorCreature>
 			{new MovieActorCreature("/mod/characters/newmale/guy_rigged/guy3_skeleton")};
@@ -1786,13 +1786,13 @@ namespace BelroTo.Mod
 					}
 				}
 
-				if (this._actorEntity != null)
+				if (this._actor == null && this._actorEntity != null)
 				{
 					for (int i = 0; i < this._attachmentCount; i++)
 					{
-						var index = this._actorEntity.FindModelInstance(_attachmentCountReference[i]);
+						var index = i;
 						var model = this._actorEntity.GetModelInstanceModel(index);
-						if (M == model)
+						if (model != null && M.Path == model.Path)
 						{
 							this._actorEntity.SetModelInstanceTransform(index,
 								Transform.Identity.Scale(1e-4f));
