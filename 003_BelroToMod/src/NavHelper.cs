@@ -270,8 +270,11 @@ namespace BelroTo.Mod
             var terrain = World.Scene.Terrain;
 
             // The map area comes from the first trail named "mapboundry" or "mapboundary". If
-            // neither trail exists, FirstOrDefault returns null and the lookup throws.
-            var map_area = new Polygon(TrailManager.Trails.FirstOrDefault(x => x.Name == "mapboundry" || x.Name == "mapboundary").Points.Select(x => x.p).ToArray());
+            // neither trail exists, no geometry is returned.
+            var boundary = TrailManager.Trails.FirstOrDefault(x => x.Name == "mapboundry" || x.Name == "mapboundary");
+            if (boundary == null)
+                return;
+            var map_area = new Polygon(boundary.Points.Select(x => x.p).ToArray());
 
 
             #region Add Builtin Terrain triangles
