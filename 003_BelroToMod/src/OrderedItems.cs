@@ -110,7 +110,7 @@ namespace BelroTo.Mod
             // Math.Round rounds to even by default, so 2.5 becomes 2. Count is then raised to at
             // least 1 so a small max_strength still leaves one item.
             int count = (int)Math.Round(sorted.Count * max_strength);
-            count = count < 1 ? 1 : count;
+            count = count < 1 && sorted.Count > 0 ? 1 : count;
 
 
             // The second argument is a length, not an end index, so the slice runs from startIndex
