@@ -304,6 +304,7 @@ namespace BelroTo.Mod
             if (BelroTo.Game.Teams != null)
             {
                 this._team = BelroTo.Game.Teams[0];
+                this._team?.Players.Add(this);
             }
         }
 
