@@ -105,7 +105,7 @@ namespace BelroTo.Mod
         public List<Vector3> Vertices
         {
             get { return _vertices; }
-            set { _vertices = value; }
+            set { _vertices = value; _minMax = null; }
         }
 
         /// <summary>
@@ -282,10 +282,10 @@ namespace BelroTo.Mod
             foreach (var corner in tile.Corners)
                 if (IsPointInPolygon(corner))
                     return true;
-            return GeomHelper.LineIntersectsPolygon(tileMin, tileCornerLU, _vertices) ||
-                   GeomHelper.LineIntersectsPolygon(tileCornerLU, tileMax, _vertices) ||
-                   GeomHelper.LineIntersectsPolygon(tileMax, tileCornerRD, _vertices) ||
-                   GeomHelper.LineIntersectsPolygon(tileCornerRD, tileMin, _vertices);
+            return GeomHelper.LineIntersectsPolygon(tileMin, tileCornerLU, GlobalVertices) ||
+                   GeomHelper.LineIntersectsPolygon(tileCornerLU, tileMax, GlobalVertices) ||
+                   GeomHelper.LineIntersectsPolygon(tileMax, tileCornerRD, GlobalVertices) ||
+                   GeomHelper.LineIntersectsPolygon(tileCornerRD, tileMin, GlobalVertices);
         }
 
         /// <summary>
@@ -562,7 +562,7 @@ namespace BelroTo.Mod
                 var vertexBeforeIndex = (l - 1 + vertices.Count) % vertices.Count;
 
                 var firstExcluded = (nextVertexIndex + 1) % vertices.Count;
-                vertexBeforeIndex += firstExcluded < vertexBeforeIndex ? 0 : firstExcluded + 1;
+                vertexBeforeIndex += firstExcluded < vertexBeforeIndex ? 0 : vertices.Count;
                 var lastExcluded = vertexBeforeIndex;
 
                 // Find first point LHS, must not be adjacents
