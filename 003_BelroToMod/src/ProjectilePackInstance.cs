@@ -74,10 +74,13 @@ namespace BelroTo.Mod
                     projType = ProjectileType.Bolts;
                 }
                 // Picks the first group of the matching type that still has projectiles; if none
-                // qualifies this is null and the next lines throw.
+                // qualifies this is null and MaxNumber is left as it was.
                 SelectedProjectile = Projectiles.FirstOrDefault(p => p.Value.Number > 0 && p.Value.Type.Type == projType).Value;
                 inventory.SelectedProjectile = SelectedProjectile;
-                MaxNumber = inventory.SelectedProjectile.Number;
+                if (inventory.SelectedProjectile != null)
+                {
+                    MaxNumber = inventory.SelectedProjectile.Number;
+                }
             }
             // Only the server broadcasts, and only once the inventory is spawned.
             if (Network.IsServer && inventory.IsSpawned)
