@@ -124,6 +124,7 @@ namespace BelroTo.Mod
             if (Entity.ModelInstanceCount == 0)
             {
                 DebugMessage.Error("no models added, why?" + _coords);
+                return;
             }
 
             for (int i = 0; i < Entity.ModelInstanceCount; i++)
