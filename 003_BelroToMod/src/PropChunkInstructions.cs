@@ -165,14 +165,13 @@ namespace BelroTo.Mod
             // Tiles left with no entries are dropped, so no instruction is built from an empty
             // tile.
             typeCounter.Where(x => x.Value.Count == 0).ToList().ForEach(x => typeCounter.Remove(x.Key));
-            // Every merged group with a level above 0 is written back, even one whose source tiles
-            // kept their entries. In that case the same indices appear both in those tiles and in
-            // the merged tile.
+            // Only merged groups with a level above 0 whose source tiles gave up their entries
+            // are written back, so no index appears both in a tile and in the merged tile.
             foreach (var lists in uniteCount)
             {
                 foreach (var lists2 in lists.Value)
                 {
-                    if(lists2.Key.BatchLevel==0)
+                    if(lists2.Key.BatchLevel==0 || lists2.Value.Count<=PropChunker.NormalRendererCount)
                         continue;
                     if (!typeCounter.ContainsKey(lists.Key)) typeCounter[lists.Key] = new Dictionary<PropChunkBlueprintInstructions.PropInstructionsMeshMaterialLodType, List<int>>();
                     // A merged group whose origin is also a real tile replaces that tile's own
