@@ -225,7 +225,7 @@ namespace BelroTo.Mod
                 if (!Input.KeyDown(KeyCode.LeftAlt) && !Input.KeyDown(KeyCode.RightAlt)) GeomHelper.LinePlaneIntersection(out newPosLocalf, Camera.ViewerPosition.Translation, Helper.GetMouseVector().Forward, Camera.ViewerPosition.Forward, _startPos.Translation);
                 else if (World.Scene.Raycast(Camera.ViewerPosition.Translation, Helper.GetMouseVector().Forward * 99999f, RaycastFlags.StaticGeometry, MapEditor.PropsQueryFilter, ref hit))
                     newPosLocalf = hit.Position;
-                else newPosLocalf = Vector3.Zero;
+                else GeomHelper.LinePlaneIntersection(out newPosLocalf, Camera.ViewerPosition.Translation, Helper.GetMouseVector().Forward, Camera.ViewerPosition.Forward, _startPos.Translation);
             } else {
                 var other = CalculatePerpendicularAxis(_axis, _newPos);
                 GeomHelper.LinePlaneIntersection(out newPosLocalf, mouseVec.Translation, mouseVec.Forward, TransformHelper.Vectors(_startPos, other), _startPos.Translation);
