@@ -40,6 +40,11 @@ namespace BelroTo.Mod
       _movieToolPanel.Layout = layout;
       layout.Spacing = 0.2f;
 
+      if (movieTool == null)
+      {
+        return;
+      }
+
       var pathTool = movieTool.TrailTool;
 
       //MovieTool
