@@ -158,9 +158,9 @@ namespace BelroTo.Mod
                 trailTab.AddSeparator(0.5f);
 
                 // The new key is built from the current count. After a removal, that count can
-                // equal an existing key, such as metadata_1, and Add then throws for a duplicate
-                // key.
-                trailTab.AddChild(Button("Add metadata", null, null, null, () => { pathTool.ActiveTrail.Metadata.Add($"metadata_{pathTool.ActiveTrail.Metadata.Count}", ""); }));
+                // equal an existing key, such as metadata_1, so the number is raised until the
+                // key is free.
+                trailTab.AddChild(Button("Add metadata", null, null, null, () => { var n = pathTool.ActiveTrail.Metadata.Count; while (pathTool.ActiveTrail.Metadata.ContainsKey($"metadata_{n}")) n++; pathTool.ActiveTrail.Metadata.Add($"metadata_{n}", ""); }));
 
                 if (pathTool.ActiveTrail.Metadata.Count > 0)
                 {
