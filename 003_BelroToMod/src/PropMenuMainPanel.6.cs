@@ -501,9 +501,9 @@ namespace BelroTo.Mod
         {
             minCorner *= 100f;
             maxCorner *= 100f;
-            // Corners come in as 0 to 1 fractions and are turned into percent. Y is flipped
-            // because GUI coordinates grow downward.
-            _selectBox.Position = new GuiPoint(minCorner.X, 100 - minCorner.Y);
+            // Corners come in as 0 to 1 fractions and are turned into percent. GUI coordinates
+            // grow upwards, as the mouse's do, so the box is placed at its lower corner.
+            _selectBox.Position = new GuiPoint(minCorner.X, minCorner.Y);
             (Layout as GuiManualPlacingLayout).UpdateChildPosition(_selectBox);
             // Assumes maxCorner is greater than minCorner on both axes; otherwise the size comes
             // out negative.
