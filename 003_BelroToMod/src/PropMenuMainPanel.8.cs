@@ -96,6 +96,10 @@ namespace BelroTo.Mod
             AddTab(layout, tabs, "Mesh", ()=>
             {
                 var tab = new GuiVBoxLayout();
+                if (pathTool.ActiveTrail != null)
+                {
+                    onTabClick("Mesh");
+                }
                 var trailMesh = pathTool.ActiveTrailMesh;
                 // A throwaway TrailMesh is passed when none exists so the argument is never null.
                 // TrailMeshOptions returns before using it in that case.
@@ -528,10 +532,10 @@ namespace BelroTo.Mod
             _showPointEditorPanel = true;
             _blueprintGroupPanel.Hide();
 
-            // If the point count is the same as when this menu was last built, the panel shows the
-            // point one before SelectedPointIndex. Otherwise it shows the point at
+            // If the point count is the same as when this menu was last built and SelectedPointIndex
+            // is above 0, the panel shows the point one before it. Otherwise it shows the point at
             // SelectedPointIndex and records the new count.
-            if (_lastPointCount == _mapEditor.Trails["movie"].Points.Count)
+            if (_lastPointCount == _mapEditor.Trails["movie"].Points.Count && _mapEditor.Trails["movie"].SelectedPointIndex > 0)
             {
                 var lastPoint = _mapEditor.Trails["movie"].Points[_mapEditor.Trails["movie"].SelectedPointIndex - 1];
                 SetPointData(lastPoint);
@@ -562,9 +566,8 @@ namespace BelroTo.Mod
             _showPointEditorPanel = false;
             _blueprintGroupPanel.Hide();
             
-            // The comparison uses Points.Count, while the count recorded below is
-            // ActorPoints.Count.
-            if (_lastPointCount == _mapEditor.Trails["movie"].Points.Count)
+            // The comparison uses ActorPoints.Count, the same count recorded below.
+            if (_lastPointCount == _mapEditor.Trails["movie"].ActorPoints.Count && _mapEditor.Trails["movie"].SelectedPointIndex > 0)
             {
                 var lastPoint = _mapEditor.Trails["movie"].ActorPoints[_mapEditor.Trails["movie"].SelectedPointIndex - 1];
                 SetActorData(lastPoint);
@@ -591,7 +594,7 @@ namespace BelroTo.Mod
             
             // The environment menu does not hide the blueprint group panel, unlike the other
             // three.
-            if (_lastPointCount == _mapEditor.Trails["movie"].Points.Count)
+            if (_lastPointCount == _mapEditor.Trails["movie"].Points.Count && _mapEditor.Trails["movie"].SelectedPointIndex > 0)
             {
                 var lastPoint = _mapEditor.Trails["movie"].EnvironmentPoints[_mapEditor.Trails["movie"].SelectedPointIndex - 1];
                 SetEnvironmentData(lastPoint);
@@ -725,9 +728,13 @@ namespace BelroTo.Mod
                 () =>
                 {
                     // The menu is rebuilt after AddPoint. pointList is the snapshot taken before
-                    // the add, so the value returned to the carousel is read from that earlier
+                    // the add, so the value returned to the carousel is read from the current
                     // list at the new index.
                     _mapEditor.Trails["movie"].AddPoint();
+                    var currentPoints = type == MovieCurveType.Actor ? _mapEditor.Trails["movie"].ActorPoints.ToList()
+                        : type == MovieCurveType.Environment ? _mapEditor.Trails["movie"].EnvironmentPoints.ToList()
+                        : type == MovieCurveType.Camera ? _mapEditor.Trails["movie"].CameraPoints.ToList()
+                        : _mapEditor.Trails["movie"].Points.ToList();
                     switch (type)
                     {
                         case MovieCurveType.Point:
@@ -745,9 +752,9 @@ namespace BelroTo.Mod
                     }
                     if (type == MovieCurveType.Point)
                     {
-                        SetPointData(pointList[_mapEditor.Trails["movie"].SelectedPointIndex]);
+                        SetPointData(currentPoints[_mapEditor.Trails["movie"].SelectedPointIndex]);
                     }
-                    return pointList[_mapEditor.Trails["movie"].SelectedPointIndex];
+                    return currentPoints[_mapEditor.Trails["movie"].SelectedPointIndex];
                 },
                 ((results)=>
                 {
