@@ -505,10 +505,9 @@ namespace BelroTo.Mod
                             }
                             else if (selected.UserData is PropMetaData d)
                             {
-                                // Dictionary.Add throws when the key already exists on this prop.
-                                // This add path does not check for a duplicate key, unlike the
-                                // edit rows below.
-                                d.Metadata.Add(key, val);
+                                // Setting by key overwrites a value already stored under this key
+                                // on the prop, as the edit rows below do.
+                                d.Metadata[key] = val;
                             }
                         }
                     },
