@@ -532,6 +532,7 @@ namespace BelroTo.Mod
             }
             List<string> found = GetPropsByNames(SavedSearch[key]);
             Transform transform = new Transform(Camera.ViewerPosition.Translation);
+            HideSelectionProps();
             PickTemplateList = new List<Prop>();
             foreach (string s in found)
             {
@@ -653,7 +654,7 @@ namespace BelroTo.Mod
             {
                 HideSelectionProps();
             }
-            else if (PickTemplateList != null && InputHandler.KeyClicked(KeyCode.LeftMouseButton))
+            else if (PickTemplateList != null && chosen != null && InputHandler.KeyClicked(KeyCode.LeftMouseButton))
             {
                 SelectedPropTransform = Camera.ViewerPosition.Local(chosen.Position);
                 SelectProp(SpawnProp(Helper.Path(chosen)));
@@ -939,6 +940,14 @@ namespace BelroTo.Mod
                 }
                 SetSelectedPropObject(position, false);
                 return;
+            }
+            if (PropUndoSave && SyncMode)
+            {
+                SaveSync("moveProp", SelectedPropObject);
+                foreach (var additionalProp in AdditionalPropsSelection)
+                {
+                    SaveSync("moveProp", additionalProp.Key);
+                }
             }
             PropUndoSave = false;
         }
