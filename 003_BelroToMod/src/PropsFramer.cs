@@ -96,7 +96,9 @@ namespace BelroTo.Mod
             if(!frames.ContainsKey(prop)) return;
 
             var e = frames[prop];
-            var bv = prop.Blueprint.VisualBoundingVolume;
+            BoundingVolume bv;
+            try { bv = prop.Blueprint.VisualBoundingVolume; }
+            catch (Exception) { bv = new BoundingVolume(-1f, 1); }
             var bvmin = bv.Min;
             var bvmax = bv.Max;
 
@@ -151,7 +153,7 @@ namespace BelroTo.Mod
 
             //highlight max can be shown as not highlighted at all
             if (color == uint.MaxValue) {
-                Helper.SetColor(frames[prop], uint.MaxValue);
+                if (frames.ContainsKey(prop)) Helper.SetColor(frames[prop], uint.MaxValue);
                 colors.Remove(prop);
             }
 
@@ -188,8 +190,8 @@ namespace BelroTo.Mod
         {
             if (prop == null) return;
             // An invalid prop's box leaves the scene but stays in frames until the next Update.
-            if(!prop.Valid && frames.ContainsKey(prop)) {
-                frames[prop].Scene = null;
+            if(!prop.Valid) {
+                if (frames.ContainsKey(prop)) frames[prop].Scene = null;
                 foreach (var x in colorChannels) {
                     x.Value.Remove(prop);
                 }
