@@ -52,13 +52,13 @@ namespace BelroTo.Mod
 
                 if (TrackedQuests.ContainsKey(questType))
                 {
-                    // Add would throw ArgumentException if two quests shared a type, for example
-                    // the same type at two difficulties, because the key is already present.
-                    NewtrackedQuests.Add(questType, TrackedQuests[questType]);
+                    // Assigning by key lets two quests share a type, for example the same type
+                    // at two difficulties, without the key being added twice.
+                    NewtrackedQuests[questType] = TrackedQuests[questType];
                 }
                 else
                 {
-                    NewtrackedQuests.Add(Quests[i].QuestType, true);
+                    NewtrackedQuests[Quests[i].QuestType] = true;
                 }
             }
 
