@@ -52,6 +52,11 @@ namespace BelroTo.Mod
         private bool expanded_view;
 
         /// <summary>
+        /// Whether the panel was hidden because there were no quests
+        /// </summary>
+        private bool hidden_empty;
+
+        /// <summary>
         /// Gets the view state
         /// </summary>
         public bool ExpandedView => expanded_view;
@@ -313,12 +318,19 @@ namespace BelroTo.Mod
             // gamemode come first; OrderBy is stable, so the rest keep their original order.
             quests = quests.OrderBy(q => !QuestConstants.QuestPrimaryMode.ContainsKey(q.QuestType) || QuestConstants.QuestPrimaryMode[q.QuestType] != current_gamemode_type).ToList();
 
-            // With no quests the panel is hidden and left untouched; nothing in this method sets
-            // it visible again.
+            // With no quests the panel is hidden and left untouched; it is shown again once
+            // quests exist, while a panel hidden elsewhere (the raid end screen) stays hidden.
             if (quests.Count <= 0)
             {
                 Visible = false;
+                hidden_empty = true;
                 return;
+            }
+
+            if (hidden_empty)
+            {
+                Visible = true;
+                hidden_empty = false;
             }
 
             // remove existing numbers
