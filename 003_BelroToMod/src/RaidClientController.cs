@@ -291,9 +291,9 @@ namespace BelroTo.Mod
                 }
             }
 
-            // This branch reads player.Agent, so the local player and agent must exist when the
-            // Call_To_Action key is pressed. It pings the first point within 20 units.
-            if (MappedInputHandler.KeyClicked(MappedInputKey.Call_To_Action, false) && !_overviewMap.MapShown)
+            // This branch reads player.Agent, so it is skipped when the local player or agent is
+            // missing. It pings the first point within 20 units.
+            if (MappedInputHandler.KeyClicked(MappedInputKey.Call_To_Action, false) && !_overviewMap.MapShown && player != null && player.Agent != null)
             {
                 ActivatableCapturablePoint cp = points.FirstOrDefault(a => GeomHelper.GetDistance(player.Agent.Position.Translation, a.Prop.Position.Translation) < 20);
                 if (cp != null)
