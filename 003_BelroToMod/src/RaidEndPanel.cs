@@ -7,20 +7,20 @@ using BelroTo.Sdk.Internals;
 namespace BelroTo.Mod
 {
     /// <summary>
-    /// These defaults show whenever a caller leaves the fields unset: a target name and loss counts
-    /// of 750 and 320.
+    /// These defaults apply whenever a caller leaves the fields unset: an empty target name and loss
+    /// counts of -1, which hide the loss entries.
     /// </summary>
     public class EndScreenParams
     {
-        public string TargetName = "Pogos Keep";
+        public string TargetName = "";
         public bool Victory;
         public int XP;
-        public int AttackersTroopsLost = 750;
+        public int AttackersTroopsLost = -1;
         /// <summary>
         /// A negative loss count hides that side's entry, so zero still shows and a negative value
         /// means no data.
         /// </summary>
-        public int DefendersTroopsLost = 320;
+        public int DefendersTroopsLost = -1;
         public int Coins;
         public int Troops;
         public int CommonChests;
