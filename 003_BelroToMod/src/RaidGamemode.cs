@@ -329,9 +329,9 @@ namespace BelroTo.Mod
                         var sourcePlayer = source.Player?.Get<RaidPlayerData>();
                         var agentPlayer = agent.Player?.Get<RaidPlayerData>();
 
-                        if (source.Player != null && sourcePlayer.Team.Id != agentPlayer.Team.Id)
+                        if (source.Player != null && (agentPlayer == null || sourcePlayer.Team.Id != agentPlayer.Team.Id))
                         {
-                            int killstreakBonus = (int)Mathf.Clamp(5 * agentPlayer.KillStreak, 0, 20) + (int)Mathf.Clamp(5 * (sourcePlayer.KillStreak - 1), 0, 20);
+                            int killstreakBonus = (int)Mathf.Clamp(5 * (agentPlayer?.KillStreak ?? 0), 0, 20) + (int)Mathf.Clamp(5 * (sourcePlayer.KillStreak - 1), 0, 20);
                             if (agent.Get<HumanAgentData>().DealthDamageBy.Count < 2)
                             {
                                 sourcePlayer.EarnXp((int)((killstreakBonus + 20) * 1.5f), Battlegrounds.Logic.Battlegrounds.XpRewards.SoloKill);
@@ -342,7 +342,7 @@ namespace BelroTo.Mod
                             }
                         }
 
-                        int assistXp = 2 * agentPlayer.KillStreak;
+                        int assistXp = 2 * (agentPlayer?.KillStreak ?? 0);
                         My.Gamemode.BattlegroundsServerController.DistributeAssistXp(agent.Get<HumanAgentData>(), source.Get<HumanAgentData>(), 20 + assistXp);
                         My.Gamemode.BattlegroundsServerController.DistributeVicinityXp(agent.Get<HumanAgentData>(), source.Get<HumanAgentData>(), 8, 10);
                     }
