@@ -292,8 +292,8 @@ namespace BelroTo.Mod
         {
             Vector2 main_direction = new Vector2(0f, 1f);
             // The rotation sign flips for non-Castle raids. Acos gives only 0 to pi, so the sign
-            // of up.Y chooses the side. When up.Y is 0, Sign returns 0 and no rotation happens.
-            float angle_to_up = ((BelroTo.Raid.Client.Type == RaidType.Castle ? 1 : -1) * (float)Math.Acos(main_direction.Dot(_upDirection)) * Math.Sign(_upDirection.Y));
+            // of up.X chooses the side. When up.X is 0, the positive side is used.
+            float angle_to_up = ((BelroTo.Raid.Client.Type == RaidType.Castle ? 1 : -1) * (float)Math.Acos(main_direction.Dot(_upDirection)) * (_upDirection.X < 0f ? -1 : 1));
             Vector2 size = new Vector2(_topRight.X - _bottomLeft.X, _topRight.Y - _bottomLeft.Y);
             // Padding by half the unused span centres the shorter axis, e.g. a 200 span in a 400
             // world is shifted by 100.
