@@ -24,8 +24,8 @@ namespace BelroTo.Mod
 
         public override void AddToInventory(AgentItems inventory, bool spawnIfPossible = true)
         {
-            // spawnIfPossible is not forwarded, so the base call always uses its default.
-            base.AddToInventory(inventory);
+            // spawnIfPossible is forwarded so the base call honours the caller's choice.
+            base.AddToInventory(inventory, spawnIfPossible);
             // Clients never add the secondary weapon themselves; they get it from the server, so
             // it is not added twice.
             if (!Network.IsClient)
