@@ -43,7 +43,7 @@ namespace BelroTo.Mod
         private void GetResponse(object sender, UploadValuesCompletedEventArgs e)
         {
             string returnMsg;
-            if (e.Result != null)
+            if (e.Error == null && !e.Cancelled && e.Result != null)
             {
                 returnMsg = System.Text.Encoding.ASCII.GetString(e.Result);
                 GetServerList();
@@ -73,6 +73,11 @@ namespace BelroTo.Mod
 
         private void SendData(NameValueCollection data)
         {
+            if (_webClient.IsBusy)
+            {
+                LastPing -= 240f;
+                return;
+            }
             _webClient.UploadValuesAsync(_uri, "POST", data);
         }
 
