@@ -153,6 +153,8 @@ namespace BelroTo.Mod
                 // The player is matched through the CharacterId of the first returned quest, so
                 // every quest in one reply is treated as belonging to that character.
                 var player = Network.Players.FirstOrDefault(a => a.Get<BattlegroundsPlayerData>() != null && a.Get<BattlegroundsPlayerData>().CharacterId == response[0].CharacterId);
+                if (player == null)
+                    return;
                 var data = player.Get<BattlegroundsPlayerData>();
 
                 // The list is cleared before refilling, so quests missing from the reply are

@@ -127,6 +127,10 @@ namespace BelroTo.Mod
             Player plaayer = (from a in Network.Players
                               where a.Get<BattlegroundsPlayerData>() != null && a.Get<BattlegroundsPlayerData>().CharacterId == reward_value.CharacterId
                               select a).FirstOrDefault();
+            if (plaayer == null)
+            {
+                return;
+            }
             ChestNetworkMessages.WorldChestOpenedMessage.SendToInitializedClients((Rarity)reward_value.Rarity, plaayer.Id, reward_value.WorldChestsObtained);
         }
 
