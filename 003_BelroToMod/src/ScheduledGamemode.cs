@@ -215,6 +215,8 @@ namespace BelroTo.Mod
             {
                 if (connection == NetmsgConnection.Server)
                 {
+                    if (sender != Network.ServerPlayer)
+                        return;
                     BelroTo.ScheduledMode.EnableBloodbathServer();
                 }
                 else
