@@ -27,7 +27,8 @@ namespace BelroTo.Mod
             {
                 Id = settlement.Id,
                 Ownership = settlement.Ownership.Polygon.Map(),
-                Name = settlement.Name
+                Name = settlement.Name,
+                InFaction = settlement.InFaction
             };
         }
     }
