@@ -101,6 +101,7 @@ namespace BelroTo.Mod
 
                 // Parts are removed after the inner loop so removal does not shift indices while
                 // scanning.
+                toRemove.Reverse();
                 toRemove.ForEach(part => variantModel.RemovePart(lod, part));
             }
 
