@@ -289,7 +289,7 @@ namespace BelroTo.Mod
                 if (Network.IsServer && source.Player != null)
                 {
                     var killer = source.Player?.Get<SkirmishPlayerData>();
-                    var victim = agent.Player?.Get<SkirmishPlayerData>();
+                    var victim = agent.GetPlayerData<SkirmishPlayerData>();
 
                     if (source.Player != null && killer.Team.Id != victim.Team.Id)
                     {
