@@ -129,7 +129,7 @@ namespace BelroTo.Mod
 
                     // Counts as surviving only if the player spawned this round and the death
                     // total has not risen since the last recorded value.
-                    if (player.SpawnedThisRound && (player.DeathsLastRound - player.Deaths) <= 0)
+                    if (player.SpawnedThisRound && (player.Deaths - player.DeathsLastRound) <= 0)
                     {
                         BelroTo.QuestEvents?.SurviveSkirmishRound(player.Player);
                     }
