@@ -341,6 +341,7 @@ public class SoundRules
 
     SoundMaterial GetBootsMaterial(Agent agent)
     {
+        if (agent == null) return SoundMaterial.Undefined;
         var part = agent.Get<HumanAgentData>().Inventory.GetArmorPart<SimpleArmorItem>(ArmorSlot.LegArmor, ItemPartEnum.Boots);
         // No boots means a Body sound, not Undefined, so a bare-foot rule still matches.
         return part == null ? SoundMaterial.Body : part.SoundMaterial;
@@ -363,6 +364,7 @@ public class SoundRules
     /// </summary>
     SoundMaterial GetArmorMaterial(Agent agent)
     {
+        if (agent == null) return SoundMaterial.Undefined;
         AgentItems inv = agent.Get<HumanAgentData>().Inventory;
         var coat = inv.GetArmorPart<AbstractItemPart>(ArmorSlot.BodyTop, ItemPartEnum.Coat);
         if (coat != null)
@@ -395,7 +397,7 @@ public class SoundRules
 
     WeaponType GetWeaponType(Agent agent)
     {
-        var part = agent.Get<HumanAgentData>().Inventory.WeaponEquipped;
+        var part = agent?.Get<HumanAgentData>().Inventory.WeaponEquipped;
         return part?.WeaponType ?? WeaponType.Undefined;
     }
     
@@ -451,7 +453,7 @@ public class SoundRules
         GroundMaterial res = GroundMaterial.Undefined;
         // Ground materials not registered in the constructor stay Undefined, which matches any
         // rule.
-        if (agent.GroundMaterial != null)
+        if (agent?.GroundMaterial != null)
             _materials.TryGetValue(agent.GroundMaterial, out res);
         return res;
     }
