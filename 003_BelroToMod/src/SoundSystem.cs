@@ -381,7 +381,7 @@ namespace BelroTo.Mod
 			// every name through _soundsDictionary.
 			InitializeSoundList();
 			InitializeSoundRulesAndTriggers();
-			if (!Game.IsDedicatedServer && !ManualConfig.MyConfig.SoundsDisabled)
+			if (!Game.IsDedicatedServer && !BelroTo.HiddenWindow && !ManualConfig.MyConfig.SoundsDisabled)
 			{
 				// Volume levels must be filled before any music plays, because the play methods
 				// read __volumeLevels directly and a missing key throws.
