@@ -44,7 +44,7 @@ namespace BelroTo.Mod
                 // Fires only when the trigger point lies strictly between the last and current
                 // progress, so each crossing plays once per update. The action check stops a
                 // trigger from firing after the channel has moved on to a different action.
-                if (currentProgress > playAt && prevProgress < playAt && (PointerObject)triggerInstance.Trigger.Action == (PointerObject)agent.GetAction(channel))
+                if (((currentProgress > playAt && prevProgress < playAt) || (currentProgress > playAt + 1 && prevProgress < playAt + 1)) && (PointerObject)triggerInstance.Trigger.Action == (PointerObject)agent.GetAction(channel))
                 {
                     triggerInstance.Trigger.Execute(agent);
                 }
@@ -128,6 +128,7 @@ namespace BelroTo.Mod
             // The indexer throws if the key is not registered in SoundRuleDict.
             SoundRules soundRule = SoundRules.SoundRuleDict[soundKey];
             List<SoundEvent> soundEvents = soundRule.GetSound(agent, agent);
+            if (soundEvents == null) return;
             foreach (SoundEvent soundEvent in soundEvents)
             {
                 SoundSystem.SendAgentSound.SendToClient(agent.Player, soundEvent.Id, agent.Id, false);
