@@ -51,12 +51,8 @@ namespace BelroTo.Mod
             }
             else
             {
-                // Only ever shows the popup; a still-present party that stops looking leaves it as
-                // it was.
-                if (!model.Squad.PlayerIsLeader && model.Squad.LookingForBattle)
-                {
-                    Visible = true;
-                }
+                // Shows the popup only while a non-leader's party is looking for battle.
+                Visible = !model.Squad.PlayerIsLeader && model.Squad.LookingForBattle;
             }
         }
 
