@@ -332,7 +332,7 @@ namespace BelroTo.Mod
                 Size revealedSize = originalSize * (ScaleFactor / originalScale);
                 // For another clan's stronghold, drop the upkeep, treasury and armies rows from
                 // the height. At scale 1.5 the height becomes 558.4 - 120 = 438.4.
-                if (objective.Status.OccupyingClan.Id != model.GetStatus().ClanID)
+                if (objective.Status.OccupyingClan?.Id != model.GetStatus().ClanID)
                 {
                     revealedSize.Height -= 80 * ScaleFactor;
                 }
@@ -355,7 +355,7 @@ namespace BelroTo.Mod
 
                 // Private clan details are shown only when the viewer's clan owns this stronghold.
                 // Otherwise the rows are hidden and the method returns early.
-                if (objective.Status.OccupyingClan.Id != model.GetStatus().ClanID)
+                if (objective.Status.OccupyingClan?.Id != model.GetStatus().ClanID)
                 {
                     UpkeepLabel.Visible = false;
                     Upkeep.Visible = false;
