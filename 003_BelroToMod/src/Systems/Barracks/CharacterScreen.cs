@@ -292,8 +292,8 @@ namespace BelroTo.Mod.Systems.Barracks
             {
                 if (before != null)
                 {
-                    DataSource.General.PropertyChanged -= GeneralPropertyChanged;
-                    _levelValue.DataBinding.Remove(DataSource.General);
+                    before.General.PropertyChanged -= GeneralPropertyChanged;
+                    _levelValue.DataBinding.Remove(before.General);
                 }
 
                 if (DataSource == null) return;
@@ -427,7 +427,8 @@ namespace BelroTo.Mod.Systems.Barracks
             {
                 if (before != null)
                 {
-                    _dataSource.Points.PropertyChanged -= PointsPropertyChanged;
+                    before.General.PropertyChanged -= GeneralPropertyChanged;
+                    before.Points.PropertyChanged -= PointsPropertyChanged;
                 }
 
                 // With no model the reset button stays disabled, since cost and points can't be
@@ -794,6 +795,7 @@ namespace BelroTo.Mod.Systems.Barracks
                 };
                 movementSpeedChoice.Click += sender => SelectedRetirementChoice = RetirementChoice.TwoMovementSpeed;
 
+                choicesPanel.Children.Add(healthChoice, attackSpeedChoice, damageChoice, movementSpeedChoice);
                 _content.Children.Add(costLine, choicesPanel);
             }
             /// <summary>
