@@ -303,9 +303,9 @@ namespace BelroTo.Mod.Systems.Barracks
                 {
                     paddingLeft = iconPadding;
                     var textWidth = _labelValue.Font.MeasureText(text2);
-                    // Centres the combined icon gap and text within the width. This value is not
-                    // offset by DisplayRect.X, unlike the other branches.
-                    _materialX = (DisplayRect.Width - textWidth - iconPadding) / 2;
+                    // Centres the combined icon gap and text within the width. This value is
+                    // offset by DisplayRect.X, like the other branches.
+                    _materialX = DisplayRect.X + (DisplayRect.Width - textWidth - iconPadding) / 2;
                 }
                 else
                 {
