@@ -366,14 +366,14 @@ namespace BelroTo.Mod.Systems.Barracks
                 _loadingLabel.Visible = true;
                 My.MasterServer.Get("api/EpicBattles/GetBattlesToJoinList", typeof(List<EpicBattleShortInformationDto>), task =>
                 {
-                    // The list from the master server is used as it arrives, so a null list would
-                    // throw inside the loop. An empty list leaves the content area blank, with no
+                    // The list from the master server is used as it arrives, and a null list is
+                    // treated as empty. An empty list leaves the content area blank, with no
                     // message.
                     var l = (List<EpicBattleShortInformationDto>)task.Data;
                     // Clearing first keeps entries from an earlier Open from piling up when the
                     // screen is opened again.
                     _content.Children.Clear();
-                    foreach (var dto in l)
+                    foreach (var dto in l ?? new List<EpicBattleShortInformationDto>())
                     {
                         // Copying to a local fixes the battle each Details handler refers to, so
                         // every row opens its own battle.
