@@ -447,14 +447,14 @@ namespace BelroTo.Mod.Systems.Barracks
                     // item itself got.
                     string masterwork = "\uE0000" + rarityColor[2].Value.ToString("X") + "\uE000" + "[Masterwort]";
 
-                    // Every awarded entry is written out. The labels were cleared above, but only
+                    // Awarded entries are written out until the labels run out. The labels were cleared above, but only
                     // the ones written here become visible again.
-                    for (int i = 0; i < recent.Count; i++)
+                    for (int i = 0; i < recent.Count && j < _recentItems.Count; i++)
                     {
                         AwardedItemDto awarded_item = recent[i];
                         // Scans the whole unlockable list once per awarded entry. No match leaves
-                        // reference null, and the name-building branches below still read
-                        // reference.Name.
+                        // reference null, and the name-building branches below then show an empty
+                        // name.
                         var reference = BarracksSystem.Instance.UnlockableItems.Where(a => awarded_item.UnlockableItemId == a.Id).FirstOrDefault();
                         Color color = Color.White;
                         Color cpcolor = Color.Goldenrod;
@@ -488,7 +488,7 @@ namespace BelroTo.Mod.Systems.Barracks
                         string name = "";
                         if (awarded_item.Cp <= 0)
                         {
-                            name = colorTokenStart + "[" + reference.Name + "]";
+                            name = colorTokenStart + "[" + (reference != null ? reference.Name : "") + "]";
                         }
                         else // This is an item that you sold.
                         {
@@ -504,7 +504,7 @@ namespace BelroTo.Mod.Systems.Barracks
                             }
                             else
                             {
-                                name = cpColorTokenStart + awarded_item.Cp.ToString() + currency + normalColorTokenStart + " for selling the " + colorTokenStart + "[" + reference.Name + "]";
+                                name = cpColorTokenStart + awarded_item.Cp.ToString() + currency + normalColorTokenStart + " for selling the " + colorTokenStart + "[" + (reference != null ? reference.Name : "") + "]";
 
                             }
                         }
@@ -538,9 +538,9 @@ namespace BelroTo.Mod.Systems.Barracks
                         j++;
 
                         // An entry with RespecItems above zero takes a second label slot for the
-                        // masterwork line, so one award can use two of the ten labels. j is not
-                        // checked against _recentItems.Count.
-                        if (awarded_item.RespecItems > 0)
+                        // masterwork line, so one award can use two of the ten labels. The line is
+                        // skipped when no label is left.
+                        if (awarded_item.RespecItems > 0 && j < _recentItems.Count)
                         {
                             label = _recentItems[j];
                             label.Text = masterwork + " " + reason;
