@@ -750,6 +750,13 @@ namespace BelroTo.Mod.Systems.Barracks
                     
                     var server = (string)task.Data;
 
+                    if (server == null)
+                    {
+                        // no reply, poll again
+                        BattleEvent.BattleFrameStarted(UpdateInQueue);
+                        return;
+                    }
+
                     // An error, or the duel-rejoin-timeout string, starts a fresh queue entry
                     // instead of polling.
                     if (server.ToLower().StartsWith("error") || server == StringID.DuelCouldNotRejoinYouLeftTooLong.ToString())
