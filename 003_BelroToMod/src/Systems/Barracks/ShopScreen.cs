@@ -458,17 +458,20 @@ namespace BelroTo.Mod.Systems.Barracks
             public event EventHandler<ShopModel.ItemModel> ShowDetails;
 
             /// <summary>
-            /// Assumes a non-null model: assigning null here would throw on DataSource.Items.
+            /// A null model leaves the grid with an empty collection.
             /// </summary>
             private void OnDataSourceChanged(ShopModel before)
             {
                 // Shows every item until a filter is chosen.
-                _items.Items = DataSource.Items;
+                _items.Items = DataSource?.Items ?? new ObservableCollection<ShopModel.ItemModel>();
                 _filter.DataSource = DataSource;
             }
 
             private void FilterChanged(object sender, FilterOptions selection)
             {
+                if (DataSource == null)
+                    return;
+
                 // Each filter change builds a new collection, so the grid is always fully rebuilt
                 // and the selection reset.
                 _items.Items = new ObservableCollection<ShopModel.ItemModel>(DataSource.Items.Where(i => i.MasterDataItem.Type == selection.GetBlueprintType()));
