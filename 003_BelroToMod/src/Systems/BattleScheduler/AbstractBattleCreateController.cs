@@ -33,6 +33,7 @@ namespace BelroTo.Mod.Systems.BattleScheduler
         /// </summary>
         private Dictionary<string, double> timeLastFetch = new Dictionary<string, double>();
         private BattleSchedulerSlotsDto slotInfo;
+        private bool lastFetchFailed = false;
 
         /// <summary>
         /// Set by Update so that a background refresh leaves the date and time controls enabled.
@@ -101,8 +102,8 @@ namespace BelroTo.Mod.Systems.BattleScheduler
             {
                 // Dates in the current year are shown without a year, for example "5 March", so a
                 // second parse adds the current year.
-                if (!DateTime.TryParseExact(view.GetDate(), "d MMMM yyyy", System.Globalization.CultureInfo.InvariantCulture, DateTimeStyles.None, out DateTime time))
-                    if (!DateTime.TryParseExact($"{view.GetDate()} {DateTime.Now.Year}", "d MMMM yyyy", System.Globalization.CultureInfo.InvariantCulture, DateTimeStyles.None, out time)) return;
+                if (!DateTime.TryParseExact(view.GetDate(), "d MMMM yyyy", System.Globalization.CultureInfo.CurrentCulture, DateTimeStyles.None, out DateTime time))
+                    if (!DateTime.TryParseExact($"{view.GetDate()} {DateTime.Now.Year}", "d MMMM yyyy", System.Globalization.CultureInfo.CurrentCulture, DateTimeStyles.None, out time)) return;
 
                 if (view.GetTime() == NowSlotString)
                 {
@@ -110,7 +111,7 @@ namespace BelroTo.Mod.Systems.BattleScheduler
                 }
                 else
                 {
-                    time = time.Add(DateTime.ParseExact(view.GetTime(), "HH\\:mm", System.Globalization.CultureInfo.InvariantCulture).TimeOfDay);
+                    time = time.Add(DateTime.ParseExact(view.GetTime(), "HH:mm", System.Globalization.CultureInfo.CurrentCulture).TimeOfDay);
                 }
                 // Requests more than 30 days in the past or 180 days ahead are dropped without a
                 // message.
@@ -166,7 +167,7 @@ namespace BelroTo.Mod.Systems.BattleScheduler
             currentRegion = view.GetRegion();
             // A refresh needs an earlier fetch to have finished (slotInfo set) and no fetch in
             // progress, which keeps requests from overlapping.
-            if (view.Visible && !string.IsNullOrEmpty(currentRegion) && !RegionChangeInProgress() && slotInfo != null && timeLastFetch.ContainsKey(currentRegion) && Engine.Time - timeLastFetch[currentRegion] > refreshTime)
+            if (view.Visible && !string.IsNullOrEmpty(currentRegion) && !RegionChangeInProgress() && (slotInfo != null || lastFetchFailed) && timeLastFetch.ContainsKey(currentRegion) && Engine.Time - timeLastFetch[currentRegion] > refreshTime)
             {
                 // Clearing currentRegion makes OnRegionSelected treat the same region as a change
                 // and fetch again.
@@ -187,8 +188,8 @@ namespace BelroTo.Mod.Systems.BattleScheduler
         private void OnDateSelected(Control sender)
         {
             var date = DateTime.Now.Date;
-            if (!DateTime.TryParseExact(view.GetDate(), "d MMMM yyyy", System.Globalization.CultureInfo.InvariantCulture, DateTimeStyles.None, out date))
-                DateTime.TryParseExact($"{view.GetDate()} {DateTime.Now.Year}", "d MMMM yyyy", System.Globalization.CultureInfo.InvariantCulture, DateTimeStyles.None, out date);
+            if (!DateTime.TryParseExact(view.GetDate(), "d MMMM yyyy", System.Globalization.CultureInfo.CurrentCulture, DateTimeStyles.None, out date))
+                DateTime.TryParseExact($"{view.GetDate()} {DateTime.Now.Year}", "d MMMM yyyy", System.Globalization.CultureInfo.CurrentCulture, DateTimeStyles.None, out date);
            
             // The time zone label follows DST on the selected date, not today.
             view.SetTimeZone(date.IsDaylightSavingTime() ? TimeZoneInfo.Local.DaylightName : TimeZoneInfo.Local.StandardName);
@@ -253,6 +254,7 @@ namespace BelroTo.Mod.Systems.BattleScheduler
 
                     forcedRefresh = false;
                     slotInfo = null;
+                    lastFetchFailed = false;
                     // The fetch time is recorded before the request, so a failed request still
                     // waits refreshTime before it is retried.
                     timeLastFetch[currentRegion] = Engine.Time;
@@ -265,6 +267,7 @@ namespace BelroTo.Mod.Systems.BattleScheduler
                         if (!r.Response.IsSuccessStatusCode)
                         {
                             OnNotification.Invoke("ERROR", StringLookup.GetString(StringID.UI_BATTLESCHEDULER_ERROR_DOWNLOAD_BATTLES), null);
+                            lastFetchFailed = true;
                             return;
                         }
 
