@@ -422,7 +422,7 @@ namespace BelroTo.Mod.Systems.BattleScheduler
 					// The lookup is by reference, so it only finds the event if the cached list
 					// still holds the same object that was sent; a full region fetch in between
 					// replaces the list, IndexOf returns -1, and the reply is dropped.
-					var originalIndex = eventsCache[dataCenterId].IndexOf(originalEvent);
+					var originalIndex = eventsCache.ContainsKey(dataCenterId) ? eventsCache[dataCenterId].IndexOf(originalEvent) : -1;
 					if (newEvent != null && originalIndex != -1)
 					{
 						// This assumes the cache is not updated after the above call to update it
