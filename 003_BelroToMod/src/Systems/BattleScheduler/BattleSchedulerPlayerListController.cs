@@ -121,14 +121,15 @@ namespace BelroTo.Mod.Systems.BattleScheduler
         private void RefreshPlayers(Action onComplete = null)
         {
             getPlayersPending = true;
-            // The reply is applied to currentEventID as it is when the reply arrives, so opening
-            // another event before then files this reply under the newer ID.
-            My.MasterServer.Get("api/Battlegrounds/BattleScheduler/GetPlayers?eventID=" + currentEventID, typeof(BattleSchedulerEventPlayersDto), (task) =>
+            // The reply is applied only if the same event is still open when it arrives, so
+            // opening another event before then drops this reply.
+            var requestedEventID = currentEventID;
+            My.MasterServer.Get("api/Battlegrounds/BattleScheduler/GetPlayers?eventID=" + requestedEventID, typeof(BattleSchedulerEventPlayersDto), (task) =>
             {
                 getPlayersPending = false;
                 // Reset on any reply, success or not, which restarts the auto refresh countdown.
                 playerListRefreshTimer = playerCacheTimeout;
-                if (task.Response.IsSuccessStatusCode)
+                if (task.Response.IsSuccessStatusCode && requestedEventID == currentEventID)
                 {
                     var data = task.Data as BattleSchedulerEventPlayersDto;
                     OnPlayersUpdatedForEvent?.Invoke(currentEventID, data);
