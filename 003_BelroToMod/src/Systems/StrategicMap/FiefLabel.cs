@@ -27,6 +27,7 @@ namespace BelroTo.Mod.Systems.StrategicMap
         Control parent;
         StrategicMapUIStyles uiStyles;
         bool includeCircle;
+        bool includeBanner;
         /// <summary>
         /// Subscribes Update to the battle frame event, so Remove must be called to unsubscribe, or
         /// the label keeps projecting and holding its controls.
@@ -79,6 +80,7 @@ namespace BelroTo.Mod.Systems.StrategicMap
                 clan = objective?.Status?.OccupyingClan;
 
             includeCircle = showCircle;
+            includeBanner = includeLabel;
             bool panelChanged = false;
             bool backingChanged = false;
             if (includeLabel)
@@ -228,7 +230,7 @@ namespace BelroTo.Mod.Systems.StrategicMap
             }
             else if (l != null)
             {
-                l.Visible = true;
+                l.Visible = includeBanner;
                 l.Position = new Point(position.X, position.Y);
                 if (backing != null && includeCircle)
                 {
