@@ -382,9 +382,9 @@ namespace BelroTo.Mod.Systems.StrategicMap
 				{
 					ShowConfirmation?.Invoke("SIGN UP?", message, () =>
 					{
-						// Uses currentEvent at the moment the player confirms, not the event that
-						// was shown when the dialog opened.
-						SignUp(defend, currentEvent);
+						// Uses the event that was shown when the dialog opened, not currentEvent
+						// at the moment the player confirms.
+						SignUp(defend, eventDetails.Id);
 					}, () =>
 					{
 						buttonsView.Visible = true;
