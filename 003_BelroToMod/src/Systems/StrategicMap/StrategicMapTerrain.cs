@@ -145,12 +145,12 @@ namespace BelroTo.Mod.Systems.StrategicMap
 
             var circleR = circle.W * 1.5f;
 
-            // Bounds are not clamped to the map, so a circle near an edge indexes outside the
+            // Bounds are clamped to the texture range, so a circle near an edge stays inside the
             // arrays.
-            int xLow = (int)Math.Floor((circle.X - terrain.Offset.X - circleR) * terrainRes / terrain.Size);
-            int xHigh = (int)Math.Ceiling((circle.X - terrain.Offset.X + circleR) * terrainRes / terrain.Size);
-            int yLow = (int)Math.Floor((circle.Y - terrain.Offset.Y - circleR) * terrainRes / terrain.Size);
-            int yHigh = (int)Math.Ceiling((circle.Y - terrain.Offset.Y + circleR) * terrainRes / terrain.Size);
+            int xLow = Math.Max(0, (int)Math.Floor((circle.X - terrain.Offset.X - circleR) * terrainRes / terrain.Size));
+            int xHigh = Math.Min(terrainRes - 1, (int)Math.Ceiling((circle.X - terrain.Offset.X + circleR) * terrainRes / terrain.Size));
+            int yLow = Math.Max(0, (int)Math.Floor((circle.Y - terrain.Offset.Y - circleR) * terrainRes / terrain.Size));
+            int yHigh = Math.Min(terrainRes - 1, (int)Math.Ceiling((circle.Y - terrain.Offset.Y + circleR) * terrainRes / terrain.Size));
 
             var distLimit = (circleR / terrain.Size);
             distLimit *= distLimit;
@@ -213,10 +213,10 @@ namespace BelroTo.Mod.Systems.StrategicMap
             tx = (circle.X - terrain.Offset.X) / terrain.Size;
             ty = (circle.Y - terrain.Offset.Y) / terrain.Size;
 
-            int xLow = (int)Math.Floor((circle.X - terrain.Offset.X - circle.W) * terrainRes / terrain.Size);
-            int xHigh = (int)Math.Ceiling((circle.X - terrain.Offset.X + circle.W) * terrainRes / terrain.Size);
-            int yLow = (int)Math.Floor((circle.Y - terrain.Offset.Y - circle.W) * terrainRes / terrain.Size);
-            int yHigh = (int)Math.Ceiling((circle.Y - terrain.Offset.Y + circle.W) * terrainRes / terrain.Size);
+            int xLow = Math.Max(0, (int)Math.Floor((circle.X - terrain.Offset.X - circle.W) * terrainRes / terrain.Size));
+            int xHigh = Math.Min(terrainRes - 1, (int)Math.Ceiling((circle.X - terrain.Offset.X + circle.W) * terrainRes / terrain.Size));
+            int yLow = Math.Max(0, (int)Math.Floor((circle.Y - terrain.Offset.Y - circle.W) * terrainRes / terrain.Size));
+            int yHigh = Math.Min(terrainRes - 1, (int)Math.Ceiling((circle.Y - terrain.Offset.Y + circle.W) * terrainRes / terrain.Size));
 
             double distLimit = (circle.W / terrain.Size);
             distLimit *= distLimit;
@@ -250,10 +250,10 @@ namespace BelroTo.Mod.Systems.StrategicMap
             tx = (circle.X - terrain.Offset.X) / terrain.Size;
             ty = (circle.Y - terrain.Offset.Y) / terrain.Size;
 
-            int xLow = (int)Math.Floor((circle.X - terrain.Offset.X - circle.W) * terrainRes / terrain.Size);
-            int xHigh = (int)Math.Ceiling((circle.X - terrain.Offset.X + circle.W) * terrainRes / terrain.Size);
-            int yLow = (int)Math.Floor((circle.Y - terrain.Offset.Y - circle.W) * terrainRes / terrain.Size);
-            int yHigh = (int)Math.Ceiling((circle.Y - terrain.Offset.Y + circle.W) * terrainRes / terrain.Size);
+            int xLow = Math.Max(0, (int)Math.Floor((circle.X - terrain.Offset.X - circle.W) * terrainRes / terrain.Size));
+            int xHigh = Math.Min(terrainRes - 1, (int)Math.Ceiling((circle.X - terrain.Offset.X + circle.W) * terrainRes / terrain.Size));
+            int yLow = Math.Max(0, (int)Math.Floor((circle.Y - terrain.Offset.Y - circle.W) * terrainRes / terrain.Size));
+            int yHigh = Math.Min(terrainRes - 1, (int)Math.Ceiling((circle.Y - terrain.Offset.Y + circle.W) * terrainRes / terrain.Size));
 
             double distLimit = (circle.W / terrain.Size);
             distLimit *= distLimit;
