@@ -525,7 +525,7 @@ namespace BelroTo.Mod.Systems.StrategicMap
                 }
             }
 
-            unadded.ForEach(id => { armyEmblems[id].Remove(); });
+            unadded.ForEach(id => { armyEmblems[id].Remove(); armyEmblems.Remove(id); });
 
             // The old highlight is painted over before the army is looked up again by Id in the
             // new status. A refresh may have moved it or removed it, and a removed army closes its
@@ -749,7 +749,7 @@ namespace BelroTo.Mod.Systems.StrategicMap
             if (attacking || defending)
             {
                 // The last flag is true only when the army's first regiment belongs to the player.
-                killMessagesManager.OnArmyArrived(model.GetClan(army.InitiatingClanID)?.Name, objective.Name, army.OurClanRegiments != null && army.OurClanRegiments.Count > 0 && army.OurClanRegiments[0].PlayerId == model.GetStatus().PlayerID);
+                killMessagesManager.OnArmyArrived(model.GetClan(army.InitiatingClanID)?.Name, objective?.Name, army.OurClanRegiments != null && army.OurClanRegiments.Count > 0 && army.OurClanRegiments[0].PlayerId == model.GetStatus().PlayerID);
             }
         }
 
