@@ -181,8 +181,7 @@ namespace BelroTo.Mod
         float _fixedHeight = 0;
         private float GetGroundHeight(Vector3 vector3)
         {
-            // The cache is filled once in SelectTile and never refreshed by edits, so cached
-            // lookups return heights from the time of selection.
+            // The cache is filled in SelectTile and kept current by edits and undo.
             if (_tileHeight == null)
                 return TerrainHelper.GetGroundHeight(World.Scene, vector3, true);
             else
@@ -224,6 +223,9 @@ namespace BelroTo.Mod
             if (InputHandler.KeyClicked(KeyCode.NUMPAD_DECIMAL))
             {
                 SelectTile(checkPos);
+                // Undo entries hold pixel indices of the previous tile only; an open stroke starts a new entry.
+                TerrainMapUndo.Clear();
+                if (_terrainEditingActive) TerrainMapUndo.Add(new Dictionary<Vector2Int, float>());
             }
 
             // Stays true unless a stroke is in progress with a brush above MaxMiniBrushSize. In
@@ -250,6 +252,7 @@ namespace BelroTo.Mod
                         foreach (var item in lastchange)
                         {
                             TerrainTile.SetHeight(item.Key, item.Value);
+                            if (_tileHeight != null) _tileHeight[item.Key] = item.Value;
 
                             _modifiedPixelMinX = Math.Min(_modifiedPixelMinX, item.Key.X);
                             _modifiedPixelMaxX = Math.Max(_modifiedPixelMaxX, item.Key.X);
@@ -459,6 +462,7 @@ namespace BelroTo.Mod
                 }
                 
                 TerrainTile.SetHeight(v, oldHeight + change);
+                if (_tileHeight != null) _tileHeight[v] = oldHeight + change;
             }
 
             TerrainTile.EndUpdate(TerrainTileUpdateFlags.RecalculateNormals | TerrainTileUpdateFlags.RecalculateBounds, _brushLowerLeft, _brushUpperRight);
