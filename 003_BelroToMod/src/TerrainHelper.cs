@@ -134,9 +134,11 @@ namespace BelroTo.Mod {
 
             // Scale
             var resolution = World.Scene.Terrain.GetTile(tile).Resolution - 1;
-            // Corner positions are scaled from tile-local sample indices only; no tile origin or
-            // terrain offset is added, unlike the spheres in VisualiseHeight.
+            // Corner positions are the tile origin in world space plus tile-local sample indices
+            // times scale, as for the spheres in VisualiseHeight.
             var scale = World.Scene.Terrain.TileSize / resolution;
+            var originX = World.Scene.Terrain.TileSize * tile.X + World.Scene.Terrain.Offset.X;
+            var originY = World.Scene.Terrain.TileSize * tile.Y + World.Scene.Terrain.Offset.Y;
             DebugMessage.List(new object[] {tile, min, max, resolution, scale});
             var boundsMin = tile;
             var boundsMax = tile;
@@ -152,7 +154,7 @@ namespace BelroTo.Mod {
 
             // One unit is added to the top so the box stays visible when both corners share a
             // height.
-            return PropsHelper.ShowBoundary(new Vector3(min.X * scale, min.Y * scale, minHeight), new Vector3(max.X * scale, max.Y * scale, maxHeight + 1f), color);
+            return PropsHelper.ShowBoundary(new Vector3(min.X * scale + originX, min.Y * scale + originY, minHeight), new Vector3(max.X * scale + originX, max.Y * scale + originY, maxHeight + 1f), color);
         }
 
         static internal void VisualiseHeight(Vector2Int tile, IEnumerable<Vector2Int> list, uint color = 0xFF0000FFu, float[] data = null) {
@@ -179,9 +181,8 @@ namespace BelroTo.Mod {
             foreach (var point in list) {
                 float terrainRaycastHeight;
                 if (data != null) {
-                    // data is read row-major with a row stride of Resolution - 1, not Resolution;
-                    // a point with X equal to resolution lands on the next row's first entry.
-                    var index = (point.Y * resolution + point.X);
+                    // data is read row-major with a row stride of Resolution samples.
+                    var index = (point.Y * terrainTile.Resolution + point.X);
                     terrainRaycastHeight = data[index];
                 } else {
                     terrainRaycastHeight = terrainTile.GetHeight(point);
