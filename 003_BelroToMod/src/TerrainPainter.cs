@@ -26,6 +26,7 @@ namespace BelroTo.Mod
         public int IconHeight = 100;
 
         private TerrainPixel _startPixel;
+        private HashSet<Vector2Int> _paintedTiles = new HashSet<Vector2Int>();
 
         private MeshRenderBatch[] _brushBatch;
 
@@ -221,9 +222,10 @@ namespace BelroTo.Mod
                 FixedHeight = _startPixel.TerrainTile.GetHeight(_startPixel.Pixel);
                 (BelroTo.Game as MapEditor)?.MainPanel.CreateRightMenu();
             }
-            // All edits go to the tile where the stroke started, while brush keys are pixel
-            // coordinates computed against the tile under the cursor each frame.
-            TerrainTile tile = _startPixel.TerrainTile;
+            // Edits go to the tile under the cursor, the same tile the brush keys are pixel
+            // coordinates of each frame.
+            TerrainTile tile = _currentPixel.TerrainTile;
+            _paintedTiles.Add(_currentPixel.Tile);
             float avgHeight = 0;
             if (Average || UseFixedHeight)
             {
@@ -278,10 +280,12 @@ namespace BelroTo.Mod
         public void EndPaint()
         {
             _painting = false;
-            // On stroke end the whole tile is refreshed including physics, which per-frame
-            // painting skips for speed.
-            _startPixel.TerrainTile.EndUpdate(TerrainTileUpdateFlags.Graphics | TerrainTileUpdateFlags.PhysicsGeometry,
-                Vector2Int.Zero, _startPixel.TerrainTile.Resolution - 1);
+            // On stroke end each painted tile is refreshed whole including physics, which
+            // per-frame painting skips for speed.
+            foreach (var painted in _paintedTiles)
+                World.Scene.Terrain.GetTile(painted).EndUpdate(TerrainTileUpdateFlags.Graphics | TerrainTileUpdateFlags.PhysicsGeometry,
+                    Vector2Int.Zero, World.Scene.Terrain.GetTile(painted).Resolution - 1);
+            _paintedTiles.Clear();
         }
 
         public static void ConnectTiles()
@@ -321,7 +325,7 @@ namespace BelroTo.Mod
                     // i from 0 to 3 walks the 2x2 block of tiles sharing this tile's upper corner:
                     // (0,0), (1,0), (0,1), (1,1).
                     Vector2Int pos = new Vector2Int(tile.Key.X + i % 2, tile.Key.Y + i / 2);
-                    if (pos.X <= 2 && pos.Y <= 2
+                    if (pos.X < 9 && pos.Y < 9
                         && pos.X >= 0 && pos.Y >= 0
                         && tilesLookup.ContainsKey(pos))
                     {
@@ -347,9 +351,8 @@ namespace BelroTo.Mod
                     }
                 }
 
-                // Every existing tile at this corner is set to the same averaged height, including
-                // tiles outside the 0..2 range used when averaging; count stays zero only if no
-                // neighbour qualified, which would divide by zero.
+                // Every existing tile at this corner is set to the same averaged height; the tile
+                // itself always qualifies, so count is at least one.
                 for (int i = 0; i < 4; i++)
                 {
                     Vector2Int pos = new Vector2Int(tile.Key.X + i % 2, tile.Key.Y + i / 2);
@@ -367,7 +370,7 @@ namespace BelroTo.Mod
                 for (int i = 0; i < 2; i++)
                 {
                     Vector2Int pos = new Vector2Int(tile.Key.X + (i == 0 ? 1 : 0), tile.Key.Y + (i == 1 ? 1 : 0));
-                    if (pos.X <= 2 && pos.Y <= 2
+                    if (pos.X < 9 && pos.Y < 9
                         && pos.X >= 0 && pos.Y >= 0)
                     {
                         TerrainTile tSameOrUpper = World.Scene.Terrain.GetTile(pos);
