@@ -337,13 +337,15 @@ namespace BelroTo.Mod.Trail
         }
 
         /// <summary>
-        /// Only position, angle and height override are copied; ForceRotation and
-        /// HeightOverrideSigmoid fall back to defaults.
+        /// Position, angle, height override, ForceRotation and HeightOverrideSigmoid are
+        /// copied.
         /// </summary>
         public TrailPoint(TrailPoint oldPoint) : this(oldPoint.p)
         {
             this.a = oldPoint.a;
             this.HeightOverride = oldPoint.HeightOverride;
+            this.ForceRotation = oldPoint.ForceRotation;
+            this.HeightOverrideSigmoid = oldPoint.HeightOverrideSigmoid;
         }
 
         /// <summary>
