@@ -47,6 +47,10 @@ namespace BelroTo.Mod
 					_addType = value.ValidPoints.First().Value;
 					ActivateTrail(value);
 				}
+				else
+				{
+					_activeTrail = -1;
+				}
 			}
 		}
 		private int _activePoint = -1;
