@@ -88,8 +88,8 @@ namespace BelroTo.Mod
 
             Vector3 backUpperRight = upright.ParentPos(blueprint.PhysicsBoundingVolume.FrontUpperLeft);
             Vector3 backUpperLeft = upright.ParentPos(blueprint.PhysicsBoundingVolume.BackUpperRight);
-            Vector3 frontLowerRight = upright.ParentPos(blueprint.PhysicsBoundingVolume.FrontLowerLeft);
-            Vector3 frontLowerLeft = upright.ParentPos(blueprint.PhysicsBoundingVolume.BackLowerRight);
+            Vector3 frontLowerRight = upright.ParentPos(blueprint.PhysicsBoundingVolume.FrontLowerRight);
+            Vector3 frontLowerLeft = upright.ParentPos(blueprint.PhysicsBoundingVolume.BackLowerLeft);
 
             // The lowest of the four corner ground heights is used, so on a slope the object rests
             // at its lowest corner and its uphill side sinks into the terrain.
@@ -638,7 +638,7 @@ namespace BelroTo.Mod
             Vector3 sideVec = frontLeft - rearRight;
 
             Vector3 upVec = backVec.Cross(sideVec).Normalize();
-            Vector3 forwardVec = upVec.Cross(rearLeft - rearRight).Normalize();
+            Vector3 forwardVec = upVec.Cross(rearRight - rearLeft).Normalize();
             Vector3 rightVec = forwardVec.Cross(upVec).Normalize();
 
             // Two corners landing on the same point make a cross product zero, and normalizing it
