@@ -99,8 +99,8 @@ namespace BelroTo.Mod
             set
             {
                 _visible = value;
-                Helper.SetVisible(_movementEntity, value);
-                Helper.SetVisible(_rotationEntity, value);
+                Helper.SetVisible(_movementEntity, value && (_movement || _disableVertical));
+                Helper.SetVisible(_rotationEntity, value && (!_movement || _disableVertical));
             }
             get
             {
@@ -436,12 +436,13 @@ namespace BelroTo.Mod
                 // step of 15 turns 37° into 30°.
                 value = Mathf.Radians(Mathf.Round(Mathf.Degrees(value) * x) / x);
             }
-            var result = OnTransformActive?.Invoke(_realPosition);
+            var rotated = TransformHelper.RotateAxis(_startPos, _axis, value);
+            var result = OnTransformActive?.Invoke(rotated);
             // A non-null callback result overrides the computed rotation for this frame.
             if(result != null)
                 Position = result.Value;
             else
-                Position = TransformHelper.RotateAxis(_startPos, _axis, value);
+                Position = rotated;
         }
 
         private void MoveTool(int axis)
