@@ -132,10 +132,15 @@ namespace BelroTo.Mod
                 // loaded.
                 _currentBlock.ObjectiveCompleted();
                 _currentBlock.OnObjectiveProgressed -= OnObjectiveIncremented;
+                bool lastBlock = _currentBlockIndex >= _blocks.Count;
                 GetNextTutorial();
+                if (lastBlock)
+                {
+                    return;
+                }
             }
             // When GetNextTutorial has just finished the last block, _currentBlock is still that
-            // last block here.
+            // last block, so that case returns above.
             if (_currentBlock.DialogueComplete())
             {
                 // A negative count marks a block with no objective, so it advances straight away.
