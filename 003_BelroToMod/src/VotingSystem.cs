@@ -41,6 +41,7 @@ namespace BelroTo.Mod
 
         private int serverVotersVoteId = -1;
         private readonly HashSet<ulong> serverVoters = new HashSet<ulong>();
+        private readonly HashSet<Tuple<ulong, VotingReason, ulong>> proposalSenders = new HashSet<Tuple<ulong, VotingReason, ulong>>();
 
         public event VotingProposal PlayerProposedVoting;
         public event VotingSystemHandler KickVotingSuccessfull;
@@ -163,6 +164,7 @@ namespace BelroTo.Mod
             foreach (Tuple<ulong, VotingReason> remove in toRemove)
             {
                 VoteProposals.Remove(remove);
+                proposalSenders.RemoveWhere(s => s.Item1 == remove.Item1 && s.Item2 == remove.Item2);
             }
 
             int unbalancedTeamId = BattlegroundsTeamBalancer.GetUnbalancedTeam();
@@ -567,6 +569,8 @@ namespace BelroTo.Mod
 
                 int voteNum = 1;
                 var steamId = Network.GetPlayerById(_targetPlayerId.Value).SteamId;
+                if (!BelroTo.Game.VotingSystem.proposalSenders.Add(Tuple.Create(steamId, _reason.Value, sender.SteamId)))
+                    return;
                 if (ds.ContainsKey(Tuple.Create(steamId, _reason.Value)))
                 {
                     ds[Tuple.Create(steamId, _reason.Value)]
