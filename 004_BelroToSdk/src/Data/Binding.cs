@@ -50,10 +50,9 @@ namespace BelroTo.Sdk.Data
             object value = _sourceProperty.GetValue(source);
             if (_formatter != null)
                 value = _formatter(value);
-            // The comparison is exact. A value whose type derives from the target type is still
-            // converted. A null value also goes to the converter, since its type compares unequal
-            // to any property type.
-            if (value?.GetType() != _targetProperty.PropertyType)
+            // A value assignable to the target type, or a null value, is assigned directly.
+            // Any other value goes to the converter.
+            if (value != null && !_targetProperty.PropertyType.IsInstanceOfType(value))
             {
                 value = TypeDescriptor.GetConverter(_sourceProperty.PropertyType).ConvertTo(value, _targetProperty.PropertyType);
             }
