@@ -201,7 +201,7 @@ namespace BelroTo.Sdk.Gui
 
             // The mark is centred vertically in the display rect after its vertical margin is
             // subtracted.
-            _widgetCheckMark.Position = new Vector2(margin.Left + margin.Left, (DisplayRect.Height - size.Height - margin.TopBottom) / 2);
+            _widgetCheckMark.Position = new Vector2(DisplayRect.X + margin.Left, DisplayRect.Y + (DisplayRect.Height - size.Height - margin.TopBottom) / 2);
             _widgetCheckMark.Size = new Vector2(size.Width, size.Height);
             _widgetCheckMark.AddSkinParts(this.CheckMarkStyle.Skin, clear: true, scaleFactor: ScaleFactor);
         }
