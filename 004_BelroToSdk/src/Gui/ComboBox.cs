@@ -242,7 +242,7 @@ namespace BelroTo.Sdk.Gui
             // rebuilt for the new manager.
             if (before != null && _listBox != null)
             {
-                before.Children.Remove(_listBox);
+                before.Children.Remove(_listBoxFirstInner);
                 _listBox = null;
             }
 
