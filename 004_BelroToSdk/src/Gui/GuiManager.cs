@@ -193,6 +193,7 @@ namespace BelroTo.Sdk.Gui
 			{
 				if(!value && disableMouseAfterOverride)
 				{
+					mouseOverridenEnabled = false;
 					MouseEnabled = false;
 				}
 
