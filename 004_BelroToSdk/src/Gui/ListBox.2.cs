@@ -440,10 +440,12 @@ namespace BelroTo.Sdk.Gui
                     ItemsCollectionReset();
                     break;
 
-                // Replaced items are ignored, so their controls keep showing the old item.
+                // A replaced item rebuilds the item controls as a reset does, so Children keeps the
+                // order of Items.
                 case NotifyCollectionChangedAction.Replace:
 
-                    return;
+                    ItemsCollectionReset();
+                    break;
 
                 default:
                     throw new NotSupportedException(string.Format("{0} not supported by ListBox.Items.", e.Action));
@@ -699,7 +701,7 @@ namespace BelroTo.Sdk.Gui
 
                 // The item appearance's font is preferred. Otherwise the list font is used,
                 // divided by the scale factor so that scaling is not applied twice.
-                l.Font = _itemApperance?.Item?.Default?.Font != null ? _itemApperance.Item.Default.Font.Value : Font.Resized(Font.Size / ScaleFactor);
+                l.Font = _itemApperance?.Control?.Default?.Font != null ? _itemApperance.Control.Default.Font.Value : Font.Resized(Font.Size / ScaleFactor);
                 newitem = l;
             }
 
