@@ -14,21 +14,22 @@ namespace BelroTo.Sdk.Gui
 
         public void Add(RadioBox control)
         {
-            if (!_groups.TryGetValue(control.Group, out List<RadioBox> controls))
+            string group = control.Group ?? string.Empty;
+            if (!_groups.TryGetValue(group, out List<RadioBox> controls))
             {
-                _groups.Add(control.Group, new List<RadioBox>() { control });
+                _groups.Add(group, new List<RadioBox>() { control });
                 // Adding the same control twice throws here, because the dictionary rejects a
                 // duplicate key.
-                _controlGroup.Add(control, control.Group);
+                _controlGroup.Add(control, group);
                 return;
             }
-            _groups[control.Group].Add(control);
-            _controlGroup.Add(control, control.Group);
+            _groups[group].Add(control);
+            _controlGroup.Add(control, group);
         }
 
         public void Remove(RadioBox control)
         {
-            Remove(control.Group, control);
+            Remove(control.Group ?? string.Empty, control);
         }
 
         private void Remove(string group, RadioBox control)
@@ -61,7 +62,7 @@ namespace BelroTo.Sdk.Gui
         /// </summary>
         public List<RadioBox> Get(RadioBox control)
         {
-            if (!_groups.TryGetValue(control.Group, out List<RadioBox> controls))
+            if (!_groups.TryGetValue(control.Group ?? string.Empty, out List<RadioBox> controls))
             {
                 throw new InvalidOperationException(string.Format("RadioBox group {0} not found.", control.Group));
             }
