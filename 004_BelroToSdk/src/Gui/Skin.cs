@@ -202,13 +202,13 @@ namespace BelroTo.Sdk.Gui
             // Same directory-or-prefix rule as CreateSliced; only top, bottom and inner images are
             // loaded.
             var pathSeparator = materialBasePath.Last() == '/' ? "" : "_";
-            // The content margin is horizontal (width on left and right) even though the parts
-            // here are top and bottom.
+            // The content margin is vertical (height on top and bottom), matching the top and
+            // bottom parts.
             return new Skin
             {
                 Type = SkinType.VerticallySlicedTiled,
                 ContentMargin = setContentMargin
-                    ? new Padding(width, 0, width, 0)
+                    ? new Padding(0, height, 0, height)
                     : new Padding(0),
                 Top = new SkinPart(width, height, materialBasePath + pathSeparator + "t"),
                 Bottom = new SkinPart(width, height, materialBasePath + pathSeparator + "b"),
