@@ -99,7 +99,8 @@ namespace BelroTo.Sdk.Gui
         public void Scale(float factor)
         {
             foreach (var pair in _items)
-                pair.Value.Scale(factor);
+                if (pair.Value != null)
+                    pair.Value.Scale(factor);
         }
     }
 }
