@@ -197,7 +197,7 @@ namespace BelroTo.Sdk.Gui
                 else
                 {
                     // The centre fills the space between the top and bottom caps at full width.
-                    AddPart(widget, inner.Material, inner.Tint, x, y + sizeTop.Y, w, h - sizeTop.Y - sizeBottom.Y, 0f, 0f, false, tiled, 1f);
+                    AddPart(widget, inner.Material, inner.Tint, x, y + sizeBottom.Y, w, h - sizeTop.Y - sizeBottom.Y, 0f, 0f, false, tiled, 1f);
                 }
             }
             if (top != null) AddPart(widget, top.Material, top.Tint, x, y + h - sizeTop.Y, w, sizeTop.Y, 0f, 0f, false, false, 1f);
