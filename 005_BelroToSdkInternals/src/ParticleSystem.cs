@@ -5,14 +5,6 @@ namespace BelroTo.Sdk.Internals
 {
 	#region Structs
 
-	public struct ParticleSimulationParams
-	{
-		public Vector3 LinearAcceleration;
-		public Vector3 AngularAcceleration;
-		public float LinearDamping;
-		public float AngularDamping;
-	}
-
 	#endregion
 
 	/// <summary>
