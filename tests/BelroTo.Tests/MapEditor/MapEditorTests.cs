@@ -264,6 +264,13 @@ namespace BelroTo.Tests.MapEditing
 		}
 
 		[Fact]
+		public void BuildnavmeshOnAMapWithoutABoundaryBuildsNothing()
+		{
+			_engine.Console("buildnavmesh");
+			Assert.False(NavHelper.IsNavmeshValid());
+		}
+
+		[Fact]
 		public void WipemapRemovesEveryProp()
 		{
 			_engine.Console("wipemap");
