@@ -206,6 +206,18 @@ namespace BelroTo.Tests.MapEditing
 		}
 
 		[Fact]
+		public void MovieToolPlaysAMovieWhoseFirstPathIsAnEmptyImportTrail()
+		{
+			Click("Movie");
+			var movie = _editor.MovieTool.DataList.Single();
+			movie.Paths.Insert(0, new MovieTrail("00import"));
+			Click(movie.ToString());
+
+			Click("Play");
+			Assert.True(_editor.MovieTool.Play);
+		}
+
+		[Fact]
 		public void AssetBrowserDragsABlueprintOntoTheMap()
 		{
 			Click("+ mod");
