@@ -141,6 +141,24 @@ namespace BelroTo.Tests.MapEditing
 		}
 
 		[Fact]
+		public void AddMetadataAfterTheFirstEntryWasRemovedAddsAFreeKey()
+		{
+			Click("Path");
+			DoubleClick("<Add new>");
+			var trail = _editor.TrailTool.Trails.Single();
+			Hold(KeyCode.MouseLeft, 1);
+			Release(KeyCode.MouseLeft);
+			Click(trail.ToString());
+			DoubleClick("Add metadata");
+			DoubleClick("Add metadata");
+			trail.Metadata.Remove("metadata_0");
+
+			DoubleClick("Add metadata");
+
+			Assert.Equal(new[] { "metadata_1", "metadata_2" }, trail.Metadata.Keys.OrderBy(k => k));
+		}
+
+		[Fact]
 		public void GrassPainterShowsTheGrassTheTerrainPainterHid()
 		{
 			var layer = Grass.GetGrassTiles().Single().GrassLayers.Single();
