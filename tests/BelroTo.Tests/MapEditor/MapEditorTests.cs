@@ -269,6 +269,36 @@ namespace BelroTo.Tests.MapEditing
 		}
 
 		[Fact]
+		public void SavingANewMetadataRowWithAKeyThePropHoldsSetsItsValue()
+		{
+			var find = Controls().OfType<GuiTextBox>().First(b => b.Parent is GuiManualPlacingLayout && b.Value == "");
+			Type(find, "spawn_point");
+			Click("Sel");
+			var prop = _editor.Selected.Single();
+			Click("Metadata");
+			NewMetadataRow("team", "1");
+
+			NewMetadataRow("team", "2");
+
+			Assert.Equal("2", ((PropMetaData)prop.UserData).Metadata["team"]);
+		}
+
+		// "Add metadata", the key and value typed into the new row, then its V.
+		void NewMetadataRow(string key, string value)
+		{
+			DoubleClick("Add metadata");
+			_engine.Frame();
+			var row = Controls().OfType<GuiHBoxLayout>().Last(r => r.Children.OfType<GuiButton>().Any(b => b.Text == "V") && r.Children.OfType<GuiTextBox>().All(t => t.Value == ""));
+			var boxes = row.Children.OfType<GuiTextBox>().ToArray();
+			Type(boxes[0], key);
+			Type(boxes[1], value);
+			row.Children.OfType<GuiButton>().Single(b => b.Text == "V").DoubleLeftMouseButtonAction();
+		}
+
+		static void Type(GuiTextBox box, string text) =>
+			((TextWidget)typeof(GuiTextBox).GetField("Widget", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(box)).Text = text;
+
+		[Fact]
 		public void SavemapWritesAMapFileThatLoadsBack()
 		{
 			_editor.TrailTool.CreateNewTrail(true);
