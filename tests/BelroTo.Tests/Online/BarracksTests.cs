@@ -33,7 +33,7 @@ namespace BelroTo.Tests
 		}
 
 		readonly EngineFixture _engine;
-		readonly MasterServerFixture _master;
+		MasterServerFixture _master;
 		readonly Gamemode _before = BelroTo.Mod.BelroTo.Game;
 		readonly string _cwd = Environment.CurrentDirectory;
 
@@ -154,6 +154,20 @@ namespace BelroTo.Tests
 				using (var web = new WebClient())
 					return web.DownloadString(_master.Address + "/api/Battlegrounds/Quest/GetPlayerQuests/" + barracks.Characters.General.Id);
 			}
+		}
+
+		/// <summary>A daily quest at two difficulties: both are kept and their type is tracked.</summary>
+		[Fact]
+		public void QuestsOfOneTypeAtTwoDifficultiesAreTracked()
+		{
+			var catalog = JObject.Parse(Catalog());
+			catalog["Quests"] = JArray.Parse(@"[ { ""QuestId"": 8, ""QuestType"": ""OneHandMaster"", ""Difficulty"": 0, ""ObjectiveProgress"": [ 0, 0 ] },
+				{ ""QuestId"": 9, ""QuestType"": ""OneHandMaster"", ""Difficulty"": 1, ""ObjectiveProgress"": [ 0, 0 ] } ]");
+			_master.Dispose();
+			_master = new MasterServerFixture(catalog.ToString());
+			var quests = Open().QuestManager;
+			Assert.Equal(2, quests.Quests.Count);
+			Assert.True(quests.TrackedQuests[BelroTo.Common.Common.QuestType.OneHandMaster]);
 		}
 
 		// what the client shows when the stand-in refuses: the reply's text, on the barracks' error banner
