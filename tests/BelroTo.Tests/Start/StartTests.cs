@@ -140,8 +140,20 @@ namespace BelroTo.Tests
 			Assert.EndsWith("[Engine] exit", output.Trim());
 		}
 
+		[Fact]
+		public void HiddenWindowClientStartsToTheMainMenu()
+		{
+			var (code, output) = Launch(Path.Combine(Path.GetTempPath(), "BelroTo.Tests.Launch"), " -- --hidden", new[] { "!wait 5", "exit" });
+
+			Assert.Equal(0, code);
+			Assert.Contains("[Message] Switching gamemode to MainMenu", output);
+			Assert.EndsWith("[Engine] exit", output.Trim());
+		}
+
+		internal static (int, string) Launch(string run, params string[] lines) => Launch(run, "", lines);
+
 		/// <summary>Runs the built launcher with the mod built beside the tests, the lines on its stdin.</summary>
-		internal static (int, string) Launch(string run, params string[] lines)
+		internal static (int, string) Launch(string run, string args, string[] lines)
 		{
 			string launcher = null;
 			for (var dir = new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory); dir != null && launcher == null; dir = dir.Parent)
@@ -150,7 +162,7 @@ namespace BelroTo.Tests
 			launcher = launcher ?? Path.Combine(EngineFixture.Repository(), "stubs", "engine", "bin", "Launcher.exe");
 			var process = new Process
 			{
-				StartInfo = new ProcessStartInfo("mono", $"\"{launcher}\" --run \"{run}\" --bin \"{AppDomain.CurrentDomain.BaseDirectory}\"")
+				StartInfo = new ProcessStartInfo("mono", $"\"{launcher}\" --run \"{run}\" --bin \"{AppDomain.CurrentDomain.BaseDirectory}\"{args}")
 				{
 					UseShellExecute = false, RedirectStandardInput = true, RedirectStandardOutput = true, WorkingDirectory = EngineFixture.Repository()
 				}
