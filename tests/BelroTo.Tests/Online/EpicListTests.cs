@@ -75,6 +75,16 @@ namespace BelroTo.Tests.Online
 		}
 
 		[Fact]
+		public void AFailedListRequestLeavesAnEmptyList()
+		{
+			MasterServerFixture.PointModAt("http://127.0.0.1:1");
+			_screen.Open();
+
+			Assert.True(MasterServerFixture.Until(_engine, () => Rows.Visible));
+			Assert.Empty(Rows.Children);
+		}
+
+		[Fact]
 		public void JoiningASideConnectsToTheServerNamed()
 		{
 			Open();
