@@ -109,7 +109,7 @@ namespace BelroTo.Tests.Online
 			Assert.True(MasterServerFixture.Until(_engine, () => view.GetTimeField().Items?.Count > 3 && view.GetTimeField().Enabled));
 			view.GetTimeField().Text = (string)view.GetTimeField().Items[2];
 			create = StandIn.Field<Control>(view, "ScheduleButton");
-			return DateTime.ParseExact(view.GetDate() + " " + DateTime.Now.Year + " " + view.GetTime(), "d MMMM yyyy HH:mm", System.Globalization.CultureInfo.InvariantCulture).ToUniversalTime();
+			return DateTime.ParseExact(view.GetDate() + " " + DateTime.Now.Year + " " + view.GetTime(), "d MMMM yyyy HH:mm", System.Globalization.CultureInfo.CurrentCulture).ToUniversalTime();
 		}
 
 		[Fact]
@@ -122,6 +122,15 @@ namespace BelroTo.Tests.Online
 			Assert.True(MasterServerFixture.Until(_engine, () => mine() != null));
 			Assert.Equal(Engine.SteamName, mine().InitiatingPlayerName);
 			Assert.Equal(ServerType.Conquest, mine().ServerType);
+		}
+
+		[Fact]
+		public void SchedulingInFrenchListsTheBattle()
+		{
+			var culture = System.Threading.Thread.CurrentThread.CurrentCulture;
+			System.Threading.Thread.CurrentThread.CurrentCulture = new System.Globalization.CultureInfo("fr-FR");
+			try { SchedulingABattleListsIt(); }
+			finally { System.Threading.Thread.CurrentThread.CurrentCulture = culture; }
 		}
 
 		[Fact]
