@@ -142,6 +142,17 @@ namespace BelroTo.Tests
 			}
 		}
 
+		/// <summary>Eleven awards of an item the catalogue lacks: the loot chests screen fills its ten lines.</summary>
+		[Fact]
+		public void MoreAwardsThanLinesOfAnUnknownItemFillTheLines()
+		{
+			var barracks = Open();
+			barracks.Characters.SetAwardedItems(Enumerable.Range(0, 11).Select(i => new BelroTo.Common.Battlegrounds.Dto.AwardedItemDto { UnlockableItemId = 999, Reason = AwardReason.LOOTCHEST }).ToList());
+
+			var lines = Online.StandIn.Field<List<Sdk.Gui.Label>>(Online.StandIn.Field<LootChestsScreen>(barracks, "_lootChestScreen"), "_recentItems");
+			Assert.All(lines, l => Assert.EndsWith("received from a chest!", l.Text));
+		}
+
 		/// <summary>QUESTS: the finished quest's Claim Rewards.</summary>
 		[Fact]
 		public void ClaimedQuestIsStored()
