@@ -193,6 +193,16 @@ namespace BelroTo.Tests.Online
 		}
 
 		[Fact]
+		public void AFogRevealAtTheMapsCornerStaysOnTheMap()
+		{
+			// a stronghold's reveal (its radius 50) in the map's lower left corner, then its removal
+			var grid = new StrategicMapHexGrid(new Vector2(-500, -500), 1000);
+			var terrain = new StrategicMapTerrain(new MapFile(), grid, new Vector2(-500, -500), 1000);
+			terrain.AddFogReveal(new Vector4(-500, -500, 0, 50));
+			terrain.RemoveFogReveal(new Vector4(-500, -500, 0, 50));
+		}
+
+		[Fact]
 		public void ARegionsAttackButtonOpensCreateArmy()
 		{
 			MyClan();
