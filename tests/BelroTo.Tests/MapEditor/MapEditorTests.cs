@@ -121,6 +121,25 @@ namespace BelroTo.Tests.MapEditing
 		}
 
 		[Fact]
+		public void TerrainPainterRaisesTheTileTheStrokeMovesOnto()
+		{
+			Click("Terrain");
+			// two tiles side by side; the stroke starts at (0, 10) on the left one (height point 32, 42)
+			// and goes on at (74, 10) on the right one (height point 42, 42)
+			World.Scene.CreateTerrain(new Vector2Int(2, 1), 64, new Vector2(-32, -32));
+			var left = new TerrainTile(World.Scene.Terrain, new Vector2Int(0, 0), 65, null, new PhysicsMaterial[0]);
+			var right = new TerrainTile(World.Scene.Terrain, new Vector2Int(1, 0), 65, null, new PhysicsMaterial[0]);
+			_editor.LogicCamera.SetCameraPos(Transform.CreateLookAt(new Vector3(0, -20, 30), new Vector3(0, 10, 0)));
+			Hold(KeyCode.MouseLeft, 1);
+			_editor.LogicCamera.SetCameraPos(Transform.CreateLookAt(new Vector3(74, -20, 30), new Vector3(74, 10, 0)));
+			Hold(KeyCode.MouseLeft, 4);
+			Release(KeyCode.MouseLeft);
+
+			Assert.True(right.GetHeight(new Vector2Int(42, 42)) > 0);
+			Assert.Equal(0f, left.GetHeight(new Vector2Int(42, 42)));
+		}
+
+		[Fact]
 		public void PathToolAddsATrailPointAndItsPanelStoresTheValuesSet()
 		{
 			Click("Path");
