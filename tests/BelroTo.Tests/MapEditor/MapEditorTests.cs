@@ -121,6 +121,25 @@ namespace BelroTo.Tests.MapEditing
 		}
 
 		[Fact]
+		public void TerrainPainterRaisesTheTileTheStrokeMovesOnto()
+		{
+			Click("Terrain");
+			// two tiles side by side; the stroke starts at (0, 10) on the left one (height point 32, 42)
+			// and goes on at (74, 10) on the right one (height point 42, 42)
+			World.Scene.CreateTerrain(new Vector2Int(2, 1), 64, new Vector2(-32, -32));
+			var left = new TerrainTile(World.Scene.Terrain, new Vector2Int(0, 0), 65, null, new PhysicsMaterial[0]);
+			var right = new TerrainTile(World.Scene.Terrain, new Vector2Int(1, 0), 65, null, new PhysicsMaterial[0]);
+			_editor.LogicCamera.SetCameraPos(Transform.CreateLookAt(new Vector3(0, -20, 30), new Vector3(0, 10, 0)));
+			Hold(KeyCode.MouseLeft, 1);
+			_editor.LogicCamera.SetCameraPos(Transform.CreateLookAt(new Vector3(74, -20, 30), new Vector3(74, 10, 0)));
+			Hold(KeyCode.MouseLeft, 4);
+			Release(KeyCode.MouseLeft);
+
+			Assert.True(right.GetHeight(new Vector2Int(42, 42)) > 0);
+			Assert.Equal(0f, left.GetHeight(new Vector2Int(42, 42)));
+		}
+
+		[Fact]
 		public void PathToolAddsATrailPointAndItsPanelStoresTheValuesSet()
 		{
 			Click("Path");
@@ -138,6 +157,24 @@ namespace BelroTo.Tests.MapEditing
 
 			Slide("Split into size (m)", 25);
 			Assert.Equal(25f, trail.TrailSegmentDistance);
+		}
+
+		[Fact]
+		public void AddMetadataAfterTheFirstEntryWasRemovedAddsAFreeKey()
+		{
+			Click("Path");
+			DoubleClick("<Add new>");
+			var trail = _editor.TrailTool.Trails.Single();
+			Hold(KeyCode.MouseLeft, 1);
+			Release(KeyCode.MouseLeft);
+			Click(trail.ToString());
+			DoubleClick("Add metadata");
+			DoubleClick("Add metadata");
+			trail.Metadata.Remove("metadata_0");
+
+			DoubleClick("Add metadata");
+
+			Assert.Equal(new[] { "metadata_1", "metadata_2" }, trail.Metadata.Keys.OrderBy(k => k));
 		}
 
 		[Fact]
@@ -206,6 +243,18 @@ namespace BelroTo.Tests.MapEditing
 		}
 
 		[Fact]
+		public void MovieToolPlaysAMovieWhoseFirstPathIsAnEmptyImportTrail()
+		{
+			Click("Movie");
+			var movie = _editor.MovieTool.DataList.Single();
+			movie.Paths.Insert(0, new MovieTrail("00import"));
+			Click(movie.ToString());
+
+			Click("Play");
+			Assert.True(_editor.MovieTool.Play);
+		}
+
+		[Fact]
 		public void AssetBrowserDragsABlueprintOntoTheMap()
 		{
 			Click("+ mod");
@@ -239,6 +288,36 @@ namespace BelroTo.Tests.MapEditing
 		}
 
 		[Fact]
+		public void SavingANewMetadataRowWithAKeyThePropHoldsSetsItsValue()
+		{
+			var find = Controls().OfType<GuiTextBox>().First(b => b.Parent is GuiManualPlacingLayout && b.Value == "");
+			Type(find, "spawn_point");
+			Click("Sel");
+			var prop = _editor.Selected.Single();
+			Click("Metadata");
+			NewMetadataRow("team", "1");
+
+			NewMetadataRow("team", "2");
+
+			Assert.Equal("2", ((PropMetaData)prop.UserData).Metadata["team"]);
+		}
+
+		// "Add metadata", the key and value typed into the new row, then its V.
+		void NewMetadataRow(string key, string value)
+		{
+			DoubleClick("Add metadata");
+			_engine.Frame();
+			var row = Controls().OfType<GuiHBoxLayout>().Last(r => r.Children.OfType<GuiButton>().Any(b => b.Text == "V") && r.Children.OfType<GuiTextBox>().All(t => t.Value == ""));
+			var boxes = row.Children.OfType<GuiTextBox>().ToArray();
+			Type(boxes[0], key);
+			Type(boxes[1], value);
+			row.Children.OfType<GuiButton>().Single(b => b.Text == "V").DoubleLeftMouseButtonAction();
+		}
+
+		static void Type(GuiTextBox box, string text) =>
+			((TextWidget)typeof(GuiTextBox).GetField("Widget", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(box)).Text = text;
+
+		[Fact]
 		public void SavemapWritesAMapFileThatLoadsBack()
 		{
 			_editor.TrailTool.CreateNewTrail(true);
@@ -261,6 +340,13 @@ namespace BelroTo.Tests.MapEditing
 			MapLoader.LoadMap(Map);
 			Assert.Equal(2, World.Props.Count());
 			Assert.Contains(World.Props, p => p.Position.Translation == new Vector3(3, 4, 0));
+		}
+
+		[Fact]
+		public void BuildnavmeshOnAMapWithoutABoundaryBuildsNothing()
+		{
+			_engine.Console("buildnavmesh");
+			Assert.False(NavHelper.IsNavmeshValid());
 		}
 
 		[Fact]

@@ -33,7 +33,7 @@ namespace BelroTo.Tests
 		}
 
 		readonly EngineFixture _engine;
-		readonly MasterServerFixture _master;
+		MasterServerFixture _master;
 		readonly Gamemode _before = BelroTo.Mod.BelroTo.Game;
 		readonly string _cwd = Environment.CurrentDirectory;
 
@@ -142,6 +142,17 @@ namespace BelroTo.Tests
 			}
 		}
 
+		/// <summary>Eleven awards of an item the catalogue lacks: the loot chests screen fills its ten lines.</summary>
+		[Fact]
+		public void MoreAwardsThanLinesOfAnUnknownItemFillTheLines()
+		{
+			var barracks = Open();
+			barracks.Characters.SetAwardedItems(Enumerable.Range(0, 11).Select(i => new BelroTo.Common.Battlegrounds.Dto.AwardedItemDto { UnlockableItemId = 999, Reason = AwardReason.LOOTCHEST }).ToList());
+
+			var lines = Online.StandIn.Field<List<Sdk.Gui.Label>>(Online.StandIn.Field<LootChestsScreen>(barracks, "_lootChestScreen"), "_recentItems");
+			Assert.All(lines, l => Assert.EndsWith("received from a chest!", l.Text));
+		}
+
 		/// <summary>QUESTS: the finished quest's Claim Rewards.</summary>
 		[Fact]
 		public void ClaimedQuestIsStored()
@@ -154,6 +165,20 @@ namespace BelroTo.Tests
 				using (var web = new WebClient())
 					return web.DownloadString(_master.Address + "/api/Battlegrounds/Quest/GetPlayerQuests/" + barracks.Characters.General.Id);
 			}
+		}
+
+		/// <summary>A daily quest at two difficulties: both are kept and their type is tracked.</summary>
+		[Fact]
+		public void QuestsOfOneTypeAtTwoDifficultiesAreTracked()
+		{
+			var catalog = JObject.Parse(Catalog());
+			catalog["Quests"] = JArray.Parse(@"[ { ""QuestId"": 8, ""QuestType"": ""OneHandMaster"", ""Difficulty"": 0, ""ObjectiveProgress"": [ 0, 0 ] },
+				{ ""QuestId"": 9, ""QuestType"": ""OneHandMaster"", ""Difficulty"": 1, ""ObjectiveProgress"": [ 0, 0 ] } ]");
+			_master.Dispose();
+			_master = new MasterServerFixture(catalog.ToString());
+			var quests = Open().QuestManager;
+			Assert.Equal(2, quests.Quests.Count);
+			Assert.True(quests.TrackedQuests[BelroTo.Common.Common.QuestType.OneHandMaster]);
 		}
 
 		// what the client shows when the stand-in refuses: the reply's text, on the barracks' error banner
