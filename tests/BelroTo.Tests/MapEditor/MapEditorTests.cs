@@ -275,7 +275,7 @@ namespace BelroTo.Tests.MapEditing
 		public void TransformDeleteRemovesTheSelectedPropAndUndoBringsItBack()
 		{
 			var find = Controls().OfType<GuiTextBox>().First(b => b.Parent is GuiManualPlacingLayout && b.Value == "");
-			((TextWidget)typeof(GuiTextBox).GetField("Widget", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(find)).Text = "spawn_point";
+			Type(find, "spawn_point");
 			Click("Sel");
 			Assert.Equal("/mod/x-misc/spawn_point", _editor.Selected.Single().Blueprint.Path);
 			Click("Translation [W]");
