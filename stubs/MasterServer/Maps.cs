@@ -279,7 +279,7 @@ namespace MasterServer
 				else battle.DefenderPlayersCount++;
 				return Text($"{Matchmaking.AddressFor(ServerType.EpicBattle)}:{ServerType.EpicBattle}:{Matchmaking.DataCenters[0].Name}");
 			});
-			// the Epic mode (002, `em`): its campaign sign-up and world. The world is the stand-in's start data and
+			// the Epic mode (BelroTo.EpicClient, `em`): its campaign sign-up and world. The world is the stand-in's start data and
 			// the players who joined a kingdom; orders are taken and logged, nothing moves (no turns are run).
 			On("GET", "api/TheEpic/Register", r => EpicRegister(r.Player));
 			On("POST", "api/TheEpic/Register", r =>

@@ -55,7 +55,7 @@ namespace BelroTo.EngineStandin
 
 			string root = Root(here) ?? Root(Environment.CurrentDirectory);
 			if (root != null)
-				foreach (var project in new[] { "001_BelroToCommon", "004_BelroToSdk", "003_BelroToMod", "002_BelroToModBattlegroundsGamemodes" })
+				foreach (var project in new[] { "BelroTo.Common", "BelroTo.Sdk", "BelroTo.Mod", "BelroTo.EpicClient" })
 					foreach (var config in new[] { "Release", "Debug" })
 						bins.Add(Path.Combine(root, project, "bin", config));
 
@@ -67,8 +67,8 @@ namespace BelroTo.EngineStandin
 				foreach (var dll in Directory.GetFiles(dir, "*.dll")) CopyIfNewer(dll, Path.Combine(bin, Path.GetFileName(dll)));
 			if (root != null)
 			{
-				CopyTree(Path.Combine(root, "003_BelroToMod", "Data"), Path.Combine(mod, "Data"));
-				CopyTree(Path.Combine(root, "003_BelroToMod", "Maps"), Path.Combine(mod, "Maps"));
+				CopyTree(Path.Combine(root, "BelroTo.Mod", "Data"), Path.Combine(mod, "Data"));
+				CopyTree(Path.Combine(root, "BelroTo.Mod", "Maps"), Path.Combine(mod, "Maps"));
 			}
 
 			string sdkPath = Path.Combine(bin, "BelroTo.Sdk.dll"), modPath = Path.Combine(bin, "BelroTo.Mod.dll");

@@ -20,7 +20,7 @@ namespace BelroTo.Tests.Combat
 
 		public CombatMode()
 		{
-			string data = Path.Combine(EngineFixture.Repository(), "003_BelroToMod", "Data");
+			string data = Path.Combine(EngineFixture.Repository(), "BelroTo.Mod", "Data");
 			foreach (var file in Directory.GetFiles(data, "*", SearchOption.AllDirectories))
 			{
 				var target = Path.Combine(Run, "Mods", "BelroTo", "Data", file.Substring(data.Length + 1));

@@ -1,4 +1,4 @@
-// The Epic mode (002) against the master-server stand-in: the mode signs up, loads the stand-in's world and
+// The Epic mode (BelroTo.EpicClient) against the master-server stand-in: the mode signs up, loads the stand-in's world and
 // builds its grid. Each test hands the mode that world with units of its own, as its world request reads it;
 // each job is read back from the order the stand-in logs (a move: OnlineEpicTests).
 using System;

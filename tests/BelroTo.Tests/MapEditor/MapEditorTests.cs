@@ -35,7 +35,7 @@ namespace BelroTo.Tests.MapEditing
 		{
 			_engine = engine;
 			if (Directory.Exists(Run)) Directory.Delete(Run, true);
-			Copy(Path.Combine(EngineFixture.Repository(), "003_BelroToMod", "Data"), Path.Combine(Run, "Mods", "BelroTo", "Data"));
+			Copy(Path.Combine(EngineFixture.Repository(), "BelroTo.Mod", "Data"), Path.Combine(Run, "Mods", "BelroTo", "Data"));
 			Directory.CreateDirectory(Path.Combine(Maps, Map));
 			WriteMap(Path.Combine(Maps, Map + ".fxmap"));
 			Environment.CurrentDirectory = Run;

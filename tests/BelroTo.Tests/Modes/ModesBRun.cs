@@ -24,8 +24,8 @@ namespace BelroTo.Tests.Modes
 		{
 			_engine = engine;
 			string run = Path.Combine(Path.GetTempPath(), "BelroTo.Tests.ModesB");
-			CopyTree(Path.Combine(EngineFixture.Repository(), "003_BelroToMod", "Data"), Path.Combine(run, "Mods", "BelroTo", "Data"));
-			CopyTree(Path.Combine(EngineFixture.Repository(), "003_BelroToMod", "Maps"), Path.Combine(run, "Mods", "BelroTo", "Maps"));
+			CopyTree(Path.Combine(EngineFixture.Repository(), "BelroTo.Mod", "Data"), Path.Combine(run, "Mods", "BelroTo", "Data"));
+			CopyTree(Path.Combine(EngineFixture.Repository(), "BelroTo.Mod", "Maps"), Path.Combine(run, "Mods", "BelroTo", "Maps"));
 			Environment.CurrentDirectory = run;
 			ManualConfig.LoadConfig();
 			MappedInputConfig.LoadConfig();

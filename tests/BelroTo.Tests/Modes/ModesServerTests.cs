@@ -283,7 +283,7 @@ namespace BelroTo.Tests.Modes
 			string mod = Path.Combine(Run, "Mods", "BelroTo");
 			foreach (var folder in new[] { "Data", "Maps" })
 			{
-				string from = Path.Combine(EngineFixture.Repository(), "003_BelroToMod", folder);
+				string from = Path.Combine(EngineFixture.Repository(), "BelroTo.Mod", folder);
 				foreach (var file in Directory.GetFiles(from, "*", SearchOption.AllDirectories))
 				{
 					string target = Path.Combine(mod, folder, file.Substring(from.Length + 1));

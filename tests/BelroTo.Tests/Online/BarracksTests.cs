@@ -216,7 +216,7 @@ namespace BelroTo.Tests
 		/// <summary>A run folder holding the repository's Mods/BelroTo/Data.</summary>
 		static string RunFolder([CallerFilePath] string source = null)
 		{
-			string run = Path.Combine(Path.GetTempPath(), "BelroTo.Tests.Barracks"), from = Path.Combine(Path.GetDirectoryName(source), "..", "..", "..", "003_BelroToMod", "Data");
+			string run = Path.Combine(Path.GetTempPath(), "BelroTo.Tests.Barracks"), from = Path.Combine(Path.GetDirectoryName(source), "..", "..", "..", "BelroTo.Mod", "Data");
 			foreach (var file in Directory.GetFiles(from, "*", SearchOption.AllDirectories))
 			{
 				var to = Path.Combine(run, "Mods", "BelroTo", "Data", file.Substring(from.Length + 1));

@@ -245,7 +245,7 @@ namespace BelroTo.Tests.Online
 		public static Action InBarracks([System.Runtime.CompilerServices.CallerFilePath] string source = null)
 		{
 			string cwd = Environment.CurrentDirectory, run = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "BelroTo.Tests.Online"),
-				from = System.IO.Path.Combine(System.IO.Path.GetDirectoryName(source), "..", "..", "..", "003_BelroToMod", "Data");
+				from = System.IO.Path.Combine(System.IO.Path.GetDirectoryName(source), "..", "..", "..", "BelroTo.Mod", "Data");
 			foreach (var file in System.IO.Directory.GetFiles(from, "*", System.IO.SearchOption.AllDirectories))
 			{
 				var to = System.IO.Path.Combine(run, "Mods", "BelroTo", "Data", file.Substring(from.Length + 1));

@@ -97,7 +97,7 @@ namespace BelroTo.Tests.Start
 		// The run folder: the repository's data and a blank placeholder map made by the mod's own map file.
 		internal static void LayOut()
 		{
-			string mod = Path.Combine(Run, "Mods", "BelroTo"), data = Path.Combine(EngineFixture.Repository(), "003_BelroToMod", "Data");
+			string mod = Path.Combine(Run, "Mods", "BelroTo"), data = Path.Combine(EngineFixture.Repository(), "BelroTo.Mod", "Data");
 			foreach (var file in Directory.GetFiles(data, "*", SearchOption.AllDirectories))
 			{
 				string target = Path.Combine(mod, "Data", file.Substring(data.Length + 1));
@@ -109,9 +109,9 @@ namespace BelroTo.Tests.Start
 			var spawn = Assets.Get<Blueprint>("/mod/x-misc/spawn_point").Guid;
 			((HashSet<Guid>)typeof(PropChunker).GetField("_xMiscBlueprints", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null)).Add(spawn);
 			string map = Path.Combine(mod, "Maps", Map + ".fxmap"), grid = Path.Combine(Path.ChangeExtension(map, null), "Data", "Grid");
-			// The Epic mode's types: the epic map's (003_BelroToMod/Maps/epic).
+			// The Epic mode's types: the epic map's (BelroTo.Mod/Maps/epic).
 			Directory.CreateDirectory(grid);
-			File.Copy(Path.Combine(EngineFixture.Repository(), "003_BelroToMod", "Maps", "epic", "Data", "Grid", "resources_export.json"), Path.Combine(grid, "resources_export.json"), true);
+			File.Copy(Path.Combine(EngineFixture.Repository(), "BelroTo.Mod", "Maps", "epic", "Data", "Grid", "resources_export.json"), Path.Combine(grid, "resources_export.json"), true);
 			if (File.Exists(map)) return;
 			var blank = new MapFile();
 			blank.LoadBlank();
