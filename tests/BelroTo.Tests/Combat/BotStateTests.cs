@@ -22,7 +22,7 @@ namespace BelroTo.Tests.Combat
 		{
 			_engine = engine;
 			// The program always has a mode once Init ran (the sound system's frame handler reads it): with none
-			// yet, a bare one (as CombatMode leaves), which the duel replaces and ModesBRun puts back.
+			// yet, a bare one (as CombatMode leaves), which the duel replaces and ModeRun puts back.
 			if (global::BelroTo.Mod.BelroTo.Game == null)
 			{
 				if (ManualConfig.MyConfig == null) ManualConfig.LoadConfig();
@@ -41,9 +41,9 @@ namespace BelroTo.Tests.Combat
 		/// <summary>A dedicated duel server as ModesServerTests starts one: `gamemode duel`, its registration
 		/// (`addtoserverlist`, whose answer names its type), `host` on a map with the marker props its server
 		/// looks up, then frames until its 15 bots stand around the one spawn point.</summary>
-		ModesBRun Duel()
+		ModeRun Duel()
 		{
-			var run = new ModesBRun(_engine, "duel", true);
+			var run = new ModeRun(_engine, "duel", true);
 			BattlegroundsServerController.ServerInitParams = null;
 			_engine.Console("addtoserverlist bots type:Duel map:duelbots");
 			Assert.True(MasterServerFixture.Until(_engine, () => BattlegroundsServerController.ServerInitParams != null));

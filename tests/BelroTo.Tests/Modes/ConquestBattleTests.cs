@@ -25,7 +25,7 @@ namespace BelroTo.Tests.Modes
 			BattlegroundsServerController.ServerInitParams = null;
 			try
 			{
-				using (var run = new ModesBRun(_engine, "conquestbattle", true))
+				using (var run = new ModeRun(_engine, "conquestbattle", true))
 				{
 					_engine.Console("addtoserverlist modesb type:SequentialBattle map:conquestbattle");
 					Assert.True(MasterServerFixture.Until(_engine, () => BattlegroundsServerController.ServerInitParams != null));
@@ -56,7 +56,7 @@ namespace BelroTo.Tests.Modes
 			BattlegroundsServerController.ServerInitParams = null;
 			try
 			{
-				using (var run = new ModesBRun(_engine, "conquestbattle", true))
+				using (var run = new ModeRun(_engine, "conquestbattle", true))
 				{
 					_engine.Console("addtoserverlist modesb type:SequentialBattle map:conquestbattle");
 					Assert.True(MasterServerFixture.Until(_engine, () => BattlegroundsServerController.ServerInitParams != null));

@@ -14,7 +14,7 @@ namespace BelroTo.Tests.Modes
 		[Fact]
 		public void ClientGetsTheDevelopmentToolsPanel()
 		{
-			using (var run = new ModesBRun(_engine, "development", false, "dev"))
+			using (var run = new ModeRun(_engine, "development", false, "dev"))
 			{
 				var dev = global::BelroTo.Mod.BelroTo.Development;
 				Assert.False(dev.GuiManager.IsControlShown("development"));
@@ -41,7 +41,7 @@ namespace BelroTo.Tests.Modes
 		[Fact]
 		public void DedicatedServerRunsTheMovieMode()
 		{
-			using (new ModesBRun(_engine, "development", true, "dev"))
+			using (new ModeRun(_engine, "development", true, "dev"))
 			{
 				var dev = global::BelroTo.Mod.BelroTo.Development;
 				Assert.Equal(Development.DevModeType.MovieMode, dev.DevMode);

@@ -23,7 +23,7 @@ namespace BelroTo.Tests.Modes
 			try
 			{
 				// `host` in the epic battle mode: StartServer asks GetEpicBattle, then hosts "epic".
-				using (var run = new ModesBRun(_engine, "epicbattle", true))
+				using (var run = new ModeRun(_engine, "epicbattle", true))
 				{
 					run.Host("epic");
 					var battle = global::BelroTo.Mod.BelroTo.EpicBattle;
@@ -53,7 +53,7 @@ namespace BelroTo.Tests.Modes
 			var battleDto = EpicBattleServerController.CurrentBattleDto;
 			try
 			{
-				using (var run = new ModesBRun(_engine, "epicbattle", true))
+				using (var run = new ModeRun(_engine, "epicbattle", true))
 				{
 					run.Host("epic");
 					run.Frames(2);

@@ -19,7 +19,7 @@ namespace BelroTo.Tests.Modes
 		[Fact]
 		public void WorldServerLoadsItsTileAndNumbersNewItemsFromTheMasterServersBlock()
 		{
-			using (var run = new ModesBRun(_engine, "epic", true, "epic"))
+			using (var run = new ModeRun(_engine, "epic", true, "epic"))
 			{
 				var epic = (global::BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Epic)global::BelroTo.Mod.BelroTo.Game;
 				try
@@ -44,7 +44,7 @@ namespace BelroTo.Tests.Modes
 		[Fact]
 		public void ListenHostRunsItsFramesAsTheServer()
 		{
-			using (var run = new ModesBRun(_engine, "epic", false, "epic"))
+			using (var run = new ModeRun(_engine, "epic", false, "epic"))
 			{
 				var epic = (global::BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Epic)global::BelroTo.Mod.BelroTo.Game;
 				try

@@ -20,13 +20,13 @@ namespace BelroTo.Tests.Modes
 	public class HudTests : IDisposable
 	{
 		readonly EngineFixture _engine;
-		readonly ModesBRun _run;
+		readonly ModeRun _run;
 		readonly Gamemode _mode;
 
 		public HudTests(EngineFixture engine)
 		{
 			_engine = engine;
-			_run = new ModesBRun(engine, "development", false, "dev");
+			_run = new ModeRun(engine, "development", false, "dev");
 			_mode = global::BelroTo.Mod.BelroTo.Game;
 		}
 

@@ -13,7 +13,7 @@ namespace BelroTo.Tests.Modes
 		[Fact]
 		public void ConsoleLinesTheConsoleDoesNotKnowPlayAndStopTheMapsMovie()
 		{
-			using (var run = new ModesBRun(_engine, "movie", true, "movie"))
+			using (var run = new ModeRun(_engine, "movie", true, "movie"))
 			{
 				var player = (MoviePlayer)global::BelroTo.Mod.BelroTo.Game;
 				Assert.NotNull(player.MovieTool);

@@ -27,7 +27,7 @@ namespace BelroTo.Tests.Modes
 			BattlegroundsServerController.ServerInitParams = null;
 			try
 			{
-				using (var run = new ModesBRun(_engine, "sequentialbattle", true))
+				using (var run = new ModeRun(_engine, "sequentialbattle", true))
 				{
 					// The server registers with the master server, which answers what it is to host.
 					_engine.Console("addtoserverlist modesb type:SequentialBattle map:sequentialbattle");
@@ -64,7 +64,7 @@ namespace BelroTo.Tests.Modes
 			BattlegroundsServerController.ServerInitParams = null;
 			try
 			{
-				using (var run = new ModesBRun(_engine, "sequentialbattle", true))
+				using (var run = new ModeRun(_engine, "sequentialbattle", true))
 				{
 					// A map that also serves raids: its raid bases stand before the plain bases.
 					_engine.Console("addtoserverlist modesb type:SequentialBattle map:sequentialbattle");

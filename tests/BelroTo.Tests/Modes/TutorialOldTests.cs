@@ -19,7 +19,7 @@ namespace BelroTo.Tests.Modes
 			bool locked = InputHandler.InputLocked;
 			try
 			{
-				using (var run = new ModesBRun(_engine, "tutorial_old", false, "dutut1", "spawn_point_team1"))
+				using (var run = new ModeRun(_engine, "tutorial_old", false, "dutut1", "spawn_point_team1"))
 				{
 					var tutorial = (TutorialGameMode_Old)global::BelroTo.Mod.BelroTo.Game;
 					Assert.NotNull(tutorial.ClientEntity);

@@ -15,7 +15,7 @@ namespace BelroTo.Tests.Modes
 		[Fact]
 		public void ServerSpawnsTheDuelBotAtItsSpawnPointAndKeepsItAlive()
 		{
-			using (var run = new ModesBRun(_engine, "tutorial", true, "Thurant",
+			using (var run = new ModeRun(_engine, "tutorial", true, "Thurant",
 				"tutorial_spawn_point_players", "tutorial_spawn_point_bots", "tutorial_spawn_point_inside_range"))
 			{
 				var tutorial = global::BelroTo.Mod.BelroTo.Tutorial;

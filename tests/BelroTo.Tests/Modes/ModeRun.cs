@@ -9,7 +9,7 @@ using Xunit;
 
 namespace BelroTo.Tests.Modes
 {
-	internal sealed class ModesBRun : IDisposable
+	internal sealed class ModeRun : IDisposable
 	{
 		readonly EngineFixture _engine;
 		readonly string _cwd = Environment.CurrentDirectory;
@@ -20,10 +20,10 @@ namespace BelroTo.Tests.Modes
 		/// Lays out the run folder and switches to the mode; with a map, hosts it (the battle starts).
 		/// Each prop name becomes a marker prop (blueprint /mod/x-misc/NAME), the Nth 20 units along x.
 		/// </summary>
-		public ModesBRun(EngineFixture engine, string mode, bool dedicated, string map = null, params string[] props)
+		public ModeRun(EngineFixture engine, string mode, bool dedicated, string map = null, params string[] props)
 		{
 			_engine = engine;
-			string run = Path.Combine(Path.GetTempPath(), "BelroTo.Tests.ModesB");
+			string run = Path.Combine(Path.GetTempPath(), "BelroTo.Tests.ModeRun");
 			CopyTree(Path.Combine(EngineFixture.Repository(), "BelroTo.Mod", "Data"), Path.Combine(run, "Mods", "BelroTo", "Data"));
 			CopyTree(Path.Combine(EngineFixture.Repository(), "BelroTo.Mod", "Maps"), Path.Combine(run, "Mods", "BelroTo", "Maps"));
 			Environment.CurrentDirectory = run;
