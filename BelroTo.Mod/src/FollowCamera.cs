@@ -9,7 +9,7 @@ namespace BelroTo.Mod
     internal partial class FollowCamera
     {
         /// <summary>
-        /// Index of the followed agent among SpectatableAgents (CheckInput, FollowCamera.2.cs).
+        /// Index of the followed agent among SpectatableAgents (CheckInput, FollowCamera.CheckInput.cs).
         /// </summary>
         private int _followingAgentNumber;
 
