@@ -391,9 +391,7 @@ namespace BelroTo.Mod
         /// </summary>
         public T GetHandler<T>(CombatAction action) where T : class
         {
-            var handler = GetHandler(action);
-            var scast = handler as T;
-            return scast;
+            return GetHandler(action) as T;
         }
 
         public virtual void OnDamageDealt(DealtDamageHitResult result)

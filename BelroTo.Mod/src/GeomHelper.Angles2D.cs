@@ -22,7 +22,7 @@ namespace BelroTo.Mod
                 return 0;
             }
 
-            return (float) MathHelper.SafeAcos(aV.Normalize().Dot(bV.Normalize()));
+            return MathHelper.SafeAcos(aV.Normalize().Dot(bV.Normalize()));
         }
 
         public static float GetSigned2DAngleDifference(Vector2 aV, Vector2 bV)

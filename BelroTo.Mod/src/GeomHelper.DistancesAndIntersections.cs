@@ -113,8 +113,7 @@ namespace BelroTo.Mod
             {
                 length = length / dotNumerator;
                 // The ratio is a multiple of lineVec, so it scales lineVec itself.
-                var lineIntersect = lineVec * length;
-                intersection = linePoint + lineIntersect;
+                intersection = linePoint + lineVec * length;
                 return true;
             }
             return false;
@@ -218,8 +217,7 @@ namespace BelroTo.Mod
             // This is the part of ap perpendicular to the line, so subtracting it from p gives the
             // projection on the infinite line, with no clamping.
             var foundProj = ap - ab * (ap.Dot(ab) / ab.LengthSqr());
-            var ret = p - foundProj;
-            return ret;
+            return p - foundProj;
         }
 
         public static float GetDistance2D(this Vector3 a, Vector3 b)

@@ -62,9 +62,9 @@ namespace BelroTo.Mod
         {
             return new Vector3
                        {
-                           X = (float)token["X"].ToObject<float>(),
-                           Y = (float)token["Y"].ToObject<float>(),
-                           Z = (float)token["Z"].ToObject<float>()
+                           X = token["X"].ToObject<float>(),
+                           Y = token["Y"].ToObject<float>(),
+                           Z = token["Z"].ToObject<float>()
                        };
         }
         #endregion
@@ -176,8 +176,7 @@ namespace BelroTo.Mod
             // This point lies at a's position, at b's height, so the angle between the two vectors
             // is the elevation from b to a.
             var straightBelowB = new Vector3(a.X, a.Y, b.Z) - b;
-            var angle = GetAngleDifference(bVec, straightBelowB);
-            return angle;
+            return GetAngleDifference(bVec, straightBelowB);
         }
     }
 }
