@@ -151,14 +151,14 @@ namespace BelroTo.Mod
 
             float angleHitpointToMe = GeomHelper.Get2DAngleDifferenceInDegrees(Agent.Position.Forward.XY, (connectPosition - Agent.Position.Translation).XY.Normalize());
 
-            bool s = false;
+            bool inFront = false;
             // The hit counts as in front when the hitter stands within 60 degrees of this agent's
             // facing, or the contact point lies within 45 degrees of it. The difference is tested
             // at both ends of the 0–360 range, so 310 passes the hitter check like 50 would.
             if (angleTargetToMe <= 60 || angleTargetToMe >= 300 || angleHitpointToMe <= 45 || angleHitpointToMe >= 315)
-                s = true;
+                inFront = true;
 
-            return s;
+            return inFront;
         }
 
         public virtual void Destroy()
@@ -313,11 +313,11 @@ namespace BelroTo.Mod
             return WeaponData.Weapons[WeaponType].MovementAnims[action];
         }
 
-        private bool TryGetOverridingMovement(Agent agent, Dictionary<AgentAction, AgentAction> dict, out AgentAction result)
+        private bool TryGetOverridingMovement(Agent agent, Dictionary<AgentAction, AgentAction> overrides, out AgentAction result)
         {
-            AgentAction omToCheck = agent.GetAction(1);
+            AgentAction playingAction = agent.GetAction(1);
 
-            if (omToCheck != null && dict.TryGetValue(omToCheck, out result))
+            if (playingAction != null && overrides.TryGetValue(playingAction, out result))
                 return true;
 
             // The out value must be set on the false path too.

@@ -90,14 +90,14 @@ namespace BelroTo.Mod
 			{
 				var valuePair = data.ToList()[i];
 				AffectedMorphName[i] = valuePair.Key;
-				var mesh = LinqHelper.FirstOrDefault(Assets.GetMany<Mesh>("/mod/characters/newmale/guy_rigged/morphdata/").Where(x => x.Path.Contains('.')), x => (x.Path.Split('.')[1] == valuePair.Value), new Mesh()).Guid;
+				var meshGuid = LinqHelper.FirstOrDefault(Assets.GetMany<Mesh>("/mod/characters/newmale/guy_rigged/morphdata/").Where(x => x.Path.Contains('.')), x => (x.Path.Split('.')[1] == valuePair.Value), new Mesh()).Guid;
 				// An unmatched lookup falls back to a new Mesh, whose Guid is treated as "not
 				// found" here.
-				if (mesh.Equals(Guid.Empty))
+				if (meshGuid.Equals(Guid.Empty))
 				{
 					throw new Exception("Mesh not found: " + valuePair.Value );
 				}
-				AffectedMorph[i] = mesh;
+				AffectedMorph[i] = meshGuid;
 			}
 
 
@@ -111,8 +111,8 @@ namespace BelroTo.Mod
 		{
 			// Relies on this slider being in CustomisationSliders; otherwise every slider is
 			// counted.
-			var list = BodyMorphData.CustomisationSliders.TakeWhile(x => x != this).ToList();
-			return list.Count + list.Count(x => x.Type == BodyMorphSliderType.Multi || x.Type == BodyMorphSliderType.Dual) + (list.Count(x => x.Type == BodyMorphSliderType.Triangle) * 2) +childValue;
+			var earlierSliders = BodyMorphData.CustomisationSliders.TakeWhile(x => x != this).ToList();
+			return earlierSliders.Count + earlierSliders.Count(x => x.Type == BodyMorphSliderType.Multi || x.Type == BodyMorphSliderType.Dual) + (earlierSliders.Count(x => x.Type == BodyMorphSliderType.Triangle) * 2) +childValue;
 		}
 
 		/// <summary>
@@ -130,9 +130,9 @@ namespace BelroTo.Mod
 			{
 				// Keys are "SliderName:childIndex"; only Triangle sources are handled, other types
 				// throw.
-				var tmp = item.Key.Split(':');
+				var keyParts = item.Key.Split(':');
 
-				var slider = BodyMorphData.CustomisationSliders.First(x => x.Name == tmp[0]);
+				var slider = BodyMorphData.CustomisationSliders.First(x => x.Name == keyParts[0]);
 
 				int childVal = 0;
 
@@ -149,7 +149,7 @@ namespace BelroTo.Mod
 					case BodyMorphSliderType.Dual:
 						throw new NotImplementedException();
 					case BodyMorphSliderType.Triangle:
-						childVal = (int)double.Parse(tmp[1]);
+						childVal = (int)double.Parse(keyParts[1]);
 						v = values[slider.GetValueIndex(childVal)] / 255f;
 						break;
 					case BodyMorphSliderType.Multi:

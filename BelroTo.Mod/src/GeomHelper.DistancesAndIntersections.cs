@@ -333,22 +333,22 @@ namespace BelroTo.Mod
 
         public static bool PolygonIntersectsPolygon3D(Vector3[] poly, Vector3[] poly2)
         {
-            var array = poly.ToList();
-            // Repeats the first vertex so that the pair array[i], array[i + 1] also covers the
-            // closing edge.
-            array.Add(poly[0]);
+            var closedPoly = poly.ToList();
+            // Repeats the first vertex so that the pair closedPoly[i], closedPoly[i + 1] also covers
+            // the closing edge.
+            closedPoly.Add(poly[0]);
             for (var i = 0; i < poly.Count(); i++)
             {
                 // Each edge of poly is cast as a ray of its own length against the first three
                 // vertices of poly2 only, so poly2 is taken as a triangle.
-                var vector3 = TriangleIntersection3D(
+                var hit = TriangleIntersection3D(
                     poly2[0],
                     poly2[1],
                     poly2[2],
-                    array[i + 1] - array[i],
-                    array[i],
+                    closedPoly[i + 1] - closedPoly[i],
+                    closedPoly[i],
                     1f);
-                if (vector3 != null)
+                if (hit != null)
                 {
                     return true;
                 }
@@ -356,29 +356,29 @@ namespace BelroTo.Mod
 
             // One polygon can lie wholly inside the other with no edges crossing, so a vertex
             // containment test is also needed.
-            return poly2.Any(vector3 => PointInPolygon(vector3, poly)) || poly.Any(vector3 => PointInPolygon(vector3, poly2));
+            return poly2.Any(vertex => PointInPolygon(vertex, poly)) || poly.Any(vertex => PointInPolygon(vertex, poly2));
         }
 
         public static bool PolygonIntersectsPolygon2D(Vector3[] poly, Vector3[] poly2)
         {
-            var array = poly.ToList();
-            array.Add(poly[0]);
+            var closedPoly = poly.ToList();
+            closedPoly.Add(poly[0]);
             for (var i = 0; i < poly.Count(); i++)
-                if (LineIntersectsPolygon(array[i], array[i + 1], poly2) || PointInPolygon(poly[i], poly2))
+                if (LineIntersectsPolygon(closedPoly[i], closedPoly[i + 1], poly2) || PointInPolygon(poly[i], poly2))
                 {
                     return true;
                 }
 
-            return poly2.Any(vector3 => PointInPolygon(vector3, poly)) || poly.Any(vector3 => PointInPolygon(vector3, poly2));
+            return poly2.Any(vertex => PointInPolygon(vertex, poly)) || poly.Any(vertex => PointInPolygon(vertex, poly2));
         }
 
         public static bool LineIntersectsPolygon(Vector3 p, Vector3 p2, Vector3[] poly)
         {
-            var array = poly.ToList();
-            array.Add(poly[0]);
+            var closedPoly = poly.ToList();
+            closedPoly.Add(poly[0]);
             for (var i = 0; i < poly.Count(); i++)
             {
-                if (LinesIntersect2D(p, p2, array[i], array[i + 1]))
+                if (LinesIntersect2D(p, p2, closedPoly[i], closedPoly[i + 1]))
                 {
                     return true;
                 }

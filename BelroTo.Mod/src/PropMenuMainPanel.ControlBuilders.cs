@@ -318,13 +318,13 @@ namespace BelroTo.Mod
             };
             GuiVBoxLayout scrollableLayout = new GuiVBoxLayout();
             dropdownPanel.Layout = scrollableLayout;
-            GuiHBoxLayout temp = new GuiHBoxLayout();
+            GuiHBoxLayout row = new GuiHBoxLayout();
             if (onRename == null)
             {
                 // On build the panel is always hidden, so the header shows the selected entry's
                 // text, or the name with the entry count, e.g. "Layers {3}", when nothing is
                 // selected.
-                temp.AddChild(new GuiButton(dropdownPanel.Visible ? nameRow : DropdownSelectedEntry(data) != null ? DropdownSelectedEntry(data).ToString() : nameRow)
+                row.AddChild(new GuiButton(dropdownPanel.Visible ? nameRow : DropdownSelectedEntry(data) != null ? DropdownSelectedEntry(data).ToString() : nameRow)
                 {
                     Size = new GuiSize(16, 2f),
                     HorizontalAlignment = GuiHorizontalAlignment.Center,
@@ -349,7 +349,7 @@ namespace BelroTo.Mod
             }
             else
             {
-                temp.AddChild(new GuiTextBox(dropdownPanel.Visible ? nameRow : DropdownSelectedEntry(data) != null ? DropdownSelectedEntry(data).ToString() : nameRow)
+                row.AddChild(new GuiTextBox(dropdownPanel.Visible ? nameRow : DropdownSelectedEntry(data) != null ? DropdownSelectedEntry(data).ToString() : nameRow)
                 {
                     Size = new GuiSize(16, 2f),
                     HorizontalAlignment = GuiHorizontalAlignment.Center,
@@ -364,7 +364,7 @@ namespace BelroTo.Mod
                 });
             }
 
-            temp.AddChild(new GuiButton("v", null)
+            row.AddChild(new GuiButton("v", null)
             {
                 Size = new GuiSize(2f, 2),
                 BackColor = GuiColor.LightBlue,
@@ -377,7 +377,7 @@ namespace BelroTo.Mod
                 Visible = true,
                 VisibleFunc = () => !dropdownPanel.Visible,
             });
-            temp.AddChild(new GuiButton("^", null)
+            row.AddChild(new GuiButton("^", null)
             {
                 Size = new GuiSize(2f, 2),
                 BackColor = GuiColor.LightBlue,
@@ -391,14 +391,14 @@ namespace BelroTo.Mod
                 VisibleFunc = () => dropdownPanel.Visible,
             });
 
-            layout.AddChild(temp);
+            layout.AddChild(row);
             layout.AddChild(dropdownPanel);
 
             for (var i = 0; i < data.Count; i++)
             {
                 var t = data[i];
-                temp = new GuiHBoxLayout();
-                temp.AddChild(new GuiButton(t.ToString())
+                row = new GuiHBoxLayout();
+                row.AddChild(new GuiButton(t.ToString())
                 {
                     Size = new GuiSize(16, 2f),
                     BackColor = GuiColor.LightGray,
@@ -416,7 +416,7 @@ namespace BelroTo.Mod
                 });
                 if (onDelete != null)
                 {
-                    temp.AddChild(new GuiButton("x")
+                    row.AddChild(new GuiButton("x")
                     {
                         Size = new GuiSize(2f, 2),
                         BackColor = GuiColor.LightGray,
@@ -430,13 +430,13 @@ namespace BelroTo.Mod
                         },
                     });
                 }
-                scrollableLayout.AddChild(temp);
+                scrollableLayout.AddChild(row);
             }
 
             if (onAdd != null)
             {
-                temp = new GuiHBoxLayout();
-                temp.AddChild(new GuiButton("<Add new>")
+                row = new GuiHBoxLayout();
+                row.AddChild(new GuiButton("<Add new>")
                 {
                     Size = new GuiSize(18, 2f),
                     BackColor = GuiColor.LightSkyBlue,
@@ -450,7 +450,7 @@ namespace BelroTo.Mod
                         Refresh();
                     },
                 });
-                scrollableLayout.AddChild(temp);
+                scrollableLayout.AddChild(row);
             }
 
             return layout;
@@ -487,13 +487,13 @@ namespace BelroTo.Mod
             _dropdownPanel[data] = panel;
             GuiVBoxLayout scrollableLayout = new GuiVBoxLayout();
             panel.Layout = scrollableLayout;
-            GuiHBoxLayout temp = new GuiHBoxLayout();
-            temp.AddChild(new GuiLabel(nameRow)
+            GuiHBoxLayout row = new GuiHBoxLayout();
+            row.AddChild(new GuiLabel(nameRow)
             {
                 Size = new GuiSize(16, 2f),
                 HorizontalAlignment = GuiHorizontalAlignment.Center,
             });
-            temp.AddChild(new GuiButton("v", null)
+            row.AddChild(new GuiButton("v", null)
             {
                 Size = new GuiSize(2f, 2),
                 BackColor = GuiColor.LightBlue,
@@ -505,7 +505,7 @@ namespace BelroTo.Mod
                 },
                 VisibleFunc = () => !panel.Visible,
             });
-            temp.AddChild(new GuiButton("^", null)
+            row.AddChild(new GuiButton("^", null)
             {
                 Size = new GuiSize(2f, 2),
                 BackColor = GuiColor.LightBlue,
@@ -517,14 +517,14 @@ namespace BelroTo.Mod
                 },
                 VisibleFunc = () => panel.Visible,
             });
-            layout.AddChild(temp);
+            layout.AddChild(row);
             layout.AddChild(panel);
 
             for (var i = 0; i < data.Count; i++)
             {
                 var t = data[i];
-                temp = new GuiHBoxLayout();
-                temp.AddChild(new GuiButton((t as IAssetEntry).Name)
+                row = new GuiHBoxLayout();
+                row.AddChild(new GuiButton((t as IAssetEntry).Name)
                 {
                     Size = new GuiSize(16, 2f),
                     BackColor = GuiColor.LightGray,
@@ -548,7 +548,7 @@ namespace BelroTo.Mod
                 });
                 if (canDelete)
                 {
-                    temp.AddChild(new GuiButton("x")
+                    row.AddChild(new GuiButton("x")
                     {
                         Size = new GuiSize(2f, 2),
                         BackColor = GuiColor.LightGray,
@@ -571,11 +571,11 @@ namespace BelroTo.Mod
                         },
                     });
                 }
-                scrollableLayout.AddChild(temp);
+                scrollableLayout.AddChild(row);
             }
 
-            temp = new GuiHBoxLayout();
-            temp.AddChild(new GuiButton("<Add new>")
+            row = new GuiHBoxLayout();
+            row.AddChild(new GuiButton("<Add new>")
             {
                 Size = new GuiSize(18, 2f),
                 BackColor = GuiColor.LightSkyBlue,
@@ -599,7 +599,7 @@ namespace BelroTo.Mod
                     Refresh();
                 },
             });
-            scrollableLayout.AddChild(temp);
+            scrollableLayout.AddChild(row);
 
             return layout;
         }

@@ -14,7 +14,7 @@ namespace BelroTo.Mod
             {
                 _grassPaintingPanel = new GuiScrollablePanel();
             }
-            var g = _mapEditor.GrassPainter;
+            var grassPainter = _mapEditor.GrassPainter;
 
             _grassPaintingPanel.Invalidate(true, true);
 
@@ -34,7 +34,7 @@ namespace BelroTo.Mod
             
             // Until a tile is picked, only a hint is shown and the rest of the panel is never
             // built.
-            if (!g.IsTileActive)
+            if (!grassPainter.IsTileActive)
             {
                 layout.AddChild(new GuiLabel("Click on a tile to start painting"));
                 return;
@@ -47,25 +47,25 @@ namespace BelroTo.Mod
                 _mapEditor.GrassPainter.OnlyShowCurrentLayer = !_mapEditor.GrassPainter.OnlyShowCurrentLayer;
             }, () => _mapEditor.GrassPainter.OnlyShowCurrentLayer));
             
-            ILayoutable aux;
-            aux = this.DropdownList<GrassPainterVegetationLayer>("Painters",
+            ILayoutable paintersDropdown;
+            paintersDropdown = this.DropdownList<GrassPainterVegetationLayer>("Painters",
                 _mapEditor.GrassPainter.Rules,
                 SwitchActiveRule,
-                g.DeleteGrassLayer,
-                g.AddGrassLayer,
+                grassPainter.DeleteGrassLayer,
+                grassPainter.AddGrassLayer,
                 null);
-            aux.HorizontalAlignment = GuiHorizontalAlignment.Left;
-            layout.AddChild(aux);
+            paintersDropdown.HorizontalAlignment = GuiHorizontalAlignment.Left;
+            layout.AddChild(paintersDropdown);
 
             // The Strength row and everything after it need an active layer, so without one the
             // panel stops at this prompt.
-            if (g.ActiveRule == null)
+            if (grassPainter.ActiveRule == null)
             {
                 layout.AddChild(new GuiLabel("Select a rule"));
                 return;
             }
 
-            layout.AddChild(FloatField("Radius in M", ref g.Radius, value => SetValue(ref _mapEditor.GrassPainter.Radius, value), 0f, 1000, 1f, true));
+            layout.AddChild(FloatField("Radius in M", ref grassPainter.Radius, value => SetValue(ref _mapEditor.GrassPainter.Radius, value), 0f, 1000, 1f, true));
             var subhbox = new GuiHBoxLayout {HorizontalAlignment = GuiHorizontalAlignment.Left};
             subhbox.AddChild(new GuiLabel("Strength (Perc)") { Size = new GuiSize(8, 2)});
             var subvbox = new GuiHBoxLayout();
@@ -76,37 +76,37 @@ namespace BelroTo.Mod
                 BackColor = GuiColor.WhiteSmoke,
                 TextChanged = value =>
                 {
-                    float aux2 = 0;
-                    if  (Helper.ToFloat(value, ref aux2))
+                    float parsed = 0;
+                    if  (Helper.ToFloat(value, ref parsed))
                     {
                         // The box shows a percentage and Strength is stored as a fraction: typing
                         // 25 stores 0.25, and TextFunction shows it back as 25. Input that does
                         // not parse leaves Strength as it was.
-                        g.Strength = aux2 / 100;
+                        grassPainter.Strength = parsed / 100;
                     }
                 },
-                TextFunction = () => g.Strength*100,
+                TextFunction = () => grassPainter.Strength*100,
             });
             subvbox.AddChild( new GuiButton("+", null)
             {
                 Size = new GuiSize(2, 2),
                 BackColor = GuiColor.LightGray,
                 MouseOverColor = GuiColor.Gray, 
-                LeftMouseButtonAction = () => { grassLayer.TileDensityIncrease(g.Strength); }
+                LeftMouseButtonAction = () => { grassLayer.TileDensityIncrease(grassPainter.Strength); }
             });
             subvbox.AddChild(new GuiButton("-", null)
             {
                 Size = new GuiSize(2, 2),
                 BackColor = GuiColor.LightGray,
                 MouseOverColor = GuiColor.Gray,
-                LeftMouseButtonAction = () => { grassLayer.TileDensityDecrease(g.Strength); }
+                LeftMouseButtonAction = () => { grassLayer.TileDensityDecrease(grassPainter.Strength); }
             });
             subvbox.AddChild(new GuiButton("=", null)
             {
                 Size = new GuiSize(2, 2),
                 BackColor = GuiColor.LightGray,
                 MouseOverColor = GuiColor.Orange,
-                DoubleLeftMouseButtonAction = () => { grassLayer.TileDensityFill(g.Strength); }
+                DoubleLeftMouseButtonAction = () => { grassLayer.TileDensityFill(grassPainter.Strength); }
             });
             // grassLayer cannot be null here, because the ActiveRule check above returns earlier;
             // the guard only decides whether the buttons are attached.
@@ -164,7 +164,7 @@ namespace BelroTo.Mod
                         // Comparing with the current name skips calls that would change nothing.
                         if (value != grassLayer.Name)
                         {
-                            g.RenameLayer(grassLayer, value);
+                            grassPainter.RenameLayer(grassLayer, value);
                         }
                     }
                 });
@@ -180,12 +180,12 @@ namespace BelroTo.Mod
                     BackColor = GuiColor.WhiteSmoke,
                     TextChanged = value =>
                     {
-                        float aux2 = 0;
-                        if (Helper.ToFloat(value, ref aux2))
+                        float parsed = 0;
+                        if (Helper.ToFloat(value, ref parsed))
                         {
                             // Parsed as float and truncated toward zero, so typing 12.9 stores
                             // seed 12.
-                            grassLayer.Seed = (int)aux2;
+                            grassLayer.Seed = (int)parsed;
                         }
                     },
                 });
@@ -199,13 +199,13 @@ namespace BelroTo.Mod
                     BackColor = GuiColor.WhiteSmoke,
                     TextChanged = value =>
                     {
-                        float aux2 = 0;
-                        if (Helper.ToFloat(value, ref aux2))
+                        float parsed = 0;
+                        if (Helper.ToFloat(value, ref parsed))
                         {
                             // Shown in units of 100 per stored unit: typing 50 stores 0.5
                             // MeshesPerSqm. The label says per 10 sqm, which is where the factor
                             // of 100 comes from, 10 m by 10 m.
-                            grassLayer.MeshesPerSqm = aux2 / 100;
+                            grassLayer.MeshesPerSqm = parsed / 100;
                         }
                     },
                     TextFunction = () => grassLayer.MeshesPerSqm * 100,
@@ -256,11 +256,11 @@ namespace BelroTo.Mod
                 subhbox.AddChild(new GuiTextBox(grassLayer.FadeDistance.Y.ToString())
                 { Size = new GuiSize(12, 2), BackColor = GuiColor.WhiteSmoke, TextChanged = value =>
                     {
-                        float aux2 = 0;
-                        if (Helper.ToFloat(value, ref aux2))
+                        float parsed = 0;
+                        if (Helper.ToFloat(value, ref parsed))
                         {
                             // Only the Y component is edited here; X is carried over unchanged.
-                            grassLayer.FadeDistance = new Vector2(grassLayer.FadeDistance.X, aux2);
+                            grassLayer.FadeDistance = new Vector2(grassLayer.FadeDistance.X, parsed);
                         }
                     } });
                 layout.AddChild(subhbox);
@@ -321,12 +321,12 @@ namespace BelroTo.Mod
                     subhbox.AddChild(new GuiTextBox(info.Weight.ToString())
                     { Size = new GuiSize(4, 2), BackColor = GuiColor.WhiteSmoke, TextChanged = value =>
                         {
-                            float aux2 = 0;
+                            float parsed = 0;
                             // Unlike the other fields, the parse result is ignored here:
-                            // unparsable text leaves aux2 at 0, so the weight becomes 0. The value
+                            // unparsable text leaves parsed at 0, so the weight becomes 0. The value
                             // is also truncated to int.
-                            Helper.ToFloat(value, ref aux2);
-                            info.Weight = (int)aux2;
+                            Helper.ToFloat(value, ref parsed);
+                            info.Weight = (int)parsed;
                             grassLayer.UpdateAllChunks();
                             Refresh();
                         } });
@@ -346,19 +346,19 @@ namespace BelroTo.Mod
                     subhbox.AddChild(new GuiTextBox(info.MinHorRotationRandomness.ToString())
                     { Size = new GuiSize(6, 2), BackColor = GuiColor.WhiteSmoke, TextChanged = value =>
                         {
-                            float aux2 = 0;
-                            if (Helper.ToFloat(value, ref aux2))
+                            float parsed = 0;
+                            if (Helper.ToFloat(value, ref parsed))
                             {
-                                info.MinHorRotationRandomness = aux2;
+                                info.MinHorRotationRandomness = parsed;
                             }
                         } });
                     subhbox.AddChild(new GuiTextBox(info.MaxHorRotationRandomness.ToString())
                     { Size = new GuiSize(6, 2), BackColor = GuiColor.WhiteSmoke, TextChanged = value =>
                         {
-                            float aux2 = 0;
-                            if (Helper.ToFloat(value, ref aux2))
+                            float parsed = 0;
+                            if (Helper.ToFloat(value, ref parsed))
                             {
-                                info.MaxHorRotationRandomness = aux2;
+                                info.MaxHorRotationRandomness = parsed;
                             }
                         } });
                     detailLayout.AddChild(subhbox);
@@ -369,19 +369,19 @@ namespace BelroTo.Mod
                     subhbox.AddChild(new GuiTextBox(info.MinVertRotationRandomness.ToString())
                     { Size = new GuiSize(6, 2), BackColor = GuiColor.WhiteSmoke, TextChanged = value =>
                         {
-                            float aux2 = 0;
-                            if (Helper.ToFloat(value, ref aux2))
+                            float parsed = 0;
+                            if (Helper.ToFloat(value, ref parsed))
                             {
-                                info.MinVertRotationRandomness = aux2;
+                                info.MinVertRotationRandomness = parsed;
                             }
                         } });
                     subhbox.AddChild(new GuiTextBox(info.MaxVertRotationRandomness.ToString())
                     { Size = new GuiSize(6, 2), BackColor = GuiColor.WhiteSmoke, TextChanged = value =>
                         {
-                            float aux2 = 0;
-                            if (Helper.ToFloat(value, ref aux2))
+                            float parsed = 0;
+                            if (Helper.ToFloat(value, ref parsed))
                             {
-                                info.MaxVertRotationRandomness = aux2;
+                                info.MaxVertRotationRandomness = parsed;
                             }
                         } });
                     detailLayout.AddChild(subhbox);
@@ -392,21 +392,21 @@ namespace BelroTo.Mod
                     subhbox.AddChild(new GuiTextBox((info.MinScaleRandomness*100).ToString())
                     { Size = new GuiSize(6, 2), BackColor = GuiColor.WhiteSmoke, TextChanged = value =>
                         {
-                            float aux2 = 0;
-                            if (Helper.ToFloat(value, ref aux2))
+                            float parsed = 0;
+                            if (Helper.ToFloat(value, ref parsed))
                             {
                                 // Shown as a percentage, stored as a fraction: typing 80 stores
                                 // 0.8.
-                                info.MinScaleRandomness = aux2/100;
+                                info.MinScaleRandomness = parsed/100;
                             }
                         } });
                     subhbox.AddChild(new GuiTextBox((info.MaxScaleRandomness * 100).ToString())
                     { Size = new GuiSize(6, 2), BackColor = GuiColor.WhiteSmoke, TextChanged = value =>
                         {
-                            float aux2 = 0;
-                            if (Helper.ToFloat(value, ref aux2))
+                            float parsed = 0;
+                            if (Helper.ToFloat(value, ref parsed))
                             {
-                                info.MaxScaleRandomness = aux2/100;
+                                info.MaxScaleRandomness = parsed/100;
                             }
                         } });
                     detailLayout.AddChild(subhbox);
@@ -518,7 +518,7 @@ namespace BelroTo.Mod
                 {
                     // Save and import-all need a double click, because they overwrite stored
                     // templates or the current layers.
-                    g.SaveTemplates();
+                    grassPainter.SaveTemplates();
                     DebugMessage.Add("SAVED!");
                     Refresh();
                 }
@@ -533,7 +533,7 @@ namespace BelroTo.Mod
                 Size = new GuiSize(18, 2),
                 DoubleLeftMouseButtonAction = () =>
                 {
-                    g.ImportAllTemplates();
+                    grassPainter.ImportAllTemplates();
                     DebugMessage.Add("IMPORTED");
                     CreateRightMenu();
                     Refresh();
@@ -543,9 +543,9 @@ namespace BelroTo.Mod
             templateLayout.AddChild(new GuiLabel("import template:"));
 
             var templatesLayout = new GuiVBoxLayout();
-            // Rows are built from g.Templates as it was when the panel was built. Import and
-            // delete rebuild the menu, so the list stays in step.
-            foreach (var template in g.Templates)
+            // Rows are built from grassPainter.Templates as it was when the panel was built. Import
+            // and delete rebuild the menu, so the list stays in step.
+            foreach (var template in grassPainter.Templates)
             {
                 subhbox = new GuiHBoxLayout();
                 subhbox.AddChild(new GuiButton(template.Name, null)
@@ -558,7 +558,7 @@ namespace BelroTo.Mod
                     {
                         // A single click imports, but deleting a template needs a double click on
                         // x.
-                        g.ImportTemplate(template.Name);
+                        grassPainter.ImportTemplate(template.Name);
                         CreateRightMenu();
                         Refresh();
                     }
@@ -570,7 +570,7 @@ namespace BelroTo.Mod
                     MouseOverColor = GuiColor.Orange,
                     DoubleLeftMouseButtonAction = () =>
                     {
-                        g.DeleteTemplate(template.Name);
+                        grassPainter.DeleteTemplate(template.Name);
                         CreateRightMenu();
                         Refresh();
                     }
@@ -586,7 +586,7 @@ namespace BelroTo.Mod
             {
                 _terrainEditingPanel = new GuiScrollablePanel();
             }
-            var t = _mapEditor.TerrainPainter;
+            var terrainPainter = _mapEditor.TerrainPainter;
 
             _terrainEditingPanel.Invalidate(true, true);
 
@@ -602,20 +602,20 @@ namespace BelroTo.Mod
             _terrainEditingPanel.Layout = layout;
 
             // The terrain radius minimum is 0.1, while the grass radius allows 0.
-            layout.AddChild(FloatField("Radius in M", ref t.Radius, value => SetValue(ref _mapEditor.TerrainPainter.Radius, value), 0.1f, 1000, 1f, true));
-            layout.AddChild(FloatField("Strength in %", ref t.Strength, value => SetValue(ref _mapEditor.TerrainPainter.Strength, value), 0.01f, 1000, 1f, false));
-            layout.AddChild(BoolField("Use Bezier", () => { t.UseBezier = !t.UseBezier; }, () => t.UseBezier));
-            layout.AddChild(FloatField("Bezier in %", ref t.BezierSize, value => SetValue(ref t.BezierSize, value), 0.01f, 1000, 1f, false));
+            layout.AddChild(FloatField("Radius in M", ref terrainPainter.Radius, value => SetValue(ref _mapEditor.TerrainPainter.Radius, value), 0.1f, 1000, 1f, true));
+            layout.AddChild(FloatField("Strength in %", ref terrainPainter.Strength, value => SetValue(ref _mapEditor.TerrainPainter.Strength, value), 0.01f, 1000, 1f, false));
+            layout.AddChild(BoolField("Use Bezier", () => { terrainPainter.UseBezier = !terrainPainter.UseBezier; }, () => terrainPainter.UseBezier));
+            layout.AddChild(FloatField("Bezier in %", ref terrainPainter.BezierSize, value => SetValue(ref terrainPainter.BezierSize, value), 0.01f, 1000, 1f, false));
             // The three Type toggles act as radio buttons: each one sets both flags, so at most
             // one mode shows as active.
-            layout.AddChild(BoolField("Type: Normal", () => { t.Average = false; t.UseFixedHeight = false; }, () => t.Average == false && t.UseFixedHeight == false));
-            layout.AddChild(BoolField("Type: Average", () => { t.Average = true; t.UseFixedHeight = false; }, () => t.Average == true));
-            layout.AddChild(BoolField("Type: Fixed Height", () => { t.Average = false; t.UseFixedHeight = true; }, () => t.UseFixedHeight == true));
+            layout.AddChild(BoolField("Type: Normal", () => { terrainPainter.Average = false; terrainPainter.UseFixedHeight = false; }, () => terrainPainter.Average == false && terrainPainter.UseFixedHeight == false));
+            layout.AddChild(BoolField("Type: Average", () => { terrainPainter.Average = true; terrainPainter.UseFixedHeight = false; }, () => terrainPainter.Average == true));
+            layout.AddChild(BoolField("Type: Fixed Height", () => { terrainPainter.Average = false; terrainPainter.UseFixedHeight = true; }, () => terrainPainter.UseFixedHeight == true));
             layout.AddChild(new GuiLabel("Normal: SHIFT to raise, else lower"){Size = new GuiSize(18, 2)});
             layout.AddChild(new GuiLabel("Fixed Height: SHIFT select height") { Size = new GuiSize(18, 2) });
-            layout.AddChild(FloatField("Fixed Height", ref t.FixedHeight, value => SetValue(ref t.FixedHeight, value), -10000f, 10000, 1f, false));
-            layout.AddChild(IntField("Icon Size", ref t.IconSize, value => SetValue(ref t.IconSize, value), 1, 1000, 1));
-            layout.AddChild(IntField("Icon Height", ref t.IconHeight, value => SetValue(ref t.IconHeight, value), 1, 1000, 1));
+            layout.AddChild(FloatField("Fixed Height", ref terrainPainter.FixedHeight, value => SetValue(ref terrainPainter.FixedHeight, value), -10000f, 10000, 1f, false));
+            layout.AddChild(IntField("Icon Size", ref terrainPainter.IconSize, value => SetValue(ref terrainPainter.IconSize, value), 1, 1000, 1));
+            layout.AddChild(IntField("Icon Height", ref terrainPainter.IconHeight, value => SetValue(ref terrainPainter.IconHeight, value), 1, 1000, 1));
             layout.AddChild(new GuiLabel("scrollwheel + nothing/shift/ctrl for radius/strength/bezier") { Size = new GuiSize(18, 2) });
             layout.AddChild(new GuiLabel("console: 'exportmap terrain' to store") { Size = new GuiSize(18, 2) });
 
@@ -734,27 +734,27 @@ namespace BelroTo.Mod
         {
             if (_selectedPropName != null)
             {
-                var s = _selectedPropName.Text;
+                var selectionText = _selectedPropName.Text;
                 if (_mapEditor.Selected != null)
                 {
                     if (_mapEditor.Selected.Count == 0)
                     {
-                        s = "";
+                        selectionText = "";
                     }
                     else if (_mapEditor.Selected.Count == 1)
                     {
                         // Exactly one selected object shows its name; more than one shows a
                         // generic label.
-                        s = "Selected: " + Helper.Name(_mapEditor.Selected.First());
+                        selectionText = "Selected: " + Helper.Name(_mapEditor.Selected.First());
                     }
                     else
                     {
-                        s = "multiple objects";
+                        selectionText = "multiple objects";
                     }
                 }
-                if (s != _selectedPropName.Text)
+                if (selectionText != _selectedPropName.Text)
                 {
-                    _selectedPropName.Text = s;
+                    _selectedPropName.Text = selectionText;
                     _selectedPropName.Invalidate(true, true);
                 }
             }

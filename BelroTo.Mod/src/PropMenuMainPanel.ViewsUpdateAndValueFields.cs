@@ -78,8 +78,8 @@ namespace BelroTo.Mod
                 {
                     // Entries are in centimetres, so 25 becomes 0.25 and is shown as "  .25 m";
                     // the ### pattern drops the leading zero.
-                    float scale1 = i / 100f;
-                    GuiButton btn = new GuiButton($"{scale1,5:###.00}" + " m", null) { BackColor = GuiColor.LightGray, MouseOverColor = GuiColor.Gray, SelectedColor = GuiColor.DimGray, Selected = false, TextSize = 1.5f, TextHorizontalAlignment = TextHorizontalAlignment.Right, Size = new GuiSize(3.5f, 1.5f), VisibleFunc = () => _mapEditor.TransformMode == MapEditor.TransformModeEntry.Movement };
+                    float metres = i / 100f;
+                    GuiButton btn = new GuiButton($"{metres,5:###.00}" + " m", null) { BackColor = GuiColor.LightGray, MouseOverColor = GuiColor.Gray, SelectedColor = GuiColor.DimGray, Selected = false, TextSize = 1.5f, TextHorizontalAlignment = TextHorizontalAlignment.Right, Size = new GuiSize(3.5f, 1.5f), VisibleFunc = () => _mapEditor.TransformMode == MapEditor.TransformModeEntry.Movement };
                     // The dictionary keys are the raw centimetre values. SetScaleValueMovement
                     // looks them up directly, so any value passed there must be one of these
                     // entries.
@@ -555,7 +555,7 @@ namespace BelroTo.Mod
                 Size = new GuiSize(4, 1.5f),
                 BackColor = GuiColor.WhiteSmoke
             };
-            field.TextChanged = (value2) =>
+            field.TextChanged = (text) =>
             {
                 float floatFromString = 0f;
                 Helper.ToFloat(field.Value, ref floatFromString);
@@ -609,7 +609,7 @@ namespace BelroTo.Mod
                 Size = new GuiSize(4, 1.5f),
                 BackColor = GuiColor.WhiteSmoke
             };
-            field.TextChanged = (value2) =>
+            field.TextChanged = (text) =>
             {
                 float floatFromString = 0f;
                 Helper.ToFloat(field.Value, ref floatFromString);
@@ -653,17 +653,17 @@ namespace BelroTo.Mod
                     Value = value,
                     BackColor = GuiColor.White,
                     BarColor = GuiColor.Black,
-                    OnMouseDown = value2 =>
+                    OnMouseDown = barValue =>
                 {
                     // Snaps the slider value to a multiple of mouseSteps; with steps of 0.5, 1.3
                     // becomes 1.5.
-                    value2 = Mathf.Round(value2 / mouseSteps) * mouseSteps;
-                    field.Value = value2.ToString();
+                    barValue = Mathf.Round(barValue / mouseSteps) * mouseSteps;
+                    field.Value = barValue.ToString();
                     // Goes through the text handler so the same clamping and rounding apply as
                     // when typing.
-                    field.TextChanged?.Invoke(value2.ToString());
+                    field.TextChanged?.Invoke(barValue.ToString());
                     Refresh();
-                    return value2;
+                    return barValue;
                 }
                 };
                 mainLayout.AddChild(bar);

@@ -547,9 +547,9 @@ namespace BelroTo.Sdk.Gui
                 var endIndex = index + items.Count - 1;
                 raiseEvent = ItemsCollectionRemove_UpdateSelection(index, endIndex, items.Count);
 
-                var collectionsToRemove = _controls.GetRange(index, items.Count);
+                var controlsToRemove = _controls.GetRange(index, items.Count);
                 _controls.RemoveRange(index, items.Count);
-                foreach (var control in collectionsToRemove)
+                foreach (var control in controlsToRemove)
                 {
                     ItemsTotalHeight -= control.Height;
                     Children.Remove(control);
@@ -671,21 +671,21 @@ namespace BelroTo.Sdk.Gui
 
             if (newitem == null)
             {
-                var l = new Label(_itemApperance);
-                l.Text = item.ToString();
-                l.TextAlign = Alignment.MiddleLeft;
-                l.Height = ItemHeight;
-                l.Tag = item;
+                var label = new Label(_itemApperance);
+                label.Text = item.ToString();
+                label.TextAlign = Alignment.MiddleLeft;
+                label.Height = ItemHeight;
+                label.Tag = item;
 
                 if (AllowUnselect)
                 {
-                    l.Click += delegate(Control sender) { sender.Selected = !sender.Selected; };
+                    label.Click += delegate(Control sender) { sender.Selected = !sender.Selected; };
                 }
                 else
                 {
                     // When unselecting is not allowed, clicking a selected item raises the list
                     // box's Click instead of toggling the item.
-                    l.Click += delegate(Control sender)
+                    label.Click += delegate(Control sender)
                     {
                         if (sender.Selected)
                         {
@@ -701,8 +701,8 @@ namespace BelroTo.Sdk.Gui
 
                 // The item appearance's font is preferred. Otherwise the list font is used,
                 // divided by the scale factor so that scaling is not applied twice.
-                l.Font = _itemApperance?.Control?.Default?.Font != null ? _itemApperance.Control.Default.Font.Value : Font.Resized(Font.Size / ScaleFactor);
-                newitem = l;
+                label.Font = _itemApperance?.Control?.Default?.Font != null ? _itemApperance.Control.Default.Font.Value : Font.Resized(Font.Size / ScaleFactor);
+                newitem = label;
             }
 
             newitem.SelectedChanged += ItemSelectedChanged;
