@@ -143,19 +143,19 @@ namespace BelroTo.Mod.Gui1
                 // Copy the value into a per-iteration local so each handler keeps its own
                 // alignment. Capturing i would make every handler read its final value after the
                 // loop.
-                var a = alignments[i];
+                var alignment = alignments[i];
                 var alignBox = new RadioBox(DefaultAppearances.RadioBox)
                 {
-                    Text = a.ToString(),
+                    Text = alignment.ToString(),
                     Size = new Size(150, 25),
                     Group = "align",
-                    Checked = a == newBox1.TextAlign
+                    Checked = alignment == newBox1.TextAlign
                 };
                 alignBox.CheckedChanged += sender =>
                 {
                     if ((sender as RadioBox).Checked)
                     {
-                        oldBox.TextAlign = newBox1.TextAlign = newBox2.TextAlign = a;
+                        oldBox.TextAlign = newBox1.TextAlign = newBox2.TextAlign = alignment;
                     }
                 };
                 // Stacks one option per Alignment value 25 px apart, starting 50 px from the top;
@@ -166,7 +166,7 @@ namespace BelroTo.Mod.Gui1
             }
             // This slider's value becomes the boxes' height, 25 to 100. It starts at 25 to match
             // the single-line height.
-            var w = new Slider(DefaultAppearances.Slider)
+            var heightSlider = new Slider(DefaultAppearances.Slider)
             {
                 Minimum = 25,
                 Maximum = 100,
@@ -176,16 +176,16 @@ namespace BelroTo.Mod.Gui1
                 Snap = 1,
                 Size = new Size(200, 30)
             };
-            w.ValueChanged += sender =>
+            heightSlider.ValueChanged += sender =>
             {
                 // Takes the width from oldBox, which only works while all three boxes share one
                 // size. Every handler here sets all three together to keep it that way.
                 oldBox.Size = newBox1.Size = newBox2.Size = new Size(oldBox.Size.Width, (sender as Slider).Value);
             };
-            _gui.Add(w, Alignment.BottomRight, new Padding(0, 0, 250, 50));
+            _gui.Add(heightSlider, Alignment.BottomRight, new Padding(0, 0, 250, 50));
             // This slider's value becomes the boxes' width, 100 to 250. It starts at 250 to match
             // the initial width.
-            var h = new Slider(DefaultAppearances.Slider)
+            var widthSlider = new Slider(DefaultAppearances.Slider)
             {
                 Minimum = 100,
                 Maximum = 250,
@@ -195,14 +195,14 @@ namespace BelroTo.Mod.Gui1
                 Snap = 1,
                 Size = new Size(200, 30)
             };
-            h.ValueChanged += sender =>
+            widthSlider.ValueChanged += sender =>
             {
                 // Takes the height from oldBox for the same reason the other slider takes its
                 // width.
                 oldBox.Size = newBox1.Size = newBox2.Size = new Size((sender as Slider).Value, oldBox.Size.Height);
             };
-            _gui.Add(h, Alignment.BottomRight, new Padding(0, 0, 250, 85));
-            var p = new Slider(DefaultAppearances.Slider)
+            _gui.Add(widthSlider, Alignment.BottomRight, new Padding(0, 0, 250, 85));
+            var paddingSlider = new Slider(DefaultAppearances.Slider)
             {
                 Minimum = 0,
                 Maximum = 10,
@@ -212,12 +212,12 @@ namespace BelroTo.Mod.Gui1
                 Snap = 1,
                 Size = new Size(200, 30)
             };
-            p.ValueChanged += sender =>
+            paddingSlider.ValueChanged += sender =>
             {
                 // The slider value, 0 to 10, becomes the boxes' padding.
                 oldBox.Padding = newBox1.Padding = newBox2.Padding = new Padding((sender as Slider).Value);
             };
-            _gui.Add(p, Alignment.BottomRight, new Padding(0, 0, 250, 120));
+            _gui.Add(paddingSlider, Alignment.BottomRight, new Padding(0, 0, 250, 120));
         }
 
         private void ShowSeqBattleStageStatusMessage()

@@ -234,12 +234,13 @@ namespace BelroTo.Mod.Systems.MainMenu
             // empty list gives zero rows, so nothing is added between the two surrounding titles.
             for (int i = 0; i < Math.Ceiling(_specialCredits.Count / 5.0f); i++)
             {
-                int x1 = (i * 5);
+                int firstIndex = (i * 5);
                 // Last index of this row, clamped to the final list index so the short last row
-                // never reads past the end. For row 111, x1 = 555 and x2 = min(559, 556) = 556.
-                int x2 = Math.Min(x1 + (5 - 1), _specialCredits.Count - 1);
+                // never reads past the end. For row 111, firstIndex = 555 and lastIndex =
+                // min(559, 556) = 556.
+                int lastIndex = Math.Min(firstIndex + (5 - 1), _specialCredits.Count - 1);
                 List<string> names = new List<string>();
-                for (int x = x1; x <= x2; x++) {
+                for (int x = firstIndex; x <= lastIndex; x++) {
                     names.Add(_specialCredits[x]);
                 }
 

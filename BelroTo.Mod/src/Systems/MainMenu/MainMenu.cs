@@ -80,11 +80,11 @@ namespace BelroTo.Mod.Systems.MainMenu
                 {
                     // One label per line; a trailing '\r' from CRLF text stays in the label text.
                     string[] textArray = result.Split('\n');
-                    foreach (var s in textArray)
+                    foreach (var line in textArray)
                     {
                         // Make the label
-                        Label l = new Label { Font = Appearances.SongStd.Regular(20), TextSizing = TextSizing.Grow, Text = s, Size = new Size(Size.Width - Border, 20), ForeColor = Colors.DimWhite, TextAlign = Alignment.Left };
-                        _content.Children.Add(l, Alignment.Left, new Padding(0, 10, 0, 0));
+                        Label lineLabel = new Label { Font = Appearances.SongStd.Regular(20), TextSizing = TextSizing.Grow, Text = line, Size = new Size(Size.Width - Border, 20), ForeColor = Colors.DimWhite, TextAlign = Alignment.Left };
+                        _content.Children.Add(lineLabel, Alignment.Left, new Padding(0, 10, 0, 0));
                     }
                     Children.Add(_content);
 

@@ -16,7 +16,7 @@ namespace BelroTo.Mod.Systems.StrategicMap
     {
         public delegate bool CheckVisibilityFunction(long objectiveID);
 
-        Label l;
+        Label banner;
         Label backing;
         Label emblem;
         Label attack;
@@ -85,9 +85,9 @@ namespace BelroTo.Mod.Systems.StrategicMap
             bool backingChanged = false;
             if (includeLabel)
             {
-                if (l == null)
+                if (banner == null)
                 {
-                    l = new Label()
+                    banner = new Label()
                     {
                         ControlStyle = uiStyles.BannerStyle[objective?.Type == MapObjectiveType.Stronghold ? 2 : 0],
                         Size = new Size(500, 250),
@@ -112,8 +112,8 @@ namespace BelroTo.Mod.Systems.StrategicMap
             }
             else
             {
-                if (l != null)
-                    l.Visible = false;
+                if (banner != null)
+                    banner.Visible = false;
             }
 
             if (includeCircle)
@@ -175,14 +175,14 @@ namespace BelroTo.Mod.Systems.StrategicMap
             // Controls are attached after both sections so the circle knows whether it goes under
             // the banner or directly under the parent.
             if (panelChanged)
-                parent.Children.Add(l);
+                parent.Children.Add(banner);
 			
             if (backingChanged)
             {
-                if (l == null)
+                if (banner == null)
                     parent.Children.Add(backing);
                 else
-                    l.Children.Add(backing);
+                    banner.Children.Add(backing);
             }
 
             // Positions the controls immediately rather than waiting for the next frame.
@@ -192,8 +192,8 @@ namespace BelroTo.Mod.Systems.StrategicMap
         public void Remove()
         {
             // When a banner exists the circle is its child, so removing the banner removes both.
-            if (l != null)
-                parent.Children.Remove(l);
+            if (banner != null)
+                parent.Children.Remove(banner);
             else
                 parent.Children.Remove(backing);
             BattleEvent.BattleFrameStarted(Update, false);
@@ -205,7 +205,7 @@ namespace BelroTo.Mod.Systems.StrategicMap
         /// </summary>
         void Update(float time)
         {
-            if (backing == null && l == null)
+            if (backing == null && banner == null)
                 return;
 			
             Vector3 position = World.View.Project(worldPos);
@@ -213,25 +213,25 @@ namespace BelroTo.Mod.Systems.StrategicMap
             position.Y *= UI.Size.Y;
 
             // Width and height come from the banner if present, otherwise from the circle.
-            float width = l?.Size.Width ?? backing?.Size.Width ?? 0;
-            float height = l?.Size.Height ?? backing?.Size.Height ?? 0;
+            float width = banner?.Size.Width ?? backing?.Size.Width ?? 0;
+            float height = banner?.Size.Height ?? backing?.Size.Height ?? 0;
             position.X += -width * 0.5f;
             float ratioBacking = objective?.Type == MapObjectiveType.Stronghold ? 0.4f : 0.65f;
             // Shifts the label up by a fraction of its height (0.4 for strongholds, 0.65
             // otherwise) and down by 50 scaled units.
-            position.Y += -ratioBacking * height + 50 * (backing?.ScaleFactor ?? l.ScaleFactor);
+            position.Y += -ratioBacking * height + 50 * (backing?.ScaleFactor ?? banner.ScaleFactor);
 
             if (position.X < -width || position.X >= UI.Size.X || position.Y < -height || position.Y >= UI.Size.Y || position.Z < 0)
             {
-                if (l != null)
-                    l.Visible = false;
+                if (banner != null)
+                    banner.Visible = false;
                 if (backing != null)
                     backing.Visible = false;
             }
-            else if (l != null)
+            else if (banner != null)
             {
-                l.Visible = includeBanner;
-                l.Position = new Point(position.X, position.Y);
+                banner.Visible = includeBanner;
+                banner.Position = new Point(position.X, position.Y);
                 if (backing != null && includeCircle)
                 {
                     // Inside a banner the circle is centred horizontally and placed at the same

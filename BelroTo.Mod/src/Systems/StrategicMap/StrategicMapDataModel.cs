@@ -230,9 +230,9 @@ namespace BelroTo.Mod.Systems.StrategicMap
 
         public MapObjectiveDto GetObjectiveAt(Tuple<int,int> location)
         {
-            MapObjectiveDto obj = null;
-            objectivesByPos.TryGetValue(location, out obj);
-            return obj;
+            MapObjectiveDto objective = null;
+            objectivesByPos.TryGetValue(location, out objective);
+            return objective;
         }
 
         public IEnumerable<MapObjectiveDto> GetAllObjectives()
@@ -435,9 +435,9 @@ namespace BelroTo.Mod.Systems.StrategicMap
 
         public MapObjectiveDto GetObjective(long id)
         {
-            MapObjectiveDto obj = null;
-            objectivesById.TryGetValue(id, out obj);
-            return obj;
+            MapObjectiveDto objective = null;
+            objectivesById.TryGetValue(id, out objective);
+            return objective;
         }
 
         public MapArmyDto GetArmy(int id)

@@ -151,12 +151,12 @@ namespace BelroTo.Mod.Systems.StrategicMap
             // sit relative to the other layers.
             for (int i = 0; i < 2; i++)
             {
-                var p = new Panel
+                var layer = new Panel
                 {
                     Dock = DockStyle.Fill
                 };
-                hoveredObjectiveParent.Children.Add(p);
-                hoveredObjectiveParent = p;
+                hoveredObjectiveParent.Children.Add(layer);
+                hoveredObjectiveParent = layer;
             }
             My.Gamemode.NewGui.Children.Add(hoveredObjectiveRoot);
 
@@ -169,12 +169,12 @@ namespace BelroTo.Mod.Systems.StrategicMap
             troopsParent = hoveredObjectiveRoot;
             for (int i = 0; i < 8; i++)
             {
-                var p = new Panel
+                var layer = new Panel
                 {
                     Dock = DockStyle.Fill
                 };
-                troopsParent.Children.Add(p);
-                troopsParent = p;
+                troopsParent.Children.Add(layer);
+                troopsParent = layer;
             }
             My.Gamemode.NewGui.Children.Add(troopsRoot);
 
@@ -303,12 +303,12 @@ namespace BelroTo.Mod.Systems.StrategicMap
             var parent = confirmationContainer;
             for (int i = 0; i < depth; i++)
             {
-                var p = new Panel
+                var layer = new Panel
                 {
                     Dock = DockStyle.Fill
                 };
-                parent.Children.Add(p);
-                parent = p;
+                parent.Children.Add(layer);
+                parent = layer;
             }
             confirmation = new ConfirmationView();
             confirmation.Position = new Point((UI.Size.X - confirmation.Size.Width) * 0.5f, (UI.Size.Y - confirmation.Size.Height) * 0.5f);

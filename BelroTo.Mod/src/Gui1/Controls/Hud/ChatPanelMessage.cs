@@ -54,10 +54,10 @@ class ChatPanelMessage : Control
         byte alpha = _message.Color.A;
         _name.Visible = alpha > 0;
         _name.ForeColor = _message.Color;
-        foreach (var l in _messages)
+        foreach (var line in _messages)
         {
-            l.Visible = alpha > 0;
-            l.ForeColor = Color.White.Alpha((alpha / 255f));
+            line.Visible = alpha > 0;
+            line.ForeColor = Color.White.Alpha((alpha / 255f));
         }
 
         BackColor = Color.Black.Alpha(0.3f * (alpha / 255f));
@@ -67,16 +67,16 @@ class ChatPanelMessage : Control
     {
         // The name takes at most 150 width, and the first message line gets whatever remains of
         // the 345.
-        var x2 = Math.Min(150, _name.Font.MeasureText(_name.Text));
-        foreach (var l in _messages)
+        var nameWidth = Math.Min(150, _name.Font.MeasureText(_name.Text));
+        foreach (var line in _messages)
         {
-            this.Children.Remove(l);
+            this.Children.Remove(line);
         }
         _messages.Clear();
-        var x = _name.Font.MeasureText(_message.Message);
-        var maxWidth = Size.Width - x2;
-        var xOFF = x2;
-        if (x < maxWidth)
+        var messageWidth = _name.Font.MeasureText(_message.Message);
+        var maxWidth = Size.Width - nameWidth;
+        var xOFF = nameWidth;
+        if (messageWidth < maxWidth)
         {
             this.CreateLine(maxWidth,_message.Message);            
         }
@@ -102,7 +102,7 @@ class ChatPanelMessage : Control
         }
 
         this.Size = new Size(345, 18 * _messages.Count+4);
-        _name.Size = new Size(x2, 18);
+        _name.Size = new Size(nameWidth, 18);
         // Lines stack upward from the bottom: line i sits at (count-i-1)*18, so line 0, which
         // shares a row with the name, is the lowest.
         _name.Position = new Point(0, (_messages.Count - 1) * (18));
@@ -115,7 +115,7 @@ class ChatPanelMessage : Control
 
     private void CreateLine(float width, string text)
     {
-        var l = new Label
+        var line = new Label
         {
             ForeColor = Colors.White,
             Font = Appearances.SongStd.Regular(10*2),
@@ -124,7 +124,7 @@ class ChatPanelMessage : Control
             Size = new Size(width, 18),
             Text = text
         };
-        _messages.Add(l);
-        this.Children.Add(l);
+        _messages.Add(line);
+        this.Children.Add(line);
     }
 }

@@ -99,14 +99,14 @@ namespace BelroTo.Mod.Gui1.Controls.Hud
 				// start at 0 and go to negative y, so every row lies above the control's origin.
 				int offset = (stratMap ? 0 : 20 * numEntries) - (i + 1) * 20;
 
-				Label l1 = new Label					// KILLER
+				Label killerLabel = new Label					// KILLER
 				{
 					Size = new Size(150, 20),
 					Position = new Point(100, offset),
 					TextAlign = Alignment.BottomRight,
 					TextSizing = TextSizing.Expand
 				};
-				Label l2 = new Label					// BACKGROUND
+				Label middleLabel = new Label					// BACKGROUND
 				{
 					Size = new Size(WIDTH, 20),
 					BackColor = Color.Black.Alpha(75),
@@ -115,14 +115,14 @@ namespace BelroTo.Mod.Gui1.Controls.Hud
 					ForeColor = Color.White,
 					TextAlign = Alignment.BottomCenter,
 				};
-				Label l3 = new Label					// VICTIM!
+				Label victimLabel = new Label					// VICTIM!
 				{
 					Size = new Size(150, 20),
 					Position = new Point(0, offset),
 					TextAlign = Alignment.BottomLeft,
 					TextSizing = (stratMap ? TextSizing.Shrink : TextSizing.Expand)
 				};
-				Label l4 = new Label					// KILLSTREAK
+				Label killstreakLabel = new Label					// KILLSTREAK
 				{
 					Size = new Size(200, 20),
 					Position = new Point(0, offset),
@@ -135,10 +135,10 @@ namespace BelroTo.Mod.Gui1.Controls.Hud
 				// and background, 2 victim, 3 killstreak.
 				_labels[i] = new Label[4];
 
-				_labels[i][0] = l1;
-				_labels[i][1] = l2;
-				_labels[i][2] = l3;
-				_labels[i][3] = l4;
+				_labels[i][0] = killerLabel;
+				_labels[i][1] = middleLabel;
+				_labels[i][2] = victimLabel;
+				_labels[i][3] = killstreakLabel;
 
 				Children.Add(_labels[i]);
 			}

@@ -290,9 +290,9 @@ namespace BelroTo.Mod.Gui1.Controls.Hud
 
                 // The style is set to null and back so that the changed InnerMargin is applied;
                 // setting the same reference might not count as a change.
-                var temp = _labelCurrency.ControlStyle;
+                var style = _labelCurrency.ControlStyle;
                 _labelCurrency.ControlStyle = null;
-                _labelCurrency.ControlStyle = temp;
+                _labelCurrency.ControlStyle = style;
             }
 
             SetFallbackStyleWhenApplicable();
