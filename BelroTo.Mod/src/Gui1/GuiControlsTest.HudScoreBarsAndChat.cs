@@ -26,7 +26,7 @@ namespace BelroTo.Mod.Gui1
             var trackBar = new Slider(DefaultAppearances.Slider)
             {
                 Size = new Size(200, 25),
-                Position = new Point(50, (int)global::BelroTo.Sdk.Internals.UI.Size.Y - 75),
+                Position = new Point(50, global::BelroTo.Sdk.Internals.UI.Size.Y - 75),
                 BackColor = global::BelroTo.Sdk.Color.Blue,
                 Anchor = AnchorStyle.Top | AnchorStyle.Left,
                 Value = 0
@@ -38,7 +38,7 @@ namespace BelroTo.Mod.Gui1
             var trackBar2 = new Slider(DefaultAppearances.Slider)
             {
                 Size = new Size(200, 25),
-                Position = new Point(50, (int)global::BelroTo.Sdk.Internals.UI.Size.Y - 100),
+                Position = new Point(50, global::BelroTo.Sdk.Internals.UI.Size.Y - 100),
                 BackColor = global::BelroTo.Sdk.Color.Red,
                 Anchor = AnchorStyle.Top | AnchorStyle.Left,
                 Value = 0
@@ -51,7 +51,7 @@ namespace BelroTo.Mod.Gui1
             var trackBar3 = new Slider(DefaultAppearances.Slider)
             {
                 Size = new Size(200, 25),
-                Position = new Point(50, (int)global::BelroTo.Sdk.Internals.UI.Size.Y - 125),
+                Position = new Point(50, global::BelroTo.Sdk.Internals.UI.Size.Y - 125),
                 Anchor = AnchorStyle.Top | AnchorStyle.Left,
                 Value = 0,
                 Minimum = 0,
@@ -65,7 +65,7 @@ namespace BelroTo.Mod.Gui1
             var trackBar4 = new Slider(DefaultAppearances.Slider)
             {
                 Size = new Size(200, 25),
-                Position = new Point(50, (int)global::BelroTo.Sdk.Internals.UI.Size.Y - 150),
+                Position = new Point(50, global::BelroTo.Sdk.Internals.UI.Size.Y - 150),
                 BackColor = global::BelroTo.Sdk.Color.Yellow,
                 Anchor = AnchorStyle.Top | AnchorStyle.Left,
                 Value = 1,
@@ -83,7 +83,7 @@ namespace BelroTo.Mod.Gui1
                 BackColor = global::BelroTo.Sdk.Color.Blue,
                 ForeColor = global::BelroTo.Sdk.Color.White,
                 Size = new Size(30, 30),
-                Position = new Point(50, (int)global::BelroTo.Sdk.Internals.UI.Size.Y - 200),
+                Position = new Point(50, global::BelroTo.Sdk.Internals.UI.Size.Y - 200),
             };
             _gui.Add(button);
 
@@ -93,7 +93,7 @@ namespace BelroTo.Mod.Gui1
                 BackColor = global::BelroTo.Sdk.Color.Red,
                 ForeColor = global::BelroTo.Sdk.Color.White,
                 Size = new Size(30, 30),
-                Position = new Point(80, (int)global::BelroTo.Sdk.Internals.UI.Size.Y - 200),
+                Position = new Point(80, global::BelroTo.Sdk.Internals.UI.Size.Y - 200),
             };
             _gui.Add(button2);
 
@@ -101,7 +101,7 @@ namespace BelroTo.Mod.Gui1
             {
                 Text = "=",
                 Size = new Size(30, 30),
-                Position = new Point(110, (int)global::BelroTo.Sdk.Internals.UI.Size.Y - 200),
+                Position = new Point(110, global::BelroTo.Sdk.Internals.UI.Size.Y - 200),
             };
             _gui.Add(button3);
 
@@ -109,14 +109,14 @@ namespace BelroTo.Mod.Gui1
             {
                 Text = "C",
                 Size = new Size(30, 30),
-                Position = new Point(140, (int)global::BelroTo.Sdk.Internals.UI.Size.Y - 200),
+                Position = new Point(140, global::BelroTo.Sdk.Internals.UI.Size.Y - 200),
             };
             _gui.Add(button4);
 
             var comboBox1 = new ComboBox(DefaultAppearances.ComboBox)
             {
                 Size = new Size(150, 25),
-                Position = new Point(300, (int)global::BelroTo.Sdk.Internals.UI.Size.Y - 75),
+                Position = new Point(300, global::BelroTo.Sdk.Internals.UI.Size.Y - 75),
                 BackColor = global::BelroTo.Sdk.Color.Blue,
                 ForeColor = global::BelroTo.Sdk.Color.White,
                 ReadOnly = true,
@@ -138,7 +138,7 @@ namespace BelroTo.Mod.Gui1
             var comboBox2 = new ComboBox(DefaultAppearances.ComboBox)
             {
                 Size = new Size(150, 25),
-                Position = new Point(460, (int)global::BelroTo.Sdk.Internals.UI.Size.Y - 75),
+                Position = new Point(460, global::BelroTo.Sdk.Internals.UI.Size.Y - 75),
                 BackColor = global::BelroTo.Sdk.Color.Red,
                 ForeColor = global::BelroTo.Sdk.Color.White,
                 ReadOnly = true,
@@ -162,7 +162,7 @@ namespace BelroTo.Mod.Gui1
                 BackColor = global::BelroTo.Sdk.Color.Blue,
                 ForeColor = global::BelroTo.Sdk.Color.White,
                 Size = new Size(30, 30),
-                Position = new Point(50, (int)global::BelroTo.Sdk.Internals.UI.Size.Y - 250),
+                Position = new Point(50, global::BelroTo.Sdk.Internals.UI.Size.Y - 250),
             };
             // The TeamIndicator values 1, 2 and 0 match the labels on these three buttons.
             button5.Click += delegate (Control sender) { progressBar.TeamIndicator = 1; };
@@ -174,7 +174,7 @@ namespace BelroTo.Mod.Gui1
                 BackColor = global::BelroTo.Sdk.Color.Red,
                 ForeColor = global::BelroTo.Sdk.Color.White,
                 Size = new Size(30, 30),
-                Position = new Point(80, (int)global::BelroTo.Sdk.Internals.UI.Size.Y - 250),
+                Position = new Point(80, global::BelroTo.Sdk.Internals.UI.Size.Y - 250),
             };
             button6.Click += delegate (Control sender) { progressBar.TeamIndicator = 2; };
             _gui.Add(button6);
@@ -183,7 +183,7 @@ namespace BelroTo.Mod.Gui1
             {
                 Text = "0",
                 Size = new Size(30, 30),
-                Position = new Point(110, (int)global::BelroTo.Sdk.Internals.UI.Size.Y - 250),
+                Position = new Point(110, global::BelroTo.Sdk.Internals.UI.Size.Y - 250),
             };
             button7.Click += delegate (Control sender) { progressBar.TeamIndicator = 0; };
             _gui.Add(button7);
@@ -224,7 +224,7 @@ namespace BelroTo.Mod.Gui1
             {
                 Text = "Random",
                 Size = new Size(120, 30),
-                Position = new Point(500, (int)global::BelroTo.Sdk.Internals.UI.Size.Y - 100),
+                Position = new Point(500, global::BelroTo.Sdk.Internals.UI.Size.Y - 100),
             };
             // Next(n) returns 0 to n-1, so both indexes are valid, provided _names has at least
             // one entry.
@@ -234,7 +234,7 @@ namespace BelroTo.Mod.Gui1
             {
                 Text = "Focus",
                 Size = new Size(120, 30),
-                Position = new Point(620, (int)global::BelroTo.Sdk.Internals.UI.Size.Y - 100),
+                Position = new Point(620, global::BelroTo.Sdk.Internals.UI.Size.Y - 100),
             };
             button1.Click += delegate(Control sender) { chat.Focus(); };
 
@@ -242,7 +242,7 @@ namespace BelroTo.Mod.Gui1
             {
                 Text = "Unfocus",
                 Size = new Size(120, 30),
-                Position = new Point(620, (int)global::BelroTo.Sdk.Internals.UI.Size.Y - 130),
+                Position = new Point(620, global::BelroTo.Sdk.Internals.UI.Size.Y - 130),
             };
             button2.Click += delegate(Control sender) { chat.Unfocus(); };
             // The chat buttons are added only after the chat panel, in a single call.

@@ -17,7 +17,7 @@ namespace BelroTo.Mod.Gui1
       /// </summary>
       private void ShowTabControl()
       {
-         ((Control)_gui).Children.Clear();
+         _gui.Children.Clear();
 
          // This screen clears the selection flag whenever it is shown.
          _showingSelection = false;

@@ -824,7 +824,7 @@ namespace BelroTo.Mod.Systems.Barracks
         {
             string originalPreset = ManualConfig.MyConfig.VoicePreset;
             // One preset box is expected to be checked; First throws if none is.
-            string selectedPreset = (string)_voiceBoxes.First(a => ((CheckBox) a).Checked).Tag;
+            string selectedPreset = (string)_voiceBoxes.First(box => box.Checked).Tag;
 
             if (originalPreset != selectedPreset)
             {

@@ -416,7 +416,7 @@ namespace BelroTo.Mod.Systems.Barracks
 
             // Royal chests are left out of the count and the count is capped at 250. For example,
             // 300 common, 2 uncommon and 5 royal gives min(302, 250) = 250.
-            var count = (int)Mathf.Min (chests - _dataSource.Points.RoyalChests, 250);
+            var count = Mathf.Min (chests - _dataSource.Points.RoyalChests, 250);
 
             _allChestsButton.Text = "Open " + count.ToString() + " Chests";
         }

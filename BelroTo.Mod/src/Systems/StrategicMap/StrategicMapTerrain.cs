@@ -102,7 +102,7 @@ namespace BelroTo.Mod.Systems.StrategicMap
             
             for (var octave = 0; octave < octaves; ++octave)
             {
-                double noise = ((double)SimplexNoise.Generate(
+                double noise = (SimplexNoise.Generate(
                     (float)(tx * frequency),
                     (float)(ty * frequency)
                 ) + 1.0) * 0.5 * octaveBlend[octave];
@@ -135,8 +135,8 @@ namespace BelroTo.Mod.Systems.StrategicMap
                 var xOffset = tx + Math.Cos(rad) * circle.W / terrain.Size;
                 var yOffset = ty + Math.Sin(rad) * circle.W / terrain.Size;
                 var h2 = (float)Noise(xOffset, yOffset, frequency, octaves, persistence, exponent);
-                minH = (float)Math.Min(minH, h2);
-                maxH = (float)Math.Max(maxH, h2);
+                minH = Math.Min(minH, h2);
+                maxH = Math.Max(maxH, h2);
             }
 
             minH = minH * amplitude;

@@ -171,7 +171,7 @@ namespace BelroTo.Mod.Gui1.Controls.Hud
             // offset is capped at the item count.
             if(messages_revealed)
             {
-                item_view_offset = (int)Mathf.Min(_items.Count, item_view_offset + 1);
+                item_view_offset = Mathf.Min(_items.Count, item_view_offset + 1);
             }
 
             Invalidate();
@@ -204,7 +204,7 @@ namespace BelroTo.Mod.Gui1.Controls.Hud
 				List<InternalItem> _items_valid = _items.Where(e => e.RemoveAt > Engine.Time).Reverse().ToList();
 				// Clamping keeps the window inside the list: with 12 valid items and 5 rows the
 				// offset runs 0..7, and with fewer items than rows it is always 0.
-				int item_offset = (int)Mathf.Clamp(item_view_offset, 0, Mathf.Max(0, _items_valid.Count - numEntries));
+				int item_offset = Mathf.Clamp(item_view_offset, 0, Mathf.Max(0, _items_valid.Count - numEntries));
 
 				for (int i = 0; i < numEntries; i++)
 				{
@@ -506,7 +506,7 @@ namespace BelroTo.Mod.Gui1.Controls.Hud
 
                     if (InputHandler.KeyClicked(Sdk.Internals.KeyCode.UpArrow))
                     {
-                        item_view_offset = (int)Mathf.Max(0, item_view_offset - 1);
+                        item_view_offset = Mathf.Max(0, item_view_offset - 1);
                     }
 
                     if (InputHandler.KeyClicked(Sdk.Internals.KeyCode.DownArrow))
@@ -514,7 +514,7 @@ namespace BelroTo.Mod.Gui1.Controls.Hud
                         // The lower bound is _items.Count - numEntries, which counts expired items
                         // and goes negative when there are fewer items than rows. Draw clamps the
                         // offset again before it is used.
-                        item_view_offset = (int)Mathf.Min(_items.Count - numEntries, item_view_offset + 1);
+                        item_view_offset = Mathf.Min(_items.Count - numEntries, item_view_offset + 1);
                     }
 
                     messages_revealed = true;

@@ -103,7 +103,7 @@ class TopMenuBar : Control
 
         if (greyed)
         {
-            Size = new Size((float)UI.Size.X, (float)UI.Size.Y);
+            Size = new Size(UI.Size.X, UI.Size.Y);
             Anchor = AnchorStyle.All;
             Dock = DockStyle.Fill;
 
