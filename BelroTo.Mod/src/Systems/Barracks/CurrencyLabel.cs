@@ -232,13 +232,13 @@ namespace BelroTo.Mod.Systems.Barracks
                 return;
             }
 
-            string text = Value.ToString();
+            string amountText = Value.ToString();
             // The gap reserved for the icon is the icon size plus 4, scaled. For example, at
             // ScaleFactor 1.5 a large icon is 32 * 1.5 = 48 and the gap is 36 * 1.5 = 54.
             float iconPadding = LargeIcon ? 36 * ScaleFactor : 20 * ScaleFactor;
 
-            Material _material = _materialCurrency;
-            float _iconSize = LargeIcon ? _largeIconSize * ScaleFactor : _smallIconSize * ScaleFactor;
+            Material material = _materialCurrency;
+            float iconSize = LargeIcon ? _largeIconSize * ScaleFactor : _smallIconSize * ScaleFactor;
 
             // In signed mode the sign moves into the icon and the number shows as a magnitude. For
             // example, -250 shows as "250" with the cost icon, and 0 or more uses the credit icon.
@@ -246,55 +246,55 @@ namespace BelroTo.Mod.Systems.Barracks
             // sign.
             if (SignedIcon)
             {
-                text = Value < 0 ? (-Value).ToString() : Value.ToString();
-                _material = Value < 0 ? _materialCurrencyCost : _materialCurrencyCredit;
+                amountText = Value < 0 ? (-Value).ToString() : Value.ToString();
+                material = Value < 0 ? _materialCurrencyCost : _materialCurrencyCredit;
             }
 
-            string text2 = text;
+            string labelText = amountText;
 
             // The amount stays next to the icon. With the icon on the left the extra text follows
             // the amount; on the right it comes before it.
             if (!string.IsNullOrEmpty(Text))
-                text2 = string.Format(IconAlign == Alignment.Left ? "{0} {1}" : "{1} {0}", text, Text);
+                labelText = string.Format(IconAlign == Alignment.Left ? "{0} {1}" : "{1} {0}", amountText, Text);
 
-            var _textHorizontalAlignment = TextAlign.GetHorizontal();
+            var textHorizontalAlignment = TextAlign.GetHorizontal();
             float paddingLeft = 0;
             float paddingRight = 0;
-            float _materialX = 0;
+            float materialX = 0;
 
             // The icon's X position has to follow wherever the label puts the text. These branches
             // mirror the label's left, right or centred placement, using the measured text width
             // where the text edge moves.
-            if (_textHorizontalAlignment == Alignment.Left)
+            if (textHorizontalAlignment == Alignment.Left)
             {
                 if (IconAlign == Alignment.Left)
                 {
                     paddingLeft = iconPadding;
-                    _materialX = DisplayRect.X;
+                    materialX = DisplayRect.X;
                 }
                 else
                 {
                     paddingRight = iconPadding;
-                    var textWidth = _labelValue.Font.MeasureText(text2);
+                    var textWidth = _labelValue.Font.MeasureText(labelText);
                     // The icon sits at the end of the gap after the text. For example, with text
                     // 50 wide, a gap of 20 and an icon of 16, X = X + 50 + 20 - 16 = X + 54.
-                    _materialX = DisplayRect.X + textWidth + iconPadding - _iconSize;
+                    materialX = DisplayRect.X + textWidth + iconPadding - iconSize;
                 }
             }
-            else if (_textHorizontalAlignment == Alignment.Right)
+            else if (textHorizontalAlignment == Alignment.Right)
             {
                 if (IconAlign == Alignment.Left)
                 {
                     paddingLeft = iconPadding;
 
-                    var textWidth = _labelValue.Font.MeasureText(text2);
+                    var textWidth = _labelValue.Font.MeasureText(labelText);
 
-                    _materialX = DisplayRect.X2 - textWidth - iconPadding;
+                    materialX = DisplayRect.X2 - textWidth - iconPadding;
                 }
                 else
                 {
                     paddingRight = iconPadding;
-                    _materialX = DisplayRect.X2 - _iconSize;
+                    materialX = DisplayRect.X2 - iconSize;
                 }
             }
             else
@@ -302,26 +302,26 @@ namespace BelroTo.Mod.Systems.Barracks
                 if (IconAlign == Alignment.Left)
                 {
                     paddingLeft = iconPadding;
-                    var textWidth = _labelValue.Font.MeasureText(text2);
+                    var textWidth = _labelValue.Font.MeasureText(labelText);
                     // Centres the combined icon gap and text within the width. This value is
                     // offset by DisplayRect.X, like the other branches.
-                    _materialX = DisplayRect.X + (DisplayRect.Width - textWidth - iconPadding) / 2;
+                    materialX = DisplayRect.X + (DisplayRect.Width - textWidth - iconPadding) / 2;
                 }
                 else
                 {
                     paddingRight = iconPadding;
-                    var textWidth = _labelValue.Font.MeasureText(text2);
-                    _materialX = DisplayRect.X2 - _iconSize - (DisplayRect.Width - textWidth - iconPadding) / 2;
+                    var textWidth = _labelValue.Font.MeasureText(labelText);
+                    materialX = DisplayRect.X2 - iconSize - (DisplayRect.Width - textWidth - iconPadding) / 2;
                 }
             }
 
-            _labelValue.Text = text2;
+            _labelValue.Text = labelText;
             _labelValue.TextAlign = TextAlign;
             _labelValue.Padding = new Padding(paddingLeft, 0, paddingRight, 0);
 
             // The icon is always square and centred vertically. For example, with a height of 24
             // and an icon of 16, it sits at Y 4.
-            this.ControlContainer.AddPart(_material, Color.White, _materialX, (DisplayRect.Height - _iconSize) / 2, _iconSize, _iconSize);
+            this.ControlContainer.AddPart(material, Color.White, materialX, (DisplayRect.Height - iconSize) / 2, iconSize, iconSize);
         }
 
         #endregion

@@ -201,16 +201,16 @@ namespace BelroTo.Mod.Gui1.Controls.Hud
 
 				// Only unexpired items are drawn, newest first; row 0 holds the most recent notice
 				// and expired items stay in _items without being removed.
-				List<InternalItem> _items_valid = _items.Where(e => e.RemoveAt > Engine.Time).Reverse().ToList();
+				List<InternalItem> validItems = _items.Where(e => e.RemoveAt > Engine.Time).Reverse().ToList();
 				// Clamping keeps the window inside the list: with 12 valid items and 5 rows the
 				// offset runs 0..7, and with fewer items than rows it is always 0.
-				int item_offset = Mathf.Clamp(item_view_offset, 0, Mathf.Max(0, _items_valid.Count - numEntries));
+				int item_offset = Mathf.Clamp(item_view_offset, 0, Mathf.Max(0, validItems.Count - numEntries));
 
 				for (int i = 0; i < numEntries; i++)
 				{
 					InternalItem item = null;
-					if (i + item_offset <= _items_valid.Count - 1)
-						item = _items_valid[i + item_offset];
+					if (i + item_offset <= validItems.Count - 1)
+						item = validItems[i + item_offset];
 
 					if (item == null)
 					{
