@@ -1146,8 +1146,7 @@ namespace BelroTo.Mod.Systems.Barracks
             int valueIndex = BodyMorphData.CustomisationSliders[sliderIndex].GetValueIndex(additionalIndex);
             // The cast to byte truncates the fraction; the sliders snap to whole steps and stay
             // within 0..255, so the value fits.
-            byte newValue = (byte)value;
-            _customisationData.Values[valueIndex] = newValue;
+            _customisationData.Values[valueIndex] = (byte)value;
 
             var stopwatch = new Stopwatch();
             stopwatch.Start();
@@ -1174,8 +1173,7 @@ namespace BelroTo.Mod.Systems.Barracks
         {
             // Set character value
             int valueIndex = BodyMorphData.CustomisationSliders[sliderIndex].GetValueIndex(additionalIndex);
-            byte newValue = (byte)value;
-            _temporaryData.Values[valueIndex] = newValue;
+            _temporaryData.Values[valueIndex] = (byte)value;
         }
 
         void RandomClick()

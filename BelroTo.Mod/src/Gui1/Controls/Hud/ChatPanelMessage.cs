@@ -75,7 +75,6 @@ class ChatPanelMessage : Control
         _messages.Clear();
         var messageWidth = _name.Font.MeasureText(_message.Message);
         var maxWidth = Size.Width - nameWidth;
-        var xOFF = nameWidth;
         if (messageWidth < maxWidth)
         {
             this.CreateLine(maxWidth,_message.Message);            
@@ -109,7 +108,7 @@ class ChatPanelMessage : Control
         _name.ForeColor = _message.Color;
         for (var i = 0; i < _messages.Count; i++)
         {
-            _messages[i].Position = new Point((i == 0) ? xOFF : 0, (_messages.Count - i - 1) * (18));
+            _messages[i].Position = new Point((i == 0) ? nameWidth : 0, (_messages.Count - i - 1) * (18));
         }
     }
 
