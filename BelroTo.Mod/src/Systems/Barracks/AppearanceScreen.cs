@@ -143,13 +143,13 @@ namespace BelroTo.Mod.Systems.Barracks
                 Panel subSliderPanel = null;
                 Panel sliderPanel = new Panel();
                 sliderPanel.Tag = sliderData.Name;
-                sliderPanel.Size = new Size(640f, 24f);
+                sliderPanel.Size = new Size(640f, CHARACTER_OPTION_HEIGHT);
                 sliderPanel.Margin = new Padding(0f, 0f, 0f, 10f);
                 sliderPanel.Enabled = true;
 
                 Label sliderLabel = new Label();
                 sliderLabel.Text = sliderData.Name;
-                sliderLabel.Size = new Size(150f, 24f);
+                sliderLabel.Size = new Size(CHARACTER_SLIDER_LABEL_WIDTH, CHARACTER_OPTION_HEIGHT);
                 sliderLabel.ForeColor = Color.White;
                 sliderLabel.Font = Appearances.SongStd.Regular(20f);
                 sliderLabel.Position = new Point(0f, 0f);
@@ -179,13 +179,13 @@ namespace BelroTo.Mod.Systems.Barracks
                     {
                         subSliderPanel = new Panel();
                         subSliderPanel.Tag = $"{sliderData.Name}Sub";
-                        subSliderPanel.Size = new Size(640f, 24f);
+                        subSliderPanel.Size = new Size(640f, CHARACTER_OPTION_HEIGHT);
                         subSliderPanel.Margin = new Padding(0f, 0f, 0f, 5f);
                         subSliderPanel.Enabled = true;
 
                         sliderLabel = new Label();
                         sliderLabel.Text = "aaa";
-                        sliderLabel.Size = new Size(150f, 24f);
+                        sliderLabel.Size = new Size(CHARACTER_SLIDER_LABEL_WIDTH, CHARACTER_OPTION_HEIGHT);
                         sliderLabel.ForeColor = Colors.White;
                         sliderLabel.Font = Appearances.SongStd.Regular(20f);
                         sliderLabel.Position = new Point(0f, 0f);
@@ -287,13 +287,13 @@ namespace BelroTo.Mod.Systems.Barracks
 
                 Panel sliderPanel = new Panel();
                 sliderPanel.Tag = feature.Key;
-                sliderPanel.Size = new Size(640f, 24f);
+                sliderPanel.Size = new Size(640f, CHARACTER_OPTION_HEIGHT);
                 sliderPanel.Margin = new Padding(0f, 0f, 0f, 10f);
                 sliderPanel.Enabled = true;
 
                 Label sliderLabel = new Label();
                 sliderLabel.Text = $"{feature.Key} ({values[index].Key})";
-                sliderLabel.Size = new Size(200f, 24f);
+                sliderLabel.Size = new Size(200f, CHARACTER_OPTION_HEIGHT);
                 sliderLabel.ForeColor = Color.White;
                 sliderLabel.Font = Appearances.SongStd.Regular(20f);
                 sliderLabel.Position = new Point(-50f, 0f);
@@ -303,8 +303,8 @@ namespace BelroTo.Mod.Systems.Barracks
                 sliderPanel.Children.Add(sliderLabel);
 
                 Slider slider = new Slider(Appearances.Slider);
-                slider.Size = new Size(300f, 24f);
-                slider.Position = new Point(180f, 0f);
+                slider.Size = new Size(CHARACTER_SLIDER_WIDTH, CHARACTER_OPTION_HEIGHT);
+                slider.Position = new Point(CHARACTER_SLIDER_POSITION, 0f);
                 slider.Minimum = 0f;
                 // The slider steps through option indices, so the maximum is the option count
                 // minus one.
@@ -945,8 +945,8 @@ namespace BelroTo.Mod.Systems.Barracks
 
             // Initialize slider and set limits
             Slider slider = new Slider(Appearances.Slider);
-            slider.Size = new Size(300f, 24f);
-            slider.Position = new Point(180f, 0f);
+            slider.Size = new Size(CHARACTER_SLIDER_WIDTH, CHARACTER_OPTION_HEIGHT);
+            slider.Position = new Point(CHARACTER_SLIDER_POSITION, 0f);
             slider.Minimum = 0f;
             slider.Maximum = 255f;
             slider.Value = charValue;
@@ -991,7 +991,7 @@ namespace BelroTo.Mod.Systems.Barracks
         {
             // A triangle slider needs three rows; the first component goes on the bottom row and
             // the third on the top row.
-            sliderPanel.Size = new Size(sliderPanel.Size.Width, 24f * 3);
+            sliderPanel.Size = new Size(sliderPanel.Size.Width, CHARACTER_OPTION_HEIGHT * 3);
             for (int i = 0; i < 3; ++i)
             {
                 int additionalIndex = i;
@@ -1000,8 +1000,8 @@ namespace BelroTo.Mod.Systems.Barracks
 
                 // Initialize slider and set limits
                 Slider slider = new Slider(Appearances.Slider);
-                slider.Size = new Size(300f, 24f);
-                slider.Position = new Point(180f, 24f * (3 - (i + 1)));
+                slider.Size = new Size(CHARACTER_SLIDER_WIDTH, CHARACTER_OPTION_HEIGHT);
+                slider.Position = new Point(CHARACTER_SLIDER_POSITION, CHARACTER_OPTION_HEIGHT * (3 - (i + 1)));
                 slider.Minimum = 0f;
                 slider.Maximum = 255f;
                 slider.Value = charValue;
@@ -1048,8 +1048,8 @@ namespace BelroTo.Mod.Systems.Barracks
 
             // Initialize slider and set limits
             Slider slider = new Slider(Appearances.Slider);
-            slider.Size = new Size(300f, 24f);
-            slider.Position = new Point(180f, 0f);
+            slider.Size = new Size(CHARACTER_SLIDER_WIDTH, CHARACTER_OPTION_HEIGHT);
+            slider.Position = new Point(CHARACTER_SLIDER_POSITION, 0f);
             slider.Minimum = -255f;
             slider.Maximum = 255f;
             slider.Value = sign ? charValue : -charValue;
@@ -1094,8 +1094,8 @@ namespace BelroTo.Mod.Systems.Barracks
 
             // Initialize slider and set limits
             Slider slider = new Slider(Appearances.Slider);
-            slider.Size = new Size(300f, 24f);
-            slider.Position = new Point(180f, 0f);
+            slider.Size = new Size(CHARACTER_SLIDER_WIDTH, CHARACTER_OPTION_HEIGHT);
+            slider.Position = new Point(CHARACTER_SLIDER_POSITION, 0f);
             slider.Minimum = 0f;
             slider.Maximum = deformNames.Length - 1;
             slider.Value = charValue;
@@ -1116,8 +1116,8 @@ namespace BelroTo.Mod.Systems.Barracks
 
             // Initialize slider and set limits
             Slider subSlider = new Slider(Appearances.Slider);
-            subSlider.Size = new Size(300f, 24f);
-            subSlider.Position = new Point(180f, 0f);
+            subSlider.Size = new Size(CHARACTER_SLIDER_WIDTH, CHARACTER_OPTION_HEIGHT);
+            subSlider.Position = new Point(CHARACTER_SLIDER_POSITION, 0f);
             subSlider.Minimum = 0f;
             subSlider.Maximum = 255f;
             subSlider.Value = charValue;

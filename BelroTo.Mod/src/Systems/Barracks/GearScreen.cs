@@ -453,7 +453,7 @@ namespace BelroTo.Mod.Systems.Barracks
                     Anchor = AnchorStyle.Fill
                 };
                 _model.Click += _ => OnClick();
-                Size = new Size(78, 78);
+                Size = new Size(EquipmentControl.SLOT_SIZE, EquipmentControl.SLOT_SIZE);
                 _model.Size = new Size(74, 74);
                 Children.Add(_model, Alignment.Center);
                 // The Slot setter skips work when the value equals the current field, which starts

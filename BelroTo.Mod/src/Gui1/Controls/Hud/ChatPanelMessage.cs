@@ -28,7 +28,7 @@ class ChatPanelMessage : Control
         {
             Text = message.Name,
             ForeColor = Colors.Friendly, 
-            Font = Appearances.SongStd.Regular(10*2),
+            Font = Appearances.SongStd.Regular(ChatPanel.FONT_SIZE),
             TextSizing = TextSizing.None,
             TextAlign = Alignment.CenterLeft,
         };
@@ -36,7 +36,7 @@ class ChatPanelMessage : Control
         _messages = new List<Label>();
       
         // The list is empty here, so the height is 0 until Draw sets it.
-        this.Size = new Size(345, 18 * _messages.Count);
+        this.Size = new Size(ChatPanel.LINE_WIDTH, ChatPanel.LINE_HEIGHT * _messages.Count);
         this.BackColor = Color.Black.Alpha((byte)75);
         this.Children.Add(_name);
         Draw();
@@ -91,24 +91,24 @@ class ChatPanelMessage : Control
                     return width >= (maxWidth);
                 }
 
-                return width >= 345;
+                return width >= ChatPanel.LINE_WIDTH;
             });
 
             for (int i = 0; i < lines.Count; i++)
             {
-                CreateLine((i==0) ? (maxWidth) : 345, lines[i]);
+                CreateLine((i==0) ? (maxWidth) : ChatPanel.LINE_WIDTH, lines[i]);
             }            
         }
 
-        this.Size = new Size(345, 18 * _messages.Count+4);
-        _name.Size = new Size(nameWidth, 18);
+        this.Size = new Size(ChatPanel.LINE_WIDTH, ChatPanel.LINE_HEIGHT * _messages.Count + ChatPanel.LINE_MARGIN_BOTTOM);
+        _name.Size = new Size(nameWidth, ChatPanel.LINE_HEIGHT);
         // Lines stack upward from the bottom: line i sits at (count-i-1)*18, so line 0, which
         // shares a row with the name, is the lowest.
-        _name.Position = new Point(0, (_messages.Count - 1) * (18));
+        _name.Position = new Point(0, (_messages.Count - 1) * (ChatPanel.LINE_HEIGHT));
         _name.ForeColor = _message.Color;
         for (var i = 0; i < _messages.Count; i++)
         {
-            _messages[i].Position = new Point((i == 0) ? nameWidth : 0, (_messages.Count - i - 1) * (18));
+            _messages[i].Position = new Point((i == 0) ? nameWidth : 0, (_messages.Count - i - 1) * (ChatPanel.LINE_HEIGHT));
         }
     }
 
@@ -117,10 +117,10 @@ class ChatPanelMessage : Control
         var line = new Label
         {
             ForeColor = Colors.White,
-            Font = Appearances.SongStd.Regular(10*2),
+            Font = Appearances.SongStd.Regular(ChatPanel.FONT_SIZE),
             TextAlign = Alignment.CenterLeft,
             TextSizing = TextSizing.None,
-            Size = new Size(width, 18),
+            Size = new Size(width, ChatPanel.LINE_HEIGHT),
             Text = text
         };
         _messages.Add(line);
