@@ -75,7 +75,7 @@ class CapturablePointBar : Control
     {
         Size = new Size(WIDTH, HEIGHT);
         ControlStyle = Appearances.WindowThinBorderWithMinShadow;
-        ControlStyle.Scale(0.75f);
+        ControlStyle.Scale(Appearances.HD_DOWNSCALE);
        
         // The labels sit outside the bar's bounds: team 1 at x=-60 and team 2 at x=385, just past
         // the 375 width.

@@ -68,8 +68,8 @@ namespace BelroTo.Mod.Gui1.Controls.Hud
         {
             // Styles are shared by every instance and scaled once here, so the 232x200 and 76x200
             // parts are drawn at three quarters of that size.
-            _styleFallback.Scale(0.75f);
-            _styleLevelUp.Scale(0.75f);
+            _styleFallback.Scale(Appearances.HD_DOWNSCALE);
+            _styleLevelUp.Scale(Appearances.HD_DOWNSCALE);
 
             for (int i = 0; i <= 8; ++i)
             {
@@ -84,7 +84,7 @@ namespace BelroTo.Mod.Gui1.Controls.Hud
                     },
                 };
 
-                _styleLevelProgress[i].Scale(0.75f);
+                _styleLevelProgress[i].Scale(Appearances.HD_DOWNSCALE);
             }
         }
 

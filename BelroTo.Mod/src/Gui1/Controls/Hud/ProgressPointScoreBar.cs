@@ -145,7 +145,7 @@ namespace BelroTo.Mod.Gui1.Controls.Hud
             };
             // The skin is scaled to 0.75; the draw methods multiply every layout constant by
             // ScaleFactor instead of using raw units.
-            ControlStyle.Scale(.75f);
+            ControlStyle.Scale(Appearances.HD_DOWNSCALE);
 
             Children.Add(_labelTime);
 

@@ -132,7 +132,7 @@ class TopMenuBar : Control
         actualPanel.Padding = new Padding(MARGIN / 2, 0, MARGIN / 2, 28.5f);
         actualPanel.ControlStyle = new Style {
             Skin = Skin.CreateHorizontallySlicedTiled(64, 112, "/mod/ui/elements/topmenubar/bar/")};
-        actualPanel.ControlStyle.Scale(0.75f);
+        actualPanel.ControlStyle.Scale(Appearances.HD_DOWNSCALE);
 
         // The panel is attached only after it is styled, and only in greyed mode, because
         // otherwise it is this control itself.
