@@ -341,30 +341,30 @@ namespace BelroTo.Mod.Gui1
             // The two 320-wide labels are wider than most rows of buttons, so they test wrapping
             // of large children. Labels 3 and 4 share size and colour so equal neighbours can be
             // compared.
-            var rLP1 = new Label();
-            rLP1.Size = new Size(320, 30);
-            rLP1.Text = "1";
-            rLP1.BackColor = Color.Red;
+            var label1 = new Label();
+            label1.Size = new Size(320, 30);
+            label1.Text = "1";
+            label1.BackColor = Color.Red;
 
-            var rLP2 = new Label();
-            rLP2.Size = new Size(320, 40);
-            rLP2.Text = "2";
-            rLP2.BackColor = Color.Blue;
+            var label2 = new Label();
+            label2.Size = new Size(320, 40);
+            label2.Text = "2";
+            label2.BackColor = Color.Blue;
 
-            var rLP3 = new Label();
-            rLP3.Size = new Size(120, 20);
-            rLP3.Text = "3";
-            rLP3.BackColor = Color.Green;
+            var label3 = new Label();
+            label3.Size = new Size(120, 20);
+            label3.Text = "3";
+            label3.BackColor = Color.Green;
 
-            var rLP4 = new Label();
-            rLP4.Size = new Size(120, 20);
-            rLP4.Text = "4";
-            rLP4.BackColor = Color.Green;
+            var label4 = new Label();
+            label4.Size = new Size(120, 20);
+            label4.Text = "4";
+            label4.BackColor = Color.Green;
 
-            panel.Children.Add(rLP1);
-            panel.Children.Add(rLP2);
-            panel.Children.Add(rLP3);
-            panel.Children.Add(rLP4);
+            panel.Children.Add(label1);
+            panel.Children.Add(label2);
+            panel.Children.Add(label3);
+            panel.Children.Add(label4);
         }
     }
 }

@@ -32,7 +32,7 @@ namespace BelroTo.Mod.Systems.Barracks
         private TabControl _settingsSliders;
         private AgentBodyMorph _customisationData;
         private AgentBodyMorph _temporaryData;
-        private Random2 _r = new Random2(1337);
+        private Random2 _random = new Random2(1337);
         private CharactersModel _dataSource;
 
         private List<RadioBox> _voiceBoxes = new List<RadioBox>();
@@ -664,7 +664,7 @@ namespace BelroTo.Mod.Systems.Barracks
             {
                 // The shared Random2 uses a fixed seed, so a new screen gives the same sequence of
                 // random looks.
-                int randomFeatureIndex = _r.Next(features.Value.Count);
+                int randomFeatureIndex = _random.Next(features.Value.Count);
                 feature_refs.Add(features.Key, features.Value.ElementAt(randomFeatureIndex));
             }
         }
