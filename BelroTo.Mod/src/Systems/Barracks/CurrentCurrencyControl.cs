@@ -35,11 +35,11 @@ namespace BelroTo.Mod.Systems.Barracks
         {
             base.OnSizeChanged();
 
-            // d is the icon's side: the shorter panel edge less a scaled 20-unit border, so the
-            // icon stays square and centred. For a 50x50 panel at scale 1, d is 30 and each margin
-            // is 10.
-            var d = Math.Min(Size.Width, Size.Height);
-            d -= 20f * ScaleFactor;
+            // iconSide is the icon's side: the shorter panel edge less a scaled 20-unit border, so
+            // the icon stays square and centred. For a 50x50 panel at scale 1, iconSide is 30 and
+            // each margin is 10.
+            var iconSide = Math.Min(Size.Width, Size.Height);
+            iconSide -= 20f * ScaleFactor;
 
             // The style is rebuilt on every resize because the margins depend on the current size.
             ControlStyle = new Style
@@ -49,10 +49,10 @@ namespace BelroTo.Mod.Systems.Barracks
                     Type = SkinType.Background,
                     Inner = new SkinPart(new global::BelroTo.Sdk.Color(128, 142, 107, 70),
                         "mod/ui/icons/character/points/currency"),
-                    InnerMargin = new Padding((Size.Width - d) / 2f,
-                                              (Size.Height - d) / 2f,
-                                              (Size.Width - d) / 2f,
-                                              (Size.Height - d) / 2f)
+                    InnerMargin = new Padding((Size.Width - iconSide) / 2f,
+                                              (Size.Height - iconSide) / 2f,
+                                              (Size.Width - iconSide) / 2f,
+                                              (Size.Height - iconSide) / 2f)
                 }
             };
         }

@@ -22,15 +22,15 @@ namespace BelroTo.Mod.Systems.Barracks
         {
             Size = new Size(ScreenSize.X, ScreenSize.Y);
             Anchor = AnchorStyle.Left | AnchorStyle.Right | AnchorStyle.Top | AnchorStyle.Bottom;
-            Control c = this;
+            Control parent = this;
             // Ten nested panels are built, each filling its parent. The popup, the dimming colour
             // and the details panel all go into the innermost one.
             for (int i = 0; i < 10; i++)
             {
-                var p = new Panel();
-                p.Dock = DockStyle.Fill;
-                c.Children.Add(p);
-                c = p;
+                var layer = new Panel();
+                layer.Dock = DockStyle.Fill;
+                parent.Children.Add(layer);
+                parent = layer;
             }
             _panel = new PopupControl();
             // Closing the popup hides the whole screen, including the dimmed backdrop.
@@ -39,8 +39,8 @@ namespace BelroTo.Mod.Systems.Barracks
 
             // Half-transparent black (alpha 128 of 255) dims the game behind the screen while the
             // popup is up.
-            c.BackColor = Color.Black.Alpha(128);
-            c.Children.Add(_panel, Alignment.MiddleCenter);
+            parent.BackColor = Color.Black.Alpha(128);
+            parent.Children.Add(_panel, Alignment.MiddleCenter);
 
             _detailsPanel = new Panel()
             {
@@ -48,7 +48,7 @@ namespace BelroTo.Mod.Systems.Barracks
                 Visible = false
             };
 
-            c.Children.Add(_detailsPanel, Alignment.MiddleCenter);
+            parent.Children.Add(_detailsPanel, Alignment.MiddleCenter);
         }
 
         private void PanelOnShowDetailsClicked(EpicBattleShortInformationDto dto)
@@ -60,10 +60,10 @@ namespace BelroTo.Mod.Systems.Barracks
             // Only one details view is ever shown, so the previous one is dropped before the new
             // one is added.
             _detailsPanel.Children.Clear();
-            var p = new EpicBattleDetailsPanel(dto);
-            p.CloseClicked += PanelOnCloseClicked;
-            p.JoinTeam += PanelOnJoinTeam;
-            _detailsPanel.Children.Add(p);
+            var detailsPanel = new EpicBattleDetailsPanel(dto);
+            detailsPanel.CloseClicked += PanelOnCloseClicked;
+            detailsPanel.JoinTeam += PanelOnJoinTeam;
+            _detailsPanel.Children.Add(detailsPanel);
             _detailsPanel.Visible = true;
             // Centres the details panel on screen. On a 1920x1080 screen the 1000x900 panel lands
             // at (460, 90).
@@ -369,11 +369,11 @@ namespace BelroTo.Mod.Systems.Barracks
                     // The list from the master server is used as it arrives, and a null list is
                     // treated as empty. An empty list leaves the content area blank, with no
                     // message.
-                    var l = (List<EpicBattleShortInformationDto>)task.Data;
+                    var battles = (List<EpicBattleShortInformationDto>)task.Data;
                     // Clearing first keeps entries from an earlier Open from piling up when the
                     // screen is opened again.
                     _content.Children.Clear();
-                    foreach (var dto in l ?? new List<EpicBattleShortInformationDto>())
+                    foreach (var dto in battles ?? new List<EpicBattleShortInformationDto>())
                     {
                         // Copying to a local fixes the battle each Details handler refers to, so
                         // every row opens its own battle.

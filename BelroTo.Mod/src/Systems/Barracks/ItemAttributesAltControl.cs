@@ -122,14 +122,14 @@ namespace BelroTo.Mod.Systems.Barracks
             // zero the line is only the key and a colon.
             foreach (var kvp in blueprint.ArmorValues)
             {
-                var s = $"{kvp.Key}:";
+                var line = $"{kvp.Key}:";
                 if (kvp.Value.Padded > 0)
-                    s += $" {kvp.Value.Padded} padded";
+                    line += $" {kvp.Value.Padded} padded";
                 if (kvp.Value.Mail > 0)
-                    s += $" {kvp.Value.Mail} mail";
+                    line += $" {kvp.Value.Mail} mail";
                 if (kvp.Value.Plate > 0)
-                    s += $" {kvp.Value.Plate} plate";
-                AddAttribute(s);
+                    line += $" {kvp.Value.Plate} plate";
+                AddAttribute(line);
             }
 
             AddAttribute($"Weight: {blueprint.Weight:0.00}");
@@ -145,14 +145,14 @@ namespace BelroTo.Mod.Systems.Barracks
 
             foreach (var kvp in blueprint.DamageByAttackType)
             {
-                var s = $"{kvp.Key}:";
+                var line = $"{kvp.Key}:";
                 if (kvp.Value.Blunt > 0)
-                    s += $" {kvp.Value.Blunt} blunt";
+                    line += $" {kvp.Value.Blunt} blunt";
                 if (kvp.Value.Cut > 0)
-                    s += $" {kvp.Value.Cut} cut";
+                    line += $" {kvp.Value.Cut} cut";
                 if (kvp.Value.Pierce > 0)
-                    s += $" {kvp.Value.Pierce} pierce";
-                AddAttribute(s);
+                    line += $" {kvp.Value.Pierce} pierce";
+                AddAttribute(line);
             }
 
             AddAttribute($"Balance: {blueprint.Balance:0}");

@@ -1054,10 +1054,10 @@ namespace BelroTo.Mod.Systems.BattleScheduler
 
 							if (JoinEventOnOpen != -1)
 							{
-								var e = eventsCache [dataCenter.Id].FirstOrDefault (ne => ne.Id == JoinEventOnOpen);
-								if (e != null)
+								var scheduledEvent = eventsCache [dataCenter.Id].FirstOrDefault (ne => ne.Id == JoinEventOnOpen);
+								if (scheduledEvent != null)
 								{
-									Join (e);
+									Join (scheduledEvent);
 								}
 
 								JoinEventOnOpen = -1;
