@@ -93,13 +93,13 @@ class TopMenuBar : Control
 
     bool _initialized;
     /// <summary>
-    /// Builds the layout once. In greyed mode "it" ends as the innermost filled child, which takes
+    /// Builds the layout once. In greyed mode "parent" ends as the innermost filled child, which takes
     /// the 0.6-alpha black backdrop and then hosts actualPanel. In the other mode actualPanel is
     /// this control.
     /// </summary>
     private void Init(bool greyed)
     {
-        Control it = this;
+        Control parent = this;
 
         if (greyed)
         {
@@ -112,11 +112,11 @@ class TopMenuBar : Control
             {
                 var blank = new BlankControl();
                 blank.Dock = DockStyle.Fill;
-                it.Children.Add(blank);
-                it = blank;
+                parent.Children.Add(blank);
+                parent = blank;
             }
 
-            it.BackColor = Color.Black.Alpha(0.6f);
+            parent.BackColor = Color.Black.Alpha(0.6f);
 
             actualPanel = new BlankControl();
         }
@@ -138,7 +138,7 @@ class TopMenuBar : Control
         // otherwise it is this control itself.
         if (greyed)
         {
-            it.Children.Add(actualPanel);
+            parent.Children.Add(actualPanel);
         }
 
         _initialized = true;
