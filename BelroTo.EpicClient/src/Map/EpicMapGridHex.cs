@@ -477,24 +477,24 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.TheEpic.Map
         /// </summary>
         private void PreviewTilesRender(Entity entity, View view)
         {
-            uint num4;
+            uint tint;
             switch (Tile.TerrainType)
             {
                 case TileTerrainType.Plain:
-                    num4 = 0x04CCFFCCU;
+                    tint = 0x04CCFFCCU;
                     break;
                 case TileTerrainType.Water:
-                    num4 = 0x2000FF00U;
+                    tint = 0x2000FF00U;
                     break;
                 case TileTerrainType.Mountain:
-                    num4 = 0x030000FFU;
-                    num4 = 0x400000FFU;
+                    tint = 0x030000FFU;
+                    tint = 0x400000FFU;
                     break;
                 case TileTerrainType.Forrest:
-                    num4 = 0x04FF0000U;
+                    tint = 0x04FF0000U;
                     break;
                 case TileTerrainType.Plateau:
-                    num4 = 0x04FFFF00U;
+                    tint = 0x04FFFF00U;
                     break;
                 default:
                     throw new ArgumentOutOfRangeException();
@@ -502,7 +502,7 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.TheEpic.Map
 
             if (Input.KeyDown(KeyCode.Shift))
             {
-                num4 = uint.MinValue;
+                tint = uint.MinValue;
             }
 
             if (_hexagonMeshes == null)
@@ -510,7 +510,7 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.TheEpic.Map
                 CreateHexagonMeshes();
             }
 
-            EpicRender(view, _hexagonMeshes[0], AssetsHelper.Material("/mod/icons/areas/tileCoverUi"), _hexagonEntity.Position, num4);
+            EpicRender(view, _hexagonMeshes[0], AssetsHelper.Material("/mod/icons/areas/tileCoverUi"), _hexagonEntity.Position, tint);
             EpicRender(view, _hexagonMeshes[1], TheEpicVariables.TileMeshMaterialWireframe, _hexagonEntity.Position, uint.MaxValue);
         }
         #endregion
@@ -697,12 +697,12 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.TheEpic.Map
                                 // mesh's vertex count.
                                 if (!model.GetMesh(0, 0).HasSkin)
                                 {
-                                    var aas = MeshHelper.GetMeshesAndMaterials(model, lod, true).ToList();
+                                    var meshesAndMaterials = MeshHelper.GetMeshesAndMaterials(model, lod, true).ToList();
                                     var armorBone = skeletonAsset.GetBoneTransform(8);
                                     var smallSkins = Enumerable.Repeat(
                                         new MeshSkin() { Bone0 = 8, Weight0 = 1.0f }, 10000).ToArray();
                                     _skinnedMesh[model] = new List<Tuple<Mesh, Material>>();
-                                    foreach (var mesh in aas)
+                                    foreach (var mesh in meshesAndMaterials)
                                     {
                                         for (int i = 0; i < mesh.Item1.VertexCount; i++)
                                         {
@@ -735,12 +735,12 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.TheEpic.Map
                     }
 
                     data.Remove();
-                    var numRay = armorMeshes.Count;
+                    var meshCount = armorMeshes.Count;
                     // Holds one transform/tint/animator list per armour mesh. Each list is shared
                     // with every other army on the tile that uses the same mesh and material, so
                     // all soldiers end up in the same batch.
-                    var transformListsAndColor = new Tuple<List<Transform>,List<uint>,List<Animator>>[numRay];
-                    for (int i = 0; i < numRay; i++)
+                    var transformListsAndColor = new Tuple<List<Transform>,List<uint>,List<Animator>>[meshCount];
+                    for (int i = 0; i < meshCount; i++)
                     {
                         var x = armorMeshes[i];
                         Dictionary<Material, Tuple<List<Transform>, List<uint>, List<Animator>>> dict;
@@ -859,18 +859,18 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.TheEpic.Map
         {
             if (!Peasants.Any())
                 return;
-            var peasant = Peasants.ToList();
+            var peasants = Peasants.ToList();
             if (mineOnly)
             {
-                 peasant = peasant.Where(x => EpicMapHelper.IsMine(x.Data)).ToList();
+                 peasants = peasants.Where(x => EpicMapHelper.IsMine(x.Data)).ToList();
             }
-            if (!peasant.Any())
+            if (!peasants.Any())
             {
                 return;
             }
 
-            var color = peasant.First().EntityColor;
-            var returnPeasants = peasant.OrderByDescending(x => x.Data.Amount).ToList();
+            var color = peasants.First().EntityColor;
+            var returnPeasants = peasants.OrderByDescending(x => x.Data.Amount).ToList();
 
             if (returnPeasants.Count > 6)
             {
@@ -901,17 +901,17 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.TheEpic.Map
                 var loc = TransformHelper.GetAlignedToGround(TransformHelper.GetTransform(edge, 90).Translate(baseLoc));
 
 
-                var armyDto = returnPeasants[n];
-                if (armyDto.Data.Amount > 100)
+                var peasant = returnPeasants[n];
+                if (peasant.Data.Amount > 100)
                 {
-                    DebugMessage.Error("troops have "+ armyDto.Data.Amount);
+                    DebugMessage.Error("troops have "+ peasant.Data.Amount);
                 }
-                if (armyDto.Data.Amount > 100)
+                if (peasant.Data.Amount > 100)
                 {
-                    armyDto.Data.Amount = 100;
+                    peasant.Data.Amount = 100;
                 }
-                countTroops+= armyDto.Data.Amount;
-                for (int soldier = 0; soldier < armyDto.Data.Amount; soldier++)
+                countTroops+= peasant.Data.Amount;
+                for (int soldier = 0; soldier < peasant.Data.Amount; soldier++)
                 {
                     // Peasants stand in rows of 20, 4 units apart, and are scaled 6. Peasant 45 is
                     // in column 5, row 2, at (-50 + 20, -8) = (-30, -8) in the frame of the edge
@@ -923,7 +923,7 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.TheEpic.Map
                     transformListAndColor.Item1.Add(trans);
                     transformListAndColor.Item2.Add(uint.MaxValue);
                 }
-                if (EpicMapHelper.IsMine(armyDto.SourceData))
+                if (EpicMapHelper.IsMine(peasant.SourceData))
                 {
                     if (!meshes.ContainsKey(TheEpicVariables.Pointer))
                     {
@@ -951,11 +951,11 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.TheEpic.Map
             // centred between them. It is then rolled by the slope between the midpoints of the
             // two side edges, so the ring lies along the terrain.
             var corners = HexagonCorners;
-            var CornerHeight = LinqHelper.MaxIndex(corners.Select(x => x.Z).ToArray());
-            var transformOfRing = new Transform(corners[CornerHeight]);
-            transformOfRing = transformOfRing.LookAt(corners[(CornerHeight + 3) % 6]).ReplaceTranslation((corners[CornerHeight]+corners[(CornerHeight+3)%6])/2);
+            var highestCorner = LinqHelper.MaxIndex(corners.Select(x => x.Z).ToArray());
+            var transformOfRing = new Transform(corners[highestCorner]);
+            transformOfRing = transformOfRing.LookAt(corners[(highestCorner + 3) % 6]).ReplaceTranslation((corners[highestCorner]+corners[(highestCorner+3)%6])/2);
 
-            var Rotation=-GeomHelper.GetVerticalAngleDifference((corners[(CornerHeight+1)%6]+corners[(CornerHeight+2)%6])/2, (corners[(CornerHeight+4)%6]+corners[(CornerHeight+5)%6])/2);
+            var Rotation=-GeomHelper.GetVerticalAngleDifference((corners[(highestCorner+1)%6]+corners[(highestCorner+2)%6])/2, (corners[(highestCorner+4)%6]+corners[(highestCorner+5)%6])/2);
             transformOfRing = transformOfRing.RotateForward(Rotation);
             lodBatch.Add(World.View.CreateBatch(Peasant._ringMesh,
                 MapEntity._material,
