@@ -59,16 +59,16 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.TheEpic.Gui
 			};
 			equipButton.Visible = false;
 
-			TheEpicButton h1 = new TheEpicButton("OK", OKButton);
-			TheEpicButton h2 = new TheEpicButton("Cancel", CancelButton);
-			h1.Size = new Size(80f, 40f);
-			h2.Size = new Size(80f, 40f);
+			TheEpicButton okButton = new TheEpicButton("OK", OKButton);
+			TheEpicButton cancelButton = new TheEpicButton("Cancel", CancelButton);
+			okButton.Size = new Size(80f, 40f);
+			cancelButton.Size = new Size(80f, 40f);
 
-			TheEpicGuiLine wineLine = TheEpicGuiLine.GetLineElements(new[] {0.2f, 0.2f, 0.2f}, new[] { h1, h2, (Sdk.Gui.Button) equipButton });
-			wineLine.Dock = DockStyle.Right;
-			wineLine.Anchor = AnchorStyle.Right;
+			TheEpicGuiLine buttonLine = TheEpicGuiLine.GetLineElements(new[] {0.2f, 0.2f, 0.2f}, new[] { okButton, cancelButton, (Sdk.Gui.Button) equipButton });
+			buttonLine.Dock = DockStyle.Right;
+			buttonLine.Anchor = AnchorStyle.Right;
 
-			TheEpicPanel window = new TheEpicPanel(() => true, new TheEpicHeader(_originalTroop.Name), treePanel, wineLine);
+			TheEpicPanel window = new TheEpicPanel(() => true, new TheEpicHeader(_originalTroop.Name), treePanel, buttonLine);
 
 			Children.Add(window);
 			Children.Add(_attributes);
@@ -91,7 +91,7 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.TheEpic.Gui
 			}
 		}
 
-		private bool EquipItem(Control s)
+		private bool EquipItem(Control sender)
 		{
 			if (SelectedItem == null)
 				return false;
@@ -112,20 +112,20 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.TheEpic.Gui
 			return true;
 		}
 
-		private void CanEquip(bool item)
+		private void CanEquip(bool canEquip)
 		{
 			// The equip button stays hidden unless modification is allowed, whatever the tree
 			// reports.
 			if (!_canModify)
 				return;
 
-			equipButton.Visible = item;
+			equipButton.Visible = canEquip;
 		}
 
 		private void ItemUnHovered(Control sender)
 		{
 			AgentItems inv = _agent.Get<HumanAgentData>().Inventory;
-			bool spawme = inv.IsSpawned;
+			bool wasSpawned = inv.IsSpawned;
 
 			// The preview inventory is rebuilt from the loadout presets so the mannequin shows
 			// only equipped items after a hover ends.
@@ -134,7 +134,7 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.TheEpic.Gui
 
 			// Whether the inventory was spawned is read before clearing, so that only a visible
 			// mannequin is redrawn.
-			if (spawme)
+			if (wasSpawned)
 			{
 				foreach (var item in _agent.Get<HumanAgentData>().AgentBodyParts.Values)
 				{
@@ -177,10 +177,10 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.TheEpic.Gui
 				ArmorSlot.Helmet
 			};
 
-			foreach (var item1 in _agent.Get<HumanAgentData>().Inventory.Armor.Where(a => slots.Contains(a.Key)))
+			foreach (var armorPiece in _agent.Get<HumanAgentData>().Inventory.Armor.Where(a => slots.Contains(a.Key)))
 			{
-				item1.Value?.Despawn();
-				item1.Value?.Spawn();
+				armorPiece.Value?.Despawn();
+				armorPiece.Value?.Spawn();
 			}
 
 			// The cloth body part is respawned so it matches the armor now on the mannequin.
@@ -221,7 +221,7 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.TheEpic.Gui
 			_attributes.DataSource = Items.BlueprintByKey(item);
 		}
 
-		private bool CancelButton(bool execute, object arg2)
+		private bool CancelButton(bool execute, object data)
 		{
 			// A call with execute false returns true without closing the menu.
 			if (!execute)
@@ -231,7 +231,7 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.TheEpic.Gui
 			return true;
 		}
 
-		private bool OKButton(bool execute, object arg2)
+		private bool OKButton(bool execute, object data)
 		{
 			if (!execute)
 				return true;

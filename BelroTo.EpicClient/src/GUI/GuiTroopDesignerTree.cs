@@ -58,12 +58,12 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.TheEpic.Gui
                 Dock = DockStyle.Fill
             };
 
-            var style = new FlowLayoutPanel()
+            var tabStrip = new FlowLayoutPanel()
             {
                 Dock = DockStyle.Fill,
                 Size = new Size(20, 50),
             };
-            style.AutoScroll = true;
+            tabStrip.AutoScroll = true;
 
             var scrollWidth = 720;
 
@@ -91,7 +91,7 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.TheEpic.Gui
                 Dock = DockStyle.Fill,
             };
 
-            var lines2 = new FlowLayoutPanel()
+            var linesPanel = new FlowLayoutPanel()
             {
                 FlowDirection = FlowDirection.TopBottomLeftRight,
                 Size = new Size(ChildToList, ChildToList),
@@ -122,7 +122,7 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.TheEpic.Gui
 
                 // Nodes whose element has OnlyOneChild get a single hover icon on the fixed line
                 // instead of their own tab button.
-                var e = _visualisationNodes[index].Element?.OnlyOneChild ?? false;
+                var onlyOneChild = _visualisationNodes[index].Element?.OnlyOneChild ?? false;
                 
                 var line = new FlowLayoutPanel()
                 {
@@ -153,20 +153,20 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.TheEpic.Gui
                 // First pass builds the container tree only. The first Position entry is skipped
                 // because it addresses the line itself, and each later entry is a child index one
                 // level deeper.
-                foreach (var d in _visualisationNodes[index].GetNestedElements())
+                foreach (var node in _visualisationNodes[index].GetNestedElements())
                 {
-                    Control q = parent;
-                    foreach (var index1 in d.Position.Skip(1).ToList())
+                    Control container = parent;
+                    foreach (var childIndex in node.Position.Skip(1).ToList())
                     {
                         // Missing siblings are padded up to the index needed, so positions may
-                        // arrive in any order. For example, index1 = 3 with 1 existing child adds
+                        // arrive in any order. For example, childIndex = 3 with 1 existing child adds
                         // 3 panels, making indices 0 to 3.
-                        if (q.Children[1].Children.Count <= index1)
+                        if (container.Children[1].Children.Count <= childIndex)
                         {
-                            foreach (var a1 in new List<int>(Enumerable.Range(0, (1 + index1) -
-                                                                                 q.Children[1].Children.Count)))
+                            foreach (var a1 in new List<int>(Enumerable.Range(0, (1 + childIndex) -
+                                                                                 container.Children[1].Children.Count)))
                             {
-                                q.Children[1].Children.Add(new Panel()
+                                container.Children[1].Children.Add(new Panel()
                                 {
                                     Dock = DockStyle.Top,
                                     Margin = Padding = padding,
@@ -174,7 +174,7 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.TheEpic.Gui
                                     {
                                         new FlowLayoutPanel
                                         {
-                                            Text = (index1).ToString(),
+                                            Text = (childIndex).ToString(),
                                             Size = new Size(0, 0),
                                             Margin = Padding = padding,
                                             FlowDirection = FlowDirection.LeftRight,
@@ -192,53 +192,53 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.TheEpic.Gui
                             }
                         }
 
-                        q = q.Children[1].Children[index1];
+                        container = container.Children[1].Children[childIndex];
                     }
                 }
 
                 // Second pass places the icons. It runs after the first pass so that every
                 // container path already exists when it is walked again.
-                foreach (var t in _visualisationNodes[index].GetNestedElements())
+                foreach (var node in _visualisationNodes[index].GetNestedElements())
                 {
-                    Control qm = parent;
-                    foreach (var index1 in t.Position.Skip(1).ToList())
-                        qm = qm.Children[1].Children[index1];
-                    qm = qm.Children[0];
+                    Control container = parent;
+                    foreach (var childIndex in node.Position.Skip(1).ToList())
+                        container = container.Children[1].Children[childIndex];
+                    container = container.Children[0];
                     Control button;
                     // Nodes with an item key get a 3D model; the others get a plain label.
-                    if (t.Element?.ItemKey != null)
+                    if (node.Element?.ItemKey != null)
                     {
                         button = new ModelBox()
                         {
                             Appearance = Gui1.Appearances.SmallHealthBar,
-                            Model = Items.BlueprintByKey(t.Element.ItemKey).CreateModel(),
+                            Model = Items.BlueprintByKey(node.Element.ItemKey).CreateModel(),
                             Anchor = AnchorStyle.Left | AnchorStyle.Right | AnchorStyle.Top | AnchorStyle.Bottom,
-                            BackColor = t.Active ? activeColor : inActiveColor,
-                            Text = t.Element?.ItemKey,
-                            Tag = t,
+                            BackColor = node.Active ? activeColor : inActiveColor,
+                            Text = node.Element?.ItemKey,
+                            Tag = node,
                         };
                     }
                     else
                     {
                         button = new Label()
                         {
-                            Text = t.Element?.ItemKey,
+                            Text = node.Element?.ItemKey,
                             Size = new Size(30 * lineSize, 30 * lineSize),
                             Padding = new Padding(2f * lineSize),
                             Margin = new Padding(2f * lineSize),
-                            Tag = t,
-                            BackColor = t.Active ? activeColor : inActiveColor,
+                            Tag = node,
+                            BackColor = node.Active ? activeColor : inActiveColor,
                         };
                     }
 
                     button.Click += sender =>
                     {
                         this.OnClick();
-                        Game.Message(t.Element?.ItemKey, uint.MaxValue);
+                        Game.Message(node.Element?.ItemKey, uint.MaxValue);
                         ItemSelected?.Invoke(button);
                         // An item can be equipped only when it is a root node or its parent node
                         // is active.
-                        CanEquip?.Invoke(t.Parent == null || t.Parent.Active);
+                        CanEquip?.Invoke(node.Parent == null || node.Parent.Active);
                     };
                     button.MouseEnter += s =>
                     {
@@ -258,52 +258,52 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.TheEpic.Gui
                     button.Size = new Size(30 * lineSize, 30 * lineSize);
                     button.Padding = new Padding(2f * lineSize);
                     button.Margin = new Padding(2f * lineSize);
-                    qm.Size = new Size(15 * lineSize, 15 * lineSize);
-                    qm.Children.Add(button);
-                    qm.AutoSize(false);
+                    container.Size = new Size(15 * lineSize, 15 * lineSize);
+                    container.Children.Add(button);
+                    container.AutoSize(false);
                 }
                 
-                lines2.Children.Add(line);
+                linesPanel.Children.Add(line);
                 lines[index] = line;
                 Control widget;
                 // All category pages start hidden until a tab is clicked.
                 line.Visible = false;
                 // The index is copied so each closure keeps its own value instead of the shared
                 // loop variable.
-                var innerX = index;
-                if (e)
+                var pageIndex = index;
+                if (onlyOneChild)
                 {
                     // The icon shows the last child of the node, and the hidden line beneath it
                     // holds the full tree.
-                    var el = _visualisationNodes[index].Children.Last();
+                    var lastChild = _visualisationNodes[index].Children.Last();
                     widget = new ModelBox()
                     {
                         Appearance = Gui1.Appearances.SmallHealthBar,
-                        Model = Items.BlueprintByKey(el.Element.ItemKey).CreateModel(),
+                        Model = Items.BlueprintByKey(lastChild.Element.ItemKey).CreateModel(),
                         Anchor = AnchorStyle.Left | AnchorStyle.Right | AnchorStyle.Top | AnchorStyle.Bottom,
-                        BackColor = el.Active ? activeColor : inActiveColor,
+                        BackColor = lastChild.Active ? activeColor : inActiveColor,
                         Size = new Size(30 * lineSize, 30 * lineSize),
                         Padding = new Padding(2f * lineSize),
                         Margin = new Padding(2f * lineSize),
-                        Tag = el,
+                        Tag = lastChild,
                     };
                     widget.MouseEnter += s =>
                     {
                         widget.BackColor = highlightColor;
                         // On hover the line is shown only as a disabled preview; clicking the icon
                         // enables it.
-                        if (!lines[innerX].Visible)
-                            lines[innerX].Enabled = false;
-                        lines[innerX].Visible = true;
-                        lines2.AutoSize(true);
+                        if (!lines[pageIndex].Visible)
+                            lines[pageIndex].Enabled = false;
+                        lines[pageIndex].Visible = true;
+                        linesPanel.AutoSize(true);
                         // The auto-size is applied first to get the height, then the width is
                         // pinned back to the scroll width.
-                        lines2.Size = new Size(scrollWidth, lines2.Size.Height);
+                        linesPanel.Size = new Size(scrollWidth, linesPanel.Size.Height);
                     };
                     widget.MouseLeave += s =>
                     {
-                        if (!lines[innerX].Enabled)
-                            lines[innerX].Visible = false;
+                        if (!lines[pageIndex].Enabled)
+                            lines[pageIndex].Visible = false;
                         widget.BackColor = ((EpicItemTreeDesignNodeDto) widget.Tag).Active ? activeColor : inActiveColor;
                         Recreate();
                     };
@@ -319,7 +319,7 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.TheEpic.Gui
                         Size = new Size(100, 35),
                         Margin = new Padding(5, 5, 5, 5),
                     };
-                    style.Children.Add(widget);
+                    tabStrip.Children.Add(widget);
                 }
                 
 
@@ -329,10 +329,10 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.TheEpic.Gui
                     // one is shown.
                     foreach (var page in lines.Where(p => p != null))
                         page.Visible = false;
-                    lines[innerX].Visible = true;
-                    lines[innerX].Enabled = true;
-                    lines2.AutoSize(true);
-                    lines2.Size = new Size(scrollWidth, lines2.Size.Height);
+                    lines[pageIndex].Visible = true;
+                    lines[pageIndex].Enabled = true;
+                    linesPanel.AutoSize(true);
+                    linesPanel.Size = new Size(scrollWidth, linesPanel.Size.Height);
                     Recreate();
                 };
             }
@@ -351,21 +351,21 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.TheEpic.Gui
                         page.Visible = false;
                     // The Weapons tab shows the fixed line stored in the final slot of lines.
                     lines[_visualisationNodes.Length].Visible = true;
-                    lines2.AutoSize(true);
-                    lines2.Size = new Size(scrollWidth, lines2.Size.Height);
+                    linesPanel.AutoSize(true);
+                    linesPanel.Size = new Size(scrollWidth, linesPanel.Size.Height);
                     Recreate();
                 };
                 lines[_visualisationNodes.Length] = fixedLine;
-                style.Children.Add(weaponItem);
+                tabStrip.Children.Add(weaponItem);
             }
 
-            style.WidthTransform = DimensionTransform.Width;
+            tabStrip.WidthTransform = DimensionTransform.Width;
             
-            lines2.AutoSize(true);
-            lines2.Size = new Size(scrollWidth, lines2.Size.Height);
-            tree.Children.Add(lines2);
+            linesPanel.AutoSize(true);
+            linesPanel.Size = new Size(scrollWidth, linesPanel.Size.Height);
+            tree.Children.Add(linesPanel);
             tree.AutoScroll = true;
-            root.Children.Add(style);
+            root.Children.Add(tabStrip);
             root.Children.Add(tree);
 
             return root;

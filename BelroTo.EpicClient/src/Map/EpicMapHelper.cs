@@ -52,7 +52,7 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.TheEpic.Map
 
             // put mid-points for end-points
             positions.Insert(1, (positions[0] + positions[1]) * .5f);
-            Vector2[] p = positions.ToArray();
+            Vector2[] points = positions.ToArray();
             if (seed != 0)
             {
                 // Seeded from the squared start position plus seed, so the same path and seed
@@ -60,19 +60,19 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.TheEpic.Map
                 Random2 rnd = new Random2(MathHelper.Pow((int) positions[0].X + seed, 2u), MathHelper.Pow((int) positions[0].Y + seed, 2u));
 
                 // Only interior points are offset. Both endpoints stay where they were given.
-                for (int i = 1; i < p.Length - 1; i++)
+                for (int i = 1; i < points.Length - 1; i++)
                 {
-                    p[i] += rnd.NextVector2(-rnd.NextFloat(0f, TheEpicVariables.RandomLineOffset), rnd.NextFloat(0f, TheEpicVariables.RandomLineOffset));
+                    points[i] += rnd.NextVector2(-rnd.NextFloat(0f, TheEpicVariables.RandomLineOffset), rnd.NextFloat(0f, TheEpicVariables.RandomLineOffset));
                 }
             }
 
             if (colors == null)
             {
                 // Without colors, every point gets the same uint.MaxValue color.
-                colors = Enumerable.Repeat(uint.MaxValue, p.Length).ToList();
+                colors = Enumerable.Repeat(uint.MaxValue, points.Length).ToList();
             }
 
-            var path = MarkersHelper.CreateLineMarker(p, colors.ToArray(),
+            var path = MarkersHelper.CreateLineMarker(points, colors.ToArray(),
                 0, 10f, 0f, true,
                 TheEpicVariables.TileLods[0] / 2f);
 

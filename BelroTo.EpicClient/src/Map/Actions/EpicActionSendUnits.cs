@@ -118,7 +118,7 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.TheEpic.Map.Actions
 					}
 
 					var peasants = selectedUnits.OfType<PeasantDto>().ToList();
-					var army = selectedUnits.OfType<ArmyDto>().ToList();
+					var armies = selectedUnits.OfType<ArmyDto>().ToList();
 
 					if (peasants.Any() && _peasantOrder != PeasantOrder.TeleportCheat)
 					{
@@ -147,19 +147,19 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.TheEpic.Map.Actions
 						}
 					}
 
-					if (army.Any() && _peasantOrder != PeasantOrder.TeleportCheat)
+					if (armies.Any() && _peasantOrder != PeasantOrder.TeleportCheat)
 					{
 						switch (_armyOrder)
 						{
 							case ArmyOrder.Default:
 							{
-								TheEpic.Self.Data.SendUnits(army.Cast<IUnitEntity>().ToList(), _startTile.Tile, _coordinates);
+								TheEpic.Self.Data.SendUnits(armies.Cast<IUnitEntity>().ToList(), _startTile.Tile, _coordinates);
 								break;
 							}
 
 							case ArmyOrder.Charge:
 							{
-								TheEpic.Self.Data.AttackTile(army, _startTile.Tile, _coordinates);
+								TheEpic.Self.Data.AttackTile(armies, _startTile.Tile, _coordinates);
 								break;
 							}
 
@@ -201,7 +201,7 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.TheEpic.Map.Actions
 
 		private bool CreateVisualPath(TileDto tile)
 		{
-			var check = _actions.UnitSelection.SelectedUnits.All(x => x is PeasantDto);
+			var onlyPeasants = _actions.UnitSelection.SelectedUnits.All(x => x is PeasantDto);
 
 			List<DiscretePointDto> secondPath;
 
@@ -209,7 +209,7 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.TheEpic.Map.Actions
 			// read as impassable.
 			if (!tile.Position.Equals(_startTile.EpicCoords))
 			{
-				secondPath = _grid.FindPath(_coordinates.Last(), tile.Position, _zoneOfControlLayer, check).Skip(1).ToList(); // remove the 0 element
+				secondPath = _grid.FindPath(_coordinates.Last(), tile.Position, _zoneOfControlLayer, onlyPeasants).Skip(1).ToList(); // remove the 0 element
 
 				// No path to the hovered tile keeps the previous drawing and only flags it as
 				// impassable.
@@ -263,7 +263,7 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.TheEpic.Map.Actions
 
 				if (index > 0)
 				{
-					if (check)
+					if (onlyPeasants)
 					{
 						cost = _grid.TerrainHexMap.Board.DirectedStepDefaultCost(previousHex, ((CubeCoordinates)allPaths[index - 1]).DirectionHexside((CubeCoordinates)id), _zoneOfControlLayer);
 					}
