@@ -91,11 +91,11 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.TheEpic
                         {
                             // Tiles are built nearest to tile (5, 5) first, by squared distance;
                             // e.g. key (7, 4) scores 4 + 1 = 5.
-                            var tl = _mapFile.Terrain.Tiles.OrderBy(x => (x.Key.X - 5) * (x.Key.X - 5) + (x.Key.Y - 5) * (x.Key.Y - 5)).ToList()[t];
-                            new TerrainTile(World.Scene.Terrain, tl.Key, tl.Value.Resolution,
-                                            Assets.TryGet<Material>(tl.Value.Material),
-                                            tl.Value.PhysicsMaterials.Select(p => Assets.Get<PhysicsMaterial>(p)).ToArray(),
-                                            tl.Value.HeightData, tl.Value.MaterialData)
+                            var tile = _mapFile.Terrain.Tiles.OrderBy(x => (x.Key.X - 5) * (x.Key.X - 5) + (x.Key.Y - 5) * (x.Key.Y - 5)).ToList()[t];
+                            new TerrainTile(World.Scene.Terrain, tile.Key, tile.Value.Resolution,
+                                            Assets.TryGet<Material>(tile.Value.Material),
+                                            tile.Value.PhysicsMaterials.Select(p => Assets.Get<PhysicsMaterial>(p)).ToArray(),
+                                            tile.Value.HeightData, tile.Value.MaterialData)
                             {
                                 PhysicsInteractions = PhysicsHelper.GetObjectInteractions(PhysicsObjectFlags.Terrain, 0u, false)
                             }.EndUpdate(TerrainTileUpdateFlags.Updated, 0, 0);

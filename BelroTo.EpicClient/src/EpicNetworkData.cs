@@ -100,7 +100,7 @@ namespace BelroTo.EpicClient.EpicSignalR
             if (world == null)
                 return;
 
-            var tickInfo = TickInfo;
+            var previousTickInfo = TickInfo;
             TickInfo = world.TickInfo;
             EpicItemTree = world.EpicItemTree;
             MyEpicPlayer = world.MyPlayer;
@@ -126,8 +126,8 @@ namespace BelroTo.EpicClient.EpicSignalR
                 TheEpic.Self.Actions.Init();
             }
 
-            if (TickInfo != null && JsonConvert.SerializeObject(tickInfo) != JsonConvert.SerializeObject(TickInfo))
-                TheEpic.Self.Actions.PauseCheckDisplay(0, TickInfo, tickInfo);
+            if (TickInfo != null && JsonConvert.SerializeObject(previousTickInfo) != JsonConvert.SerializeObject(TickInfo))
+                TheEpic.Self.Actions.PauseCheckDisplay(0, TickInfo, previousTickInfo);
         }
 
         /// <summary>

@@ -90,24 +90,24 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.TheEpic
         public Transform HexEdgePosition(EdgeCoordinates coords)
         {
             var hex = Board.GetHexCenter(Board.Convert(coords.Coordinates));
-            var t = new Transform(new Vector3(Offset(hex), 0));
+            var edge = new Transform(new Vector3(Offset(hex), 0));
             // The first quarter-turn of minus pi over 6 lines up the edge directions; each
             // direction then adds a further 2·pi/6, so direction 2 turns by a further 2·pi/3
             // before moving half a hex forward.
-            t = t.RotateUp(-MathHelper.Rad30Degrees);
+            edge = edge.RotateUp(-MathHelper.Rad30Degrees);
             // Unlike HexEdgePosition2d, the result is also aligned to the ground.
-            t = TransformHelper.GetAlignedToGround(t.RotateUp(-2 * MathHelper.Rad30Degrees * coords.Direction)
-                .Translate(t.Forward * (float)TheEpicVariables.HexSize / 2), true);
-            return t;
+            edge = TransformHelper.GetAlignedToGround(edge.RotateUp(-2 * MathHelper.Rad30Degrees * coords.Direction)
+                .Translate(edge.Forward * (float)TheEpicVariables.HexSize / 2), true);
+            return edge;
         }
 
         public Transform HexEdgePosition2d(EdgeCoordinates coords)
         {
             var hex = Board.GetHexCenter(Board.Convert(coords.Coordinates));
-            var t = new Transform(new Vector3(Offset(hex), 0));
-            t = t.RotateUp(-MathHelper.Rad30Degrees);
-            t = t.RotateUp(-2 * MathHelper.Rad30Degrees * coords.Direction).Translate(t.Forward * (float)TheEpicVariables.HexSize / 2);
-            return t;
+            var edge = new Transform(new Vector3(Offset(hex), 0));
+            edge = edge.RotateUp(-MathHelper.Rad30Degrees);
+            edge = edge.RotateUp(-2 * MathHelper.Rad30Degrees * coords.Direction).Translate(edge.Forward * (float)TheEpicVariables.HexSize / 2);
+            return edge;
         }
 
         public Vector2 Offset(PointDto point)
@@ -138,12 +138,12 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.TheEpic
         {
             while (true)
             {
-                int before = _finishLoadingPosition + 1;
-                if (before >= Tiles.Length) return true;
+                int nextIndex = _finishLoadingPosition + 1;
+                if (nextIndex >= Tiles.Length) return true;
 
-                if (Tiles[before] != null) return false;
+                if (Tiles[nextIndex] != null) return false;
 
-                var coords = GetCoordinatesByIndex(before);
+                var coords = GetCoordinatesByIndex(nextIndex);
                 EpicMapGridHex hex = GetHexByCoordinate(coords) as EpicMapGridHex;
                 if (hex == null) return false;
                 // A hex that already has an entity isn't spawned again.
@@ -152,10 +152,10 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.TheEpic
                     hex.SpawnTile();
                 }
 
-                Tiles[before] = hex;
+                Tiles[nextIndex] = hex;
                 // The position moves on only after the slot is stored, so a throw in SpawnTile
                 // retries the same index next call.
-                _finishLoadingPosition = before;
+                _finishLoadingPosition = nextIndex;
             }
         }
 

@@ -44,25 +44,25 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.TheEpic.DynamicRenderBatch
                 // run from 0 with no gaps.
                 batches[i,j] = new  DynamicTemplateBatch[tiles.Length];
              
-                    foreach (TileTerrainType ty in Enum.GetValues(typeof(TileTerrainType)).Cast<TileTerrainType>())
+                    foreach (TileTerrainType terrainType in Enum.GetValues(typeof(TileTerrainType)).Cast<TileTerrainType>())
                     {
-                        batches[i,j][(int) ty] =  new DynamicTemplateBatch(tiles[(int) ty]);
+                        batches[i,j][(int) terrainType] =  new DynamicTemplateBatch(tiles[(int) terrainType]);
 
                         // Lower thresholds place fewer scenery clusters. Terrain types not listed
                         // keep the default of 0.6.
-                        switch (ty)
+                        switch (terrainType)
                         {
                             case TileTerrainType.Farm:
-                                batches[i,j][(int) ty]._randomThreshold = 0.4f;
+                                batches[i,j][(int) terrainType]._randomThreshold = 0.4f;
                                 break;
                             case TileTerrainType.Forest:
-                                batches[i,j][(int) ty]._randomThreshold = 0.7f;
+                                batches[i,j][(int) terrainType]._randomThreshold = 0.7f;
                                 break;
                             case TileTerrainType.Mountain:
-                                batches[i,j][(int) ty]._randomThreshold = 0.4f;
+                                batches[i,j][(int) terrainType]._randomThreshold = 0.4f;
                                 break;
                             case TileTerrainType.Hill:
-                                batches[i,j][(int) ty]._randomThreshold = 0.3f;
+                                batches[i,j][(int) terrainType]._randomThreshold = 0.3f;
                                 break;
                         }
                     }
@@ -85,34 +85,34 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.TheEpic.DynamicRenderBatch
             stopwatch.Start();
             var tiles = new List<List<Tuple<Mesh, Material, List<Sdk.Internals.Transform>>>>[Enum.GetValues(typeof(TileTerrainType)).Length];
 
-            foreach (TileTerrainType ty in Enum.GetValues(typeof(TileTerrainType)).Cast<TileTerrainType>()) {
-                tiles[(int) ty] = new List<List<Tuple<Mesh, Material, List<Sdk.Internals.Transform>>>>();
+            foreach (TileTerrainType terrainType in Enum.GetValues(typeof(TileTerrainType)).Cast<TileTerrainType>()) {
+                tiles[(int) terrainType] = new List<List<Tuple<Mesh, Material, List<Sdk.Internals.Transform>>>>();
 
 
                 // Types with no case, such as Settlement, leave the name null, so the file names
                 // have no terrain part.
-                string tipech = null;
-                switch (ty) {
+                string terrainName = null;
+                switch (terrainType) {
                     case TileTerrainType.Farm:
-                        tipech = "farm";
+                        terrainName = "farm";
                         break;
 
                     case TileTerrainType.Forest:
-                        tipech = "forest";
+                        terrainName = "forest";
                         break;
 
                     case TileTerrainType.Mountain:
-                        tipech = "mountain";
+                        terrainName = "mountain";
                         break;
                     case TileTerrainType.Hill:
-                        tipech = "hill";
+                        terrainName = "hill";
                         break;
                 }
 
 
                 for (int i=1; i < 30; i++)
                 {
-                    var path = BelroTo.GetDataPath("epicTemplates") + "/epicTemplate_" + tipech + i + ".json";
+                    var path = BelroTo.GetDataPath("epicTemplates") + "/epicTemplate_" + terrainName + i + ".json";
                     // Missing numbers are skipped, so the template numbering may have gaps.
                     if (File.Exists(path))
                     {
@@ -123,8 +123,8 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.TheEpic.DynamicRenderBatch
                         foreach (var mesh in template) {
                             // The ".lod2" suffix is added to every mesh name. Entries whose mesh
                             // or material cannot be found are dropped.
-                            var meshobj = Sdk.Internals.Assets.TryGet<Mesh>(mesh.Item1+".lod2");
-                            if (meshobj == null)
+                            var templateMesh = Sdk.Internals.Assets.TryGet<Mesh>(mesh.Item1+".lod2");
+                            if (templateMesh == null)
                                 continue;
                             var material = Sdk.Internals.Assets.TryGet<Material>(mesh.Item2);
                             if (material == null)
@@ -132,9 +132,9 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.TheEpic.DynamicRenderBatch
 
                             // Only meshes with a bounding radius over 2 are kept, and each is
                             // added three times.
-                            if (meshobj.BoundingVolume.Radius > 2) {
+                            if (templateMesh.BoundingVolume.Radius > 2) {
                                 templateCopy.AddRange(Enumerable.Repeat(new Tuple<Mesh, Material, List<Sdk.Internals.Transform>>(
-                                        meshobj, 
+                                        templateMesh, 
                                         material,
                                         mesh.Item3), 3
                                     )
@@ -142,7 +142,7 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.TheEpic.DynamicRenderBatch
                             }
                         }
 
-                        tiles[(int)ty].Add(templateCopy);
+                        tiles[(int)terrainType].Add(templateCopy);
                     }
                 }
                 
@@ -225,7 +225,7 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.TheEpic.DynamicRenderBatch
             // Seeded from the squared coordinates, so a tile always gets the same layout. Tiles
             // whose coordinates differ only in sign get identical layouts.
             var rand = new Random2(coordinates.X * coordinates.X, coordinates.Y * coordinates.Y);
-            var selectloadlist = new List<int>();
+            var chosenTemplates = new List<int>();
             var objectCount = 0;
             // A 5x7 grid of spots spaced 40 units apart, centred on the hex: i runs from -80 to
             // +80 and k from -120 to +120.
@@ -234,33 +234,33 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.TheEpic.DynamicRenderBatch
             {
                 if (rand.NextFloat() > this._randomThreshold)
                     continue;
-                var loadnum = rand.Next(Templates.Length);
-                if (selectloadlist.Contains(loadnum))
+                var templateIndex = rand.Next(Templates.Length);
+                if (chosenTemplates.Contains(templateIndex))
                     continue;
-                selectloadlist.Add(loadnum);
+                chosenTemplates.Add(templateIndex);
                 vector.X = transform.Translation.X + (i * 40);
                 vector.Y = transform.Translation.Y + (k * 40);
                 
                 var rot = rand.NextFloat(0, 100);
-                var newtrans = transform.RotateUp(rot).ReplaceTranslation(new Sdk.Internals.Vector3(vector.XY, 0));
-                for (var j = 0; j < Templates[loadnum].Count; j++)
+                var spotTransform = transform.RotateUp(rot).ReplaceTranslation(new Sdk.Internals.Vector3(vector.XY, 0));
+                for (var j = 0; j < Templates[templateIndex].Count; j++)
                 {
-                    var transformlist = Templates[loadnum][j].Item3;
+                    var transforms = Templates[templateIndex][j].Item3;
                     
                     objectCount++;
-                    for (var p = 0; p < transformlist.Count; ++p)
+                    for (var p = 0; p < transforms.Count; ++p)
                     {
-                        var tran = transformlist[p];
-                        tran = newtrans.Parent(tran);
+                        var instanceTransform = transforms[p];
+                        instanceTransform = spotTransform.Parent(instanceTransform);
                         // Each instance is set on the ground height; anything below water is moved
                         // to -1000 so it is hidden.
-                        var height = TerrainHelper.GetGroundHeight(World.Scene, tran.Translation, true);
+                        var height = TerrainHelper.GetGroundHeight(World.Scene, instanceTransform.Translation, true);
                         if (height < TheEpicVariables.WaterHeight)
                             height = -1000;
-                        tran = tran.TranslateZ(height);
+                        instanceTransform = instanceTransform.TranslateZ(height);
                         // Each template is placed at most once per tile, since its batches hold
                         // one set of transforms.
-                        RenderMeshes[loadnum][j].SetTransform(p, tran);
+                        RenderMeshes[templateIndex][j].SetTransform(p, instanceTransform);
                     }
                 }
 
@@ -269,17 +269,17 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.TheEpic.DynamicRenderBatch
 
             // objectCount equals the number of batches collected below, because both count one
             // entry per template item.
-            var sumalist = new Sdk.Internals.MeshRenderBatch[objectCount];
-            var sumlistint = 0;
-            foreach (var num in selectloadlist)
+            var batches = new Sdk.Internals.MeshRenderBatch[objectCount];
+            var batchIndex = 0;
+            foreach (var chosenIndex in chosenTemplates)
             {
-                foreach (var t in RenderMeshes[num])
+                foreach (var batch in RenderMeshes[chosenIndex])
                 {
-                    sumalist[sumlistint++] = t;
+                    batches[batchIndex++] = batch;
                 }
             }
 
-            _currentBatch = sumalist;
+            _currentBatch = batches;
             return _currentBatch;
         }
     }

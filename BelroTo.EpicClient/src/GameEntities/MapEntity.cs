@@ -160,15 +160,15 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.TheEpic.GameEntities
         /// </summary>
         private void SpawnIndividualEntity<TDto, TType>(IList<TDto> sourceList, Dictionary<long, TType> sourceEntityList) where TDto : IMapEntity where TType : MapEntity
         {
-            foreach (TDto behaviorDto in (IEnumerable<TDto>)sourceList)
+            foreach (TDto dto in (IEnumerable<TDto>)sourceList)
             {
-                TType type;
-                if (sourceEntityList.TryGetValue(behaviorDto.Id, out type))
-                    type.Remove();
+                TType entity;
+                if (sourceEntityList.TryGetValue(dto.Id, out entity))
+                    entity.Remove();
                 // Relies on TType having a public constructor taking (TDto, EpicTerrainHexMap); a
                 // missing one fails only at run time.
-                type = (TType)Activator.CreateInstance(typeof(TType), (object)behaviorDto, (object)this._terrainHexMap);
-                sourceEntityList[behaviorDto.Id] = type;
+                entity = (TType)Activator.CreateInstance(typeof(TType), (object)dto, (object)this._terrainHexMap);
+                sourceEntityList[dto.Id] = entity;
             }
         }
 
@@ -203,8 +203,8 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.TheEpic.GameEntities
         {
             get
             {
-                TheEpicVariables.KingdomColors.TryGetValue((int)this.SourceData.KingdomId, out uint num);
-                return new global::BelroTo.Sdk.Color(num).Lerp(global::BelroTo.Sdk.Color.White, 0.3f).Value;
+                TheEpicVariables.KingdomColors.TryGetValue((int)this.SourceData.KingdomId, out uint color);
+                return new global::BelroTo.Sdk.Color(color).Lerp(global::BelroTo.Sdk.Color.White, 0.3f).Value;
             }
         }
 
