@@ -64,7 +64,7 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.TheEpic.Gui
 			okButton.Size = new Size(80f, 40f);
 			cancelButton.Size = new Size(80f, 40f);
 
-			TheEpicGuiLine buttonLine = TheEpicGuiLine.GetLineElements(new[] {0.2f, 0.2f, 0.2f}, new[] { okButton, cancelButton, (Sdk.Gui.Button) equipButton });
+			TheEpicGuiLine buttonLine = TheEpicGuiLine.GetLineElements(new[] {0.2f, 0.2f, 0.2f}, new[] { okButton, cancelButton, equipButton });
 			buttonLine.Dock = DockStyle.Right;
 			buttonLine.Anchor = AnchorStyle.Right;
 

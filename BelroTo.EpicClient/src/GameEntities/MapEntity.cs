@@ -28,7 +28,7 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.TheEpic.GameEntities
         {
             get
             {
-                return (IMapEntity)TheEpic.Entity<HomeCastleDto>(this.SourceId);
+                return TheEpic.Entity<HomeCastleDto>(this.SourceId);
             }
         }
     }
@@ -51,7 +51,7 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.TheEpic.GameEntities
         {
             get
             {
-                return (IMapEntity)TheEpic.Entity<TileClaimInProgressDto>(this.SourceId);
+                return TheEpic.Entity<TileClaimInProgressDto>(this.SourceId);
             }
         }
     }
@@ -81,14 +81,14 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.TheEpic.GameEntities
             this._terrainHexMap = terrainHexMap;
             // Spawning registers each entity with the hex map through the MapEntity constructor,
             // so the map must be passed in before these calls.
-            this.SpawnIndividualEntity<ArmyDto, Army>((IList<ArmyDto>)TheEpic.Entities<ArmyDto>(), this._armies);
-            this.SpawnIndividualEntity<PeasantDto, Peasant>((IList<PeasantDto>)TheEpic.Entities<PeasantDto>(), this._peasants);
-            this.SpawnIndividualEntity<CastleDto, Castle>((IList<CastleDto>)TheEpic.Entities<CastleDto>(), this._castles);
-            this.SpawnIndividualEntity<TileClaimInProgressDto, TileClaimInProgress>((IList<TileClaimInProgressDto>)TheEpic.Entities<TileClaimInProgressDto>(), this._TileClaimInProgress);
-            this.SpawnIndividualEntity<BattleDto, Battle>((IList<BattleDto>)TheEpic.Entities<BattleDto>(), this._Battles);
+            this.SpawnIndividualEntity<ArmyDto, Army>(TheEpic.Entities<ArmyDto>(), this._armies);
+            this.SpawnIndividualEntity<PeasantDto, Peasant>(TheEpic.Entities<PeasantDto>(), this._peasants);
+            this.SpawnIndividualEntity<CastleDto, Castle>(TheEpic.Entities<CastleDto>(), this._castles);
+            this.SpawnIndividualEntity<TileClaimInProgressDto, TileClaimInProgress>(TheEpic.Entities<TileClaimInProgressDto>(), this._TileClaimInProgress);
+            this.SpawnIndividualEntity<BattleDto, Battle>(TheEpic.Entities<BattleDto>(), this._Battles);
             // Home castles come from the kingdom list, one per kingdom, wrapped in a
             // HomeCastleDto.
-            this.SpawnIndividualEntity<HomeCastleDto, HomeCastle>((IList<HomeCastleDto>)TheEpic.Entities<KingdomDto>().Select<KingdomDto, HomeCastleDto>((Func<KingdomDto, HomeCastleDto>)(x => new HomeCastleDto(x))).ToList<HomeCastleDto>(), this._HomeCastles);
+            this.SpawnIndividualEntity<HomeCastleDto, HomeCastle>(TheEpic.Entities<KingdomDto>().Select<KingdomDto, HomeCastleDto>(x => new HomeCastleDto(x)).ToList<HomeCastleDto>(), this._HomeCastles);
             // Subscribed last, so no update can arrive for a dictionary that is not yet filled.
             TheEpic.Self.Data.UpdatedDtoMapEntity += new EpicNetworkData.UpdatedDtoDelegate<IMapEntity>(this.Data_UpdatedDtoMapEntity);
         }
@@ -160,14 +160,14 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.TheEpic.GameEntities
         /// </summary>
         private void SpawnIndividualEntity<TDto, TType>(IList<TDto> sourceList, Dictionary<long, TType> sourceEntityList) where TDto : IMapEntity where TType : MapEntity
         {
-            foreach (TDto dto in (IEnumerable<TDto>)sourceList)
+            foreach (TDto dto in sourceList)
             {
                 TType entity;
                 if (sourceEntityList.TryGetValue(dto.Id, out entity))
                     entity.Remove();
                 // Relies on TType having a public constructor taking (TDto, EpicTerrainHexMap); a
                 // missing one fails only at run time.
-                entity = (TType)Activator.CreateInstance(typeof(TType), (object)dto, (object)this._terrainHexMap);
+                entity = (TType)Activator.CreateInstance(typeof(TType), dto, this._terrainHexMap);
                 sourceEntityList[dto.Id] = entity;
             }
         }
@@ -242,7 +242,7 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.TheEpic.GameEntities
         {
             if (this.Entity == null)
                 return;
-            this.Entity.Scene = (Sdk.Internals.Scene)null;
+            this.Entity.Scene = null;
         }
     }
 }

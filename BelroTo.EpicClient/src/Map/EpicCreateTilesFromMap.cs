@@ -110,8 +110,8 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.TheEpic.Map
             {
                 for (int y = start.Y; y <= end.Y; y++)
                 {
-                    bestCase.Add((int)_treeMaps[0].GetPixelValue(x, y));
-                    bestCase.Add((int)_treeMaps[1].GetPixelValue(x, y));
+                    bestCase.Add(_treeMaps[0].GetPixelValue(x, y));
+                    bestCase.Add(_treeMaps[1].GetPixelValue(x, y));
                 }
             }
 
