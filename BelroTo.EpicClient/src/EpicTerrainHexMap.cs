@@ -71,20 +71,17 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.TheEpic
         {
             // The cursor is shifted by the map offset to get board space; Offset does the reverse
             // shift, so the two must stay in step.
-            var result = GetHexCoords(new PointDto { X = cursor.X + TheEpicVariables.Offset.X, Y = cursor.Y + TheEpicVariables.Offset.Y });
-            return GetHexByCoordinate(result);
+            return GetHexByCoordinate(GetHexCoords(new PointDto { X = cursor.X + TheEpicVariables.Offset.X, Y = cursor.Y + TheEpicVariables.Offset.Y }));
         }
 
         public Vector2 HexCornerPosition(MapGridHex hex)
         {
-            var hexCenter = Board.GetHexCorner(hex);
-            return Offset(hexCenter);
+            return Offset(Board.GetHexCorner(hex));
         }
 
         public Vector2 HexCenterPosition(MapGridHex hex)
         {
-            var hexCenter = Board.GetHexCenter(hex);
-            return Offset(hexCenter);
+            return Offset(Board.GetHexCenter(hex));
         }
 
         public Transform HexEdgePosition(EdgeCoordinates coords)

@@ -116,9 +116,7 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.TheEpic.DynamicRenderBatch
                     // Missing numbers are skipped, so the template numbering may have gaps.
                     if (File.Exists(path))
                     {
-                        var templateFile = File.ReadAllText(path);
-                        
-                        var template = JsonConvert.DeserializeObject<List<Tuple<string, string, List<Sdk.Internals.Transform>>>>(templateFile);
+                        var template = JsonConvert.DeserializeObject<List<Tuple<string, string, List<Sdk.Internals.Transform>>>>(File.ReadAllText(path));
                         var templateCopy = new List<Tuple<Mesh, Material, List<Sdk.Internals.Transform>>>();
                         foreach (var mesh in template) {
                             // The ".lod2" suffix is added to every mesh name. Entries whose mesh

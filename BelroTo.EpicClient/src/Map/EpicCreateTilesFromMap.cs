@@ -186,8 +186,7 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.TheEpic.Map
         {
             var areaModelInstance = MarkersHelper.CreateLandMarkerOld(polygon, uint.MaxValue).GetModelInstanceModel(0);
 
-            var meshAreaCombined = areaModelInstance.GetMesh(0, 0).Vertices;
-            return meshAreaCombined;
+            return areaModelInstance.GetMesh(0, 0).Vertices;
         }
 
         private static Vector3[] _corners = null;

@@ -350,8 +350,7 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.TheEpic.Map
                     // and tilts 30 degrees.
                     var transform = new Transform(Entity.Position.Translation + new Vector3(0f, 0f, 230f));
 
-                    var upRot = TransformHelper.GetUpRotation(Camera.ViewerPosition);
-                    transform = transform.RotateUp(upRot).RotateRight(MathHelper.Rad30Degrees);
+                    transform = transform.RotateUp(TransformHelper.GetUpRotation(Camera.ViewerPosition)).RotateRight(MathHelper.Rad30Degrees);
 
                     EpicRender(view, _nameMesh, TheEpicVariables.ScrollFont.Material, transform, 0xFF000000U);
                     EpicRender(view, TheEpicVariables.ScrollMesh, TheEpicVariables.ScrollMaterial, transform,
@@ -377,8 +376,7 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.TheEpic.Map
                 CreateHexagonMeshes();
             }
 
-            var tint = uint.MaxValue;
-            EpicRender(view, _hexagonMeshes[1], TheEpicVariables.TileMeshMaterialWireframe, _hexagonEntity.Position,tint);
+            EpicRender(view, _hexagonMeshes[1], TheEpicVariables.TileMeshMaterialWireframe, _hexagonEntity.Position,uint.MaxValue);
             // Paths (slot 3) show on a selected tile. On a hovered tile they show only when
             // LodLevel is not 0.
             if (_mapEntityMeshes?[3] != null)
@@ -403,8 +401,7 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.TheEpic.Map
             {
                 CreateHexagonMeshes();
             }
-            var tint = color;
-            EpicRender(view, _hexagonMeshes[0], TheEpicVariables.TileMeshMaterial, _hexagonEntity.Position,tint);
+            EpicRender(view, _hexagonMeshes[0], TheEpicVariables.TileMeshMaterial, _hexagonEntity.Position,color);
         }
 
         public virtual void HoverRender(View view)
@@ -884,7 +881,6 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.TheEpic.Map
             {
                 var direction = _armyDirection[n];
                 var edge = new EdgeCoordinates(EpicCoords, direction);
-                var baseLoc = parentPosition; 
                 
 
                 var peasantMesh = Peasant._peasantMesh;
@@ -898,7 +894,7 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.TheEpic.Map
                     meshes[peasantMesh] = dict;
                 }
                 var transformListAndColor = dict[Peasant._material];
-                var loc = TransformHelper.GetAlignedToGround(TransformHelper.GetTransform(edge, 90).Translate(baseLoc));
+                var loc = TransformHelper.GetAlignedToGround(TransformHelper.GetTransform(edge, 90).Translate(parentPosition));
 
 
                 var peasant = returnPeasants[n];
