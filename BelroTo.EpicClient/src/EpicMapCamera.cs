@@ -38,14 +38,14 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.TheEpic
             OobMinHeight = 1300;
         }
 
-        public void AllowZoom(bool b)
+        public void AllowZoom(bool allow)
         {
-            position.allowZoom = b;
+            position.allowZoom = allow;
         }
 
-        public void SetNear(float f)
+        public void SetNear(float near)
         {
-            Near = f;
+            Near = near;
         }
 
         /// <summary>

@@ -15,7 +15,7 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.TheEpic
     public class TestWebSocket
     {
         private WebSocket _epicWebSocket;
-        private Timer timer1;
+        private Timer _pingTimer;
 
         public TestWebSocket()
         {
@@ -33,11 +33,11 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.TheEpic
         private void Open(object sender, EventArgs e)
         {
             DebugMessage.List("TestWebSocket Opened");
-            timer1 = new Timer();
+            _pingTimer = new Timer();
             // Elapsed runs on a thread-pool thread, not the game thread.
-            timer1.Elapsed += SendTestSignal;
-            timer1.Interval = 2000;
-            timer1.Enabled = true;
+            _pingTimer.Elapsed += SendTestSignal;
+            _pingTimer.Interval = 2000;
+            _pingTimer.Enabled = true;
         }
 
         private void SendTestSignal(object sender, System.Timers.ElapsedEventArgs e)
@@ -47,7 +47,7 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.TheEpic
             _epicWebSocket.SendAsync("Test", FinishSendTestSignal);
         }
 
-        private void FinishSendTestSignal(bool obj)
+        private void FinishSendTestSignal(bool completed)
         {
             DebugMessage.List("FinishSendTestSignal");
             Game.Message("FinishSendTestSignal");

@@ -143,9 +143,9 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.TheEpic
             if (ids == null) yield break;
             foreach (var id in ids)
             {
-                var ret = Self.Data.GetEntity<TType>(id);
-                if (ret != null)
-                    yield return ret;
+                var entity = Self.Data.GetEntity<TType>(id);
+                if (entity != null)
+                    yield return entity;
             }
         }
 

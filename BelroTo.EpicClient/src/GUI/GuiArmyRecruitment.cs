@@ -55,7 +55,7 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.TheEpic.Gui
         /// Always allows opening the troop designer, so the design button is always visible and
         /// enabled.
         /// </summary>
-        private bool CanDesignTroop(bool arg1, object arg2)
+        private bool CanDesignTroop(bool execute, object data)
         {
             return true;
         }

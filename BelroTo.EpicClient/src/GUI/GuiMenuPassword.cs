@@ -25,14 +25,14 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.TheEpic.Gui
             Recreate();
         }
 
-        private bool CancelButton(bool execute, object arg2)
+        private bool CancelButton(bool execute, object data)
         {
             // A call with execute false only reports that the button is available, without acting.
             if (!execute) return true;
             TheEpic.Self.GuiWindow.ChangeMenu(null);
             return true;
         }
-        private bool OKButton(bool execute, object arg2)
+        private bool OKButton(bool execute, object data)
         {
             if (!execute) return true;
 

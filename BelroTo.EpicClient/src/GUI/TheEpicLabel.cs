@@ -66,8 +66,8 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.TheEpic.Gui
         /// </summary>
         public TheEpicLabel(IUnitEntity unit,bool big):this(null)
         {
-            var isArmy = unit as ArmyDto;
-            var isPeasant = unit as PeasantDto;
+            var army = unit as ArmyDto;
+            var peasant = unit as PeasantDto;
 
 
 
@@ -78,14 +78,14 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.TheEpic.Gui
 
             string unitText;
             string unitOrder;
-            if(isArmy!=null)
+            if(army!=null)
             {
-                var loadout = TheEpic.Entity<TroopLoadoutDto>(isArmy.LoadoutId);
-                unitText = isArmy.Amount + " " + loadout.Name;
+                var loadout = TheEpic.Entity<TroopLoadoutDto>(army.LoadoutId);
+                unitText = army.Amount + " " + loadout.Name;
                 // Order precedence: a charge outranks a pending move, and idle is the fallback.
-                if (isArmy.ArmyOrder == ArmyOrder.Charge)
+                if (army.ArmyOrder == ArmyOrder.Charge)
                     unitOrder = "Charge";
-                else if (isArmy.MovementOrder != null)
+                else if (army.MovementOrder != null)
                     unitOrder = "Move";
                 else
                     unitOrder = "Idle";
@@ -94,13 +94,13 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.TheEpic.Gui
             {
                 unitText=((PeasantDto)unit).Amount + " Peasants";
                 // Castle and claim orders outrank recruitment, which outranks movement.
-                if (isPeasant.PeasantOrder == PeasantOrder.Capitalize)
+                if (peasant.PeasantOrder == PeasantOrder.Capitalize)
                     unitOrder = "Castle";
-                else if (isPeasant.PeasantOrder == PeasantOrder.Claim)
+                else if (peasant.PeasantOrder == PeasantOrder.Claim)
                     unitOrder = "Claim";
-                else if (isPeasant.RecruitmentOrder != null)
+                else if (peasant.RecruitmentOrder != null)
                     unitOrder = "Recruit";
-                else if(isPeasant.MovementOrder != null)
+                else if(peasant.MovementOrder != null)
                     unitOrder = "Move";
                 else
                     unitOrder = "Idle";

@@ -14,10 +14,10 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.TheEpic.Map
         /// </summary>
         public TroopLoadoutDto GetAvailableRecruitments()
         {
-            if (_actions.Castles.HomeCastle is var entity and not null)
-                return TheEpic.Entities<TroopLoadoutDto>().FirstOrDefault((TroopLoadoutDto x) => x.RecruitmentPlaceId == 0 && x.KingdomId == entity.KingdomId);
-            if (_actions.Castles.Castle is var entity2 and not null)
-                return TheEpic.Entities<TroopLoadoutDto>().FirstOrDefault((TroopLoadoutDto x) => x.RecruitmentPlaceId == entity2.Id && x.KingdomId == entity2.KingdomId);
+            if (_actions.Castles.HomeCastle is var homeCastle and not null)
+                return TheEpic.Entities<TroopLoadoutDto>().FirstOrDefault((TroopLoadoutDto x) => x.RecruitmentPlaceId == 0 && x.KingdomId == homeCastle.KingdomId);
+            if (_actions.Castles.Castle is var castle and not null)
+                return TheEpic.Entities<TroopLoadoutDto>().FirstOrDefault((TroopLoadoutDto x) => x.RecruitmentPlaceId == castle.Id && x.KingdomId == castle.KingdomId);
             return null;
         }
 

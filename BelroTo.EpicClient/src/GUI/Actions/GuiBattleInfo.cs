@@ -27,31 +27,31 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.TheEpic.GUI.Actions
 		
 		Control CreateContent()
 		{
-			var c = new TheEpicLines();
+			var lines = new TheEpicLines();
 			var battle = _actions.Battles.Battle;
 			// With no battle selected the panel shows an empty list.
 			if (battle == null)
-				return c;
+				return lines;
 
-			c.Children.Add(TheEpicGuiLine.GetLine2Elements(0.3f, 0.7f,
+			lines.Children.Add(TheEpicGuiLine.GetLine2Elements(0.3f, 0.7f,
 				new TheEpicLabel("Id", true),
 				new TheEpicLabel(battle.Id.ToString(), false)
 			));
-			c.Children.Add(TheEpicGuiLine.GetLine2Elements(0.3f, 0.7f,
+			lines.Children.Add(TheEpicGuiLine.GetLine2Elements(0.3f, 0.7f,
 				new TheEpicLabel("Time", true),
 				new TheEpicLabel(TheEpic.FromTick(battle.BattleResolveTick))
 			));
 
-			c.Children.Add(TheEpicGuiLine.GetLine2Elements(0.5f, 0.5f,
+			lines.Children.Add(TheEpicGuiLine.GetLine2Elements(0.5f, 0.5f,
 				new TheEpicLabel("Attacker", true),
 				new TheEpicLabel("Defender", true)
 			));
 
-			c.Children.Add(TheEpicGuiLine.GetLine2Elements(0.5f, 0.5f,
+			lines.Children.Add(TheEpicGuiLine.GetLine2Elements(0.5f, 0.5f,
 				new TheEpicLabel(battle.KingdomId.ToString(), true),
 				new TheEpicLabel(battle.DefenderKingdomId.ToString())
 			));
-			c.Children.Add(TheEpicGuiLine.GetLine2Elements(0.5f, 0.5f,
+			lines.Children.Add(TheEpicGuiLine.GetLine2Elements(0.5f, 0.5f,
 				new TheEpicLabel(battle.KingdomId.ToString(), true),
 				new TheEpicLabel(battle.Name.ToString())
 			));
@@ -70,15 +70,15 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.TheEpic.GUI.Actions
 			var max = Math.Max(attackers.Count, defenders.Count);
 			for (int i = 0; i < max; i++)
 			{
-				c.Children.Add(TheEpicGuiLine.GetLine2Elements(0.5f, 0.5f,
+				lines.Children.Add(TheEpicGuiLine.GetLine2Elements(0.5f, 0.5f,
 					attackers.Count > i ? new TheEpicLabel(attackers[i], false) : null,
 					defenders.Count > i ? new TheEpicLabel(defenders[i], false) : null
 				));
 			}
 
-			c.AutoSize();
+			lines.AutoSize();
 
-			return c;
+			return lines;
 		}
 
 		protected override void OnKeyDown(KeyCode key)

@@ -48,17 +48,17 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.TheEpic.GUI.Actions
 
                 // Units that are not the player's get no checkbox, so the line is built with a
                 // null first element and cannot toggle selection.
-                TheEpicCheckbox<IUnitEntity> c = null;
+                TheEpicCheckbox<IUnitEntity> checkbox = null;
                 if (EpicMapHelper.IsMine(unit))
                 {
-                    c = new TheEpicCheckbox<IUnitEntity>(null, unit) { Size = new Size(TheEpicGui.ElementsSize.Height / 2f) };
+                    checkbox = new TheEpicCheckbox<IUnitEntity>(null, unit) { Size = new Size(TheEpicGui.ElementsSize.Height / 2f) };
                     // Set before the handler is attached, so restoring the checked state does not
                     // call Toggle.
-                    if (selUnits.Contains(unit)) c.Checked = true;
-                    c.CheckedChanged += _actions.UnitSelection.Toggle;
+                    if (selUnits.Contains(unit)) checkbox.Checked = true;
+                    checkbox.CheckedChanged += _actions.UnitSelection.Toggle;
                 }
 
-                var panelUnit = TheEpicGuiLine.GetLine2Elements(0.1f, 0.9f, c, unitLabel);
+                var panelUnit = TheEpicGuiLine.GetLine2Elements(0.1f, 0.9f, checkbox, unitLabel);
 
                 // Each unit line is made 30% taller than the default two-element line.
                 panelUnit.Size = new Size(panelUnit.Size.Width, panelUnit.Size.Height * 1.3f);

@@ -55,10 +55,10 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.TheEpic.Map.Actions
 				foreach (var id in SelectedEntities)
 				{
 					//will iterate only available units to avoid entity type errors
-					var t = TheEpic.Entity<IUnitEntity>(id);
-					if (t != null && availableUnits.Contains(t))
+					var unit = TheEpic.Entity<IUnitEntity>(id);
+					if (unit != null && availableUnits.Contains(unit))
 					{
-						yield return t;
+						yield return unit;
 					}
 				}
 			}
@@ -102,13 +102,13 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.TheEpic.Map.Actions
 		/// </summary>
 		public void Toggle(Sdk.Gui.Control sender)
 		{
-			var cb = sender as TheEpicCheckbox<IUnitEntity>;
-			if (cb != null)
+			var checkbox = sender as TheEpicCheckbox<IUnitEntity>;
+			if (checkbox != null)
 			{
-				if (SelectedEntities.Contains(cb.Element.Id))
-					Unselect(cb.Element);
+				if (SelectedEntities.Contains(checkbox.Element.Id))
+					Unselect(checkbox.Element);
 				else
-					Select(cb.Element);
+					Select(checkbox.Element);
 			}
 			else
 			{
