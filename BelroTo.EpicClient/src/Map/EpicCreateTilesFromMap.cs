@@ -95,7 +95,7 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.TheEpic.Map
 
         private static bool IsForest(Vector2 position, Size size)
         {
-            var scale = new Vector2(15000, 15000);
+            var scale = new Vector2(EpicMapConstants.MapSizeX, EpicMapConstants.MapSizeY);
 
             // Maps world metres to bitmap pixels: the map is taken as 15000 m wide centred on the
             // origin (hence +7500), scaled by the bitmap height. Y is flipped against 4096 because

@@ -146,9 +146,9 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.TheEpic.Map
                     // A cost above 200 loses 200 and then takes at least all remaining points.
                     // Example: cost 230 with 50 left becomes 50, which leaves 0, so the next step
                     // starts a new turn.
-                    if (stepCost > 200)
+                    if (stepCost > TerrainHexMap<TileDto>.ZoneOfControlTax)
                     {
-                        stepCost -= 200;
+                        stepCost -= TerrainHexMap<TileDto>.ZoneOfControlTax;
 
                         if (stepCost < speedPoints)
                         {

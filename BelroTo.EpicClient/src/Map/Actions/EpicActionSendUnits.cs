@@ -275,9 +275,9 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.TheEpic.Map.Actions
 					// A step cost above 200 marks a taxed step (bridge penalty): the 200 is
 					// removed and the step then takes at least the points left this turn, so it
 					// ends the turn. E.g. cost 203 with 5 points left becomes 5, leaving 0.
-					if (cost > 200)
+					if (cost > TerrainHexMap<TileDto>.ZoneOfControlTax)
 					{
-						cost -= 200;
+						cost -= TerrainHexMap<TileDto>.ZoneOfControlTax;
 
 						// It should cost at least the remaining move points
 						if (cost < speedPoints)
