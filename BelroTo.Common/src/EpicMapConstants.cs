@@ -74,7 +74,7 @@ namespace BelroTo.Common
 		public static int GetLeftBottomLocalTile(int serverId)
 		{
 			var x = serverId % ServerTilesCountX * LocalTilesInServer;
-			var y = ((int)(serverId / ServerTilesCountY)) * LocalTilesInServer * LocalTilesCountX;
+			var y = (serverId / ServerTilesCountY) * LocalTilesInServer * LocalTilesCountX;
 
 			return y + x;
 		}
