@@ -212,11 +212,11 @@ namespace BelroTo.Common.HexagonMap
             CubeCoordinates returnValue = position + Direction(4) * radius;
 
             // Yields 6 * radius tiles and never the centre, so radius 0 or less gives nothing.
-            for (int ng = 0; ng < 6; ng++)
+            for (int direction = 0; direction < 6; direction++)
                 for (int step = 0; step < radius; step++)
                 {
                     yield return returnValue;
-                    returnValue = returnValue.Neighbour(ng);
+                    returnValue = returnValue.Neighbour(direction);
                 }
         }
 

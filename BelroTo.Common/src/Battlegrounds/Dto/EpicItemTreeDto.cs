@@ -29,13 +29,13 @@ namespace BelroTo.Common.Battlegrounds.Dto
 
             if (Children != null)
             {
-                foreach (var c in Children)
+                foreach (var child in Children)
                 {
-                    if (c != null)
+                    if (child != null)
                     {
-                        foreach (var n in c.GetNestedElements())
+                        foreach (var node in child.GetNestedElements())
                         {
-                            yield return n;
+                            yield return node;
                         }
                     }
                 }
@@ -106,20 +106,20 @@ namespace BelroTo.Common.Battlegrounds.Dto
             // beside their parent. Moved keeps them from being lifted twice.
             for (int i = 0; i < Children.Count(); i++)
             {
-                var e = Children[i];
-               // Collects the nodes into a list first, so removing them from e.Children does not
+                var child = Children[i];
+               // Collects the nodes into a list first, so removing them from child.Children does not
                // break the query.
-               var nodesWith0Cost = e.Children.Where(x => x.Element.PeasantCost == 0 && !x.Moved).ToList();
+               var nodesWith0Cost = child.Children.Where(x => x.Element.PeasantCost == 0 && !x.Moved).ToList();
                 if (nodesWith0Cost.Any())
                 {
-                    foreach (var n in nodesWith0Cost)
+                    foreach (var node in nodesWith0Cost)
                     {
-                        n.Moved = true;
-                        n.Parent = e;
-                        e.Children.Remove(n);
+                        node.Moved = true;
+                        node.Parent = child;
+                        child.Children.Remove(node);
                         // Lifted nodes are appended, so Children.Count() grows and the loop also
                         // checks them.
-                        Children.Add(n);
+                        Children.Add(node);
                     }
                 }
             }
@@ -140,8 +140,8 @@ namespace BelroTo.Common.Battlegrounds.Dto
                     super = super.Parent;
                     continue;
                 }
-                var r = super.Parent.Children.IndexOf(super);
-                Position.Add(r);
+                var index = super.Parent.Children.IndexOf(super);
+                Position.Add(index);
                 super = super.Parent;
             }
 
@@ -166,13 +166,13 @@ namespace BelroTo.Common.Battlegrounds.Dto
 
             if (Children != null)
             {
-                foreach (var c in Children)
+                foreach (var child in Children)
                 {
-                    if (c != null)
+                    if (child != null)
                     {
-                        foreach (var n in c.GetNestedElements())
+                        foreach (var node in child.GetNestedElements())
                         {
-                            yield return n;
+                            yield return node;
                         }
                     }
                 }
@@ -198,47 +198,47 @@ namespace BelroTo.Common.Battlegrounds.Dto
             // Each OnlyOneChild root is replaced by one slot per child, e.g. 3 roots with one
             // having 4 children gives 3 + 4 - 1 = 6.
             visualisationNodes = new EpicItemTreeDesignNodeDto[Count + this.Where(x => x.Value.OnlyOneChild).SelectMany(n => n.Value.Children).Count() - this.Count(x=> x.Value.OnlyOneChild)];
-            var iterator = 0;
+            var slot = 0;
             foreach (var entry in this)
             {
-                var cc = new EpicItemTreeDesignNodeDto(entry.Value, activeKeys: activeKeys);
+                var rootNode = new EpicItemTreeDesignNodeDto(entry.Value, activeKeys: activeKeys);
 
                 if (entry.Value.OnlyOneChild)
                 {
-                    foreach (var c in cc.Children)
+                    foreach (var child in rootNode.Children)
                     {
                         // The child's own subtree is reused under a copy of the root, so every
                         // child becomes a top-level entry.
                         var newNode = new EpicItemTreeDesignNodeDto
                         {
-                            Active = cc.Active,
-                            Children = c.Children,
-                            Element = cc.Element,
+                            Active = rootNode.Active,
+                            Children = child.Children,
+                            Element = rootNode.Element,
                             Parent = null,
-                            Position = new List<int>() { iterator }
+                            Position = new List<int>() { slot }
                         };
 
                         // Re-parents only unmoved nodes; lifted ones keep the parent the
                         // constructor set.
                         newNode.Children.Where(x=> !x.Moved).ToList().ForEach(x => x.Parent = newNode);
 
-                        visualisationNodes[iterator++] = newNode;
+                        visualisationNodes[slot++] = newNode;
 
-                        foreach (var n in newNode.GetNestedElements())
+                        foreach (var node in newNode.GetNestedElements())
                         {
-                            n.SetPosition();
+                            node.SetPosition();
                         }
                     }
 
                     continue;
                 }
                 // The top slot must be set before SetPosition, because descendants read it.
-                cc.Position.Add(iterator);
-                visualisationNodes[iterator++] = cc;
+                rootNode.Position.Add(slot);
+                visualisationNodes[slot++] = rootNode;
 
-                foreach (var n in cc.GetNestedElements())
+                foreach (var node in rootNode.GetNestedElements())
                 {
-                    n.SetPosition();
+                    node.SetPosition();
                 }
             }
             
