@@ -25,9 +25,9 @@ namespace BelroTo.Common.Common.Helpers
         /// Packs the label, final flag and info into one array, in that order, for the Stopwatcher
         /// handler.
         /// </summary>
-        public static void Stopwatch(string epiclaunch, bool final = false, string info = null)
+        public static void Stopwatch(string label, bool final = false, string info = null)
         {
-            Stopwatcher?.Invoke(new object[] { epiclaunch, final, info });
+            Stopwatcher?.Invoke(new object[] { label, final, info });
         }
     }
 }

@@ -35,10 +35,10 @@ namespace BelroTo.Common.Common.Helpers
 
             // Casts a line to each hex of the outer ring; hexes in between are reached along those
             // lines, skipping the start.
-            foreach (CubeCoordinates e in position.Ring(range))
+            foreach (CubeCoordinates ringHex in position.Ring(range))
             {
                 var distance = 0;
-                foreach (CubeCoordinates cubeCoordinates in position.Linedraw(e).Skip(1))
+                foreach (CubeCoordinates cubeCoordinates in position.Linedraw(ringHex).Skip(1))
                 {
                     distance += 1;
 
@@ -47,7 +47,7 @@ namespace BelroTo.Common.Common.Helpers
                     if (tile == null)
                         break;
 
-                    TileTerrainType tt = tile.TerrainType;
+                    TileTerrainType terrain = tile.TerrainType;
                     int alt = tile.Alt - positionTile.Alt;
 
                     // Beyond the base range a hex stays visible only while it lies at least 80
@@ -58,7 +58,7 @@ namespace BelroTo.Common.Common.Helpers
                     // в низине, без высоких препятствий видно далеко
                     if (alt < -HeightDiff * 2)
                     {
-                        if (tt != TileTerrainType.Forest)
+                        if (terrain != TileTerrainType.Forest)
                             visiblePoints.Add(cubeCoordinates);
 
                         continue;
@@ -68,7 +68,7 @@ namespace BelroTo.Common.Common.Helpers
                     if (alt > HeightDiff)
                     {
                         // на высоком холме в лесу видно только в лес, за ним не видно
-                        if (tt == TileTerrainType.Forest && distance > 1)
+                        if (terrain == TileTerrainType.Forest && distance > 1)
                             break;
 
                         visiblePoints.Add(cubeCoordinates);
@@ -76,7 +76,7 @@ namespace BelroTo.Common.Common.Helpers
                     }
 
                     // на ровном месте 
-                    if (tt == TileTerrainType.Forest)
+                    if (terrain == TileTerrainType.Forest)
                     {
                         // лес видно максимум в радиусе 2
                         if (distance > 2)
