@@ -95,7 +95,7 @@ namespace BelroTo.Sdk.Internals
 
             // Equality follows the raw pointer, so disposed objects, which all hold zero, compare
             // equal to each other.
-            return (IntPtr)_ptr == pobj._ptr;
+            return _ptr == pobj._ptr;
         }
         /// <summary>
         /// Checks whether 2 objects are pointing towards the same memory location.
@@ -106,7 +106,7 @@ namespace BelroTo.Sdk.Internals
         {
             if (pobj == null) return false;
 
-            return (IntPtr)_ptr == pobj._ptr;
+            return _ptr == pobj._ptr;
         }
         /// <summary>
         /// Gets the pointer to the memory location as an hashcode.
@@ -140,7 +140,7 @@ namespace BelroTo.Sdk.Internals
 
             if ((object)a == null || (object)b == null) return false;
 
-            return (IntPtr)a._ptr == b._ptr;
+            return a._ptr == b._ptr;
         }
         /// <summary>
         /// Checks whether two objects are pointing towards different memory locations.
