@@ -16,12 +16,11 @@ namespace BelroTo.Common
         /// </summary>
         public TContainer Map()
         {
-            var result = new TContainer()
+            return new TContainer()
             {
                 Type = Type,
                 Dto = MapDto()
             };
-            return result;
         }
     }
 }

@@ -227,9 +227,7 @@ namespace BelroTo.Sdk.Gui
 
             // The default is cloned first so that merging the state style never changes the shared
             // default. If no style exists for the state, the merge keeps the default unchanged.
-            var style = appearance.CheckMark.Default.Clone().MergeWith(appearance.CheckMark[state]);
-            
-            this.CheckMarkStyle = style;
+            this.CheckMarkStyle = appearance.CheckMark.Default.Clone().MergeWith(appearance.CheckMark[state]);
         }
     }
 }

@@ -314,8 +314,7 @@ namespace BelroTo.Sdk.Gui
                 state |= StyleState.Pressed;
             }
 
-            var handleStyle = appearance.Handle.Default.Clone().MergeWith(appearance.Handle[state]);
-            HandleStyle = handleStyle;
+            HandleStyle = appearance.Handle.Default.Clone().MergeWith(appearance.Handle[state]);
         }
 
         private void CreateOrUpdateDropDownList()

@@ -72,8 +72,7 @@ namespace BelroTo.Sdk.Gui {
 		protected void SetSelected(GraphNode node, bool selected, bool raiseEvent) {
 			// Throws when the node has no control in the chart, for example before layout or after
 			// Nodes changed.
-			var control = _controls.First(e => e.Tag == node);
-			control.Selected = selected;
+			_controls.First(e => e.Tag == node).Selected = selected;
 
 			if(raiseEvent)
 				RaiseSelectionChanged();

@@ -325,8 +325,7 @@ namespace BelroTo.Sdk.Gui {
 			if(_isHandleMouseOver)
 				state |= StyleState.Highlight;
 
-			var style = appearance.Handle.Default.Clone().MergeWith(appearance.Handle[state]);
-			HandleStyle = style;
+			HandleStyle = appearance.Handle.Default.Clone().MergeWith(appearance.Handle[state]);
 		}
 	}
 }

@@ -113,8 +113,7 @@ namespace BelroTo.Sdk.Gui
             // 15.
             if (Font.HasValue)
             {
-                var newFont = Font.Value;
-                Font = newFont.Resized(Font.Value.Size * factor);
+                Font = Font.Value.Resized(Font.Value.Size * factor);
             }
 
             if (Size.HasValue)

@@ -619,10 +619,9 @@ namespace BelroTo.Sdk.Internals
 		[MethodImpl(MethodImplOptions.AggressiveInlining)]
 		public Vector3 ParentDir(Vector3 value)
 		{
-			var rot = this.Rotation;
 			// The result is normalized after dividing by scaling. Zero scaling components give
 			// infinities before normalization.
-			return rot.Parent((value / this.Scaling).Normalize());
+			return this.Rotation.Parent((value / this.Scaling).Normalize());
 		}
 
 		/// <summary>

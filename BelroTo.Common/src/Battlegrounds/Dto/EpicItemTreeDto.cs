@@ -96,8 +96,7 @@ namespace BelroTo.Common.Battlegrounds.Dto
             }
             else
             {
-                var children = value.Children.Where(x => x != null).ToList();
-                Children = children
+                Children = value.Children.Where(x => x != null).ToList()
                    .Select(x => new EpicItemTreeDesignNodeDto(x, this, activeKeys))
                    .ToList();
             }
@@ -140,8 +139,7 @@ namespace BelroTo.Common.Battlegrounds.Dto
                     super = super.Parent;
                     continue;
                 }
-                var index = super.Parent.Children.IndexOf(super);
-                Position.Add(index);
+                Position.Add(super.Parent.Children.IndexOf(super));
                 super = super.Parent;
             }
 
