@@ -216,8 +216,7 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.TheEpic.DynamicRenderBatch
             }
             
             _currentCoordinates = coordinates;
-            var position = TheEpic.Self.Grid.TerrainHexMap.GetHexPositionByCoordinate(coordinates);
-            var transform = new Sdk.Internals.Transform(position);
+            var transform = new Sdk.Internals.Transform(TheEpic.Self.Grid.TerrainHexMap.GetHexPositionByCoordinate(coordinates));
             var vector = transform.Translation;
             vector.Z = 0;
             // Seeded from the squared coordinates, so a tile always gets the same layout. Tiles
@@ -239,8 +238,7 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.TheEpic.DynamicRenderBatch
                 vector.X = transform.Translation.X + (i * 40);
                 vector.Y = transform.Translation.Y + (k * 40);
                 
-                var rot = rand.NextFloat(0, 100);
-                var spotTransform = transform.RotateUp(rot).ReplaceTranslation(new Sdk.Internals.Vector3(vector.XY, 0));
+                var spotTransform = transform.RotateUp(rand.NextFloat(0, 100)).ReplaceTranslation(new Sdk.Internals.Vector3(vector.XY, 0));
                 for (var j = 0; j < Templates[templateIndex].Count; j++)
                 {
                     var transforms = Templates[templateIndex][j].Item3;

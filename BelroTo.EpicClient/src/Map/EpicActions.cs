@@ -113,8 +113,7 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.TheEpic.Map
 
         private void MouseClickedRightAction(MapGridHex hex)
         {
-            var epicHex = (EpicMapGridHex)hex;
-            TileDto tile = epicHex.Tile;
+            TileDto tile = ((EpicMapGridHex)hex).Tile;
 
             // Digit keys held during a right click select a cheat code: 0 for Alpha0, and minus n
             // for Alpha n. Only the first held digit counts.

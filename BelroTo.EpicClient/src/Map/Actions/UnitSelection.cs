@@ -174,8 +174,7 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.TheEpic.Map.Actions
 		}
 		public bool PeasantCastleOrder(bool execute = false, object data = null)
 		{
-			var cans = SelectedUnits.OfType<PeasantDto>();
-			var can = cans.Any();
+			var can = SelectedUnits.OfType<PeasantDto>().Any();
 			if (!execute || !can)
 				return can;
 			var points = SelectedUnits.OfType<PeasantDto>().Min(x => x.SpeedPointsPerTurn);
