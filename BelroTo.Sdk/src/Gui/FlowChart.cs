@@ -168,8 +168,8 @@ namespace BelroTo.Sdk.Gui {
 
 			_itemAppearance = new Appearance { Control = appearance.Item };
 
-			foreach(var n in _controls) {
-				n.Appearance = _itemAppearance;
+			foreach(var control in _controls) {
+				control.Appearance = _itemAppearance;
 			}
 		}
 

@@ -212,18 +212,18 @@ namespace BelroTo.Sdk.Gui {
 				if(!child.Visible)
 					continue;
 
-				var r = child.Bounds;
+				var bounds = child.Bounds;
 
 				if(_transformValueWidth != -1)
-					r.Width = _transformValueWidth - child.Margin.LeftRight;
+					bounds.Width = _transformValueWidth - child.Margin.LeftRight;
 
 				if(_transformValueHeight != -1)
-					r.Height = _transformValueHeight - child.Margin.TopBottom;
+					bounds.Height = _transformValueHeight - child.Margin.TopBottom;
 
 				// The first child is never wrapped, so a child wider than the panel still gets a
 				// row of its own.
 				if(wrap && !isFirst) {
-					if(offsetX + r.Width + child.Margin.LeftRight > endX) {
+					if(offsetX + bounds.Width + child.Margin.LeftRight > endX) {
 						offsetX = DisplayRect.X;
 						// The next row drops by the tallest child of the row just finished.
 						offsetY -= offsetMaxY;
@@ -231,13 +231,13 @@ namespace BelroTo.Sdk.Gui {
 					}
 				}
 
-				r.X = offsetX + child.Margin.Left;
-				r.Y = offsetY - r.Height - child.Margin.Top;
+				bounds.X = offsetX + child.Margin.Left;
+				bounds.Y = offsetY - bounds.Height - child.Margin.Top;
 
-				child.SetBounds(r);
+				child.SetBounds(bounds);
 
-				offsetMaxY = Math.Max(offsetMaxY, r.Height + child.Margin.TopBottom);
-				offsetX += r.Width + child.Margin.LeftRight;
+				offsetMaxY = Math.Max(offsetMaxY, bounds.Height + child.Margin.TopBottom);
+				offsetX += bounds.Width + child.Margin.LeftRight;
 				isFirst = false;
 			}
 		}
@@ -256,30 +256,30 @@ namespace BelroTo.Sdk.Gui {
 				if(!child.Visible)
 					continue;
 
-				var r = child.Bounds;
+				var bounds = child.Bounds;
 
 				if(_transformValueWidth != -1)
-					r.Width = _transformValueWidth - child.Margin.LeftRight;
+					bounds.Width = _transformValueWidth - child.Margin.LeftRight;
 
 				if(_transformValueHeight != -1)
-					r.Height = _transformValueHeight - child.Margin.TopBottom;
+					bounds.Height = _transformValueHeight - child.Margin.TopBottom;
 
 				if(wrap && !isFirst) {
 					// Wrapping tests against zero rather than DisplayRect.X.
-					if(endX - r.Width - child.Margin.LeftRight < 0) {
+					if(endX - bounds.Width - child.Margin.LeftRight < 0) {
 						endX = DisplayRect.X2;
 						offsetY -= maxOffsetY;
 						maxOffsetY = 0;
 					}
 				}
 
-				r.X = endX - r.Width - child.Margin.Right;
-				r.Y = offsetY - child.Size.Height - child.Margin.Top;
+				bounds.X = endX - bounds.Width - child.Margin.Right;
+				bounds.Y = offsetY - child.Size.Height - child.Margin.Top;
 
-				child.SetBounds(r);
+				child.SetBounds(bounds);
 
-				maxOffsetY = Math.Max(maxOffsetY, r.Height + child.Margin.TopBottom);
-				endX = endX - r.Width - child.Margin.LeftRight;
+				maxOffsetY = Math.Max(maxOffsetY, bounds.Height + child.Margin.TopBottom);
+				endX = endX - bounds.Width - child.Margin.LeftRight;
 				isFirst = false;
 			}
 		}
@@ -298,31 +298,31 @@ namespace BelroTo.Sdk.Gui {
 				if(!child.Visible)
 					continue;
 
-				var r = child.Bounds;
+				var bounds = child.Bounds;
 
 				if(_transformValueWidth != -1)
-					r.Width = _transformValueWidth - child.Margin.LeftRight;
+					bounds.Width = _transformValueWidth - child.Margin.LeftRight;
 
 				if(_transformValueHeight != -1)
-					r.Height = _transformValueHeight - child.Margin.TopBottom;
+					bounds.Height = _transformValueHeight - child.Margin.TopBottom;
 
 				if(wrap && !isFirst) {
 					// A column ends when the next child would cross zero; the next column starts
 					// right of the widest child so far.
-					if(offsetY - r.Height - child.Margin.TopBottom < 0) {
+					if(offsetY - bounds.Height - child.Margin.TopBottom < 0) {
 						offsetX += maxOffsetX;
 						offsetY = DisplayRect.Y2;
 						maxOffsetX = 0;
 					}
 				}
 
-				r.X = offsetX + child.Margin.Left;
-				r.Y = offsetY - r.Height - child.Margin.Top;
+				bounds.X = offsetX + child.Margin.Left;
+				bounds.Y = offsetY - bounds.Height - child.Margin.Top;
 
-				child.SetBounds(r);
+				child.SetBounds(bounds);
 
-				maxOffsetX = Math.Max(maxOffsetX, r.Width + child.Margin.LeftRight);
-				offsetY = offsetY - r.Height - child.Margin.TopBottom;
+				maxOffsetX = Math.Max(maxOffsetX, bounds.Width + child.Margin.LeftRight);
+				offsetY = offsetY - bounds.Height - child.Margin.TopBottom;
 				isFirst = false;
 			}
 		}
@@ -343,29 +343,29 @@ namespace BelroTo.Sdk.Gui {
 				if(!child.Visible)
 					continue;
 
-				var r = child.Bounds;
+				var bounds = child.Bounds;
 
 				if(_transformValueWidth != -1)
-					r.Width = _transformValueWidth - child.Margin.LeftRight;
+					bounds.Width = _transformValueWidth - child.Margin.LeftRight;
 
 				if(_transformValueHeight != -1)
-					r.Height = _transformValueHeight - child.Margin.TopBottom;
+					bounds.Height = _transformValueHeight - child.Margin.TopBottom;
 
 				if(wrap && !isFirst) {
-					if(offsetY + r.Height + child.Margin.TopBottom > endY) {
+					if(offsetY + bounds.Height + child.Margin.TopBottom > endY) {
 						offsetX += maxOffsetX;
 						offsetY = DisplayRect.Y;
 						maxOffsetX = 0;
 					}
 				}
 
-				r.X = offsetX + child.Margin.Left;
-				r.Y = offsetY + child.Margin.Bottom;
+				bounds.X = offsetX + child.Margin.Left;
+				bounds.Y = offsetY + child.Margin.Bottom;
 
-				child.SetBounds(r);
+				child.SetBounds(bounds);
 
-				maxOffsetX = Math.Max(maxOffsetX, r.Width + child.Margin.LeftRight);
-				offsetY = offsetY + r.Height + child.Margin.TopBottom;
+				maxOffsetX = Math.Max(maxOffsetX, bounds.Width + child.Margin.LeftRight);
+				offsetY = offsetY + bounds.Height + child.Margin.TopBottom;
 				isFirst = false;
 			}
 		}
@@ -396,16 +396,16 @@ namespace BelroTo.Sdk.Gui {
 				if(!child.Visible)
 					continue;
 
-				var r = child.Bounds;
+				var bounds = child.Bounds;
 
 				if(_transformValueHeight != -1)
-					r.Height = _transformValueHeight - child.Margin.TopBottom;
+					bounds.Height = _transformValueHeight - child.Margin.TopBottom;
 
-				r.X = offsetX + child.Margin.Left;
-				r.Y = offsetY - r.Height - child.Margin.Top;
+				bounds.X = offsetX + child.Margin.Left;
+				bounds.Y = offsetY - bounds.Height - child.Margin.Top;
 
-				child.SetBounds(r);
-				offsetX += r.Width + child.Margin.LeftRight;
+				child.SetBounds(bounds);
+				offsetX += bounds.Width + child.Margin.LeftRight;
 			}
 		}
 	}

@@ -29,8 +29,8 @@ namespace BelroTo.Sdk.Gui
 		{
 			if (text == null) text = string.Empty;
 
-			var tl = new Vector2(bounds.X, bounds.Y);
-			var br = new Vector2(bounds.X2, bounds.Y2);
+			var topLeft = new Vector2(bounds.X, bounds.Y);
+			var bottomRight = new Vector2(bounds.X2, bounds.Y2);
 			
 			var mesh = new Mesh();
 			
@@ -43,7 +43,7 @@ namespace BelroTo.Sdk.Gui
 			builder.ConvertIndexToUtf8(text);
 			
 			// The mesh is only a scratch target; just the filled draw info is returned.
-			GetInternal().DrawText(mesh, text, new Vector2(Size), Color.Black.Value, tl, br, 0f, alignment.GetHorizontalTextAlignment(), alignment.GetVerticalTextAlignment(), sizing, builder);
+			GetInternal().DrawText(mesh, text, new Vector2(Size), Color.Black.Value, topLeft, bottomRight, 0f, alignment.GetHorizontalTextAlignment(), alignment.GetVerticalTextAlignment(), sizing, builder);
 			
 			builder.ConvertIndexToString(text);
 			return builder;

@@ -14,8 +14,8 @@ namespace BelroTo.Sdk.Gui {
 		}
 
 		public void Add(params GraphNode[] nodes) {
-			foreach(var n in nodes)
-				_nodes.Add(n);
+			foreach(var node in nodes)
+				_nodes.Add(node);
 		}
 
 		public int Count {

@@ -41,8 +41,8 @@ namespace BelroTo.Sdk.Internals
 		{
 			if (TouchFound != null)
 			{
-				INTL_ProcessTouchFound(dataPtr, out var item, out var item2, out var data);
-				TouchFound(item, item2, data);
+				INTL_ProcessTouchFound(dataPtr, out var item1, out var item2, out var data);
+				TouchFound(item1, item2, data);
 			}
 		}
 
@@ -54,8 +54,8 @@ namespace BelroTo.Sdk.Internals
 		{
 			if (TouchLost != null)
 			{
-				INTL_ProcessTouchLost(dataPtr, out var item, out var item2, out var data);
-				TouchLost(item, item2, data);
+				INTL_ProcessTouchLost(dataPtr, out var item1, out var item2, out var data);
+				TouchLost(item1, item2, data);
 			}
 		}
 

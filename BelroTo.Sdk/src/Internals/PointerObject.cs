@@ -90,23 +90,23 @@ namespace BelroTo.Sdk.Internals
         [Profiling(ProfilingMode.Exclude)]
         public override bool Equals(object obj)
         {
-            var pobj = obj as PointerObject;
-            if (pobj == null) return false;
+            var other = obj as PointerObject;
+            if (other == null) return false;
 
             // Equality follows the raw pointer, so disposed objects, which all hold zero, compare
             // equal to each other.
-            return _ptr == pobj._ptr;
+            return _ptr == other._ptr;
         }
         /// <summary>
         /// Checks whether 2 objects are pointing towards the same memory location.
         /// </summary>
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
         [Profiling(ProfilingMode.Exclude)]
-        public bool Equals(PointerObject pobj)
+        public bool Equals(PointerObject other)
         {
-            if (pobj == null) return false;
+            if (other == null) return false;
 
-            return _ptr == pobj._ptr;
+            return _ptr == other._ptr;
         }
         /// <summary>
         /// Gets the pointer to the memory location as an hashcode.

@@ -36,13 +36,13 @@ namespace BelroTo.Common.Battlegrounds.Stats
         /// </summary>
         public override AbstractBattleStatsDto Copy()
         {
-            var res = new SkirmishStatsDto();
-            CopyTo(res);
+            var copy = new SkirmishStatsDto();
+            CopyTo(copy);
 
-            res.RoundWins = RoundWins;
-            res.RoundLoses = RoundLoses;
+            copy.RoundWins = RoundWins;
+            copy.RoundLoses = RoundLoses;
 
-            return res;
+            return copy;
         }
     }
 }
