@@ -104,20 +104,20 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.TheEpic.Map
             var start = new Vector2Int((int)(((position.X + 7500) / scale.X) * _pixelToMetersRatio), 4096 - (int)(((position.Y + 7500 + size.Height) / scale.Y) * _pixelToMetersRatio));
             var end = new Vector2Int((int)(((position.X + 7500 + size.Width) / scale.X) * _pixelToMetersRatio), 4096 - (int)(((position.Y + 7500) / scale.Y) * _pixelToMetersRatio));
 
-            var bestCase = new List<int>((end.X - start.X).Pow(2) * 2);
+            var pixelValues = new List<int>((end.X - start.X).Pow(2) * 2);
 
             for (int x = start.X; x <= end.X; x++)
             {
                 for (int y = start.Y; y <= end.Y; y++)
                 {
-                    bestCase.Add(_treeMaps[0].GetPixelValue(x, y));
-                    bestCase.Add(_treeMaps[1].GetPixelValue(x, y));
+                    pixelValues.Add(_treeMaps[0].GetPixelValue(x, y));
+                    pixelValues.Add(_treeMaps[1].GetPixelValue(x, y));
                 }
             }
 
             // The average covers both tree maps over the tile's pixel rectangle; over 10 counts as
             // forest. An empty rectangle makes Average throw.
-            if (bestCase.Average() > 10)
+            if (pixelValues.Average() > 10)
             {
                 return true;
             }
@@ -127,7 +127,7 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.TheEpic.Map
 
         private static float SteepnessValue(Polygon polygonStub, Vector3 centerPos, bool debug = false)
         {
-            var largestSlopStreight = float.MinValue;
+            var largestSlope = float.MinValue;
 
             // _corners holds the six hex vertices twice, so indices i and i + 3 (up to 9) stay in
             // range; each pass looks from a vertex across the hex toward the opposite side.
@@ -137,14 +137,14 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.TheEpic.Map
                 transform = transform.LookAt(polygonStub.Vertices[i + 3]);
                 if (debug) PropsHelper.SetArrowPosition(i.ToString(), transform, null, "/mod/adjustment/Arrow");
                 if (debug) DebugMessage.List(transform.GetRightRotation());
-                largestSlopStreight = Math.Max(largestSlopStreight, Math.Abs(transform.GetRightRotation()));
+                largestSlope = Math.Max(largestSlope, Math.Abs(transform.GetRightRotation()));
 
                 if (World.Scene.Raycast(transform.Translation + new Vector3(0, 0, 30),
                     transform.Forward * (transform.Translation - polygonStub.Vertices[i + 3]).Length() / 2,
                     out RaycastHit hit, PhysicsHelper.GetQueryFilter(PhysicsObjectFlags.Static)))
                 {
                     //if its blocked entirely its mountain or water?
-                    largestSlopStreight = float.MaxValue;
+                    largestSlope = float.MaxValue;
                     break;
                 }
 
@@ -154,12 +154,12 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.TheEpic.Map
                 if (debug)
                     PropsHelper.SetArrowPosition(i + "a", transform, null, "/mod/adjustment/Arrow");
                 if (debug) DebugMessage.List(transform.GetRightRotation());
-                largestSlopStreight = Math.Max(largestSlopStreight, Math.Abs(transform.GetRightRotation()));
+                largestSlope = Math.Max(largestSlope, Math.Abs(transform.GetRightRotation()));
             }
 
             if (debug)
-                DebugMessage.List("mountain done", largestSlopStreight);
-            return largestSlopStreight;
+                DebugMessage.List("mountain done", largestSlope);
+            return largestSlope;
         }
 
         static bool IsWater(Polygon polygon, ref MeshVertexCollection areaMesh)
