@@ -335,7 +335,7 @@ namespace BelroTo.Mod
             else if (WeaponSystem.Blocks.Find(block1 => block1.Impact == animation) is MainCombatBlock block2)
             {
                 Action = CombatAction.Block;
-                Stance = CombatHelper.GetMoveByAngle(WeaponSystem.Attacks, block2.Angle) as MainCombatAttackStance;
+                Stance = CombatHelper.GetMoveByAngle(WeaponSystem.Attacks, block2.Angle);
             }
             else if (MainCombatMoveType.Parry == WeaponSystem.RightMouseMove
                 && (parry1 = (MainCombatParry)WeaponSystem.RightMouseActions.Find(move => ((MainCombatParry)move).ParryAction == animation)) != null)

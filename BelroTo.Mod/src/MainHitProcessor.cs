@@ -305,7 +305,7 @@ namespace BelroTo.Mod
                     WeaponName = sourceData.Inventory.MeleeWeapon.Blueprint.Parts[ItemPartEnum.Blade].Item1.Key,
                     RawDamage = multiplier * (weaponDamage.Pierce + weaponDamage.Cut + weaponDamage.Blunt),
                     AttackerPlayerSteamId = source.Player?.SteamId ?? 0,
-                    VictimPlayerSteamId = (ulong)(victimData.Agent?.Player?.SteamId ?? 0),
+                    VictimPlayerSteamId = victimData.Agent?.Player?.SteamId ?? 0,
                     SweetSpot = sweetSpotPercentage,
                     AttackerLoadout = string.Join(",", sourceData.Inventory.AllItems.Select(a => a.Blueprint.MachineName)),
                     VictimLoadout = string.Join(",", victimData.Inventory.AllItems.Select(a => a.Blueprint.MachineName)),

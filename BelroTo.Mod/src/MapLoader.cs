@@ -204,7 +204,7 @@ namespace BelroTo.Mod
             {
                 World.Window.Open();
                 World.Window.UserData = new ContainerWidget() { Size = new Vector2(5000, 5000), Position = new Vector2() };
-                ((ContainerWidget)World.Window).AddWidget((World.Window.UserData as ContainerWidget));
+                World.Window.AddWidget((World.Window.UserData as ContainerWidget));
             }
             
             if (mapFile.Trails != null)

@@ -257,7 +257,7 @@ namespace BelroTo.Mod
 
 		private void SaveTrail2D(MapBinaryWriter stream)
 		{
-			var t = Trail as Trail2D;
+			var t = Trail;
 			stream.WriteString(t.Name);
 			stream.WriteBool(t.Loop);
 			SaveTrailPoints(stream);

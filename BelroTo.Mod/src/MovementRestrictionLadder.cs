@@ -40,7 +40,7 @@ namespace BelroTo.Mod {
         public override void Exit () {
             // The camera override is cleared only for the local player, since only the local
             // player sets it.
-            if(Agent == (Agent)MyPlayer.Agent) {
+            if(Agent == MyPlayer.Agent) {
                 Camera.CameraOverride = null;
             }
             // Physics is given back only to an agent that is still valid; the reference is then
@@ -81,7 +81,7 @@ namespace BelroTo.Mod {
             trans=trans.RotateRight(Mathf.Radians(90));
             trans = trans.RotateUp(Mathf.Radians(-90));
             trans = trans.RotateForward(Mathf.Radians(90));
-            if(Agent == (Agent)MyPlayer.Agent) {
+            if(Agent == MyPlayer.Agent) {
                 var it = trans.ReplaceTranslation(Agent.GetBonePosition(0).Translation);
                 // The override camera sits 3.5 units along the frame's Up axis from the first
                 // bone.

@@ -1169,7 +1169,7 @@ namespace BelroTo.Mod
             {
                 int index = _actorTemplates.IndexOf(template);
                 float radius = 6+_actorTemplates.Count * 2;
-                float circlePos = (float)index / (float)_actorTemplates.Count * 360.0f;
+                float circlePos = (float)index / _actorTemplates.Count * 360.0f;
 
                 Transform newT = playerPos.Translate(
                     new Vector3(Vector2.FromPolar(Mathf.Radians(circlePos), radius), 0)

@@ -1003,7 +1003,7 @@ namespace BelroTo.Mod
             if (rows*columns > _maxcount)
             {
                 DebugMessage.Add("cant do more than 1000", GuiColor.Red);
-                float disFactor = ((float) rows) / ((float) columns);
+                float disFactor = ((float) rows) / columns;
                 float root = Mathf.Sqrt(_maxcount / disFactor);
                 rows = (int) (root * disFactor);
                 columns = (int) (root);
@@ -1372,7 +1372,7 @@ namespace BelroTo.Mod
                 {
                     var tint = model.GetTint(0, j);
                     if (isChess)
-                        tint = (uint) (((uint) (mat == byTintMaterial2 ? 34 * (tintAlpha / 255.0f) : tintAlpha)) << 24) |
+                        tint = (((uint) (mat == byTintMaterial2 ? 34 * (tintAlpha / 255.0f) : tintAlpha)) << 24) |
                                (tint & 0x00FFFFFF);
                     view.Render(model.GetMesh(0, j), model.GetMaterial(0, j), transform, tint);
                 }
@@ -1393,7 +1393,7 @@ namespace BelroTo.Mod
                 {
                     var tint = model.GetTint(0, j);
                    
-                    tint = (uint) ((uint) (tintAlpha) << 24) | (tint& 0x00FFFFFF);
+                    tint = ((uint) (tintAlpha) << 24) | (tint& 0x00FFFFFF);
 
                     view.Render(model.GetMesh(0, j), model.GetMaterial(0, j), transform, tint);
                 }
@@ -1418,7 +1418,7 @@ namespace BelroTo.Mod
                 {
                     var tint = model.GetTint(0, j);
 
-                    tint = (uint)(((uint)(34 * (tintAlpha / 255.0f))) << 24) | (tint & 0x00FFFFFF);
+                    tint = (((uint)(34 * (tintAlpha / 255.0f))) << 24) | (tint & 0x00FFFFFF);
 
                     view.Render(model.GetMesh(0, j), model.GetMaterial(0, j), transform, tint);
                 }

@@ -145,7 +145,7 @@ namespace BelroTo.Mod
             List<PropChunkInstructions> propChunkInstructionses = PropChunkInstructions.GetPropChunkInstructionses(mapfile.Props, null);
             // Each stage time is ElapsedTicks divided by 10000 and stored as a float. The
             // stopwatch is restarted after each stage so the stages are timed separately.
-            debugInfo.LoadStat_InstructionsLoadTime = ((float)(sw.ElapsedTicks) / 10000f);
+            debugInfo.LoadStat_InstructionsLoadTime = (sw.ElapsedTicks / 10000f);
             sw.Restart();
 
             PropChunks = new Dictionary<Vector2Int, PropChunk[]>();
@@ -153,15 +153,15 @@ namespace BelroTo.Mod
             {
                 CreatePropChunk(propChunkInstructionse, mapfile.Props);
             }
-            debugInfo.LoadStat_PropChunkCreationTime = ((float)(sw.ElapsedTicks) / 10000f);
+            debugInfo.LoadStat_PropChunkCreationTime = (sw.ElapsedTicks / 10000f);
             sw.Restart();
 
             CreateBodies(mapfile.Props);
-            debugInfo.LoadStat_BodyCreationTime = ((float)(sw.ElapsedTicks) / 10000f);
+            debugInfo.LoadStat_BodyCreationTime = (sw.ElapsedTicks / 10000f);
             sw.Restart();
 
             FinaliseEntities();
-            debugInfo.LoadStat_FinaliseEntitiesTime = ((float)(sw.ElapsedTicks) / 10000f);
+            debugInfo.LoadStat_FinaliseEntitiesTime = (sw.ElapsedTicks / 10000f);
             sw.Stop();
 
             // These totals count props, not groups. A group counts as normal only below

@@ -83,7 +83,7 @@ namespace BelroTo.Mod
 						Vector3 averagePos = new Vector3();
 						foreach (Vector3 vector3 in source)
 							averagePos += vector3;
-						averagePos /= (float) selected.Count;
+						averagePos /= selected.Count;
 						_newPos = new Transform(averagePos).ClearScaling();
 					}
 					else

@@ -552,7 +552,7 @@ namespace BelroTo.Mod
             {
                 int index = PickTemplateList.IndexOf(spf);
                 float gap = 6 + (count) * 2;
-                float needle = (float)index / (float)count * 360;
+                float needle = (float)index / count * 360;
                 Transform ok = transform.Translate(new Vector3(Vector2.FromPolar(Mathf.Radians(needle), gap), 0));
                 ok = ok.LookAt(transform.Translation);
                 spf.Position = ok;
