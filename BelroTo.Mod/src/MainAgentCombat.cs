@@ -286,7 +286,7 @@ namespace BelroTo.Mod
 
             ActionFinished = false;
             MainCombatStance stance;
-            MainCombatParry parry1;
+            MainCombatParry parry;
             // Switch and hold animations are checked before hurt and death, so a shared animation
             // resolves to the stance action.
             if ((stance = WeaponSystem.Attacks.Find(x => x.SwitchAction == animation)) != null)
@@ -332,16 +332,16 @@ namespace BelroTo.Mod
             {
                 Action = CombatAction.Parried;
             }
-            else if (WeaponSystem.Blocks.Find(block1 => block1.Impact == animation) is MainCombatBlock block2)
+            else if (WeaponSystem.Blocks.Find(x => x.Impact == animation) is MainCombatBlock block)
             {
                 Action = CombatAction.Block;
-                Stance = CombatHelper.GetMoveByAngle(WeaponSystem.Attacks, block2.Angle);
+                Stance = CombatHelper.GetMoveByAngle(WeaponSystem.Attacks, block.Angle);
             }
             else if (MainCombatMoveType.Parry == WeaponSystem.RightMouseMove
-                && (parry1 = (MainCombatParry)WeaponSystem.RightMouseActions.Find(move => ((MainCombatParry)move).ParryAction == animation)) != null)
+                && (parry = (MainCombatParry)WeaponSystem.RightMouseActions.Find(move => ((MainCombatParry)move).ParryAction == animation)) != null)
             {
                 Action = CombatAction.Parry;
-                Parry = parry1;
+                Parry = parry;
             }
             else if (animation == WeaponSystem.Kick)
             {

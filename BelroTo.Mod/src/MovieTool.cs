@@ -403,32 +403,32 @@ namespace BelroTo.Mod
                 if (y.ConstructionBlueprint == Guid.Empty)
                     continue;
 
-                var model2 = new Model();
-                model2.AddLod(new Vector2(0, 1000));
-                model2.AddPart(0, Assets.Get<Blueprint>(y.ConstructionBlueprint).GetModel(0).GetMesh(0, 0),
+                var model = new Model();
+                model.AddLod(new Vector2(0, 1000));
+                model.AddPart(0, Assets.Get<Blueprint>(y.ConstructionBlueprint).GetModel(0).GetMesh(0, 0),
                                Assets.Get<Material>("/mod/x-misc/wireframe"));
-                _constructionDisplay.AddModelInstance(model2, y.ConstructionPosition);
-                model2.EndUpdate();
+                _constructionDisplay.AddModelInstance(model, y.ConstructionPosition);
+                model.EndUpdate();
 
                 if (y.Additional == null)
                     continue;
 
                 if (point != null)
-                    model2.SetTint(0, 0, (uint) y.ConstructionPosition.GetHashCode());
+                    model.SetTint(0, 0, (uint) y.ConstructionPosition.GetHashCode());
 
 
                 foreach (var n in y.Additional)
                 {
-                    model2 = new Model();
-                    model2.AddLod(new Vector2(0, 1000));
-                    model2.AddPart(0, Assets.Get<Blueprint>(n.Value).GetModel(0).GetMesh(0, 0),
+                    model = new Model();
+                    model.AddLod(new Vector2(0, 1000));
+                    model.AddPart(0, Assets.Get<Blueprint>(n.Value).GetModel(0).GetMesh(0, 0),
                                    Assets.Get<Material>("/mod/x-misc/wireframe"));
-                    _constructionDisplay.AddModelInstance(model2, n.Key);
+                    _constructionDisplay.AddModelInstance(model, n.Key);
                     
                     if (point != null)
-                        model2.SetTint(0, 0, (uint) y.ConstructionPosition.GetHashCode());
+                        model.SetTint(0, 0, (uint) y.ConstructionPosition.GetHashCode());
 
-                    model2.EndUpdate();
+                    model.EndUpdate();
                 }
 
                 if (point != null)
@@ -2435,7 +2435,7 @@ namespace BelroTo.Mod
                 }
 
                 actor = camList[index];
-                var actor2 = targetList[index];
+                var targetTrail = targetList[index];
 
                 var point = -1;
 
@@ -2443,9 +2443,9 @@ namespace BelroTo.Mod
                 {
                     point = actor.Points.IndexOf(TrailTool.ActivePoint);
                 }
-                else if (actor2.Points.Contains(TrailTool.ActivePoint))
+                else if (targetTrail.Points.Contains(TrailTool.ActivePoint))
                 {
-                    point = actor2.Points.IndexOf(TrailTool.ActivePoint);
+                    point = targetTrail.Points.IndexOf(TrailTool.ActivePoint);
                 }
 
                 // On an empty camera path, two lead-in points are added 2 and 1 units before the
@@ -2575,12 +2575,12 @@ namespace BelroTo.Mod
 
                         last2Points.ForEach(x => x.Speed = newSpeed);
 
-                        for (var i1 = 0; i1 < result.Count; i1++)
+                        for (var sampleIndex = 0; sampleIndex < result.Count; sampleIndex++)
                         {
-                            var tuple = result[i1];
+                            var tuple = result[sampleIndex];
                             
                             if (tuple.Item2 != null)
-                                DebugMessage.List(i1, tuple.Item2.ElapsedTimeAtPosition, tuple.Item1, tuple.Item2, tuple.Item2.Speed, _time,
+                                DebugMessage.List(sampleIndex, tuple.Item2.ElapsedTimeAtPosition, tuple.Item1, tuple.Item2, tuple.Item2.Speed, _time,
                                                   timeLeft, timeDif);
                         }
                     }
@@ -2601,22 +2601,22 @@ namespace BelroTo.Mod
 
                 // Target trails are padded with points 100 units along each camera point's view,
                 // so camera and target keep equal point counts and pair by index.
-                if (actor2.Points.Count - 1 < point)
+                if (targetTrail.Points.Count - 1 < point)
                 {
-                    for (var i = actor2.Points.Count; i < point + 1; i++)
+                    for (var i = targetTrail.Points.Count; i < point + 1; i++)
                     {
                         var point1 = MoviePointData.PointData(actor.Points[point]).CamRotation.Translation + MoviePointData.PointData(actor.Points[point]).CamRotation.Forward*100;
-                        var trlTarget4 = new MoviePoint(point1.XY) { HeightOverrideSigmoid = true, HeightOverride = point1.Z };
-                        actor2.Points.Add(trlTarget4);
+                        var targetPoint = new MoviePoint(point1.XY) { HeightOverrideSigmoid = true, HeightOverride = point1.Z };
+                        targetTrail.Points.Add(targetPoint);
                     }
 
-                    actor2.Recalculate();
+                    targetTrail.Recalculate();
                 }
 
-                if (actor.Points.Count != actor2.Points.Count)
+                if (actor.Points.Count != targetTrail.Points.Count)
                 {
                     DebugMessage.List("count is off, try adding points manually", actor.Points.Count,
-                                      actor2.Points.Count);
+                                      targetTrail.Points.Count);
                     return;
                 }
             }
@@ -2644,20 +2644,20 @@ namespace BelroTo.Mod
             cam.CalculatePath();
             var result = cam.SplitIntoMovieTransforms();
 
-            var result2 = result.Where(x => x.Item2 != null).Take(3).ToList();
+            var leadPoints = result.Where(x => x.Item2 != null).Take(3).ToList();
 
             // The first two points become lead-in points. They take the third point's rotation,
             // start 1 s before it, and the first point is moved to the third point's position
             // offset by its time. The path therefore opens on the first real shot.
-            result2[0].Item2.WaitAtPoint = 0;
+            leadPoints[0].Item2.WaitAtPoint = 0;
             var cpl = cam.Points[0];
 
-            cpl.p = (result2[2].Item1.Translation - result2[2].Item2.ElapsedTimeAtPosition).XY;
+            cpl.p = (leadPoints[2].Item1.Translation - leadPoints[2].Item2.ElapsedTimeAtPosition).XY;
             
-            result2[0].Item2.CamRotation = result2[2].Item2.CamRotation;
+            leadPoints[0].Item2.CamRotation = leadPoints[2].Item2.CamRotation;
 
-            result2[1].Item2.ElapsedTimeAtPosition = Mathf.Clamp(result2[2].Item2.ElapsedTimeAtPosition - 1, 0, 10000);
-            result2[1].Item2.CamRotation = result2[2].Item2.CamRotation;
+            leadPoints[1].Item2.ElapsedTimeAtPosition = Mathf.Clamp(leadPoints[2].Item2.ElapsedTimeAtPosition - 1, 0, 10000);
+            leadPoints[1].Item2.CamRotation = leadPoints[2].Item2.CamRotation;
 
 
             cam.Recalculate();

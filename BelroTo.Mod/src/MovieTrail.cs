@@ -181,9 +181,9 @@ namespace BelroTo.Mod
 			{
 				Game.Message("---> Movie Player is spawning creature agent");
 				this._actor = World.SpawnAgent(Transform.Identity, Creature.First().Creature, false);
-				var h1 = new HumanAgentData();
-				h1.AssignAgent(this._actor);
-				this._actor.UserData = h1;
+				var humanAgentData = new HumanAgentData();
+				humanAgentData.AssignAgent(this._actor);
+				this._actor.UserData = humanAgentData;
 				this._actor.MovementPhysics = false;
 				foreach (var model in Models)
 				{
@@ -282,8 +282,8 @@ namespace BelroTo.Mod
 
 			MoviePointData lastMoviePointData = null;
 			MoviePointData oldMoviePointData = null;
-			var c = 0;
-			var x1 = 0f;
+			var samplesSincePoint = 0;
+			var pointLookDirection = 0f;
 			for (var i = 0; i < segments.Count; i++)
 			{
 				var currentSegment = segments[i];
@@ -326,11 +326,11 @@ namespace BelroTo.Mod
 
 					if ((trailPoints[i] as MoviePoint) != null)
 					{
-						x1 = (trailPoints[i] as MoviePoint).lookDirection;
+						pointLookDirection = (trailPoints[i] as MoviePoint).lookDirection;
 					}
 					else if ((trailPoints[i] as MoviePointBiArc) != null)
 					{
-						x1 = (trailPoints[i] as MoviePointBiArc).lookDirection;
+						pointLookDirection = (trailPoints[i] as MoviePointBiArc).lookDirection;
 					}
 					else
 					{
@@ -405,7 +405,7 @@ namespace BelroTo.Mod
 				var reachedEnd = false;
 				while (originalPos < currentSegmentLength)
 				{
-					c++;
+					samplesSincePoint++;
 					safetyCount--;
 					if (safetyCount < 0)
 					{
@@ -536,30 +536,30 @@ namespace BelroTo.Mod
 
 					if (lastMoviePointData != null)
 					{
-						// After a MoveSideways point, the c samples collected since then are given
+						// After a MoveSideways point, the samples collected since then are given
 						// the rotation of this point's ground transform, keeping their positions.
 						// This makes the actor strafe without turning.
 						if (oldMoviePointData != null && oldMoviePointData.MoveSideways)
 						{
 							var newPoint = trailPoints[i].GetGroundTransform();
 
-							for (var q = 0; q < c; q++)
+							for (var q = 0; q < samplesSincePoint; q++)
 							{
-								var oldThing = transformsToReturn[q + (transformsToReturn.Count - c)];
+								var oldThing = transformsToReturn[q + (transformsToReturn.Count - samplesSincePoint)];
 								var newThing = newPoint.ReplaceTranslation(oldThing.Item1.Translation);
-								transformsToReturn[q + (transformsToReturn.Count - c)] =
+								transformsToReturn[q + (transformsToReturn.Count - samplesSincePoint)] =
 									new Tuple<Transform, MoviePointData>(newThing, oldThing.Item2);
 							}
 						}
 
 						// A wait inserts WaitAtPoint*10 samples at the same spot. The first 5 turn
-						// toward lookDirection (x1), the middle ones hold, and the last 5 turn
+						// toward pointLookDirection, the middle ones hold, and the last 5 turn
 						// back. For example, a wait of 1.5 adds 15 samples.
 						if (lastMoviePointData.WaitAtPoint > 0)
 						{
 							var lookAtTransform = result;
 							lookAtTransform = lookAtTransform.LookAt(new Vector3(
-								TrailPoint.CalculatePositionFromAngle(lookAtTransform.Translation.XY, x1, 5).XY,
+								TrailPoint.CalculatePositionFromAngle(lookAtTransform.Translation.XY, pointLookDirection, 5).XY,
 								lookAtTransform.Translation.Z));
 							
 							var originalTransformWithLookAt = result;
@@ -603,7 +603,7 @@ namespace BelroTo.Mod
 						}
 						
 						oldMoviePointData = lastMoviePointData;
-						c = 0;
+						samplesSincePoint = 0;
 					}
 					
 					transformsToReturn.Add(new Tuple<Transform, MoviePointData>(result, lastMoviePointData));
@@ -1700,10 +1700,10 @@ namespace BelroTo.Mod
 
 			foreach (var data in movieActorAnimations)
 			{
-				var x1 = data.Animation.Path.Contains("horse");
-				var x2 = this.Creature.First().Creature.Path.Contains("horse");
+				var animationIsForHorse = data.Animation.Path.Contains("horse");
+				var actorIsHorse = this.Creature.First().Creature.Path.Contains("horse");
 
-				if (x1 != x2) continue;
+				if (animationIsForHorse != actorIsHorse) continue;
 
 				if (index == 0 && Seed != 0)
 				{

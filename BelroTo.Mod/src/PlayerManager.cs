@@ -330,9 +330,9 @@ namespace BelroTo.Mod
 
         public virtual bool IsAlive()
         {
-            var a = Agent;
-            if (a == null || a.Id == -1 || !a.Valid) return false;
-            return a.IsAlive;
+            var agent = Agent;
+            if (agent == null || agent.Id == -1 || !agent.Valid) return false;
+            return agent.IsAlive;
         }
 
         public virtual void MessagePut(Message message)

@@ -39,17 +39,17 @@ namespace BelroTo.Mod
         /// </summary>
         public bool ProjectilesToRefresh()
         {
-            var flag = false;
+            var anyBelowMax = false;
             foreach (var projectileInstance in Projectiles)
             {
                 var proj = projectileInstance.Value;
                 if (proj.Number < proj.MaxNumber)
                 {
-                    flag = true;
+                    anyBelowMax = true;
                     break;
                 }
             }
-            return flag;
+            return anyBelowMax;
         }
 
         public void RefreshAllProjectiles()

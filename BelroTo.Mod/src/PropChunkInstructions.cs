@@ -116,49 +116,49 @@ namespace BelroTo.Mod
 
             DebugMessage.List(typeCounter.Keys.Where(x => x.X < 0).Distinct().ToList().DebugString(","));
             var uniteCount = new Dictionary<Vector2Int, Dictionary<PropChunkBlueprintInstructions.PropInstructionsMeshMaterialLodType, List<int>>>();
-            foreach (var lists in typeCounter)
+            foreach (var tileEntry in typeCounter)
             {
-                if(lists.Key.X<0)
+                if(tileEntry.Key.X<0)
                     continue;
-                foreach (var lists2 in lists.Value)
+                foreach (var typeEntry in tileEntry.Value)
                 {
                     // Entries with level 0 stay in their own tile. Level n merges blocks of n+1
                     // tiles, so tile 7 at level 2 goes to tile 6.
-                    if(lists2.Key.BatchLevel==0)
+                    if(typeEntry.Key.BatchLevel==0)
                         continue;
-                    var tilePosition = lists.Key;
+                    var tilePosition = tileEntry.Key;
                     // Integer division rounds toward zero, so negative tiles -2 to 2 all land in
                     // group 0 at level 2. Such a group spans more tiles than the others.
                     var aggregatedpos = new Vector2Int(
-                        tilePosition.X/(lists2.Key.BatchLevel+1)* (lists2.Key.BatchLevel+1),
-                        tilePosition.Y/(lists2.Key.BatchLevel+1)* (lists2.Key.BatchLevel+1));
+                        tilePosition.X/(typeEntry.Key.BatchLevel+1)* (typeEntry.Key.BatchLevel+1),
+                        tilePosition.Y/(typeEntry.Key.BatchLevel+1)* (typeEntry.Key.BatchLevel+1));
 
-                    var c = uniteCount.AddOrGet(aggregatedpos);
-                    if (!c.ContainsKey(lists2.Key))
-                        c[lists2.Key] = new List<int>();
-                    c[lists2.Key].AddRange(lists2.Value);
+                    var groupLists = uniteCount.AddOrGet(aggregatedpos);
+                    if (!groupLists.ContainsKey(typeEntry.Key))
+                        groupLists[typeEntry.Key] = new List<int>();
+                    groupLists[typeEntry.Key].AddRange(typeEntry.Value);
                 }
             }
 
             var removeEntries = new List<Tuple<Vector2Int,PropChunkBlueprintInstructions.PropInstructionsMeshMaterialLodType>>();
-            foreach (var lists in typeCounter.ToList())
+            foreach (var tileEntry in typeCounter.ToList())
             {
-                if(lists.Key.X<0)
+                if(tileEntry.Key.X<0)
                     continue;
-                foreach (var lists2 in lists.Value)
+                foreach (var typeEntry in tileEntry.Value)
                 {
-                    if(lists2.Key.BatchLevel==0)
+                    if(typeEntry.Key.BatchLevel==0)
                         continue;
-                    var tilePosition = lists.Key;
+                    var tilePosition = tileEntry.Key;
                     var aggregatedpos = new Vector2Int(
-                        tilePosition.X/(lists2.Key.BatchLevel+1)* (lists2.Key.BatchLevel+1),
-                        tilePosition.Y/(lists2.Key.BatchLevel+1)* (lists2.Key.BatchLevel+1));
+                        tilePosition.X/(typeEntry.Key.BatchLevel+1)* (typeEntry.Key.BatchLevel+1),
+                        tilePosition.Y/(typeEntry.Key.BatchLevel+1)* (typeEntry.Key.BatchLevel+1));
                     
                     // A tile gives up its entry to the merged group only when the whole group
                     // holds more than NormalRendererCount props. Smaller groups stay split in
                     // their own tiles.
-                    if(uniteCount[aggregatedpos][lists2.Key].Count>PropChunker.NormalRendererCount)
-                        removeEntries.Add(new Tuple<Vector2Int, PropChunkBlueprintInstructions.PropInstructionsMeshMaterialLodType>(lists.Key, lists2.Key));
+                    if(uniteCount[aggregatedpos][typeEntry.Key].Count>PropChunker.NormalRendererCount)
+                        removeEntries.Add(new Tuple<Vector2Int, PropChunkBlueprintInstructions.PropInstructionsMeshMaterialLodType>(tileEntry.Key, typeEntry.Key));
                 }
             }
             removeEntries.ForEach(x => typeCounter[x.Item1].Remove(x.Item2));
@@ -167,25 +167,25 @@ namespace BelroTo.Mod
             typeCounter.Where(x => x.Value.Count == 0).ToList().ForEach(x => typeCounter.Remove(x.Key));
             // Only merged groups with a level above 0 whose source tiles gave up their entries
             // are written back, so no index appears both in a tile and in the merged tile.
-            foreach (var lists in uniteCount)
+            foreach (var tileEntry in uniteCount)
             {
-                foreach (var lists2 in lists.Value)
+                foreach (var typeEntry in tileEntry.Value)
                 {
-                    if(lists2.Key.BatchLevel==0 || lists2.Value.Count<=PropChunker.NormalRendererCount)
+                    if(typeEntry.Key.BatchLevel==0 || typeEntry.Value.Count<=PropChunker.NormalRendererCount)
                         continue;
-                    if (!typeCounter.ContainsKey(lists.Key)) typeCounter[lists.Key] = new Dictionary<PropChunkBlueprintInstructions.PropInstructionsMeshMaterialLodType, List<int>>();
+                    if (!typeCounter.ContainsKey(tileEntry.Key)) typeCounter[tileEntry.Key] = new Dictionary<PropChunkBlueprintInstructions.PropInstructionsMeshMaterialLodType, List<int>>();
                     // A merged group whose origin is also a real tile replaces that tile's own
                     // list for the same key.
-                    typeCounter[lists.Key][lists2.Key] = lists2.Value;
+                    typeCounter[tileEntry.Key][typeEntry.Key] = typeEntry.Value;
                 }
             }
 
             uniteCount = null;
 
             var ret = new List<PropChunkInstructions>();
-            foreach (var pair in typeCounter)
-                foreach (var pair2 in pair.Value)
-                    ret.Add(new PropChunkInstructions {Coords = pair.Key, PropMapId = pair2.Value, Type = pair2.Key});
+            foreach (var tileEntry in typeCounter)
+                foreach (var typeEntry in tileEntry.Value)
+                    ret.Add(new PropChunkInstructions {Coords = tileEntry.Key, PropMapId = typeEntry.Value, Type = typeEntry.Key});
             return ret;
         }
     }
