@@ -94,14 +94,14 @@ namespace BelroTo.Mod
 
                 var mesh = originalMeshes[cluster.meshId];
                 var trans = cluster.transform;
-                var key2 = _entity.AddModelInstance(model, trans);
+                var newKey = _entity.AddModelInstance(model, trans);
 
                 renderer[mesh].Item1.Add(trans);
                 renderer[mesh].Item2.Add(uint.MaxValue);
                 model.AddPart(0, mesh, _material, uint.MaxValue);
                 model.BoundingVolume = mesh.BoundingVolume;
                 model.EndUpdate(ModelUpdateFlags.Bounds);
-                _spawned[cluster.coordBits] = key2;
+                _spawned[cluster.coordBits] = newKey;
             }
 
             // Entries still here had no matching cluster this pass, so their instances are removed

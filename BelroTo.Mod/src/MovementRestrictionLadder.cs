@@ -90,12 +90,12 @@ namespace BelroTo.Mod {
                 PlayerControl.LookAt = ( trans.Forward );
             }
             up = new RWEngine.Transform ( default ( RWEngine.Vector3 ) );
-            // The offset of 270 and the wrap keep a1 in 0 to 360, so the user transform faces the
+            // The offset of 270 and the wrap keep angle in 0 to 360, so the user transform faces the
             // ladder. For example, a difference of 100 gives -170, which becomes 190.
-            double a1=(TransformHelper.GetAngleDifference(trans, up, 1)-270);
-            if (a1<0)
-                a1+=360;
-            up=up.RotateRight(Mathf.Radians((float)-a1));
+            double angle=(TransformHelper.GetAngleDifference(trans, up, 1)-270);
+            if (angle<0)
+                angle+=360;
+            up=up.RotateRight(Mathf.Radians((float)-angle));
             if (_direction != 0 || time <= -1)
             {
                 // A new step or exit is applied only after the current action has finished, when

@@ -88,10 +88,10 @@ namespace BelroTo.Mod
 		{
 			if (this._actor != null)
 			{
-				for (int a = 0; a < this._attachmentCount; a++)
+				for (int attachmentIndex = 0; attachmentIndex < this._attachmentCount; attachmentIndex++)
 				{
 					this._actor.Entity.RemoveModelInstance(
-						this._actor.Entity.FindModelInstance(_attachmentCountReference[a]));
+						this._actor.Entity.FindModelInstance(_attachmentCountReference[attachmentIndex]));
 				}
 
 				this._actor.Remove(false);

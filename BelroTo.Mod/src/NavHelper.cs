@@ -310,22 +310,22 @@ namespace BelroTo.Mod
             tris = new int[wmf_list.Count * 3];
             int k = 0;
 
-            for (int c = 0; c < wmf_list.Count; c++)
+            for (int triangle = 0; triangle < wmf_list.Count; triangle++)
             {
-                tris[c * 3] = c * 3;
+                tris[triangle * 3] = triangle * 3;
                 // Height (Z) is written second, because the navmesh builder takes Y as the up
                 // axis.
-                verts[k++] = wmf_list[c][0].X;
-                verts[k++] = wmf_list[c][0].Z;
-                verts[k++] = wmf_list[c][0].Y;
-                tris[c * 3 + 2] = c * 3 + 2;
-                verts[k++] = wmf_list[c][1].X;
-                verts[k++] = wmf_list[c][1].Z;
-                verts[k++] = wmf_list[c][1].Y;
-                tris[c * 3 + 1] = c * 3 + 1;
-                verts[k++] = wmf_list[c][2].X;
-                verts[k++] = wmf_list[c][2].Z;
-                verts[k++] = wmf_list[c][2].Y;
+                verts[k++] = wmf_list[triangle][0].X;
+                verts[k++] = wmf_list[triangle][0].Z;
+                verts[k++] = wmf_list[triangle][0].Y;
+                tris[triangle * 3 + 2] = triangle * 3 + 2;
+                verts[k++] = wmf_list[triangle][1].X;
+                verts[k++] = wmf_list[triangle][1].Z;
+                verts[k++] = wmf_list[triangle][1].Y;
+                tris[triangle * 3 + 1] = triangle * 3 + 1;
+                verts[k++] = wmf_list[triangle][2].X;
+                verts[k++] = wmf_list[triangle][2].Z;
+                verts[k++] = wmf_list[triangle][2].Y;
             }
 
             #endregion

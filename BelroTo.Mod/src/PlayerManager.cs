@@ -226,8 +226,18 @@ namespace BelroTo.Mod
 
         private static string GetCleanedEnds(string s)
         {
-            int start_index = -1;
+            int end_index = -1;
             for (int i = s.Length - 1; i >= 0; i--)
+            {
+                if (s[i] != ' ')
+                {
+                    end_index = i;
+                    break;
+                }
+            }
+
+            int start_index = s.Length - 1;
+            for (int i = 0; i < s.Length; i++)
             {
                 if (s[i] != ' ')
                 {
@@ -236,19 +246,9 @@ namespace BelroTo.Mod
                 }
             }
 
-            int left2 = s.Length - 1;
-            for (int i = 0; i < s.Length; i++)
+            if (end_index != -1)
             {
-                if (s[i] != ' ')
-                {
-                    left2 = i;
-                    break;
-                }
-            }
-
-            if (start_index != -1)
-            {
-                return s.Substring(left2, start_index + 1 - left2);
+                return s.Substring(start_index, end_index + 1 - start_index);
             }
             return "";
         }

@@ -1250,16 +1250,16 @@ namespace BelroTo.Mod
                 {
                     if (Helper.Name(prop).Contains("spawn_point"))
                     {
-                        uint a = 0xFFFFFF00;
+                        uint color = 0xFFFFFF00;
                         if (SelectedPropObject == prop)
                         {
-                            a = 0xFF00FF00;
+                            color = 0xFF00FF00;
                         }
                         else if (AdditionalPropsSelection.ContainsKey(prop))
                         {
-                            a = 0xFF00FFFF;
+                            color = 0xFF00FFFF;
                         }
-                        PropsHelper.SetArrowPosition(Helper.Name(prop) + "_" + prop.GetHashCode(), prop.Position, a, "/mod/helper/_spawn_point_visual");
+                        PropsHelper.SetArrowPosition(Helper.Name(prop) + "_" + prop.GetHashCode(), prop.Position, color, "/mod/helper/_spawn_point_visual");
                     }
                 }
             }

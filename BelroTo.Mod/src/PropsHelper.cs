@@ -201,9 +201,9 @@ namespace BelroTo.Mod
             }
             else if (ArrowPosition.ContainsKey(key))
             {
-                var a = ArrowPosition[key];
-                if(a.Scene != null)
-                    SuperKludge.RemoveEntity(a);
+                var arrow = ArrowPosition[key];
+                if(arrow.Scene != null)
+                    SuperKludge.RemoveEntity(arrow);
                 ArrowPosition.Remove(key);
             }
         }
@@ -564,9 +564,9 @@ namespace BelroTo.Mod
 
                 // Y is cleared from the vertex before the path frame is applied, because the path
                 // frame already carries it along the line.
-                var t40 = take.First().ReplaceTranslation(new Vector3(0, vert.Position.Y, 0));
+                var startFrameAtY = take.First().ReplaceTranslation(new Vector3(0, vert.Position.Y, 0));
 
-                var result = t40.LocalPos(vert.Position);
+                var result = startFrameAtY.LocalPos(vert.Position);
 
                 vert.Position = transform.ParentPos(result);
                 // The bent vertex is finally placed into the space of pos.
