@@ -105,8 +105,7 @@ namespace BelroTo.Mod
                 angle = Math.Min(angle, BendingLimit); 
                 if (blockMove.AimUpBones.TryGetValue(bone, out outVal))
                 {
-                    Quaternion identity = Quaternion.Identity;
-                    return identity.NLerp(outVal, angle / BendingLimit);
+                    return Quaternion.Identity.NLerp(outVal, angle / BendingLimit);
                 }
                 return Quaternion.Identity;
             }
@@ -115,8 +114,7 @@ namespace BelroTo.Mod
                 angle = Math.Max(angle, -BendingLimit);
                 if (blockMove.AimDownBones.TryGetValue(bone, out outVal))
                 {
-                    Quaternion identity = Quaternion.Identity;
-                    return identity.NLerp(outVal, -angle / BendingLimit);
+                    return Quaternion.Identity.NLerp(outVal, -angle / BendingLimit);
                 }
                 return Quaternion.Identity;
             }

@@ -179,8 +179,7 @@ namespace BelroTo.Mod
 			var ret = new float[r.Length];
 			for (var i = 0; i < r.Length; i++)
 			{
-				float rr = r[i];
-				ret[i] = Mathf.Clamp(rr, min, max);
+				ret[i] = Mathf.Clamp(r[i], min, max);
 			}
 			return ret;
 		}

@@ -48,8 +48,7 @@ namespace BelroTo.Mod
                 throw new IndexOutOfRangeException();
             }
 
-            int[][][] data = _modelExplodeData[meshId];
-            return data;
+            return _modelExplodeData[meshId];
         }
 
         private int[][][] CreateMeshExplodeData(int meshId)

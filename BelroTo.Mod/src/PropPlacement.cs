@@ -540,9 +540,8 @@ namespace BelroTo.Mod
                 PickTemplateList.Add(prop);
                 TextWidget lb = new TextWidget() { Text = s, TextSize = new Vector2(0.04f, 0.04f) };
                 lb.Size = new Vector2(0.2f, 0.1f);
-                var a = lb;
-                BelroTo.Game.GuiManager.AddWidget(a);
-                _propsSelectionLabels.Add(new Tuple<Prop, TextWidget>(prop, a));
+                BelroTo.Game.GuiManager.AddWidget(lb);
+                _propsSelectionLabels.Add(new Tuple<Prop, TextWidget>(prop, lb));
             }
             // Templates are placed on a circle around the camera. The radius grows with the count,
             // 6 + 2n, and the props are spaced evenly: with n = 4 the radius is 14 and they sit at
