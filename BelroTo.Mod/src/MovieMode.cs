@@ -105,9 +105,9 @@ namespace BelroTo.Mod
             }
         }
 
-        private void ReceiveSetTime(Dictionary<string, object> arg1, Player arg2, NetmsgConnection arg3)
+        private void ReceiveSetTime(Dictionary<string, object> args, Player sender, NetmsgConnection connection)
         {
-            float time = (float)arg1["time"];
+            float time = (float)args["time"];
 
             if (!Network.IsClient)
             {
@@ -143,17 +143,17 @@ namespace BelroTo.Mod
         }
 
 
-        private void ReceiveSetRecord(Dictionary<string, object> arg1, Player arg2, NetmsgConnection arg3)
+        private void ReceiveSetRecord(Dictionary<string, object> args, Player sender, NetmsgConnection connection)
         {
 
         }
 
 
-        private void ReceiveSetPlay(Dictionary<string, object> arg1, Player arg2, NetmsgConnection arg3)
+        private void ReceiveSetPlay(Dictionary<string, object> args, Player sender, NetmsgConnection connection)
         {
-            bool play = (bool)arg1["play"];
+            bool play = (bool)args["play"];
 
-            Gui.Message("receiving play: " + play + " from player " + arg2.Name);
+            Gui.Message("receiving play: " + play + " from player " + sender.Name);
 
             // server
             if (!Network.IsClient)
@@ -174,9 +174,9 @@ namespace BelroTo.Mod
             }
         }
 
-        private void ReceiveSelectNetworkActor(Dictionary<string, object> arg1, Player arg2, NetmsgConnection arg3)
+        private void ReceiveSelectNetworkActor(Dictionary<string, object> args, Player sender, NetmsgConnection connection)
         {
-            int agentId = (int)arg1["id"];
+            int agentId = (int)args["id"];
             Agent targetAgent = null;
             if (agentId >= 0)
             {
@@ -193,8 +193,8 @@ namespace BelroTo.Mod
                 if (targetAgent == null)
                 {
                     // deselect
-                    Gui.Message("player " + arg2.Name + "selects agent ");
-                    targetAgent = arg2.Agent;
+                    Gui.Message("player " + sender.Name + "selects agent ");
+                    targetAgent = sender.Agent;
                     if (targetAgent != null)
                     {
                         targetAgent.Player = null;
@@ -208,7 +208,7 @@ namespace BelroTo.Mod
                         // no horse control
                         return;
                     }
-                    Gui.Message("player " + arg2.Name + " selects agent " + targetAgent.Id+", actor: "+targetActor.Id);
+                    Gui.Message("player " + sender.Name + " selects agent " + targetAgent.Id+", actor: "+targetActor.Id);
                     if (targetActor == null)
                     {
                         return;
@@ -216,7 +216,7 @@ namespace BelroTo.Mod
                     if (targetAgent.Player == null)
                     {
 
-                        targetAgent.Player = arg2;
+                        targetAgent.Player = sender;
                         targetActor.ThisAgent = null;
                         // temporary remove stuff
                         List<ActorData> timetable = targetActor.Timetable;
@@ -234,7 +234,7 @@ namespace BelroTo.Mod
             }
             else
             {
-                string msg = (string)arg1["msg"];
+                string msg = (string)args["msg"];
                 // client
                 if (targetAgent == null)
                 {
@@ -789,10 +789,10 @@ namespace BelroTo.Mod
             }
         }
 
-        private void PlaceNewActor(Dictionary<string, object> arg1, Player arg2, NetmsgConnection arg3)
+        private void PlaceNewActor(Dictionary<string, object> args, Player sender, NetmsgConnection connection)
         {
 
-            PlaceNewActor((Transform)arg1["position"],_actorTemplates[(int)arg1["type"]]);
+            PlaceNewActor((Transform)args["position"],_actorTemplates[(int)args["type"]]);
         }
 
 
@@ -1078,10 +1078,10 @@ namespace BelroTo.Mod
 
 
 
-        private void ReceiveShowActorRing(Dictionary<string, object> arg1, Player arg2, NetmsgConnection arg3)
+        private void ReceiveShowActorRing(Dictionary<string, object> args, Player sender, NetmsgConnection connection)
         {
-            bool show = (bool)arg1["show"];
-            String msg = (string)arg1["msg"];
+            bool show = (bool)args["show"];
+            String msg = (string)args["msg"];
 
             if (!Network.IsClient)
             {
@@ -1091,7 +1091,7 @@ namespace BelroTo.Mod
                     return;
                 }
 
-                Transform target = (Transform)arg1["position"];
+                Transform target = (Transform)args["position"];
                 ShowSelectionActors(target, true);
                 foreach (Actor a in PickTemplateList)
                 {

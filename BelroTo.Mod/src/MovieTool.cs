@@ -904,13 +904,13 @@ namespace BelroTo.Mod
                     if (!isHorse)
                     {
                         // The nested call passes isHorse true, so it cannot recurse again.
-                        var tss = SpawnPreset(pos, null, true);
-                        tss.AlignSideways = true;
-                        tss.Creature[0] = new MovieActorCreature("/mod/characters/creatures/horses/Horse");
+                        var horseTrail = SpawnPreset(pos, null, true);
+                        horseTrail.AlignSideways = true;
+                        horseTrail.Creature[0] = new MovieActorCreature("/mod/characters/creatures/horses/Horse");
 
-                        tss.Models.Clear();
+                        horseTrail.Models.Clear();
 
-                        tss.Models.Add(new MovieActorModel(Helper.GetRandom(
+                        horseTrail.Models.Add(new MovieActorModel(Helper.GetRandom(
                                                                        Assets.GetMany<Model>(
                                                                                  "/mod/characters/creatures/horses/Models"
                                                                              , true)
@@ -919,7 +919,7 @@ namespace BelroTo.Mod
                                            bone = -1
                                        });
 
-                        tss.Models.Add(new MovieActorModel(Helper.GetRandom(
+                        horseTrail.Models.Add(new MovieActorModel(Helper.GetRandom(
                                                                        Assets
                                                                           .GetMany<Model>(
                                                                               "/mod/equipment/other/saddlevariations",
@@ -931,7 +931,7 @@ namespace BelroTo.Mod
                                            Rotation = new Vector3(180, 90, 87)
                                        });
 
-                        trail.AttachToMovieTrail = tss;
+                        trail.AttachToMovieTrail = horseTrail;
 
                         trail.AttachmentBone = 5;
                         trail.AttachmentOrigin = new Vector3(0, -.25f, -1);
@@ -948,7 +948,7 @@ namespace BelroTo.Mod
                             mp.p = mp.p + 1;
                         }
 
-                        data = MoviePointData.PointData(tss.Points[0]);
+                        data = MoviePointData.PointData(horseTrail.Points[0]);
                         data.Speed = 10;
                         data.StandAnimation[0] = new MovieActorAnimation(
                                                      "/mod/characters/creatures/horses/Animations/idle", 0)
@@ -960,7 +960,7 @@ namespace BelroTo.Mod
 
                         trail.Points.RemoveRange(1, trail.Points.Count - 1);
 
-                        return tss;
+                        return horseTrail;
                     }
 
             return trail;

@@ -1158,12 +1158,12 @@ namespace BelroTo.Mod
 										Recalculate();
 										CalculatePath();
 
-										var xa = SplitIntoMovieTransforms();
+										var pathSamples = SplitIntoMovieTransforms();
 
 										var good = true;
-										for (var index = i; index < xa.Count; index++)
+										for (var index = i; index < pathSamples.Count; index++)
 										{
-											var tuple = xa[index];
+											var tuple = pathSamples[index];
 											if (treeList.Any(x => (x - tuple.Item1.Translation.XY).LengthSqr() < 1))
 											{
 												good = false;
@@ -1172,7 +1172,7 @@ namespace BelroTo.Mod
 
 											// A candidate counts as good once the samples up to
 											// five past the moved waypoint are free of trees.
-											if (xa[index - 5].Item2 == data)
+											if (pathSamples[index - 5].Item2 == data)
 											{
 												break;
 											}
@@ -1223,13 +1223,13 @@ namespace BelroTo.Mod
 											Recalculate();
 											CalculatePath();
 
-											var xa = SplitIntoMovieTransforms();
-											var good = xa.IndexOf(xa.First(x =>
+											var pathSamples = SplitIntoMovieTransforms();
+											var good = pathSamples.IndexOf(pathSamples.First(x =>
 												x.Item2 == MoviePointData.PointData(Points[prevPointIndex])));
 
-											for (var index = i; index < xa.Count; index++)
+											for (var index = i; index < pathSamples.Count; index++)
 											{
-												pos = xa[index].Item1;
+												pos = pathSamples[index].Item1;
 												if (treeList.Any(x => (x - pos.Translation.XY).LengthSqr() < 1))
 												{
 													break;
@@ -1257,9 +1257,9 @@ namespace BelroTo.Mod
 								Recalculate();
 								CalculatePath();
 
-								var xxa = SplitIntoMovieTransforms();
+								var restoredSamples = SplitIntoMovieTransforms();
 
-								minimum = xxa.IndexOf(xxa.First(x =>
+								minimum = restoredSamples.IndexOf(restoredSamples.First(x =>
 									x.Item2 == MoviePointData.PointData(Points[nextPointIndex])));
 
 								DebugMessage.Add("WARNING: no solution found, BAD " + nextPointIndex + ", " + nextPoint2.p, GuiColor.Red);

@@ -313,14 +313,14 @@ namespace BelroTo.Mod
 
         public virtual Agent SpawnAgent(Transform pos)
         {
-            Agent a = SuperKludge.SpawnFighter(pos);
-            a.Player = this.Player;
+            Agent agent = SuperKludge.SpawnFighter(pos);
+            agent.Player = this.Player;
 
             HumanAgentData data = new HumanAgentData();
             Game.Message("Created HumanAgentData in PlayerData.SpawnAgent");
-            data.AssignAgent(a);
-            a.UserData = data;
-            return a;
+            data.AssignAgent(agent);
+            agent.UserData = data;
+            return agent;
         }
 
         public void Suicide()

@@ -547,14 +547,14 @@ namespace BelroTo.Mod
             // 6 + 2n, and the props are spaced evenly: with n = 4 the radius is 14 and they sit at
             // 0°, 90°, 180° and 270°, each turned to face the centre.
             int count = PickTemplateList.Count;
-            foreach (Prop spf in PickTemplateList)
+            foreach (Prop templateProp in PickTemplateList)
             {
-                int index = PickTemplateList.IndexOf(spf);
+                int index = PickTemplateList.IndexOf(templateProp);
                 float gap = 6 + (count) * 2;
                 float needle = (float)index / count * 360;
-                Transform ok = transform.Translate(new Vector3(Vector2.FromPolar(Mathf.Radians(needle), gap), 0));
-                ok = ok.LookAt(transform.Translation);
-                spf.Position = ok;
+                Transform placement = transform.Translate(new Vector3(Vector2.FromPolar(Mathf.Radians(needle), gap), 0));
+                placement = placement.LookAt(transform.Translation);
+                templateProp.Position = placement;
             }
             ToggleSpawnPoints();
             PressedKey = key;
@@ -1314,13 +1314,13 @@ namespace BelroTo.Mod
             }
         }
 
-        internal void ReplaceProps(string p1, string[] p2)
+        internal void ReplaceProps(string propName, string[] replacementNames)
         {
             foreach (var prop in World.Props)
             {
-                if (Helper.Name(prop) == p1)
+                if (Helper.Name(prop) == propName)
                 {
-                    if (p2 == null)
+                    if (replacementNames == null)
                     {
                         prop.Remove(false);
                         // A null replacement list removes only the first matching prop, then
@@ -1329,22 +1329,22 @@ namespace BelroTo.Mod
                     }
                     else
                     {
-                        float mathSen;
+                        float turnDegrees;
                         // A single number is read as a turn in degrees about the up axis. Any
                         // other list replaces each matching prop with a name picked at random from
                         // the list.
-                        if (p2.Count() == 1 && float.TryParse(p2[0], out mathSen))
+                        if (replacementNames.Count() == 1 && float.TryParse(replacementNames[0], out turnDegrees))
                         {
                             Transform replace = prop.Position;
-                            replace = replace.RotateUp(Mathf.Radians(mathSen));
+                            replace = replace.RotateUp(Mathf.Radians(turnDegrees));
                             prop.Position = replace;
                         }
                         else
                         {
-                            string selection = p2[new Random().Next(0, p2.Length)];
-                            Transform blimp = prop.Position;
+                            string selection = replacementNames[new Random().Next(0, replacementNames.Length)];
+                            Transform oldPosition = prop.Position;
                             prop.Remove(false);
-                            Prop restoreProp = SuperKludge.SpawnProp(blimp, selection);
+                            Prop restoreProp = SuperKludge.SpawnProp(oldPosition, selection);
                             Helper.SetColor(restoreProp.Entity, 0xFF0000FF);
                         }
                     }
@@ -1355,10 +1355,10 @@ namespace BelroTo.Mod
         internal void SelectPropsByName(string[] p)
         {
             SelectProp(null);
-            List<string> jj = p.ToList();
+            List<string> names = p.ToList();
             foreach (Prop prop in World.Props)
             {
-                if (jj.Contains(Helper.Name(prop)))
+                if (names.Contains(Helper.Name(prop)))
                 {
                     SelectProp(prop, true, true);
                 }

@@ -418,9 +418,9 @@ namespace BelroTo.Mod
         internal static Prop SpawnTempProp(Transform pos, string p)
         {
 
-            Prop e = SuperKludge.SpawnProp(pos, p);
-            TempProp.Add(e);
-            return e;
+            Prop prop = SuperKludge.SpawnProp(pos, p);
+            TempProp.Add(prop);
+            return prop;
         }
 
         internal static void RemoveTempProps()
@@ -679,27 +679,27 @@ namespace BelroTo.Mod
         /// </summary>
         public static Entity CreateEntity()
         {
-            Entity a = new Entity
+            Entity entity = new Entity
             {
                 Scene = World.Scene
             };
             var mdl = new Model();
             mdl.AddLod(new Vector2(0, 100000));
-            a.AddModelInstance(mdl, Transform.Identity);
+            entity.AddModelInstance(mdl, Transform.Identity);
 
-            return a;
+            return entity;
         }
 
         public static Entity CreateEntity(Mesh mesh, Material material = null, uint color = uint.MaxValue)
         {
-            Entity a = CreateEntity();
+            Entity entity = CreateEntity();
             // Uses the default core material when none is given.
-            a.GetModelInstanceModel(0).AddPart(0, mesh, material ?? Assets.Get<Material>(@"/core/default"), color);
-            a.GetModelInstanceModel(0).EndUpdate(ModelUpdateFlags.Lods);
+            entity.GetModelInstanceModel(0).AddPart(0, mesh, material ?? Assets.Get<Material>(@"/core/default"), color);
+            entity.GetModelInstanceModel(0).EndUpdate(ModelUpdateFlags.Lods);
 
-            a.EndUpdate(EntityUpdateFlags.ModelInstances);
+            entity.EndUpdate(EntityUpdateFlags.ModelInstances);
 
-            return a;
+            return entity;
         }
     }
 }
