@@ -43,9 +43,9 @@ namespace BelroTo.Mod
             // simplified body.
             if (!Network.IsClient)
             {
-                GetLength();
+                MeasureLength();
 
-                // The loaded body is dropped after measuring, so GetLength must run before this
+                // The loaded body is dropped after measuring, so MeasureLength must run before this
                 // line.
                 Body = new Body();
                 // If no convex geometry was found, EffectiveLength stays at float.MinValue and the
@@ -75,7 +75,7 @@ namespace BelroTo.Mod
         /// Measures along Y across all convex parts: EffectiveLength is the highest point and
         /// Length is the full span. Parts that are not convex are skipped.
         /// </summary>
-        private void GetLength()
+        private void MeasureLength()
         {
             var maxLength = float.MinValue;
             var minLength = float.MaxValue;

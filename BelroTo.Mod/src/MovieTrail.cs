@@ -1224,7 +1224,7 @@ namespace BelroTo.Mod
 											CalculatePath();
 
 											var pathSamples = SplitIntoMovieTransforms();
-											var good = pathSamples.IndexOf(pathSamples.First(x =>
+											var prevPointSampleIndex = pathSamples.IndexOf(pathSamples.First(x =>
 												x.Item2 == MoviePointData.PointData(Points[prevPointIndex])));
 
 											for (var index = i; index < pathSamples.Count; index++)
@@ -1235,7 +1235,7 @@ namespace BelroTo.Mod
 													break;
 												}
 
-												if (index >= (good + 5))
+												if (index >= (prevPointSampleIndex + 5))
 												{
 													DebugMessage.Add("added middle point, MEH " + prevPointIndex);
 													restart = true;
