@@ -2461,7 +2461,7 @@ namespace BelroTo.Mod
                         // point's heading faces away from the previous point, along the direction
                         // of travel.
                         transform = transform.LookAt(new Vector3(actor.Points.Last().p, actor.Points.Last().HeightOverride));
-                        transform = transform.RotateUp(3.1415927f);
+                        transform = transform.RotateUp(Mathf.PI);
                     }
                     else if (setTime)
                     {

@@ -34,7 +34,7 @@ namespace BelroTo.Mod
 			colors[0] = 4294901760U;
 			colors[1] = 4278255360U;
 			colors[2] = 4278190335U;
-			colors[3] = 4294967295U;
+			colors[3] = uint.MaxValue;
 			for (int index = 0; index < cursor.Length; ++index)
 			{
 				cursor[index].Scene = World.Scene;

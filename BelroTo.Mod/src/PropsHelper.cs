@@ -588,17 +588,17 @@ namespace BelroTo.Mod
             }
             uint[] ty =
             {
-                        (uint)(MathHelper.GetRandomNumber(2) == 0 ? 0 : 4294967295),
+                        (uint)(MathHelper.GetRandomNumber(2) == 0 ? 0 : uint.MaxValue),
 
 
-                    (uint)(MathHelper.GetRandomNumber(0, 4294967295)),
-                    (uint)(MathHelper.GetRandomNumber(0, 4294967295)),
-                    (uint)(MathHelper.GetRandomNumber(0, 4294967295)),
-                    (uint)(MathHelper.GetRandomNumber(0, 4294967295)),
-                    (uint)(MathHelper.GetRandomNumber(0, 4294967295)),
-                    (uint)(MathHelper.GetRandomNumber(0, 4294967295)),
-                    (uint)(MathHelper.GetRandomNumber(0, 4294967295)),
-                    (uint)(MathHelper.GetRandomNumber(0, 4294967295)),
+                    (uint)(MathHelper.GetRandomNumber(0, uint.MaxValue)),
+                    (uint)(MathHelper.GetRandomNumber(0, uint.MaxValue)),
+                    (uint)(MathHelper.GetRandomNumber(0, uint.MaxValue)),
+                    (uint)(MathHelper.GetRandomNumber(0, uint.MaxValue)),
+                    (uint)(MathHelper.GetRandomNumber(0, uint.MaxValue)),
+                    (uint)(MathHelper.GetRandomNumber(0, uint.MaxValue)),
+                    (uint)(MathHelper.GetRandomNumber(0, uint.MaxValue)),
+                    (uint)(MathHelper.GetRandomNumber(0, uint.MaxValue)),
                     (uint)(MathHelper.GetRandomNumber(0, 4294967295))
             };
             for (int l = 0; l < model.LodCount; ++l)
