@@ -52,10 +52,10 @@ namespace BelroTo.Mod
 			int resolution = terrainTile.Resolution - 1;
 
 			float baseTileSize = World.Scene.Terrain.TileSize / resolution;
-			float minX = polygon.Vertices.Min(vector3 => vector3.X);
-			float minY = polygon.Vertices.Min(vector3 => vector3.Y);
-			float maxX = polygon.Vertices.Max(vector3 => vector3.X);
-			float maxY = polygon.Vertices.Max(vector3 => vector3.Y);
+			float minX = polygon.Vertices.Min(point => point.X);
+			float minY = polygon.Vertices.Min(point => point.Y);
+			float maxX = polygon.Vertices.Max(point => point.X);
+			float maxY = polygon.Vertices.Max(point => point.Y);
 
 			bool onlyOneTerrainTile = TerrainHelper.GetTerrainTile(new Vector2(minX, minY)).Equals(startingPoint) && TerrainHelper.GetTerrainTile(new Vector2(maxX, maxY)).Equals(startingPoint);
 
@@ -267,25 +267,25 @@ namespace BelroTo.Mod
 
 					validTriPolygon.SortClockwise(center);
 
-					List<Vector3> targetedVectors = validTriPolygon.Vertices.Select(vector3 =>
+					List<Vector3> targetedVectors = validTriPolygon.Vertices.Select(point =>
 					{
-						vector3.Z = TerrainHelper.GetGroundHeight(World.Scene, vector3) + alt;
-						return vector3;
+						point.Z = TerrainHelper.GetGroundHeight(World.Scene, point) + alt;
+						return point;
 					}).ToList();
 
 					vertexIndices = new int[targetedVectors.Count];
 
 					for (int i = 0; i < targetedVectors.Count; i++)
 					{
-						Vector3 vector3 = targetedVectors[i];
+						Vector3 point = targetedVectors[i];
 
-						if (!newVertices.TryGetValue(vector3.XY, out vertexIndices[i]))
+						if (!newVertices.TryGetValue(point.XY, out vertexIndices[i]))
 						{
 							vertices.Add(new MeshVertex()
 							{
-								Position = vector3,
+								Position = point,
 								Color = uint.MaxValue,
-								UV = uv == 0 ? Vector2.Zero : uv > 0 ? new Vector2(((vector3.X - minX) / uvScale * uv), ((vector3.Y - minY) / uvScale * uv)) : new Vector2(vector3.X / -uv, vector3.Y / -uv)
+								UV = uv == 0 ? Vector2.Zero : uv > 0 ? new Vector2(((point.X - minX) / uvScale * uv), ((point.Y - minY) / uvScale * uv)) : new Vector2(point.X / -uv, point.Y / -uv)
 							});
 
 							vertexIndices[i] = newPointCounter++;
@@ -332,10 +332,10 @@ namespace BelroTo.Mod
 		/// </summary>
 		public static TReturnType CreateBorderMarker<TReturnType>(Polygon polygon, uint color, float alt = .1f, float borderSize = 1.1f, float uv = 0f, bool falloff = true, List<bool> hiddenPoints = null, float startLod = 0f) where TReturnType : ScriptingObject
 		{
-			float minX = polygon.Vertices.Min(vector3 => vector3.X);
-			float minY = polygon.Vertices.Min(vector3 => vector3.Y);
-			float maxX = polygon.Vertices.Max(vector3 => vector3.X);
-			float maxY = polygon.Vertices.Max(vector3 => vector3.Y);
+			float minX = polygon.Vertices.Min(point => point.X);
+			float minY = polygon.Vertices.Min(point => point.Y);
+			float maxX = polygon.Vertices.Max(point => point.X);
+			float maxY = polygon.Vertices.Max(point => point.Y);
 
 			List<MeshVertex> meshVertices = new List<MeshVertex>();
 			List<uint> meshIndices = new List<uint>();
@@ -452,10 +452,10 @@ namespace BelroTo.Mod
 				return null;
 			}
 
-			float minX = line.Min(vector3 => vector3.X);
-			float minY = line.Min(vector3 => vector3.Y);
-			float maxX = line.Max(vector3 => vector3.X);
-			float maxY = line.Max(vector3 => vector3.Y);
+			float minX = line.Min(point => point.X);
+			float minY = line.Min(point => point.Y);
+			float maxX = line.Max(point => point.X);
+			float maxY = line.Max(point => point.Y);
 
 			List<MeshVertex> meshVertices = new List<MeshVertex>();
 			List<uint> meshIndices = new List<uint>();
@@ -537,10 +537,10 @@ namespace BelroTo.Mod
 			int resolution = World.Scene.Terrain.GetTile(Vector2Int.Zero).Resolution - 1;
 
 			float baseTileSize = World.Scene.Terrain.TileSize / resolution;
-			float minX = polygon.Vertices.Min(vector3 => vector3.X);
-			float minY = polygon.Vertices.Min(vector3 => vector3.Y);
-			float maxX = polygon.Vertices.Max(vector3 => vector3.X);
-			float maxY = polygon.Vertices.Max(vector3 => vector3.Y);
+			float minX = polygon.Vertices.Min(point => point.X);
+			float minY = polygon.Vertices.Min(point => point.Y);
+			float maxX = polygon.Vertices.Max(point => point.X);
+			float maxY = polygon.Vertices.Max(point => point.Y);
 
 			// Snaps the bounds to the terrain-pixel grid measured from the map's minimum corner.
 			// Example: with MinCorner.X = 0, baseTileSize = 2 and minX = 7.3, gridMinX becomes 6.
@@ -631,9 +631,9 @@ namespace BelroTo.Mod
 
 					// Like the newer version, this sorts around the average and fans from the
 					// first point. Every face here has its own vertices, with no sharing.
-					List<Vector3> targetedVectors = newPolygon.Vertices.Select(vector3 => {
-						vector3.Z = TerrainHelper.GetGroundHeight(World.Scene, vector3) + alt;
-						return vector3;
+					List<Vector3> targetedVectors = newPolygon.Vertices.Select(point => {
+						point.Z = TerrainHelper.GetGroundHeight(World.Scene, point) + alt;
+						return point;
 					}).ToList();
 
 					for (int i = 1; i < targetedVectors.Count - 1; i++)

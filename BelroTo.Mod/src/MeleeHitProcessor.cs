@@ -32,16 +32,16 @@ namespace BelroTo.Mod
         protected float CalculateSpeedBonus(Agent target, Agent source)
         {
             // Velocity of both objects
-            Vector3 v2 = target.Velocity;
+            Vector3 targetVelocity = target.Velocity;
             // The speed is relative, so a target moving with the attacker yields no bonus.
-            Vector3 v1 = source.Velocity - v2; //Speed of the attacker relative to the target
+            Vector3 relativeVelocity = source.Velocity - targetVelocity; //Speed of the attacker relative to the target
 
             // Ideal direction of the object to receive the highest amount of damage
             Vector3 optimalHitDir = CalculateIdealDirection(target, source);
 
             // Calculate the speed at which the object was moving in the ideal direction
             // By calculating the dot with the ideal direction vector
-            float speedSameDir = v1.Dot(optimalHitDir);
+            float speedSameDir = relativeVelocity.Dot(optimalHitDir);
 
             // Each unit of closing speed along the ideal direction adds 10%. Example: 5 units
             // gives 1.5. Moving away can drive the result below 1 or negative.

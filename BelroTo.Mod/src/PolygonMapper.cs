@@ -17,7 +17,7 @@ namespace BelroTo.Mod
         {
             return new PolygonDto()
             {
-                Vertices = polygon.Vertices.Select((vector3) => vector3.MapToPoint()).ToList()
+                Vertices = polygon.Vertices.Select((vertex) => vertex.MapToPoint()).ToList()
             };
         }
     }
