@@ -116,12 +116,12 @@ namespace BelroTo.Mod
                             HitShield(sourceData, targetData, totalMult);
                             if (IsRewardableAction(source, target))
                             {
-                                QuestEventHandler server = QuestEvents;
+                                QuestEventHandler questEvents = QuestEvents;
                                 // With no quest handler the method returns here, which ends the
                                 // hit just as the return below does.
-                                if (server == null)
+                                if (questEvents == null)
                                     return;
-                                server.OnAgentBlocked(target, true);
+                                questEvents.OnAgentBlocked(target, true);
                             }
                             return;
                         }

@@ -137,8 +137,8 @@ namespace BelroTo.Mod
                     }
                     else
                     {
-                        var clor = Grass.GetMaterialColorAtPosition(material, props[propId].Transform.Translation);
-                        model.AddPart(lodId, itemMesh, material, clor);
+                        var color = Grass.GetMaterialColorAtPosition(material, props[propId].Transform.Translation);
+                        model.AddPart(lodId, itemMesh, material, color);
                     }
                 }
             }

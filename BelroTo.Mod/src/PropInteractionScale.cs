@@ -43,8 +43,8 @@ namespace BelroTo.Mod
 				Transform transform = Transform.Identity;
 				// The cube is built at a fifth of the arrow size so the arrows still stick out of
 				// it.
-				Vector3 vector3 = new Vector3(index == 3 ? 0.2f : 1f);
-				cur.SetModelInstanceTransform(modelIndex, transform.Scale(vector3));
+				Vector3 scaling = new Vector3(index == 3 ? 0.2f : 1f);
+				cur.SetModelInstanceTransform(modelIndex, transform.Scale(scaling));
 				Helper.SetColor(cursor[index], colors[index]);
 			}
 			BattleEvent.BattleFrameStarted(Update);
@@ -81,8 +81,8 @@ namespace BelroTo.Mod
 					{
 						IEnumerable<Vector3> source = selected.Select(x => x.Position.Translation);
 						Vector3 averagePos = new Vector3();
-						foreach (Vector3 vector3 in source)
-							averagePos += vector3;
+						foreach (Vector3 position in source)
+							averagePos += position;
 						averagePos /= selected.Count;
 						_newPos = new Transform(averagePos).ClearScaling();
 					}
@@ -120,8 +120,8 @@ namespace BelroTo.Mod
 				Entity cur = cursor[index];
 				int modelIndex = 0;
 				Transform transform = Transform.Identity;
-				Vector3 vector3 = new Vector3(index == 3 ? arrowScale * 0.2f : arrowScale);
-				cur.SetModelInstanceTransform(modelIndex, transform.Scale(vector3));
+				Vector3 scaling = new Vector3(index == 3 ? arrowScale * 0.2f : arrowScale);
+				cur.SetModelInstanceTransform(modelIndex, transform.Scale(scaling));
 				cursor[index].EndUpdate(EntityUpdateFlags.ModelInstanceTransform);
 			}
 		}

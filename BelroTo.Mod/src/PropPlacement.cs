@@ -479,13 +479,13 @@ namespace BelroTo.Mod
 
         private void MeasureDistance()
         {
-            Transform cgp = Helper.GetCameraGroundPoint(false, true);
-            Measure.Add(cgp);
+            Transform groundPoint = Helper.GetCameraGroundPoint(false, true);
+            Measure.Add(groundPoint);
             // The hash is taken before the transform is grounded, so the arrow name matches the
             // one that ClearMeasureDistance builds from the stored transform.
-            int yt = cgp.GetHashCode();
-            cgp = cgp.GetAlignedToGround().TurnPositionUpright();
-            PropsHelper.SetArrowPosition("measurepoint" + yt, cgp, 0xFFFF0000, "palisade_single");
+            int yt = groundPoint.GetHashCode();
+            groundPoint = groundPoint.GetAlignedToGround().TurnPositionUpright();
+            PropsHelper.SetArrowPosition("measurepoint" + yt, groundPoint, 0xFFFF0000, "palisade_single");
             // The points are treated as a closed loop, and the last point is measured back to the
             // first. IndexOf returns the first equal transform, so a point measured twice reports
             // from its first copy.

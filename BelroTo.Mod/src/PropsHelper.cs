@@ -241,10 +241,10 @@ namespace BelroTo.Mod
             Vector3 triangleNormal = new Vector3();
 
             bool CheckedSuccessfully = false;
-            for (int mii = 0; mii < entity.ModelInstanceCount; ++mii)
+            for (int modelIndex = 0; modelIndex < entity.ModelInstanceCount; ++modelIndex)
             {
-                Transform mit = entity.GetModelInstanceTransform(mii);
-                Model model = entity.GetModelInstanceModel(mii);
+                Transform modelTransform = entity.GetModelInstanceTransform(modelIndex);
+                Model model = entity.GetModelInstanceModel(modelIndex);
 
                 for (int i = 0; i < model.LodCount; ++i)
                 {
@@ -262,9 +262,9 @@ namespace BelroTo.Mod
                             // Vertices go from model-instance space into entity space, then into
                             // world space through the entity position. This order matches the
                             // nesting of the transforms.
-                            a = mit.ParentPos(a);
-                            b = mit.ParentPos(b);
-                            c = mit.ParentPos(c);
+                            a = modelTransform.ParentPos(a);
+                            b = modelTransform.ParentPos(b);
+                            c = modelTransform.ParentPos(c);
 
                             a = entity.Position.ParentPos(a);
                             b = entity.Position.ParentPos(b);
@@ -286,7 +286,7 @@ namespace BelroTo.Mod
                                     triangleNormal = normal;
                                     // Reports the model instance that holds the nearest hit, or -1
                                     // when no triangle was hit.
-                                    modelInt = mii;
+                                    modelInt = modelIndex;
                                 }
                             }
 
