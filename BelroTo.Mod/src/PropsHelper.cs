@@ -588,7 +588,7 @@ namespace BelroTo.Mod
             }
             uint[] ty =
             {
-                        (uint)(MathHelper.GetRandomNumber(2) == 0 ? 0 : uint.MaxValue),
+                        MathHelper.GetRandomNumber(2) == 0 ? 0 : uint.MaxValue,
 
 
                     (uint)(MathHelper.GetRandomNumber(0, uint.MaxValue)),
