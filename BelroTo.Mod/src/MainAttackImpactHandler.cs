@@ -38,7 +38,7 @@ namespace BelroTo.Mod {
 
             Agent.PlayAction(1, ((MainCombatAttackStance)Stance).ImpactAction);
             // A blocked or stopped swing costs 0.1 balance.
-            Stamina.DrainBalance(0.1f, 0f, true);
+            Stamina.DrainBalance(MainCombatSystem.AttackImpactBalanceDrain, 0f, true);
 
             Action = CombatAction.AttackImpact;
 

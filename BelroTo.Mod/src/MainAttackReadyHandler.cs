@@ -107,7 +107,7 @@ internal class MainAttackReadyHandler : AbstractMainCombatActionHandler
     private void StartReadying(float speed)
     {
         SetCollisions(false);
-        Stamina.DrainStaminaCheck(0.003f, true);
+        Stamina.DrainStaminaCheck(MainCombatSystem.AttackReadyStaminaDrain, true);
         var stance = (MainCombatAttackStance)Stance;
         // Sent to all except this agent, since the local side plays the action itself.
         Agent.PlayAction(1, stance.ReadyAction, AgentActionNetworkMode.NetworkMode_AllExceptMe, speed);

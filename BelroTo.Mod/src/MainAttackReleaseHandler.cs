@@ -106,7 +106,7 @@ namespace BelroTo.Mod {
 
             BelroTo.Game.LogicCombat.CombatEvents.InvokeAgentReleasedAttack(Agent);
 
-            Stamina.DrainStaminaCheck(0.001f, true, false);
+            Stamina.DrainStaminaCheck(MainCombatSystem.AttackReleaseStaminaDrain, true, false);
 
             InActiveAttack = true;
 

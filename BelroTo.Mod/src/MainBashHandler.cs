@@ -36,8 +36,8 @@ internal class MainBashHandler : AbstractMainCombatActionHandler
     public void StartBash()
     {
         Agent.PlayAction(1, WeaponSystem.Bash, AgentActionNetworkMode.NetworkMode_AllExceptMe, CombatHelper.CalculateStaminaSpeedMultiplier(Agent.Get<HumanAgentData>(), 0.8f));
-        Stamina.DrainStaminaCheck(0.003f, true);
-        Stamina.DrainBalance(0.2f, 0f, true);
+        Stamina.DrainStaminaCheck(MainCombatSystem.BashStaminaDrain, true);
+        Stamina.DrainBalance(MainCombatSystem.BashBalanceDrain, 0f, true);
         SetCollisions(false);
         Action = CombatAction.Bash;
         ActionFinished = false;

@@ -22,8 +22,8 @@ internal class MainBashStaggerHandler : AbstractMainCombatActionHandler
         Agent.PlayAction(1, WeaponSystem.BashStagger, AgentActionNetworkMode.NetworkMode_AllExceptMe, CombatHelper.CalculateStaminaSpeedMultiplier(Agent.Get<HumanAgentData>(), 0.85f));
         Action = CombatAction.BashedStagger;
         SetCollisions(false);
-        Stamina.DrainBalance(0.8f, 0, true);
-        Stamina.DrainStaminaCheck(0.1f, true, true);
+        Stamina.DrainBalance(MainCombatSystem.BashedStaggerBalanceDrain, 0, true);
+        Stamina.DrainStaminaCheck(MainCombatSystem.BashedStaggerStaminaDrain, true, true);
         // The extra 0.3 upward velocity lifts the agent slightly so the push is not lost to ground
         // friction.
         if (strength > 0)

@@ -42,8 +42,8 @@ internal class MainKickHandler : AbstractMainCombatActionHandler
     public void StartKick()
     {
         Agent.PlayAction(1, WeaponSystem.Kick, AgentActionNetworkMode.NetworkMode_AllExceptMe, CombatHelper.CalculateStaminaSpeedMultiplier(Agent.Get<HumanAgentData>(), 0.8f));
-        Stamina.DrainBalance(0.5f, 0, true);
-        Stamina.DrainStaminaCheck(0.002f, true);
+        Stamina.DrainBalance(MainCombatSystem.KickBalanceDrain, 0, true);
+        Stamina.DrainStaminaCheck(MainCombatSystem.KickStaminaDrain, true);
         Action = CombatAction.Kick;
         ActionFinished = false;
         IntendedAction = CombatAction.Null;

@@ -22,8 +22,8 @@ internal class MainKickStaggerHandler : AbstractMainCombatActionHandler
     {
         SetCollisions(false);
         Agent.PlayAction(1, WeaponSystem.KickStagger, AgentActionNetworkMode.NetworkMode_AllExceptMe, CombatHelper.CalculateStaminaSpeedMultiplier(Agent.Get<HumanAgentData>(), 0.8f));
-        Stamina.DrainBalance(1f, 0f, true);
-        Stamina.DrainStaminaCheck(0.03f, true, true);
+        Stamina.DrainBalance(MainCombatSystem.KickedStaggerBalanceDrain, 0f, true);
+        Stamina.DrainStaminaCheck(MainCombatSystem.KickedStaggerStaminaDrain, true, true);
         Action = CombatAction.KickedStagger;
         // Knockback only when strength is positive; the 0.3 upward part lifts the agent off the
         // ground slightly.

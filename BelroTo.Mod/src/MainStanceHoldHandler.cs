@@ -13,7 +13,7 @@ namespace BelroTo.Mod
         public override void Update(float time)
         {
             // Holding a stance slowly costs stamina in proportion to elapsed time.
-            Stamina.DrainStaminaCheck(0.0001f * time);
+            Stamina.DrainStaminaCheck(MainCombatSystem.HoldStanceStaminaDrain * time);
 
             // No intended action: an offensive stance moves straight into readying its attack, any
             // other stance drops to idle.

@@ -36,8 +36,8 @@ namespace BelroTo.Mod
             Agent.PlayAction(1, action, AgentActionNetworkMode.All, animSpeed);
             // Stamina and balance losses both scale with damage, e.g. 20 damage drains 0.01
             // stamina and 0.4 balance.
-            Stamina.DrainStaminaCheck(0.0005f * damage);
-            Stamina.DrainBalance(0.02f * damage, 0f, true);
+            Stamina.DrainStaminaCheck(MainCombatSystem.DamagedStaminaDrain * damage);
+            Stamina.DrainBalance(MainCombatSystem.HurtBalanceDrainPerHp * damage, 0f, true);
             SetCollisions(false);
         }
 

@@ -86,7 +86,7 @@ namespace BelroTo.Mod
                           + (data.CombatSkills[0] - 1) * 3;
             var speed = CalcSpeedOfSwitch(WeaponPosition, stance, 2, balance) * CombatHelper.CalculateStaminaSpeedMultiplier(data, .9f);
             SuperKludge.PlayAgentAction(Agent, 1, stance.SwitchAction, 0, speed);
-            Stamina.DrainStaminaCheck(.005f);
+            Stamina.DrainStaminaCheck(MainCombatSystem.StanceSwitchStaminaDrain);
 
             NextStance = stance;
             Action = CombatAction.StanceSwitch;
