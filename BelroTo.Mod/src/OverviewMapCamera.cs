@@ -210,14 +210,14 @@ namespace BelroTo.Mod
         {
             // The tilt is reapplied to every new Transform, so each position change must go
             // through RotateCamera or the view loses its angle.
-            Transform tmp = TransformHelper.RotateAroundVector(t, Vector3.Right, Mathf.Radians(_cameraAngle), false);
+            Transform rotated = TransformHelper.RotateAroundVector(t, Vector3.Right, Mathf.Radians(_cameraAngle), false);
 
             // Extra rotation applies only when an up direction of usable length was given and Z
             // rotation was enabled.
             if (_upDirection.LengthSqr() > 0.1f && _allowZRotation)
-                tmp = tmp.ReplaceRotation(Quaternion.FromVectors(_rightDirection.Normalize(), tmp.Forward, _upDirection.Normalize()));
+                rotated = rotated.ReplaceRotation(Quaternion.FromVectors(_rightDirection.Normalize(), rotated.Forward, _upDirection.Normalize()));
 
-            return tmp;
+            return rotated;
         }
 
         public static void TargetAt(Vector3 target)
@@ -232,8 +232,8 @@ namespace BelroTo.Mod
 
             Vector3 new_pos = target + up_dir * t;
 
-            Transform tra = new Transform(new Vector3(new_pos.X, new_pos.Y, new_pos.Z));
-            Camera.CameraOverride = RotateCamera(tra);
+            Transform transform = new Transform(new Vector3(new_pos.X, new_pos.Y, new_pos.Z));
+            Camera.CameraOverride = RotateCamera(transform);
         }
     }
 }

@@ -480,12 +480,12 @@ namespace BelroTo.Mod
                 // Locate the angle closest to the result of the last angle calculation that was generated.
                 foreach (var t in points)
                 {
-                    var temp = AngleValue(pt1.X, pt1.Y, t.X, t.Y);
+                    var candidateAngle = AngleValue(pt1.X, pt1.Y, t.X, t.Y);
 
                     // if this angle is larger than the last angle, but smaller than any other found, store it
-                    if (temp >= previousAngle && temp < angle)
+                    if (candidateAngle >= previousAngle && candidateAngle < angle)
                     {
-                        angle = temp;
+                        angle = candidateAngle;
                         pt2 = t;
                     }
                 }
