@@ -102,17 +102,17 @@ namespace BelroTo.Mod
         /// </summary>
         public override bool ClientInput(float time)
         {
-            var _Data = AgentExtension.Get<HumanAgentData>(Agent).Combat;
+            var combatData = AgentExtension.Get<HumanAgentData>(Agent).Combat;
 
             var density = 0.01f;
             var inputAttack_Pressed = PlayerControl.Attack;
-            var inputAttack = _Data.PrevAttack;
+            var inputAttack = combatData.PrevAttack;
             var inputDefend_Pressed = PlayerControl.Defend;
-            var inputDefend = _Data.PrevDefend;
+            var inputDefend = combatData.PrevDefend;
             var inputKick_Pressed = PlayerControl.Kick;
-            var inputKick = _Data.PrevKick;
+            var inputKick = combatData.PrevKick;
             var inputParry_Pressed = PlayerControl.Bash;
-            var inputParry = _Data.PrevBash;
+            var inputParry = combatData.PrevBash;
 
             // While not switching stance, InputPosition decays toward zero by at most density per
             // call; a length below density is removed in one step, so it never overshoots past
@@ -162,7 +162,7 @@ namespace BelroTo.Mod
             // then kick and bash. Only the first match sets intent this frame.
             if (inputAttack_Pressed && !inputAttack && intentedAttack != null)
             {
-                _Data.SetIntendedAction(CombatAction.AttackReady, intentedAttack.InputAngle);
+                combatData.SetIntendedAction(CombatAction.AttackReady, intentedAttack.InputAngle);
             }
             else if (inputAttack_Pressed && intentedAttack != null && inputKick && !inputKick_Pressed)
             {
@@ -171,7 +171,7 @@ namespace BelroTo.Mod
                     // No change to intent, set it to current stance
                     intentedAttack = CombatHelper.GetMoveByAngle(WeaponSystem.Attacks, Stance.InputAngle);
                 }
-                _Data.SetIntendedAction(CombatAction.AttackReady, intentedAttack.InputAngle);
+                combatData.SetIntendedAction(CombatAction.AttackReady, intentedAttack.InputAngle);
             }
             else if (inputAttack_Pressed && intentedAttack != null && inputParry && !inputParry_Pressed)
             {
@@ -180,11 +180,11 @@ namespace BelroTo.Mod
                     // No change to intent, set it to current stance
                     intentedAttack = CombatHelper.GetMoveByAngle(WeaponSystem.Attacks, Stance.InputAngle);
                 }
-                _Data.SetIntendedAction(CombatAction.AttackReady, intentedAttack.InputAngle);
+                combatData.SetIntendedAction(CombatAction.AttackReady, intentedAttack.InputAngle);
             }
             else if (inputDefend_Pressed && !inputDefend && intendedDefense != null)
             {
-                _Data.SetIntendedAction(CombatAction.DefendRaise, intendedDefense.InputAngle);
+                combatData.SetIntendedAction(CombatAction.DefendRaise, intendedDefense.InputAngle);
             }
             else if (inputDefend_Pressed && intendedDefense != null && inputKick && !inputKick_Pressed)
             {
@@ -193,7 +193,7 @@ namespace BelroTo.Mod
                     // No change to intent, set it to current stance
                     intendedDefense = (MainCombatDefendStance)CombatHelper.GetMoveByAngle<CombatMove>(WeaponSystem.RightMouseActions, Stance.InputAngle);
                 }
-                _Data.SetIntendedAction(CombatAction.DefendRaise, intendedDefense.InputAngle);
+                combatData.SetIntendedAction(CombatAction.DefendRaise, intendedDefense.InputAngle);
             }
             else if (inputDefend_Pressed && intendedDefense != null && inputParry && !inputParry_Pressed)
             {
@@ -202,15 +202,15 @@ namespace BelroTo.Mod
                     // No change to intent, set it to current stance
                     intendedDefense = (MainCombatDefendStance)CombatHelper.GetMoveByAngle<CombatMove>(WeaponSystem.RightMouseActions, Stance.InputAngle);
                 }
-                _Data.SetIntendedAction(CombatAction.DefendRaise, intendedDefense.InputAngle);
+                combatData.SetIntendedAction(CombatAction.DefendRaise, intendedDefense.InputAngle);
             }
             else if (inputDefend_Pressed && !inputDefend)
             {
-                _Data.SetIntendedAction(CombatAction.DefendRaise, CombatHelper.Invert(angle, invertXDef, invertYDef));
+                combatData.SetIntendedAction(CombatAction.DefendRaise, CombatHelper.Invert(angle, invertXDef, invertYDef));
             }
             else if (inputAttack_Pressed && inputAttack && IntendedAction == CombatAction.AttackReady && !inputMod && offensive && (intentedAttack != intendedStance) && intentedAttack != null)
             {
-                _Data.SetIntendedAction(CombatAction.AttackReady, intentedAttack.InputAngle);
+                combatData.SetIntendedAction(CombatAction.AttackReady, intentedAttack.InputAngle);
             }
             else if (!inputAttack_Pressed && inputAttack)
             {
@@ -219,21 +219,21 @@ namespace BelroTo.Mod
                     var intent = intendedStance == null || offensive ? intendedDefense : (MainCombatDefendStance)CombatHelper.GetMoveByAngle<CombatMove>(WeaponSystem.RightMouseActions, intendedStance.InputAngle);
                     if (intent == null)
                     {
-                        _Data.SetIntendedAction(CombatAction.Null, -1);
+                        combatData.SetIntendedAction(CombatAction.Null, -1);
                     }
                     else if (intent != intendedStance)
                     {
-                        _Data.SetIntendedAction(CombatAction.DefendRaise, intent.InputAngle);
+                        combatData.SetIntendedAction(CombatAction.DefendRaise, intent.InputAngle);
                     }
                 }
                 else
                 {
-                    _Data.SetIntendedAction(CombatAction.Null, -1);
+                    combatData.SetIntendedAction(CombatAction.Null, -1);
                 }
             }
             else if (inputDefend_Pressed && inputDefend && intendedDefense != null && IntendedAction == CombatAction.DefendRaise && !inputMod && offensive && (intendedDefense != intendedStance))
             {
-                _Data.SetIntendedAction(CombatAction.DefendRaise, intendedDefense.InputAngle);
+                combatData.SetIntendedAction(CombatAction.DefendRaise, intendedDefense.InputAngle);
             }
             else if (!inputDefend_Pressed && inputDefend)
             {
@@ -242,31 +242,31 @@ namespace BelroTo.Mod
                     var intent = intendedStance == null || offensive ? intentedAttack : CombatHelper.GetMoveByAngle<MainCombatAttackStance>(WeaponSystem.Attacks, intendedStance.InputAngle);
                     if (intent == null)
                     {
-                        _Data.SetIntendedAction(CombatAction.Null, -1);
+                        combatData.SetIntendedAction(CombatAction.Null, -1);
                     }
                     else if (intent != intendedStance)
                     {
-                        _Data.SetIntendedAction(CombatAction.AttackReady, intent.InputAngle);
+                        combatData.SetIntendedAction(CombatAction.AttackReady, intent.InputAngle);
                     }
                 }
                 else
                 {
-                    _Data.SetIntendedAction(CombatAction.Null, -1);
+                    combatData.SetIntendedAction(CombatAction.Null, -1);
                 }
             }
             else if (inputKick_Pressed && !inputKick)
             {
-                _Data.SetIntendedAction(CombatAction.Kick, -1);
+                combatData.SetIntendedAction(CombatAction.Kick, -1);
             }
             else if(inputParry_Pressed && !inputParry)
             {
-                _Data.SetIntendedAction(CombatAction.Bash, -1);
+                combatData.SetIntendedAction(CombatAction.Bash, -1);
             }
 
-            _Data.PrevAttack = inputAttack_Pressed;
-            _Data.PrevDefend = inputDefend_Pressed;
-            _Data.PrevKick = inputKick_Pressed;
-            _Data.PrevBash = inputParry_Pressed;
+            combatData.PrevAttack = inputAttack_Pressed;
+            combatData.PrevDefend = inputDefend_Pressed;
+            combatData.PrevKick = inputKick_Pressed;
+            combatData.PrevBash = inputParry_Pressed;
             return true;
         }
 

@@ -829,10 +829,10 @@ namespace BelroTo.Mod
             invisible_props_shown = show;
             // Invisible props are found by the INVISIBLE_OBJECT_NAME substring in their name.
             // Their visibility is set to the new flag.
-            var _invisible_props = World.Props.Where((Prop a) => Helper.Name(a).Contains(INVISIBLE_OBJECT_NAME)).ToList();
-            for (int i = 0; i < _invisible_props.Count(); i++)
+            var invisibleProps = World.Props.Where((Prop a) => Helper.Name(a).Contains(INVISIBLE_OBJECT_NAME)).ToList();
+            for (int i = 0; i < invisibleProps.Count(); i++)
             {
-                Helper.SetVisible(_invisible_props[i].Entity, invisible_props_shown);
+                Helper.SetVisible(invisibleProps[i].Entity, invisible_props_shown);
             }
         }
 

@@ -350,7 +350,7 @@ namespace BelroTo.Mod
                 },
             };
 
-            GuiButton _movieTool = new GuiButton("Movie")
+            GuiButton movieTool = new GuiButton("Movie")
             {
                 BackColor = GuiColor.LightGray,
                 MouseOverColor = GuiColor.Gray,
@@ -366,7 +366,7 @@ namespace BelroTo.Mod
                 },
             };
 
-            GuiButton _propMetadataTool = new GuiButton("Metadata")
+            GuiButton propMetadataTool = new GuiButton("Metadata")
             {
                 BackColor = GuiColor.LightGray,
                 MouseOverColor = GuiColor.Gray,
@@ -387,12 +387,12 @@ namespace BelroTo.Mod
             toolOptionsG1.AddChild(interactTool);
             toolOptionsG1.AddChild(propPaintTool);
             toolOptionsG1.AddChild(firstPTool);
-            toolOptionsG1.AddChild(_propMetadataTool);
+            toolOptionsG1.AddChild(propMetadataTool);
 
             toolOptionsG2.AddChild(terrainTool);
             toolOptionsG2.AddChild(grassTool);
             toolOptionsG2.AddChild(pathTool);
-            toolOptionsG2.AddChild(_movieTool);
+            toolOptionsG2.AddChild(movieTool);
 
             toolOptionsG1.HorizontalAlignment = GuiHorizontalAlignment.Left;
             toolOptionsG1.VerticalAlignment = GuiVerticalAlignment.Top;
