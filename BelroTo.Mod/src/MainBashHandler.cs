@@ -46,6 +46,6 @@ internal class MainBashHandler : AbstractMainCombatActionHandler
         // Recorded so kicks and bashes can be rate-limited against each other.
         LastKickOrBash = World.Time;
         // Bone 8's position is saved as the starting point for later bash progress checks.
-        Agent.Get<HumanAgentData>().Combat.SavedBonePosition = Agent.GetBonePosition(8);
+        Agent.Get<HumanAgentData>().Combat.SavedBonePosition = Agent.GetBonePosition((int)Common.Common.Bones.RGrip);
     }
 }

@@ -288,7 +288,7 @@ namespace BelroTo.Mod
 
                 // Bone index 8 of the attacker is the reference point; the Y value of the local
                 // hit position divided by EffectiveLength gives the fraction along the weapon.
-                var attackerPosition = source.GetBonePosition(8);
+                var attackerPosition = source.GetBonePosition((int)Common.Common.Bones.RGrip);
                 var localPosition = attackerPosition.LocalPos(position);
 
                 HitResults.DealtDamage(sourceData, targetData, finalDamage, localPosition.Y / melee.EffectiveLength);
