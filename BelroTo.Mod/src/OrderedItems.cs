@@ -99,23 +99,23 @@ namespace BelroTo.Mod
 
         /// <summary>
         /// min_strength and max_strength are fractions of the pool sorted by key, from weakest to
-        /// strongest. For example, with 10 items, min 0.3 and max 0.8 give startIndex 3 and count
+        /// strongest. For example, with 10 items, min 0.3 and max 0.8 give startIndex 3 and endIndex
         /// 8, so one of indices 3 to 7 is picked.
         /// </summary>
-        private static AbstractItemBlueprint GetRandomItem(List<KeyValuePair<int, AbstractItemBlueprint>> dict, float min_strength=0, float max_strength=1)
+        private static AbstractItemBlueprint GetRandomItem(List<KeyValuePair<int, AbstractItemBlueprint>> pool, float min_strength=0, float max_strength=1)
         {
-            var sorted = dict.OrderBy((arg) => arg.Key).ToList();
+            var sorted = pool.OrderBy((arg) => arg.Key).ToList();
             
             int startIndex = (int)Math.Floor(sorted.Count * min_strength);
-            // Math.Round rounds to even by default, so 2.5 becomes 2. Count is then raised to at
+            // Math.Round rounds to even by default, so 2.5 becomes 2. endIndex is then raised to at
             // least 1 so a small max_strength still leaves one item.
-            int count = (int)Math.Round(sorted.Count * max_strength);
-            count = count < 1 && sorted.Count > 0 ? 1 : count;
+            int endIndex = (int)Math.Round(sorted.Count * max_strength);
+            endIndex = endIndex < 1 && sorted.Count > 0 ? 1 : endIndex;
 
 
             // The second argument is a length, not an end index, so the slice runs from startIndex
-            // up to count - 1.
-            var sortedRange = sorted.GetRange(startIndex, count - startIndex);
+            // up to endIndex - 1.
+            var sortedRange = sorted.GetRange(startIndex, endIndex - startIndex);
 
 
             int idx = _rnd.Next(sortedRange.Count);

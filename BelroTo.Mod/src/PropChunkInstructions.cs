@@ -44,7 +44,7 @@ namespace BelroTo.Mod
             // The static table is replaced on every call, so GetBlueprintInstructions answers for
             // the latest call only.
             InstructionsPerBlueprint = PropChunkBlueprintInstructions.CreateBlueprintInstructions(propBlueprints);
-            var typeCounter =
+            var indicesByTile =
                 new Dictionary<Vector2Int, Dictionary<PropChunkBlueprintInstructions.PropInstructionsMeshMaterialLodType, List<int>>>();
             
             // Null or missing blueprints were dropped while the table was built. Their props are
@@ -63,14 +63,14 @@ namespace BelroTo.Mod
                     // not 0.
                     var tmptilepos = p.Transform.Translation.XY / PropChunker.TileSize;
                     var tilepos = new Vector2Int((int) Math.Floor(tmptilepos.X), (int) Math.Floor(tmptilepos.Y));
-                    var currentTypeCounter = typeCounter.AddOrGet(tilepos);
+                    var tileIndices = indicesByTile.AddOrGet(tilepos);
                     foreach (var mesh in InstructionsPerBlueprint[p.Blueprint].Iterate())
                     {
-                        if (!currentTypeCounter.ContainsKey(mesh))
+                        if (!tileIndices.ContainsKey(mesh))
                         {
-                            currentTypeCounter[mesh] = new List<int>();
+                            tileIndices[mesh] = new List<int>();
                         }
-                        currentTypeCounter[mesh].Add(index);
+                        tileIndices[mesh].Add(index);
                     }
                 }
                 else
@@ -101,22 +101,22 @@ namespace BelroTo.Mod
                     else
                         tilepos = new Vector2Int(-33, -33);
 
-                    var currentTypeCounter = typeCounter.AddOrGet(tilepos);
+                    var tileIndices = indicesByTile.AddOrGet(tilepos);
                     foreach (var mesh in InstructionsPerBlueprint[p.Blueprint].Iterate())
                     {
-                        if (!currentTypeCounter.ContainsKey(mesh))
+                        if (!tileIndices.ContainsKey(mesh))
                         {
-                            currentTypeCounter[mesh] = new List<int>();
+                            tileIndices[mesh] = new List<int>();
                         }
-                        currentTypeCounter[mesh].Add(index);
+                        tileIndices[mesh].Add(index);
                     }
                 }
                 
             }
 
-            DebugMessage.List(typeCounter.Keys.Where(x => x.X < 0).Distinct().ToList().DebugString(","));
-            var uniteCount = new Dictionary<Vector2Int, Dictionary<PropChunkBlueprintInstructions.PropInstructionsMeshMaterialLodType, List<int>>>();
-            foreach (var tileEntry in typeCounter)
+            DebugMessage.List(indicesByTile.Keys.Where(x => x.X < 0).Distinct().ToList().DebugString(","));
+            var mergedIndicesByTile = new Dictionary<Vector2Int, Dictionary<PropChunkBlueprintInstructions.PropInstructionsMeshMaterialLodType, List<int>>>();
+            foreach (var tileEntry in indicesByTile)
             {
                 if(tileEntry.Key.X<0)
                     continue;
@@ -133,7 +133,7 @@ namespace BelroTo.Mod
                         tilePosition.X/(typeEntry.Key.BatchLevel+1)* (typeEntry.Key.BatchLevel+1),
                         tilePosition.Y/(typeEntry.Key.BatchLevel+1)* (typeEntry.Key.BatchLevel+1));
 
-                    var groupLists = uniteCount.AddOrGet(aggregatedpos);
+                    var groupLists = mergedIndicesByTile.AddOrGet(aggregatedpos);
                     if (!groupLists.ContainsKey(typeEntry.Key))
                         groupLists[typeEntry.Key] = new List<int>();
                     groupLists[typeEntry.Key].AddRange(typeEntry.Value);
@@ -141,7 +141,7 @@ namespace BelroTo.Mod
             }
 
             var removeEntries = new List<Tuple<Vector2Int,PropChunkBlueprintInstructions.PropInstructionsMeshMaterialLodType>>();
-            foreach (var tileEntry in typeCounter.ToList())
+            foreach (var tileEntry in indicesByTile.ToList())
             {
                 if(tileEntry.Key.X<0)
                     continue;
@@ -157,33 +157,33 @@ namespace BelroTo.Mod
                     // A tile gives up its entry to the merged group only when the whole group
                     // holds more than NormalRendererCount props. Smaller groups stay split in
                     // their own tiles.
-                    if(uniteCount[aggregatedpos][typeEntry.Key].Count>PropChunker.NormalRendererCount)
+                    if(mergedIndicesByTile[aggregatedpos][typeEntry.Key].Count>PropChunker.NormalRendererCount)
                         removeEntries.Add(new Tuple<Vector2Int, PropChunkBlueprintInstructions.PropInstructionsMeshMaterialLodType>(tileEntry.Key, typeEntry.Key));
                 }
             }
-            removeEntries.ForEach(x => typeCounter[x.Item1].Remove(x.Item2));
+            removeEntries.ForEach(x => indicesByTile[x.Item1].Remove(x.Item2));
             // Tiles left with no entries are dropped, so no instruction is built from an empty
             // tile.
-            typeCounter.Where(x => x.Value.Count == 0).ToList().ForEach(x => typeCounter.Remove(x.Key));
+            indicesByTile.Where(x => x.Value.Count == 0).ToList().ForEach(x => indicesByTile.Remove(x.Key));
             // Only merged groups with a level above 0 whose source tiles gave up their entries
             // are written back, so no index appears both in a tile and in the merged tile.
-            foreach (var tileEntry in uniteCount)
+            foreach (var tileEntry in mergedIndicesByTile)
             {
                 foreach (var typeEntry in tileEntry.Value)
                 {
                     if(typeEntry.Key.BatchLevel==0 || typeEntry.Value.Count<=PropChunker.NormalRendererCount)
                         continue;
-                    if (!typeCounter.ContainsKey(tileEntry.Key)) typeCounter[tileEntry.Key] = new Dictionary<PropChunkBlueprintInstructions.PropInstructionsMeshMaterialLodType, List<int>>();
+                    if (!indicesByTile.ContainsKey(tileEntry.Key)) indicesByTile[tileEntry.Key] = new Dictionary<PropChunkBlueprintInstructions.PropInstructionsMeshMaterialLodType, List<int>>();
                     // A merged group whose origin is also a real tile replaces that tile's own
                     // list for the same key.
-                    typeCounter[tileEntry.Key][typeEntry.Key] = typeEntry.Value;
+                    indicesByTile[tileEntry.Key][typeEntry.Key] = typeEntry.Value;
                 }
             }
 
-            uniteCount = null;
+            mergedIndicesByTile = null;
 
             var ret = new List<PropChunkInstructions>();
-            foreach (var tileEntry in typeCounter)
+            foreach (var tileEntry in indicesByTile)
                 foreach (var typeEntry in tileEntry.Value)
                     ret.Add(new PropChunkInstructions {Coords = tileEntry.Key, PropMapId = typeEntry.Value, Type = typeEntry.Key});
             return ret;
