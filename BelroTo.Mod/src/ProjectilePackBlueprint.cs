@@ -91,15 +91,15 @@ namespace BelroTo.Mod
         {
             // The count is read first, then three 8-bit values per group, in the order
             // PutCustomNetmsg writes them.
-            var number = message.TakeInt(7);
+            var groupCount = message.TakeInt(7);
             Projectiles = new List<ProjectileGroupInstance>(3);
-            for (int i = 0; i < number; i++)
+            for (int i = 0; i < groupCount; i++)
             {
                 // The id is resolved through Items.ProjectileById.
                 var type = Items.ProjectileById(message.TakeInt(8));
-                var num = message.TakeInt(8);
+                var number = message.TakeInt(8);
                 var max = message.TakeInt(8);
-                Projectiles.Add(new ProjectileGroupInstance { Type = type, Number = num, MaxNumber = max });
+                Projectiles.Add(new ProjectileGroupInstance { Type = type, Number = number, MaxNumber = max });
             }
         }
     }
