@@ -69,7 +69,7 @@ namespace BelroTo.Mod
                     // Streak-like objectives keep the best value seen, not a sum. Two kill streaks
                     // of 4 and 6 leave 6 pending, not 10.
                     if (QuestConstants.NonIncrementalObjectives.Contains(objective))
-                        questIncrement.Value = (int)Mathf.Max(questIncrement.Value, value);
+                        questIncrement.Value = Mathf.Max(questIncrement.Value, value);
                     else
                         questIncrement.Value += value;
                 }
@@ -96,9 +96,9 @@ namespace BelroTo.Mod
                             // For best-value objectives, progress only moves up. It is capped at
                             // the slot's maximum, so a pending 6 against a maximum of 5 stores 5.
                             if (QuestConstants.NonIncrementalObjectives.Contains(objective))
-                                quest.ObjectiveProgress[p] = (int)Mathf.Min(progresses[p], Mathf.Max(questIncrement.Value, quest.ObjectiveProgress[p]));
+                                quest.ObjectiveProgress[p] = Mathf.Min(progresses[p], Mathf.Max(questIncrement.Value, quest.ObjectiveProgress[p]));
                             else
-                                quest.ObjectiveProgress[p] = (int)Mathf.Min(progresses[p], (quest.ObjectiveProgress[p] - old_value + questIncrement.Value));
+                                quest.ObjectiveProgress[p] = Mathf.Min(progresses[p], (quest.ObjectiveProgress[p] - old_value + questIncrement.Value));
 
                             if (quest.ObjectiveProgress[p] < progresses[p])
                                 completedQuest = false;

@@ -488,7 +488,7 @@ namespace BelroTo.Mod
 
                         // Height is one text line of 25 px per wrapped line, never less than one;
                         // 2 lines give 50.
-                        int desc_height = OBJECTIVE_TEXT_SIZE * (int)Mathf.Max(lines_of_wrapping, 1);
+                        int desc_height = OBJECTIVE_TEXT_SIZE * Mathf.Max(lines_of_wrapping, 1);
 
                         Panel objectiveprogress_label = new Panel() { Size = new Size(WIDTH, desc_height), BackColor = Color.Black.Alpha(0.4f) };
 

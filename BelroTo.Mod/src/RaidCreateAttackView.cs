@@ -29,7 +29,7 @@ namespace BelroTo.Mod
 			Title.BackColor = new Color(0, 255, 255, 255);
 			Title.TextSizing = TextSizing.Crop;
 			Title.TextAlign = Alignment.MiddleCenter;
-			Children.Add((Control)Title);
+			Children.Add(Title);
 			
 			TroopsLabel = new Label();
 			TroopsLabel.Size = new Size(159f, 27f);
@@ -41,7 +41,7 @@ namespace BelroTo.Mod
 			TroopsLabel.BackColor = new Color(0, 255, 255, 255);
 			TroopsLabel.TextSizing = TextSizing.Crop;
 			TroopsLabel.TextAlign = Alignment.MiddleLeft;
-			Children.Add((Control)TroopsLabel);
+			Children.Add(TroopsLabel);
 			
 			Troops = new Label();
 			Troops.Size = new Size(82f, 27f);
@@ -52,7 +52,7 @@ namespace BelroTo.Mod
 			Troops.ForeColor = new Color(255, 255, 255, 255);
 			Troops.TextSizing = TextSizing.Crop;
 			Troops.TextAlign = Alignment.MiddleLeft;
-			Children.Add((Control)Troops);
+			Children.Add(Troops);
 			
 			RegionLabel = new Label();
 			RegionLabel.Size = new Size(134f, 27f);
@@ -64,7 +64,7 @@ namespace BelroTo.Mod
 			RegionLabel.BackColor = new Color(0, 255, 255, 255);
 			RegionLabel.TextSizing = TextSizing.Crop;
 			RegionLabel.TextAlign = Alignment.MiddleLeft;
-			Children.Add((Control)RegionLabel);
+			Children.Add(RegionLabel);
 			
 			Region = new Label();
 			Region.Size = new Size(107.379997f, 27f);
@@ -76,7 +76,7 @@ namespace BelroTo.Mod
 			Region.BackColor = new Color(0, 0, 0, 0);
 			Region.TextSizing = TextSizing.Crop;
 			Region.TextAlign = Alignment.MiddleLeft;
-			Children.Add((Control)Region);
+			Children.Add(Region);
 			
 			DateLabel = new Label();
 			DateLabel.Size = new Size(134f, 27f);
@@ -88,7 +88,7 @@ namespace BelroTo.Mod
 			DateLabel.BackColor = new Color(0, 255, 255, 255);
 			DateLabel.TextSizing = TextSizing.Crop;
 			DateLabel.TextAlign = Alignment.MiddleLeft;
-			Children.Add((Control)DateLabel);
+			Children.Add(DateLabel);
 			
 			Date = new ComboBox(Appearances.ComboBox);
 			Date.Size = new Size(404.017f, 27f);
@@ -101,7 +101,7 @@ namespace BelroTo.Mod
 			// The date and time can only be picked from the drop-down lists, not typed in.
 			Date.ReadOnly = true;
 			Date.DropDownHeight = 220f;
-			Children.Add((Control)Date);
+			Children.Add(Date);
 			
 			TimeLabel = new Label();
 			TimeLabel.Size = new Size(134f, 27f);
@@ -113,7 +113,7 @@ namespace BelroTo.Mod
 			TimeLabel.BackColor = new Color(0, 255, 255, 255);
 			TimeLabel.TextSizing = TextSizing.Crop;
 			TimeLabel.TextAlign = Alignment.MiddleLeft;
-			Children.Add((Control)TimeLabel);
+			Children.Add(TimeLabel);
 			
 			Time = new ComboBox(Appearances.ComboBox);
 			Time.Size = new Size(404.017f, 27f);
@@ -126,7 +126,7 @@ namespace BelroTo.Mod
 			// Same as Date: a time must come from the list.
 			Time.ReadOnly = true;
 			Time.DropDownHeight = 220f;
-			Children.Add((Control)Time);
+			Children.Add(Time);
 			
 			ScheduleButton = new Button(Appearances.HudButtonSmall);
 			ScheduleButton.Size = new Size(134f, 54f);
@@ -137,7 +137,7 @@ namespace BelroTo.Mod
 			ScheduleButton.ForeColor = new Color(255, 255, 255, 255);
 			ScheduleButton.TextSizing = TextSizing.Crop;
 			ScheduleButton.TextAlign = Alignment.TopCenter;
-			Children.Add((Control)ScheduleButton);
+			Children.Add(ScheduleButton);
 			
 			CancelButton = new Button(Appearances.HudButtonSmall);
 			CancelButton.Size = new Size(134f, 54f);
@@ -148,7 +148,7 @@ namespace BelroTo.Mod
 			CancelButton.ForeColor = new Color(255, 255, 255, 255);
 			CancelButton.TextSizing = TextSizing.Crop;
 			CancelButton.TextAlign = Alignment.TopCenter;
-			Children.Add((Control)CancelButton);
+			Children.Add(CancelButton);
 			
 			TimeZoneLabel = new Label();
 			TimeZoneLabel.Size = new Size(268f, 27f);
@@ -160,7 +160,7 @@ namespace BelroTo.Mod
 			TimeZoneLabel.BackColor = new Color(0, 255, 255, 255);
 			TimeZoneLabel.TextSizing = TextSizing.Crop;
 			TimeZoneLabel.TextAlign = Alignment.MiddleLeft;
-			Children.Add((Control)TimeZoneLabel);
+			Children.Add(TimeZoneLabel);
 			
 			ObjectiveLabel = new Label();
 			ObjectiveLabel.Size = new Size(134f, 27f);
@@ -172,7 +172,7 @@ namespace BelroTo.Mod
 			ObjectiveLabel.BackColor = new Color(0, 255, 255, 255);
 			ObjectiveLabel.TextSizing = TextSizing.Crop;
 			ObjectiveLabel.TextAlign = Alignment.MiddleLeft;
-			Children.Add((Control)ObjectiveLabel);
+			Children.Add(ObjectiveLabel);
 			
 			Objective = new Label();
 			Objective.Size = new Size(404.017f, 27f);
@@ -184,7 +184,7 @@ namespace BelroTo.Mod
 			Objective.BackColor = new Color(0, 0, 0, 0);
 			Objective.TextSizing = TextSizing.Crop;
 			Objective.TextAlign = Alignment.MiddleLeft;
-			Children.Add((Control)Objective);
+			Children.Add(Objective);
 			
 			BattleLengthLabel = new Label();
 			BattleLengthLabel.Size = new Size(159f, 27f);
@@ -196,7 +196,7 @@ namespace BelroTo.Mod
 			BattleLengthLabel.BackColor = new Color(0, 255, 255, 255);
 			BattleLengthLabel.TextSizing = TextSizing.Crop;
 			BattleLengthLabel.TextAlign = Alignment.MiddleLeft;
-			Children.Add((Control)BattleLengthLabel);
+			Children.Add(BattleLengthLabel);
 			
 			BattleLength = new Label();
 			BattleLength.Size = new Size(107f, 27f);
@@ -208,7 +208,7 @@ namespace BelroTo.Mod
 			BattleLength.BackColor = new Color(0, 0, 0, 0);
 			BattleLength.TextSizing = TextSizing.Crop;
 			BattleLength.TextAlign = Alignment.MiddleLeft;
-			Children.Add((Control)BattleLength);
+			Children.Add(BattleLength);
 			
 			SignUpMessageLabel = new Label();
 			SignUpMessageLabel.Size = new Size(134f, 23f);
@@ -220,7 +220,7 @@ namespace BelroTo.Mod
 			SignUpMessageLabel.BackColor = new Color(0, 255, 255, 255);
 			SignUpMessageLabel.TextSizing = TextSizing.Crop;
 			SignUpMessageLabel.TextAlign = Alignment.MiddleLeft;
-			Children.Add((Control)SignUpMessageLabel);
+			Children.Add(SignUpMessageLabel);
 			
 			SignUpMessage = new TextBox(Appearances.TextBox);
 			SignUpMessage.Size = new Size(403.017f, 87f);
@@ -234,7 +234,7 @@ namespace BelroTo.Mod
 			// ValidateSignUpMessage.
 			SignUpMessage.Multiline = true;
 			SignUpMessage.TextAlign = Alignment.MiddleLeft;
-			Children.Add((Control)SignUpMessage);
+			Children.Add(SignUpMessage);
 			
 			TeamMessageLabel = new Label();
 			TeamMessageLabel.Size = new Size(134f, 23f);
@@ -246,7 +246,7 @@ namespace BelroTo.Mod
 			TeamMessageLabel.BackColor = new Color(0, 255, 255, 255);
 			TeamMessageLabel.TextSizing = TextSizing.Crop;
 			TeamMessageLabel.TextAlign = Alignment.MiddleLeft;
-			Children.Add((Control)TeamMessageLabel);
+			Children.Add(TeamMessageLabel);
 			
 			TeamMessage = new TextBox(Appearances.TextBox);
 			TeamMessage.Size = new Size(403.017f, 87f);
@@ -258,7 +258,7 @@ namespace BelroTo.Mod
 			TeamMessage.BackColor = new Color(0, 0, 0, 0);
 			TeamMessage.Multiline = true;
 			TeamMessage.TextAlign = Alignment.MiddleLeft;
-			Children.Add((Control)TeamMessage);
+			Children.Add(TeamMessage);
 
 		}
 	
@@ -372,11 +372,11 @@ namespace BelroTo.Mod
 		private void ValidateSignUpMessage(float time)
 		{
 			BattleEvent.BattleFrameStarted(ValidateSignUpMessage, false);
-			(SignUpMessage as TextBox).TextChanged -= OnTextChanged;
+			SignUpMessage.TextChanged -= OnTextChanged;
 			// Both message boxes use the same limits, so any change here should match
 			// ValidateTeamMessage.
 			SignUpMessage.LimitWordSize(140, 25);
-			(SignUpMessage as TextBox).TextChanged += OnTextChanged;
+			SignUpMessage.TextChanged += OnTextChanged;
 		}
 		
 		/// <summary>
@@ -386,9 +386,9 @@ namespace BelroTo.Mod
 		private void ValidateTeamMessage(float time)
 		{
 			BattleEvent.BattleFrameStarted(ValidateTeamMessage, false);
-			(TeamMessage as TextBox).TextChanged -= OnTextChanged;
+			TeamMessage.TextChanged -= OnTextChanged;
 			TeamMessage.LimitWordSize(140, 25);
-			(TeamMessage as TextBox).TextChanged += OnTextChanged;
+			TeamMessage.TextChanged += OnTextChanged;
 		}
 		
 		/// <summary>

@@ -331,7 +331,7 @@ namespace BelroTo.Mod
 
                         if (source.Player != null && (agentPlayer == null || sourcePlayer.Team.Id != agentPlayer.Team.Id))
                         {
-                            int killstreakBonus = (int)Mathf.Clamp(5 * (agentPlayer?.KillStreak ?? 0), 0, 20) + (int)Mathf.Clamp(5 * (sourcePlayer.KillStreak - 1), 0, 20);
+                            int killstreakBonus = Mathf.Clamp(5 * (agentPlayer?.KillStreak ?? 0), 0, 20) + Mathf.Clamp(5 * (sourcePlayer.KillStreak - 1), 0, 20);
                             if (agent.Get<HumanAgentData>().DealthDamageBy.Count < 2)
                             {
                                 sourcePlayer.EarnXp((int)((killstreakBonus + 20) * 1.5f), Battlegrounds.Logic.Battlegrounds.XpRewards.SoloKill);

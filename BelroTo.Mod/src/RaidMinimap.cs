@@ -70,13 +70,13 @@ namespace BelroTo.Mod
             for (int index = 0; index < this.points.Count; ++index)
             {
                 Vector2 xy = this.points[index].Prop.Position.Translation.XY;
-                if ((double)xy.X > (double)this._topRight.X)
+                if (xy.X > this._topRight.X)
                     this._topRight.X = xy.X;
-                if ((double)xy.Y > (double)this._topRight.Y)
+                if (xy.Y > this._topRight.Y)
                     this._topRight.Y = xy.Y;
-                if ((double)xy.X < (double)this._bottomLeft.X)
+                if (xy.X < this._bottomLeft.X)
                     this._bottomLeft.X = xy.X;
-                if ((double)xy.Y < (double)this._bottomLeft.Y)
+                if (xy.Y < this._bottomLeft.Y)
                     this._bottomLeft.Y = xy.Y;
             }
             // Takes the larger side so the map stays square and keeps its aspect, e.g. a 400 by

@@ -598,7 +598,7 @@ namespace BelroTo.Mod
                     // Loss = died × multiplier + constant, clamped to 0..10000 and rounded.
                     // Example: 40 died, ×0.5, +10 gives 30. When both factors are at or below
                     // zero, -1 is returned, the same value used for "n/a".
-                    float a = Mathf.Clamp(((float)RaidGamemode.AttackersTeam.TroopsDied * tl.UsedMultiplier + tl.AddConstant), 0f, 10000f);
+                    float a = Mathf.Clamp((RaidGamemode.AttackersTeam.TroopsDied * tl.UsedMultiplier + tl.AddConstant), 0f, 10000f);
                     if (tl.UsedMultiplier <= float.Epsilon && tl.AddConstant <= float.Epsilon)
                         a = -1f;
                     return (int)Mathf.Round(a);
@@ -615,7 +615,7 @@ namespace BelroTo.Mod
                 TroopLossDto tl = defenders_won ? init_params.DefenderTroopLossOnWin : init_params.DefenderTroopLossOnLose;
                 if (tl != null)
                 {
-                    float a = Mathf.Clamp(((float)RaidGamemode.DefendersTeam.TroopsDied * tl.UsedMultiplier + tl.AddConstant), 0f, 10000f);
+                    float a = Mathf.Clamp((RaidGamemode.DefendersTeam.TroopsDied * tl.UsedMultiplier + tl.AddConstant), 0f, 10000f);
                     if (tl.UsedMultiplier <= float.Epsilon && tl.AddConstant <= float.Epsilon)
                         a = -1f;
                     return (int)Mathf.Round(a);

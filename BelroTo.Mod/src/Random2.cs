@@ -8,19 +8,19 @@ namespace BelroTo.Mod
         public int seedHash;
         const long a = 1664525;
         const long c = 1013904223;
-        const long m = (long)2147483648;
+        const long m = 2147483648;
         public Random2(int seed)
         {
-            seedHash = Math.Abs((int)(192837463 ^ seed));
+            seedHash = Math.Abs(192837463 ^ seed);
         }
 
         public Random2(int x, int y)
         {
-            seedHash = (int)(192837463 ^ x);
+            seedHash = 192837463 ^ x;
             int a = Next();
-            seedHash = (int)(192837463 ^ y);
+            seedHash = 192837463 ^ y;
             int b = Next();
-            seedHash = Math.Abs((int)(192837463 ^ (a ^ b)));
+            seedHash = Math.Abs(192837463 ^ (a ^ b));
         }
 
         public int Next()
@@ -61,14 +61,14 @@ namespace BelroTo.Mod
 
         public void Seed(int s)
         {
-            seedHash = Math.Abs((int)(192837463 ^ s));
+            seedHash = Math.Abs(192837463 ^ s);
         }
 
         public void Seed(int x, int y)
         {
             // This does the same arithmetic as the (x, y) constructor, so it reseeds to the same
             // sequence.
-            seedHash = Math.Abs((int)(192837463 ^ ((((192837463 ^ x) * a + c) % m) ^ ((((int)(192837463 ^ y) * a + c)) % m))));
+            seedHash = Math.Abs((int)(192837463 ^ ((((192837463 ^ x) * a + c) % m) ^ ((((192837463 ^ y) * a + c)) % m))));
         }
 
         public bool NextBool()

@@ -100,8 +100,8 @@ namespace BelroTo.Mod
             mainLayout = new FlowLayoutPanel();
             mainLayout.Margin = new Padding(25, CONTENT_MARGIN, 25, 25);
             mainLayout.Dock = DockStyle.Fill;
-            (mainLayout as FlowLayoutPanel).FlowDirection = FlowDirection.TopDown;
-            (mainLayout as FlowLayoutPanel).WidthTransform = DimensionTransform.Distribute;
+            mainLayout.FlowDirection = FlowDirection.TopDown;
+            mainLayout.WidthTransform = DimensionTransform.Distribute;
             Children.Add(mainLayout);
 
             Button banVote = new Button(Gui1.Appearances.HudButtonSmall);

@@ -43,7 +43,7 @@ namespace BelroTo.Mod
                     // agents get no message.
                     if (Agent != null && Agent.Player != null && Agent.Player != Network.MyPlayer)
                     {
-                        ItemsSynchronizer.SetShieldHp.SendToClient(Agent.Player, ((GameObject) Agent).Id, _hp);
+                        ItemsSynchronizer.SetShieldHp.SendToClient(Agent.Player, Agent.Id, _hp);
                     }
                 }
             }

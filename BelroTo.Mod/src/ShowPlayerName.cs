@@ -133,7 +133,7 @@ class ShowPlayerName
 		{
 			PlayerData playerData = closestAgent.GetPlayerData<PlayerData>();
 			
-			var name = playerData.GetName(_nameColorFunc != null ? new Color((uint)_nameColorFunc(closestAgent)) : Color.White, false);
+			var name = playerData.GetName(_nameColorFunc != null ? new Color(_nameColorFunc(closestAgent)) : Color.White, false);
 			
 			float scale = BelroTo.Game.NewGui.ScaleFactor;
 			float distanceScale = 1f;

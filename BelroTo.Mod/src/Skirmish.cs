@@ -296,7 +296,7 @@ namespace BelroTo.Mod
 
                         // Each bonus part is capped at 20, for example victim streak 3 gives 15
                         // and killer streak 6 gives 20, for a total of 35.
-                        var killstreakBonus = (int)Mathf.Clamp(5 * victim.KillStreak, 0, 20) + (int)Mathf.Clamp(5 * (killer.KillStreak - 1), 0, 20);
+                        var killstreakBonus = Mathf.Clamp(5 * victim.KillStreak, 0, 20) + Mathf.Clamp(5 * (killer.KillStreak - 1), 0, 20);
 
                         // With fewer than two damage sources recorded, the kill counts as solo and
                         // is worth 1.5 times as much, for example 35 plus 20 times 1.5 gives 82.

@@ -39,7 +39,7 @@ namespace BelroTo.Mod {
             if (!_initialized)
                 return;
             for (var i = 0; i < _bots.Count; i++) {
-                BelroTo.Skirmish.Server.Round.TryRespawnPlayer((PlayerData) _bots[i].PlayerData);
+                BelroTo.Skirmish.Server.Round.TryRespawnPlayer(_bots[i].PlayerData);
             }
         }
 

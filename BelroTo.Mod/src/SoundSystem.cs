@@ -194,7 +194,7 @@ namespace BelroTo.Mod
 				}
 				// RMS of the output meter across all channels; with zero channels the division
 				// yields NaN, and NaN fails the rms > 0 test so the readout falls back to -80 dB.
-				rms = Mathf.Sqrt(rms / (float)outputInfo.numchannels);
+				rms = Mathf.Sqrt(rms / outputInfo.numchannels);
 				// Multiplying by sqrt(2) lifts a sine's RMS to its peak before converting, so a
 				// full-scale sine at RMS 0.707 reads as 0 dB; silence is pinned to -80 dB instead
 				// of negative infinity.

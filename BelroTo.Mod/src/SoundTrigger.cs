@@ -352,7 +352,7 @@ namespace BelroTo.Mod
             num = Math.Min(25, num);
 
 
-            ((ParameterInstance)param).setValue((float)num);
+            ((ParameterInstance)param).setValue(num);
         }
 
         private static Dictionary<string, int> _soundDebug = new Dictionary<string, int>();

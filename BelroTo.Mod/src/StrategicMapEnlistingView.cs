@@ -46,7 +46,7 @@ namespace BelroTo.Mod
             OKButton.Anchor = AnchorStyle.Bottom;
             OKButton.Text = "OK";
             OKButton.Font = Appearances.SongStd.Regular(20.0f); // HEX: 0x14
-            OKButton.ForeColor = new Color((Byte)255, (Byte)255, (Byte)255, (Byte)255); //#FFFFFFFF
+            OKButton.ForeColor = new Color(255, 255, 255, 255); //#FFFFFFFF
             OKButton.TextSizing = TextSizing.Fit;
             OKButton.TextAlign = Alignment.MiddleCenter;
             Children.Add(OKButton);
@@ -56,8 +56,8 @@ namespace BelroTo.Mod
             Title.Anchor = AnchorStyle.CenterHorizontal;
             Title.Text = "ARMY ENLISTMENT";
             Title.Font = Appearances.SongStd.Regular(20.0f); // HEX: 0x14
-            Title.ForeColor = new Color((Byte)255, (Byte)255, (Byte)255, (Byte)255); //#FFFFFFFF
-            Title.BackColor = new Color((Byte)0, (Byte)255, (Byte)255, (Byte)255); //#FF00FFFF
+            Title.ForeColor = new Color(255, 255, 255, 255); //#FFFFFFFF
+            Title.BackColor = new Color(0, 255, 255, 255); //#FF00FFFF
             Title.TextSizing = TextSizing.Fit;
             Title.TextAlign = Alignment.TopCenter;
             Children.Add(Title);
@@ -67,8 +67,8 @@ namespace BelroTo.Mod
             CommandersLabel.Anchor = AnchorStyle.TopLeft;
             CommandersLabel.Text = "COMMANDERS";
             CommandersLabel.Font = Appearances.SongStd.Regular(20.0f); // HEX: 0x14
-            CommandersLabel.ForeColor = new Color((Byte)255, (Byte)255, (Byte)255, (Byte)255); //#FFFFFFFF
-            CommandersLabel.BackColor = new Color((Byte)0, (Byte)255, (Byte)255, (Byte)255); //#FF00FFFF
+            CommandersLabel.ForeColor = new Color(255, 255, 255, 255); //#FFFFFFFF
+            CommandersLabel.BackColor = new Color(0, 255, 255, 255); //#FF00FFFF
             CommandersLabel.TextSizing = TextSizing.Fit;
             CommandersLabel.TextAlign = Alignment.TopLeft;
             Children.Add(CommandersLabel);
@@ -78,8 +78,8 @@ namespace BelroTo.Mod
             TroopsLabel.Anchor = AnchorStyle.TopLeft;
             TroopsLabel.Text = "TROOPS";
             TroopsLabel.Font = Appearances.SongStd.Regular(20.0f); // HEX: 0x14
-            TroopsLabel.ForeColor = new Color((Byte)255, (Byte)255, (Byte)255, (Byte)255); //#FFFFFFFF
-            TroopsLabel.BackColor = new Color((Byte)0, (Byte)255, (Byte)255, (Byte)255); //#FF00FFFF
+            TroopsLabel.ForeColor = new Color(255, 255, 255, 255); //#FFFFFFFF
+            TroopsLabel.BackColor = new Color(0, 255, 255, 255); //#FF00FFFF
             TroopsLabel.TextSizing = TextSizing.Fit;
             TroopsLabel.TextAlign = Alignment.TopLeft;
             Children.Add(TroopsLabel);
@@ -89,8 +89,8 @@ namespace BelroTo.Mod
             ArmyList.Anchor = AnchorStyle.Center;
             ArmyList.Text = "";
             ArmyList.Font = Appearances.SongStd.Regular(12.0f); // HEX: 0xC
-            ArmyList.ForeColor = new Color((Byte)255, (Byte)255, (Byte)255, (Byte)255); //#FFFFFFFF
-            ArmyList.BackColor = new Color((Byte)0, (Byte)0, (Byte)0, (Byte)0); //#00000000
+            ArmyList.ForeColor = new Color(255, 255, 255, 255); //#FFFFFFFF
+            ArmyList.BackColor = new Color(0, 0, 0, 0); //#00000000
             ArmyList.SelectionMode = SelectionMode.None;
             Children.Add(ArmyList);
             MarchTimeLabel = new Label();
@@ -99,8 +99,8 @@ namespace BelroTo.Mod
             MarchTimeLabel.Anchor = AnchorStyle.TopLeft;
             MarchTimeLabel.Text = "MARCH STARTS";
             MarchTimeLabel.Font = Appearances.SongStd.Regular(20.0f); // HEX: 0x14
-            MarchTimeLabel.ForeColor = new Color((Byte)255, (Byte)255, (Byte)255, (Byte)255); //#FFFFFFFF
-            MarchTimeLabel.BackColor = new Color((Byte)0, (Byte)255, (Byte)255, (Byte)255); //#FF00FFFF
+            MarchTimeLabel.ForeColor = new Color(255, 255, 255, 255); //#FFFFFFFF
+            MarchTimeLabel.BackColor = new Color(0, 255, 255, 255); //#FF00FFFF
             MarchTimeLabel.TextSizing = TextSizing.Fit;
             MarchTimeLabel.TextAlign = Alignment.TopLeft;
             Children.Add(MarchTimeLabel);
@@ -110,8 +110,8 @@ namespace BelroTo.Mod
             TipText.Anchor = AnchorStyle.TopLeft;
             TipText.Text = "Click the troop number button to add a regiment or more troops";
             TipText.Font = Appearances.SongStd.Regular(20.0f); // HEX: 0x14
-            TipText.ForeColor = new Color((Byte)255, (Byte)255, (Byte)255, (Byte)255); //#FFFFFFFF
-            TipText.BackColor = new Color((Byte)0, (Byte)255, (Byte)255, (Byte)255); //#FF00FFFF
+            TipText.ForeColor = new Color(255, 255, 255, 255); //#FFFFFFFF
+            TipText.BackColor = new Color(0, 255, 255, 255); //#FF00FFFF
             TipText.TextSizing = TextSizing.Fit;
             TipText.TextAlign = Alignment.TopLeft;
             Children.Add(TipText);
@@ -122,8 +122,8 @@ namespace BelroTo.Mod
             NeededLabel.Anchor = AnchorStyle.TopLeft;
             NeededLabel.Text = "REQUIRED";
             NeededLabel.Font = Appearances.SongStd.Regular(20.0f); // HEX: 0x14
-            NeededLabel.ForeColor = new Color((Byte)255, (Byte)255, (Byte)255, (Byte)255); //#FFFFFFFF
-            NeededLabel.BackColor = new Color((Byte)0, (Byte)255, (Byte)255, (Byte)255); //#FF00FFFF
+            NeededLabel.ForeColor = new Color(255, 255, 255, 255); //#FFFFFFFF
+            NeededLabel.BackColor = new Color(0, 255, 255, 255); //#FF00FFFF
             NeededLabel.TextSizing = TextSizing.Fit;
             NeededLabel.TextAlign = Alignment.TopLeft;
             Children.Add(NeededLabel);

@@ -499,7 +499,7 @@ namespace BelroTo.Mod
         /// </summary>
         private void SetBrush(Vector2Int pixel, float size = 10, float bezierPoint = 0.5f, bool setBrush = false)
         {
-            size = size / _terrainSize * (float)_terrainResolution;
+            size = size / _terrainSize * _terrainResolution;
                 
             if(setBrush)
                 _brush.Clear();

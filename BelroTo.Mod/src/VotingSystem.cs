@@ -145,7 +145,7 @@ namespace BelroTo.Mod
         {
             var toRemove = new List<Tuple<ulong, VotingReason>>();
             var playersOnGame = BelroTo.Game.Players.Where(p => p.Team.Active).Count();
-            var countToInitiate = (int)Mathf.Clamp(playersOnGame - 1, 2, VotingInitiatingThreshold);
+            var countToInitiate = Mathf.Clamp(playersOnGame - 1, 2, VotingInitiatingThreshold);
             var countToInitiateBan = VotingInitiatingThresholdBan;
 
             foreach (KeyValuePair<Tuple<ulong, VotingReason>, List<ServerVoteProposal>> voteGroup in VoteProposals.Where(p => p.Value.Count >= (p.Key.Item2 == VotingReason.Ban ? countToInitiateBan : countToInitiate)))
@@ -210,7 +210,7 @@ namespace BelroTo.Mod
                         }
                         else
                         {
-                            votesToInitiate = (int)Mathf.Clamp(playersOnGame / 2 + 1, 2, 4);
+                            votesToInitiate = Mathf.Clamp(playersOnGame / 2 + 1, 2, 4);
                             votesToFinish = votesToInitiate;
                         }
 
@@ -436,7 +436,7 @@ namespace BelroTo.Mod
             votingItem.ProposalCount = proposalCount;
             votingItem.CountToInitiate = reason == VotingReason.Ban
                 ? VotingInitiatingThresholdBan
-                : (int)Mathf.Clamp(playersOnGame - 1, 2, VotingInitiatingThreshold);
+                : Mathf.Clamp(playersOnGame - 1, 2, VotingInitiatingThreshold);
 
             _votingProposalsPanel.Add(votingItem);
         }

@@ -377,7 +377,7 @@ namespace BelroTo.Mod
                 // For example, wave 7 gives 7/5 = 1.4, which rounds to 1 ("outclassed"). Wave 13
                 // gives 2.6, which rounds to 3 ("slaughtered"). From wave 28 on, 5.6 rounds to 6
                 // and is clamped to index 5 ("annihilated").
-                int victoryVerbIndex = (int)Mathf.Clamp(Mathf.Round((float)_waveNumber.Value / 5f), 0f, (float)(VICTORY_VERBS.Length - 1));
+                int victoryVerbIndex = (int)Mathf.Clamp(Mathf.Round(_waveNumber.Value / 5f), 0f, VICTORY_VERBS.Length - 1);
 
                 GeneralClientMessages.AddMessage("You have " + VICTORY_VERBS[victoryVerbIndex] + " wave " + _waveNumber.Value.ToString() + "!", GuiColor.DarkOrange);
             }

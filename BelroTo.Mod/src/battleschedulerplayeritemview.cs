@@ -152,7 +152,7 @@ namespace BelroTo.Mod
         {
             PlayerOnline.Visible = false;
             PlayerName.Text = playerName;
-            PlayerName.ForeColor = new Color((uint)0xffb08888);
+            PlayerName.ForeColor = new Color(0xffb08888);
             AcceptButton.Visible = false;
             DeclineButton.Visible = false;
             Attendance.Visible = false;
@@ -198,7 +198,7 @@ namespace BelroTo.Mod
             }
             else if (player.ApprovalStatus == ScheduledEventPlayerStatus.Accepted)
             {
-                PlayerName.ForeColor = new Color((uint)0xffb08888);
+                PlayerName.ForeColor = new Color(0xffb08888);
             }
             else
             {
