@@ -437,8 +437,8 @@ namespace BelroTo.Mod
             Transform rndSpawn = new Transform();
             if (_spawnPoints.Count > 0)
             {
-                var num = _spawnCounts++ % _spawnPoints.Count;
-                Vector3 randSpawnPoint = _spawnPoints[num].GetSpawnPosition();
+                var spawnIndex = _spawnCounts++ % _spawnPoints.Count;
+                Vector3 randSpawnPoint = _spawnPoints[spawnIndex].GetSpawnPosition();
                 rndSpawn = new Transform(randSpawnPoint);
             }
 

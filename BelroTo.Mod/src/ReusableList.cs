@@ -37,11 +37,11 @@ namespace BelroTo.Mod
             Initialize();
             for (var i = 0; i < size; i++)
             {
-                var obj = new T
+                var freeItem = new T
                 {
                     IsUsed = false
                 };
-                _list.Add(obj);
+                _list.Add(freeItem);
                 _emptyIndices.Add(i);
             }
         }
@@ -99,12 +99,12 @@ namespace BelroTo.Mod
                 // 3 and 4 before the new item lands at 5.
                 for (var i = 0; i < id - listCount; i++)
                 {
-                    var obj = new T
+                    var freeItem = new T
                     {
                         IsUsed = false
                     };
                     _emptyIndices.Add(_list.Count);
-                    _list.Add(obj);
+                    _list.Add(freeItem);
                 }
                 var newItem = new T();
                 if (markAsUsed)

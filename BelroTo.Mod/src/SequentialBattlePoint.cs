@@ -114,8 +114,8 @@ internal class SequentialBattlePoint : CapturablePoint
             if ((float)World.Time - keyValuePair.Value > 10f)
                 toRemove.Add(keyValuePair.Key);
 
-        foreach (PlayerData key2 in toRemove)
-            PlayersWhoAssisted.Remove(key2);
+        foreach (PlayerData expiredPlayer in toRemove)
+            PlayersWhoAssisted.Remove(expiredPlayer);
 
         // Team 1 is counted as attackers and team 2 as defenders; positive progress favours team
         // 2.
@@ -125,16 +125,16 @@ internal class SequentialBattlePoint : CapturablePoint
         // Positive when defenders outnumber attackers, negative when attackers lead, zero when
         // equal or empty.
         var racio = numOfDefenders - numOfAttackers;
-        var num = 0f;
+        var captureRate = 0f;
         if (racio > 0)
-            num = GetCaptureRate(Math.Abs(racio));
+            captureRate = GetCaptureRate(Math.Abs(racio));
         else if (racio < 0)
-            num = -GetCaptureRate(Math.Abs(racio));
+            captureRate = -GetCaptureRate(Math.Abs(racio));
 
         else if (numOfAttackers > 0 && racio <= 0 && PointsCaptured >= MAX_CAP_POINTS - REINFORCED_ZONE)
-            num = -GetCaptureRate(Math.Abs(Mathf.Clamp(racio, 1, 1000)));
+            captureRate = -GetCaptureRate(Math.Abs(Mathf.Clamp(racio, 1, 1000)));
         else if (numOfDefenders > 0 && racio >= 0 && PointsCaptured <= REINFORCED_ZONE)
-            num = GetCaptureRate(Math.Abs(Mathf.Clamp(racio, 1, 1000)));
+            captureRate = GetCaptureRate(Math.Abs(Mathf.Clamp(racio, 1, 1000)));
 
         else
         {
@@ -143,15 +143,15 @@ internal class SequentialBattlePoint : CapturablePoint
             OnCapturingCancel();
         }
 
-        if (Math.Abs(num) > 0f)
+        if (Math.Abs(captureRate) > 0f)
         {
             // Progress always stays within 0 to MAX_CAP_POINTS.
-            PointsCaptured = Mathf.Clamp(PointsCaptured + num, 0f, MAX_CAP_POINTS);
-            var num2 = (num > 0f) ? 1 : 2;
-            var newTeam = (num > 0f) ? 2 : 1;
+            PointsCaptured = Mathf.Clamp(PointsCaptured + captureRate, 0f, MAX_CAP_POINTS);
+            var losingTeamId = (captureRate > 0f) ? 1 : 2;
+            var newTeam = (captureRate > 0f) ? 2 : 1;
             // Capture counts as starting only while the point is neutral or held by the side
             // losing ground.
-            if (Team == null || Team.Id == num2)
+            if (Team == null || Team.Id == losingTeamId)
             {
                 if (!Contested)
                 {

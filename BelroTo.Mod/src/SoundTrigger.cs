@@ -342,17 +342,17 @@ namespace BelroTo.Mod
         private static void UpdateEnemiesCount(EventInstance inst, object param, object agent)
         {
             if (Network.MyPlayer == null) return;
-            int num = 0;
+            int enemiesCount = 0;
             if (BelroTo.Game?.LogicAgentCellGrid?.Position != null && Network.MyPlayer?.Get<PlayerData>()?.Team != null)
             {
                 Team team = Network.MyPlayer.Get<PlayerData>().Team;
                 inst.set3DAttributes(SoundSystem.GetTransformVelocity(Camera.ViewerPosition, Vector3.Zero));
             }
             // The value is capped at 25 before it is written to the parameter.
-            num = Math.Min(25, num);
+            enemiesCount = Math.Min(25, enemiesCount);
 
 
-            ((ParameterInstance)param).setValue(num);
+            ((ParameterInstance)param).setValue(enemiesCount);
         }
 
         private static Dictionary<string, int> _soundDebug = new Dictionary<string, int>();

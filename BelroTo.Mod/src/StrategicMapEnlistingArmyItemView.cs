@@ -192,9 +192,9 @@ namespace BelroTo.Mod
                     // When the opposing army or its clan is not found, -1 is used as the clan ID,
                     // and the name can come out empty.
                     TargetName.Text = $"Defending against: {model.GetClan(model.GetArmy(army.Order.OpposingArmyID)?.InitiatingClanID ?? -1)?.Name}";
-                    var obj = model.GetObjective(army.Order.TargetLocation.ObjectiveID);
-                    MinTroops = obj?.CalcMinimumTroopsIncludingOccupancy() ?? 0;
-                    MaxTroops = obj?.CalcMaximumTroopsIncludingOccupancy() ?? 0;
+                    var objective = model.GetObjective(army.Order.TargetLocation.ObjectiveID);
+                    MinTroops = objective?.CalcMinimumTroopsIncludingOccupancy() ?? 0;
+                    MaxTroops = objective?.CalcMaximumTroopsIncludingOccupancy() ?? 0;
                 }
                 else
                 {
@@ -207,19 +207,19 @@ namespace BelroTo.Mod
             }
             else
             {
-                var obj = model.GetObjective(army.Order.TargetLocation.ObjectiveID);
+                var objective = model.GetObjective(army.Order.TargetLocation.ObjectiveID);
                 // An interpolated string is never null, so the fallback never applies. A missing
                 // objective leaves just the prefix.
-                TargetName.Text = $"Marching on: {obj?.Name}" ?? "";
+                TargetName.Text = $"Marching on: {objective?.Name}" ?? "";
 
-                if (obj?.Status?.MarchedOn ?? false)
+                if (objective?.Status?.MarchedOn ?? false)
                 {
                     TargetName.Text += $"\uE0000{Color.Red.Value.ToString("X")}\uE000(Others marching!)";
                     DisbandButton.Visible = true;
                 }
 
-                MinTroops = obj?.CalcMinimumTroopsIncludingOccupancy() ?? 0;
-                MaxTroops = obj?.CalcMaximumTroopsIncludingOccupancy() ?? 0;
+                MinTroops = objective?.CalcMinimumTroopsIncludingOccupancy() ?? 0;
+                MaxTroops = objective?.CalcMaximumTroopsIncludingOccupancy() ?? 0;
             }
             
             // The end time is treated as UTC here and in the conversion below.

@@ -363,9 +363,9 @@ namespace BelroTo.Mod
         public int GetTroops()
         {
             var text = Troops.Text;
-            int res = 0;
-            int.TryParse(text, out res);
-            return res;
+            int troops = 0;
+            int.TryParse(text, out troops);
+            return troops;
         }
 
         /// <summary>

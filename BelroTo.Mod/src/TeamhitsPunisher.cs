@@ -152,26 +152,26 @@ internal class TeamhitsPunisher {
     }
 
     /// <summary>
-    /// Adds a kick proposal under the key (target SteamId, Kick). num is the number of proposals
-    /// for that key and is sent to clients as the count. It stays 1 for a new key.
+    /// Adds a kick proposal under the key (target SteamId, Kick). proposalCount is the number of
+    /// proposals for that key and is sent to clients as the count. It stays 1 for a new key.
     /// </summary>
     private void StartVoteToKick(int player_id) {
-        Dictionary<Tuple<ulong, VotingReason>, List<ServerVoteProposal>> list = BelroTo.Game.VotingSystem?.VoteProposals;
+        Dictionary<Tuple<ulong, VotingReason>, List<ServerVoteProposal>> proposals = BelroTo.Game.VotingSystem?.VoteProposals;
         // Does nothing when there is no voting system or no proposal table.
-        if (list == null) {
+        if (proposals == null) {
             return;
         }
 
-        int num = 1;
+        int proposalCount = 1;
         ulong steamId = global::BelroTo.Sdk.Internals.Network.Network.GetPlayerById(player_id).SteamId;
-        if (list.ContainsKey(new Tuple<ulong, VotingReason>(steamId, VotingReason.Kick))) {
-            list[new Tuple<ulong, VotingReason>(steamId, VotingReason.Kick)].Add(new ServerVoteProposal {
+        if (proposals.ContainsKey(new Tuple<ulong, VotingReason>(steamId, VotingReason.Kick))) {
+            proposals[new Tuple<ulong, VotingReason>(steamId, VotingReason.Kick)].Add(new ServerVoteProposal {
                                                                                      Reason = VotingReason.Kick,
                                                                                      TargetSteamId = steamId
                                                                                  });
-            num = list[new Tuple<ulong, VotingReason>(steamId, VotingReason.Kick)].Count;
+            proposalCount = proposals[new Tuple<ulong, VotingReason>(steamId, VotingReason.Kick)].Count;
         } else {
-            list.Add(new Tuple<ulong, VotingReason>(steamId, VotingReason.Kick),
+            proposals.Add(new Tuple<ulong, VotingReason>(steamId, VotingReason.Kick),
                      new List<ServerVoteProposal> {
                          new ServerVoteProposal {
                              Reason = VotingReason.Kick,
@@ -180,16 +180,16 @@ internal class TeamhitsPunisher {
                      });
         }
 
-        List<global::BelroTo.Sdk.Internals.Network.Player> list2 = new List<global::BelroTo.Sdk.Internals.Network.Player>();
+        List<global::BelroTo.Sdk.Internals.Network.Player> voters = new List<global::BelroTo.Sdk.Internals.Network.Player>();
         foreach (global::BelroTo.Sdk.Internals.Network.Player item in global::BelroTo.Sdk.Internals.Network.Network.Players) {
             // The server's own player never receives the proposal.
             if (IsValidVoter(item) && item != global::BelroTo.Sdk.Internals.Network.Network.ServerPlayer) {
-                list2.Add(item);
+                voters.Add(item);
             }
         }
 
-        for (int i = 0; i < list2.Count; i++) {
-            VotingSystem.NewProposal.SendToClient(list2[i], player_id, player_id, VotingReason.Kick, num);
+        for (int i = 0; i < voters.Count; i++) {
+            VotingSystem.NewProposal.SendToClient(voters[i], player_id, player_id, VotingReason.Kick, proposalCount);
         }
     }
 

@@ -271,7 +271,7 @@ namespace BelroTo.Mod
 
 		public void UpdateActiveTrail()
 		{
-			bool flag = false;
+			bool needsRebuild = false;
 			var trail = ActiveTrail;
 			if (trail == null)
 			{
@@ -289,21 +289,21 @@ namespace BelroTo.Mod
 			}
 			else
             {
-				int arcCount = 0;
+				int segmentIndex = 0;
 				List<KeyValuePair<TrailSegment, int>> segments;
-				List<Transform> list = trail.SplitIntoTransforms(out segments);
-				for (int i = 0; i < list.Count; i++)
+				List<Transform> dotTransforms = trail.SplitIntoTransforms(out segments);
+				for (int i = 0; i < dotTransforms.Count; i++)
 				{
 					// Each segment's Value is the index of its last transform. Once i passes it,
 					// the dot belongs to the next segment. For example, with values 4 and 9, dots
 					// 0 to 4 use segment 0 and dots 5 to 9 use segment 1.
-					if (i > segments[arcCount].Value)
+					if (i > segments[segmentIndex].Value)
 					{
-						arcCount++;
+						segmentIndex++;
 					}
 					if (i < _trailDots.Count)
 					{
-						_trailDots[i].Position = list[i];
+						_trailDots[i].Position = dotTransforms[i];
 						Helper.SetVisible(_trailDots[i], true);
 					}
 					else
@@ -311,14 +311,14 @@ namespace BelroTo.Mod
 						Entity entity = new Entity();
 						entity.AddModelInstance(Assets.GetCopy(_dotModel), Transform.Identity);
 						entity.Scene = World.Scene;
-						entity.Position = list[i];
+						entity.Position = dotTransforms[i];
 						_trailDots.Add(entity);
 					}
-					if (segments[arcCount].Key is TrailSegmentBiArc)
+					if (segments[segmentIndex].Key is TrailSegmentBiArc)
 					{
 						// Neighbouring bi-arc segments alternate between blue and purple so that
 						// their boundaries show. Other segment types are always yellow.
-						_trailDots[i].GetModelInstanceModel(0).SetTint(0, 0, ((arcCount % 2 == 0) ? GuiColor.Blue : GuiColor.Purple).Value);
+						_trailDots[i].GetModelInstanceModel(0).SetTint(0, 0, ((segmentIndex % 2 == 0) ? GuiColor.Blue : GuiColor.Purple).Value);
 					}
 					else
 					{
@@ -327,7 +327,7 @@ namespace BelroTo.Mod
 				}
 				// Surplus dots are hidden rather than removed so that a longer trail later can
 				// reuse them. Only Deactivate disposes them.
-				foreach (var item in _trailDots.Skip(list.Count))
+				foreach (var item in _trailDots.Skip(dotTransforms.Count))
 				{
 					Helper.SetVisible(item, false);
 				}
@@ -363,16 +363,16 @@ namespace BelroTo.Mod
                         {
 							// A change in a point's control count means its handle tools no longer
 							// match, so the whole trail is rebuilt after the loop.
-							flag = true;
+							needsRebuild = true;
 						}  
 
 					}
 					else if(controls.Count != 0)
                     {
-						flag = true;
+						needsRebuild = true;
 					}
                 }
-				if (!flag)
+				if (!needsRebuild)
 				{
 					return;
 				}
@@ -520,85 +520,85 @@ namespace BelroTo.Mod
 			{
 				return;
 			}
-			TrailPoint trailPoint = null;
-			TrailPoint trailPoint2 = null;
+			TrailPoint previousPoint = null;
+			TrailPoint nextPoint = null;
 			if (where == "replace")
             {
-				int num = _activePoint;
-				if(num < 0)
+				int index = _activePoint;
+				if(index < 0)
                 {
 					return;
                 }
-				if(num >= ActiveTrail.Points.Count)
+				if(index >= ActiveTrail.Points.Count)
                 {
 					return;
                 }
-				var point = ActiveTrail.Points[num];
-				TrailPoint trailPoint3 = null;
+				var point = ActiveTrail.Points[index];
+				TrailPoint clone = null;
 				// The clone is inserted at the same index, which pushes the original to index + 1.
 				// Deleting the original afterwards leaves the clone in its slot.
-				trailPoint3 = point.Clone();
-				AddPoint(trailPoint3, num);
+				clone = point.Clone();
+				AddPoint(clone, index);
 				DeletePoint(point);
 				// DeletePoint clears the selection, so the clone is selected again here.
-				ActivePoint = trailPoint3;
+				ActivePoint = clone;
 			}
 			else
 			{
-				int num2 = -1;
+				int insertIndex = -1;
 				if (where == "before")
 				{
-					num2 = _activePoint;
-					if (num2 < 0)
+					insertIndex = _activePoint;
+					if (insertIndex < 0)
 					{
-						num2 = 0;
+						insertIndex = 0;
 					}
 				}
 				if (where == "after")
 				{
 					// After the last point this clamps to Count, which appends the new point.
-					num2 = _activePoint + 1;
-					if (num2 >= ActiveTrail.Points.Count)
+					insertIndex = _activePoint + 1;
+					if (insertIndex >= ActiveTrail.Points.Count)
 					{
-						num2 = ActiveTrail.Points.Count;
+						insertIndex = ActiveTrail.Points.Count;
 					}
 				}
-				if (num2 - 1 >= 0 && num2 - 1 < ActiveTrail.Points.Count)
+				if (insertIndex - 1 >= 0 && insertIndex - 1 < ActiveTrail.Points.Count)
 				{
-					trailPoint = ActiveTrail.Points[num2 - 1];
+					previousPoint = ActiveTrail.Points[insertIndex - 1];
 				}
-				if (num2 >= 0 && num2 < ActiveTrail.Points.Count)
+				if (insertIndex >= 0 && insertIndex < ActiveTrail.Points.Count)
 				{
-					trailPoint2 = ActiveTrail.Points[num2];
+					nextPoint = ActiveTrail.Points[insertIndex];
 				}
 				Vector2 position = new Vector2(0f, 0f);
 				RaycastHit hit = default(RaycastHit);
 				// Before the first point, the new point goes 30 units behind it against its
 				// heading. For example, p = (100, 0) with a = 0 gives (70, 0).
-				if (where == "before" && num2 == 0 && trailPoint != null)
+				if (where == "before" && insertIndex == 0 && previousPoint != null)
 				{
-					position = trailPoint.p - Vector2.FromPolar(trailPoint.a, 30f);
+					position = previousPoint.p - Vector2.FromPolar(previousPoint.a, 30f);
 				}
-				else if (trailPoint != null && trailPoint2 != null)
+				else if (previousPoint != null && nextPoint != null)
 				{
 					// Between two points, the new point goes at the midpoint. For example, (0, 0)
 					// and (40, 20) give (20, 10).
-					position = trailPoint.p + (trailPoint2.p - trailPoint.p) * 0.5f;
+					position = previousPoint.p + (nextPoint.p - previousPoint.p) * 0.5f;
 				}
-				else if (trailPoint == null && trailPoint2 != null)
+				else if (previousPoint == null && nextPoint != null)
 				{
-					position = trailPoint2.p - Vector2.FromPolar(trailPoint2.a, 30f);
+					position = nextPoint.p - Vector2.FromPolar(nextPoint.a, 30f);
 				}
-				else if (trailPoint != null && trailPoint2 == null)
+				else if (previousPoint != null && nextPoint == null)
 				{
 					// After the last point, the new point goes 30 units ahead along its heading.
-					position = trailPoint.p + Vector2.FromPolar(trailPoint.a, 30f);
+					position = previousPoint.p + Vector2.FromPolar(previousPoint.a, 30f);
 				}
 				else if (World.Scene.Raycast(Camera.ViewerPosition.Translation, Camera.ViewerPosition.Forward * 9999f, RaycastFlags.AllHits, PhysicsHelper.GetQueryFilter(PhysicsObjectFlags.Terrain), ref hit))
 				{
 					position = hit.Position.XY;
 				}
-				AddPoint(position, num2);
+				AddPoint(position, insertIndex);
 			}
 
 		}

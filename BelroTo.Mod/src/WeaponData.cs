@@ -109,9 +109,9 @@ namespace BelroTo.Mod
             {
                 var animProp = (JProperty)anim;
                 var bone = (Bones)Enum.Parse(typeof(Bones), animProp.Name);
-                var val = GetAgentAction(animProp.Value.Value<string>());
+                var agentAction = GetAgentAction(animProp.Value.Value<string>());
                 // A repeated or unknown bone name throws.
-                dict.Add(bone, val);
+                dict.Add(bone, agentAction);
             }
             return dict;
         }
@@ -170,12 +170,12 @@ namespace BelroTo.Mod
                 foreach (var anim in prop.Value.Children())
                 {
                     var animProp = (JProperty)anim;
-                    var val = GetAgentAction(animProp.Value.Value<string>());
-                    if (val != null)
+                    var overrideAnim = GetAgentAction(animProp.Value.Value<string>());
+                    if (overrideAnim != null)
                     {
-                        val.FadeInDuration = 0.15f;
-                        AssetsHelper.SetFullBody(val);
-                        val.WrapMode = AnimatorWrapMode.Once;
+                        overrideAnim.FadeInDuration = 0.15f;
+                        AssetsHelper.SetFullBody(overrideAnim);
+                        overrideAnim.WrapMode = AnimatorWrapMode.Once;
                     }
 
                     if (animProp.Name.StartsWith("Group:")) // Use group
@@ -187,13 +187,13 @@ namespace BelroTo.Mod
                         {
                             // Each group member becomes its own key mapped to the same override. A
                             // repeated member, or a null one from a missing anim, makes Add throw.
-                            animPair.Add(an, val);
+                            animPair.Add(an, overrideAnim);
                         }
                         continue;
                     }
                     // The property name is itself an asset path, resolved into the key to
                     // override.
-                    animPair.Add(GetAgentAction(animProp.Name), val);
+                    animPair.Add(GetAgentAction(animProp.Name), overrideAnim);
                 }
                 system.OverrideMovement.Add(action, animPair);
             }
