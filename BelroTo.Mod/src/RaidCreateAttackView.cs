@@ -481,13 +481,13 @@ namespace BelroTo.Mod
 
 		/// <summary>
 		/// Returns 0 when the text is empty or its digits exceed int.MaxValue. int.TryParse leaves
-		/// t at 0 on failure, and the digit filter means a negative value can't be typed.
+		/// troops at 0 on failure, and the digit filter means a negative value can't be typed.
 		/// </summary>
 		public int GetTroops()
 		{
-			int t=0;
-			int.TryParse(Troops.Text,out t);
-			return t;
+			int troops=0;
+			int.TryParse(Troops.Text,out troops);
+			return troops;
 		}
 
 		public void SetTroops(int troops)

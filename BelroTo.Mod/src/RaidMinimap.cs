@@ -80,13 +80,13 @@ namespace BelroTo.Mod
                     this._bottomLeft.Y = xy.Y;
             }
             // Takes the larger side so the map stays square and keeps its aspect, e.g. a 400 by
-            // 200 spread gives v = 400 and a ratio of 295 / 400 = 0.7375.
-            float v = Mathf.Max(_topRight.X - _bottomLeft.X, _topRight.Y - _bottomLeft.Y);
+            // 200 spread gives world_span = 400 and a ratio of 295 / 400 = 0.7375.
+            float world_span = Mathf.Max(_topRight.X - _bottomLeft.X, _topRight.Y - _bottomLeft.Y);
             // 295 is the 325 pixel control less room for the point icons. If every point shares
-            // one position, v is zero and the ratio becomes infinite.
-            this._worldToMapRatio = 295f / v;
+            // one position, world_span is zero and the ratio becomes infinite.
+            this._worldToMapRatio = 295f / world_span;
             this._upDirection = up_direction;
-            this._worldSize = new Vector2(v, v);
+            this._worldSize = new Vector2(world_span, world_span);
             _attackersMap = attacker_map;
         }
 
@@ -151,12 +151,12 @@ namespace BelroTo.Mod
                     // When the point is attacker contested the holder's team counts as the nearby
                     // team, otherwise the opposite team does. The icon colour follows from that.
                     Material enemy_icon = ((int)point_capture_state == (int)RaidCaptureState.AttackerContested ? point.TeamHolder.Id : RaidGamemode.GetOppositeTeamId(point.TeamHolder.Id)) == RaidGamemode.AttackersTeam.Id ? _attackersNearbyIcon : _defendersNearbyIcon;
-                    float height2 = 20f;
-                    float width2 = 20f;
+                    float icon_height = 20f;
+                    float icon_width = 20f;
                     // Drawing the icon only while the flash timer is below 0.8 makes it blink.
                     if (BelroTo.Raid.Client.GetFlashTimer() < 0.8f)
                     {
-                        ControlContainer.AddPart(enemy_icon, Color.White, point_x + width / 2f, point_y + height / 2f, width2, height2, 0.0f, 0.9f);
+                        ControlContainer.AddPart(enemy_icon, Color.White, point_x + width / 2f, point_y + height / 2f, icon_width, icon_height, 0.0f, 0.9f);
                     }
                 }
 

@@ -367,13 +367,13 @@ namespace BelroTo.Mod
 
                 for (var i = 0; i < connections.Count; i++)
                 {
-                    var r = new RaidPointConnection();
+                    var connection = new RaidPointConnection();
                     
-                    r.FromPoint = _pointButtons[point.Key];
-                    r.ToPoint = _pointButtons[connections[i]];
+                    connection.FromPoint = _pointButtons[point.Key];
+                    connection.ToPoint = _pointButtons[connections[i]];
                     
-                    BelroTo.Game.NewGui.Add(r);
-                    _pointConnections.Add(r);
+                    BelroTo.Game.NewGui.Add(connection);
+                    _pointConnections.Add(connection);
                 }
             }
 
@@ -403,10 +403,10 @@ namespace BelroTo.Mod
             var mapCenter = new Vector3(_bottomLeft.X + width / 2, _bottomLeft.Y + height / 2, -10000);
 
             // Needs points 1 and 2; without either, FirstOrDefault gives null and this throws.
-            var t = _points.FirstOrDefault(p => p.Id == 1).Prop.Position.Translation;
-            var point1 = new Vector3(t.XY, 0);
-            t =  _points.FirstOrDefault(p => p.Id == 2).Prop.Position.Translation;
-            var point2 = new Vector3(t.XY, 0);
+            var translation = _points.FirstOrDefault(p => p.Id == 1).Prop.Position.Translation;
+            var point1 = new Vector3(translation.XY, 0);
+            translation =  _points.FirstOrDefault(p => p.Id == 2).Prop.Position.Translation;
+            var point2 = new Vector3(translation.XY, 0);
             var originPoint = (point1 + point2) / 2;
 
             var playerData = Network.MyPlayer.Get<RaidPlayerData>();

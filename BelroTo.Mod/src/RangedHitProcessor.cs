@@ -298,9 +298,9 @@ namespace BelroTo.Mod
         private void SpawnProjectileModel(Agent agent, Entity projectile, int bone, Vector3 position,
             bool in_shield)
         {
-            Transform t = projectile.Position.ReplaceTranslation(position);
-            Transform b = agent.GetBonePosition(bone);
-            var local = b.Local(t);
+            Transform projectileTransform = projectile.Position.ReplaceTranslation(position);
+            Transform boneTransform = agent.GetBonePosition(bone);
+            var local = boneTransform.Local(projectileTransform);
             var data = projectile.Get<ProjectileData>();
 
             var modelPath = Battlegrounds.Logic.Combat.Ranged.BowCombat.BowSystemConstants.ArrowModel.Path;

@@ -32,12 +32,12 @@ namespace BelroTo.Mod
 
         public override string ToString()
         {
-            var s = "";
+            var armorText = "";
             foreach (var keyVal in ArmorValues)
             {
-                s += keyVal.Key + ": " + keyVal.Value + "\n";
+                armorText += keyVal.Key + ": " + keyVal.Value + "\n";
             }
-            return Name + "\n" + "Armor:\n" + s;
+            return Name + "\n" + "Armor:\n" + armorText;
         }
     }
 }

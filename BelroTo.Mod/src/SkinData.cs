@@ -33,15 +33,15 @@ namespace BelroTo.Mod
 
                 // Collects children per bone before freezing to arrays; a parent of -1 marks a
                 // root and adds no child link.
-                var temp = Enumerable.Range(0, creature.Skeleton.BoneCount).Select(x => new List<int>()).ToArray();
+                var childLists = Enumerable.Range(0, creature.Skeleton.BoneCount).Select(x => new List<int>()).ToArray();
                 for (int x = 0; x < _bonePositions.Length; x++)
                 {
                     _bonePositions[x] = creature.Skeleton.GetBoneTransform(x);
                     _parentBone[x] = creature.Skeleton.GetBoneParent(x);
                     if (_parentBone[x] != -1)
-                        temp[_parentBone[x]].Add(x);
+                        childLists[_parentBone[x]].Add(x);
                 }
-                _childBones = temp.Select(x => x.ToArray()).ToArray();
+                _childBones = childLists.Select(x => x.ToArray()).ToArray();
             }
 
             // The bone tables must exist before skinning is read, because every lookup here

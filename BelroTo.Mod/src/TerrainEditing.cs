@@ -179,14 +179,14 @@ namespace BelroTo.Mod
         }
 
         float _fixedHeight = 0;
-        private float GetGroundHeight(Vector3 vector3)
+        private float GetGroundHeight(Vector3 position)
         {
             // The cache is filled in SelectTile and kept current by edits and undo.
             if (_tileHeight == null)
-                return TerrainHelper.GetGroundHeight(World.Scene, vector3, true);
+                return TerrainHelper.GetGroundHeight(World.Scene, position, true);
             else
             {
-                Vector2Int pixel = PosToPixel(vector3);
+                Vector2Int pixel = PosToPixel(position);
                 if (_tileHeight.ContainsKey(pixel))
                     return _tileHeight[pixel];
                 return 0;
@@ -423,17 +423,17 @@ namespace BelroTo.Mod
                     avg = _brush.Sum(r => TerrainTile.GetHeight(r.Item1) * r.Item2) / _brush.Sum(r => r.Item2);
             }
 
-            foreach (var vector in _brush)
+            foreach (var brushPixel in _brush)
             {
-                float weight = vector.Item2;
-                Vector2Int v = vector.Item1;
+                float weight = brushPixel.Item2;
+                Vector2Int pixel = brushPixel.Item1;
 
-                float oldHeight = TerrainTile.GetHeight(v);
+                float oldHeight = TerrainTile.GetHeight(pixel);
 
                 // Undo
-                if (!TerrainMapUndo[TerrainMapUndo.Count - 1].ContainsKey(v))
+                if (!TerrainMapUndo[TerrainMapUndo.Count - 1].ContainsKey(pixel))
                 {
-                    TerrainMapUndo[TerrainMapUndo.Count - 1].Add(v, oldHeight);
+                    TerrainMapUndo[TerrainMapUndo.Count - 1].Add(pixel, oldHeight);
                 }
 
                 float change = 0;
@@ -461,8 +461,8 @@ namespace BelroTo.Mod
                     change *= 2.5f;
                 }
                 
-                TerrainTile.SetHeight(v, oldHeight + change);
-                if (_tileHeight != null) _tileHeight[v] = oldHeight + change;
+                TerrainTile.SetHeight(pixel, oldHeight + change);
+                if (_tileHeight != null) _tileHeight[pixel] = oldHeight + change;
             }
 
             TerrainTile.EndUpdate(TerrainTileUpdateFlags.RecalculateNormals | TerrainTileUpdateFlags.RecalculateBounds, _brushLowerLeft, _brushUpperRight);
@@ -567,26 +567,26 @@ namespace BelroTo.Mod
             {
                 for (int i = 0; i < Math.Abs(dif); i++)
                 {
-                    GuiObject v3 = BelroTo.Game.ClientEntity.Gui.Add("");
-                    v3.Duration = -1;
-                    v3.WidgetSize = new Vector2(0.8f, 0.8f);
-                    _visualise.Add(v3);
+                    GuiObject marker = BelroTo.Game.ClientEntity.Gui.Add("");
+                    marker.Duration = -1;
+                    marker.WidgetSize = new Vector2(0.8f, 0.8f);
+                    _visualise.Add(marker);
                 }
             }
 
-            int a = 0;
+            int markerIndex = 0;
             foreach (var pixel in _visualBrush)
             {
                 var pos = PixelToPos(pixel.Item1);
 
                 // Projected coordinates are scaled to percent and shifted by half the 0.8 marker
                 // size so each marker is centred on its point.
-                _visualise[a].WidgetPosition = World.View.Project(pos.Translation).XY * 100 - 0.4f;
+                _visualise[markerIndex].WidgetPosition = World.View.Project(pos.Translation).XY * 100 - 0.4f;
                 // Colour runs from blue at the edge to red at the centre, according to weight.
-                _visualise[a].BackgroundColor = Helper.ColorToUInt((int)(pixel.Item2 * 127), 0, (int)(127 - pixel.Item2 * 127), 255);
-                _visualise[a].UpdateWidget();
+                _visualise[markerIndex].BackgroundColor = Helper.ColorToUInt((int)(pixel.Item2 * 127), 0, (int)(127 - pixel.Item2 * 127), 255);
+                _visualise[markerIndex].UpdateWidget();
 
-                a++;
+                markerIndex++;
             }
         }
 

@@ -124,7 +124,7 @@ namespace BelroTo.Mod
             // 4 pixels.
             size = size / tileSize * res;
 
-            List<Transform> list = new List<Transform>();
+            List<Transform> markerTransforms = new List<Transform>();
             List<uint> colors = new List<uint>();
 
             _brush.Clear();
@@ -169,7 +169,7 @@ namespace BelroTo.Mod
                     // already clipped above.
                     if (Math.Abs(z) % ss == 0 && Math.Abs(x) % ss == 0)
                     {
-                        list.Add(new Transform(tp.Position()).Scale(new Vector3((IconSize / 1000f), (IconSize / 1000f), faktor * IconHeight / 100f)));
+                        markerTransforms.Add(new Transform(tp.Position()).Scale(new Vector3((IconSize / 1000f), (IconSize / 1000f), faktor * IconHeight / 100f)));
                         colors.Add(Helper.ColorToUInt((int) (faktor * 127), 0, (int) (127 - faktor * 127)));
                     }
                 }
@@ -177,7 +177,7 @@ namespace BelroTo.Mod
             _brushBatch = new MeshRenderBatch[1];
             // With no pixels in range, a single sphere is drawn at the cursor pixel so the preview
             // batch is never empty.
-            if (!list.Any())
+            if (!markerTransforms.Any())
             {
                 _brushBatch[0] = World.View.CreateBatch(Assets.Get<Mesh>("/mod/adjustment/Sphere/sphere.lod3"),
                     Assets.Get<Material>("/core/default"), new Transform[1] {new Transform(terrainPixel.Position())});
@@ -185,7 +185,7 @@ namespace BelroTo.Mod
             else
             {
                 _brushBatch[0] = World.View.CreateBatch(Assets.Get<Mesh>("/mod/adjustment/Sphere/sphere.lod3"),
-                    Assets.Get<Material>("/core/default"), list.ToArray(), colors.ToArray());
+                    Assets.Get<Material>("/core/default"), markerTransforms.ToArray(), colors.ToArray());
             }
         }
 

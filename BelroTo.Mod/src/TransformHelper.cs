@@ -62,23 +62,23 @@ namespace BelroTo.Mod
 
         public static Transform GetTransform(this EdgeCoordinates coords, float forward = 0)
         {
-            Transform temp;
+            Transform edgeTransform;
 
             //Get directional rotation
             Transform transform = Transform.Identity;
             // The base turn is -π/6 (30°) and each hex edge direction adds -π/3 (60°). Direction
             // 2, for example, gives -150°.
             transform = transform.RotateUp(-1f * Mathf.Pi * 0.5f / 3f);
-            temp = transform.RotateUp(-1f * Mathf.Pi / 3f * coords.Direction);
+            edgeTransform = transform.RotateUp(-1f * Mathf.Pi / 3f * coords.Direction);
 
             if (forward != 0)
             {
                 // Translate is applied after rotation, so the move follows the rotated facing
                 // direction.
-                temp = temp.Translate(temp.Forward * forward);
+                edgeTransform = edgeTransform.Translate(edgeTransform.Forward * forward);
             }
 
-            return temp;
+            return edgeTransform;
         }
 
         public static float AlignZPosToGround(Transform initialPos, Blueprint blueprint)
@@ -433,8 +433,8 @@ namespace BelroTo.Mod
             // LookAt from the rear ground point to the front one pitches along the slope only;
             // there is no side roll. As above, the result is a local rotation delta without
             // translation.
-            Transform temp = turnedAgent.ReplaceTranslation(backUpperRight);
-            result = result.Local(temp.LookAt(frontLowerLeft));
+            Transform rearGround = turnedAgent.ReplaceTranslation(backUpperRight);
+            result = result.Local(rearGround.LookAt(frontLowerLeft));
 
             return result.ClearTranslation();
         }

@@ -259,16 +259,16 @@ namespace BelroTo.Mod
             // NaN never equals NaN, so this check never fires.
             if(dist.Equals(Single.NaN))
                 return false;
-            var dist2 = World.View.Project(_movementEntity.Position.Translation + Camera.ViewerPosition.Right);
+            var rightPoint = World.View.Project(_movementEntity.Position.Translation + Camera.ViewerPosition.Right);
             // Scale makes the handle keep a constant on-screen size: it is inversely proportional
             // to the projected length of one unit along the camera's right vector. For example, if
             // one unit projects to 0.1 of the screen, the scale is 0.2 times Scale.
-            var dist3 = 0.02f / (World.View.Project(_movementEntity.Position.Translation) - dist2).Length();
-            dist3 *= Scale;
+            var handleScale = 0.02f / (World.View.Project(_movementEntity.Position.Translation) - rightPoint).Length();
+            handleScale *= Scale;
             for (int i = 0; i < 4; i++)
             {
                 _movementEntity.SetModelInstanceTransform(i,
-                    Transform.Identity.Scale((Vector3)(i != 3 ? dist3 : dist3 * (_disableVertical ? 0.3f : 0.2f))));
+                    Transform.Identity.Scale((Vector3)(i != 3 ? handleScale : handleScale * (_disableVertical ? 0.3f : 0.2f))));
             }
 
             if (!_movement || _disableVertical)
@@ -301,7 +301,7 @@ namespace BelroTo.Mod
 
                     axisRotation = TransformHelper.RotateAxis(new Transform(default(Vector3)), i, Mathf.Radians(90 * bestIndex));
 
-                    _rotationEntity.SetModelInstanceTransform(i, axisRotation.Scale((Vector3)dist3));
+                    _rotationEntity.SetModelInstanceTransform(i, axisRotation.Scale((Vector3)handleScale));
                 }
                 
             }
@@ -335,29 +335,29 @@ namespace BelroTo.Mod
             else
                 entity = _rotationEntity;
 
-            var t = PropsHelper.FindPropIntersection(Helper.GetMouseVector(), entity, out int id);
+            var hit = PropsHelper.FindPropIntersection(Helper.GetMouseVector(), entity, out int id);
             ResetColors();
-            if (t != null)
+            if (hit != null)
             {
                 var model = entity.GetModelInstanceModel(id);
                 model.SetTint(0, 0, GuiColor.DarkOrange.Value);
-                var v = OnHover?.Invoke();
+                var hoverAllowed = OnHover?.Invoke();
                 // Only an explicit false vetoes; a null result or no handler lets the interaction
                 // go on.
-                if (v != null && v == false)
+                if (hoverAllowed != null && hoverAllowed == false)
                     return;
             }
             else if(_disableVertical)
             {
                 // In ground mode the movement handles missed, so the Z ring is tested as a second
                 // chance; any other ring index is dropped.
-                var t1 = PropsHelper.FindPropIntersection(Helper.GetMouseVector(), _rotationEntity, out id);
-                if (t1 != null)
+                var zRingHit = PropsHelper.FindPropIntersection(Helper.GetMouseVector(), _rotationEntity, out id);
+                if (zRingHit != null)
                 {
                     if (id == 2)
                     {
-                        var v = OnHover?.Invoke();
-                        if (v != null && v == false)
+                        var hoverAllowed = OnHover?.Invoke();
+                        if (hoverAllowed != null && hoverAllowed == false)
                             return;
                         var model = _rotationEntity.GetModelInstanceModel(id);
                         model.SetTint(0, 0, GuiColor.DarkOrange.Value);
