@@ -492,8 +492,7 @@ namespace BelroTo.Mod
 			{
 				return;
 			}
-			TrailPoint trailPoint = null;
-			trailPoint = (TrailPoint)Activator.CreateInstance(AddType);
+			TrailPoint trailPoint = (TrailPoint)Activator.CreateInstance(AddType);
 			trailPoint.p = position;
 			trailPoint.a = 0f;
 			AddPoint(trailPoint, index);
@@ -534,10 +533,9 @@ namespace BelroTo.Mod
 					return;
                 }
 				var point = ActiveTrail.Points[index];
-				TrailPoint clone = null;
 				// The clone is inserted at the same index, which pushes the original to index + 1.
 				// Deleting the original afterwards leaves the clone in its slot.
-				clone = point.Clone();
+				TrailPoint clone = point.Clone();
 				AddPoint(clone, index);
 				DeletePoint(point);
 				// DeletePoint clears the selection, so the clone is selected again here.

@@ -299,8 +299,7 @@ namespace BelroTo.Mod
         /// <returns>cleaned position</returns>
         internal static Transform CleanPosition(this Transform addPos)
         {
-            Quaternion temp = addPos.Rotation;
-            if (!temp.IsFinite)
+            if (!addPos.Rotation.IsFinite)
             {
                 return new Transform(addPos.Translation);
             }
