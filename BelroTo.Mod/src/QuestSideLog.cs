@@ -445,7 +445,7 @@ namespace BelroTo.Mod
                 };
                 Children.Add(spacer2);
 
-                Font objective_font = Appearances.SongStd.Regular(25);
+                Font objective_font = Appearances.SongStd.Regular(OBJECTIVE_TEXT_SIZE);
 
                 // The progress column is sized to the widest "[p/max] " text plus 5 px, so all
                 // descriptions line up; e.g. widths 52 and 60 give 65.

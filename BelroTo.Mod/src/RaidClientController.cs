@@ -281,7 +281,7 @@ namespace BelroTo.Mod
                 if (Input.KeyDown(KeyCode.S) && Input.KeyDown(KeyCode.P) && ConsoleCommand.IsValidSteamId(My.Account.SteamId) && BelroTo.Game.FollowCamera.Supress)
                 {
                     Game.Message("Player's steam Id is " + My.Account.SteamId);
-                    player.Team = BelroTo.Raid.Teams[3];
+                    player.Team = BelroTo.Raid.Teams[RaidGamemode.SPECTATORS_TEAM_ID];
                     if(_overviewMap != null)
                     _overviewMap.HideMap(true);
                     GeneralClientMessages.AddMessage("Spectate Mode Enabled", GuiColor.Purple);
@@ -324,7 +324,7 @@ namespace BelroTo.Mod
                     // In the Dead state the player is cast to RaidTeam. Team id 3 is the one the
                     // spectate branch above assigns, and for that team only the HUD bar is hidden.
                     RaidTeam player_team = (RaidTeam)player.Team;
-                    if (player_team.Id == 3) // this is speactator in team spoctate mode
+                    if (player_team.Id == RaidGamemode.SPECTATORS_TEAM_ID) // this is speactator in team spoctate mode
                     {
                         _hudBar.Visible = false;
                         break;

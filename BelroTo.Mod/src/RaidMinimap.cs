@@ -56,7 +56,7 @@ namespace BelroTo.Mod
         public RaidMinimap()
         {
             this.Anchor = AnchorStyle.Bottom | AnchorStyle.Left;
-            this.Size = new Size(325f, 325f);
+            this.Size = new Size(WIDTH, HEIGHT);
             this.Position = new Point(UI.Size.X - (this.Size.Width / 2f + 200f), UI.Size.Y - (this.Size.Height / 2f + 235f));
         }
 
@@ -217,7 +217,7 @@ namespace BelroTo.Mod
                     var delta = end_point.Item2 - start_point.Item2;
                     // The 60 * ScaleFactor / 2 offset moves from a point's corner to its icon
                     // centre, matching point_width.
-                    var road_middle = new Vector2Int(start_point.Item2.X + delta.X / 2 + (int)(60f * ScaleFactor / 2f), start_point.Item2.Y + delta.Y / 2 + (int)(60f * ScaleFactor / 2f));
+                    var road_middle = new Vector2Int(start_point.Item2.X + delta.X / 2 + (int)(point_width * ScaleFactor / 2f), start_point.Item2.Y + delta.Y / 2 + (int)(point_height * ScaleFactor / 2f));
                     int road_length = Length(delta);
                     float road_rotation = Mathf.Atan2(delta.Y, delta.X);
                     // Counts how many ends are attacker captured. 0 gives faint black, 1 gives
@@ -254,7 +254,7 @@ namespace BelroTo.Mod
                 {
                     var end_point = point_statuses.FirstOrDefault(point => point.Item1 == connections[j]);
                     var delta = end_point.Item2 - start_point.Item2;
-                    var road_middle = new Vector2Int(start_point.Item2.X + delta.X / 2 + (int)(60f * ScaleFactor / 2f), start_point.Item2.Y + delta.Y / 2 + (int)(60f * ScaleFactor / 2f));
+                    var road_middle = new Vector2Int(start_point.Item2.X + delta.X / 2 + (int)(point_width * ScaleFactor / 2f), start_point.Item2.Y + delta.Y / 2 + (int)(point_height * ScaleFactor / 2f));
                     int heavily_defended = 0;
                     if (start_point.Item3 == RaidCaptureState.AttackerCaptured)
                         heavily_defended++;

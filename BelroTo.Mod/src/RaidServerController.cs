@@ -378,7 +378,7 @@ namespace BelroTo.Mod
         {
             if (Raid.LocalTesting)
             {
-                player.Get<RaidPlayerData>().Team = Raid.Teams[1];
+                player.Get<RaidPlayerData>().Team = Raid.Teams[RaidGamemode.ATTACKER_BASE_ID];
                 return;
             }
             BattlegroundsTeamBalancer.SelectTeamForPlayer(player.Get<BattlegroundsPlayerData>(), BelroTo.Game.ForceSquadAffinity());

@@ -76,7 +76,7 @@ namespace BelroTo.Mod
 		/// <summary>
 		/// Assumes exactly two teams with ids 1 and 2; any id other than 1 maps to team 1.
 		/// </summary>
-		public RaidTeam OppositeTeam { get { return (RaidTeam)(this.Id == 1 ? BelroTo.Raid.Teams[2] : BelroTo.Raid.Teams[1]); } }
+		public RaidTeam OppositeTeam { get { return (RaidTeam)(this.Id == RaidGamemode.ATTACKER_BASE_ID ? BelroTo.Raid.Teams[RaidGamemode.DEFENDERS_BASE_ID] : BelroTo.Raid.Teams[RaidGamemode.ATTACKER_BASE_ID]); } }
 
 	}
 

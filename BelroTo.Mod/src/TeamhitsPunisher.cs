@@ -138,7 +138,7 @@ internal class TeamhitsPunisher {
         source.GetPlayerData<PlayerData>().TeamKillPoints += (int)(damage * FullHpPoints * multiplier / 100) + 1;
 
         if (death) {
-            source.GetPlayerData<PlayerData>().TeamKillPoints += (int)(2 * multiplier);
+            source.GetPlayerData<PlayerData>().TeamKillPoints += (int)(KillPoints * multiplier);
         }
 
         if (source.GetPlayerData<PlayerData>().TeamKillPoints >= KickTreshold) {

@@ -205,7 +205,7 @@ namespace BelroTo.Mod
                         int votesToFinish;
                         if (OngoingVoteServer.Reason == VotingReason.Ban)
                         {
-                            votesToInitiate = 10;
+                            votesToInitiate = VotingInitiatingThresholdBan;
                             votesToFinish = playersOnGame / 2 - 1;
                         }
                         else

@@ -46,7 +46,7 @@ namespace BelroTo.Mod
             List<AbstractItemBlueprint> blueprints = WavesBotsData.GetWavesBotItems(w_class, out botWeaponType);
             WavesBot wavesBot = new WavesBot(botWeaponType, botDifficulty);
             wavesBot.WavesDuelBlackboard.Class = w_class;
-            wavesBot.CreatePlayerData<WavesPlayerData>(My.Gamemode.Teams[2], WavesBotsData.GetWavesBotCombatStats(w_class), WavesBotsData.GetWavesBotCombatSkills(w_class), blueprints);
+            wavesBot.CreatePlayerData<WavesPlayerData>(My.Gamemode.Teams[(int) WavesGamemode.TeamType.waves_bots], WavesBotsData.GetWavesBotCombatStats(w_class), WavesBotsData.GetWavesBotCombatSkills(w_class), blueprints);
             WaveBots.Add(wavesBot);
         }
 

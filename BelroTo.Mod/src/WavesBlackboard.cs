@@ -154,7 +154,7 @@ namespace BelroTo.Mod
 							(blackboard.SpawnPosition - blackboard.EntrancePosition)
 							.LengthSqr()) // Target is closer to the entrance than the bot's spawn
 						.Where(x => (x.GetPlayerData<WavesPlayerData>() != null && 
-						             x.GetPlayerData<WavesPlayerData>().Team.Id == 1) ||
+						             x.GetPlayerData<WavesPlayerData>().Team.Id == (int) WavesGamemode.TeamType.waves_players) ||
 						            (x.GetPlayerData<DuelPlayerData>() != null &&
 						             x.GetPlayerData<DuelPlayerData>().CurrentMiniGame ==
 						             DuelPlayerData.MiniGameType.Waves));

@@ -119,8 +119,8 @@ namespace BelroTo.Mod
             // Team 3 (overflow and spectators) can neither hit nor be hit, and nobody can hit
             // anyone during preparation.
             My.Gamemode.LogicCombat.AgentCanBeHitByAgent = (victim, attacker) =>
-                !(PlayerExtension.GetPlayerData<PlayerData>(victim).Team.Id == 3 ||
-                  PlayerExtension.GetPlayerData<PlayerData>(attacker).Team.Id == 3) && WaveStatus == Status.Started;
+                !(PlayerExtension.GetPlayerData<PlayerData>(victim).Team.Id == (int) WavesGamemode.TeamType.spectators ||
+                  PlayerExtension.GetPlayerData<PlayerData>(attacker).Team.Id == (int) WavesGamemode.TeamType.spectators) && WaveStatus == Status.Started;
 
             // Damage needs at least one side to be a player, so bots never damage each other.
             My.Gamemode.LogicCombat.AgentCanDamageAgent = (agent, agent1) =>
@@ -208,11 +208,11 @@ namespace BelroTo.Mod
             // added to the mode.
             if (PlayersInMode.Count >= WAVES_MAX_PLAYERS)
             {
-                player.Get<PlayerData>().Team = My.Gamemode.Teams[3];
+                player.Get<PlayerData>().Team = My.Gamemode.Teams[(int) WavesGamemode.TeamType.spectators];
             }
             else
             {
-                player.Get<PlayerData>().Team = My.Gamemode.Teams[1];
+                player.Get<PlayerData>().Team = My.Gamemode.Teams[(int) WavesGamemode.TeamType.waves_players];
                 AddPlayer(player);
             }
 
@@ -251,7 +251,7 @@ namespace BelroTo.Mod
             }
             PlayersInMode.Add(player);
             player.Get<WavesPlayerData>().WaveJoined = WaveNumber;
-            player.Get<PlayerData>().Team = My.Gamemode.Teams[1];
+            player.Get<PlayerData>().Team = My.Gamemode.Teams[(int) WavesGamemode.TeamType.waves_players];
             
             WavesNetworkMessages.PlayerJoinedWaves.SendToInitializedClients(player.Id, WaveNumber, timeUntilNextWave, (WaveStatus == Status.Started), CastleHp);
             WavesNetworkMessages.WavesPopulation.SendToInitializedClients(PlayersInMode.Count);
@@ -267,7 +267,7 @@ namespace BelroTo.Mod
             // are skipped for such a player, but the population count is still sent.
             if (player.Id != -1)
             {
-                player.Get<PlayerData>().Team = My.Gamemode.Teams[3];
+                player.Get<PlayerData>().Team = My.Gamemode.Teams[(int) WavesGamemode.TeamType.spectators];
             
                 WavesNetworkMessages.PlayerLeftWaves.SendToInitializedClients(player.Id, kicked);
             }
@@ -692,7 +692,7 @@ namespace BelroTo.Mod
                 spawn_position                  = spawning_point.Position;
                 spawn_position = spawn_position.ReplaceTranslation(spawn_position.Translation.ToGround());
             }
-            else if (data.Team.Id == 1)
+            else if (data.Team.Id == (int) WavesGamemode.TeamType.waves_players)
             {
                 spawn_position = wavesSpawnPointPlayer.Position;
                 spawn_position = spawn_position.ReplaceTranslation(wavesPlayerSpawnPositions.GetSpawnPosition());
