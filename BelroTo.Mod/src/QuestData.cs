@@ -236,19 +236,19 @@ namespace BelroTo.Mod
 
             // Same lookup for the wave event chain. It is kept separate so that a type found in
             // neither chain falls through to the daily tables.
-            int type_index1 = -1;
+            int wave_type_index = -1;
 
             for (int i = 0; i < QuestConstants.WavesEventChain.WaveEventQuests.Count; i++)
             {
                 if (QuestConstants.WavesEventChain.WaveEventQuests[i] == type)
                 {
-                    type_index1 = i;
+                    wave_type_index = i;
                 }
             }
 
             // Daily rewards scale with difficulty, not with chain position. Difficulty must be a
             // valid index into DailyQuestXP and DailyQuestChests.
-            if (type_index < 0 && type_index1 < 0) // Non-Onboarding quest
+            if (type_index < 0 && wave_type_index < 0) // Non-Onboarding quest
             {
                 int xp = QuestConstants.Daily.DailyQuestXP[Difficulty];
                 // Each chest tuple holds common, uncommon and rare counts, in that order.
@@ -309,10 +309,10 @@ namespace BelroTo.Mod
             else // Wave Event Chain Quest
             {
                 // Wave event rewards are also fixed by chain position and ignore Difficulty.
-                int xp = QuestConstants.WavesEventChain.WaveEventQuestXP[type_index1];
-                int common_chest_wood = QuestConstants.WavesEventChain.WaveEventQuestChests[type_index1].Item1;
-                int uncommon_chest_silver = QuestConstants.WavesEventChain.WaveEventQuestChests[type_index1].Item2;
-                int rare_chest_gold = QuestConstants.WavesEventChain.WaveEventQuestChests[type_index1].Item3;
+                int xp = QuestConstants.WavesEventChain.WaveEventQuestXP[wave_type_index];
+                int common_chest_wood = QuestConstants.WavesEventChain.WaveEventQuestChests[wave_type_index].Item1;
+                int uncommon_chest_silver = QuestConstants.WavesEventChain.WaveEventQuestChests[wave_type_index].Item2;
+                int rare_chest_gold = QuestConstants.WavesEventChain.WaveEventQuestChests[wave_type_index].Item3;
 
                 if (xp > 0)
                 {

@@ -309,8 +309,8 @@ namespace BelroTo.Mod
             float restore_y = check_x * sin + check_y * cos;
             pos = new Vector2(restore_x + half_of_world.X, restore_y + half_of_world.Y);
             
-            Vector2 pos2 = this._worldToMapRatio * pos * this.ScaleFactor;
-            return new Vector2Int((int)pos2.X + 5, (int)pos2.Y + 5); //Get in minimap coordinates
+            Vector2 map_pos = this._worldToMapRatio * pos * this.ScaleFactor;
+            return new Vector2Int((int)map_pos.X + 5, (int)map_pos.Y + 5); //Get in minimap coordinates
         }
 
         private int Length(Vector2Int vector)

@@ -37,8 +37,8 @@ internal class SpawnpointPositions {
 
         Material material = Assets.Get<Material>("/mod/x-misc/wireframe");
 
-        List<Vector3> list = Helper.FillSquare(Origin, radius);
-        list.Remove(new Vector3(origin.X, Origin.Y, 0));
+        List<Vector3> candidates = Helper.FillSquare(Origin, radius);
+        candidates.Remove(new Vector3(origin.X, Origin.Y, 0));
 
         int counter = 0;
 
@@ -53,10 +53,10 @@ internal class SpawnpointPositions {
         OverlapHit overlapHit = default;
         RaycastHit raycastHit = default;
 
-        for (int i = 0; i < list.Count; i++) {
+        for (int i = 0; i < candidates.Count; i++) {
             // Each candidate is raised 3 units before grounding. Ground up to 3 above the grid
             // point can still be found.
-            Vector3 point = list[i] + new Vector3(0, 0, 3);
+            Vector3 point = candidates[i] + new Vector3(0, 0, 3);
             point = GeomHelper.ToGround(point, filter);
 
             // Example: origin grounded at Z 10 with maxHeightDiff 3 keeps only points grounded
