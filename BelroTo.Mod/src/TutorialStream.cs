@@ -124,7 +124,7 @@ namespace BelroTo.Mod
                 }
 
                 SoundSystem.PlaySoundEvent(SoundRules.SoundRuleDict["_stage_one"].GetSound());
-                GetNextTutorial();
+                MoveToNextBlock();
             }
             if (objective_complete)
             {
@@ -133,13 +133,13 @@ namespace BelroTo.Mod
                 _currentBlock.ObjectiveCompleted();
                 _currentBlock.OnObjectiveProgressed -= OnObjectiveIncremented;
                 bool lastBlock = _currentBlockIndex >= _blocks.Count;
-                GetNextTutorial();
+                MoveToNextBlock();
                 if (lastBlock)
                 {
                     return;
                 }
             }
-            // When GetNextTutorial has just finished the last block, _currentBlock is still that
+            // When MoveToNextBlock has just finished the last block, _currentBlock is still that
             // last block, so that case returns above.
             if (_currentBlock.DialogueComplete())
             {
@@ -147,7 +147,7 @@ namespace BelroTo.Mod
                 // A count of 0 still starts an objective.
                 if (_currentBlock.ObjectiveCompleteCount < 0)
                 {
-                    GetNextTutorial();
+                    MoveToNextBlock();
                     return;
                 }
                 _currentBlock.ObjectiveStarted();
@@ -177,7 +177,7 @@ namespace BelroTo.Mod
         /// <summary>
         /// Moves to the next block. After the last block it completes the course and hides the UI.
         /// </summary>
-        private void GetNextTutorial()
+        private void MoveToNextBlock()
         {
             if (_currentBlockIndex < _blocks.Count)
             {
