@@ -509,7 +509,7 @@ namespace BelroTo.Mod
 				soundUpdateEvent.Instance.getPlaybackState(out var state);
 				if (state != PLAYBACK_STATE.STOPPED)
 				{
-					// The callback receives Param before Source, matching the (instance, arg2,
+					// The callback receives Param before Source, matching the (instance, param,
 					// agentObj) order of UpdateAgentSoundPosition.
 					soundUpdateEvent.UpdateAction(soundUpdateEvent.Instance, soundUpdateEvent.Param, soundUpdateEvent.Source);
 				}
@@ -887,7 +887,7 @@ namespace BelroTo.Mod
 			return PlayInstance(inst, hash);
 		}
 
-		private static void UpdateAgentSoundPosition(EventInstance inst, object arg2, object agentObj)
+		private static void UpdateAgentSoundPosition(EventInstance inst, object param, object agentObj)
 		{
 			if (agentObj == null)
 			{
@@ -904,14 +904,14 @@ namespace BelroTo.Mod
 		{
 		}
 
-		public static EventInstance PlaySoundEvent(List<SoundEvent> getSound)
+		public static EventInstance PlaySoundEvent(List<SoundEvent> soundEvents)
 		{
-			if (getSound == null)
+			if (soundEvents == null)
 			{
 				return null;
 			}
 			EventInstance result = null;
-			foreach (SoundEvent soundEvent in getSound)
+			foreach (SoundEvent soundEvent in soundEvents)
 			{
 				// Every event in the list is started, but only the last instance is returned, so
 				// callers can only stop or adjust that one.
