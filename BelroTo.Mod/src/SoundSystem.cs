@@ -725,7 +725,7 @@ namespace BelroTo.Mod
 			// velocity come from bone 15 of the local agent.
 			if (UseAgentHeadAsListenePosition && Network.MyPlayer?.Agent != null)
 			{
-				Transform bonePosition = Network.MyPlayer.Agent.GetBonePosition(15);
+				Transform bonePosition = Network.MyPlayer.Agent.GetBonePosition((int)Common.Common.Bones.Head);
 				transform.ClearTranslation();
 				transform.Translate(bonePosition.Translation);
 				velocity = Network.MyPlayer.Agent.Velocity;

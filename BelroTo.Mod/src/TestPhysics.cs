@@ -25,7 +25,7 @@ internal class TestPhysics {
                 // the cast.
                 EntityBodyId bodyId = ((SimplePartInstance)weapon.Parts[0]).BodyId;
                 Body currentInstanceAsset = agent.Entity.GetBodyInstanceBody(agent.Entity.FindBodyInstance(bodyId));
-                Transform bonePosition = agent.GetBonePosition(8);
+                Transform bonePosition = agent.GetBonePosition((int)Common.Common.Bones.RGrip);
 
                 // The weapon's first shape is placed at bone 8's transform. The hit result is
                 // written to overlapHit but not used here.
