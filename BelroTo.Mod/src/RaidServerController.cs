@@ -592,16 +592,16 @@ namespace BelroTo.Mod
         {
             if (init_params != null)
             {
-                TroopLossDto tl = attackers_won ? init_params.AttackerTroopLossOnWin : init_params.AttackerTroopLossOnLose;
-                if (tl != null)
+                TroopLossDto troop_loss = attackers_won ? init_params.AttackerTroopLossOnWin : init_params.AttackerTroopLossOnLose;
+                if (troop_loss != null)
                 {
                     // Loss = died × multiplier + constant, clamped to 0..10000 and rounded.
                     // Example: 40 died, ×0.5, +10 gives 30. When both factors are at or below
                     // zero, -1 is returned, the same value used for "n/a".
-                    float a = Mathf.Clamp((RaidGamemode.AttackersTeam.TroopsDied * tl.UsedMultiplier + tl.AddConstant), 0f, 10000f);
-                    if (tl.UsedMultiplier <= float.Epsilon && tl.AddConstant <= float.Epsilon)
-                        a = -1f;
-                    return (int)Mathf.Round(a);
+                    float troops_lost = Mathf.Clamp((RaidGamemode.AttackersTeam.TroopsDied * troop_loss.UsedMultiplier + troop_loss.AddConstant), 0f, 10000f);
+                    if (troop_loss.UsedMultiplier <= float.Epsilon && troop_loss.AddConstant <= float.Epsilon)
+                        troops_lost = -1f;
+                    return (int)Mathf.Round(troops_lost);
                 }
                 return -1; // n/a
             }
@@ -612,13 +612,13 @@ namespace BelroTo.Mod
         {
             if (init_params != null)
             {
-                TroopLossDto tl = defenders_won ? init_params.DefenderTroopLossOnWin : init_params.DefenderTroopLossOnLose;
-                if (tl != null)
+                TroopLossDto troop_loss = defenders_won ? init_params.DefenderTroopLossOnWin : init_params.DefenderTroopLossOnLose;
+                if (troop_loss != null)
                 {
-                    float a = Mathf.Clamp((RaidGamemode.DefendersTeam.TroopsDied * tl.UsedMultiplier + tl.AddConstant), 0f, 10000f);
-                    if (tl.UsedMultiplier <= float.Epsilon && tl.AddConstant <= float.Epsilon)
-                        a = -1f;
-                    return (int)Mathf.Round(a);
+                    float troops_lost = Mathf.Clamp((RaidGamemode.DefendersTeam.TroopsDied * troop_loss.UsedMultiplier + troop_loss.AddConstant), 0f, 10000f);
+                    if (troop_loss.UsedMultiplier <= float.Epsilon && troop_loss.AddConstant <= float.Epsilon)
+                        troops_lost = -1f;
+                    return (int)Mathf.Round(troops_lost);
                 }
                 // When no table applies, the defenders' value is 0, while the attackers' value is
                 // -1.

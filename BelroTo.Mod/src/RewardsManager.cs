@@ -124,14 +124,14 @@ namespace BelroTo.Mod
             AwardedWorldChestDto reward_value = JsonConvert.DeserializeObject<AwardedWorldChestDto>(task.Response.Content.ReadAsStringAsync().Result);
             // The player is matched by character id, so a player who left before the reply arrives
             // gives null here.
-            Player plaayer = (from a in Network.Players
+            Player recipient = (from a in Network.Players
                               where a.Get<BattlegroundsPlayerData>() != null && a.Get<BattlegroundsPlayerData>().CharacterId == reward_value.CharacterId
                               select a).FirstOrDefault();
-            if (plaayer == null)
+            if (recipient == null)
             {
                 return;
             }
-            ChestNetworkMessages.WorldChestOpenedMessage.SendToInitializedClients((Rarity)reward_value.Rarity, plaayer.Id, reward_value.WorldChestsObtained);
+            ChestNetworkMessages.WorldChestOpenedMessage.SendToInitializedClients((Rarity)reward_value.Rarity, recipient.Id, reward_value.WorldChestsObtained);
         }
 
         public void GrantChestsAndTroopsToPlayer(Player player, List<ChestCountDto> rewards, bool firstWin = false)

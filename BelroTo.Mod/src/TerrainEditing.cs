@@ -506,42 +506,42 @@ namespace BelroTo.Mod
             _visualBrush.Clear();
             // Loop half-width is size + 1, rounded. The loops use < on the upper end, so the last
             // row and column inside that width are not visited.
-            int scrap = (int)Math.Round(size + 1);
-            _brushLowerLeft = new Vector2Int(Math.Max(pixel.X - scrap, 0), Math.Max(pixel.Y - scrap, 0));
-            _brushUpperRight = new Vector2Int(Math.Min(pixel.X + scrap, _terrainResolution - 1), Math.Min(pixel.Y + scrap, _terrainResolution - 1));
+            int halfWidth = (int)Math.Round(size + 1);
+            _brushLowerLeft = new Vector2Int(Math.Max(pixel.X - halfWidth, 0), Math.Max(pixel.Y - halfWidth, 0));
+            _brushUpperRight = new Vector2Int(Math.Min(pixel.X + halfWidth, _terrainResolution - 1), Math.Min(pixel.Y + halfWidth, _terrainResolution - 1));
 
             // Markers are placed on every skip-th pixel, about ten across the radius, to limit GUI
             // objects. For example, a 51.2-pixel size gives skip 5.
             int skip = (int)Math.Max(Math.Round(size / 10), 1);
 
-            for (int x = pixel.X - scrap; x < pixel.X + scrap; x++)
+            for (int x = pixel.X - halfWidth; x < pixel.X + halfWidth; x++)
             {
                 if (x >= _terrainResolution || x < 0)
                     continue;
 
-                for (int y = pixel.Y - scrap; y < pixel.Y + scrap; y++)
+                for (int y = pixel.Y - halfWidth; y < pixel.Y + halfWidth; y++)
                 {
                     if (y >= _terrainResolution || y < 0)
                         continue;
 
-                    bool addV = (pixel.X - x) % skip == 0 && (pixel.Y - y) % skip == 0;
+                    bool addMarker = (pixel.X - x) % skip == 0 && (pixel.Y - y) % skip == 0;
 
-                    if (setBrush || addV)
+                    if (setBrush || addMarker)
                     {
 
-                        float d = Mathf.Sqrt(Mathf.Pow(pixel.X - x, 2) + Mathf.Pow(pixel.Y - y, 2));
+                        float distance = Mathf.Sqrt(Mathf.Pow(pixel.X - x, 2) + Mathf.Pow(pixel.Y - y, 2));
 
-                        if (d < size)
+                        if (distance < size)
                         {
                             // Normalised distance 0..1 goes through the Bezier curve shaped by
                             // bezierPoint. It is inverted, so the weight is highest at the centre.
-                            float weight = d / size;
+                            float weight = distance / size;
                             weight = 1.0f - MathHelper.CalcQuadraticBezier(0, 1, weight, 0, 1, bezierPoint, 1f - bezierPoint);
 
 
                             if (setBrush)
                                 _brush.Add(new Tuple<Vector2Int, float>(new Vector2Int(x, y), weight));
-                            if (addV)
+                            if (addMarker)
                                 _visualBrush.Add(new Tuple<Vector2Int, float>(new Vector2Int(x, y), weight));
 
                         }

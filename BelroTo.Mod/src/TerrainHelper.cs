@@ -79,8 +79,8 @@ namespace BelroTo.Mod {
             // cast truncates toward zero, so positions just below the origin also map to tile 0.
             pos.X -= World.Scene.Terrain.Offset.X;
             pos.Y -= World.Scene.Terrain.Offset.Y;
-            var a = pos / World.Scene.Terrain.TileSize;
-            return new Vector2Int((int)a.X, (int)a.Y);
+            var tileCoords = pos / World.Scene.Terrain.TileSize;
+            return new Vector2Int((int)tileCoords.X, (int)tileCoords.Y);
         }
 
         /// <summary>
@@ -91,8 +91,8 @@ namespace BelroTo.Mod {
         static public Vector2Int GetTerrainTile(this Vector2 pos2D) {
             pos2D.X -= World.Scene.Terrain.Offset.X;
             pos2D.Y -= World.Scene.Terrain.Offset.Y;
-            var a = pos2D / World.Scene.Terrain.TileSize;
-            return new Vector2Int((int)a.X, (int)a.Y);
+            var tileCoords = pos2D / World.Scene.Terrain.TileSize;
+            return new Vector2Int((int)tileCoords.X, (int)tileCoords.Y);
         }
 
         /// <summary>
@@ -120,14 +120,14 @@ namespace BelroTo.Mod {
         /// <param name="color">Color of the spheres</param>
         static public void VisualiseHeight(Vector2Int tile, Vector2Int min, Vector2Int max, uint color = 0xFF0000FFu) {
             // Generate the list of points to tile
-            var list = new List<Vector2Int>();
+            var points = new List<Vector2Int>();
             // Both bounds are inclusive: min (0,0) and max (2,2) yield 9 points.
             for (var x = min.X; x <= max.X; x++) {
                 for (var y = min.Y; y <= max.Y; y++) {
-                    list.Add(new Vector2Int(x, y));
+                    points.Add(new Vector2Int(x, y));
                 }
             }
-            VisualiseHeight(tile, list, color);
+            VisualiseHeight(tile, points, color);
         }
 
         static public Entity ShowBoundary(Vector2Int tile, Vector2Int min, Vector2Int max, uint color=0xFFFFFFFFu) {

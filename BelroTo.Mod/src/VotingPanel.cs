@@ -113,9 +113,9 @@ namespace BelroTo.Mod
             Show();
         }
 
-        public void SetSubject(string res)
+        public void SetSubject(string subject)
         {
-            _subject.Text = res;
+            _subject.Text = subject;
         }
 
         public void SetVoteNumbers(int yes, int no)
@@ -128,11 +128,11 @@ namespace BelroTo.Mod
             _result.Text = res;
         }
 
-        public void SetSwapMessage(string t)
+        public void SetSwapMessage(string message)
         {
             // Appends to the current result text, so SetResults must run first or the message
             // piles onto the last result.
-            _result.Text += " " + t;
+            _result.Text += " " + message;
         }
 
         public void Hide()

@@ -563,23 +563,23 @@ namespace BelroTo.Mod
                 if (connection != NetmsgConnection.Server)
                     throw new SystemException("Must be Server");
 
-                var ds = BelroTo.Game.VotingSystem?.VoteProposals;
-                if (ds == null)
+                var proposals = BelroTo.Game.VotingSystem?.VoteProposals;
+                if (proposals == null)
                     return;
 
                 int voteNum = 1;
                 var steamId = Network.GetPlayerById(_targetPlayerId.Value).SteamId;
                 if (!BelroTo.Game.VotingSystem.proposalSenders.Add(Tuple.Create(steamId, _reason.Value, sender.SteamId)))
                     return;
-                if (ds.ContainsKey(Tuple.Create(steamId, _reason.Value)))
+                if (proposals.ContainsKey(Tuple.Create(steamId, _reason.Value)))
                 {
-                    ds[Tuple.Create(steamId, _reason.Value)]
+                    proposals[Tuple.Create(steamId, _reason.Value)]
                         .Add(new ServerVoteProposal { Reason = _reason.Value, TargetSteamId = steamId });
-                    voteNum = ds[Tuple.Create(steamId, _reason.Value)].Count;
+                    voteNum = proposals[Tuple.Create(steamId, _reason.Value)].Count;
                 }
                 else
                 {
-                    ds.Add(Tuple.Create(steamId, _reason.Value), new List<ServerVoteProposal>
+                    proposals.Add(Tuple.Create(steamId, _reason.Value), new List<ServerVoteProposal>
                         { new ServerVoteProposal { Reason = _reason.Value, TargetSteamId = steamId } });
                 }
 

@@ -84,16 +84,16 @@ namespace BelroTo.Mod
 
         private void UpdateWavesBots(float time)
         {
-            var tempObjects = new List<WavesBot>();
+            var deadBots = new List<WavesBot>();
             foreach (var waveBot in WaveBots)
             {
                 if (waveBot.Agent != null && waveBot.Agent.IsDead)
                 {
-                    tempObjects.Add(waveBot);
+                    deadBots.Add(waveBot);
                 }
             }
 
-            foreach (var removable in tempObjects)
+            foreach (var removable in deadBots)
             {
                 WaveBots.Remove(removable);
             }
@@ -150,10 +150,10 @@ namespace BelroTo.Mod
                 {
                     var frac = (WaveBots.Count > 0 ? (float)Math.Sqrt(WaveBots.Count) : 1f);
                     var waveBot = Helper.GetRandom(WaveBots, _random);
-                    string snd = yells[_random.Next(0, yells.Length)];
+                    string yell = yells[_random.Next(0, yells.Length)];
                     // Reads the dictionary directly by key, so an unknown yell name throws instead
                     // of coming back null.
-                    var sound = SoundSystem._soundsDictionary[snd];
+                    var sound = SoundSystem._soundsDictionary[yell];
                     
                     if (sound != null && waveBot.Agent != null)
                     {
