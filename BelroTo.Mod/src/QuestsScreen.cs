@@ -49,10 +49,10 @@ namespace BelroTo.Mod
             _settingsWindow.ControlStyle = Appearances.WindowThinBorderWithBar;
             _settingsWindow.Size = new Size(CHARACTER_CONTAINER_WIDTH, 100);
             _settingsWindow.Dock = DockStyle.Center;
-            Label _questLabel = new Label(Appearances.WindowHeader);
-            _questLabel.Text = "QUESTS";
-            _questLabel.Size = new Size(740, Appearances.WindowHeader.Control.Default.Height);
-            _questLabel.Dock = DockStyle.Top;
+            Label questLabel = new Label(Appearances.WindowHeader);
+            questLabel.Text = "QUESTS";
+            questLabel.Size = new Size(740, Appearances.WindowHeader.Control.Default.Height);
+            questLabel.Dock = DockStyle.Top;
 
             _questTabs = new TabControl(Appearances.TabControlLeftForQuests);
             _questTabs.ShowDisabledTab = true;
@@ -61,7 +61,7 @@ namespace BelroTo.Mod
             _questTabs.Margin = new Padding(0, header_text_size, 50, 75);
 
             // Layout
-            _settingsWindow.Children.Add(_questLabel, _questTabs);
+            _settingsWindow.Children.Add(questLabel, _questTabs);
             Children.Add(_settingsWindow);
 
             // Put in Content

@@ -144,7 +144,7 @@ namespace BelroTo.Mod
 			this.ControlContainer.ClearParts();
 
 
-			Material _backing_material = new Material();
+			Material backing_material = new Material();
 			Color backingColour;
 			bool is_attackers_base;
 			bool is_defenders_base;
@@ -158,23 +158,23 @@ namespace BelroTo.Mod
 			switch (_currentState)
 			{
 				case RaidCaptureState.AttackerContested:
-					_backing_material = _attackerContestedMaterial;
+					backing_material = _attackerContestedMaterial;
 					break;
 				case RaidCaptureState.AttackerCaptured:
 					// A base held by its own side uses the home art instead of the ordinary point
 					// art.
-					_backing_material = is_attackers_base ? _attackerBaseMaterial : _attackerCapturedMaterial;
+					backing_material = is_attackers_base ? _attackerBaseMaterial : _attackerCapturedMaterial;
 					break;
 				case RaidCaptureState.DefenderContested:
-					_backing_material = is_defenders_base ? _defenderBaseMaterial : _defenderContestedMaterial;
+					backing_material = is_defenders_base ? _defenderBaseMaterial : _defenderContestedMaterial;
 					break;
 				case RaidCaptureState.Assaulted:
-					_backing_material = _assualtedMaterial;
+					backing_material = _assualtedMaterial;
 					break;
 			}
 
 			//OVERLAY ICON AND COLOUR
-			this.ControlContainer.AddPart(_backing_material,backingColour, (Size.Width - BAR_WIDTH) / 2, (Size.Height - BAR_HEIGHT - 6) / 2, BAR_WIDTH, BAR_HEIGHT, 0, 0.6f);
+			this.ControlContainer.AddPart(backing_material,backingColour, (Size.Width - BAR_WIDTH) / 2, (Size.Height - BAR_HEIGHT - 6) / 2, BAR_WIDTH, BAR_HEIGHT, 0, 0.6f);
 
 			//POINT LETTER
 			raid_select = Assets.Get<Material>(_pointNamePath + RaidGamemode.GetPointName(PointId).ToLower() + _pointNameTag);

@@ -471,10 +471,10 @@ namespace BelroTo.Mod
                 last_map_update = (float)World.Time;
             }
 
-            bool _showIndincatorFlag = _status == RaidClientStatus.Spawned && !_overviewMap.MapShown;
+            bool showIndicatorFlags = _status == RaidClientStatus.Spawned && !_overviewMap.MapShown;
             if (_minimap != null)
-                _minimap.Visible = _showIndincatorFlag;
-            if (_showIndincatorFlag)
+                _minimap.Visible = showIndicatorFlags;
+            if (showIndicatorFlags)
                 _minimap?.RedrawMap();
             float high_dist = 0;
             foreach (var kvp in _pointFlags)
@@ -483,8 +483,8 @@ namespace BelroTo.Mod
                 // This assumes every stored flag id still matches a point in the list. If none
                 // matches, p is null and the Prop access throws.
                 ActivatableCapturablePoint p = points.FirstOrDefault(x => x.Id == kvp.Key);
-                flag.Visible = _showIndincatorFlag;
-                if (_showIndincatorFlag)
+                flag.Visible = showIndicatorFlags;
+                if (showIndicatorFlags)
                 {
                     Vector3 ppos = p.Prop.Position.Translation;
                     ControlHelper.UpdateControlPos(flag, ppos, Vector3.Up * FLAG_HEIGHT);
