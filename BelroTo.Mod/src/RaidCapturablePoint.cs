@@ -14,8 +14,8 @@ namespace BelroTo.Mod
 
             // Captureable points use their normal duration and all others take 15 s; the client
             // manager uses the same 15 s.
-            var activationtimr = BelroTo.Raid.Server.AdjacencyMap.PointCanBeCaptured(Id) ? ActivatingDuration : UnconnectedActivatablePointTime;
-            Activators.Add(agent, (float)World.Time + activationtimr);
+            var activationTime = BelroTo.Raid.Server.AdjacencyMap.PointCanBeCaptured(Id) ? ActivatingDuration : UnconnectedActivatablePointTime;
+            Activators.Add(agent, (float)World.Time + activationTime);
             agent.Get<HumanAgentData>().Combat.SpecificCombat.StartSpecialAction(SpecialActionHandler.SpecialActionsTypes.FlagActivation);
             Enabled = true;
             PointStatus = Status.Activating;

@@ -124,17 +124,17 @@ internal class SequentialBattlePoint : CapturablePoint
 
         // Positive when defenders outnumber attackers, negative when attackers lead, zero when
         // equal or empty.
-        var racio = numOfDefenders - numOfAttackers;
+        var defenderLead = numOfDefenders - numOfAttackers;
         var captureRate = 0f;
-        if (racio > 0)
-            captureRate = GetCaptureRate(Math.Abs(racio));
-        else if (racio < 0)
-            captureRate = -GetCaptureRate(Math.Abs(racio));
+        if (defenderLead > 0)
+            captureRate = GetCaptureRate(Math.Abs(defenderLead));
+        else if (defenderLead < 0)
+            captureRate = -GetCaptureRate(Math.Abs(defenderLead));
 
-        else if (numOfAttackers > 0 && racio <= 0 && PointsCaptured >= MAX_CAP_POINTS - REINFORCED_ZONE)
-            captureRate = -GetCaptureRate(Math.Abs(Mathf.Clamp(racio, 1, 1000)));
-        else if (numOfDefenders > 0 && racio >= 0 && PointsCaptured <= REINFORCED_ZONE)
-            captureRate = GetCaptureRate(Math.Abs(Mathf.Clamp(racio, 1, 1000)));
+        else if (numOfAttackers > 0 && defenderLead <= 0 && PointsCaptured >= MAX_CAP_POINTS - REINFORCED_ZONE)
+            captureRate = -GetCaptureRate(Math.Abs(Mathf.Clamp(defenderLead, 1, 1000)));
+        else if (numOfDefenders > 0 && defenderLead >= 0 && PointsCaptured <= REINFORCED_ZONE)
+            captureRate = GetCaptureRate(Math.Abs(Mathf.Clamp(defenderLead, 1, 1000)));
 
         else
         {
