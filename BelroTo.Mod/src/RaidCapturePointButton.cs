@@ -136,8 +136,8 @@ namespace BelroTo.Mod
 			// FirstOrDefault gives null when no point has this id, and the surrounded check below
 			// dereferences it without a guard.
 			ActivatableCapturablePoint point = points.FirstOrDefault(p => (p.Id == PointId));
-			float BAR_WIDTH = Size.Width;
-			float BAR_HEIGHT = Size.Height;
+			float bar_width = Size.Width;
+			float bar_height = Size.Height;
 
 			// Every draw rebuilds all parts from scratch, so nothing from an earlier state stays
 			// on screen.
@@ -174,13 +174,13 @@ namespace BelroTo.Mod
 			}
 
 			//OVERLAY ICON AND COLOUR
-			this.ControlContainer.AddPart(backing_material,backingColour, (Size.Width - BAR_WIDTH) / 2, (Size.Height - BAR_HEIGHT - 6) / 2, BAR_WIDTH, BAR_HEIGHT, 0, 0.6f);
+			this.ControlContainer.AddPart(backing_material,backingColour, (Size.Width - bar_width) / 2, (Size.Height - bar_height - 6) / 2, bar_width, bar_height, 0, 0.6f);
 
 			//POINT LETTER
 			raid_select = Assets.Get<Material>(_pointNamePath + RaidGamemode.GetPointName(PointId).ToLower() + _pointNameTag);
 			// The letter uses the same rectangle as the backing, one layer above it (0.7 over
 			// 0.6).
-			this.ControlContainer.AddPart(raid_select, Color.White, (Size.Width - BAR_WIDTH) / 2, (Size.Height - BAR_HEIGHT - 6) / 2, BAR_WIDTH, BAR_HEIGHT, 0, 0.7f);
+			this.ControlContainer.AddPart(raid_select, Color.White, (Size.Width - bar_width) / 2, (Size.Height - bar_height - 6) / 2, bar_width, bar_height, 0, 0.7f);
 
 
 
@@ -197,7 +197,7 @@ namespace BelroTo.Mod
 					var contested_asset = Assets.Get<Material>(contested_pieces_path + contested_pieces.ToString());
 					// Red marks a point whose neighbours fully surround it, which also adds the
 					// fully surrounded respawn penalty.
-					this.ControlContainer.AddPart(contested_asset, isfully ? Color.Red : Color.White, (Size.Width - BAR_WIDTH) / 2, (Size.Height - BAR_HEIGHT - 6) / 2, BAR_WIDTH, BAR_HEIGHT, 0, 0.8f);
+					this.ControlContainer.AddPart(contested_asset, isfully ? Color.Red : Color.White, (Size.Width - bar_width) / 2, (Size.Height - bar_height - 6) / 2, bar_width, bar_height, 0, 0.8f);
 				}
 			}
 
@@ -222,15 +222,15 @@ namespace BelroTo.Mod
 				// 0..1; with 10 s left of 40 s that is 0.75.
 				float barCount = Mathf.Clamp(1 - ((point.ClientCapTime - (float)World.Time) / Raid.GetCapturePointTime()), 0, 1);
 
-				float scaledBarWidth = BAR_WIDTH * barCount;
+				float scaledBarWidth = bar_width * barCount;
 
 
 				//Back
-				this.ControlContainer.AddPart(_barBackingMaterial, Color.White, -2, -2, BAR_WIDTH + 4, barHeight + 4, 0, 0.85f);
+				this.ControlContainer.AddPart(_barBackingMaterial, Color.White, -2, -2, bar_width + 4, barHeight + 4, 0, 0.85f);
 
 				// The defenders' colour fills the whole bar and the attackers' share is drawn over
 				// it from the left at depth 1.
-				this.ControlContainer.AddPart(_basicMaterial, DefendersBarColour, (Size.Width - BAR_WIDTH) / 2, 0, BAR_WIDTH, barHeight, 0, 0.9f);
+				this.ControlContainer.AddPart(_basicMaterial, DefendersBarColour, (Size.Width - bar_width) / 2, 0, bar_width, barHeight, 0, 0.9f);
 
 
 				//Left

@@ -92,12 +92,12 @@ namespace BelroTo.Mod
         private EntityDecalId RoadDecal(string decalName, Transform pos)
         {
 
-            var Decal = Assets.Get<Decal>("mod/" + decalName);
+            var decal = Assets.Get<Decal>("mod/" + decalName);
             PropsHelper.SetArrowPosition("dec", pos);
             // The decal is placed with a quarter turn about the up axis, while the stored Pos
             // stays unrotated, so NextPos keeps stepping along the tile's own forward axis.
             pos = pos.RotateUp(Mathf.Radians(-90f));
-            return _entity.AddDecalInstance(Decal, pos);
+            return _entity.AddDecalInstance(decal, pos);
 
         }
 

@@ -179,8 +179,8 @@ namespace BelroTo.Mod
             // Hidden by default and shown again only when others are marching on the same
             // objective.
             DisbandButton.Visible = false;
-            int MinTroops = 0;
-            int MaxTroops = 0;
+            int minTroops = 0;
+            int maxTroops = 0;
 
             // An opposing army ID above zero means the order is aimed at another army rather than
             // at an objective.
@@ -193,16 +193,16 @@ namespace BelroTo.Mod
                     // and the name can come out empty.
                     TargetName.Text = $"Defending against: {model.GetClan(model.GetArmy(army.Order.OpposingArmyID)?.InitiatingClanID ?? -1)?.Name}";
                     var objective = model.GetObjective(army.Order.TargetLocation.ObjectiveID);
-                    MinTroops = objective?.CalcMinimumTroopsIncludingOccupancy() ?? 0;
-                    MaxTroops = objective?.CalcMaximumTroopsIncludingOccupancy() ?? 0;
+                    minTroops = objective?.CalcMinimumTroopsIncludingOccupancy() ?? 0;
+                    maxTroops = objective?.CalcMaximumTroopsIncludingOccupancy() ?? 0;
                 }
                 else
                 {
                     TargetName.Text = $"Ambushing: {model.GetClan(model.GetArmy(army.Order.OpposingArmyID)?.InitiatingClanID ?? -1)?.Name}";
                     // An ambush needs at least 30% of the opponent's troops. For example, an
                     // opponent with 1000 troops gives a range of 300 to 1000.
-                    MinTroops = (int)((model.GetArmy(army.Order.OpposingArmyID)?.TroopTotal ?? 0) * 0.3f);
-                    MaxTroops = (model.GetArmy(army.Order.OpposingArmyID)?.TroopTotal ?? 0);
+                    minTroops = (int)((model.GetArmy(army.Order.OpposingArmyID)?.TroopTotal ?? 0) * 0.3f);
+                    maxTroops = (model.GetArmy(army.Order.OpposingArmyID)?.TroopTotal ?? 0);
                 }
             }
             else
@@ -218,8 +218,8 @@ namespace BelroTo.Mod
                     DisbandButton.Visible = true;
                 }
 
-                MinTroops = objective?.CalcMinimumTroopsIncludingOccupancy() ?? 0;
-                MaxTroops = objective?.CalcMaximumTroopsIncludingOccupancy() ?? 0;
+                minTroops = objective?.CalcMinimumTroopsIncludingOccupancy() ?? 0;
+                maxTroops = objective?.CalcMaximumTroopsIncludingOccupancy() ?? 0;
             }
             
             // The end time is treated as UTC here and in the conversion below.
@@ -249,7 +249,7 @@ namespace BelroTo.Mod
 
             // The range turns red only when a minimum exists and the army falls short. For
             // example, 80 troops against 100-1600 shows red.
-            TroopsRange.Text = $"{(MinTroops > 0 && army.TroopTotal < MinTroops ? $"\uE0000{Color.Red.Value.ToString("X")}\uE000" : "")}{MinTroops}-{MaxTroops}";
+            TroopsRange.Text = $"{(minTroops > 0 && army.TroopTotal < minTroops ? $"\uE0000{Color.Red.Value.ToString("X")}\uE000" : "")}{minTroops}-{maxTroops}";
             TroopsButton.Visible = !army.PlayerHasRegiment;
             Troops.Visible = army.PlayerHasRegiment;
 

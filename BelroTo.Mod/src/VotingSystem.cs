@@ -501,46 +501,46 @@ namespace BelroTo.Mod
 
                 if (BelroTo.Game.VotingSystem?.OngoingVoteServer?.Id == _ongoingVoteId.Value)
                 {
-                    var OngoingVote = BelroTo.Game.VotingSystem.OngoingVoteServer;
-                    if (OngoingVote.Deadline <= World.Time)
+                    var ongoingVote = BelroTo.Game.VotingSystem.OngoingVoteServer;
+                    if (ongoingVote.Deadline <= World.Time)
                         throw new Exception("MakeVoteNetworkActon too late for voting");
                     if (sender == null)
                         return;
-                    if (OngoingVote.TeamID != -1)
+                    if (ongoingVote.TeamID != -1)
                     {
                         var senderTeam = sender.UserData != null ? sender.Get<PlayerData>()?.Team : null;
-                        if (senderTeam == null || senderTeam.Id != OngoingVote.TeamID)
+                        if (senderTeam == null || senderTeam.Id != ongoingVote.TeamID)
                             return;
                     }
-                    if (!BelroTo.Game.VotingSystem.RegisterServerVoter(OngoingVote, sender))
+                    if (!BelroTo.Game.VotingSystem.RegisterServerVoter(ongoingVote, sender))
                         return;
                     if (_vote.Value)
                     {
-                        OngoingVote.Yes++;
-                        if (!OngoingVote.YesVoters.Contains(sender))
-                            OngoingVote.YesVoters.Add(sender);
+                        ongoingVote.Yes++;
+                        if (!ongoingVote.YesVoters.Contains(sender))
+                            ongoingVote.YesVoters.Add(sender);
                     }
                     else
                     {
-                        OngoingVote.No++;
-                        if (OngoingVote.YesVoters.Contains(sender))
-                            OngoingVote.YesVoters.Remove(sender);
+                        ongoingVote.No++;
+                        if (ongoingVote.YesVoters.Contains(sender))
+                            ongoingVote.YesVoters.Remove(sender);
                     }
 
-                    if (OngoingVote.TeamID != -1)
+                    if (ongoingVote.TeamID != -1)
                     {
                         foreach (Player player in Network.Players.Where(player =>
                                      player != Network.ServerPlayer && player.UserData != null
                                                                     && player.Get<PlayerData>().Initialized &&
                                                                     player.Get<PlayerData>().Team != null
                                                                     && player.Get<PlayerData>().Team.Id ==
-                                                                    OngoingVote.TeamID).ToList())
-                            UpdateVotingClient.SendToClient(player, OngoingVote.Id, OngoingVote.Yes,
-                                OngoingVote.No);
+                                                                    ongoingVote.TeamID).ToList())
+                            UpdateVotingClient.SendToClient(player, ongoingVote.Id, ongoingVote.Yes,
+                                ongoingVote.No);
                     }
                     else
-                        UpdateVotingClient.SendToInitializedClientsExcludeServer(OngoingVote.Id,
-                            OngoingVote.Yes, OngoingVote.No);
+                        UpdateVotingClient.SendToInitializedClientsExcludeServer(ongoingVote.Id,
+                            ongoingVote.Yes, ongoingVote.No);
                 }
             }
         }
