@@ -80,7 +80,7 @@ namespace BelroTo.Mod
                 {
                     var quest = potentialQuests[q];
                     var objectives = QuestConstants.GetObjectives(quest.QuestType, quest.Difficulty);
-                    var progresses = QuestConstants.GetMaxProgress(quest.QuestType, quest.Difficulty);
+                    var maxProgresses = QuestConstants.GetMaxProgress(quest.QuestType, quest.Difficulty);
                     // This flag is cleared only by a matched slot that is still below its maximum
                     // after the update.
                     var completedQuest = true;
@@ -91,16 +91,16 @@ namespace BelroTo.Mod
                     {
                         // Slots already at their maximum are skipped. That keeps a finished
                         // objective fixed even while increments keep arriving.
-                        if (objectives[p] == objective && quest.ObjectiveProgress[p] < progresses[p])
+                        if (objectives[p] == objective && quest.ObjectiveProgress[p] < maxProgresses[p])
                         {   
                             // For best-value objectives, progress only moves up. It is capped at
                             // the slot's maximum, so a pending 6 against a maximum of 5 stores 5.
                             if (QuestConstants.NonIncrementalObjectives.Contains(objective))
-                                quest.ObjectiveProgress[p] = Mathf.Min(progresses[p], Mathf.Max(questIncrement.Value, quest.ObjectiveProgress[p]));
+                                quest.ObjectiveProgress[p] = Mathf.Min(maxProgresses[p], Mathf.Max(questIncrement.Value, quest.ObjectiveProgress[p]));
                             else
-                                quest.ObjectiveProgress[p] = Mathf.Min(progresses[p], (quest.ObjectiveProgress[p] - old_value + questIncrement.Value));
+                                quest.ObjectiveProgress[p] = Mathf.Min(maxProgresses[p], (quest.ObjectiveProgress[p] - old_value + questIncrement.Value));
 
-                            if (quest.ObjectiveProgress[p] < progresses[p])
+                            if (quest.ObjectiveProgress[p] < maxProgresses[p])
                                 completedQuest = false;
 
                             questUpdated = true;

@@ -220,9 +220,9 @@ namespace BelroTo.Mod
 				float barHeight = BASE_WIDTH * ScaleFactor * 0.15714286f;
 				// Progress is 1 minus the remaining time over the full capture time, clamped to
 				// 0..1; with 10 s left of 40 s that is 0.75.
-				float barCount = Mathf.Clamp(1 - ((point.ClientCapTime - (float)World.Time) / Raid.GetCapturePointTime()), 0, 1);
+				float barProgress = Mathf.Clamp(1 - ((point.ClientCapTime - (float)World.Time) / Raid.GetCapturePointTime()), 0, 1);
 
-				float scaledBarWidth = bar_width * barCount;
+				float scaledBarWidth = bar_width * barProgress;
 
 
 				//Back

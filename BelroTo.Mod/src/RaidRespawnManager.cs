@@ -134,11 +134,11 @@ namespace BelroTo.Mod
 
 			// Players stay in RecentlySpawned for INVULNERABLE_TIME (1.5 s) after their recorded
 			// spawn time.
-			foreach (var player in RecentlySpawned)
+			foreach (var recentSpawn in RecentlySpawned)
 			{
-				if (player.Value + INVULNERABLE_TIME > World.Time)
+				if (recentSpawn.Value + INVULNERABLE_TIME > World.Time)
 				{
-					spawned.Add(player.Key, player.Value);
+					spawned.Add(recentSpawn.Key, recentSpawn.Value);
 				}
 			}
 
