@@ -747,7 +747,7 @@ namespace BelroTo.Mod
         {
             // A reset restores full castle HP (10), clears the join wave of every player, and
             // kills anyone still alive so the next run starts from respawn.
-            CastleHp = 10;
+            CastleHp = WavesGamemode.CASTLE_BASE_HP;
             WaveNumber = 0;
 
             for (int i = 0; i < PlayersInMode.Count; i++)
