@@ -24,7 +24,7 @@ namespace BelroTo.Mod
 		private Material _attackerContestedMaterial = Assets.Get<Material>("/mod/ui/seige_mode/attacker_capturepoint");
 		private Material _attackerCapturedMaterial = Assets.Get<Material>("/mod/ui/seige_mode/attacker_locked_capturepoint");
 		private Material _defenderContestedMaterial = Assets.Get<Material>("/mod/ui/seige_mode/defender_capturepoint");
-		private Material _assualtedMaterial = Assets.Get<Material>("/mod/ui/seige_mode/contested_capturepoint");
+		private Material _assaultedMaterial = Assets.Get<Material>("/mod/ui/seige_mode/contested_capturepoint");
 
 		private Material _defendersNearbyIcon = Assets.Get<Material>("/mod/ui/seige_mode/enemy_point_blue_m");
 		private Material _attackersNearbyIcon = Assets.Get<Material>("/mod/ui/seige_mode/enemy_point");
@@ -169,7 +169,7 @@ namespace BelroTo.Mod
 					backing_material = is_defenders_base ? _defenderBaseMaterial : _defenderContestedMaterial;
 					break;
 				case RaidCaptureState.Assaulted:
-					backing_material = _assualtedMaterial;
+					backing_material = _assaultedMaterial;
 					break;
 			}
 

@@ -71,11 +71,11 @@ namespace BelroTo.Mod
         /// </summary>
         private void Draw()
         {
-            var fPos = (ToPoint.ScreenPosition - FromPoint.ScreenPosition);
+            var delta = (ToPoint.ScreenPosition - FromPoint.ScreenPosition);
             // Centres the road square between the two points, shifted by half the target point's
             // size.
-            var position = new Point( FromPoint.ScreenPosition.X + (fPos.X - Size.Width + ToPoint.Size.Width) /2,
-                                  FromPoint.ScreenPosition.Y + (fPos.Y - Size.Height + ToPoint.Size.Height) /2);
+            var position = new Point( FromPoint.ScreenPosition.X + (delta.X - Size.Width + ToPoint.Size.Width) /2,
+                                  FromPoint.ScreenPosition.Y + (delta.Y - Size.Height + ToPoint.Size.Height) /2);
 
             // Counts ends held by the attacker: 0 default, 1 contested, 2 locked.
             var locked_state = 0;
@@ -91,23 +91,23 @@ namespace BelroTo.Mod
             // Material name is "<from>-<to>-" in lower case, so the order of the two points
             // matters; e.g. from "a" to "b" when contested gives
             // ".../contested_roads/a-b-contested_m".
-            var pntName = RaidGamemode.GetPointName(FromPoint.PointId).ToLower() + "-" + RaidGamemode.GetPointName(ToPoint.PointId).ToLower() + "-";
-            var rdType = BelroTo.Raid.Client.Type;
-            var pthPrt = DefaultRoadPaths[rdType];
-            var endPrt = _defaultRoadPathEnding;
+            var pointNames = RaidGamemode.GetPointName(FromPoint.PointId).ToLower() + "-" + RaidGamemode.GetPointName(ToPoint.PointId).ToLower() + "-";
+            var raidType = BelroTo.Raid.Client.Type;
+            var pathPrefix = DefaultRoadPaths[raidType];
+            var pathSuffix = _defaultRoadPathEnding;
             
             if (locked_state == 1)
             {
-                pthPrt = ContestedRoadPaths[rdType];
-                endPrt = _contestedRoadPathEnding;
+                pathPrefix = ContestedRoadPaths[raidType];
+                pathSuffix = _contestedRoadPathEnding;
             }
             if (locked_state == 2)
             {
-                pthPrt = LockedRoadPaths[rdType];
-                endPrt = _lockedRoadPathEnding;
+                pathPrefix = LockedRoadPaths[raidType];
+                pathSuffix = _lockedRoadPathEnding;
             }
 
-            var materialName = pthPrt + pntName + endPrt;
+            var materialName = pathPrefix + pointNames + pathSuffix;
             // The defender's map is turned half a turn, so roads are rotated to match.
             var rotation = (_map.IsAttackerMap ? 0f : Mathf.Radians(180));
 

@@ -113,21 +113,21 @@ namespace BelroTo.Mod
             var maxIpLength = Math.Max(4, servers.OrderByDescending(x => x.ip.Length).First().ip.Length);
 
             var tableLength = 7 + maxNameLength + maxLocationLength + maxMapLength + maxGamemodeLength + maxPlayersLength + maxIpLength;
-            var seperator = new string('-', tableLength);
+            var separator = new string('-', tableLength);
             var format = $"|{{0,-{maxNameLength}}}|{{1,-{maxLocationLength}}}|{{2,-{maxMapLength}}}|{{3,-{maxGamemodeLength}}}|{{4,-{maxPlayersLength}}}|{{5,-{maxIpLength}}}|";
 
-            Gui.Message(seperator, uint.MaxValue);
+            Gui.Message(separator, uint.MaxValue);
 
             Gui.Message(string.Format(format, "Name", "Loc", "Map", "GM", "#", "IP"), uint.MaxValue);
 
-            Gui.Message(seperator, uint.MaxValue);
+            Gui.Message(separator, uint.MaxValue);
 
             if(servers.Count() > 0)
             {
                 foreach (var server in servers)
                 {
                     Gui.Message(string.Format(format, server.name, server.location, server.map, server.gamemode, server.players, server.ip), uint.MaxValue);
-                    Gui.Message(seperator, uint.MaxValue);
+                    Gui.Message(separator, uint.MaxValue);
                 }
             }
 

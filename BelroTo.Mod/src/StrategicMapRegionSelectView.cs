@@ -77,8 +77,8 @@ namespace BelroTo.Mod {
 			// The list mirrors exactly what is attached to OKButton.Click; removing from the event
 			// alone would leave stale entries that a later replace would try to detach again.
 			if (removeAllExisting) {
-				foreach (var evenHandler in this.OKButtonEventHandlers) {
-					this.OKButton.Click -= evenHandler;
+				foreach (var eventHandler in this.OKButtonEventHandlers) {
+					this.OKButton.Click -= eventHandler;
 				}
 				this.OKButtonEventHandlers.Clear();
 			}
@@ -95,8 +95,8 @@ namespace BelroTo.Mod {
 		}
 		public void SetOnCancelButtonClicked(ControlEventHandler handler, bool removeAllExisting = true) {
 			if (removeAllExisting) {
-				foreach (var evenHandler in this.CancelButtonEventHandlers) {
-					this.CancelButton.Click -= evenHandler;
+				foreach (var eventHandler in this.CancelButtonEventHandlers) {
+					this.CancelButton.Click -= eventHandler;
 				}
 				this.CancelButtonEventHandlers.Clear();
 			}
