@@ -460,12 +460,12 @@ namespace BelroTo.Mod
 			base.SetDefaults();
 		}
 		
-		public void SetObjective(MapObjectiveDto o)
+		public void SetObjective(MapObjectiveDto objective)
 		{
-			Objective.Text = o.Name;
+			Objective.Text = objective.Name;
 			// A fief with an occupying clan gets "1 hour". A null Status or no occupier falls back
 			// to "30 minutes".
-			BattleLength.Text = o.Status?.OccupyingClan != null ? "1 hour" : "30 minutes";
+			BattleLength.Text = objective.Status?.OccupyingClan != null ? "1 hour" : "30 minutes";
 			// Reset on every call, because SetAmbushTarget may have changed the title to "AMBUSH
 			// ARMY" on this same view.
 			Title.Text = "ATTACK FIEF";

@@ -326,23 +326,23 @@ namespace BelroTo.Mod
 
         #endregion //Callbacks
 
-        public void SetOKButtonText(string t)
+        public void SetOKButtonText(string text)
         {
-            this.OKButton.Text = t;
+            this.OKButton.Text = text;
         }
 
-        public void SetTitle(string t)
+        public void SetTitle(string title)
         {
-            this.Title.Text = t;
+            this.Title.Text = title;
         }
 
         #region Objective
 
-        public void SetObjective(MapObjectiveDto o)
+        public void SetObjective(MapObjectiveDto objective)
         {
             // A null objective or a null name clears the label instead of leaving the placeholder
             // text.
-            this.Objective.Text = o?.Name ?? "";
+            this.Objective.Text = objective?.Name ?? "";
         }
 
         public void SetAmbushTarget(string name)
