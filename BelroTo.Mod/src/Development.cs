@@ -113,12 +113,12 @@ namespace BelroTo.Mod
 
         }
 
-        private void ReceiveSetAgentColor(Dictionary<string, object> arg1, Player arg2, NetmsgConnection arg3)
+        private void ReceiveSetAgentColor(Dictionary<string, object> args, Player player, NetmsgConnection connection)
         {
-            if(arg3 != NetmsgConnection.Server) return;
+            if(connection != NetmsgConnection.Server) return;
 
-            var agentId = (int)arg1["id"];
-            var agentColor = (int)arg1["color"];
+            var agentId = (int)args["id"];
+            var agentColor = (int)args["color"];
             var agent = World.GetAgentById(agentId);
             switch (agentColor)
             {
@@ -134,13 +134,13 @@ namespace BelroTo.Mod
             }            
         }
 
-        private void ReceiveSetAgentSkeleton(Dictionary<string, object> arg1, Player arg2, NetmsgConnection arg3)
+        private void ReceiveSetAgentSkeleton(Dictionary<string, object> args, Player player, NetmsgConnection connection)
         {
-            if (arg3 != NetmsgConnection.Server) return;
+            if (connection != NetmsgConnection.Server) return;
             
-            var agentId = (int) arg1["id"];
+            var agentId = (int) args["id"];
             var agent = World.GetAgentById(agentId);
-            HumanAgentData.SetUserDataBySkeleton(agent, (string)arg1["msg"]);
+            HumanAgentData.SetUserDataBySkeleton(agent, (string)args["msg"]);
         }
 
         private void SendOverrideCamera()

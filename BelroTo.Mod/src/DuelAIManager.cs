@@ -250,15 +250,15 @@ namespace BelroTo.Mod {
             }
 
             // if we need to, respawn any bots
-            int num = (int) Mathf.Max(BelroTo.Duel.DuelArenaServerController.DesiredBotCount - ArenaBots.Count, 0);
-            if (num > 0)
+            int missingBots = (int) Mathf.Max(BelroTo.Duel.DuelArenaServerController.DesiredBotCount - ArenaBots.Count, 0);
+            if (missingBots > 0)
             {
                 if (World.Time > nextArenaRespawn)
                 {
                     SpawnArenaBot((Bot.Difficulty) Bot.Random.Next(3, 6));
                     // The delay shrinks as more bots are missing. With 4 missing and no variance,
                     // 12 / 4 gives 3 seconds between spawns.
-                    nextArenaRespawn = World.Time + (ARENA_AVERAGE_RESPAWN + _random.NextFloat(-VARIANCE, VARIANCE)) / num;
+                    nextArenaRespawn = World.Time + (ARENA_AVERAGE_RESPAWN + _random.NextFloat(-VARIANCE, VARIANCE)) / missingBots;
                 }
             }
             else
@@ -287,8 +287,8 @@ namespace BelroTo.Mod {
             }
 
             // if we need to, respawn any bots
-            int num = (int) Math.Min(MAX_WAVES_BOTS - WaveBots.Count, remaining_bots_this_wave);
-            if (num > 0)
+            int botsToSpawn = (int) Math.Min(MAX_WAVES_BOTS - WaveBots.Count, remaining_bots_this_wave);
+            if (botsToSpawn > 0)
             {
                 // An empty field gets a bot right away. Otherwise spawns are spaced 0.5 to 2
                 // seconds apart.
@@ -306,15 +306,15 @@ namespace BelroTo.Mod {
             // bots: with 9 bots the interval is 5–15 / 3, about 1.7–5 seconds.
             if (timeUntilNextScream == 0)
             {
-                float num2 = WaveBots.Count > 0 ? (float) Math.Sqrt(WaveBots.Count) : 1f;
-                timeUntilNextScream = _random.NextFloat(5f, 15f) / num2;
+                float yellDivisor = WaveBots.Count > 0 ? (float) Math.Sqrt(WaveBots.Count) : 1f;
+                timeUntilNextScream = _random.NextFloat(5f, 15f) / yellDivisor;
             }
             if (WaveBots.Count > 0)
             {
                 timeSinceScream += time;
                 if (timeSinceScream > timeUntilNextScream)
                 {
-                    float num2 = WaveBots.Count > 0 ? (float) Math.Sqrt(WaveBots.Count) : 1f;
+                    float yellDivisor = WaveBots.Count > 0 ? (float) Math.Sqrt(WaveBots.Count) : 1f;
                     WavesBot abot = Helper.GetRandom<WavesBot>(WaveBots, _random);
                     string yell = yells[_random.Next(0, yells.Length)];
                     SoundEvent tempSound = SoundSystem._soundsDictionary[yell];
@@ -327,7 +327,7 @@ namespace BelroTo.Mod {
                         }
                     }
                     timeSinceScream = 0f;
-                    timeUntilNextScream = _random.NextFloat(5f, 15f) / num2;
+                    timeUntilNextScream = _random.NextFloat(5f, 15f) / yellDivisor;
                 }
             }
         }

@@ -104,12 +104,12 @@ namespace BelroTo.Mod
                 DuelPlayerData player = BelroTo.Duel.Players.First<PlayerData>
                     (data => data.Id == _botId.Value) as DuelPlayerData;
                 Agent agent = World.GetAgentById(_agentId.Value);
-                HumanAgentData data2 = agent != null ? agent.Get<HumanAgentData>() : null;
+                HumanAgentData humanData = agent != null ? agent.Get<HumanAgentData>() : null;
                 // The player is linked to the agent only if the agent carries HumanAgentData.
                 // Otherwise the bot stays without an agent.
-                if (data2 != null)
+                if (humanData != null)
                 {
-                    data2.PlayerData = player;
+                    humanData.PlayerData = player;
                     player.Agent = agent;
                 }
                 else

@@ -358,8 +358,8 @@ namespace BelroTo.Mod
                     }
                     else
                     {
-                        int index2 = (int)Mathf.Clamp(Mathf.Round((float)_waveNumber.Value / 5f), 0f, VICTORY_VERBS.Length - 1);
-                        GeneralClientMessages.AddMessage("You have " + VICTORY_VERBS[index2] + " wave " + _waveNumber.Value + "!", GuiColor.DarkOrange);
+                        int index = (int)Mathf.Clamp(Mathf.Round((float)_waveNumber.Value / 5f), 0f, VICTORY_VERBS.Length - 1);
+                        GeneralClientMessages.AddMessage("You have " + VICTORY_VERBS[index] + " wave " + _waveNumber.Value + "!", GuiColor.DarkOrange);
                     }
                 }
             }

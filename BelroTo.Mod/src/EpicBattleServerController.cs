@@ -62,7 +62,7 @@ namespace BelroTo.Mod
             if (battleCompany.Tickets == 0)
             {
                 EpicBattleTeam team = battleCompany.SpawnPosition.Team;
-                if (team.Companies.All(battleCompany1 => battleCompany1.Tickets == 0))
+                if (team.Companies.All(company => company.Tickets == 0))
                 {
                     if (team.Players.All(data => !data.IsAlive()))
                     {

@@ -32,7 +32,7 @@ namespace BelroTo.Mod {
             if (agent != null && agent.Valid && agent.IsAlive) {
                 // Sorting by descending squared distance and taking the last element yields the
                 // nearest other living agent. The result is null when none exist.
-                var closestAgent = World.Agents.Where((agent1 => agent1 != Network.MyPlayer.Agent && agent1.Valid && agent1.IsAlive)).OrderByDescending((agent1 => (agent1.Position.Translation - agent.Position.Translation).LengthSqr())).LastOrDefault();
+                var closestAgent = World.Agents.Where((other => other != Network.MyPlayer.Agent && other.Valid && other.IsAlive)).OrderByDescending((other => (other.Position.Translation - agent.Position.Translation).LengthSqr())).LastOrDefault();
 
                 if (closestAgent != null) {
                     player.ControlDirection = (closestAgent.Position.Translation - agent.Position.Translation).Normalize();

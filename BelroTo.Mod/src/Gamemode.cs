@@ -609,21 +609,21 @@ namespace BelroTo.Mod
 				// both agents exist.
 				agent.Get<HumanAgentData>().DealthDamageBy.Add(new Tuple<PlayerData, int>(source.GetPlayerData<PlayerData>(), damage));
 			}
-			PlayerData playerData = agent?.GetPlayerData<PlayerData>();
-			if (playerData != null)
+			PlayerData victimData = agent?.GetPlayerData<PlayerData>();
+			if (victimData != null)
 			{
-				playerData.LastReceivedHitTime = Engine.Time;
+				victimData.LastReceivedHitTime = Engine.Time;
 			}
-			PlayerData playerData2 = source?.GetPlayerData<PlayerData>();
-			if (playerData2 != null)
+			PlayerData sourceData = source?.GetPlayerData<PlayerData>();
+			if (sourceData != null)
 			{
-				playerData2.LastGaveHitTime = Engine.Time;
+				sourceData.LastGaveHitTime = Engine.Time;
 			}
 			BelroTo.QuestEvents?.OnAgentDealtDamage(source, agent, damage);
-			if (playerData2 != null)
+			if (sourceData != null)
 			{
 				// DamageStreak adds the damage without a cap, and negative damage lowers it.
-				playerData2.DamageStreak += damage;
+				sourceData.DamageStreak += damage;
 			}
 			// The kill handling below runs only on a death where both the victim and the killer
 			// are known.
@@ -632,18 +632,18 @@ namespace BelroTo.Mod
 				return;
 			}
 			PlayersEventsManager?.OnAgentKilled(agent, source);
-			if (playerData == null && agent.Player != null)
+			if (victimData == null && agent.Player != null)
 			{
 				Game.Message("AgentHit: agent name is " + agent.Player.Name);
-				if (playerData == null && agent.Player.UserData != null)
+				if (victimData == null && agent.Player.UserData != null)
 				{
 					Game.Message("AgentHit: UserData is of type " + agent.Player.UserData.GetType().ToString());
 				}
 			}
-			if (playerData2 == null && source.Player != null)
+			if (sourceData == null && source.Player != null)
 			{
 				Game.Message("AgentHit: source name is " + source.Player.Name);
-				if (playerData2 == null && source.Player.UserData != null)
+				if (sourceData == null && source.Player.UserData != null)
 				{
 					Game.Message("AgentHit: UserData is of type " + source.Player.UserData.GetType().ToString());
 				}
@@ -657,40 +657,40 @@ namespace BelroTo.Mod
 
 		public static void SetLighting(Vector3 sunDirection, Vector4 sunColor, Vector3 moonDirection, Vector4 moonColor)
 		{
-			float num = sunColor.X + sunColor.Y + sunColor.Z;
-			float num2 = moonColor.X + moonColor.Y + moonColor.Z;
-			bool num3 = num >= num2;
+			float sunBrightness = sunColor.X + sunColor.Y + sunColor.Z;
+			float moonBrightness = moonColor.X + moonColor.Y + moonColor.Z;
+			bool sunIsBrighter = sunBrightness >= moonBrightness;
 			// The brighter of sun and moon, by summed RGB, drives the main light, which alone gets
 			// shadows in SetShadows. Example: sun (1.0, 0.9, 0.8) sums to 2.7 and moon (0.2, 0.2,
 			// 0.3) to 0.7, so the sun takes the main light. On a tie the sun wins. SkyEntity must
 			// already exist; SetAmbientValues creates it before calling here.
 			if (SkyEntity.LightInstanceCount != 2)
 			{
-				Light light = new Light
+				Light mainLight = new Light
 				{
 					Type = LightType.Directional
 				};
-				Light light2 = new Light
+				Light secondaryLight = new Light
 				{
 					Type = LightType.Directional
 				};
 				SkyEntity.ClearLightInstances();
-				MainLightId = SkyEntity.AddLightInstance(light, Transform.Identity, Vector4.Zero);
-				SecondaryLightId = SkyEntity.AddLightInstance(light2, Transform.Identity, Vector4.Zero);
+				MainLightId = SkyEntity.AddLightInstance(mainLight, Transform.Identity, Vector4.Zero);
+				SecondaryLightId = SkyEntity.AddLightInstance(secondaryLight, Transform.Identity, Vector4.Zero);
 				SetShadows(null);
 			}
 			// Lights are found by id each call, because the instance indices can shift when lights
 			// are cleared or added.
-			int num4 = SkyEntity.FindLightInstance(num3 ? MainLightId : SecondaryLightId);
-			int num5 = SkyEntity.FindLightInstance(num3 ? SecondaryLightId : MainLightId);
+			int sunLightIndex = SkyEntity.FindLightInstance(sunIsBrighter ? MainLightId : SecondaryLightId);
+			int moonLightIndex = SkyEntity.FindLightInstance(sunIsBrighter ? SecondaryLightId : MainLightId);
 			// If either id is missing, nothing is updated and the previous colours and directions
 			// stay.
-			if (num4 >= 0 && num5 >= 0)
+			if (sunLightIndex >= 0 && moonLightIndex >= 0)
 			{
-				SkyEntity.SetLightInstanceColor(num4, sunColor);
-				SkyEntity.SetLightInstanceTransform(num4, Transform.CreateLookTo(Vector3.Zero, sunDirection));
-				SkyEntity.SetLightInstanceColor(num5, moonColor);
-				SkyEntity.SetLightInstanceTransform(num5, Transform.CreateLookTo(Vector3.Zero, moonDirection));
+				SkyEntity.SetLightInstanceColor(sunLightIndex, sunColor);
+				SkyEntity.SetLightInstanceTransform(sunLightIndex, Transform.CreateLookTo(Vector3.Zero, sunDirection));
+				SkyEntity.SetLightInstanceColor(moonLightIndex, moonColor);
+				SkyEntity.SetLightInstanceTransform(moonLightIndex, Transform.CreateLookTo(Vector3.Zero, moonDirection));
 			}
 		}
 
@@ -732,10 +732,10 @@ namespace BelroTo.Mod
 			// This may run before any sky exists. Only the main light receives the cascades.
 			if (SkyEntity != null)
 			{
-				int num = SkyEntity.FindLightInstance(MainLightId);
-				if (num >= 0)
+				int mainLightIndex = SkyEntity.FindLightInstance(MainLightId);
+				if (mainLightIndex >= 0)
 				{
-					SkyEntity.GetLightInstanceLight(num).SetShadows(vector2s);
+					SkyEntity.GetLightInstanceLight(mainLightIndex).SetShadows(vector2s);
 				}
 			}
 		}
@@ -753,10 +753,10 @@ namespace BelroTo.Mod
 			{
 				// The clouds id stays Invalid if no sky model was ever added, and then nothing
 				// rotates.
-				int num = SkyEntity.FindModelInstance(CloudsModelId);
-				if (num >= 0)
+				int cloudsIndex = SkyEntity.FindModelInstance(CloudsModelId);
+				if (cloudsIndex >= 0)
 				{
-					SkyEntity.SetModelInstanceTransform(num, Transform.Identity.RotateUp(value));
+					SkyEntity.SetModelInstanceTransform(cloudsIndex, Transform.Identity.RotateUp(value));
 				}
 			}
 		}

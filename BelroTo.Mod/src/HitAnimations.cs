@@ -110,7 +110,7 @@ namespace BelroTo.Mod
             float angle = GeomHelper.GetAngleDifferenceInDegrees(agent.Position.Forward, (source.Position.Translation - agent.Position.Translation).Normalize());
 			if (animations.TryGetValue(combatType, out var pairs))
 			{
-				var rule = pairs.FirstOrDefault(rule1 => rule1.Condition.IsTrueMelee(agent, source, bone, angle, attackAngle, damage));
+				var rule = pairs.FirstOrDefault(candidate => candidate.Condition.IsTrueMelee(agent, source, bone, angle, attackAngle, damage));
 				if (rule != null)
 					return rule.Result;
 			}
@@ -124,7 +124,7 @@ namespace BelroTo.Mod
             float angle = GeomHelper.GetAngleDifferenceInDegrees(agent.Position.Forward, (projectile.FiredPosition - agent.Position.Translation).Normalize());
             if (animations.TryGetValue(combatType, out var pairs))
             {
-                var rule = pairs.FirstOrDefault(rule1 => rule1.Condition.IsTrueRanged(agent, bone, projectile, angle, damage));
+                var rule = pairs.FirstOrDefault(candidate => candidate.Condition.IsTrueRanged(agent, bone, projectile, angle, damage));
                 if (rule != null)
                     return rule.Result;
             }
@@ -139,7 +139,7 @@ namespace BelroTo.Mod
 			var combatType = agent.Get<HumanAgentData>().Combat.CombatType;
 			if (animations.TryGetValue(combatType, out var pairs))
 			{
-                var rule = pairs.FirstOrDefault(rule1 => rule1.Condition.IsTrueFall(agent, damage));
+                var rule = pairs.FirstOrDefault(candidate => candidate.Condition.IsTrueFall(agent, damage));
 				if (rule != null)
 					return rule.Result;
 			}

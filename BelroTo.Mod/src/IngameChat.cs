@@ -124,7 +124,7 @@ namespace BelroTo.Mod
 
         global::BelroTo.Sdk.Internals.Game.Message("ChatVoiceCommand");
         // Looked up by the id carried in the message, not by the connection sender.
-        Player sourcePlayer = Network.Players.FirstOrDefault(player1 => player1.Id == playerId);
+        Player sourcePlayer = Network.Players.FirstOrDefault(candidate => candidate.Id == playerId);
 
         if (sender == null)
           return;
@@ -230,7 +230,7 @@ namespace BelroTo.Mod
         else
         {
           int playerId = _id.Value;
-          Player player = Network.Players.FirstOrDefault(player1 => player1.Id == playerId);
+          Player player = Network.Players.FirstOrDefault(candidate => candidate.Id == playerId);
           if (sender != null)
           {
             IngameChatModular.ChatType type;

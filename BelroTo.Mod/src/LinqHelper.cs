@@ -13,7 +13,7 @@ namespace BelroTo.Mod
         public static TSource FirstOrDefault<TSource>(this IEnumerable<TSource> source, Func<TSource, bool> selector,
             TSource defaultValue)
         {
-            foreach (TSource e2 in source.Where(e2 => selector(e2))) return e2;
+            foreach (TSource item in source.Where(item => selector(item))) return item;
             return defaultValue;
         }
 

@@ -167,11 +167,11 @@ namespace BelroTo.Mod
 
         public uint GetHighlightColour(Agent agent)
         {
-            bool flag = agent.Player == null;
+            bool isBot = agent.Player == null;
             uint result = Helper.PlayerNameColor;
             LobbyPlayerData playerData = agent.GetPlayerData<LobbyPlayerData>();
             // Bots are coloured by hostility; among players, squad comes before clan.
-            if (flag)
+            if (isBot)
             {
                 result = ((playerData.Hostility == LobbyHostility.Duelist) ? Helper.FriendlyBotColourHighlight : Helper.EnemyBotColourHighlight);
             }
@@ -188,10 +188,10 @@ namespace BelroTo.Mod
 
         public uint GetColour(Agent agent)
         {
-            bool flag = agent.Player == null;
+            bool isBot = agent.Player == null;
             uint result = Color.White.Alpha(204).Value;
             LobbyPlayerData playerData = agent.GetPlayerData<LobbyPlayerData>();
-            if (flag)
+            if (isBot)
             {
                 result = ((playerData.Hostility == LobbyHostility.Duelist) ? Helper.FriendlyBotColour : Helper.EnemyBotColour);
             }
@@ -210,10 +210,10 @@ namespace BelroTo.Mod
 
         public uint GetNameColour(Agent agent)
         {
-            bool flag = agent.Player == null;
+            bool isBot = agent.Player == null;
             uint result = Color.White.Value;
             LobbyPlayerData playerData = agent.GetPlayerData<LobbyPlayerData>();
-            if (flag)
+            if (isBot)
             {
                 result = ((playerData.Hostility == LobbyHostility.Duelist) ? Helper.FriendlyBotNameColor : Helper.EnemyBotNameColour);
             }

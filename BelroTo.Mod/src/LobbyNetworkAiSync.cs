@@ -106,7 +106,7 @@ namespace BelroTo.Mod
 
 				// First throws if LobbyBotAdded for this id has not arrived yet, so that message
 				// must be sent first.
-				var data = BelroTo.Lobby.Players.First(data1 => data1.Id == _botId.Value) as LobbyPlayerData;
+				var data = BelroTo.Lobby.Players.First(candidate => candidate.Id == _botId.Value) as LobbyPlayerData;
 				var agent = World.GetAgentById(_agentId.Value);
 				var human = agent != null ? agent.Get<HumanAgentData>() : null;
 				if (human != null)

@@ -221,32 +221,32 @@ namespace BelroTo.Mod
 
                 // Agents are resolved before the branch, so a removal still runs when the same two
                 // agents are given in either order.
-                var d1 = World.GetAgentById(_agent1.Value);
-                var d2 = World.GetAgentById(_agent2.Value);
-                DuelInstance d;
+                var dueller1 = World.GetAgentById(_agent1.Value);
+                var dueller2 = World.GetAgentById(_agent2.Value);
+                DuelInstance duel;
 
                 // Adding does not check for an existing duel between the same pair, so a repeated
                 // add leaves two entries.
                 if (_add.Value == true)
                 {
-                    d = new DuelInstance()
+                    duel = new DuelInstance()
                     {
-                        Dueller1 = d1,
-                        Dueller2 = d2,
+                        Dueller1 = dueller1,
+                        Dueller2 = dueller2,
                         Status = DuelStatus.Started
                     };
-                    BelroTo.Lobby.Duels.Add(d);
+                    BelroTo.Lobby.Duels.Add(duel);
                 }
                 else
                 {
                     // Only the first matching duel is removed, so a duplicate pair needs one
                     // removal message per entry.
-                    var index = BelroTo.Lobby.Duels.FindIndex(instance => instance.AreParticipants(d1, d2));
+                    var index = BelroTo.Lobby.Duels.FindIndex(instance => instance.AreParticipants(dueller1, dueller2));
                     if (index != -1 && BelroTo.Lobby.Duels.ElementAt(index).Status != DuelStatus.Ended)
                     {
                         // The cancel notice and the return to spawned status apply only to the
                         // local player, and only while the duel has not ended.
-                        if ((Network.MyPlayer == d1.Player) || (Network.MyPlayer == d2.Player))
+                        if ((Network.MyPlayer == dueller1.Player) || (Network.MyPlayer == dueller2.Player))
                         {
                             if (_cancelled.Value == true)
                             {
