@@ -226,7 +226,7 @@ namespace BelroTo.Mod
         private string DevelopmentContextualText()
         {
             // switch help on/off
-            var s = "F1";
+            var text = "F1";
             if (InputHandler.KeyClicked(KeyCode.F1))
             {
                 ToggleShowHelp(!ShowHelp);
@@ -308,50 +308,50 @@ namespace BelroTo.Mod
                 {
                     DevMode = DevModeType.BodyMorph;
                 }
-                s = "[F1] Toggle Help\n[0] None\n[1] Hit Test Mode\n[2] " +
+                text = "[F1] Toggle Help\n[0] None\n[1] Hit Test Mode\n[2] " +
                        "Construction Demo\n[3] Road Tool\n[4] Movie Mode\n[5] Armor Check\n[6] Animation Check\n[8] Radial GUI\n[9] Body Morph Test\n";
             }
             else if (DevMode == DevModeType.HitTest)
             {
-                s = HitTest.ContextualString();
+                text = HitTest.ContextualString();
             }
             else if (DevMode == DevModeType.AnimationCheck)
             {
-                s = AnimationCheck.ContextualString();
+                text = AnimationCheck.ContextualString();
             }
             else if (DevMode == DevModeType.GuiTest)
             {
-                s = GuiTest.ContextualString();
+                text = GuiTest.ContextualString();
             }
             else if (DevMode == DevModeType.MovieMode)
             {
-                s = EpicCameraTest.ContextualString();
+                text = EpicCameraTest.ContextualString();
             }
             else if (DevMode == DevModeType.BodyMorph)
             {
             }
             else if (DevMode == DevModeType.PropPlacement)
             {
-                s = ConstructionTest.ContextualString();
+                text = ConstructionTest.ContextualString();
             }
             else if (DevMode == DevModeType.TerrainEditing)
             {
-                s = RoadTest.ContextualString();
+                text = RoadTest.ContextualString();
             }
                 // if map was loaded, activate this context menu
             else if (DevMode == DevModeType.MapLoaded)
             {
-                s = "Map load successful. quit and rehost to see changes!\n\nPress F12 to reload textures if you want";
+                text = "Map load successful. quit and rehost to see changes!\n\nPress F12 to reload textures if you want";
             }
-            else s = "";
+            else text = "";
 
 
-            return s;
+            return text;
         }
 
-        public void ToggleShowHelp(bool p)
+        public void ToggleShowHelp(bool show)
         {
-            ShowHelp = p;
+            ShowHelp = show;
             foreach (var guiObject in ClientEntity.Gui.Objects)
             {
                 guiObject.Show = ShowHelp;

@@ -193,9 +193,9 @@ namespace BelroTo.Mod
 		{
 			// This is case-insensitive, unlike ModeIsBarracks and ModeIsTutorial, which compare
 			// exact casing.
-			string text = BelroTo.Game.Name.ToLowerInvariant();
+			string lowerName = BelroTo.Game.Name.ToLowerInvariant();
 			bool result = false;
-			if (text != null && (text == "tutorial_old" || text == "arenasingleplayer" || text == "tutorial"))
+			if (lowerName != null && (lowerName == "tutorial_old" || lowerName == "arenasingleplayer" || lowerName == "tutorial"))
 			{
 				result = true;
 			}
@@ -219,9 +219,9 @@ namespace BelroTo.Mod
 
 		public static bool ModeIsPartOfLobby()
 		{
-			string text = BelroTo.Game.Name.ToLowerInvariant();
+			string lowerName = BelroTo.Game.Name.ToLowerInvariant();
 			bool result = false;
-			if (text != null && (text == "waves" || text == "tutorial" || text == "arena" || text == "lobby"))
+			if (lowerName != null && (lowerName == "waves" || lowerName == "tutorial" || lowerName == "arena" || lowerName == "lobby"))
 			{
 				result = true;
 			}
@@ -231,10 +231,10 @@ namespace BelroTo.Mod
 		public static ServerType GetGamemodeServerType()
 		{
 			// Names are matched case-insensitively. Any name not listed maps to Uninit.
-			string text = BelroTo.Game.Name.ToLowerInvariant();
-			if (text != null)
+			string lowerName = BelroTo.Game.Name.ToLowerInvariant();
+			if (lowerName != null)
 			{
-				switch (text)
+				switch (lowerName)
 				{
 					case "duel":
 						return ServerType.Duel;
@@ -285,10 +285,10 @@ namespace BelroTo.Mod
 		{
 			// A null name throws here. An unknown name returns false and leaves the current mode
 			// running. Aliases added here should also be added to GetGamemodeServerType.
-			string text = name.ToLowerInvariant();
-			if (text != null)
+			string lowerName = name.ToLowerInvariant();
+			if (lowerName != null)
 			{
-				switch (text)
+				switch (lowerName)
 				{
 					case "duel":
 						return SwitchGamemode(typeof(DuelGamemode), force);

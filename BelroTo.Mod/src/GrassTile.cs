@@ -308,12 +308,12 @@ namespace BelroTo.Mod
 
             if (_materialTint.TryGetValue(material, out var layers))
             {
-                foreach (var b in layers)
+                foreach (var layerTint in layers)
                 {
                     float density = 0;
-                    if (b.Item1 != null) //is null if default layer
+                    if (layerTint.Item1 != null) //is null if default layer
                     {
-                        var layer = b.Item1.LayerInfo;
+                        var layer = layerTint.Item1.LayerInfo;
 
                         //calc desity
                         var worldScale = Size / layer.Resolution;
@@ -334,11 +334,11 @@ namespace BelroTo.Mod
                     // tint.
                     if (density >= 0)
                     {
-                        var val = b.Item2;
+                        var tintRange = layerTint.Item2;
                         // Seeded from the position, so the same spot always gets the same colour
                         // between frames.
                         var rnd = new Random2((int)(pos.X * pos.X), (int)(pos.Y * pos.Y));
-                        var col = val[0].Lerp(val[1], rnd.NextFloat(0f, 1f), rnd.NextFloat(0f, 1f), rnd.NextFloat(0f, 1f), rnd.NextFloat(0f, 1f));
+                        var col = tintRange[0].Lerp(tintRange[1], rnd.NextFloat(0f, 1f), rnd.NextFloat(0f, 1f), rnd.NextFloat(0f, 1f), rnd.NextFloat(0f, 1f));
 
                         return col.Value;
                     }

@@ -286,8 +286,8 @@ namespace BelroTo.Mod
                 if (connection == NetmsgConnection.Server)
                     throw new Exception("Client-only method");
 
-                var a = World.GetAgentById(_agentId.Value);
-                BelroTo.Lobby.LobbyClientController.DuelAccepted(a);
+                var agent = World.GetAgentById(_agentId.Value);
+                BelroTo.Lobby.LobbyClientController.DuelAccepted(agent);
             }
         }
 

@@ -129,9 +129,9 @@ namespace BelroTo.Mod
             {
                 // The item is looked up by id among unlockable items.
                 var item = BarracksSystem.Instance.UnlockableItems.Where(a => rewards.UnlockableItemId == a.Id).FirstOrDefault();
-                var s = item?.Name ?? "";
+                var itemName = item?.Name ?? "";
 
-                _lootPopups.Add(new LootPopup(LootType.Item, rewards.NumberOfItems, s, item != null ? GetItemRarity(item) : Rarity.Common));
+                _lootPopups.Add(new LootPopup(LootType.Item, rewards.NumberOfItems, itemName, item != null ? GetItemRarity(item) : Rarity.Common));
             }
 
             // Do a circle
