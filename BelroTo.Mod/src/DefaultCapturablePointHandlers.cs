@@ -65,7 +65,7 @@ namespace BelroTo.Mod
 
             // The Activators check runs only on the server, so on a client an agent that is
             // already activating still passes this test.
-            if (Network.IsServer && ((MultiManActivatableCapturablePoint) (object) point).Activators.ContainsKey(player.Agent))
+            if (Network.IsServer && ((MultiManActivatableCapturablePoint) point).Activators.ContainsKey(player.Agent))
                 return false;
 
             var playerData = player.Get<PlayerData>();

@@ -250,7 +250,7 @@ namespace BelroTo.Mod {
             }
 
             // if we need to, respawn any bots
-            int missingBots = (int) Mathf.Max(BelroTo.Duel.DuelArenaServerController.DesiredBotCount - ArenaBots.Count, 0);
+            int missingBots = Mathf.Max(BelroTo.Duel.DuelArenaServerController.DesiredBotCount - ArenaBots.Count, 0);
             if (missingBots > 0)
             {
                 if (World.Time > nextArenaRespawn)
@@ -287,7 +287,7 @@ namespace BelroTo.Mod {
             }
 
             // if we need to, respawn any bots
-            int botsToSpawn = (int) Math.Min(MAX_WAVES_BOTS - WaveBots.Count, remaining_bots_this_wave);
+            int botsToSpawn = Math.Min(MAX_WAVES_BOTS - WaveBots.Count, remaining_bots_this_wave);
             if (botsToSpawn > 0)
             {
                 // An empty field gets a bot right away. Otherwise spawns are spaced 0.5 to 2

@@ -154,7 +154,7 @@ namespace BelroTo.Mod
             if (Network.IsServer)
             {
                 // Arena Chests
-                int arenaChestsToSpawn = (int)Mathf.Max(BelroTo.Duel.DuelArenaServerController.DesiredChestCount - ArenaChests.Count, 0);
+                int arenaChestsToSpawn = Mathf.Max(BelroTo.Duel.DuelArenaServerController.DesiredChestCount - ArenaChests.Count, 0);
                 if (arenaChestsToSpawn > 0)
                 {
                     if (World.Time > nextArenaRespawn)
@@ -180,7 +180,7 @@ namespace BelroTo.Mod
                 }
 
                 // World Chests
-                int worldChestsToSpawn = (int)Mathf.Max(DESIRED_WORLD_CHESTS - WorldChests.Count, 0);
+                int worldChestsToSpawn = Mathf.Max(DESIRED_WORLD_CHESTS - WorldChests.Count, 0);
                 if (worldChestsToSpawn > 0)
                 {
                     if (World.Time > nextWorldRespawn)

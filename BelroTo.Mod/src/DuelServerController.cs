@@ -253,7 +253,7 @@ namespace BelroTo.Mod {
 
                         // Random X and Y in the range of about one million make the bot face a
                         // random horizontal direction; Z stays 0 so the bot does not tilt.
-                        var lookTarget = new Vector3((float) _random.Next(-1000000, 1000000), (float) _random.Next(-1000000, 1000000), 0);
+                        var lookTarget = new Vector3(_random.Next(-1000000, 1000000), _random.Next(-1000000, 1000000), 0);
                         position = position.FaceForward(lookTarget);
 
                         duelistBot.SetSpawnPoint(position);

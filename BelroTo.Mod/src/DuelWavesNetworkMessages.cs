@@ -344,7 +344,7 @@ namespace BelroTo.Mod
                     }
                     else
                     {
-                        int index = (int)Mathf.Clamp(Mathf.Round((float)_waveNumber.Value / 5f), 0f, VICTORY_VERBS.Length - 1);
+                        int index = (int)Mathf.Clamp(Mathf.Round(_waveNumber.Value / 5f), 0f, VICTORY_VERBS.Length - 1);
                         GeneralClientMessages.AddMessage("Your allies have " + VICTORY_VERBS[index] + " wave " + _waveNumber.Value + " in Hold Your Ground!", GuiColor.DarkOrange);
                         GeneralClientMessages.AddMessage("Come to the gate to join them in honourable battle!", GuiColor.DarkOrange);
                     }
@@ -358,7 +358,7 @@ namespace BelroTo.Mod
                     }
                     else
                     {
-                        int index = (int)Mathf.Clamp(Mathf.Round((float)_waveNumber.Value / 5f), 0f, VICTORY_VERBS.Length - 1);
+                        int index = (int)Mathf.Clamp(Mathf.Round(_waveNumber.Value / 5f), 0f, VICTORY_VERBS.Length - 1);
                         GeneralClientMessages.AddMessage("You have " + VICTORY_VERBS[index] + " wave " + _waveNumber.Value + "!", GuiColor.DarkOrange);
                     }
                 }

@@ -70,7 +70,7 @@ namespace BelroTo.Mod
         {
             // Negative once the cooldown is over; 2.5 seconds past gives -3, which a client adds
             // to its own clock, leaving a time already passed.
-            return (int)Math.Floor((double)(CooldownTime - (float)World.Time));
+            return (int)Math.Floor(CooldownTime - (float)World.Time);
         }
 
         /// <summary>

@@ -203,7 +203,7 @@ namespace BelroTo.Mod
                 // The face direction is a random vector in the horizontal plane with Z set to 0,
                 // so the bot faces a random heading without tilting. The large range spreads the
                 // angles finely, and only the ratio of X to Y matters.
-                var faceDirection           = new Vector3((float)_random.Next(-1000000, 1000000), (float)_random.Next(-1000000, 1000000), 0);
+                var faceDirection           = new Vector3(_random.Next(-1000000, 1000000), _random.Next(-1000000, 1000000), 0);
                 position                      = position.FaceForward(faceDirection);
 
                 duelistBot.SetSpawnPoint(position);
