@@ -828,8 +828,8 @@ namespace BelroTo.Mod
             Status = DuelClientStatus.AwaitingDuel;
             // The duel starts 5 seconds after acceptance. The same 5 is shown in the initial label
             // text.
-            DuelStartTime = Engine.Time + 5;
-            _centerLabel.Text = $"Duel with {(opponent.Get<HumanAgentData>()).PlayerData.Name} starts in {5}";
+            DuelStartTime = Engine.Time + DuelGamemode.DuelStartDelay;
+            _centerLabel.Text = $"Duel with {(opponent.Get<HumanAgentData>()).PlayerData.Name} starts in {DuelGamemode.DuelStartDelay}";
             _centerLabel.Visible = true;
             CurrentOpponent = opponent;
         }

@@ -211,8 +211,8 @@ namespace BelroTo.Mod
 
 			// The LOD data always goes into a single mesh, so its buffer is capped at one mesh's
 			// vertex limit and never split.
-			if (lodVertices == null || lodVertices.Length < 65536)
-				lodVertices = new MeshVertex[65536];
+			if (lodVertices == null || lodVertices.Length < MAX_LOD_VERTICES)
+				lodVertices = new MeshVertex[MAX_LOD_VERTICES];
 			if (lodIndices == null || lodIndices.Length < MAX_LOD_INDICES)
 				lodIndices = new uint[MAX_LOD_INDICES];
 
@@ -249,7 +249,7 @@ namespace BelroTo.Mod
 
 				//do only one allocation at the start and make the buffers ready for cropping at the end
 				//because it is expensive to reallocate buffers over and over, we check the count and switch to the next buffer if it is full
-				if (curVertex + srcVertices.Length > 65536)
+				if (curVertex + srcVertices.Length > MESH_SPLIT_VERTICES)
 				{ //65535 is the ushort limit
 					result.Add(Sdk.Internals.Mesh.CreateAndLoad(
 						vertices, 0, curVertex,
@@ -299,7 +299,7 @@ namespace BelroTo.Mod
 
 					// Once the LOD buffers are full, further plants are left out of the LOD mesh
 					// but still drawn in full detail.
-					if (curLodVertex + srcLodVertices.Length <= 65536 && curLodIndex + srcLodIndices.Length < MAX_LOD_INDICES)
+					if (curLodVertex + srcLodVertices.Length <= MAX_LOD_VERTICES && curLodIndex + srcLodIndices.Length < MAX_LOD_INDICES)
 					{
 						uint lodMeshOffs = (uint)curLodVertex;
 						for (int j = 0; j < srcLodVertices.Length; j++)

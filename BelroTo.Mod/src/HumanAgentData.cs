@@ -317,7 +317,7 @@ namespace BelroTo.Mod
             if (Agent.Player != null)
                 PlayerData = Agent.Player.Get<PlayerData>();
             
-            MaxHealth = (int)(70f + HpModifier);
+            MaxHealth = (int)(BaselineHealth + HpModifier);
             Health = MaxHealth;
 
             var attributes = System.Enum.GetValues(typeof(CombatStats))
@@ -456,7 +456,7 @@ namespace BelroTo.Mod
             }
             // Health is rebuilt from HpModifier at every spawn. With Constitution 15 this is 70 +
             // 24.9 = 94.9, and the int cast truncates it to 94.
-            MaxHealth = (int)(70f + HpModifier);
+            MaxHealth = (int)(BaselineHealth + HpModifier);
             Health = MaxHealth;
 
             // The inventory must spawn before the totals below are read, so encumbrance and weight
@@ -501,7 +501,7 @@ namespace BelroTo.Mod
                     bodyPart.Spawn(Agent);
             }
             
-            MaxHealth = (int)(70f + HpModifier);
+            MaxHealth = (int)(BaselineHealth + HpModifier);
             Health = MaxHealth;
 
             Inventory.Spawn();

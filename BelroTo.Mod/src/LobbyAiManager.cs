@@ -56,7 +56,7 @@ namespace BelroTo.Mod
 		public void SpawnDuelBot(WeaponType type, Bot.Difficulty difficulty)
 		{
 			// Difficulty values 3 to 5 map to spawn point lists 0 to 2.
-			int index = (int)difficulty - 3;
+			int index = (int)difficulty - (int)Bot.Difficulty.Easy;
 			var spawn_points = BelroTo.Lobby.LobbyServerController._duelBotSpawnPoints[index];
 			if (spawn_points.Count > 0)
 			{
@@ -109,8 +109,7 @@ namespace BelroTo.Mod
 		{
 			// add bots for new spawn points
 			int newBots = (int)(BelroTo.Lobby.LobbyServerController.SpawnPointCount * SPAWN_POINT_RATIO);
-			// The base of 3 per type is written as a literal and not as BOTS_PER_TYPE.
-			int totalBots = 3 + newBots;
+			int totalBots = BOTS_PER_TYPE + newBots;
 			// Initial fill happens only while the list is empty: 5 weapon types times totalBots.
 			if (DuelBots.Count == 0)
 			{

@@ -745,9 +745,9 @@ namespace BelroTo.Mod
             _lookAtOverlayLabel.Visible = false;
             _currentStatus = LobbyClientStatus.AwaitingDuel;
 
-            DuelStartTime = Engine.Time + 5;
+            DuelStartTime = Engine.Time + LobbyGamemode.DuelStartDelay;
             _centerLabel.Text = "Duel with " + opponent.Get<HumanAgentData>().PlayerData.Name +
-                                " starts in " + 5;
+                                " starts in " + LobbyGamemode.DuelStartDelay;
             _centerLabel.Visible = true;
             CurrentOpponent = opponent;
         }

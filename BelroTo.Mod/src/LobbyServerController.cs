@@ -182,7 +182,7 @@ namespace BelroTo.Mod
                 // per-difficulty arrays, so the first of the three difficulties handled here must
                 // have the enum value 3. Any other value gives an index outside the arrays and
                 // throws.
-                int diffIndex = ((int) duelistBot.SelectedDifficulty - 3);
+                int diffIndex = ((int) duelistBot.SelectedDifficulty - (int) Bot.Difficulty.Easy);
 
                 // This picks spawn points round-robin, one per call. The counter is
                 // post-incremented and taken modulo the list count, so with 4 points the calls use

@@ -119,7 +119,7 @@ namespace BelroTo.Mod
 		{
 			// Compares squared length against 20 squared (400), avoiding a square root; the limit
 			// matches ARCHERY_AREA_RANGE.
-			return (position - _archeryAreaCenter).LengthSqr() < 20.0f * 20.0f;
+			return (position - _archeryAreaCenter).LengthSqr() < ARCHERY_AREA_RANGE * ARCHERY_AREA_RANGE;
 		}
 	}
 }
