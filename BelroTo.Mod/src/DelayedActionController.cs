@@ -32,8 +32,7 @@ namespace BelroTo.Mod
                 // next frame. Every action costs at most LimitFrame, so the queue always makes
                 // progress.
                 if (cost > LimitFrame) break;
-                var x = _queue.Take();
-                x.Action();
+                _queue.Take().Action();
             }
         }
 

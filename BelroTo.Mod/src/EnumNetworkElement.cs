@@ -15,8 +15,7 @@ namespace BelroTo.Mod
 
         public override void MessageGet(Message message, Player sender)
         {
-            var intType = message.TakeInt(_size);
-            Value = (TEnum)((object)intType);
+            Value = (TEnum)((object)message.TakeInt(_size));
         }
 
         public override void MessagePut(Message message, TEnum value)

@@ -53,8 +53,7 @@ namespace BelroTo.Mod
 
 		public void PreviewMap()
 		{
-			var c = new EpicClientController();
-			c.InitialLoad();
+			new EpicClientController().InitialLoad();
 			foreach (var grid in GridHelper.PropGrids)
 			{
 				// Only grids with Id below 8 get a client update.
