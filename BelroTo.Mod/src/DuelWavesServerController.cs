@@ -448,9 +448,9 @@ namespace BelroTo.Mod
             for (int i = 0; i < PlayersThisRound.Count; i++)
             {
                 var player = PlayersThisRound[i];
-                var loc = player.Get<BattlegroundsPlayerData>();
+                var playerData = player.Get<BattlegroundsPlayerData>();
                 // The title goes only to players who started the final wave.
-                My.MasterServer.Get($"api/BattlegroundsServers/AddTitle/{loc.CharacterId}?titletext={WAVES_TITLE_TEXT}&steamid={loc.SteamId}");
+                My.MasterServer.Get($"api/BattlegroundsServers/AddTitle/{playerData.CharacterId}?titletext={WAVES_TITLE_TEXT}&steamid={playerData.SteamId}");
             }
             
             // 35 matches the number of waves in the tables.

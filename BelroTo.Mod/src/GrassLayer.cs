@@ -132,10 +132,10 @@ namespace BelroTo.Mod {
                     .OrderByDescending(x => x.Max(n => x.Max(v => (n.Position - v.Position).LengthSqr()))).ToList();
                 // Lowest and highest U and V of that triangle set the texture rectangle that both
                 // low-detail quads reuse.
-                var uvSetNew = boxVerts.First().OrderBy(x => x.UV.X).First().UV;
-                var uvSetNew2 = boxVerts.First().OrderByDescending(x => x.UV.X).First().UV;
-                var uvSetNewY = boxVerts.First().OrderBy(x => x.UV.Y).First().UV;
-                var uvSetNew2Y = boxVerts.First().OrderByDescending(x => x.UV.Y).First().UV;
+                var uvMinX = boxVerts.First().OrderBy(x => x.UV.X).First().UV;
+                var uvMaxX = boxVerts.First().OrderByDescending(x => x.UV.X).First().UV;
+                var uvMinY = boxVerts.First().OrderBy(x => x.UV.Y).First().UV;
+                var uvMaxY = boxVerts.First().OrderByDescending(x => x.UV.Y).First().UV;
 
                 Mesh mesh = new Mesh();
                 _logger.Debug("Created mesh: Reload map editor data");
@@ -143,37 +143,37 @@ namespace BelroTo.Mod {
                 // Z.
                 mesh.Vertices.Add(new MeshVertex {
                     Position = new Vector3(_meshes[i].BoundingVolume.Min.X, 0.0f,  _meshes[i].BoundingVolume.Max.Z),
-                    UV = new Vector2(uvSetNew.X, uvSetNewY.Y)
+                    UV = new Vector2(uvMinX.X, uvMinY.Y)
                 });
                 mesh.Vertices.Add(new MeshVertex {
                     Position = new Vector3(_meshes[i].BoundingVolume.Max.X, 0.0f,  _meshes[i].BoundingVolume.Max.Z),
-                    UV = new Vector2(uvSetNew2.X, uvSetNewY.Y)
+                    UV = new Vector2(uvMaxX.X, uvMinY.Y)
                 });
                 mesh.Vertices.Add(new MeshVertex {
                     Position = new Vector3(_meshes[i].BoundingVolume.Max.X, 0.0f,  _meshes[i].BoundingVolume.Min.Z),
-                    UV = new Vector2(uvSetNew2.X, uvSetNew2Y.Y)
+                    UV = new Vector2(uvMaxX.X, uvMaxY.Y)
                 });
                 mesh.Vertices.Add(new MeshVertex {
                     Position = new Vector3(_meshes[i].BoundingVolume.Min.X, 0.0f,  _meshes[i].BoundingVolume.Min.Z),
-                    UV = new Vector2(uvSetNew.X, uvSetNew2Y.Y)
+                    UV = new Vector2(uvMinX.X, uvMaxY.Y)
                 });
                 // Vertices 4-7 form an upright quad at x = 0, spanning the bounding box in Y and
                 // Z. It uses the same UV corners as the flat quad.
                 mesh.Vertices.Add(new MeshVertex {
                     Position = new Vector3(0.0f, _meshes[i].BoundingVolume.Min.Y,  _meshes[i].BoundingVolume.Max.Z),
-                    UV = new Vector2(uvSetNew.X, uvSetNewY.Y)
+                    UV = new Vector2(uvMinX.X, uvMinY.Y)
                 });
                 mesh.Vertices.Add(new MeshVertex {
                     Position = new Vector3(0.0f, _meshes[i].BoundingVolume.Max.Y,  _meshes[i].BoundingVolume.Max.Z),
-                    UV = new Vector2(uvSetNew2.X, uvSetNewY.Y)
+                    UV = new Vector2(uvMaxX.X, uvMinY.Y)
                 });
                 mesh.Vertices.Add(new MeshVertex {
                     Position = new Vector3(0.0f, _meshes[i].BoundingVolume.Max.Y,  _meshes[i].BoundingVolume.Min.Z),
-                    UV = new Vector2(uvSetNew2.X, uvSetNew2Y.Y)
+                    UV = new Vector2(uvMaxX.X, uvMaxY.Y)
                 });
                 mesh.Vertices.Add(new MeshVertex {
                     Position = new Vector3(0.0f, _meshes[i].BoundingVolume.Min.Y,  _meshes[i].BoundingVolume.Min.Z),
-                    UV = new Vector2(uvSetNew.X, uvSetNew2Y.Y)
+                    UV = new Vector2(uvMinX.X, uvMaxY.Y)
                 });
 
                 // Each quad is drawn as two triangles (0,1,2 and 2,3,0). The second list repeats
@@ -194,10 +194,10 @@ namespace BelroTo.Mod {
             _meshRadii = _meshes.Select(x => x.BoundingVolume.Radius).ToArray();
         }
 
-        private IEnumerable<Vector2Int> FindOutsideCoords(Vector2Int min1, Vector2Int max1, Vector2Int min2, Vector2Int max2) {
-            for (int y = min1.Y; y <= max1.Y; y++) {
-                for (int x = min1.X; x <= max1.X; x++) {
-                    if (x < min2.X || y < min2.Y || x > max2.X || y > max2.Y) {
+        private IEnumerable<Vector2Int> FindOutsideCoords(Vector2Int areaMin, Vector2Int areaMax, Vector2Int excludedMin, Vector2Int excludedMax) {
+            for (int y = areaMin.Y; y <= areaMax.Y; y++) {
+                for (int x = areaMin.X; x <= areaMax.X; x++) {
+                    if (x < excludedMin.X || y < excludedMin.Y || x > excludedMax.X || y > excludedMax.Y) {
                         yield return new Vector2Int(x, y);
                     }
                 }

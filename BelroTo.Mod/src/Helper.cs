@@ -1009,10 +1009,10 @@ namespace BelroTo.Mod
                 json = JsonConvert.DeserializeObject<Dictionary<string, object>>(File.ReadAllText(filePath));
                 if (json.ContainsKey(index))
                 {
-                    var j2 = JObject.Parse(File.ReadAllText(filePath));
+                    var jObject = JObject.Parse(File.ReadAllText(filePath));
                     // The file is parsed again as a JObject so the value converts to T; the first
                     // pass yields loosely typed objects.
-                    return j2.GetValue(index).Value<T>();
+                    return jObject.GetValue(index).Value<T>();
                 }
                 else
                 {

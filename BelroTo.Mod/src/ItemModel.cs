@@ -113,18 +113,18 @@ namespace BelroTo.Mod
         }
 
         /// <summary>
-        /// slots1 may be passed in already computed to save rebuilding it when checking against
+        /// ownSlots may be passed in already computed to save rebuilding it when checking against
         /// many items.
         /// </summary>
-        public bool ConflictsWith(ItemSlots checkSlots, List<KeyValuePair<EquipmentSlot, int>> slots1 = null)
+        public bool ConflictsWith(ItemSlots checkSlots, List<KeyValuePair<EquipmentSlot, int>> ownSlots = null)
         {
-            if (slots1 == null) slots1 = GetOccupiedSlots();
-            var slots2 = checkSlots.GetOccupiedSlots();
-            foreach (var slot1 in slots1)
+            if (ownSlots == null) ownSlots = GetOccupiedSlots();
+            var otherSlots = checkSlots.GetOccupiedSlots();
+            foreach (var slot in ownSlots)
             {
                 // KeyValuePair compares by value, so a match means the same area and the same
                 // index.
-                if (slots2.Contains(slot1)) return true;
+                if (otherSlots.Contains(slot)) return true;
             }
             return false;
         }
