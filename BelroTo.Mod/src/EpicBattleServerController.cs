@@ -124,7 +124,7 @@ namespace BelroTo.Mod
         private void UpdateStarted()
         {
             // Players spawn in waves at most every 15 seconds of world time.
-            if (World.Time > _lastSpawnWaves + 15)
+            if (World.Time > _lastSpawnWaves + EpicBattle.SpawnWaveTime)
             {
                 SpawnPlayers();
                 _lastSpawnWaves = World.Time;

@@ -14,7 +14,7 @@ namespace BelroTo.Mod
         public override void MessageGet(Message message, Player sender)
         {
             var grid = GridHelper.PropGrids[message.TakeInt(3)];
-            int tileId = message.TakeInt(15);
+            int tileId = message.TakeInt(GridHelper.BitsMaxTiles);
 
             Value = grid.Tiles[tileId];
         }
@@ -22,7 +22,7 @@ namespace BelroTo.Mod
         public override void MessagePut(Message message, PropGridTile value)
         {
             message.PutInt(value.Grid.Id, 3);
-            message.PutInt(value.TileId, 15);
+            message.PutInt(value.TileId, GridHelper.BitsMaxTiles);
         }
     }
 }

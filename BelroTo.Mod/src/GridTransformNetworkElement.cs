@@ -10,13 +10,13 @@ namespace BelroTo.Mod {
 			: base(action) { }
 
 		public override void MessageGet(Message message, Player sender) {
-			AbstractGridTile tile = GridHelper.Grids[message.TakeInt(3)].TileById(message.TakeInt(15));
+			AbstractGridTile tile = GridHelper.Grids[message.TakeInt(3)].TileById(message.TakeInt(GridHelper.BitsMaxTiles));
 			Value = GridTransform.GetFromNetmsg(message, tile);
 		}
 
 		public override void MessagePut(Message message, GridTransform value) {
 			message.PutInt(value.Grid.Id, 3);
-			message.PutInt(value.TileId, 15);
+			message.PutInt(value.TileId, GridHelper.BitsMaxTiles);
 			GridTransform.PutNetmsg(value, message, value.Tile);
 		}
 
