@@ -683,16 +683,16 @@ namespace BelroTo.Mod {
             {
                 bool bothAreBots = victim.Player == null && attacker.Player == null;
                 bool bothArePlayers = victim.Player != null && attacker.Player != null;
-                bool oneOfThemWaveWizard = ((DuelPlayerData)victim.GetPlayerData<PlayerData>()).CurrentMiniGame == DuelPlayerData.MiniGameType.Waves;
-                bool oneOfThemWaveWizardAttacker = ((DuelPlayerData)attacker.GetPlayerData<PlayerData>()).CurrentMiniGame == DuelPlayerData.MiniGameType.Waves;
-                bool oneOfThemIsArena = ((DuelPlayerData)victim.GetPlayerData<PlayerData>()).CurrentMiniGame == DuelPlayerData.MiniGameType.Arena;
-                bool oneOfThemIsArenaAttacker = ((DuelPlayerData)attacker.GetPlayerData<PlayerData>()).CurrentMiniGame == DuelPlayerData.MiniGameType.Arena;
-                bool areInDuel = _duels.Any(instance => instance.IsParticipant(victim) && (instance.Status == DuelStatus.Started || instance.Status == DuelStatus.Accepted));
+                bool victimInWaves = ((DuelPlayerData)victim.GetPlayerData<PlayerData>()).CurrentMiniGame == DuelPlayerData.MiniGameType.Waves;
+                bool attackerInWaves = ((DuelPlayerData)attacker.GetPlayerData<PlayerData>()).CurrentMiniGame == DuelPlayerData.MiniGameType.Waves;
+                bool victimInArena = ((DuelPlayerData)victim.GetPlayerData<PlayerData>()).CurrentMiniGame == DuelPlayerData.MiniGameType.Arena;
+                bool attackerInArena = ((DuelPlayerData)attacker.GetPlayerData<PlayerData>()).CurrentMiniGame == DuelPlayerData.MiniGameType.Arena;
+                bool victimInDuel = _duels.Any(instance => instance.IsParticipant(victim) && (instance.Status == DuelStatus.Started || instance.Status == DuelStatus.Accepted));
                 bool attackerInDuel = _duels.Any(instance => instance.IsParticipant(attacker) && (instance.Status == DuelStatus.Started || instance.Status == DuelStatus.Accepted));
-                bool bothWaveTargets = oneOfThemWaveWizard && oneOfThemWaveWizardAttacker;
+                bool bothWaveTargets = victimInWaves && attackerInWaves;
                 bool areInAnyDuel = _duels.Any(instance => instance.AreParticipants(victim, attacker) && instance.Status == DuelStatus.Started);
                 
-                if (oneOfThemIsArenaAttacker && oneOfThemIsArena)
+                if (attackerInArena && victimInArena)
                     return true;
                 
                 if (bothAreBots) // Bots should be able only attack in duels
@@ -711,17 +711,17 @@ namespace BelroTo.Mod {
 
             bool result = Perform();
 
-            bool areInDuelAttacker = _duels.Any(instance => instance.IsParticipant(attacker) && (instance.Status == DuelStatus.Started || instance.Status == DuelStatus.Accepted));
-            bool areInDuelVictim = _duels.Any(instance => instance.IsParticipant(victim) && (instance.Status == DuelStatus.Started || instance.Status == DuelStatus.Accepted));
-            bool oneOfThemWaveWizard2 = ((DuelPlayerData)victim.GetPlayerData<PlayerData>()).CurrentMiniGame == DuelPlayerData.MiniGameType.Waves;
-            bool oneOfThemWaveWizardAttacker2 = ((DuelPlayerData)attacker.GetPlayerData<PlayerData>()).CurrentMiniGame == DuelPlayerData.MiniGameType.Waves;
-            bool oneOfThemIsArena = ((DuelPlayerData)victim.GetPlayerData<PlayerData>()).CurrentMiniGame == DuelPlayerData.MiniGameType.Arena;
-            bool oneOfThemIsArenaAttacker = ((DuelPlayerData)attacker.GetPlayerData<PlayerData>()).CurrentMiniGame == DuelPlayerData.MiniGameType.Arena;
+            bool attackerInDuel = _duels.Any(instance => instance.IsParticipant(attacker) && (instance.Status == DuelStatus.Started || instance.Status == DuelStatus.Accepted));
+            bool victimInDuel = _duels.Any(instance => instance.IsParticipant(victim) && (instance.Status == DuelStatus.Started || instance.Status == DuelStatus.Accepted));
+            bool victimInWaves = ((DuelPlayerData)victim.GetPlayerData<PlayerData>()).CurrentMiniGame == DuelPlayerData.MiniGameType.Waves;
+            bool attackerInWaves = ((DuelPlayerData)attacker.GetPlayerData<PlayerData>()).CurrentMiniGame == DuelPlayerData.MiniGameType.Waves;
+            bool victimInArena = ((DuelPlayerData)victim.GetPlayerData<PlayerData>()).CurrentMiniGame == DuelPlayerData.MiniGameType.Arena;
+            bool attackerInArena = ((DuelPlayerData)attacker.GetPlayerData<PlayerData>()).CurrentMiniGame == DuelPlayerData.MiniGameType.Arena;
             
             // As a side effect, hitting someone who is outside the arena, the waves and any duel
             // counts as proposing a duel to them. This happens even when the hit itself is
             // rejected.
-            if (!oneOfThemIsArena && !oneOfThemIsArenaAttacker && !areInDuelAttacker && !areInDuelVictim && !oneOfThemWaveWizard2 && !oneOfThemWaveWizardAttacker2 && attacker != victim)
+            if (!victimInArena && !attackerInArena && !attackerInDuel && !victimInDuel && !victimInWaves && !attackerInWaves && attacker != victim)
             {
                 DuelProposed(attacker, victim);
             }
