@@ -690,22 +690,22 @@ namespace BelroTo.Mod {
                 bool victimInDuel = _duels.Any(instance => instance.IsParticipant(victim) && (instance.Status == DuelStatus.Started || instance.Status == DuelStatus.Accepted));
                 bool attackerInDuel = _duels.Any(instance => instance.IsParticipant(attacker) && (instance.Status == DuelStatus.Started || instance.Status == DuelStatus.Accepted));
                 bool bothWaveTargets = victimInWaves && attackerInWaves;
-                bool areInAnyDuel = _duels.Any(instance => instance.AreParticipants(victim, attacker) && instance.Status == DuelStatus.Started);
+                bool areDuellingWithEachOther = _duels.Any(instance => instance.AreParticipants(victim, attacker) && instance.Status == DuelStatus.Started);
                 
                 if (attackerInArena && victimInArena)
                     return true;
                 
                 if (bothAreBots) // Bots should be able only attack in duels
                 {
-                    return !bothWaveTargets && areInAnyDuel;
+                    return !bothWaveTargets && areDuellingWithEachOther;
                 }
 
                 if (bothArePlayers) // Players can always attack when Started
                 {
-                    return areInAnyDuel || (bothWaveTargets && BelroTo.Duel.DuelWavesServerController.WaveStatus == DuelWavesServerController.Status.Started);
+                    return areDuellingWithEachOther || (bothWaveTargets && BelroTo.Duel.DuelWavesServerController.WaveStatus == DuelWavesServerController.Status.Started);
                 }
                 // Waves target could be hit during battle
-                return areInAnyDuel || bothWaveTargets;
+                return areDuellingWithEachOther || bothWaveTargets;
 
             }
 

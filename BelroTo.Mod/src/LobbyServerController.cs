@@ -96,8 +96,8 @@ namespace BelroTo.Mod
 
             // A pending or running duel makes either side "busy". Busy agents cannot be drawn into
             // a new proposal by a hit.
-            bool victimIsDuelist        = _duels.Any(instance => instance.IsParticipant(victim)   && (instance.Status == DuelStatus.Started || instance.Status == DuelStatus.Accepted));
-            bool attackerIsDuelist      = _duels.Any(instance => instance.IsParticipant(attacker) && (instance.Status == DuelStatus.Started || instance.Status == DuelStatus.Accepted));
+            bool victimInDuel           = _duels.Any(instance => instance.IsParticipant(victim)   && (instance.Status == DuelStatus.Started || instance.Status == DuelStatus.Accepted));
+            bool attackerInDuel         = _duels.Any(instance => instance.IsParticipant(attacker) && (instance.Status == DuelStatus.Started || instance.Status == DuelStatus.Accepted));
             
             // Only a duel that has started lets damage through. During the Accepted countdown the
             // two duellists still cannot hurt each other.
@@ -105,7 +105,7 @@ namespace BelroTo.Mod
 
             // Hitting another free Duelist-hostility agent counts as a duel challenge. The hit
             // itself is then refused because this returns false.
-            if (!areDuellingWithEachOther && !victimIsDuelist && !attackerIsDuelist && attacker != victim && bothAreDuelists)
+            if (!areDuellingWithEachOther && !victimInDuel && !attackerInDuel && attacker != victim && bothAreDuelists)
                 DuelProposed(attacker, victim); 
 
             return areDuellingWithEachOther;
