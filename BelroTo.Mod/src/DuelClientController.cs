@@ -453,14 +453,14 @@ namespace BelroTo.Mod
 
         private void UpdateSpawned()
         {
-            var agend = Network.MyPlayer.Agent;
-            if (agend == null || agend.IsDead)
+            var agent = Network.MyPlayer.Agent;
+            if (agent == null || agent.IsDead)
             {
-                SwitchToDeadStatus(agend != null);
+                SwitchToDeadStatus(agent != null);
                 return;
             }
 
-            var type = agend.GetPlayerData<DuelPlayerData>().CurrentMiniGame;
+            var type = agent.GetPlayerData<DuelPlayerData>().CurrentMiniGame;
 
             switch (type)
             {

@@ -53,10 +53,10 @@ namespace BelroTo.Mod
                 {
                     // A team hit counts as an offence only when both agents are players, not bots,
                     // and both are in Waves; a hit in any other minigame is never punished.
-                    bool istokill = agent2.Player != null && agent1.Player != null;
+                    bool bothArePlayers = agent2.Player != null && agent1.Player != null;
                     return (agent1.GetPlayerData<DuelPlayerData>().CurrentMiniGame == DuelPlayerData.MiniGameType.Waves
                         && agent2.GetPlayerData<DuelPlayerData>().CurrentMiniGame == DuelPlayerData.MiniGameType.Waves)
-                        && istokill;
+                        && bothArePlayers;
 
 
                 },

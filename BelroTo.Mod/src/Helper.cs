@@ -771,17 +771,17 @@ namespace BelroTo.Mod
         /// spot stay welded. The matching uses the old position, so it must be read before it is
         /// changed.
         /// </summary>
-        private static void SetMeshVertexPosition(Mesh mesh, int vertexId, Vector3 vector3)
+        private static void SetMeshVertexPosition(Mesh mesh, int vertexId, Vector3 position)
         {
-            var vertice = mesh.Vertices[vertexId];
+            var vertex = mesh.Vertices[vertexId];
             //also apply to other doublicate elements in list
-            var doublicates = mesh.Vertices.Select((m, i) => new { v = m, i = i }).Where(m => (m.v.Position.X == vertice.Position.X) && (m.v.Position.Y == vertice.Position.Y) && (m.v.Position.Z == vertice.Position.Z)).Select(x => x.i).ToList<int>();
-            vertice.Position = vector3;
-            foreach (var doublicateId in doublicates)
+            var duplicates = mesh.Vertices.Select((m, i) => new { v = m, i = i }).Where(m => (m.v.Position.X == vertex.Position.X) && (m.v.Position.Y == vertex.Position.Y) && (m.v.Position.Z == vertex.Position.Z)).Select(x => x.i).ToList<int>();
+            vertex.Position = position;
+            foreach (var duplicateId in duplicates)
             {
-                var doublicate = mesh.Vertices[doublicateId];
-                doublicate.Position = vector3;
-                mesh.Vertices[doublicateId] = doublicate;
+                var duplicate = mesh.Vertices[duplicateId];
+                duplicate.Position = position;
+                mesh.Vertices[duplicateId] = duplicate;
             }
         }
 
