@@ -84,8 +84,8 @@ namespace BelroTo.Mod
 						break;
 					case "projectileType":
 					{
-						var projetileType = (ProjectileType)Enum.Parse(typeof (ProjectileType), splitter[1]);
-						result.Entries.Add(new ProjectileTypeEntry(projetileType));
+						var projectileType = (ProjectileType)Enum.Parse(typeof (ProjectileType), splitter[1]);
+						result.Entries.Add(new ProjectileTypeEntry(projectileType));
 					}
 						break;
 					case "damage":

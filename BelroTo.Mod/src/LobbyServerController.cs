@@ -17,7 +17,7 @@ namespace BelroTo.Mod
 
         private                 List<Prop>                      _spawnPoints;
         private                 Prop                            _playerSpawnPoint;
-        private                 SpawnpointPositions             _playerSpawnPosiitons;
+        private                 SpawnpointPositions             _playerSpawnPositions;
 
         private readonly        Dictionary<Prop, SpawnpointPositions>   _spawnPointPositions = new Dictionary<Prop, SpawnpointPositions>();
 
@@ -47,7 +47,7 @@ namespace BelroTo.Mod
             _playerSpawnPoint       = World.Props.FirstOrDefault(        prop   => Helper.Name(prop) == PLAYER_SPAWN_POINT_NAME);
             // Each spawn area hands out positions around its prop's translation, built with the
             // arguments 5 and 3.
-            _playerSpawnPosiitons   = new SpawnpointPositions(_playerSpawnPoint.Position.Translation, 5, 3);
+            _playerSpawnPositions   = new SpawnpointPositions(_playerSpawnPoint.Position.Translation, 5, 3);
 
             _spawnPoints            = World.Props.Where(prop => SPAWN_POINTS_NAMES.Contains(Helper.Name(prop))).ToList();
             SpawnPointCount         = _spawnPoints.Count();
@@ -221,7 +221,7 @@ namespace BelroTo.Mod
                 else
                 {
                     position = _playerSpawnPoint.Position;
-                    position = position.ReplaceTranslation(_playerSpawnPosiitons.GetSpawnPosition());
+                    position = position.ReplaceTranslation(_playerSpawnPositions.GetSpawnPosition());
 
                     int botCount = 0;
                     Vector3 botsCenter = Vector3.Zero;
