@@ -104,7 +104,7 @@ namespace BelroTo.Mod
             List<Sdk.Internals.Network.Player> playersToRemove = new List<Sdk.Internals.Network.Player>();
             for (int i = 0; i < PlayersInMode.Count; i++)
             {
-                if ((object)PlayersInMode[i] == null || PlayersInMode[i].Id == -1) playersToRemove.Add(PlayersInMode[i]);
+                if (PlayersInMode[i] == null || PlayersInMode[i].Id == -1) playersToRemove.Add(PlayersInMode[i]);
             }
 
             for (int i = 0; i < playersToRemove.Count; i++)
