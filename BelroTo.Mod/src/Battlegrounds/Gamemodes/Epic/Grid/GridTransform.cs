@@ -140,17 +140,17 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Grid
             var rotBits = tile.GetGrid().BitsTransformRotation;
             var size = 100f;
 
-            float W = (float)MathHelper.FloatFromBitsPercentage((uint)message.TakeInt(posBits), posBits, -size / 2, size / 2);
-            float X = (float)MathHelper.FloatFromBitsPercentage((uint)message.TakeInt(posBits), posBits, -size / 2, size / 2);
-            float Y = (float)MathHelper.FloatFromBitsPercentage((uint)message.TakeInt(posBits), posBits, -size, size);
+            float W = MathHelper.FloatFromBitsPercentage((uint)message.TakeInt(posBits), posBits, -size / 2, size / 2);
+            float X = MathHelper.FloatFromBitsPercentage((uint)message.TakeInt(posBits), posBits, -size / 2, size / 2);
+            float Y = MathHelper.FloatFromBitsPercentage((uint)message.TakeInt(posBits), posBits, -size, size);
 
             pos.LocalOrigin = new Vector3(W, X, Y);
             if (rotBits > 0)
             {
-                float W2 = (float)MathHelper.FloatFromBitsPercentage((uint)message.TakeInt(rotBits), rotBits, -1, 1);
-                W = (float)MathHelper.FloatFromBitsPercentage((uint)message.TakeInt(rotBits), rotBits, -1, 1);
-                X = (float)MathHelper.FloatFromBitsPercentage((uint)message.TakeInt(rotBits), rotBits, -1, 1);
-                Y = (float)MathHelper.FloatFromBitsPercentage((uint)message.TakeInt(rotBits), rotBits, -1, 1);
+                float W2 = MathHelper.FloatFromBitsPercentage((uint)message.TakeInt(rotBits), rotBits, -1, 1);
+                W = MathHelper.FloatFromBitsPercentage((uint)message.TakeInt(rotBits), rotBits, -1, 1);
+                X = MathHelper.FloatFromBitsPercentage((uint)message.TakeInt(rotBits), rotBits, -1, 1);
+                Y = MathHelper.FloatFromBitsPercentage((uint)message.TakeInt(rotBits), rotBits, -1, 1);
 
                 // Rotation components are read in the order W, X, Y, Z, as they were written, then
                 // passed to the Quaternion constructor in that argument order.

@@ -56,7 +56,7 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.Epic.NetworkInteraction
                     throw new Exception("Prop type is wrong!!!");
                 }
 
-                if ((object)prop.Owner == (object)BelroTo.EpicMode.Server.GetEpicPlayer(sender))
+                if (prop.Owner == BelroTo.EpicMode.Server.GetEpicPlayer(sender))
                 {
                     ResponseSettlementManagement.SendToClient(sender, prop.Settlement != null);
                 }

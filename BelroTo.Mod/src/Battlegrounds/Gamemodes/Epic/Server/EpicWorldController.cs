@@ -100,7 +100,7 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Server
                 };
             }
 
-            Game.Message($"Yields created: {(object) yieldDtos.Count}");
+            Game.Message($"Yields created: {yieldDtos.Count}");
 
             var settlements = JsonConvert.DeserializeObject<List<SettlementDto>>(My.MasterServer.GetSyncString("api/Settlement/GetForServer"));
             foreach (var settlementDto in settlements)
@@ -110,7 +110,7 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Server
                 EpicControllers.Ownership.AddOwnership(settlement.Ownership);
             }
 
-            Game.Message($"Settlements created: {(object) settlements.Count}");
+            Game.Message($"Settlements created: {settlements.Count}");
 
             var playerDtos = JsonConvert.DeserializeObject<List<PlayerDto>>(My.MasterServer.GetSyncString("api/Players/GetForServer"),
                 AbstractGenericDtoConverter.BotOrderConverter, AbstractGenericDtoConverter.ArmyOrderConverter);
@@ -173,7 +173,7 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Server
 
                     propGridTile.Version = propVersion;
 
-                    Game.Message($"Props created: {(object) propDtos.Count}");
+                    Game.Message($"Props created: {propDtos.Count}");
                 }
             }
 
