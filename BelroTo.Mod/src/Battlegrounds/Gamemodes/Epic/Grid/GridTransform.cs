@@ -140,21 +140,21 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Grid
             var rotBits = tile.GetGrid().BitsTransformRotation;
             var size = 100f;
 
-            float W = MathHelper.FloatFromBitsPercentage((uint)message.TakeInt(posBits), posBits, -size / 2, size / 2);
-            float X = MathHelper.FloatFromBitsPercentage((uint)message.TakeInt(posBits), posBits, -size / 2, size / 2);
-            float Y = MathHelper.FloatFromBitsPercentage((uint)message.TakeInt(posBits), posBits, -size, size);
+            float x = MathHelper.FloatFromBitsPercentage((uint)message.TakeInt(posBits), posBits, -size / 2, size / 2);
+            float y = MathHelper.FloatFromBitsPercentage((uint)message.TakeInt(posBits), posBits, -size / 2, size / 2);
+            float z = MathHelper.FloatFromBitsPercentage((uint)message.TakeInt(posBits), posBits, -size, size);
 
-            pos.LocalOrigin = new Vector3(W, X, Y);
+            pos.LocalOrigin = new Vector3(x, y, z);
             if (rotBits > 0)
             {
-                float W2 = MathHelper.FloatFromBitsPercentage((uint)message.TakeInt(rotBits), rotBits, -1, 1);
-                W = MathHelper.FloatFromBitsPercentage((uint)message.TakeInt(rotBits), rotBits, -1, 1);
-                X = MathHelper.FloatFromBitsPercentage((uint)message.TakeInt(rotBits), rotBits, -1, 1);
-                Y = MathHelper.FloatFromBitsPercentage((uint)message.TakeInt(rotBits), rotBits, -1, 1);
+                float w = MathHelper.FloatFromBitsPercentage((uint)message.TakeInt(rotBits), rotBits, -1, 1);
+                x = MathHelper.FloatFromBitsPercentage((uint)message.TakeInt(rotBits), rotBits, -1, 1);
+                y = MathHelper.FloatFromBitsPercentage((uint)message.TakeInt(rotBits), rotBits, -1, 1);
+                z = MathHelper.FloatFromBitsPercentage((uint)message.TakeInt(rotBits), rotBits, -1, 1);
 
                 // Rotation components are read in the order W, X, Y, Z, as they were written, then
                 // passed to the Quaternion constructor in that argument order.
-                pos.Rotation = new Quaternion(W, X, Y, W2);
+                pos.Rotation = new Quaternion(x, y, z, w);
             }
 
             return pos;
