@@ -263,14 +263,14 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Construction
 
             // Speed factor per second: 4 with Shift, 0.5 with Ctrl, otherwise 2, times the frame
             // time. For example, at 2 and 0.016 s the preview turns 0.0064 rad per frame.
-            float num = ((InputHandler.KeyDown(KeyCode.SHIFT)) ? 4f : InputHandler.KeyDown(KeyCode.CTRL) ? 0.5f : 2f) * time;
+            float turnStep = ((InputHandler.KeyDown(KeyCode.SHIFT)) ? 4f : InputHandler.KeyDown(KeyCode.CTRL) ? 0.5f : 2f) * time;
 
             if ((InputHandler.KeyDown(KeyCode.R) || InputHandler.KeyDown(KeyCode.E)))
             {
                 // E turns the opposite way to R. If both keys are held, E wins.
                 var clockwise = InputHandler.KeyDown(KeyCode.E);
 
-                transform = transform.RotateUp((clockwise ? (-num) : num) * 0.2f);
+                transform = transform.RotateUp((clockwise ? (-turnStep) : turnStep) * 0.2f);
             }
 
             _propTransform = transform;

@@ -24,11 +24,11 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Grid
         {
             get
             {
-                float num = 50f;
-                float minX = TileCenter.X - num;
-                float maxX = TileCenter.X + num;
-                float minY = TileCenter.Y - num;
-                float maxY = TileCenter.Y + num;
+                float halfSize = 50f;
+                float minX = TileCenter.X - halfSize;
+                float maxX = TileCenter.X + halfSize;
+                float minY = TileCenter.Y - halfSize;
+                float maxY = TileCenter.Y + halfSize;
                 yield return new Vector3(minX, minY, TileCenter.Z);
                 yield return new Vector3(minX, maxY, TileCenter.Z);
                 yield return new Vector3(maxX, minY, TileCenter.Z);
@@ -126,7 +126,7 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Grid
         protected Vector3 FindTileCenterPos(GridCoordinate tile, float tileSize)
         {
             Transform transform = new Transform(new Vector3(tile.X * tileSize + tileSize / 2f, tile.Y * tileSize + tileSize / 2f, 0.0f));
-            List<Vector3> vector3List =
+            List<Vector3> samplePoints =
                 new List<Vector3>()
                 {
                     transform.Translation,
@@ -136,25 +136,25 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Grid
                     transform.Translation - (transform.Forward * tileSize * 0.5f) - (transform.Right * tileSize * 0.5f)
                 };
             // Points within a third of a tile from the map border are dropped before sampling.
-            vector3List.RemoveAll(x =>
+            samplePoints.RemoveAll(x =>
                 x.X <= MapHelper.MinCorner.X + (tileSize / 3) || x.X >= MapHelper.MaxCorner.X - (tileSize / 3) || x.Y <= MapHelper.MinCorner.Y + (tileSize / 3) ||
                 x.Y >= MapHelper.MaxCorner.Y - (tileSize / 3));
-            List<float> floatList = new List<float>();
-            foreach (Vector3 point in vector3List)
-                floatList.Add(TerrainHelper.GetGroundHeight(World.Scene, point));
+            List<float> heights = new List<float>();
+            foreach (Vector3 point in samplePoints)
+                heights.Add(TerrainHelper.GetGroundHeight(World.Scene, point));
             // A height of float.MinValue marks a failed ground sample and is excluded from the
             // average.
-            floatList.RemoveAll(x => x.Equals(float.MinValue));
+            heights.RemoveAll(x => x.Equals(float.MinValue));
             // With no usable samples, the centre falls back to height 0.
-            if (floatList.Count == 0)
+            if (heights.Count == 0)
             {
                 Log(LogType.Warning, "invalid position for tileCenter");
                 return new Vector3(tile.X * tileSize + tileSize / 2, tile.Y * tileSize + tileSize / 2, 0.0f);
             }
 
-            Vector3 vector3 = transform.Translation;
-            vector3.Z = floatList.Sum() / floatList.Count;
-            return vector3;
+            Vector3 center = transform.Translation;
+            center.Z = heights.Sum() / heights.Count;
+            return center;
         }
     }
 }

@@ -53,10 +53,10 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.Epic.NetworkInteraction
                 EpicClientController.Self.MyPlayer.Family = characters;
                 characters.ForEach(character => character.Player = EpicClientController.Self.MyPlayer);
                 //Sync character
-                var character2 = EpicClientController.Self.MyCharacter == null ? null : characters.FirstOrDefault(character => character.Id == EpicClientController.Self.MyCharacter.Id);
-                if (character2 != null)
+                var receivedMyCharacter = EpicClientController.Self.MyCharacter == null ? null : characters.FirstOrDefault(character => character.Id == EpicClientController.Self.MyCharacter.Id);
+                if (receivedMyCharacter != null)
                 {
-                    characters.Remove(character2);
+                    characters.Remove(receivedMyCharacter);
                     characters.Add(EpicClientController.Self.MyCharacter);
                 }
 

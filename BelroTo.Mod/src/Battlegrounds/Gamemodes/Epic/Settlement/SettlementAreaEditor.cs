@@ -91,11 +91,11 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Settlement
             CreateTools();
         }
 
-        public void UpdatePoint(BorderPoint borderPoint, Transform transform1)
+        public void UpdatePoint(BorderPoint borderPoint, Transform transform)
         {
             // The point moves first and is checked afterwards, so an invalid drag is pushed back
             // or removed.
-            borderPoint.p = transform1.Translation.XY;
+            borderPoint.p = transform.Translation.XY;
             var valid = _area.ValidatePoints();
             if (!valid)
             {

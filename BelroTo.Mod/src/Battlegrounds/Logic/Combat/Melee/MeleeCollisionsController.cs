@@ -50,7 +50,7 @@ namespace BelroTo.Mod.Battlegrounds.Logic.Combat.Melee
                 // instead.
                 if (v != Vector3.Zero)
                 {
-                    SweepHit result = default;
+                    SweepHit sweepHit = default;
                     // The filter's id is agent.Id + 1, matching the id horses register their
                     // bodies with. This likely keeps the swinging agent's own bodies out of the
                     // query.
@@ -60,19 +60,19 @@ namespace BelroTo.Mod.Battlegrounds.Logic.Combat.Melee
                                                      PhysicsObjectFlags.Terrain | PhysicsObjectFlags.Weapon |
                                                      PhysicsObjectFlags.Shield | PhysicsObjectFlags.Projectile |
                                                      PhysicsObjectFlags.Hitbox | PhysicsObjectFlags.Prop,
-                            PhysicsQueryFlags.None, (uint) (agent.Id + 1)), ref result))
+                            PhysicsQueryFlags.None, (uint) (agent.Id + 1)), ref sweepHit))
                     {
                         // The first contact disables the weapon, so one swing registers at most
                         // one hit.
                         agent.Get<HumanAgentData>().Combat.ActiveWeapon = false;
-                        if (result.Entity != null && result.Entity.UserData != null)
+                        if (sweepHit.Entity != null && sweepHit.Entity.UserData != null)
                         {
-                            var entityData = result.Entity.Get<AgentEntityData>();
+                            var entityData = sweepHit.Entity.Get<AgentEntityData>();
 
-                            if (!entityData.Bodies.TryGetValue(result.EntityBodyInstance, out var bodyData))
+                            if (!entityData.Bodies.TryGetValue(sweepHit.EntityBodyInstance, out var bodyData))
                             {
                                 Game.Message(
-                                    "Coulnd't find body with id: " + result.EntityBodyInstance +
+                                    "Coulnd't find body with id: " + sweepHit.EntityBodyInstance +
                                     "!!!!!");
                                 // If the body lookup fails, this agent's hit is dropped and the
                                 // loop moves to the next agent.
@@ -94,50 +94,50 @@ namespace BelroTo.Mod.Battlegrounds.Logic.Combat.Melee
                             if(My.Gamemode.LogicCombat.AgentCanBeHitByAgent == null || BelroTo.Game.LogicCombat.AgentCanBeHitByAgent(target, agent))
                                 if (dot < 0f || (My.Gamemode.LogicCombat.AgentCanDamageAgent != null && !BelroTo.Game.LogicCombat.AgentCanDamageAgent(target, agent)))
                                     agent.Get<HumanAgentData>().Combat.AgentOnHitEntity(agent,
-                                        result.Entity, result.Position);
+                                        sweepHit.Entity, sweepHit.Position);
                             else
                                 agent.Get<HumanAgentData>().Combat.Hit =
                                     new Tuple<Agent, Bones, bool, Vector3>(
                                         target, AgentEntityData.GetBone(bodyData),
-                                        AgentEntityData.IsHitbox(bodyData), result.Position);
+                                        AgentEntityData.IsHitbox(bodyData), sweepHit.Position);
                         }
-                        else if (result.Entity != null)
+                        else if (sweepHit.Entity != null)
                         {
-                            if (result.Body.Path.Contains(INVIS_WALL))
+                            if (sweepHit.Body.Path.Contains(INVIS_WALL))
                                 agent.Get<HumanAgentData>().Combat.AgentOnHitKnockbackWall(agent,
-                                    result.Entity, result.Position);
-                            else if (result.Body.Path.Contains(TARGET_DUMMY))
-                                BelroTo.Game.LogicCombat.CombatEvents.InvokeAgentHitTargetDummy(agent, result.Entity);
+                                    sweepHit.Entity, sweepHit.Position);
+                            else if (sweepHit.Body.Path.Contains(TARGET_DUMMY))
+                                BelroTo.Game.LogicCombat.CombatEvents.InvokeAgentHitTargetDummy(agent, sweepHit.Entity);
 
                             // Corpses are excluded from generic entity hits. Walls and dummies
                             // above still get their special handling first.
-                            if (!BelroTo.Game.CorpsesManager._corpsesEntities.Contains(result.Entity))
+                            if (!BelroTo.Game.CorpsesManager._corpsesEntities.Contains(sweepHit.Entity))
                                 agent.Get<HumanAgentData>().Combat.AgentOnHitEntity(agent,
-                                    result.Entity, result.Position);
+                                    sweepHit.Entity, sweepHit.Position);
                         }
                         else
-                            agent.Get<HumanAgentData>().Combat.AgentOnHitTerrain(agent, result.Position);
+                            agent.Get<HumanAgentData>().Combat.AgentOnHitTerrain(agent, sweepHit.Position);
                     }
                 }
                 else
                 {
-                    OverlapHit result2 = default;
+                    OverlapHit overlapHit = default;
                     if (World.Scene.Overlap(weaponShape, q, OverlapFlags.Objects,
                         PhysicsHelper.GetQueryFilter(PhysicsObjectFlags.All, PhysicsQueryFlags.None,
-                            (uint) (agent.Id + 1)), ref result2))
+                            (uint) (agent.Id + 1)), ref overlapHit))
                     {
                         agent.Get<HumanAgentData>().Combat.HitDetected = true;
                         agent.Get<HumanAgentData>().Combat.ActiveWeapon = false;
-                        if (result2.Entity != null &&
-                            result2.Entity.UserData != null)
+                        if (overlapHit.Entity != null &&
+                            overlapHit.Entity.UserData != null)
                         {
-                            var entityData = result2.Entity.Get<AgentEntityData>();
+                            var entityData = overlapHit.Entity.Get<AgentEntityData>();
                             int bodyId;
-                            if (!entityData.Bodies.TryGetValue(result2.EntityBodyInstance,
+                            if (!entityData.Bodies.TryGetValue(overlapHit.EntityBodyInstance,
                                 out bodyId))
                             {
                                 Game.Message(
-                                    "Coulnd't find body with id: " + result2.EntityBodyInstance +
+                                    "Coulnd't find body with id: " + overlapHit.EntityBodyInstance +
                                     "!!!!!");
                                 continue;
                             }
@@ -150,10 +150,10 @@ namespace BelroTo.Mod.Battlegrounds.Logic.Combat.Melee
                                 new Tuple<Agent, Bones, bool, Vector3>(target, AgentEntityData.GetBone(bodyId),
                                     AgentEntityData.IsHitbox(bodyId), q.Translation);
                         }
-                        else if (result2.Entity != null)
+                        else if (overlapHit.Entity != null)
                         {
                             agent.Get<HumanAgentData>().Combat.AgentOnHitEntity(agent,
-                                result2.Entity, q.Translation);
+                                overlapHit.Entity, q.Translation);
                         }
                         else
                             agent.Get<HumanAgentData>().Combat.AgentOnHitTerrain(agent, q.Translation);

@@ -109,8 +109,8 @@ namespace BelroTo.Mod.Battlegrounds.Logic.Combat.Ranged
 
             // The force is built on local Y and turned into world space by the spawn rotation, so
             // arrows fly where the transform points.
-            var force2 = pos.Rotation.Parent(new Vector3(0, force, 0));
-            e.AddForceLocalized(force2, new Vector3(0, 1, 0), true);
+            var worldForce = pos.Rotation.Parent(new Vector3(0, force, 0));
+            e.AddForceLocalized(worldForce, new Vector3(0, 1, 0), true);
 
             // A dedicated server plays no audio, so neither the tracker nor the loop sound is
             // created there.

@@ -140,13 +140,13 @@ namespace BelroTo.Mod.Battlegrounds.Logic.Combat.Ranged.CrossbowCombat
                 {
                     if (angle > 0.0f)
                     {
-                        if (WeaponSystem.AimUpBones.TryGetValue(bone, out var value))
-                            return Quaternion.Identity.NLerp(value, angle);
+                        if (WeaponSystem.AimUpBones.TryGetValue(bone, out var aimUpRotation))
+                            return Quaternion.Identity.NLerp(aimUpRotation, angle);
                         return Quaternion.Identity;
                     }
 
-                    if (WeaponSystem.AimDownBones.TryGetValue(bone, out var value2))
-                        return Quaternion.Identity.NLerp(value2, -angle);
+                    if (WeaponSystem.AimDownBones.TryGetValue(bone, out var aimDownRotation))
+                        return Quaternion.Identity.NLerp(aimDownRotation, -angle);
                     return Quaternion.Identity;
                 }
 

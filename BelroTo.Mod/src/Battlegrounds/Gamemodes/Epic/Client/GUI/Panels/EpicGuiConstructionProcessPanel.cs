@@ -326,8 +326,8 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Client.GUI.Panels
 
             foreach (var required in _requiredResources)
             {
-                if (!constructionContainerContents.TryGetValue(required.Type.Id, out var required1) ||
-                    !playerContents.TryGetValue(required.Type.Id, out var ingredient) || ingredient < required1)
+                if (!constructionContainerContents.TryGetValue(required.Type.Id, out var requiredQuantity) ||
+                    !playerContents.TryGetValue(required.Type.Id, out var ingredient) || ingredient < requiredQuantity)
                 {
                     resourcesFilled = false;
                     break;
