@@ -155,11 +155,11 @@ namespace BelroTo.Mod.Logic.Trail.TrailMesh
 				};
 				// A segment may cross tile borders, so every tile in the bounding range of the
 				// four corners is visited and its own resolution and pixel size are used.
-				for (var x1 = tempOwningTiles.Min(x => x.X); x1 <= tempOwningTiles.Max(x => x.X); ++x1)
+				for (var tileX = tempOwningTiles.Min(x => x.X); tileX <= tempOwningTiles.Max(x => x.X); ++tileX)
 				{
-					for (var y1 = tempOwningTiles.Min(x => x.Y); y1 <= tempOwningTiles.Max(x => x.Y); ++y1)
+					for (var tileY = tempOwningTiles.Min(x => x.Y); tileY <= tempOwningTiles.Max(x => x.Y); ++tileY)
 					{
-						var owningTile = new Vector2Int(x1, y1);
+						var owningTile = new Vector2Int(tileX, tileY);
 
 						if (!TrailManager._modifiedTerrainIndices.ContainsKey(owningTile))
 							TrailManager._modifiedTerrainIndices.Add(owningTile, new HashSet<Vector2Int>());
@@ -330,8 +330,8 @@ namespace BelroTo.Mod.Logic.Trail.TrailMesh
 				return;
 			}
 
-			var polygons = new List<Polygon>();
-			var polygons2 = new List<Polygon>();
+			var previousPolygons = new List<Polygon>();
+			var currentPolygons = new List<Polygon>();
 
 			if (OuterModels.Count != 0)
 			{
@@ -349,22 +349,22 @@ namespace BelroTo.Mod.Logic.Trail.TrailMesh
 							break;
 						}
 
-						var temp = positions[(int)i].TranslateRight(OuterModelsDistance * m);
-						var temp2 = positions[(int)i + 1].TranslateRight(OuterModelsDistance * m);
-						var temp3 = TransformHelper.GetAlignedToGround(TransformHelper.MergeTransform(temp, temp2, i - (int)i));
+						var sideStart = positions[(int)i].TranslateRight(OuterModelsDistance * m);
+						var sideEnd = positions[(int)i + 1].TranslateRight(OuterModelsDistance * m);
+						var sidePoint = TransformHelper.GetAlignedToGround(TransformHelper.MergeTransform(sideStart, sideEnd, i - (int)i));
 
-						var model = GetRandomModel(_rnd, OuterModels, out var model2, out var t);
+						var trailModel = GetRandomModel(_rnd, OuterModels, out var model, out var t);
 						var transform = t.RotateUp(_rnd.NextFloat(-0.2f, 0.2f));
 						transform = transform.RotateRight(_rnd.NextFloat(-0.2f, 0.2f));
 
-						var transform2 = entity.Position.Local(temp3.Parent(transform.RotateForward(_rnd.NextFloat(-0.2f, 0.2f))));
-						entity.AddModelInstance(model2, transform2);
+						var propTransform = entity.Position.Local(sidePoint.Parent(transform.RotateForward(_rnd.NextFloat(-0.2f, 0.2f))));
+						entity.AddModelInstance(model, propTransform);
 
 						// The step is at least one model length plus its spacing and at most twice
 						// that. A zero or negative step would never end the loop, so it throws.
-						var num = (model.Length + model.DistanceBetweenModels) * _rnd.NextFloat(1, 2);
-						i += num;
-						if (num <= 0)
+						var step = (trailModel.Length + trailModel.DistanceBetweenModels) * _rnd.NextFloat(1, 2);
+						i += step;
+						if (step <= 0)
 							throw new Exception();
 					}
 				}
@@ -376,15 +376,15 @@ namespace BelroTo.Mod.Logic.Trail.TrailMesh
 				{
 					// Overlap is tested against this segment's props and the previous segment's,
 					// so the list for two segments back is dropped.
-					polygons = polygons2;
-					polygons2 = new List<Polygon>();
+					previousPolygons = currentPolygons;
+					currentPolygons = new List<Polygon>();
 
 					var transform = positions[index];
-					var transform2 = positions[index + 1];
+					var nextTransform = positions[index + 1];
 					var poly = new Polygon();
 					poly.AddClockwise(transform.Translation - transform.Right * InnerModelsDistance, transform.Translation);
-					poly.AddClockwise(transform2.Translation - transform2.Right * InnerModelsDistance, transform.Translation);
-					poly.AddClockwise(transform2.Translation + transform2.Right * InnerModelsDistance, transform.Translation);
+					poly.AddClockwise(nextTransform.Translation - nextTransform.Right * InnerModelsDistance, transform.Translation);
+					poly.AddClockwise(nextTransform.Translation + nextTransform.Right * InnerModelsDistance, transform.Translation);
 					poly.AddClockwise(transform.Translation + transform.Right * InnerModelsDistance, transform.Translation);
 
 					// Candidates sit on a 21 by 41 grid across the segment quad and are then
@@ -394,50 +394,50 @@ namespace BelroTo.Mod.Logic.Trail.TrailMesh
 					{
 						for (var offset = -InnerModelsDistance; offset <= InnerModelsDistance; offset += InnerModelsDistance / 20f)
 						{
-							var temp3 = TransformHelper.MergeTransform(transform, transform2, lambda);
-							var vector = temp3.Translation.XY + temp3.Right.XY * offset;
+							var point = TransformHelper.MergeTransform(transform, nextTransform, lambda);
+							var vector = point.Translation.XY + point.Right.XY * offset;
 							if (!poly.IsPointInPolygon(vector.XYY))
 							{
 								continue;
 							}
 							
-							var model3 = GetRandomModel(_rnd, InnerModels, out var model, out var t2);
-							vector.X = _rnd.NextFloat(vector.X - model3.Length, vector.X + model3.Length);
-							vector.Y = _rnd.NextFloat(vector.Y - model3.Length, vector.Y + model3.Length);
+							var trailModel = GetRandomModel(_rnd, InnerModels, out var model, out var t);
+							vector.X = _rnd.NextFloat(vector.X - trailModel.Length, vector.X + trailModel.Length);
+							vector.Y = _rnd.NextFloat(vector.Y - trailModel.Length, vector.Y + trailModel.Length);
 
 							if (!poly.IsPointInPolygon(vector.XYY))
 							{
 								continue;
 							}
 
-							float num2;
+							float yaw;
 							// Side of the segment picks the sign of the yaw. The range narrows as
 							// the prop nears the outer edge.
-							if (GeomHelper.IsLeft(vector, transform.Translation.XY, transform2.Translation.XY))
+							if (GeomHelper.IsLeft(vector, transform.Translation.XY, nextTransform.Translation.XY))
 							{
-								num2 = _rnd.NextFloat(-0.02f, 1f - TransformHelper.GetRelativePercentage(vector, temp3.Translation.XY, temp3.Translation.XY - temp3.Right.XY * InnerModelsDistance));
+								yaw = _rnd.NextFloat(-0.02f, 1f - TransformHelper.GetRelativePercentage(vector, point.Translation.XY, point.Translation.XY - point.Right.XY * InnerModelsDistance));
 							}
 							else
 							{
-								num2 = -1f * _rnd.NextFloat(-0.02f, 1f - TransformHelper.GetRelativePercentage(vector, temp3.Translation.XY, temp3.Translation.XY + temp3.Right.XY * InnerModelsDistance));
+								yaw = -1f * _rnd.NextFloat(-0.02f, 1f - TransformHelper.GetRelativePercentage(vector, point.Translation.XY, point.Translation.XY + point.Right.XY * InnerModelsDistance));
 							}
 
-							temp3 = TransformHelper.GetAlignedToGround(temp3.ReplaceTranslation(new Vector3(vector, temp3.Translation.Z)));
-							var transform3 = entity.Position.Local(temp3.Parent(t2.RotateUp(num2)));
-							var polygon = new Polygon(transform3, model.BoundingVolume);
-							if (polygons2.Any(p => p.Intersects(polygon)) || polygons.Any(p => p.Intersects(polygon)))
+							point = TransformHelper.GetAlignedToGround(point.ReplaceTranslation(new Vector3(vector, point.Translation.Z)));
+							var propTransform = entity.Position.Local(point.Parent(t.RotateUp(yaw)));
+							var polygon = new Polygon(propTransform, model.BoundingVolume);
+							if (currentPolygons.Any(p => p.Intersects(polygon)) || previousPolygons.Any(p => p.Intersects(polygon)))
 							{
 								continue;
 							}
 							// A placed polygon is recorded before the density roll, so skipped
 							// candidates still block space and density only thins the props.
-							polygons2.Add(polygon);
+							currentPolygons.Add(polygon);
 
 							if (_rnd.NextFloat(0, 1) >= InnerModelsDensity)
 							{
 								continue;
 							}
-							entity.AddModelInstance(model, transform3);
+							entity.AddModelInstance(model, propTransform);
 						}
 					}
 				}
