@@ -325,9 +325,9 @@ namespace BelroTo.Mod.GameModes.ConquestBattle
                         }
                     }
                 }
-                var pos2 = BelroTo.ConquestBattle.Client.PlayerSquad.Waypoint;
+                var waypoint = BelroTo.ConquestBattle.Client.PlayerSquad.Waypoint;
                 // A zero vector is treated as no waypoint set.
-                if (!pos2.Equals(Vector3.Zero))
+                if (!waypoint.Equals(Vector3.Zero))
                 {
                     SuperKludge.RemoveEntity(_waypointMarker);
                     _waypointMarker = MarkersHelper.CreateLandMarker(MarkersHelper.CreateSquarePolygon(BelroTo.ConquestBattle.Client.PlayerSquad.Waypoint, 10f), WaypointMarker, MarkersHeight);

@@ -188,34 +188,34 @@ namespace BelroTo.Mod.GameModes.SequentialBattle
 			
 			foreach (var info in _capPointFlags)
             {
-                SequentialBattlePointClientInfo info2 = info.Value;
+                SequentialBattlePointClientInfo pointInfo = info.Value;
                 FlagIndicator flag = info.Key;
-                if (info2.Active)
+                if (pointInfo.Active)
                 {
-                    MarkersHelper.UpdateLocationIndicatorPos(info.Key, Helper.SetToGround(info2.Position, 100f, 1f, PhysicsObjectFlags.ObjectsAndTerrain) + (Vector3.Up * MarkersHeight + 5), Vector3.Zero);
-					flag.Flashing = info2.ContestedPoint;
+                    MarkersHelper.UpdateLocationIndicatorPos(info.Key, Helper.SetToGround(pointInfo.Position, 100f, 1f, PhysicsObjectFlags.ObjectsAndTerrain) + (Vector3.Up * MarkersHeight + 5), Vector3.Zero);
+					flag.Flashing = pointInfo.ContestedPoint;
 					// TeamId -1 marks an unowned point, shown white with a grey label.
-					if (info2.TeamId == -1)
+					if (pointInfo.TeamId == -1)
 					{
-						flag.AddNameLabel(info2.Name, Color.Gray);
+						flag.AddNameLabel(pointInfo.Name, Color.Gray);
 						flag.BaseColor = Color.White;
 					}
 					else
 					{
-						Color c = BelroTo.SequentialBattle.GetTeam(info2.TeamId).Color;
-						if (info2.Reinforced)
+						Color c = BelroTo.SequentialBattle.GetTeam(pointInfo.TeamId).Color;
+						if (pointInfo.Reinforced)
 						{
 							// A reinforced point overrides the team colour: team 1 shows red, any
 							// other team blue.
-							c = info2.TeamId == 1 ? Color.Red : Color.Blue;
+							c = pointInfo.TeamId == 1 ? Color.Red : Color.Blue;
 						}
-						flag.AddNameLabel(info2.Name, c);
+						flag.AddNameLabel(pointInfo.Name, c);
 						flag.BaseColor = c;
 					}
 				}
 				// A flag is visible only when its point is active and the map flags are currently
 				// shown.
-				flag.Backing.Visible = info2.Active && _flagsVisible;
+				flag.Backing.Visible = pointInfo.Active && _flagsVisible;
             }
 			
 			foreach (var info in _spawnPointFlags)

@@ -151,12 +151,12 @@ namespace BelroTo.Mod.GameModes.StrategicMap
             window.BackgroundTint = Color.Transparent.Value;
             window.IsSolid = false;
             
-            var texture1 = Assets.Get<Texture>("/core/env/env_plain_2_sunset");
-            var texture14 = Assets.Get<Texture>("/core/env/env_plain_2_sunset");
-            var texture15 = Assets.Get<Texture>("/core/env/irr_plain_2_sunset");
-            var texture16 = Assets.Get<Texture>("/core/env/irr_plain_2_sunset");
+            var environmentTexture = Assets.Get<Texture>("/core/env/env_plain_2_sunset");
+            var environmentTexture2 = Assets.Get<Texture>("/core/env/env_plain_2_sunset");
+            var irradianceTexture = Assets.Get<Texture>("/core/env/irr_plain_2_sunset");
+            var irradianceTexture2 = Assets.Get<Texture>("/core/env/irr_plain_2_sunset");
 
-            World.View.SetAmbientLighting(new Rgb(16, 16, 20).ToVector4(), texture1, texture14, texture15, texture16);
+            World.View.SetAmbientLighting(new Rgb(16, 16, 20).ToVector4(), environmentTexture, environmentTexture2, irradianceTexture, irradianceTexture2);
             // The sun direction is a normalised diagonal, 1/sqrt(3) ≈ 0.577 on each axis. The moon
             // direction and colour come from the user config.
             SetLighting(new Vector3(-0.577f, 0.577f, -0.577f), new Vector4(1, 0.6f, 0.6f, 1), ManualConfig.MyConfig.MoonDirection, ManualConfig.MyConfig.MoonColor.ToVector4());

@@ -204,10 +204,10 @@ namespace BelroTo.Mod.GameModes.SequentialBattle.Server
                     // sort order wins.
                     if (index == 0 || index == 1)
                     {
-                        var v1 = (capturablePoint.Position - playerBasePositionProp.Position.Translation);
-                        var v2 = (capturablePoint.Position - enemyBasePositionProp.Position.Translation);
-                        BelroTo.ScheduledMode.Team1SpawnPosition = capturablePoint.Position + v1.Normalize() * 3;
-                        BelroTo.ScheduledMode.Team2SpawnPosition = capturablePoint.Position + v2.Normalize() * 3;
+                        var fromPlayerBase = (capturablePoint.Position - playerBasePositionProp.Position.Translation);
+                        var fromEnemyBase = (capturablePoint.Position - enemyBasePositionProp.Position.Translation);
+                        BelroTo.ScheduledMode.Team1SpawnPosition = capturablePoint.Position + fromPlayerBase.Normalize() * 3;
+                        BelroTo.ScheduledMode.Team2SpawnPosition = capturablePoint.Position + fromEnemyBase.Normalize() * 3;
                         BelroTo.ScheduledMode.GroundingTransform = p.Position;
                     }
                 }
@@ -258,11 +258,11 @@ namespace BelroTo.Mod.GameModes.SequentialBattle.Server
                     // nearer the defenders. A tie counts as the defenders' side.
                     if (t > 0)
                     {
-                        var cdist = GeomHelper.GetDistance(point.Position, _team1BasePosition.Translation);
-                        var cdist1 = GeomHelper.GetDistance(point.Position, _team2BasePosition.Translation);
+                        var team1Distance = GeomHelper.GetDistance(point.Position, _team1BasePosition.Translation);
+                        var team2Distance = GeomHelper.GetDistance(point.Position, _team2BasePosition.Translation);
 
 
-                        if (cdist < cdist1)
+                        if (team1Distance < team2Distance)
                         {
                             point.PointsCaptured = 0;
                         }
