@@ -179,12 +179,12 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Client
 
             foreach (long itemId in itemsToRemove)
             {
-                EpicItem tmp;
-                if (Items.TryGetValue(itemId, out tmp))
+                EpicItem spentItem;
+                if (Items.TryGetValue(itemId, out spentItem))
                 {
-                    LastSpentItems.Add(tmp);
-                    Items.Remove(tmp.Id);
-                    character.RemoveItem(tmp);
+                    LastSpentItems.Add(spentItem);
+                    Items.Remove(spentItem.Id);
+                    character.RemoveItem(spentItem);
                 }
             }
 
@@ -286,21 +286,21 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Client
 
         public void RegisterClient(string login, string password)
         {
-            var plater = BelroTo.EpicMode.EpicClientGameplay;
-            if (plater == null)
+            var gameplay = BelroTo.EpicMode.EpicClientGameplay;
+            if (gameplay == null)
             {
                 return;
             }
-            EpicPlayer player1 = new EpicPlayer
+            EpicPlayer player = new EpicPlayer
             {
                 Name = login,
                 PlayerPassword = password
             };
-            My.Gamemode.MasterServer.Post("Api/Players/SaveNewPlayer", JsonConvert.SerializeObject(player1), 
+            My.Gamemode.MasterServer.Post("Api/Players/SaveNewPlayer", JsonConvert.SerializeObject(player), 
                 task => { 
                     if (task.Response.IsSuccessStatusCode)
                     {
-                        My.Gamemode.MasterServer.Post("Api/Login/GameClientLogin", JsonConvert.SerializeObject(player1),
+                        My.Gamemode.MasterServer.Post("Api/Login/GameClientLogin", JsonConvert.SerializeObject(player),
                             task2 => {
                                 if (task2.Response.IsSuccessStatusCode)
                                 {
@@ -314,17 +314,17 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Client
 
         public void LoginClient(string login, string password)
         {
-            var plater = BelroTo.EpicMode.EpicClientGameplay;
-            if (plater == null)
+            var gameplay = BelroTo.EpicMode.EpicClientGameplay;
+            if (gameplay == null)
             {
                 return;
             }
-            EpicPlayer player1 = new EpicPlayer
+            EpicPlayer player = new EpicPlayer
             {
                 Name = login,
                 PlayerPassword = password
             };
-            My.Gamemode.MasterServer.Post("Api/Login/GameClientLogin", JsonConvert.SerializeObject(player1),
+            My.Gamemode.MasterServer.Post("Api/Login/GameClientLogin", JsonConvert.SerializeObject(player),
                 task2 =>
                 {
                     if (task2.Response.IsSuccessStatusCode && task2.Response.Headers != null)

@@ -70,11 +70,11 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Construction
 
         private int CornerNearCursor()
         {
-            foreach (KeyValuePair<int, Vector3> keyValuePair in Draft.Corners)
+            foreach (KeyValuePair<int, Vector3> corner in Draft.Corners)
             {
-                if (GeomHelper.GetDistance2D(this.CursorMarker.Position.Translation, keyValuePair.Value) < 2f)
+                if (GeomHelper.GetDistance2D(this.CursorMarker.Position.Translation, corner.Value) < 2f)
                 {
-                    return keyValuePair.Key;
+                    return corner.Key;
                 }
             }
             return -1;

@@ -66,9 +66,9 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Construction
             Vector3 polygonCenter = GeomHelper.Vector3Average(_polygon.Vertices);
 
             Mesh mesh = new Mesh();
-            foreach (var vector3 in _polygon.Vertices)
+            foreach (var vertex in _polygon.Vertices)
             {
-                CreateEntityVerticesForPolygonVertex(mesh, vector3, polygonCenter);
+                CreateEntityVerticesForPolygonVertex(mesh, vertex, polygonCenter);
             }
 
             for (int j = 1; j < _polygon.Vertices.Count; j++)

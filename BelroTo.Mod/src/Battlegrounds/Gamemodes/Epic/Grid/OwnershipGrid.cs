@@ -117,10 +117,10 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Grid
         /// </summary>
         public static IEnumerable<OwnershipGridTile> GetAffectedTiles(Polygon polygon)
         {
-            sbyte startX = polygon.Vertices.Min(vector3 => GridHelper.GetCoordinates(vector3).X);
-            sbyte minY = polygon.Vertices.Min(vector3 => GridHelper.GetCoordinates(vector3).Y);
-            sbyte maxX = polygon.Vertices.Max(vector3 => GridHelper.GetCoordinates(vector3).X);
-            sbyte maxY = polygon.Vertices.Max(vector3 => GridHelper.GetCoordinates(vector3).Y);
+            sbyte startX = polygon.Vertices.Min(vertex => GridHelper.GetCoordinates(vertex).X);
+            sbyte minY = polygon.Vertices.Min(vertex => GridHelper.GetCoordinates(vertex).Y);
+            sbyte maxX = polygon.Vertices.Max(vertex => GridHelper.GetCoordinates(vertex).X);
+            sbyte maxY = polygon.Vertices.Max(vertex => GridHelper.GetCoordinates(vertex).Y);
             for (int x = startX; x <= maxX; x++)
             {
                 for (int y = minY; y <= maxY; y++)
