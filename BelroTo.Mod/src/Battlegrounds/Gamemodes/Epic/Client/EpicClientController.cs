@@ -124,14 +124,13 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Client
             {
                 EpicControllers.Ai.RemoveAllBotsClientside();
             }
-            EpicCharacter character1 = MyPlayer.Family.FirstOrDefault(epicCharacter => epicCharacter.Id == agentId);
-            if (character1 == null)
+            EpicCharacter character = MyPlayer.Family.FirstOrDefault(epicCharacter => epicCharacter.Id == agentId);
+            if (character == null)
             {
-                character1 = new EpicCharacter();
-                MyPlayer.Family.Add(character1);
+                character = new EpicCharacter();
+                MyPlayer.Family.Add(character);
             }
 
-            EpicCharacter character = character1;
             character.Player = MyPlayer;
             character.Name = charName;
             character.Health = charHealth;
