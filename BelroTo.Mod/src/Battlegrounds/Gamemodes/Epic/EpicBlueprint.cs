@@ -154,8 +154,7 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.Epic
         /// </summary>
         private void RemoveEntity(Entity e, bool arg2)
         {
-            Transform pos = e.Position.TranslateZ(-15);
-            e.Position = pos;
+            e.Position = e.Position.TranslateZ(-15);
 
             if(EpicConstruction.Scaffolds.Contains(e))
             {

@@ -93,8 +93,7 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.Epic
 				return "Oops, some error here, no prop selected";
 			}
 
-			var s = BelroTo.EpicMode.EpicClientGameplay.ConstructionPlacement.Action.FinishedProp.Name + "\n" + BelroTo.EpicMode.EpicClientGameplay.ConstructionPlacement.Action.GetPriceString();
-			return s;
+			return BelroTo.EpicMode.EpicClientGameplay.ConstructionPlacement.Action.FinishedProp.Name + "\n" + BelroTo.EpicMode.EpicClientGameplay.ConstructionPlacement.Action.GetPriceString();
 		}
 	}
 }

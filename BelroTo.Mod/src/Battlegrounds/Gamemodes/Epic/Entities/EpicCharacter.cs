@@ -201,8 +201,7 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Entities
         /// </summary>
         public bool IsActive()
         {
-            var isServer = Game.IsDedicatedServer;
-            if (isServer)
+            if (Game.IsDedicatedServer)
                 return ControlledState == ControlledState.Player && EngineAgent != null && EngineAgent.Valid && EngineAgent.Player != null;
             return EpicClientController.Self.MyCharacter == this;
         }

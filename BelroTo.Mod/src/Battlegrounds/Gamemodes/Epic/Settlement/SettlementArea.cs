@@ -374,8 +374,7 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Settlement
                 this.ValidatePoints();
             }
 
-            var mesh = MarkersHelper.CreateBorderMarker<Mesh>(Polygon, BorderColor , BorderHeight, BorderSize, BorderUV , true);
-            return mesh;
+            return MarkersHelper.CreateBorderMarker<Mesh>(Polygon, BorderColor , BorderHeight, BorderSize, BorderUV , true);
         }
     }
 }

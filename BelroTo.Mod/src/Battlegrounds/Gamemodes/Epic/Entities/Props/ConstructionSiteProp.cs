@@ -316,8 +316,7 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Entities.Props
 
             if (!Game.IsDedicatedServer && _siteEntity != null)
             {
-                var transform = _siteEntity.Position;
-                CreateEntityInternal(transform);
+                CreateEntityInternal(_siteEntity.Position);
             }
 
             // Sites that still have scaffolding animate the scaffolds and leave the site where it
