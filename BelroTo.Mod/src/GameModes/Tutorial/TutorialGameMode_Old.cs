@@ -86,8 +86,8 @@ internal class TutorialGameMode_Old : Gamemode
     {
       this.GeneralClientMessages = new GeneralClientMessages();
       this.ClientEntity = new global::BelroTo.Mod.DeathmatchClient();
-      this.LogicShowPlayerName = new ShowPlayerName((Func<Agent, bool>) (agent => true), (Func<Agent, uint>) (agent => GuiColor.Red.Value), null, null);
-      this.LogicPlayerControl = (PlayerControl) new global::BelroTo.Mod.PlayerControl();
+      this.LogicShowPlayerName = new ShowPlayerName(agent => true, agent => GuiColor.Red.Value, null, null);
+      this.LogicPlayerControl = new global::BelroTo.Mod.PlayerControl();
       this.DebugMessagesManager = new DebugMessage(1f, 1f, 40, 15.0, 2.3f, 90f, 1.3f);
       this.FollowCamera = new FollowCamera();
       global::BelroTo.Mod.DeathmatchMenus.CreateMenus();
@@ -148,12 +148,12 @@ internal class TutorialGameMode_Old : Gamemode
     WeaponData.MainCombatSystem.Weapons[WeaponType.TwoHand].RightMouseMove = MainCombatMoveType.None;
     this._escPanel = new TutorialEscMenu(this);
     this._escPanel.Visible = false;
-    this.NewGui.Add((Control) this._escPanel);
+    this.NewGui.Add(this._escPanel);
     this._welcomeScreen = new TutorialWelcomeScreen();
     this._welcomeScreen.Anchor = AnchorStyle.NONE;
     // Centres the screen, for example (1920 - 800) / 2 = 560 horizontally.
     this._welcomeScreen.Position = new global::BelroTo.Sdk.Gui.Point((UI.Size.X - this._welcomeScreen.Size.Width) / 2f, (UI.Size.Y - this._welcomeScreen.Size.Height) / 2f);
-    this.NewGui.Add((Control) this._welcomeScreen);
+    this.NewGui.Add(this._welcomeScreen);
     // Called with true to register and with false to cancel. The paired calls in the handlers
     // below rely on this so each one runs once.
     BattleEvent.BattleFrameStarted(new FrameEventHandler(this.CheckInput), true);
@@ -187,7 +187,7 @@ internal class TutorialGameMode_Old : Gamemode
     this.tutorialHint.SetContent("Hold the left mouse button.");
     this.tutorialHint.SetObjectives("Move your mouse to cycle through 5 different stances.");
     // The counter reads as "done/needed", e.g. "0/5".
-    this.tutorialHint.SetCounter(string.Format("{0}/{1}", (object) this.actionCounter, (object) this.actionsToComplete));
+    this.tutorialHint.SetCounter(string.Format("{0}/{1}", this.actionCounter, this.actionsToComplete));
     this._lastTutorialStage = TutorialGameMode_Old.TutorialStage.Circling;
     // Counts only distinct stances, so five switches between the same two stances stay at 2/5.
     this.LogicCombat.CombatEvents.AgentStanceSwitched += new AgentEventHandler(this.StanceSwitched);
@@ -214,7 +214,7 @@ internal class TutorialGameMode_Old : Gamemode
     this.tutorialHint.SetHeader("Attacking");
     this.tutorialHint.SetContent("Release the left mouse button to attack.");
     this.tutorialHint.SetObjectives("Attack from 5 different directions.");
-    this.tutorialHint.SetCounter(string.Format("{0}/{1}", (object) this.actionCounter, (object) this.actionsToComplete));
+    this.tutorialHint.SetCounter(string.Format("{0}/{1}", this.actionCounter, this.actionsToComplete));
     this.LogicCombat.CombatEvents.AgentReleasedAttack += new AgentEventHandler(this.AgentStrikes);
     InputHandler.InputLocked = true;
   }
@@ -237,7 +237,7 @@ internal class TutorialGameMode_Old : Gamemode
     this.tutorialHint.SetHeader("Feinting");
     this.tutorialHint.SetContent("Repeatedly click the left mouse button to feint.");
     this.tutorialHint.SetObjectives("Feint 10 times in a row.");
-    this.tutorialHint.SetCounter(string.Format("{0}/{1}", (object) this.actionCounter, (object) this.actionsToComplete));
+    this.tutorialHint.SetCounter(string.Format("{0}/{1}", this.actionCounter, this.actionsToComplete));
     this.LogicCombat.CombatEvents.AgentFeinted += new AgentEventHandler(this.AgentFeinted);
     InputHandler.InputLocked = true;
     BattleEvent.TimedEvent(new FrameEventHandler(this.ToFeintingPhase), 0.0f, false);
@@ -251,7 +251,7 @@ internal class TutorialGameMode_Old : Gamemode
       return;
     ++this.actionCounter;
     SoundSystem.PlaySoundEvent(SoundRules.SoundRuleDict["_tut_act_compl"].GetSound());
-    this.tutorialHint.SetCounter(string.Format("{0}/{1}", (object) this.actionCounter, (object) this.actionsToComplete));
+    this.tutorialHint.SetCounter(string.Format("{0}/{1}", this.actionCounter, this.actionsToComplete));
     // Uses >= rather than ==, so the stage completes even if the counter overshoots.
     if (this.actionCounter < this.actionsToComplete)
       return;
@@ -276,7 +276,7 @@ internal class TutorialGameMode_Old : Gamemode
     this.tutorialHint.SetHeader("Blocking practice");
     this.tutorialHint.SetContent("Hold the left mouse button and move your mouse towards incoming attacks. ");
     this.tutorialHint.SetObjectives("Block 5 attacks.");
-    this.tutorialHint.SetCounter(string.Format("{0}/{1}", (object) this.actionCounter, (object) this.actionsToComplete));
+    this.tutorialHint.SetCounter(string.Format("{0}/{1}", this.actionCounter, this.actionsToComplete));
     // Blocks are counted only while this handler is attached. BlockPhaseCompleted detaches it.
     this.LogicCombat.CombatEvents.AgentBlockedAgent += new CombatEvents.AgentBlockedHitFromAgentEventHandler(this.SuccessfullBlock);
     InputHandler.InputLocked = true;
@@ -297,7 +297,7 @@ internal class TutorialGameMode_Old : Gamemode
       this._stances.Add(stance);
       ++this.actionCounter;
       SoundSystem.PlaySoundEvent(SoundRules.SoundRuleDict["_tut_act_compl"].GetSound());
-      this.tutorialHint.SetCounter(string.Format("{0}/{1}", (object) this.actionCounter, (object) this.actionsToComplete));
+      this.tutorialHint.SetCounter(string.Format("{0}/{1}", this.actionCounter, this.actionsToComplete));
     }
     if (this.actionCounter < this.actionsToComplete)
       return;
@@ -314,7 +314,7 @@ internal class TutorialGameMode_Old : Gamemode
       this._stances.Add(stance);
       ++this.actionCounter;
       SoundSystem.PlaySoundEvent(SoundRules.SoundRuleDict["_tut_act_compl"].GetSound());
-      this.tutorialHint.SetCounter(string.Format("{0}/{1}", (object) this.actionCounter, (object) this.actionsToComplete));
+      this.tutorialHint.SetCounter(string.Format("{0}/{1}", this.actionCounter, this.actionsToComplete));
     }
     if (this.actionCounter < this.actionsToComplete)
       return;
@@ -398,15 +398,15 @@ internal class TutorialGameMode_Old : Gamemode
   private void SetupUi()
   {
     this.tutorialHint = new MainTutorialHint();
-    this.NewGui.Add((Control) this.tutorialHint);
+    this.NewGui.Add(this.tutorialHint);
   }
 
   private void SpawnPlayer()
   {
     // The spawn is raised 10 units above the prop and then dropped onto the ground.
-    Vector3 pos = World.Props.FirstOrDefault<Prop>((Func<Prop, bool>) (prop => prop.Name() == "spawn_point_team1")).Position.Translation + new Vector3(0.0f, 0.0f, 10f);
+    Vector3 pos = World.Props.FirstOrDefault<Prop>(prop => prop.Name() == "spawn_point_team1").Position.Translation + new Vector3(0.0f, 0.0f, 10f);
     GeomHelper.ToGround(pos, false);
-    RandomItems.AvailableWeapons.FindIndex((Predicate<string[]>) (names => names.Any<string>((Func<string, bool>) (name => name.Contains("sword")))));
+    RandomItems.AvailableWeapons.FindIndex(names => names.Any<string>(name => name.Contains("sword")));
     // The player gets 300 health once, half a second after the spawn.
     BattleEvent.TimedEvent(new FrameEventHandler(this.RestorePlayerHealth), 0.5f, true);
   }
@@ -421,10 +421,10 @@ internal class TutorialGameMode_Old : Gamemode
 
   private void SpawnBot(bool win)
   {
-    Vector3 c = World.Props.FirstOrDefault<Prop>((Func<Prop, bool>) (prop => prop.Name() == "spawn_point_team2")).Position.Translation + new Vector3(0.0f, 0.0f, 10f);
+    Vector3 c = World.Props.FirstOrDefault<Prop>(prop => prop.Name() == "spawn_point_team2").Position.Translation + new Vector3(0.0f, 0.0f, 10f);
     c = GeomHelper.ToGround(c, false);
     this.LogicAgentAi.BotNumber = 1;
-    int weaponIndex = RandomItems.AvailableWeapons.FindIndex((Predicate<string[]>) (names => names.Any<string>((Func<string, bool>) (name => name.Contains("sword")))));
+    int weaponIndex = RandomItems.AvailableWeapons.FindIndex(names => names.Any<string>(name => name.Contains("sword")));
     // Uses the first weapon set with any name containing "sword", so the bot always spars with a
     // sword.
     this.LogicRespawnSteady.RespawnBot(this.LogicAgentAi.BotPlayers[0], c, weaponIndex);
@@ -452,7 +452,7 @@ internal class TutorialGameMode_Old : Gamemode
       return;
     ++this.actionCounter;
     SoundSystem.PlaySoundEvent(SoundRules.SoundRuleDict["_tut_act_compl"].GetSound());
-    this.tutorialHint.SetCounter(string.Format("{0}/{1}", (object) this.actionCounter, (object) this.actionsToComplete));
+    this.tutorialHint.SetCounter(string.Format("{0}/{1}", this.actionCounter, this.actionsToComplete));
     if (this.actionCounter < this.actionsToComplete)
       return;
     this._stances.Clear();
