@@ -239,7 +239,7 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Client
         {
             if (this.IsTileChanged())
             {
-                var tile = GridHelper.PropGrids[0].GetTile(Camera.ViewerPosition);
+                var tile = GridHelper.PropGrids[(int)PropGridType.BigProps].GetTile(Camera.ViewerPosition);
                 var tileId = tile.TileId;
                 Logger.Info($"Sending update request for tile {tileId}");
                 foreach (var grid in GridHelper.PropGrids)

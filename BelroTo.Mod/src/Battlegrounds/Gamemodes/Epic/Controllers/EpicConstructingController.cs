@@ -119,7 +119,7 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Controllers
                     (constructionProcess.PropObject.Prop as ConstructionSiteProp)?.UpdateConstructionAnimation(constructionProcess.GetProgress(), constructionProcess.GetProgress() >= 1f);
                     // Players are collected within 5 tiles on prop grid 2; Distinct avoids sending
                     // the same update twice to one player.
-                    var players = GridHelper.PropGrids[2].Tiles[constructionProcess.PropObject.Position.Tile.TileId].GetPlayersInTileRadius(5, false).Distinct();
+                    var players = GridHelper.PropGrids[(int)PropGridType.Buildings].Tiles[constructionProcess.PropObject.Position.Tile.TileId].GetPlayersInTileRadius(5, false).Distinct();
 
                     foreach (var player in players)
                     {
@@ -272,7 +272,7 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Controllers
                 constructionSiteProp.Status = ConstructionSitePropStatus.ContainerMode;
             }
 
-            foreach (Player player in GridHelper.PropGrids[2].Tiles[process.PropObject.Position.Tile.TileId].GetPlayersInTileRadius(5, false).Distinct())
+            foreach (Player player in GridHelper.PropGrids[(int)PropGridType.Buildings].Tiles[process.PropObject.Position.Tile.TileId].GetPlayersInTileRadius(5, false).Distinct())
             {
                 // The final flag is true here so clients treat the stop as the end of the active
                 // construction.
@@ -430,7 +430,7 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Controllers
                 {
                     process.CurrentInterval = 0f;
                     ((ConstructionSiteProp) process.PropObject.Prop).UpdateConstructionAnimation(process.GetProgress(), false);
-                    var players = GridHelper.PropGrids[2].Tiles[process.PropObject.Position.Tile.TileId].GetPlayersInTileRadius(5, false).Distinct();
+                    var players = GridHelper.PropGrids[(int)PropGridType.Buildings].Tiles[process.PropObject.Position.Tile.TileId].GetPlayersInTileRadius(5, false).Distinct();
 
                     foreach (var player in players)
                     {
@@ -443,7 +443,7 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Controllers
                 if (process.EndTime < World.Time)
                 {
                     ((ConstructionSiteProp)process.PropObject.Prop).UpdateConstructionAnimation(1f, true);
-                    var players = GridHelper.PropGrids[2].Tiles[process.PropObject.Position.Tile.TileId].GetPlayersInTileRadius(5, false).Distinct();
+                    var players = GridHelper.PropGrids[(int)PropGridType.Buildings].Tiles[process.PropObject.Position.Tile.TileId].GetPlayersInTileRadius(5, false).Distinct();
 
                     foreach (var player in players)
                     {

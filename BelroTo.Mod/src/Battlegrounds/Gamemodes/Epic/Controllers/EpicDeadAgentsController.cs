@@ -23,7 +23,7 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Controllers
             EpicControllers.OnAgentKilled(character);
 
             // The loot prop is placed at the exact spot where the character died.
-            var deadAgentGridCell = GridHelper.PropGrids[1].AddProp(PropType.LootingContainer, 0, character.Position);
+            var deadAgentGridCell = GridHelper.PropGrids[(int)PropGridType.SmallProps].AddProp(PropType.LootingContainer, 0, character.Position);
 
             deadAgentGridCell.UpdateProp(true);
             // Copies are taken with ToList so the container keeps the items after the character's

@@ -48,7 +48,7 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Controllers {
     }
 
     public void DropResource(EpicCharacter character) {
-      var prop = GridHelper.PropGrids[1].AddProp(PropType.ResourceContainer, 0,
+      var prop = GridHelper.PropGrids[(int)PropGridType.SmallProps].AddProp(PropType.ResourceContainer, 0,
         character.Position);
       // The prop is updated before its container is attached.
       prop.UpdateProp(true);

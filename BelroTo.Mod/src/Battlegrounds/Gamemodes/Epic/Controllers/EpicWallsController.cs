@@ -24,7 +24,7 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Controllers
         public void ConstructWallDraft(EpicSettlement settlement, WallDraft draft)
         {
             // Construction sites always go on the prop grid at index 2.
-            var propGrid = GridHelper.PropGrids[2];
+            var propGrid = GridHelper.PropGrids[(int)PropGridType.Buildings];
             var props = new List<PropObjectDto>();
             foreach (var segment in draft.Segments)
             {

@@ -210,7 +210,7 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Ai.Orders
 
         private PropGridCellObject FindClosestProp()
         {
-            return GridHelper.PropGrids[0].GetElementsInRadius(HarvestingWaypoint.Position, Radius)
+            return GridHelper.PropGrids[(int)PropGridType.BigProps].GetElementsInRadius(HarvestingWaypoint.Position, Radius)
                         .Where(o => o.IsUsed && Action.Prop.Matches(o))
                         .Aggregate<PropGridCellObject, PropGridCellObject>(null, (o, cellObject) => o == null || HarvestingWaypoint.DistanceToProp(o) > HarvestingWaypoint.DistanceToProp(cellObject)
                             ? cellObject

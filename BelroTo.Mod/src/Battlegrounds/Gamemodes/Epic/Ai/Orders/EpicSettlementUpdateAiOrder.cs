@@ -115,7 +115,7 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Ai.Orders
 			{
 				_taskInitialized = true;
 				_constructions.AddRange(Settlement.Ownership.AffectedTiles().SelectMany(tile =>
-						GridHelper.PropGrids[2].Tiles[(int)tile.TileId].Props.Where(
+						GridHelper.PropGrids[(int)PropGridType.Buildings].Tiles[(int)tile.TileId].Props.Where(
 							o =>
 								OwnershipGrid.IsInOwnership(o, Settlement.Ownership) &&
 								o.PropType == PropType.ConstructionSite))
