@@ -105,7 +105,7 @@ namespace BelroTo.Mod.Trail
                     }
                     else
                     {
-                        float percentage = (float)i/(float)numPoints;
+                        float percentage = (float)i/numPoints;
                         controlPoint = circle.PointFromPercentage(percentage);
                     }
 

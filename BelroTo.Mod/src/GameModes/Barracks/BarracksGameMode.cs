@@ -238,7 +238,7 @@ namespace BelroTo.Mod.GameModes.Barracks
             foreach (var value in
                 Enum.GetValues(typeof(EquipmentSlot)).Cast<EquipmentSlot>().Distinct())
             {
-                var itemModel = My.Barracks.Items.Equipment[(EquipmentSlot)value];
+                var itemModel = My.Barracks.Items.Equipment[value];
                 var item = itemModel.Item;
                 if (item == null)
                     continue;

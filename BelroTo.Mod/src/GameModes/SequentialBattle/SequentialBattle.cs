@@ -196,8 +196,8 @@ namespace BelroTo.Mod.GameModes.SequentialBattle
                             // Each streak bonus is capped at 20. For example, killing a victim on
                             // a streak of 3 gives 15, and a killer on a streak of 5 gives
                             // 5*(5-1)=20, so baseXp is 35.
-                            int baseXp = (int) Mathf.Clamp(5 * agentPlayer.KillStreak, 0, 20) +
-                                         (int) Mathf.Clamp(5 * (sourcePlayer.KillStreak - 1), 0, 20);
+                            int baseXp = Mathf.Clamp(5 * agentPlayer.KillStreak, 0, 20) +
+                                         Mathf.Clamp(5 * (sourcePlayer.KillStreak - 1), 0, 20);
                             // Fewer than two damage dealers means a solo kill, which pays
                             // (baseXp+20)*1.5. With baseXp 35 that is 82 after the int cast.
                             if (agent.Get<HumanAgentData>().DealthDamageBy.Count < 2)

@@ -130,7 +130,7 @@ namespace BelroTo.Mod.GameModes.SequentialBattle.Server
         private void SelectSpawnpoint()
         {
             // Picks from all spawn points of every team, not only this bot's team.
-            SelectedSpawnpoint = SequentialControllers.Spawnpoints.Spawnpoints.GetRandom() as AbstractSequentialBattleSpawnpoint;
+            SelectedSpawnpoint = SequentialControllers.Spawnpoints.Spawnpoints.GetRandom();
             SelectedSpawnpoint.AddPlayer(this);
         }
     }

@@ -215,7 +215,7 @@ namespace BelroTo.Mod.GameModes.SequentialBattle.Server
             BelroTo.QuestEvents?.OnPlayerMVPGamemode(battleMVP);
 
             SequentialBattleState.BattleFinishedMessage
-                .SendToInitializedClientsExcludeServer((int) team.Id);
+                .SendToInitializedClientsExcludeServer(team.Id);
             My.Gamemode.BattlegroundsServerController.OnBattleEnd();
         }
 

@@ -99,7 +99,7 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.Development.Gui
                 categoryWeapon.Dock = DockStyle.Left;
                 content.Children.Add(categoryWeapon);
 
-                categoryWeapon.Children.Add((Control)new Label()
+                categoryWeapon.Children.Add(new Label()
                 {
                     Text = $"{prefix}Weapon",
                     ForeColor = Color.White,
@@ -145,7 +145,7 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.Development.Gui
                 categoryOffHand.Dock = DockStyle.Left;
                 content.Children.Add(categoryOffHand);
 
-                categoryOffHand.Children.Add((Control)new Label()
+                categoryOffHand.Children.Add(new Label()
                 {
                     Text = $"{prefix}OffHand",
                     ForeColor = Color.White,
@@ -190,7 +190,7 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.Development.Gui
                 categoryBodyClothing.Dock = DockStyle.Left;
                 content.Children.Add(categoryBodyClothing);
 
-                categoryBodyClothing.Children.Add((Control)new Label()
+                categoryBodyClothing.Children.Add(new Label()
                 {
                     Text = $"{prefix}Body clothing",
                     ForeColor = Color.White,
@@ -224,7 +224,7 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.Development.Gui
                 categoryBodyPadded.Dock = DockStyle.Left;
                 content.Children.Add(categoryBodyPadded);
 
-                categoryBodyPadded.Children.Add((Control)new Label()
+                categoryBodyPadded.Children.Add(new Label()
                 {
                     Text = $"{prefix}Body Padded",
                     ForeColor = Color.White,
@@ -254,7 +254,7 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.Development.Gui
                 categoryBodyMail.Dock = DockStyle.Left;
                 content.Children.Add(categoryBodyMail);
 
-                categoryBodyMail.Children.Add((Control)new Label()
+                categoryBodyMail.Children.Add(new Label()
                 {
                     Text = $"{prefix}Body Mail",
                     ForeColor = Color.White,
@@ -284,7 +284,7 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.Development.Gui
                 categoryBodyTop.Dock = DockStyle.Left;
                 content.Children.Add(categoryBodyTop);
 
-                categoryBodyTop.Children.Add((Control)new Label()
+                categoryBodyTop.Children.Add(new Label()
                 {
                     Text = $"{prefix}Body Top",
                     ForeColor = Color.White,
@@ -314,7 +314,7 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.Development.Gui
                 categoryLegArmor.Dock = DockStyle.Left;
                 content.Children.Add(categoryLegArmor);
 
-                categoryLegArmor.Children.Add((Control)new Label()
+                categoryLegArmor.Children.Add(new Label()
                 {
                     Text = $"{prefix}Leg Armor",
                     ForeColor = Color.White,
@@ -344,7 +344,7 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.Development.Gui
                 categoryHeadArmor.Dock = DockStyle.Left;
                 content.Children.Add(categoryHeadArmor);
 
-                categoryHeadArmor.Children.Add((Control)new Label()
+                categoryHeadArmor.Children.Add(new Label()
                 {
                     Text = $"{prefix}Head Armor",
                     ForeColor = Color.White,

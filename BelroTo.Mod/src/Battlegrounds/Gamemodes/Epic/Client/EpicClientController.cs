@@ -210,15 +210,15 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Client
         public string GetCraftingResultString()
         {
             StringBuilder builder = new StringBuilder("You successfully crafted ");
-            builder.Append(string.Join(", ", LastCraftedItems.Select(entry => ((EpicItem) entry).Type.Name)));
+            builder.Append(string.Join(", ", LastCraftedItems.Select(entry => entry.Type.Name)));
             builder.Append(string.Join(", ", LastCraftedResources.Select(entry =>
-                string.Concat(((EpicResource) entry).Type.Name, " (",
-                    ((EpicResource) entry).Quantity,")"))));
+                string.Concat(entry.Type.Name, " (",
+                    entry.Quantity,")"))));
             builder.Append(",spent ");
-            builder.Append(string.Join(", ", LastSpentItems.Select(entry => ((EpicItem) entry).Type.Name)));
+            builder.Append(string.Join(", ", LastSpentItems.Select(entry => entry.Type.Name)));
             builder.Append(string.Join(", ", LastSpentResources.Select(entry =>
-                string.Concat(((EpicResource) entry).Type.Name, " (",
-                    ((EpicResource) entry).Quantity,")"))));
+                string.Concat(entry.Type.Name, " (",
+                    entry.Quantity,")"))));
             return builder.ToString();
         }
 

@@ -633,7 +633,7 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Client
             GuiVBoxLayout hbox = new GuiVBoxLayout();
 
             GuiLabel label = new GuiLabel{
-                TextFunction = (Func<object>) GetContextMenu,
+                TextFunction = GetContextMenu,
                 Size = new GuiSize(12f, 10f),
                 TextSize = 2f,
             };

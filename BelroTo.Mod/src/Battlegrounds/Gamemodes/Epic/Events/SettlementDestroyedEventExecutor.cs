@@ -34,7 +34,7 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Events
             // Collects every prop on an affected tile, across all prop grids, that belongs to this
             // ownership; Distinct avoids removing one prop twice.
             foreach (var prop in tiles.SelectMany<OwnershipGridTile, PropGridCellObject>(tile => (from grid in GridHelper.PropGrids
-                from cellProp in grid.Tiles[(int)tile.TileId].Props
+                from cellProp in grid.Tiles[tile.TileId].Props
                 where OwnershipGrid.GetOwnership(cellProp) == settlement.Ownership
                 select cellProp)).Distinct())
             {

@@ -237,7 +237,7 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Server
             var yieldDto = new YieldDto
             {
                 Id = yield.Id,
-                TileId = (int) tr.TileId,
+                TileId = tr.TileId,
                 Quality = quality,
                 Position = position.Map(),
                 TypeId = type.Id

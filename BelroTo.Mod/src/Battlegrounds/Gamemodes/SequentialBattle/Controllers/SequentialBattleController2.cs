@@ -172,9 +172,9 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.SequentialBattle.Controllers
                         {
                             someFlagCaptured = true;
                             if (point.Team.Id == 1)
-                                team1.VictoryPoints = (int)Mathf.Min(V_POINTS_TO_WIN, team1.VictoryPoints + pointsToAdd);
+                                team1.VictoryPoints = Mathf.Min(V_POINTS_TO_WIN, team1.VictoryPoints + pointsToAdd);
                             else if (point.Team.Id == 2)
-                                team2.VictoryPoints = (int)Mathf.Min(V_POINTS_TO_WIN, team2.VictoryPoints + pointsToAdd);
+                                team2.VictoryPoints = Mathf.Min(V_POINTS_TO_WIN, team2.VictoryPoints + pointsToAdd);
                             else
                                 throw new Exception("SequentialBattleController2 wrong team!");
                         }

@@ -94,7 +94,7 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Ai.Orders
 				return false;
 			}
 
-			var stage = siteProp.BuildingAction.Stages[(int)siteProp.Stage];
+			var stage = siteProp.BuildingAction.Stages[siteProp.Stage];
 			var requiredResources = stage.Resources;
 			var toolsInEntries = stage.Tools;
 			var toolsIsEnough =
@@ -115,7 +115,7 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Ai.Orders
 			{
 				_taskInitialized = true;
 				_constructions.AddRange(Settlement.Ownership.AffectedTiles().SelectMany(tile =>
-						GridHelper.PropGrids[(int)PropGridType.Buildings].Tiles[(int)tile.TileId].Props.Where(
+						GridHelper.PropGrids[(int)PropGridType.Buildings].Tiles[tile.TileId].Props.Where(
 							o =>
 								OwnershipGrid.IsInOwnership(o, Settlement.Ownership) &&
 								o.PropType == PropType.ConstructionSite))

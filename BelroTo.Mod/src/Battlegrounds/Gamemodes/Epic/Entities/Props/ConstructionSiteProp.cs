@@ -77,7 +77,7 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Entities.Props
         public override void GetFromNetmsg(Message message)
         {
             BuildingAction = EpicTypesClasses.Self.BuildingActions[message.TakeInt(16)];
-            Stage = (byte) message.TakeByte(4);
+            Stage = message.TakeByte(4);
             Status = (ConstructionSitePropStatus) message.TakeInt(3);
             ConstructionProgress = message.TakeFloat(32, 0f, 0.01f);
             // Forces the scaffolding setup to run again on the next CreateEntity.

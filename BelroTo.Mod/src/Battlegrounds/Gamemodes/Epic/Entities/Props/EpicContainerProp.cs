@@ -16,7 +16,7 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Entities.Props
         {
             PropObject = propObject;
             Container = propObject.PropType == PropType.LootingContainer
-                ? (EpicInternalContainer) new EpicLootingContainer()
+                ? new EpicLootingContainer()
                 : new EpicInternalContainer();
             // The back-reference is needed because the container reads Prop.PropObject.Id when it
             // reports transfers.
@@ -36,7 +36,7 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Entities.Props
         {
             PropObject = propObject;
             Container = propObject.PropType == PropType.LootingContainer
-                ? (EpicInternalContainer) new EpicLootingContainer(items, resources)
+                ? new EpicLootingContainer(items, resources)
                 : new EpicInternalContainer(items, resources);
             Container.Prop = this; 
         }
