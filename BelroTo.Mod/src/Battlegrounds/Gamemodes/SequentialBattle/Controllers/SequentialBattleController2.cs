@@ -109,7 +109,7 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.SequentialBattle.Controllers
         {
             if (!BelroTo.SequentialBattle.Server.Initializer.UsingOldSystem) {
                 BelroTo.SequentialBattle.Server.Initializer.InitialisePointPair(
-                    World.Time - BelroTo.SequentialBattle.Server.Initializer.GameStartTime <= 90
+                    World.Time - BelroTo.SequentialBattle.Server.Initializer.GameStartTime <= FLAG_REINFORCE_TIME
                 );
                 // The message shows the threshold just crossed, because the index moves on only
                 // after it.

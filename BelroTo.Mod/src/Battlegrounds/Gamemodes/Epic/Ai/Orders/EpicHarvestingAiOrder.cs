@@ -181,7 +181,7 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Ai.Orders
                 return;
             }
 
-            if (GeomHelper.GetDistance(character.PositionOrigin, _prop.GetGlobalPosition().Translation) < 3)
+            if (GeomHelper.GetDistance(character.PositionOrigin, _prop.GetGlobalPosition().Translation) < InteractionDistance)
             {
                 StartHarvestingAction(character);
                 return;
