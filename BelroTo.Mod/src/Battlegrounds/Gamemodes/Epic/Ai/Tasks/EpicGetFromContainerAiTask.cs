@@ -112,11 +112,11 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Ai.Tasks
                 }
                 else
                 {
-                    var res = bot.AiSettings.CurrentOrder as EpicSettlementUpdateAiOrder;
-                    if (res != null)
+                    var settlementOrder = bot.AiSettings.CurrentOrder as EpicSettlementUpdateAiOrder;
+                    if (settlementOrder != null)
                     {
-                        res.ResourcesIsEnough = true;
-                        res.MovingToContainer = false;
+                        settlementOrder.ResourcesIsEnough = true;
+                        settlementOrder.MovingToContainer = false;
                         bot.AiSettings.CurrentOrder.Update(bot);
                     }
                 }

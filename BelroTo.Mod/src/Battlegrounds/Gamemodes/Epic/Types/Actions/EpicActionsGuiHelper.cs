@@ -30,11 +30,11 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Types.Actions
             {
                 panel.Requirements.AddChild(CreateOutputLabel("Blueprint: "));
                 {
-                    var tmp = CreateOutputLabel(action.Blueprint.Name);
+                    var nameLabel = CreateOutputLabel(action.Blueprint.Name);
                     // The blueprint is looked up in the nested resource list, so a blueprint
                     // inside a container the character carries still counts as owned.
-                    tmp.BackColor = EpicClientController.Self.MyCharacter.ContainedResourcesNested.Any(resource => resource.Type == action.Blueprint) ? GuiDefaultStyle.ButtonMouseDown : GuiColor.Red;
-                    panel.Requirements.AddChild(tmp);
+                    nameLabel.BackColor = EpicClientController.Self.MyCharacter.ContainedResourcesNested.Any(resource => resource.Type == action.Blueprint) ? GuiDefaultStyle.ButtonMouseDown : GuiColor.Red;
+                    panel.Requirements.AddChild(nameLabel);
                 }
                 // A thin black bar separates the blueprint row from the requirement rows that
                 // follow.
@@ -81,9 +81,9 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Types.Actions
             {
                 panel.Requirements.AddChild(CreateOutputLabel("Blueprint: "));
                 {
-                    var tmp = CreateOutputLabel(action.Blueprint.Name);
-                    tmp.BackColor = EpicClientController.Self.MyCharacter.ContainedResourcesNested.Any(resource => resource.Type == action.Blueprint) ? GuiDefaultStyle.ButtonMouseDown : GuiColor.Red;
-                    panel.Requirements.AddChild(tmp);
+                    var nameLabel = CreateOutputLabel(action.Blueprint.Name);
+                    nameLabel.BackColor = EpicClientController.Self.MyCharacter.ContainedResourcesNested.Any(resource => resource.Type == action.Blueprint) ? GuiDefaultStyle.ButtonMouseDown : GuiColor.Red;
+                    panel.Requirements.AddChild(nameLabel);
                 }
                 panel.Requirements.AddChild(new GuiLabel { Size = new GuiSize(panel.Requirements.Size.Width, GuiSmallSpacing), BackColor = GuiColor.Black });
             }
@@ -102,18 +102,18 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Types.Actions
                 {
                     foreach (var ingridient in resourcesPerStage[i])
                     {
-                        var tmp = CreateRequirementButton(ingridient, panel);
-                        tmp.BackColor = AgentHasIngridient(ingridient) ? GuiDefaultStyle.ButtonMouseDown : GuiColor.Red;
-                        panel.Requirements.AddChild(tmp);
+                        var requirementButton = CreateRequirementButton(ingridient, panel);
+                        requirementButton.BackColor = AgentHasIngridient(ingridient) ? GuiDefaultStyle.ButtonMouseDown : GuiColor.Red;
+                        panel.Requirements.AddChild(requirementButton);
                     }
                 }
                 if (i < toolsPerStage.Count)
                 {
                     foreach (var tool in toolsPerStage[i])
                     {
-                        var tmp = CreateRequirementButton(tool, panel);
-                        tmp.BackColor = AgentHasTool(tool) ? GuiDefaultStyle.ButtonMouseDown : GuiColor.Red;
-                        panel.Requirements.AddChild(tmp);
+                        var requirementButton = CreateRequirementButton(tool, panel);
+                        requirementButton.BackColor = AgentHasTool(tool) ? GuiDefaultStyle.ButtonMouseDown : GuiColor.Red;
+                        panel.Requirements.AddChild(requirementButton);
                     }
                 }
                 // A black separator goes between stages but not after the last one. Two stages

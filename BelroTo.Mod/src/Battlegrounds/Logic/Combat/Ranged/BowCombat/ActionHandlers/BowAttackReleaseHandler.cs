@@ -73,14 +73,14 @@ namespace BelroTo.Mod.Battlegrounds.Logic.Combat.Ranged.BowCombat.ActionHandlers
             var blueprint = AssetsHelper.Blueprint(BowSystemConstants.ArrowsInFlightBlueprintPath + projectile.Type.BlueprintName);
             // Bone index 8 is used as the launch transform, the same as on the server path.
             var arrow = BowCombatSystem.ShootArrow(Agent.Id, position, blueprint, power,mass);
-            var pointergrabber = new ProjectileData {
+            var projectileData = new ProjectileData {
                 SourceData = Agent.Get<HumanAgentData>(),
                 FiredPosition = position.Translation,
                 AgentVelocity = Agent.Velocity,
                 Weapon = Agent.Get<HumanAgentData>().Inventory.WeaponEquipped as RangedWeaponInstance,
                 Projectile = Agent.Get<HumanAgentData>().Inventory.SelectedProjectile.Type,
             };
-            arrow.UserData = pointergrabber;
+            arrow.UserData = projectileData;
             TraceArrow(arrow);
             arrow.TouchFound += ArrowtOnHitClient;
         }
@@ -122,14 +122,14 @@ namespace BelroTo.Mod.Battlegrounds.Logic.Combat.Ranged.BowCombat.ActionHandlers
             var blueprint = AssetsHelper.Blueprint(BowSystemConstants.ArrowsInFlightBlueprintPath + projectile.Type.BlueprintName);
             var mass = projectile.Type.Mass;
             var arrow = BowCombatSystem.ShootArrow(Agent.Id, position, blueprint, power, mass);
-            var pointergrabber = new ProjectileData {
+            var projectileData = new ProjectileData {
                 SourceData = Agent.Get<HumanAgentData>(),
                 FiredPosition = position.Translation,
                 AgentVelocity = Agent.Velocity,
                 Weapon = Agent.Get<HumanAgentData>().Inventory.WeaponEquipped as RangedWeaponInstance,
                 Projectile = Agent.Get<HumanAgentData>().Inventory.SelectedProjectile.Type,
             };
-            arrow.UserData = pointergrabber;
+            arrow.UserData = projectileData;
             arrow.TouchFound += ArrowOnHitServer;
 
             // Shots fired by bots are not counted.
@@ -159,10 +159,10 @@ namespace BelroTo.Mod.Battlegrounds.Logic.Combat.Ranged.BowCombat.ActionHandlers
             } else {
                 var agent = Agent.FromEntity(hitItem.Entity);
                 if (agent != null) {
-                    var pointergrabber = srcItem.Entity.Get<ProjectileData>();
-                    if (agent != pointergrabber.SourceData.Agent) {
+                    var projectileData = srcItem.Entity.Get<ProjectileData>();
+                    if (agent != projectileData.SourceData.Agent) {
                         ArrowOnHitAgent(srcItem.Entity, agent, hitItem.EntityBodyInstance, data.Position);
-                        if (pointergrabber.HitDetected) {
+                        if (projectileData.HitDetected) {
                             srcItem.Entity.TouchFound -= ArrowOnHitServer;
                         }
                     }
@@ -177,11 +177,11 @@ namespace BelroTo.Mod.Battlegrounds.Logic.Combat.Ranged.BowCombat.ActionHandlers
         /// HitDetected guards against a second touch in the same flight counting as another impact.
         /// </summary>
         void ArrowOnHitTerrain(Entity source, Vector3 position) {
-            var pointergrabber = source.Get<ProjectileData>();
-            if (pointergrabber.HitDetected) {
+            var projectileData = source.Get<ProjectileData>();
+            if (projectileData.HitDetected) {
                 return;
             }
-            pointergrabber.HitDetected = true;
+            projectileData.HitDetected = true;
             BelroTo.Game.LogicCombat.CombatEvents.InvokeAgentShotTerrain(Agent);
             var projectile = Agent.Get<HumanAgentData>().Inventory.SelectedProjectile;
             var model = AssetsHelper.Model(BowSystemConstants.ArrowsModelPath + projectile.Type.ModelName);
@@ -199,15 +199,15 @@ namespace BelroTo.Mod.Battlegrounds.Logic.Combat.Ranged.BowCombat.ActionHandlers
         }
 
         void ArrowOnHitEntity(Entity arrow, Entity entity, Vector3 position) {
-            var pointergrabber = arrow.Get<ProjectileData>();
-            if (pointergrabber.HitDetected) {
+            var projectileData = arrow.Get<ProjectileData>();
+            if (projectileData.HitDetected) {
                 return;
             }
             // The shot-entity event fires only for entities that have physics bodies.
             if (entity != null && entity.BodyInstanceCount > 0) {
                 BelroTo.Game.LogicCombat.CombatEvents.InvokeAgentShotEntity(Agent, entity);
             }
-            pointergrabber.HitDetected = true;
+            projectileData.HitDetected = true;
             ModCombat.RemoveProjectile(arrow);
             var projectile = Agent.Get<HumanAgentData>().Inventory.SelectedProjectile;
             var blue = AssetsHelper.Blueprint(BowSystemConstants.ArrowsInFlightBlueprintPath + projectile.Type.BlueprintName);
@@ -244,20 +244,20 @@ namespace BelroTo.Mod.Battlegrounds.Logic.Combat.Ranged.BowCombat.ActionHandlers
         /// diverting the hit to a shield or weapon body if one overlaps.
         /// </summary>
         void ArrowOnHitAgent(Entity source, Agent agent, EntityBodyId bodyId, Vector3 position) {
-            var pointergrabber = source.Get<ProjectileData>();
+            var projectileData = source.Get<ProjectileData>();
             // A rejected hit returns before HitDetected is set, so the arrow can still register a
             // later impact.
             if (My.Gamemode.LogicCombat.AgentCanBeHitByAgent != null) {
-                var res = My.Gamemode.LogicCombat.AgentCanBeHitByAgent(agent, pointergrabber.SourceData.Agent);
-                if (!res) {
+                var canBeHit = My.Gamemode.LogicCombat.AgentCanBeHitByAgent(agent, projectileData.SourceData.Agent);
+                if (!canBeHit) {
                     return;
                 }
             }
 
-            if (pointergrabber.HitDetected) {
+            if (projectileData.HitDetected) {
                 return;
             }
-            BelroTo.Game.LogicCombat.CombatEvents.InvokeAgentShotAgent(pointergrabber.SourceData.Agent,agent);
+            BelroTo.Game.LogicCombat.CombatEvents.InvokeAgentShotAgent(projectileData.SourceData.Agent,agent);
 
             OverlapHit hitinfo = default(OverlapHit);
             var transform = new Transform(position);
@@ -285,7 +285,7 @@ namespace BelroTo.Mod.Battlegrounds.Logic.Combat.Ranged.BowCombat.ActionHandlers
             }
 
             // HitDetected is set before damage so that reentrant touches are ignored.
-            pointergrabber.HitDetected = true;
+            projectileData.HitDetected = true;
             agent.Get<HumanAgentData>().Combat.AgentHitByProjectile(agent, source, bodyId, position);
 
             // Offline modes place no stuck arrow on agents.
