@@ -205,21 +205,19 @@ namespace BelroTo.Mod.Trail
                         return;
                     }
 
-                    // Despite the names, `a` holds the best length so far and `length` holds the
-                    // best angle.
-                    float length = float.MaxValue;
-                    float a = float.MaxValue;
+                    float bestAngle = float.MaxValue;
+                    float bestLength = float.MaxValue;
                     for (float angle = 0; angle < 2 * Math.PI; angle += 0.015f)
                     {
                         p1.a = angle;
-                        float tmp = p1.CalculateJointControlPoint(this._points[indexTo]);
-                        if (tmp < a)
+                        float candidateLength = p1.CalculateJointControlPoint(this._points[indexTo]);
+                        if (candidateLength < bestLength)
                         {
-                            a = tmp;
-                            length = p1.a;
+                            bestLength = candidateLength;
+                            bestAngle = p1.a;
                         }
                     }
-                    p1.a = length;
+                    p1.a = bestAngle;
                     this._points[i].Recalculate(this._points[indexTo]);
                 }
             }
