@@ -162,10 +162,10 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Client.GUI.Panels
                 };
             ActionsLayout.AddChild(ingridientsLabel);
 
-            // Despite the name, this maps each required type id to the total quantity already in
+            // This maps each required type id to the total quantity already in
             // the site container, summing all entries of that type regardless of quality.
             // ToDictionary throws if a stage lists the same type twice.
-            var playerContents =
+            var containerContents =
                 _requiredResources.ToDictionary(
                     entry => entry.Type.Id,
                     entry => ContainersContentPanel.Contents.ContainedResources.Sum(epicResource => epicResource.Type == entry.Type ? epicResource.Quantity : 0));
@@ -177,8 +177,8 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Client.GUI.Panels
                     {
                         Size = new GuiSize(20, 3),
                         TextSize = 3,
-                        Text = $"{requiredResource.Type.Name}{GetResourceQuantityLabel(requiredResource, playerContents)}",
-                        BackColor = IsResourceFilled(requiredResource, playerContents) ? GuiColor.Green : GuiColor.Red,
+                        Text = $"{requiredResource.Type.Name}{GetResourceQuantityLabel(requiredResource, containerContents)}",
+                        BackColor = IsResourceFilled(requiredResource, containerContents) ? GuiColor.Green : GuiColor.Red,
                         VerticalAlignment = GuiVerticalAlignment.Top
                     };
                 ActionsLayout.AddChild(resourceRequirement);
@@ -279,28 +279,28 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Client.GUI.Panels
         {
             toTransfer = new EpicResource(resource.Type, resource.Quality, amount);
 
-            var constructionContainerContents =
+            var requiredQuantities =
                 _requiredResources.ToDictionary(
                     res => res.Type.Id,
                     res => res.Quantity);
 
-            var playerContents =
+            var containerContents =
                 _requiredResources.ToDictionary(
                     entry => entry.Type.Id,
                     entry => ContainersContentPanel.Contents.ContainedResources.Sum(epicResource => epicResource.Type == entry.Type ? epicResource.Quantity : 0));
 
             // Both dictionaries are built from the same required list, so their keys always match
             // and this branch never succeeds; the second branch does the work.
-            if (constructionContainerContents.ContainsKey(resource.Type.Id) &&
-                !playerContents.ContainsKey(resource.Type.Id))
+            if (requiredQuantities.ContainsKey(resource.Type.Id) &&
+                !containerContents.ContainsKey(resource.Type.Id))
             {
                 return true;
             }
-            else if (constructionContainerContents.TryGetValue(resource.Type.Id, out var constructionContentsCount) &&
-                playerContents.TryGetValue(resource.Type.Id, out var playerContentsCount))
+            else if (requiredQuantities.TryGetValue(resource.Type.Id, out var requiredCount) &&
+                containerContents.TryGetValue(resource.Type.Id, out var placedCount))
             {
-                toTransfer.Quantity = Math.Min(toTransfer.Quantity, constructionContentsCount - playerContentsCount);
-                return constructionContentsCount > playerContentsCount;
+                toTransfer.Quantity = Math.Min(toTransfer.Quantity, requiredCount - placedCount);
+                return requiredCount > placedCount;
             }
 
             return false;
@@ -312,12 +312,12 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Client.GUI.Panels
         /// </summary>
         private bool CanBeStarted()
         {
-            var constructionContainerContents =
+            var requiredQuantities =
                 _requiredResources.ToDictionary(
                     res => res.Type.Id,
                     res => res.Quantity);
 
-            var playerContents =
+            var containerContents =
                 _requiredResources.ToDictionary(
                     entry => entry.Type.Id,
                     entry => ContainersContentPanel.Contents.ContainedResources.Sum(epicResource => epicResource.Type == entry.Type ? epicResource.Quantity : 0));
@@ -326,8 +326,8 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Client.GUI.Panels
 
             foreach (var required in _requiredResources)
             {
-                if (!constructionContainerContents.TryGetValue(required.Type.Id, out var requiredQuantity) ||
-                    !playerContents.TryGetValue(required.Type.Id, out var ingredient) || ingredient < requiredQuantity)
+                if (!requiredQuantities.TryGetValue(required.Type.Id, out var requiredQuantity) ||
+                    !containerContents.TryGetValue(required.Type.Id, out var placedQuantity) || placedQuantity < requiredQuantity)
                 {
                     resourcesFilled = false;
                     break;
