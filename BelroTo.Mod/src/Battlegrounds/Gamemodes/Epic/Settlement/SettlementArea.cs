@@ -312,11 +312,11 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Settlement
         {
             foreach (var p in Points)
             {
-                var b = p as AreaBorder.BorderPoint;
-                Helper.ShowArrowAtPoint(b.GetGroundTransform(), 0, 100);
-                DebugMessage.List(b.c);
+                var borderPoint = p as AreaBorder.BorderPoint;
+                Helper.ShowArrowAtPoint(borderPoint.GetGroundTransform(), 0, 100);
+                DebugMessage.List(borderPoint.c);
 
-                Helper.ShowArrowAtPoint("a" + b.GetHashCode(), GeomHelper.ToGround(b.c.XYY), 0, 40);
+                Helper.ShowArrowAtPoint("a" + borderPoint.GetHashCode(), GeomHelper.ToGround(borderPoint.c.XYY), 0, 40);
             }
         }
 
@@ -357,13 +357,13 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Settlement
 
             // The hidden-point flags line up one to one with the polygon vertices built in
             // CalculatePolygon.
-            var b = MarkersHelper.CreateBorderMarker<Entity>(Polygon, BorderColor, BorderHeight, BorderSize, BorderUV, true, this.HiddenPoints, 500);
+            var borderEntity = MarkersHelper.CreateBorderMarker<Entity>(Polygon, BorderColor, BorderHeight, BorderSize, BorderUV, true, this.HiddenPoints, 500);
             if (BorderMaterial != null)
             {
-                b.GetModelInstanceModel(0).SetMaterial(0, 0, BorderMaterial);
+                borderEntity.GetModelInstanceModel(0).SetMaterial(0, 0, BorderMaterial);
             }
 
-            return b;
+            return borderEntity;
         }
 
         public Mesh CreateBorderMesh()

@@ -20,26 +20,26 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Types.SettingUp
             Game.Message("EpicTypesClasses Load");
 
             EpicTypesClasses classes = new EpicTypesClasses();
-            JObject o = JObject.Parse(File.ReadAllText(filename));
+            JObject root = JObject.Parse(File.ReadAllText(filename));
 
             // Groups load first because items, props and entries resolve group names through
             // TypeByName during their own parsing.
-            FillGroups(classes, o["Groups"]);
-            FillItems(classes, o["Items"]);
+            FillGroups(classes, root["Groups"]);
+            FillItems(classes, root["Items"]);
             if(loadItemsOnly)
                 return classes;
-            FillProps(classes, o["Props"]);
-            FillYields(classes, o["Yields"]);
-            classes.Biomes = o["Biomes"].ToObject<List<EpicBiome>>();
+            FillProps(classes, root["Props"]);
+            FillYields(classes, root["Yields"]);
+            classes.Biomes = root["Biomes"].ToObject<List<EpicBiome>>();
             // Resources and the actions that reference them are not read when offline, so those
             // lists stay empty.
             if(EpicCreateMap.Offline)
                 return classes;
-            FillResources(classes, o["Resources"]);
+            FillResources(classes, root["Resources"]);
 
-            FillHarvestingActions(classes, o["HarvestingActions"]);
-            FillCraftingActions(classes, o["CraftingActions"]);
-            FillBuildingActions(classes, o["BuildingActions"]);
+            FillHarvestingActions(classes, root["HarvestingActions"]);
+            FillCraftingActions(classes, root["CraftingActions"]);
+            FillBuildingActions(classes, root["BuildingActions"]);
             return classes;
         }
 
@@ -61,14 +61,14 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Types.SettingUp
             // the whole load fails.
             foreach(var item in token)
             {
-                GroupType it = EpicTypesClasses.TypeByName<GroupType>(item["MachineName"].ToString());
+                GroupType group = EpicTypesClasses.TypeByName<GroupType>(item["MachineName"].ToString());
                 foreach(var i in item["Groups"])
                 {
-                    GroupType o = EpicTypesClasses.TypeByName<GroupType>(i.ToString());
-                    it.Groups.Add(o);
+                    GroupType parent = EpicTypesClasses.TypeByName<GroupType>(i.ToString());
+                    group.Groups.Add(parent);
                     // The link runs both ways: the child lists its parent in Groups, and the
                     // parent lists the child in TypesInGroup.
-                    o.TypesInGroup.Add(it);
+                    parent.TypesInGroup.Add(group);
                 }
             }
 
