@@ -416,15 +416,15 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Entities
         /// </summary>
         public void SavePositionToDb(bool sync = false)
         {
-            var ab = Tuple.Create(Id, PositionOrigin);
+            var idAndPosition = Tuple.Create(Id, PositionOrigin);
 
             if (sync)
             {
-                My.Gamemode.MasterServer.PostSync("api/characters/UpdatePosition", JsonConvert.SerializeObject(ab));
+                My.Gamemode.MasterServer.PostSync("api/characters/UpdatePosition", JsonConvert.SerializeObject(idAndPosition));
                 return;
             }
 
-            My.Gamemode.MasterServer.SerializeAndPost("api/characters/UpdatePosition", ab);
+            My.Gamemode.MasterServer.SerializeAndPost("api/characters/UpdatePosition", idAndPosition);
         }
 
         public void AddStandardInventory()

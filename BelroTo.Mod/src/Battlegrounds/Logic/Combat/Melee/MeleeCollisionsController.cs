@@ -40,21 +40,21 @@ namespace BelroTo.Mod.Battlegrounds.Logic.Combat.Melee
                 // The weapon shape is placed at the blade's effective length along the hand's
                 // forward axis and turned 180° about up. The old and new poses must use the same
                 // offset for the sweep vector to be valid.
-                var q = tr.ReplaceTranslation(tr.Translation + tr.Forward * efLength)
+                var weaponPose = tr.ReplaceTranslation(tr.Translation + tr.Forward * efLength)
                     .RotateUp(MathHelper.Rad180Degrees);
 
-                var v = newTr.ReplaceTranslation(newTr.Translation + newTr.Forward * efLength)
-                                .RotateUp(MathHelper.Rad180Degrees).Translation - q.Translation;
+                var sweep = newTr.ReplaceTranslation(newTr.Translation + newTr.Forward * efLength)
+                                .RotateUp(MathHelper.Rad180Degrees).Translation - weaponPose.Translation;
 
                 // With no motion a sweep has no direction, so a static overlap test is used
                 // instead.
-                if (v != Vector3.Zero)
+                if (sweep != Vector3.Zero)
                 {
                     SweepHit sweepHit = default;
                     // The filter's id is agent.Id + 1, matching the id horses register their
                     // bodies with. This likely keeps the swinging agent's own bodies out of the
                     // query.
-                    if (World.Scene.Sweep(weaponShape, q, v,
+                    if (World.Scene.Sweep(weaponShape, weaponPose, sweep,
                         SweepFlags.Static | SweepFlags.Anything,
                         PhysicsHelper.GetQueryFilter(PhysicsObjectFlags.Dynamic | PhysicsObjectFlags.Static |
                                                      PhysicsObjectFlags.Terrain | PhysicsObjectFlags.Weapon |
@@ -122,7 +122,7 @@ namespace BelroTo.Mod.Battlegrounds.Logic.Combat.Melee
                 else
                 {
                     OverlapHit overlapHit = default;
-                    if (World.Scene.Overlap(weaponShape, q, OverlapFlags.Objects,
+                    if (World.Scene.Overlap(weaponShape, weaponPose, OverlapFlags.Objects,
                         PhysicsHelper.GetQueryFilter(PhysicsObjectFlags.All, PhysicsQueryFlags.None,
                             (uint) (agent.Id + 1)), ref overlapHit))
                     {
@@ -148,15 +148,15 @@ namespace BelroTo.Mod.Battlegrounds.Logic.Combat.Melee
                             // in as the hit position.
                             agent.Get<HumanAgentData>().Combat.Hit =
                                 new Tuple<Agent, Bones, bool, Vector3>(target, AgentEntityData.GetBone(bodyId),
-                                    AgentEntityData.IsHitbox(bodyId), q.Translation);
+                                    AgentEntityData.IsHitbox(bodyId), weaponPose.Translation);
                         }
                         else if (overlapHit.Entity != null)
                         {
                             agent.Get<HumanAgentData>().Combat.AgentOnHitEntity(agent,
-                                overlapHit.Entity, q.Translation);
+                                overlapHit.Entity, weaponPose.Translation);
                         }
                         else
-                            agent.Get<HumanAgentData>().Combat.AgentOnHitTerrain(agent, q.Translation);
+                            agent.Get<HumanAgentData>().Combat.AgentOnHitTerrain(agent, weaponPose.Translation);
                     }
                 }
             }
