@@ -16,7 +16,6 @@ namespace BelroTo.Mod
     {
     }
 
-    // issue #350
     public bool IsRewardableAction(global::BelroTo.Sdk.Internals.Agent agent1, global::BelroTo.Sdk.Internals.Agent agent2)
     {
       // Return false if one is on an allied team, else true.

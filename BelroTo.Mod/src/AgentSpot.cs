@@ -62,7 +62,6 @@ namespace BelroTo.Mod
       if (Network.IsServer)
       {
         SetAgentPosition();
-        //issue #223
         BelroTo.Game.LogicCarryAgents.SendMount.SendToInitializedClientsExcludeServer(
           Child.Id
           , Parent.Id
@@ -111,7 +110,6 @@ namespace BelroTo.Mod
       var b = Parent.Id;
       Engine.Log(LogType.Normal, "Child id " + a);
       Engine.Log(LogType.Normal, "ParentId " + b);
-      // issue #204
       BelroTo.Game.LogicCarryAgents.SendMount.SendToClient(player
       , a
       , b
