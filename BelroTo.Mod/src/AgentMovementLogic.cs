@@ -35,48 +35,48 @@ namespace BelroTo.Mod
 			{
 				return;
 			}
-			Vector3 vector = agent.LookDir;
-			vector.Z = 0f;
-			vector = vector.Normalize();
-			float num = GeomHelper.Get2DAngleInDegrees(agent.MovementDir.XY);
-			float num2 = GeomHelper.Get2DAngleInDegrees(vector.XY);
-			float absoluteAngleDifference = GeomHelper.GetAbsoluteAngleDifference(num, num2);
-			float num3 = this.RotationAcceleration * time * rotationSpeed;
+			Vector3 lookDir = agent.LookDir;
+			lookDir.Z = 0f;
+			lookDir = lookDir.Normalize();
+			float movementAngle = GeomHelper.Get2DAngleInDegrees(agent.MovementDir.XY);
+			float lookAngle = GeomHelper.Get2DAngleInDegrees(lookDir.XY);
+			float absoluteAngleDifference = GeomHelper.GetAbsoluteAngleDifference(movementAngle, lookAngle);
+			float rotationSpeedStep = this.RotationAcceleration * time * rotationSpeed;
 			// Stopping distance at the current turn rate: v^2 / (RotationAcceleration /
 			// RotationSpeed). With defaults, 360 deg/s gives 360*360/20000 = 6.48 degrees.
-			float num4 = this._currentRotationSpeed * this._currentRotationSpeed / (this.RotationAcceleration / rotationSpeed);
-			bool flag = Math.Abs(absoluteAngleDifference) < num4;
+			float stoppingAngle = this._currentRotationSpeed * this._currentRotationSpeed / (this.RotationAcceleration / rotationSpeed);
+			bool withinStoppingAngle = Math.Abs(absoluteAngleDifference) < stoppingAngle;
 			// True when the target lies on the opposite side from the current turn, so the turn
 			// rate must reverse.
-			bool flag2 = (absoluteAngleDifference > 0f) ^ (this._currentRotationSpeed > 0f);
+			bool mustReverse = (absoluteAngleDifference > 0f) ^ (this._currentRotationSpeed > 0f);
 			// Changes the turn rate only when far from the target (stopping distance under 70% of
 			// the gap), already inside stopping distance, or turning the wrong way.
-			if (((absoluteAngleDifference != 0f && num4 / Math.Abs(absoluteAngleDifference) < 0.7) || flag) || flag2)
+			if (((absoluteAngleDifference != 0f && stoppingAngle / Math.Abs(absoluteAngleDifference) < 0.7) || withinStoppingAngle) || mustReverse)
 			{
-				if ((flag || flag2) ^ (this._currentRotationSpeed > 0f))
+				if ((withinStoppingAngle || mustReverse) ^ (this._currentRotationSpeed > 0f))
 				{
-					this._currentRotationSpeed = Math.Min(this.RotationSpeedLimit, this._currentRotationSpeed + num3);
+					this._currentRotationSpeed = Math.Min(this.RotationSpeedLimit, this._currentRotationSpeed + rotationSpeedStep);
 				}
 				else
 				{
-					this._currentRotationSpeed = Math.Max(-this.RotationSpeedLimit, this._currentRotationSpeed - num3);
+					this._currentRotationSpeed = Math.Max(-this.RotationSpeedLimit, this._currentRotationSpeed - rotationSpeedStep);
 				}
 			}
 			// If this tick's change now overshoots the braking distance, the rate is reset to
 			// sqrt(gap * acceleration), the speed that can still stop at the target.
-			if (this._currentRotationSpeed * this._currentRotationSpeed / (this.RotationAcceleration / rotationSpeed) > Math.Abs(absoluteAngleDifference) && num4 < Math.Abs(absoluteAngleDifference))
+			if (this._currentRotationSpeed * this._currentRotationSpeed / (this.RotationAcceleration / rotationSpeed) > Math.Abs(absoluteAngleDifference) && stoppingAngle < Math.Abs(absoluteAngleDifference))
 			{
 				this._currentRotationSpeed = ((this._currentRotationSpeed > 0f) ? 1 : -1) * Mathf.Sqrt(Math.Abs(absoluteAngleDifference * this.RotationAcceleration));
 			}
 			// Snaps to the target and clears the turn rate once this tick would reach it at a low
 			// rate, so the direction does not jitter around the target.
-			if (Math.Abs(absoluteAngleDifference) <= Math.Abs(this._currentRotationSpeed * time) && Math.Abs(this._currentRotationSpeed) < num3)
+			if (Math.Abs(absoluteAngleDifference) <= Math.Abs(this._currentRotationSpeed * time) && Math.Abs(this._currentRotationSpeed) < rotationSpeedStep)
 			{
 				this._currentRotationSpeed = 0f;
-				agent.MovementDir = vector;
+				agent.MovementDir = lookDir;
 				return;
 			}
-			agent.MovementDir = new Vector3(GeomHelper.Get2DVectorByAngleInDegrees(num + this._currentRotationSpeed * time), 0f).Normalize();
+			agent.MovementDir = new Vector3(GeomHelper.Get2DVectorByAngleInDegrees(movementAngle + this._currentRotationSpeed * time), 0f).Normalize();
 		}
 
 		/// <summary>
@@ -84,13 +84,13 @@ namespace BelroTo.Mod
 		/// </summary>
 		private void UpdateDirectionLinear(Agent agent, float time)
 		{
-			Vector3 vector = agent.LookDir;
-			vector.Z = 0f;
-			vector = vector.Normalize();
-			float num = GeomHelper.Get2DAngleInDegrees(agent.MovementDir.XY);
-			float num2 = GeomHelper.Get2DAngleInDegrees(vector.XY);
-			float absoluteAngleDifference = GeomHelper.GetAbsoluteAngleDifference(num, num2);
-			agent.MovementDir = vector;
+			Vector3 lookDir = agent.LookDir;
+			lookDir.Z = 0f;
+			lookDir = lookDir.Normalize();
+			float movementAngle = GeomHelper.Get2DAngleInDegrees(agent.MovementDir.XY);
+			float lookAngle = GeomHelper.Get2DAngleInDegrees(lookDir.XY);
+			float absoluteAngleDifference = GeomHelper.GetAbsoluteAngleDifference(movementAngle, lookAngle);
+			agent.MovementDir = lookDir;
 		}
 
 		/// <summary>
@@ -127,142 +127,142 @@ namespace BelroTo.Mod
 				}
 			}
 			Vector3 velocity = agent.Velocity;
-			float num = velocity.XY.Length();
+			float groundSpeed = velocity.XY.Length();
 			// Friction weight drops as ground speed rises, never below 0.3. At 1 m/s it is 1 -
 			// 1/6, about 0.83.
-			float num2 = Math.Max(0.3f, 1f - Mathf.Pow(num, 0.7f) / 6f);
-			Vector3 vector = agent.Velocity;
+			float frictionWeight = Math.Max(0.3f, 1f - Mathf.Pow(groundSpeed, 0.7f) / 6f);
+			Vector3 newVelocity = agent.Velocity;
 			// Damping removed this tick; added back into the acceleration budget below so damping
 			// does not slow the approach to the target speed.
-			float num3 = num * _dampingCoeff * time * num2 * 0.5f;
-			vector -= new Vector3(vector.XY * _dampingCoeff * time * num2 * 0.5f, 0f);
-			bool flag = false;
-			Vector3 vector2;
+			float dampingLoss = groundSpeed * _dampingCoeff * time * frictionWeight * 0.5f;
+			newVelocity -= new Vector3(newVelocity.XY * _dampingCoeff * time * frictionWeight * 0.5f, 0f);
+			bool sprinting = false;
+			Vector3 moveAccel;
 			if ((controlFlags & AgentControlFlags.MoveForward) == AgentControlFlags.MoveForward)
 			{
 				if ((controlFlags & AgentControlFlags.Sprint) == AgentControlFlags.Sprint)
 				{
-					flag = true;
-					vector2 = _moveFwdSprintAccel;
+					sprinting = true;
+					moveAccel = _moveFwdSprintAccel;
 				}
 				else if ((controlFlags & AgentControlFlags.MoveRight) == AgentControlFlags.MoveRight)
 				{
-					vector2 = _moveFwdRightAccel;
+					moveAccel = _moveFwdRightAccel;
 				}
 				else if ((controlFlags & AgentControlFlags.MoveLeft) == AgentControlFlags.MoveLeft)
 				{
-					vector2 = _moveFwdLeftAccel;
+					moveAccel = _moveFwdLeftAccel;
 				}
 				else
 				{
-					vector2 = _moveFwdAccel;
+					moveAccel = _moveFwdAccel;
 				}
 			}
 			else if ((controlFlags & AgentControlFlags.MoveBackward) == AgentControlFlags.MoveBackward)
 			{
 				if ((controlFlags & AgentControlFlags.MoveRight) == AgentControlFlags.MoveRight)
 				{
-					vector2 = _moveBackRightAccel;
+					moveAccel = _moveBackRightAccel;
 				}
 				else if ((controlFlags & AgentControlFlags.MoveLeft) == AgentControlFlags.MoveLeft)
 				{
-					vector2 = _moveBackLeftAccel;
+					moveAccel = _moveBackLeftAccel;
 				}
 				else
 				{
-					vector2 = _moveBackAccel;
+					moveAccel = _moveBackAccel;
 				}
 			}
 			else if ((controlFlags & AgentControlFlags.Walk) == AgentControlFlags.Walk)
 			{
 				if ((controlFlags & AgentControlFlags.MoveRight) == AgentControlFlags.MoveRight)
 				{
-					vector2 = _moveFwdRightAccel / 2f;
+					moveAccel = _moveFwdRightAccel / 2f;
 				}
 				else if ((controlFlags & AgentControlFlags.MoveLeft) == AgentControlFlags.MoveLeft)
 				{
-					vector2 = _moveFwdLeftAccel / 2f;
+					moveAccel = _moveFwdLeftAccel / 2f;
 				}
 				else
 				{
-					vector2 = _moveFwdAccel / 2f;
+					moveAccel = _moveFwdAccel / 2f;
 				}
 			}
 			else if ((controlFlags & AgentControlFlags.MoveRight) == AgentControlFlags.MoveRight)
 			{
-				vector2 = _moveRightAccel;
+				moveAccel = _moveRightAccel;
 			}
 			else if ((controlFlags & AgentControlFlags.MoveLeft) == AgentControlFlags.MoveLeft)
 			{
-				vector2 = _moveLeftAccel;
+				moveAccel = _moveLeftAccel;
 			}
 			else
 			{
-				vector2 = Vector3.Zero;
+				moveAccel = Vector3.Zero;
 			}
-			Vector2 vector3;
-			float num4;
-			Vector2 xy;
+			Vector2 jumpTargetXY;
+			float jumpHeightScale;
+			Vector2 jumpSteer;
 			// Jumps are allowed at most once per 2 seconds of engine time.
 			if ((controlFlags & AgentControlFlags.Jump) == AgentControlFlags.Jump && Engine.Time - AgentExtension.Get<HumanAgentData>(agent).LastJumped > (double)2f)
 			{
-				velocity = agent.Position.Rotation.Parent(vector2);
-				vector3 = velocity.XY * this.MovementSpeed;
-				num4 = Mathf.Sqrt(this.JumpHeightMultiplier);
-				Vector2 xy2 = vector3;
+				velocity = agent.Position.Rotation.Parent(moveAccel);
+				jumpTargetXY = velocity.XY * this.MovementSpeed;
+				jumpHeightScale = Mathf.Sqrt(this.JumpHeightMultiplier);
+				Vector2 xy2 = jumpTargetXY;
 				velocity = agent.Velocity;
-				xy = xy2 - velocity.XY;
+				jumpSteer = xy2 - velocity.XY;
 				Agent agent2 = agent;
-				Vector2 vector4;
+				Vector2 jumpVelocityXY;
 				// Steers horizontal velocity at most 1 unit toward the intended move, or takes it
 				// fully when within 1. Vertical speed is 3 * sqrt(JumpHeightMultiplier).
-				if (!(xy.LengthSqr() < 1f))
+				if (!(jumpSteer.LengthSqr() < 1f))
 				{
 					velocity = agent.Velocity;
-					vector4 = velocity.XY + xy.Normalize();
+					jumpVelocityXY = velocity.XY + jumpSteer.Normalize();
 				}
 				else
 				{
-					vector4 = vector3;
+					jumpVelocityXY = jumpTargetXY;
 				}
-				agent2.Velocity = new Vector3(vector4, 3f * num4);
+				agent2.Velocity = new Vector3(jumpVelocityXY, 3f * jumpHeightScale);
 				AgentExtension.Get<HumanAgentData>(agent).LastJumped = Engine.Time;
 				return;
 			}
-			Vector3 vector5 = Vector3.Zero;
+			Vector3 targetVelocity = Vector3.Zero;
 			if ((controlFlags & AgentControlFlags.Walk) == AgentControlFlags.Walk)
 			{
-				vector5 = agent.Position.Rotation.Parent(vector2);
+				targetVelocity = agent.Position.Rotation.Parent(moveAccel);
 			}
 			else
 			{
-				vector5 = agent.Position.Rotation.Parent(vector2) * this.MovementSpeed;
+				targetVelocity = agent.Position.Rotation.Parent(moveAccel) * this.MovementSpeed;
 			}
-			velocity = vector5 - vector;
+			velocity = targetVelocity - newVelocity;
 			Vector2 moveDelta = velocity.XY;
-			float num5 = moveDelta.Length();
-			Vector2 xy3 = vector5.XY;
-			float num6 = xy3.Length();
+			float moveDeltaLength = moveDelta.Length();
+			Vector2 xy = targetVelocity.XY;
+			float targetSpeed = xy.Length();
 			velocity = agent.Velocity;
-			xy3 = velocity.XY;
-			float num7 = num6 - xy3.Length();
-			xy3 = vector5.XY;
+			xy = velocity.XY;
+			float speedShortfall = targetSpeed - xy.Length();
+			xy = targetVelocity.XY;
 			velocity = agent.Velocity;
-			float num8 = xy3.Dot(velocity.XY);
-			xy3 = vector5.XY;
-			float num9 = xy3.Length();
+			float velocityDot = xy.Dot(velocity.XY);
+			xy = targetVelocity.XY;
+			float targetSpeedForAngle = xy.Length();
 			velocity = agent.Velocity;
-			xy3 = velocity.XY;
+			xy = velocity.XY;
 			// Angle between the intended and current horizontal velocity. It is NaN when either is
 			// zero, and that case counts as aligned.
-			float num10 = Mathf.Acos(num8 / (num9 * xy3.Length()));
-			float num11 = 1f;
+			float turnAngle = Mathf.Acos(velocityDot / (targetSpeedForAngle * xy.Length()));
+			float accelerationFactor = 1f;
 			// While sprinting near sprint speed, sprint_factor grows slowly while heading straight
 			// and shrinks when turning, always within 0.025 to 0.15, so sprint builds up over
 			// time.
-			if (flag && num7 < _sprintRunDiff)
+			if (sprinting && speedShortfall < _sprintRunDiff)
 			{
-				if (num10 < 6.5f * time || float.IsNaN(num10))
+				if (turnAngle < 6.5f * time || float.IsNaN(turnAngle))
 				{
 					this.sprint_factor = Mathf.Clamp(this.sprint_factor + 0.01f * time, 0.025f, 0.15f);
 				}
@@ -270,26 +270,26 @@ namespace BelroTo.Mod
 				{
 					this.sprint_factor = Mathf.Clamp(this.sprint_factor - 0.01f * time, 0.025f, 0.15f);
 				}
-				num11 = this.sprint_factor;
+				accelerationFactor = this.sprint_factor;
 			}
 			else
 			{
 				this.sprint_factor = Mathf.Clamp(this.sprint_factor - 0.1f * time, 0.025f, 0.15f);
 			}
-			float num12 = time * this.MovementAcceleration * 7.5f * num11 + num3;
+			float accelerationBudget = time * this.MovementAcceleration * 7.5f * accelerationFactor + dampingLoss;
 			// Reaches the target velocity outright when it lies within this tick's acceleration
 			// budget, so it does not overshoot.
-			if (num5 < num12)
+			if (moveDeltaLength < accelerationBudget)
 			{
-				vector = vector5;
+				newVelocity = targetVelocity;
 			}
 			else
 			{
-				vector += new Vector3(moveDelta.Normalize() * num12, 0f);
+				newVelocity += new Vector3(moveDelta.Normalize() * accelerationBudget, 0f);
 			}
 			// Downward speed on the ground is at least 5 to keep the agent pressed to slopes.
 			// Upward speed is kept.
-			agent.Velocity = new Vector3(vector.XY, (vector.Z > 0f) ? vector.Z : Math.Min(vector.Z, -5f));
+			agent.Velocity = new Vector3(newVelocity.XY, (newVelocity.Z > 0f) ? newVelocity.Z : Math.Min(newVelocity.Z, -5f));
 		}
 
 		public const float DEFAULT_ROTATION_SPEED = 360f;
