@@ -204,15 +204,13 @@ namespace BelroTo.Mod
 			float jumpHeightScale;
 			Vector2 jumpSteer;
 			// Jumps are allowed at most once per 2 seconds of engine time.
-			if ((controlFlags & AgentControlFlags.Jump) == AgentControlFlags.Jump && Engine.Time - AgentExtension.Get<HumanAgentData>(agent).LastJumped > (double)2f)
+			if ((controlFlags & AgentControlFlags.Jump) == AgentControlFlags.Jump && Engine.Time - AgentExtension.Get<HumanAgentData>(agent).LastJumped > 2f)
 			{
 				velocity = agent.Position.Rotation.Parent(moveAccel);
 				jumpTargetXY = velocity.XY * this.MovementSpeed;
 				jumpHeightScale = Mathf.Sqrt(this.JumpHeightMultiplier);
-				Vector2 xy2 = jumpTargetXY;
 				velocity = agent.Velocity;
-				jumpSteer = xy2 - velocity.XY;
-				Agent agent2 = agent;
+				jumpSteer = jumpTargetXY - velocity.XY;
 				Vector2 jumpVelocityXY;
 				// Steers horizontal velocity at most 1 unit toward the intended move, or takes it
 				// fully when within 1. Vertical speed is 3 * sqrt(JumpHeightMultiplier).
@@ -225,7 +223,7 @@ namespace BelroTo.Mod
 				{
 					jumpVelocityXY = jumpTargetXY;
 				}
-				agent2.Velocity = new Vector3(jumpVelocityXY, 3f * jumpHeightScale);
+				agent.Velocity = new Vector3(jumpVelocityXY, 3f * jumpHeightScale);
 				AgentExtension.Get<HumanAgentData>(agent).LastJumped = Engine.Time;
 				return;
 			}
