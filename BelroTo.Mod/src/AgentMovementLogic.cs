@@ -115,7 +115,7 @@ namespace BelroTo.Mod
 			// and skips input for this tick.
 			if (agent.IsOnGround && !AgentExtension.Get<HumanAgentData>(agent).WasOnGround)
 			{
-				if (this._timeSinceGrounded >= 0.5f)
+				if (this._timeSinceGrounded >= STUMBLE_TIME)
 				{
 					agent.Velocity /= 3f;
 					this._timeSinceGrounded = 0f;
