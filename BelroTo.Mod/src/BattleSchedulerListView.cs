@@ -74,14 +74,14 @@ namespace BelroTo.Mod
             ScheduleButton.Text = "+ NEW BATTLE ...";
             ScheduleButton.Font = Appearances.SongStd.Regular(20.0f);
             ScheduleButton.ForeColor = new Color(
-                (byte)byte.MaxValue,
-                (byte)byte.MaxValue,
-                (byte)byte.MaxValue,
-                (byte)byte.MaxValue
+                byte.MaxValue,
+                byte.MaxValue,
+                byte.MaxValue,
+                byte.MaxValue
             );
             ScheduleButton.TextSizing = TextSizing.AutoSize;
             ScheduleButton.TextAlign = Alignment.MiddleCenter;
-            Children.Add((Control)ScheduleButton);
+            Children.Add(ScheduleButton);
 
             Title = new Label();
             Title.Size = new Size(177.02f, 23f);
@@ -90,20 +90,20 @@ namespace BelroTo.Mod
             Title.Text = "BATTLE SCHEDULE";
             Title.Font = Appearances.SongStd.Regular(20.0f);
             Title.ForeColor = new Color(
-                (byte)byte.MaxValue,
-                (byte)byte.MaxValue,
-                (byte)byte.MaxValue,
-                (byte)byte.MaxValue
+                byte.MaxValue,
+                byte.MaxValue,
+                byte.MaxValue,
+                byte.MaxValue
             );
             Title.BackColor = new Color(
-                (byte)0,
-                (byte)byte.MaxValue,
-                (byte)byte.MaxValue,
-                (byte)byte.MaxValue
+                0,
+                byte.MaxValue,
+                byte.MaxValue,
+                byte.MaxValue
             );
             Title.TextSizing = TextSizing.AutoSize;
             Title.TextAlign = Alignment.MiddleLeft;
-            Children.Add((Control)Title);
+            Children.Add(Title);
 
             BattleNameLabel = new Label();
             BattleNameLabel.Size = new Size(161f, 23f);
@@ -112,20 +112,20 @@ namespace BelroTo.Mod
             BattleNameLabel.Text = "BATTLE";
             BattleNameLabel.Font = Appearances.SongStd.Regular(20.0f);
             BattleNameLabel.ForeColor = new Color(
-                (byte)byte.MaxValue,
-                (byte)byte.MaxValue,
-                (byte)byte.MaxValue,
-                (byte)byte.MaxValue
+                byte.MaxValue,
+                byte.MaxValue,
+                byte.MaxValue,
+                byte.MaxValue
             );
             BattleNameLabel.BackColor = new Color(
-                (byte)0,
-                (byte)byte.MaxValue,
-                (byte)byte.MaxValue,
-                (byte)byte.MaxValue
+                0,
+                byte.MaxValue,
+                byte.MaxValue,
+                byte.MaxValue
             );
             BattleNameLabel.TextSizing = TextSizing.AutoSize;
             BattleNameLabel.TextAlign = Alignment.TopLeft;
-            Children.Add((Control)BattleNameLabel);
+            Children.Add(BattleNameLabel);
 
             PlayersLabel = new Label();
             PlayersLabel.Size = new Size(90f, 23f);
@@ -134,20 +134,20 @@ namespace BelroTo.Mod
             PlayersLabel.Text = "PLAYERS";
             PlayersLabel.Font = Appearances.SongStd.Regular(20.0f);
             PlayersLabel.ForeColor = new Color(
-                (byte)byte.MaxValue,
-                (byte)byte.MaxValue,
-                (byte)byte.MaxValue,
-                (byte)byte.MaxValue
+                byte.MaxValue,
+                byte.MaxValue,
+                byte.MaxValue,
+                byte.MaxValue
             );
             PlayersLabel.BackColor = new Color(
-                (byte)0,
-                (byte)byte.MaxValue,
-                (byte)byte.MaxValue,
-                (byte)byte.MaxValue
+                0,
+                byte.MaxValue,
+                byte.MaxValue,
+                byte.MaxValue
             );
             PlayersLabel.TextSizing = TextSizing.AutoSize;
             PlayersLabel.TextAlign = Alignment.TopLeft;
-            Children.Add((Control)PlayersLabel);
+            Children.Add(PlayersLabel);
 
             MaxTroopsLabel = new Label();
             MaxTroopsLabel.Size = new Size(124.44f, 23f);
@@ -156,20 +156,20 @@ namespace BelroTo.Mod
             MaxTroopsLabel.Text = "MAX TROOPS";
             MaxTroopsLabel.Font = Appearances.SongStd.Regular(20.0f);
             MaxTroopsLabel.ForeColor = new Color(
-                (byte)byte.MaxValue,
-                (byte)byte.MaxValue,
-                (byte)byte.MaxValue,
-                (byte)byte.MaxValue
+                byte.MaxValue,
+                byte.MaxValue,
+                byte.MaxValue,
+                byte.MaxValue
             );
             MaxTroopsLabel.BackColor = new Color(
-                (byte)0,
-                (byte)byte.MaxValue,
-                (byte)byte.MaxValue,
-                (byte)byte.MaxValue
+                0,
+                byte.MaxValue,
+                byte.MaxValue,
+                byte.MaxValue
             );
             MaxTroopsLabel.TextSizing = TextSizing.AutoSize;
             MaxTroopsLabel.TextAlign = Alignment.TopLeft;
-            Children.Add((Control)MaxTroopsLabel);
+            Children.Add(MaxTroopsLabel);
 
             AttackTroopsLabel = new Label();
             AttackTroopsLabel.Size = new Size(37f, 23f);
@@ -178,20 +178,20 @@ namespace BelroTo.Mod
             AttackTroopsLabel.Text = "ATK";
             AttackTroopsLabel.Font = Appearances.SongStd.Regular(20.0f);
             AttackTroopsLabel.ForeColor = new Color(
-                (byte)byte.MaxValue,
-                (byte)byte.MaxValue,
-                (byte)byte.MaxValue,
-                (byte)byte.MaxValue
+                byte.MaxValue,
+                byte.MaxValue,
+                byte.MaxValue,
+                byte.MaxValue
             );
             AttackTroopsLabel.BackColor = new Color(
-                (byte)0,
-                (byte)byte.MaxValue,
-                (byte)byte.MaxValue,
-                (byte)byte.MaxValue
+                0,
+                byte.MaxValue,
+                byte.MaxValue,
+                byte.MaxValue
             );
             AttackTroopsLabel.TextSizing = TextSizing.AutoSize;
             AttackTroopsLabel.TextAlign = Alignment.TopLeft;
-            Children.Add((Control)AttackTroopsLabel);
+            Children.Add(AttackTroopsLabel);
 
             DefendTroopsLabel = new Label();
             DefendTroopsLabel.Size = new Size(38f, 23f);
@@ -200,20 +200,20 @@ namespace BelroTo.Mod
             DefendTroopsLabel.Text = "DEF";
             DefendTroopsLabel.Font = Appearances.SongStd.Regular(20.0f);
             DefendTroopsLabel.ForeColor = new Color(
-                (byte)byte.MaxValue,
-                (byte)byte.MaxValue,
-                (byte)byte.MaxValue,
-                (byte)byte.MaxValue
+                byte.MaxValue,
+                byte.MaxValue,
+                byte.MaxValue,
+                byte.MaxValue
             );
             DefendTroopsLabel.BackColor = new Color(
-                (byte)0,
-                (byte)byte.MaxValue,
-                (byte)byte.MaxValue,
-                (byte)byte.MaxValue
+                0,
+                byte.MaxValue,
+                byte.MaxValue,
+                byte.MaxValue
             );
             DefendTroopsLabel.TextSizing = TextSizing.AutoSize;
             DefendTroopsLabel.TextAlign = Alignment.TopLeft;
-            Children.Add((Control)DefendTroopsLabel);
+            Children.Add(DefendTroopsLabel);
 
             LootLabel = new Label();
             LootLabel.Size = new Size(67f, 23f);
@@ -222,20 +222,20 @@ namespace BelroTo.Mod
             LootLabel.Text = "LOOT";
             LootLabel.Font = Appearances.SongStd.Regular(20.0f);
             LootLabel.ForeColor = new Color(
-                (byte)byte.MaxValue,
-                (byte)byte.MaxValue,
-                (byte)byte.MaxValue,
-                (byte)byte.MaxValue
+                byte.MaxValue,
+                byte.MaxValue,
+                byte.MaxValue,
+                byte.MaxValue
             );
             LootLabel.BackColor = new Color(
-                (byte)0,
-                (byte)byte.MaxValue,
-                (byte)byte.MaxValue,
-                (byte)byte.MaxValue
+                0,
+                byte.MaxValue,
+                byte.MaxValue,
+                byte.MaxValue
             );
             LootLabel.TextSizing = TextSizing.AutoSize;
             LootLabel.TextAlign = Alignment.TopLeft;
-            Children.Add((Control)LootLabel);
+            Children.Add(LootLabel);
 
             MaxPlayersLabel = new Label();
             MaxPlayersLabel.Size = new Size(148f, 22f);
@@ -244,20 +244,20 @@ namespace BelroTo.Mod
             MaxPlayersLabel.Text = "MAX PLAYERS";
             MaxPlayersLabel.Font = Appearances.SongStd.Regular(20.0f);
             MaxPlayersLabel.ForeColor = new Color(
-                (byte)byte.MaxValue,
-                (byte)byte.MaxValue,
-                (byte)byte.MaxValue,
-                (byte)byte.MaxValue
+                byte.MaxValue,
+                byte.MaxValue,
+                byte.MaxValue,
+                byte.MaxValue
             );
             MaxPlayersLabel.BackColor = new Color(
-                (byte)0,
-                (byte)byte.MaxValue,
-                (byte)byte.MaxValue,
-                (byte)byte.MaxValue
+                0,
+                byte.MaxValue,
+                byte.MaxValue,
+                byte.MaxValue
             );
             MaxPlayersLabel.TextSizing = TextSizing.AutoSize;
             MaxPlayersLabel.TextAlign = Alignment.TopLeft;
-            Children.Add((Control)MaxPlayersLabel);
+            Children.Add(MaxPlayersLabel);
 
             EventList = new ListBox(Appearances.ListBox);
             EventList.Size = new Size(1271.676f, 431f);
@@ -266,19 +266,19 @@ namespace BelroTo.Mod
             EventList.Text = "";
             EventList.Font = Appearances.SongStd.Regular(12.0f);
             EventList.ForeColor = new Color(
-                (byte)byte.MaxValue,
-                (byte)byte.MaxValue,
-                (byte)byte.MaxValue,
-                (byte)byte.MaxValue
+                byte.MaxValue,
+                byte.MaxValue,
+                byte.MaxValue,
+                byte.MaxValue
             );
             EventList.BackColor = new Color(
-                (byte)0,
-                (byte)0,
-                (byte)0,
-                (byte)0
+                0,
+                0,
+                0,
+                0
             );
             EventList.SelectionMode = SelectionMode.None;
-            Children.Add((Control)EventList);
+            Children.Add(EventList);
 
             TimeLabel = new Label();
             TimeLabel.Size = new Size(209f, 23f);
@@ -287,20 +287,20 @@ namespace BelroTo.Mod
             TimeLabel.Text = "TIME";
             TimeLabel.Font = Appearances.SongStd.Regular(20.0f);
             TimeLabel.ForeColor = new Color(
-                (byte)byte.MaxValue,
-                (byte)byte.MaxValue,
-                (byte)byte.MaxValue,
-                (byte)byte.MaxValue
+                byte.MaxValue,
+                byte.MaxValue,
+                byte.MaxValue,
+                byte.MaxValue
             );
             TimeLabel.BackColor = new Color(
-                (byte)0,
-                (byte)byte.MaxValue,
-                (byte)byte.MaxValue,
-                (byte)byte.MaxValue
+                0,
+                byte.MaxValue,
+                byte.MaxValue,
+                byte.MaxValue
             );
             TimeLabel.TextSizing = TextSizing.AutoSize;
             TimeLabel.TextAlign = Alignment.TopLeft;
-            Children.Add((Control)TimeLabel);
+            Children.Add(TimeLabel);
 
             RegionLabel = new Label();
             RegionLabel.Size = new Size(80.12f, 23f);
@@ -309,20 +309,20 @@ namespace BelroTo.Mod
             RegionLabel.Text = "REGION:";
             RegionLabel.Font = Appearances.SongStd.Regular(20.0f);
             RegionLabel.ForeColor = new Color(
-                (byte)byte.MaxValue,
-                (byte)byte.MaxValue,
-                (byte)byte.MaxValue,
-                (byte)byte.MaxValue
+                byte.MaxValue,
+                byte.MaxValue,
+                byte.MaxValue,
+                byte.MaxValue
             );
             RegionLabel.BackColor = new Color(
-                (byte)0,
-                (byte)byte.MaxValue,
-                (byte)byte.MaxValue,
-                (byte)byte.MaxValue
+                0,
+                byte.MaxValue,
+                byte.MaxValue,
+                byte.MaxValue
             );
             RegionLabel.TextSizing = TextSizing.AutoSize;
             RegionLabel.TextAlign = Alignment.TopLeft;
-            Children.Add((Control)RegionLabel);
+            Children.Add(RegionLabel);
 
             Region = new ComboBox(Appearances.ComboBox);
             Region.Size = new Size(204f, 27f);
@@ -331,20 +331,20 @@ namespace BelroTo.Mod
             Region.Text = "";
             Region.Font = Appearances.SongStd.Regular(20.0f);
             Region.ForeColor = new Color(
-                (byte)byte.MaxValue,
-                (byte)byte.MaxValue,
-                (byte)byte.MaxValue,
-                (byte)byte.MaxValue
+                byte.MaxValue,
+                byte.MaxValue,
+                byte.MaxValue,
+                byte.MaxValue
             );
             Region.BackColor = new Color(
-                (byte)0,
-                (byte)0,
-                (byte)0,
-                (byte)0
+                0,
+                0,
+                0,
+                0
             );
             Region.ReadOnly = true;
             Region.DropDownHeight = 150.0f;
-            Children.Add((Control)Region);
+            Children.Add(Region);
 
             BattleTypeLabel = new Label();
             BattleTypeLabel.Size = new Size(134f, 23f);
@@ -353,20 +353,20 @@ namespace BelroTo.Mod
             BattleTypeLabel.Text = "BATTLE TYPE:";
             BattleTypeLabel.Font = Appearances.SongStd.Regular(20.0f);
             BattleTypeLabel.ForeColor = new Color(
-                (byte)byte.MaxValue,
-                (byte)byte.MaxValue,
-                (byte)byte.MaxValue,
-                (byte)byte.MaxValue
+                byte.MaxValue,
+                byte.MaxValue,
+                byte.MaxValue,
+                byte.MaxValue
             );
             BattleTypeLabel.BackColor = new Color(
-                (byte)0,
-                (byte)byte.MaxValue,
-                (byte)byte.MaxValue,
-                (byte)byte.MaxValue
+                0,
+                byte.MaxValue,
+                byte.MaxValue,
+                byte.MaxValue
             );
             BattleTypeLabel.TextSizing = TextSizing.AutoSize;
             BattleTypeLabel.TextAlign = Alignment.TopLeft;
-            Children.Add((Control)BattleTypeLabel);
+            Children.Add(BattleTypeLabel);
 
             BattleType = new ComboBox(Appearances.ComboBox);
             BattleType.Size = new Size(132f, 27f);
@@ -375,20 +375,20 @@ namespace BelroTo.Mod
             BattleType.Text = "";
             BattleType.Font = Appearances.SongStd.Regular(20.0f);
             BattleType.ForeColor = new Color(
-                (byte)byte.MaxValue,
-                (byte)byte.MaxValue,
-                (byte)byte.MaxValue,
-                (byte)byte.MaxValue
+                byte.MaxValue,
+                byte.MaxValue,
+                byte.MaxValue,
+                byte.MaxValue
             );
             BattleType.BackColor = new Color(
-                (byte)0,
-                (byte)0,
-                (byte)0,
-                (byte)0
+                0,
+                0,
+                0,
+                0
             );
             BattleType.ReadOnly = true;
             BattleType.DropDownHeight = 150.0f;
-            Children.Add((Control)BattleType);
+            Children.Add(BattleType);
 
             TimeZoneInfoLabel = new Label();
             TimeZoneInfoLabel.Size = new Size(334f, 29f);
@@ -397,20 +397,20 @@ namespace BelroTo.Mod
             TimeZoneInfoLabel.Text = "CURRENT TIMEZONE:";
             TimeZoneInfoLabel.Font = Appearances.SongStd.Regular(20.0f);
             TimeZoneInfoLabel.ForeColor = new Color(
-                (byte)byte.MaxValue,
-                (byte)byte.MaxValue,
-                (byte)byte.MaxValue,
-                (byte)byte.MaxValue
+                byte.MaxValue,
+                byte.MaxValue,
+                byte.MaxValue,
+                byte.MaxValue
             );
             TimeZoneInfoLabel.BackColor = new Color(
-                (byte)0,
-                (byte)byte.MaxValue,
-                (byte)byte.MaxValue,
-                (byte)byte.MaxValue
+                0,
+                byte.MaxValue,
+                byte.MaxValue,
+                byte.MaxValue
             );
             TimeZoneInfoLabel.TextSizing = TextSizing.AutoSize;
             TimeZoneInfoLabel.TextAlign = Alignment.TopLeft;
-            Children.Add((Control)TimeZoneInfoLabel);
+            Children.Add(TimeZoneInfoLabel);
 
             NotificationsButton = new Button(Appearances.HudButtonSmall);
 
@@ -420,14 +420,14 @@ namespace BelroTo.Mod
             NotificationsButton.Text = "NOTIFICATIONS ...";
             NotificationsButton.Font = Appearances.SongStd.Regular(20.0f);
             NotificationsButton.ForeColor = new Color(
-                (byte)byte.MaxValue,
-                (byte)byte.MaxValue,
-                (byte)byte.MaxValue,
-                (byte)byte.MaxValue
+                byte.MaxValue,
+                byte.MaxValue,
+                byte.MaxValue,
+                byte.MaxValue
             );
             NotificationsButton.TextSizing = TextSizing.AutoSize;
             NotificationsButton.TextAlign = Alignment.MiddleCenter;
-            Children.Add((Control)NotificationsButton);
+            Children.Add(NotificationsButton);
 
         }
 
@@ -443,13 +443,13 @@ namespace BelroTo.Mod
             {
                 foreach (var existingHandler in ScheduleButtonEventHandlers)
                 {
-                    ((Control)ScheduleButton).Click -= existingHandler;
+                    ScheduleButton.Click -= existingHandler;
                 }
                 ScheduleButtonEventHandlers.Clear();
             }
             else if (ScheduleButtonEventHandlers.Contains(handler))
             {
-                ((Control)ScheduleButton).Click -= handler;
+                ScheduleButton.Click -= handler;
                 ScheduleButtonEventHandlers.Remove(handler);
             }
 
@@ -457,7 +457,7 @@ namespace BelroTo.Mod
             // without removing it from the list, or the reverse, would break later clears.
             if (handler != null)
             {
-                ((Control)ScheduleButton).Click += handler;
+                ScheduleButton.Click += handler;
                 ScheduleButtonEventHandlers.Add(handler);
             }
         }
@@ -472,19 +472,19 @@ namespace BelroTo.Mod
             {
                 foreach (var existingHandler in NotificationsButtonEventHandlers)
                 {
-                    ((Control)NotificationsButton).Click -= existingHandler;
+                    NotificationsButton.Click -= existingHandler;
                 }
                 NotificationsButtonEventHandlers.Clear();
             }
             else if (NotificationsButtonEventHandlers.Contains(handler))
             {
-                ((Control)NotificationsButton).Click -= handler;
+                NotificationsButton.Click -= handler;
                 NotificationsButtonEventHandlers.Remove(handler);
             }
 
             if (handler != null)
             {
-                ((Control)NotificationsButton).Click += handler;
+                NotificationsButton.Click += handler;
                 NotificationsButtonEventHandlers.Add(handler);
             }
         }
@@ -702,12 +702,12 @@ namespace BelroTo.Mod
 
         public void EnableRegion(bool enabled)
         {
-            ((Control)Region).Enabled = enabled;
+            Region.Enabled = enabled;
         }
 
         public bool IsRegionEnabled()
         {
-            return ((Control)Region).Enabled;
+            return Region.Enabled;
         }
 
         /// <summary>
@@ -716,11 +716,11 @@ namespace BelroTo.Mod
         /// </summary>
         public string GetRegion()
         {
-            return ((Control)Region).Text;
+            return Region.Text;
         }
         public string GetBattleType()
         {
-            return ((Control)BattleType).Text;
+            return BattleType.Text;
         }
         /// <summary>
         /// Only ScheduleButton is affected; NotificationsButton is left as is. The size is saved
@@ -744,12 +744,12 @@ namespace BelroTo.Mod
 
         public void SetTimeZoneInfoLabel(string text)
         {
-            ((Label)TimeZoneInfoLabel).Text = text;
+            TimeZoneInfoLabel.Text = text;
         }
 
         public void SetRegionLabel(string text)
         {
-            ((Label)RegionLabel).Text = text;
+            RegionLabel.Text = text;
         }
     }
 }

@@ -9,7 +9,7 @@ public class ClanBrowserItemView : Control
 {
   public ClanBrowserItemView ()
   {
-    this.ControlStyle = (Style) null;
+    this.ControlStyle = null;
     // Row width is slightly less than the list width of 1004.111 so rows fit inside it.
     this.Size = new Size (992.265f, 25f);
     this.ContentMargin = new Padding (0.0f);
@@ -21,33 +21,33 @@ public class ClanBrowserItemView : Control
     // Text set here is placeholder content that Setup overwrites.
     this.ClanName.Text = "Clan Name Goes Here";
     this.ClanName.Font = global::BelroTo.Mod.Gui1.Appearances.SongStd.Regular (20f);
-    this.ClanName.ForeColor = new global::BelroTo.Sdk.Color ((byte) byte.MaxValue, (byte) byte.MaxValue, (byte) byte.MaxValue, (byte) byte.MaxValue);
-    this.ClanName.BackColor = new global::BelroTo.Sdk.Color ((byte) 0, (byte) byte.MaxValue, (byte) byte.MaxValue, (byte) byte.MaxValue);
+    this.ClanName.ForeColor = new global::BelroTo.Sdk.Color (byte.MaxValue, byte.MaxValue, byte.MaxValue, byte.MaxValue);
+    this.ClanName.BackColor = new global::BelroTo.Sdk.Color (0, byte.MaxValue, byte.MaxValue, byte.MaxValue);
     this.ClanName.TextSizing = (TextSizing) 1;
     this.ClanName.TextAlign = (Alignment) 9;
-    this.Children.Add ((Control) this.ClanName);
+    this.Children.Add (this.ClanName);
     this.Members = new Label ();
     this.Members.Size = new Size (137f, 23f);
     this.Members.Position = new Point (330f, 2f);
     this.Members.Anchor = (AnchorStyle) 5;
     this.Members.Text = ("999");
     this.Members.Font = global::BelroTo.Mod.Gui1.Appearances.SongStd.Regular (20f);
-    this.Members.ForeColor = new global::BelroTo.Sdk.Color ((byte) byte.MaxValue, (byte) byte.MaxValue, (byte) byte.MaxValue, (byte) byte.MaxValue);
-    this.Members.BackColor = new global::BelroTo.Sdk.Color ((byte) 0, (byte) byte.MaxValue, (byte) byte.MaxValue, (byte) byte.MaxValue);
+    this.Members.ForeColor = new global::BelroTo.Sdk.Color (byte.MaxValue, byte.MaxValue, byte.MaxValue, byte.MaxValue);
+    this.Members.BackColor = new global::BelroTo.Sdk.Color (0, byte.MaxValue, byte.MaxValue, byte.MaxValue);
     this.Members.TextSizing = (TextSizing) 1;
     this.Members.TextAlign = (Alignment) 9;
-    this.Children.Add ((Control) this.Members);
+    this.Children.Add (this.Members);
     this.Server = new Label ();
     this.Server.Size = new Size (487f, 23f);
     this.Server.Position = new Point (507f, 2f);
     this.Server.Anchor = (AnchorStyle) 5;
     this.Server.Text = "Server Goes Here";
     this.Server.Font = global::BelroTo.Mod.Gui1.Appearances.SongStd.Regular (20f);
-    this.Server.ForeColor = new global::BelroTo.Sdk.Color ((byte) byte.MaxValue, (byte) byte.MaxValue, (byte) byte.MaxValue, (byte) byte.MaxValue);
-    this.Server.BackColor = new global::BelroTo.Sdk.Color ((byte) 0, (byte) byte.MaxValue, (byte) byte.MaxValue, (byte) byte.MaxValue);
+    this.Server.ForeColor = new global::BelroTo.Sdk.Color (byte.MaxValue, byte.MaxValue, byte.MaxValue, byte.MaxValue);
+    this.Server.BackColor = new global::BelroTo.Sdk.Color (0, byte.MaxValue, byte.MaxValue, byte.MaxValue);
     this.Server.TextSizing = (TextSizing) 1;
     this.Server.TextAlign = (Alignment) 9;
-    this.Children.Add ((Control) this.Server);
+    this.Children.Add (this.Server);
   }
 
   /// <summary>
@@ -75,7 +75,7 @@ public class ClanBrowserItemView : Control
       Container = styleCollection
     };
     // Setup adds a new click handler each time, so it is meant to be called once per row instance.
-    this.Click += (ControlEventHandler) (sender => sender.Selected = true);
+    this.Click += sender => sender.Selected = true;
     // Labels ignore input so a click anywhere on the row reaches the row's own Click handler.
     this.ClanName.SuppressedInput = true;
     this.Members.SuppressedInput = true;

@@ -14,7 +14,7 @@ public class ClanBrowserView : Control
 {
   public ClanBrowserView ()
   {
-    this.ControlStyle = (Style) null;
+    this.ControlStyle = null;
     // The width matches the list width plus its 10-unit left margin and a 10-unit right gap: 10 +
     // 1004.111 + 10 = 1024.111.
     this.Size = new Size (1024.111f, 576f);
@@ -26,22 +26,22 @@ public class ClanBrowserView : Control
     this.ClanNameLabel.Anchor = (AnchorStyle) 5;
     this.ClanNameLabel.Text = "NAME ˅";
     this.ClanNameLabel.Font = global::BelroTo.Mod.Gui1.Appearances.SongStd.Regular (20f);
-    this.ClanNameLabel.ForeColor = new global::BelroTo.Sdk.Color ((byte) byte.MaxValue, (byte) byte.MaxValue, (byte) byte.MaxValue, (byte) byte.MaxValue);
-    this.ClanNameLabel.BackColor = new global::BelroTo.Sdk.Color ((byte) 0, (byte) byte.MaxValue, (byte) byte.MaxValue, (byte) byte.MaxValue);
+    this.ClanNameLabel.ForeColor = new global::BelroTo.Sdk.Color (byte.MaxValue, byte.MaxValue, byte.MaxValue, byte.MaxValue);
+    this.ClanNameLabel.BackColor = new global::BelroTo.Sdk.Color (0, byte.MaxValue, byte.MaxValue, byte.MaxValue);
     this.ClanNameLabel.TextSizing = (TextSizing) 1;
     this.ClanNameLabel.TextAlign = (Alignment) 9;
-    this.Children.Add ((Control) this.ClanNameLabel);
+    this.Children.Add (this.ClanNameLabel);
     this.MembersLabel = new Label ();
     this.MembersLabel.Size = new Size (108f, 23f);
     this.MembersLabel.Position = new Point (345f, 511f);
     this.MembersLabel.Anchor = (AnchorStyle) 5;
     this.MembersLabel.Text = "MEMBERS ˅";
     this.MembersLabel.Font = global::BelroTo.Mod.Gui1.Appearances.SongStd.Regular (20f);
-    this.MembersLabel.ForeColor = new global::BelroTo.Sdk.Color ((byte) byte.MaxValue, (byte) byte.MaxValue, (byte) byte.MaxValue, (byte) byte.MaxValue);
-    this.MembersLabel.BackColor = new global::BelroTo.Sdk.Color ((byte) 0, (byte) byte.MaxValue, (byte) byte.MaxValue, (byte) byte.MaxValue);
+    this.MembersLabel.ForeColor = new global::BelroTo.Sdk.Color (byte.MaxValue, byte.MaxValue, byte.MaxValue, byte.MaxValue);
+    this.MembersLabel.BackColor = new global::BelroTo.Sdk.Color (0, byte.MaxValue, byte.MaxValue, byte.MaxValue);
     this.MembersLabel.TextSizing = (TextSizing) 1;
     this.MembersLabel.TextAlign = (Alignment) 9;
-    this.Children.Add ((Control) this.MembersLabel);
+    this.Children.Add (this.MembersLabel);
     this.ServerLabel = new Label ();
     this.ServerLabel.Size = new Size (216f, 23f);
     // The server column header shares its x position of 522 with the region picker below it.
@@ -49,32 +49,32 @@ public class ClanBrowserView : Control
     this.ServerLabel.Anchor = (AnchorStyle) 5;
     this.ServerLabel.Text = "PREFERRED SERVER ˅";
     this.ServerLabel.Font = global::BelroTo.Mod.Gui1.Appearances.SongStd.Regular (20f);
-    this.ServerLabel.ForeColor = new global::BelroTo.Sdk.Color ((byte) byte.MaxValue, (byte) byte.MaxValue, (byte) byte.MaxValue, (byte) byte.MaxValue);
-    this.ServerLabel.BackColor = new global::BelroTo.Sdk.Color ((byte) 0, (byte) byte.MaxValue, (byte) byte.MaxValue, (byte) byte.MaxValue);
+    this.ServerLabel.ForeColor = new global::BelroTo.Sdk.Color (byte.MaxValue, byte.MaxValue, byte.MaxValue, byte.MaxValue);
+    this.ServerLabel.BackColor = new global::BelroTo.Sdk.Color (0, byte.MaxValue, byte.MaxValue, byte.MaxValue);
     this.ServerLabel.TextSizing = (TextSizing) 1;
     this.ServerLabel.TextAlign = (Alignment) 9;
-    this.Children.Add ((Control) this.ServerLabel);
+    this.Children.Add (this.ServerLabel);
     this.ClanList = new ListBox (global::BelroTo.Mod.Gui1.Appearances.ListBox);
     this.ClanList.Size = new Size (1004.111f, 468f);
     this.ClanList.Position = new Point (10f, 38f);
     this.ClanList.Anchor = (AnchorStyle) 13;
     this.ClanList.Text = "";
     this.ClanList.Font = global::BelroTo.Mod.Gui1.Appearances.SongStd.Regular (12f);
-    this.ClanList.ForeColor = new global::BelroTo.Sdk.Color ((byte) byte.MaxValue, (byte) byte.MaxValue, (byte) byte.MaxValue, (byte) byte.MaxValue);
-    this.ClanList.BackColor = new global::BelroTo.Sdk.Color ((byte) 0, (byte) 0, (byte) 0, (byte) 0);
+    this.ClanList.ForeColor = new global::BelroTo.Sdk.Color (byte.MaxValue, byte.MaxValue, byte.MaxValue, byte.MaxValue);
+    this.ClanList.BackColor = new global::BelroTo.Sdk.Color (0, 0, 0, 0);
     this.ClanList.SelectionMode = (SelectionMode) 1;
-    this.Children.Add ((Control) this.ClanList);
+    this.Children.Add (this.ClanList);
     this.Region = new ComboBox (global::BelroTo.Mod.Gui1.Appearances.ComboBox);
     this.Region.Size = new Size (204f, 27f);
     this.Region.Position = new Point (522f, 539f);
     this.Region.Anchor = (AnchorStyle) 5;
     this.Region.Text = "";
     this.Region.Font = global::BelroTo.Mod.Gui1.Appearances.SongStd.Regular (20f);
-    this.Region.ForeColor = new global::BelroTo.Sdk.Color ((byte) byte.MaxValue, (byte) byte.MaxValue, (byte) byte.MaxValue, (byte) byte.MaxValue);
-    this.Region.BackColor = new global::BelroTo.Sdk.Color ((byte) 0, (byte) 0, (byte) 0, (byte) 0);
+    this.Region.ForeColor = new global::BelroTo.Sdk.Color (byte.MaxValue, byte.MaxValue, byte.MaxValue, byte.MaxValue);
+    this.Region.BackColor = new global::BelroTo.Sdk.Color (0, 0, 0, 0);
     this.Region.ReadOnly = true;
     this.Region.DropDownHeight = 160f;
-    this.Children.Add ((Control) this.Region);
+    this.Children.Add (this.Region);
   }
 
   public void FixComboBoxDepths ()
@@ -122,7 +122,7 @@ public class ClanBrowserView : Control
     this.ClanList.DrawItem += new DrawItemEventHandler<object> (this.ListDrawItem);
     // Items is replaced with a fresh copy of the sequence, so the list never holds a reference to
     // the caller's collection; a lazy query is enumerated once here.
-    this.ClanList.Items = new System.Collections.ObjectModel.ObservableCollection<object> (System.Linq.Enumerable.ToList<object> ((IEnumerable<object>) data));
+    this.ClanList.Items = new System.Collections.ObjectModel.ObservableCollection<object> (System.Linq.Enumerable.ToList<object> (data));
   }
 
   public void SelectIndex (int index)
@@ -143,7 +143,7 @@ public class ClanBrowserView : Control
     // A new row control is built on each draw call rather than reused.
     ClanBrowserItemView clanBrowserItemView = new ClanBrowserItemView ();
     clanBrowserItemView.Setup (data);
-    e.Control = (Control) clanBrowserItemView;
+    e.Control = clanBrowserItemView;
   }
 
   public void SetSelectionChanged (ControlEventHandler callback)

@@ -35,7 +35,7 @@ namespace BelroTo.Mod
                 Anchor = AnchorStyle.Top,
                 Text = "Button",
                 Font = SongStd.Regular(12f),
-                ForeColor = new Color(byte.MaxValue, (byte)0, (byte)0, (byte)0),
+                ForeColor = new Color(byte.MaxValue, 0, 0, 0),
                 TextSizing = TextSizing.AutoSize,
                 TextAlign = Alignment.MiddleCenter
             };
@@ -48,7 +48,7 @@ namespace BelroTo.Mod
                 Text = "Label",
                 Font = SongStd.Regular(24f),
                 ForeColor = new Color(byte.MaxValue, byte.MaxValue, byte.MaxValue, byte.MaxValue),
-                BackColor = new Color((byte)0, byte.MaxValue, byte.MaxValue, byte.MaxValue),
+                BackColor = new Color(0, byte.MaxValue, byte.MaxValue, byte.MaxValue),
                 TextSizing = TextSizing.AutoSize,
                 TextAlign = Alignment.TopCenter
             };
