@@ -31,7 +31,7 @@ namespace BelroTo.Mod
         public static AbstractWeaponItem FromJToken(JToken token)
         {
             bool isRanged = WeaponTypeExtension.IsRanged((WeaponType) Enum.Parse(typeof(WeaponType), token["WeaponType"].ToString(), true));
-            return isRanged ? (AbstractWeaponItem) new RangedWeaponItem() : new MeleeWeaponItem();
+            return isRanged ? new RangedWeaponItem() : new MeleeWeaponItem();
         }
     }
 }

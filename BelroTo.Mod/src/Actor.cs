@@ -48,7 +48,7 @@ namespace BelroTo.Mod
             ThisAgent.UserData = agentData;
             HumanAgentData.SetUserDataBySkeleton(ThisAgent, Skeleton);
             var data = ThisAgent.Get<HumanAgentData>();
-            data.PlayerData = new PlayerData((Player)null);
+            data.PlayerData = new PlayerData(null);
             if (name == null)
             {
                 data.PlayerData.Name = "actor";
@@ -299,7 +299,7 @@ namespace BelroTo.Mod
                         var action_progress = ThisAgent.GetActionProgress(1);
                         if (oldAct != animation)
                         {
-                            ThisAgent.PlayAction((byte)1, animation, unchecked((AgentActionNetworkMode)(-1)));
+                            ThisAgent.PlayAction(1, animation, unchecked((AgentActionNetworkMode)(-1)));
                             Gui.Message(action_progress + ", " + anim + ", " + NextAnim, uint.MaxValue);
                         }
                         else

@@ -97,7 +97,7 @@ namespace BelroTo.Mod
             }
 
             // We take the different between our actual bot count and desired bot count, since an agent can be removed at any time
-            int respawnCount = (int)Mathf.Max( arenaWaveController.DesiredBotCount - ArenaBots.Count, 0 );
+            int respawnCount = Mathf.Max( arenaWaveController.DesiredBotCount - ArenaBots.Count, 0 );
 
             if(respawnCount > 0)
             {

@@ -16,7 +16,7 @@ namespace BelroTo.Mod
 			// Bots that are not custom deal 80% of their damage modifier, rounded and kept between
 			// 3 and 34; for example 20 becomes 16.
 			if (!bCustomBot)
-            playerData.CombatStats[CombatStats.cmbDamageModifier] = (int)Mathf.Clamp((int)Math.Round(playerData.CombatStats[CombatStats.cmbDamageModifier] * 0.8f), 3, 34);
+            playerData.CombatStats[CombatStats.cmbDamageModifier] = Mathf.Clamp((int)Math.Round(playerData.CombatStats[CombatStats.cmbDamageModifier] * 0.8f), 3, 34);
 
 			// ArenaPlayerData means the bot is in lobby arena mode, and any other data means it is
 			// in the arena minigame of duel mode.

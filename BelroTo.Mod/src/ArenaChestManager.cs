@@ -90,7 +90,7 @@ namespace BelroTo.Mod
                 // If we are short arena chests, try and spawn more arena chests up to max frequency
                 int desceredChestCount = BelroTo.Arena.ArenaServerController.DesiredChestCount;
                 // Clamped at zero so surplus chests never give a negative count.
-                int arena_chests_toSpawn = (int)Mathf.Max(desceredChestCount - ArenaChests.Count, 0);
+                int arena_chests_toSpawn = Mathf.Max(desceredChestCount - ArenaChests.Count, 0);
                 if (arena_chests_toSpawn > 0)
                 {
                     if (World.Time > nextArenaRespawn)

@@ -26,7 +26,7 @@ namespace BelroTo.Mod
         /// </summary>
         public static int GetUnbalancedTeam()
         {
-            if (((object) My.Gamemode is SequentialBattle || (object) My.Gamemode is Skirmish) &&
+            if ((My.Gamemode is SequentialBattle || My.Gamemode is Skirmish) &&
                 BelroTo.Game.Teams != null && BelroTo.Game.Teams.Length >= 3)
             {
                 Team attTeam = BelroTo.Game.Teams[1];
@@ -165,7 +165,7 @@ namespace BelroTo.Mod
         /// </summary>
         public static int NumVolunteerSwapsRequired()
         {
-            if (((object) My.Gamemode is SequentialBattle || (object) My.Gamemode is Skirmish) &&
+            if ((My.Gamemode is SequentialBattle || My.Gamemode is Skirmish) &&
                 BelroTo.Game.Teams.Length >= 3)
             {
                 Team attTeam = BelroTo.Game.Teams[1];

@@ -156,7 +156,7 @@ namespace BelroTo.Mod
                         }
                         foreach (var index in item.Item1.Indices)
                         {
-                            combinedMesh[item.Item2].Indices.Add((uint)((long)index + previousMesh));
+                            combinedMesh[item.Item2].Indices.Add((uint)(index + previousMesh));
                         }
                     }
 

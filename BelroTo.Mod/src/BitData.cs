@@ -284,17 +284,17 @@ namespace BelroTo.Mod
             var grid = t.Grid;
             WriteInt( t.GridId, 8 );
             WriteInt( t.TileId, 16 );
-            WriteVector3( t.LocalOrigin, (int)grid.BitsTransformPosition, new Vector3( -50f, -50f, -100f), new Vector3( 50f, 50f, 100f ) );
+            WriteVector3( t.LocalOrigin, grid.BitsTransformPosition, new Vector3( -50f, -50f, -100f), new Vector3( 50f, 50f, 100f ) );
             if ( grid.BitsTransformRotation > 0 )
-                WriteQuaternion( t.Rotation, (int)grid.BitsTransformRotation );
+                WriteQuaternion( t.Rotation, grid.BitsTransformRotation );
         }
 
         public void WriteGridTransform( GridTransform t )
         {
             var grid = t.Grid;
-            WriteVector3( t.LocalOrigin, (int)grid.BitsTransformPosition, new Vector3( -50f, -50f, -100f ), new Vector3( 50f, 50f, 100f ) );
+            WriteVector3( t.LocalOrigin, grid.BitsTransformPosition, new Vector3( -50f, -50f, -100f ), new Vector3( 50f, 50f, 100f ) );
             if ( grid.BitsTransformRotation > 0 )
-                WriteQuaternion( t.Rotation, (int)grid.BitsTransformRotation );
+                WriteQuaternion( t.Rotation, grid.BitsTransformRotation );
         }
 
         public Transform ReadTransform( int positionBits, float positionMin, float positionMax, int rotationBits )
@@ -315,7 +315,7 @@ namespace BelroTo.Mod
             var tileId = ReadInt( 16 );
 
             var grid = GridHelper.PropGrids[gridId];
-            var position = ReadVector3( (int)grid.BitsTransformPosition, new Vector3( -50f, -50f, -100f ), new Vector3( 50f, 50f, 100f ) );
+            var position = ReadVector3( grid.BitsTransformPosition, new Vector3( -50f, -50f, -100f ), new Vector3( 50f, 50f, 100f ) );
             Quaternion rotation;
             if (grid.BitsTransformRotation != 0 )
                 rotation = ReadQuaternion( grid.BitsTransformRotation );
@@ -333,7 +333,7 @@ namespace BelroTo.Mod
         {
             var gt = new GridTransform( tile );
             var grid = gt.Grid;
-            gt.LocalOrigin = ReadVector3( (int)grid.BitsTransformPosition, new Vector3( -50f, -50f, -100f ), new Vector3( 50f, 50f, 100f ) );
+            gt.LocalOrigin = ReadVector3( grid.BitsTransformPosition, new Vector3( -50f, -50f, -100f ), new Vector3( 50f, 50f, 100f ) );
             if ( grid.BitsTransformRotation != 0 )
                 gt.Rotation = ReadQuaternion( grid.BitsTransformRotation );
             else

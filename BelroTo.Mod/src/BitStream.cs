@@ -153,7 +153,7 @@ namespace BelroTo.Mod
         public byte[] ToByteArray()
         {
             var bytes = new byte[Length8];
-            _bytes.CopyTo(0, bytes, 0, (int) Math.Min(bytes.Length, _bytes.Count));
+            _bytes.CopyTo(0, bytes, 0, Math.Min(bytes.Length, _bytes.Count));
             return bytes;
         }
 

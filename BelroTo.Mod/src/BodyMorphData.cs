@@ -333,7 +333,7 @@ namespace BelroTo.Mod
                         {
                             meshData.Add(blend);
                             Game.Message("len of morph (TRIANGLE INDEX " + i + ")" + n.Name + "[" + Helper.Asset<Mesh>(key).Path + "] DataCount:" + blend.Data.Count, uint.MaxValue);
-                            instructs.Add(new MorphInstructions() { Type = (byte)(int)MorphInstructions.MorphInstructionType.VerticesTriangular, MorphValuesIndex = n.GetValueIndex(i), DataCollection = meshData.ToArray() });
+                            instructs.Add(new MorphInstructions() { Type = (int)MorphInstructions.MorphInstructionType.VerticesTriangular, MorphValuesIndex = n.GetValueIndex(i), DataCollection = meshData.ToArray() });
                         }
                         i++;
                     }
@@ -1170,7 +1170,7 @@ namespace BelroTo.Mod
                 int multiplier = random.Next(-range, range);
                 // The result array starts at zero, so negative draws clamp to 0. Each value
                 // therefore ends up between 0 and range - 1.
-                byte data = (byte)Mathf.Clamp((float)(result[i] + multiplier), 0f, 255f);
+                byte data = (byte)Mathf.Clamp(result[i] + multiplier, 0f, 255f);
                 result[i] = data;
             }
             return result;

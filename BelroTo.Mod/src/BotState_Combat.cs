@@ -10,7 +10,7 @@ namespace BelroTo.Mod
     /// Cleared on start so the first update always counts as a target change and picks a child
     /// fresh.
     /// </summary>
-    public override void OnStart (HSM hsm, HSMState parent) => this._CurrentTarget = (Agent) null;
+    public override void OnStart (HSM hsm, HSMState parent) => this._CurrentTarget = null;
 
     public override HSMTransition OnUpdate (HSM hsm, float deltaTime, HSMState activeChildState)
     {
@@ -18,10 +18,10 @@ namespace BelroTo.Mod
       Agent targetAgent = bot.TargetAgent;
       // On a target change the child state is reset to null so the melee or ranged child starts
       // over for the new target.
-      if ((object) this._CurrentTarget != (object) targetAgent)
+      if (this._CurrentTarget != targetAgent)
       {
         this._CurrentTarget = targetAgent;
-        return this.RunChildState ((HSMState) null, bot);
+        return this.RunChildState (null, bot);
       }
       return this.RunChildState (activeChildState, bot);
     }

@@ -54,8 +54,8 @@ namespace BelroTo.Mod {
                
                 // The manager decides whether this player may capture this point; on a refusal the
                 // client is told to stop its interaction.
-                if (BelroTo.Game.NewCapturablePointsManager.PointCanBeCaptured((int)_flagId.Value,sender.Id)) {
-                    BelroTo.Game.NewCapturablePointsManager.CapturablePointsEvents.OnPointActivatingStartedServer((int)_flagId.Value,sender.Id);
+                if (BelroTo.Game.NewCapturablePointsManager.PointCanBeCaptured(_flagId.Value,sender.Id)) {
+                    BelroTo.Game.NewCapturablePointsManager.CapturablePointsEvents.OnPointActivatingStartedServer(_flagId.Value,sender.Id);
                     PointInteractionResponse.SendToClient(sender);
                 }
                 else {
@@ -99,7 +99,7 @@ namespace BelroTo.Mod {
                     throw new SystemException("Must be client");
                 }
 
-                int pointid = (int)_pointId.Value;
+                int pointid = _pointId.Value;
                 BelroTo.Game.NewCapturablePointsManager.CapturablePointsEvents.OnPointCapturingAvailableClient(pointid);
             }
         }
@@ -120,13 +120,13 @@ namespace BelroTo.Mod {
                     throw new SystemException("Must be client");
                 }
 
-                int pointid = (int)_pointId.Value;
+                int pointid = _pointId.Value;
                 // Point and player are looked up with no null check; a point or player unknown to
                 // this client throws here.
                 var point = BelroTo.Game.NewCapturablePointsManager.Get<ActivatableCapturablePoint>(_pointId.Value, false);
-                var player = Network.GetPlayerById((int)_playerId.Value);
+                var player = Network.GetPlayerById(_playerId.Value);
                 point.ActivatedTeam = player.Get<PlayerData>().Team;
-                int playerid = (int)_playerId.Value;
+                int playerid = _playerId.Value;
                 BelroTo.Game.NewCapturablePointsManager.CapturablePointsEvents.OnPointActivatedClient(pointid, playerid);
 
                 
@@ -149,8 +149,8 @@ namespace BelroTo.Mod {
                     throw new SystemException("Must be client");
                 }
 
-                int pointid = (int)_pointId.Value;
-                int playerid = (int)_playerId.Value;
+                int pointid = _pointId.Value;
+                int playerid = _playerId.Value;
                 BelroTo.Game.NewCapturablePointsManager.CapturablePointsEvents.OnPointActivatingStartedClient(pointid,playerid);
             }
         }
@@ -165,7 +165,7 @@ namespace BelroTo.Mod {
                     throw new SystemException("Must be client");
                 }
 
-                BelroTo.Game.NewCapturablePointsManager.CapturablePointsEvents.OnPointCapturingCanceledClient((int)_pointId.Value);
+                BelroTo.Game.NewCapturablePointsManager.CapturablePointsEvents.OnPointCapturingCanceledClient(_pointId.Value);
             }
         }
         private class PointCapturedNetworkActon:AbstractNetmsgAction {
@@ -182,8 +182,8 @@ namespace BelroTo.Mod {
                     throw new SystemException("Must be client");
                 }
 
-                int pointid = (int)_pointId.Value;
-                int teamid = (int)_teamId.Value;
+                int pointid = _pointId.Value;
+                int teamid = _teamId.Value;
                 BelroTo.Game.NewCapturablePointsManager.CapturablePointsEvents.OnPointCapturedClient(pointid,teamid);
             }
         }

@@ -491,7 +491,7 @@ namespace BelroTo.Mod
                 {
                     if (j == index)
                     {
-                        _timeStampToFaceIndices[i][j] = (int)actual.Indices.Count;
+                        _timeStampToFaceIndices[i][j] = actual.Indices.Count;
                     }
                     else
                     {

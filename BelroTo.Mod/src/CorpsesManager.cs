@@ -118,7 +118,7 @@ namespace BelroTo.Mod
                 SuperKludge.RemoveEntity(_corpsesEntities.Dequeue());
             }
             //allow to go through dead bodies since provoking collisions can go havoc.
-            agent.Entity.SetBodyInstancePhysicsInteractions(0, PhysicsHelper.GetObjectInteractions(PhysicsObjectFlags.None, (uint)((GameObject)agent).Id + 1, false));
+            agent.Entity.SetBodyInstancePhysicsInteractions(0, PhysicsHelper.GetObjectInteractions(PhysicsObjectFlags.None, (uint)agent.Id + 1, false));
             // The entity enters the queue and the agent its death time in the same step, so both
             // stay in step.
             _corpsesEntities.Enqueue(agent.Entity);
