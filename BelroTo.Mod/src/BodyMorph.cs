@@ -126,7 +126,7 @@ namespace BelroTo.Mod
                 }
 
                 DebugMessage.List("adapt2 DONE",meshGuid, Helper.Asset<Mesh>(meshGuid).Path);
-                morphMesh.EndUpdate((MeshUpdateFlags)1);
+                morphMesh.EndUpdate(MeshUpdateFlags.Vertices);
                 return morphMesh;
             }
             else

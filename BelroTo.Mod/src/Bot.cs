@@ -218,7 +218,7 @@ namespace BelroTo.Mod
         {
             Vector3 from = Position + Vector3.Up * 1.6f;
             Vector3 toTarget = target.Position.Translation + Vector3.Up * 1.2f - from;
-            PhysicsFilter filter = PhysicsHelper.GetQueryFilter(PhysicsObjectFlags.Terrain | PhysicsObjectFlags.Prop, PhysicsQueryFlags.None, 0U, (PhysicsFilterType)0);
+            PhysicsFilter filter = PhysicsHelper.GetQueryFilter(PhysicsObjectFlags.Terrain | PhysicsObjectFlags.Prop, PhysicsQueryFlags.None, 0U, PhysicsFilterType.Any);
             return !World.Scene.Raycast(from, toTarget, RaycastFlags.ClosestHit, filter, out var hit);
         }
     }

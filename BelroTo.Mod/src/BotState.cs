@@ -16,7 +16,7 @@ namespace BelroTo.Mod
     /// </summary>
     protected Vector3 GetPositionOnGround (Vector3 position)
     {
-      PhysicsFilter queryFilter = PhysicsHelper.GetQueryFilter (PhysicsObjectFlags.Terrain | PhysicsObjectFlags.Prop, PhysicsQueryFlags.None, 0U, (PhysicsFilterType) 0);
+      PhysicsFilter queryFilter = PhysicsHelper.GetQueryFilter (PhysicsObjectFlags.Terrain | PhysicsObjectFlags.Prop, PhysicsQueryFlags.None, 0U, PhysicsFilterType.Any);
       return GeomHelper.ToGround (position + Vector3.Up * 1f, queryFilter);
     }
   }

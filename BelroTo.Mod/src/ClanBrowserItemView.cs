@@ -13,40 +13,40 @@ public class ClanBrowserItemView : Control
     // Row width is slightly less than the list width of 1004.111 so rows fit inside it.
     this.Size = new Size (992.265f, 25f);
     this.ContentMargin = new Padding (0.0f);
-    this.Anchor = (AnchorStyle) 6;
+    this.Anchor = AnchorStyle.BottomLeft;
     this.ClanName = new Label ();
     this.ClanName.Size = new Size (315f, 23f);
     this.ClanName.Position = new Point (10f, 2f);
-    this.ClanName.Anchor = (AnchorStyle) 5;
+    this.ClanName.Anchor = AnchorStyle.TopLeft;
     // Text set here is placeholder content that Setup overwrites.
     this.ClanName.Text = "Clan Name Goes Here";
     this.ClanName.Font = global::BelroTo.Mod.Gui1.Appearances.SongStd.Regular (20f);
     this.ClanName.ForeColor = new global::BelroTo.Sdk.Color (byte.MaxValue, byte.MaxValue, byte.MaxValue, byte.MaxValue);
     this.ClanName.BackColor = new global::BelroTo.Sdk.Color (0, byte.MaxValue, byte.MaxValue, byte.MaxValue);
-    this.ClanName.TextSizing = (TextSizing) 1;
-    this.ClanName.TextAlign = (Alignment) 9;
+    this.ClanName.TextSizing = TextSizing.CropSingle;
+    this.ClanName.TextAlign = Alignment.TopLeft;
     this.Children.Add (this.ClanName);
     this.Members = new Label ();
     this.Members.Size = new Size (137f, 23f);
     this.Members.Position = new Point (330f, 2f);
-    this.Members.Anchor = (AnchorStyle) 5;
+    this.Members.Anchor = AnchorStyle.TopLeft;
     this.Members.Text = ("999");
     this.Members.Font = global::BelroTo.Mod.Gui1.Appearances.SongStd.Regular (20f);
     this.Members.ForeColor = new global::BelroTo.Sdk.Color (byte.MaxValue, byte.MaxValue, byte.MaxValue, byte.MaxValue);
     this.Members.BackColor = new global::BelroTo.Sdk.Color (0, byte.MaxValue, byte.MaxValue, byte.MaxValue);
-    this.Members.TextSizing = (TextSizing) 1;
-    this.Members.TextAlign = (Alignment) 9;
+    this.Members.TextSizing = TextSizing.CropSingle;
+    this.Members.TextAlign = Alignment.TopLeft;
     this.Children.Add (this.Members);
     this.Server = new Label ();
     this.Server.Size = new Size (487f, 23f);
     this.Server.Position = new Point (507f, 2f);
-    this.Server.Anchor = (AnchorStyle) 5;
+    this.Server.Anchor = AnchorStyle.TopLeft;
     this.Server.Text = "Server Goes Here";
     this.Server.Font = global::BelroTo.Mod.Gui1.Appearances.SongStd.Regular (20f);
     this.Server.ForeColor = new global::BelroTo.Sdk.Color (byte.MaxValue, byte.MaxValue, byte.MaxValue, byte.MaxValue);
     this.Server.BackColor = new global::BelroTo.Sdk.Color (0, byte.MaxValue, byte.MaxValue, byte.MaxValue);
-    this.Server.TextSizing = (TextSizing) 1;
-    this.Server.TextAlign = (Alignment) 9;
+    this.Server.TextSizing = TextSizing.CropSingle;
+    this.Server.TextAlign = Alignment.TopLeft;
     this.Children.Add (this.Server);
   }
 
@@ -57,7 +57,7 @@ public class ClanBrowserItemView : Control
   public void Setup (ClanSummaryDto data)
   {
     StyleCollection styleCollection = new StyleCollection ();
-    styleCollection[(StyleState) 1] = new Style ()
+    styleCollection[StyleState.Enabled] = new Style ()
     {
       BackColor = new System.Nullable<global::BelroTo.Sdk.Color> (global::BelroTo.Sdk.Color.Transparent)
     };

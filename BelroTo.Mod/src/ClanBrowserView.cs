@@ -19,55 +19,55 @@ public class ClanBrowserView : Control
     // 1004.111 + 10 = 1024.111.
     this.Size = new Size (1024.111f, 576f);
     this.ContentMargin = new Padding (0.0f);
-    this.Anchor = (AnchorStyle) 14;
+    this.Anchor = AnchorStyle.BottomLeftRight;
     this.ClanNameLabel = new Label ();
     this.ClanNameLabel.Size = new Size (108f, 23f);
     this.ClanNameLabel.Position = new Point (25f, 511f);
-    this.ClanNameLabel.Anchor = (AnchorStyle) 5;
+    this.ClanNameLabel.Anchor = AnchorStyle.TopLeft;
     this.ClanNameLabel.Text = "NAME ˅";
     this.ClanNameLabel.Font = global::BelroTo.Mod.Gui1.Appearances.SongStd.Regular (20f);
     this.ClanNameLabel.ForeColor = new global::BelroTo.Sdk.Color (byte.MaxValue, byte.MaxValue, byte.MaxValue, byte.MaxValue);
     this.ClanNameLabel.BackColor = new global::BelroTo.Sdk.Color (0, byte.MaxValue, byte.MaxValue, byte.MaxValue);
-    this.ClanNameLabel.TextSizing = (TextSizing) 1;
-    this.ClanNameLabel.TextAlign = (Alignment) 9;
+    this.ClanNameLabel.TextSizing = TextSizing.CropSingle;
+    this.ClanNameLabel.TextAlign = Alignment.TopLeft;
     this.Children.Add (this.ClanNameLabel);
     this.MembersLabel = new Label ();
     this.MembersLabel.Size = new Size (108f, 23f);
     this.MembersLabel.Position = new Point (345f, 511f);
-    this.MembersLabel.Anchor = (AnchorStyle) 5;
+    this.MembersLabel.Anchor = AnchorStyle.TopLeft;
     this.MembersLabel.Text = "MEMBERS ˅";
     this.MembersLabel.Font = global::BelroTo.Mod.Gui1.Appearances.SongStd.Regular (20f);
     this.MembersLabel.ForeColor = new global::BelroTo.Sdk.Color (byte.MaxValue, byte.MaxValue, byte.MaxValue, byte.MaxValue);
     this.MembersLabel.BackColor = new global::BelroTo.Sdk.Color (0, byte.MaxValue, byte.MaxValue, byte.MaxValue);
-    this.MembersLabel.TextSizing = (TextSizing) 1;
-    this.MembersLabel.TextAlign = (Alignment) 9;
+    this.MembersLabel.TextSizing = TextSizing.CropSingle;
+    this.MembersLabel.TextAlign = Alignment.TopLeft;
     this.Children.Add (this.MembersLabel);
     this.ServerLabel = new Label ();
     this.ServerLabel.Size = new Size (216f, 23f);
     // The server column header shares its x position of 522 with the region picker below it.
     this.ServerLabel.Position = new Point (522f, 511f);
-    this.ServerLabel.Anchor = (AnchorStyle) 5;
+    this.ServerLabel.Anchor = AnchorStyle.TopLeft;
     this.ServerLabel.Text = "PREFERRED SERVER ˅";
     this.ServerLabel.Font = global::BelroTo.Mod.Gui1.Appearances.SongStd.Regular (20f);
     this.ServerLabel.ForeColor = new global::BelroTo.Sdk.Color (byte.MaxValue, byte.MaxValue, byte.MaxValue, byte.MaxValue);
     this.ServerLabel.BackColor = new global::BelroTo.Sdk.Color (0, byte.MaxValue, byte.MaxValue, byte.MaxValue);
-    this.ServerLabel.TextSizing = (TextSizing) 1;
-    this.ServerLabel.TextAlign = (Alignment) 9;
+    this.ServerLabel.TextSizing = TextSizing.CropSingle;
+    this.ServerLabel.TextAlign = Alignment.TopLeft;
     this.Children.Add (this.ServerLabel);
     this.ClanList = new ListBox (global::BelroTo.Mod.Gui1.Appearances.ListBox);
     this.ClanList.Size = new Size (1004.111f, 468f);
     this.ClanList.Position = new Point (10f, 38f);
-    this.ClanList.Anchor = (AnchorStyle) 13;
+    this.ClanList.Anchor = AnchorStyle.LeftRightTop;
     this.ClanList.Text = "";
     this.ClanList.Font = global::BelroTo.Mod.Gui1.Appearances.SongStd.Regular (12f);
     this.ClanList.ForeColor = new global::BelroTo.Sdk.Color (byte.MaxValue, byte.MaxValue, byte.MaxValue, byte.MaxValue);
     this.ClanList.BackColor = new global::BelroTo.Sdk.Color (0, 0, 0, 0);
-    this.ClanList.SelectionMode = (SelectionMode) 1;
+    this.ClanList.SelectionMode = SelectionMode.One;
     this.Children.Add (this.ClanList);
     this.Region = new ComboBox (global::BelroTo.Mod.Gui1.Appearances.ComboBox);
     this.Region.Size = new Size (204f, 27f);
     this.Region.Position = new Point (522f, 539f);
-    this.Region.Anchor = (AnchorStyle) 5;
+    this.Region.Anchor = AnchorStyle.TopLeft;
     this.Region.Text = "";
     this.Region.Font = global::BelroTo.Mod.Gui1.Appearances.SongStd.Regular (20f);
     this.Region.ForeColor = new global::BelroTo.Sdk.Color (byte.MaxValue, byte.MaxValue, byte.MaxValue, byte.MaxValue);
@@ -115,7 +115,7 @@ public class ClanBrowserView : Control
   public void SetListItems (IEnumerable<ClanSummaryDto> data)
   {
     // The owner-draw mode is set on every refresh so ListDrawItem supplies each row's control.
-    this.ClanList.DrawMode = (DrawMode) 1;
+    this.ClanList.DrawMode = DrawMode.Custom;
     // Removing before adding keeps exactly one draw handler attached however many times the list
     // is refreshed; without it each call would add another subscription.
     this.ClanList.DrawItem -= new DrawItemEventHandler<object> (this.ListDrawItem);

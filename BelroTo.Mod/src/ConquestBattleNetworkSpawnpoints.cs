@@ -235,7 +235,7 @@ namespace BelroTo.Mod
                 AbstractConquestBattleSpawnpoint spawnpoint = ConquestControllers.Spawnpoints.Spawnpoints.FirstOrDefault(battleSpawnpoint => battleSpawnpoint.Id == spawnpointId);
                 if (spawnpoint == null)
                 {
-                    global::BelroTo.Sdk.Internals.Engine.Log((LogType)0, "Add player to spawnpoint: didn't find spawnpoint with id: " + spawnpointId);
+                    global::BelroTo.Sdk.Internals.Engine.Log(LogType.Info, "Add player to spawnpoint: didn't find spawnpoint with id: " + spawnpointId);
                     return;
                 }
                 // First throws if the player id is unknown to the client.
