@@ -26,9 +26,9 @@ namespace BelroTo.Mod
     public override AbstractCombatActionHandler GetHandler(CombatAction action)
     {
       // Handlers come from the combat system and are rebound to this agent's combat on every call.
-      var a = CombatSystem.GetCombatActionHandler(action);
-      a.SetCombat(this);
-      return a;
+      var handler = CombatSystem.GetCombatActionHandler(action);
+      handler.SetCombat(this);
+      return handler;
     }
 
     public override MeleeHitProcessor MeleeHitProcessor => this.CombatSystem.MeleeHitProcessor;

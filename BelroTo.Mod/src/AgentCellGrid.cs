@@ -129,10 +129,10 @@ namespace BelroTo.Mod
             if (index >= AgentCells.Length)
             {
                 DebugMessage.Error(string.Format("agent id {0} exceeded {1}! not good!", index, AgentCells.Length));
-                var temp = AgentCells;
+                var oldCells = AgentCells;
                 // Grows to the id plus 100 slack so nearby higher ids do not regrow at once.
                 AgentCells = new AgentCell[index + 100];
-                temp.CopyTo(AgentCells, 0);
+                oldCells.CopyTo(AgentCells, 0);
             }
 
             AgentCell agentCell;

@@ -78,17 +78,17 @@ namespace BelroTo.Mod{
 		/// only a type already recorded is allowed.
 		/// </summary>
 		public bool SelectedProjectileValid() {
-			bool temp = false;
+			bool valid = false;
 			if(_projectileTypesUsed < MAX_PROJECTILE_TYPES) {
-				temp = true;
+				valid = true;
 			} else {
 				for(int i = 0; i < projectile_indices.Count(); i++) {
 					if(ProjectilePackEquipped.ProjectileIndex(SelectedProjectile) == projectile_indices[i]) {
-						temp = true;
+						valid = true;
 					}
 				}
 			}
-			return temp;
+			return valid;
 
 		}
 		/// <summary>

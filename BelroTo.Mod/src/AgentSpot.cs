@@ -106,13 +106,13 @@ namespace BelroTo.Mod
     /// </summary>
     public void SendToPlayer(Player player)
     {
-      var a = Child.Id;
-      var b = Parent.Id;
-      Engine.Log(LogType.Normal, "Child id " + a);
-      Engine.Log(LogType.Normal, "ParentId " + b);
+      var childId = Child.Id;
+      var parentId = Parent.Id;
+      Engine.Log(LogType.Normal, "Child id " + childId);
+      Engine.Log(LogType.Normal, "ParentId " + parentId);
       BelroTo.Game.LogicCarryAgents.SendMount.SendToClient(player
-      , a
-      , b
+      , childId
+      , parentId
       , Parent.Get<HumanAgentData>().AgentSpots.IndexOf(this)
       , true
       );

@@ -139,15 +139,15 @@ internal class AgentStamina
             // During cooldown the whole interval is spent in this band, since stamina cannot leave
             // it.
             var max = inCooldown ? time : (StaminaDanger - _stamina) / StaminaDangerIncrease;
-            var temp = time < max ? time : max;
+            var spent = time < max ? time : max;
 
             if (!inCooldown)
-                _stamina += StaminaDangerIncrease * temp;
-            _balance = Math.Min(1, _balance + (BalanceDangerIncrease * temp * balanceModifier));
+                _stamina += StaminaDangerIncrease * spent;
+            _balance = Math.Min(1, _balance + (BalanceDangerIncrease * spent * balanceModifier));
             // Long stamina decays while stamina is low and is clamped at 0.
-            _longStamina = Math.Max(0, _longStamina + LongStaminaDangerIncrease * temp);
+            _longStamina = Math.Max(0, _longStamina + LongStaminaDangerIncrease * spent);
 
-            time -= temp;
+            time -= spent;
         }
 
         if (time <= 0)
@@ -156,14 +156,14 @@ internal class AgentStamina
         if (_stamina < StaminaWarning)
         {
             var max = inCooldown ? time : (StaminaWarning - _stamina) / StaminaWarningIncrease;
-            var temp = time < max ? time : max;
+            var spent = time < max ? time : max;
 
             if (!inCooldown)
-                _stamina += StaminaWarningIncrease * temp;
-            _balance = Math.Min(1, _balance + (BalanceWarningIncrease * temp * balanceModifier));
-            _longStamina = Math.Max(0, _longStamina + LongStaminaWarningIncrease * temp);
+                _stamina += StaminaWarningIncrease * spent;
+            _balance = Math.Min(1, _balance + (BalanceWarningIncrease * spent * balanceModifier));
+            _longStamina = Math.Max(0, _longStamina + LongStaminaWarningIncrease * spent);
 
-            time -= temp;
+            time -= spent;
         }
 
         if (time <= 0)

@@ -360,15 +360,15 @@ namespace BelroTo.Mod
 
         public void FillBytes()
         {
-            var r = _bitStream.Position % 8;
+            var bitsInLastByte = _bitStream.Position % 8;
 
-            if ( r > 0 )
+            if ( bitsInLastByte > 0 )
             {
                 if ( Write )
-                    _bitStream.Write( new bool[8 - r] );
+                    _bitStream.Write( new bool[8 - bitsInLastByte] );
                 else
                 {
-                    _bitStream.Read( new bool[8 - r] );
+                    _bitStream.Read( new bool[8 - bitsInLastByte] );
                 }
             }
         }
@@ -383,11 +383,11 @@ namespace BelroTo.Mod
             _bitStream.Position = 0;
             string test = "";
 
-            bool b;
+            bool bit;
             for ( int i = 0; i < _bitStream.Length; i++ )
             {
-                _bitStream.Read( out b );
-                test += b ? "1" : "0";
+                _bitStream.Read( out bit );
+                test += bit ? "1" : "0";
             }
 
             Profile.Message(test);
@@ -417,18 +417,18 @@ namespace BelroTo.Mod
         {
             if ( warning )
             {
-                var r = _bitStream.Length - _bitStream.Position;
-                if ( r > 0 )
+                var remaining = _bitStream.Length - _bitStream.Position;
+                if ( remaining > 0 )
                 {
-                    if ( r > 7 )
+                    if ( remaining > 7 )
                         throw new Exception( "warning, not all values were used in bitData" );
                     else
                     {
-                        for ( int i = 0; i < r; i++ )
+                        for ( int i = 0; i < remaining; i++ )
                         {
-                            bool b;
-                            _bitStream.Read( out b );
-                            if ( b )
+                            bool bit;
+                            _bitStream.Read( out bit );
+                            if ( bit )
                                 throw new Exception( "warning, not all values were used in bitData" );
                         }
                     }

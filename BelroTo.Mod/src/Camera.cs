@@ -82,29 +82,29 @@ namespace BelroTo.Mod
         /// </summary>
         void TempCameraCheck ()
 	    {
-            bool temp = false;
+            bool anyInvalid = false;
 
             if (float.IsNaN(_mCameraVerticalRotation) || float.IsInfinity(_mCameraVerticalRotation))
             {
                 Engine.Log(LogType.Warning, String.Format("Invalid camera vertical rotation {0}", _mCameraVerticalRotation));
-                temp = true;
+                anyInvalid = true;
             }
             if (float.IsNaN(_mCameraHorizontalRotation) || float.IsInfinity(_mCameraHorizontalRotation))
             {
                 Engine.Log(LogType.Warning, String.Format("Invalid camera horizontal rotation {0}", _mCameraHorizontalRotation));
-                temp = true;
+                anyInvalid = true;
             }
             if (!_mCameraOffset.IsFinite)
             {
                 Engine.Log(LogType.Warning, String.Format("Invalid camera offset {0}", _mCameraOffset));
-                temp = true;
+                anyInvalid = true;
             }
             if (!_mCameraTransform.Forward.IsFinite)
             {
                 Engine.Log(LogType.Warning, String.Format("Invalid camera forward {0}", _mCameraTransform.Forward));
-                temp = true;
+                anyInvalid = true;
             }
-            if (temp)
+            if (anyInvalid)
             {
                 Engine.Log(LogType.Warning, Environment.StackTrace);
             }

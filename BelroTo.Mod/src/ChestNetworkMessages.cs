@@ -168,14 +168,14 @@ namespace BelroTo.Mod
 
                 // Coloured rarity name, followed by a switch back to the arena colour so the rest
                 // of the line keeps it.
-                string s = TextHelper.GetColor(RewardsManager.RarityColours[(int)_rarity.Value]) + _rarity.Value + TextHelper.GetColor(DuelArenaNetworkMessages.ARENA_COLOR);
+                string rarityText = TextHelper.GetColor(RewardsManager.RarityColours[(int)_rarity.Value]) + _rarity.Value + TextHelper.GetColor(DuelArenaNetworkMessages.ARENA_COLOR);
                 // Picks the article for the rarity word, so uncommon reads "an uncommon" and every
                 // other rarity takes "a".
-                string a = (_rarity.Value == Rarity.uncommon) ? "an" : "a";
+                string article = (_rarity.Value == Rarity.uncommon) ? "an" : "a";
 
                 if (_arenaChest.Value)
                 {
-                    GeneralClientMessages.AddMessage(_openerName.Value + TextHelper.GetColor(DuelArenaNetworkMessages.ARENA_COLOR) + " just collected " + a + " " + s + " chest in The Arena!", DuelArenaNetworkMessages.ARENA_COLOR);
+                    GeneralClientMessages.AddMessage(_openerName.Value + TextHelper.GetColor(DuelArenaNetworkMessages.ARENA_COLOR) + " just collected " + article + " " + rarityText + " chest in The Arena!", DuelArenaNetworkMessages.ARENA_COLOR);
                 }
                 else
                 {
@@ -215,12 +215,12 @@ namespace BelroTo.Mod
 
                 if (player == Network.MyPlayer)
                 {
-                    string s = TextHelper.GetColor(RewardsManager.RarityColours[(int)_rarity.Value]) + _rarity.Value + TextHelper.GetColor(GuiColor.White);
-                    var a = (_rarity.Value == Rarity.uncommon) ? "an" : "a";
+                    string rarityText = TextHelper.GetColor(RewardsManager.RarityColours[(int)_rarity.Value]) + _rarity.Value + TextHelper.GetColor(GuiColor.White);
+                    var article = (_rarity.Value == Rarity.uncommon) ? "an" : "a";
 
                     // The running count comes from the server; the client does not keep its own
                     // tally.
-                    GeneralClientMessages.AddMessage("You just collected " + a + " " + s + " world chest! You've collected " + _worldChestsOpenned.Value + " so far.", GuiColor.White);
+                    GeneralClientMessages.AddMessage("You just collected " + article + " " + rarityText + " world chest! You've collected " + _worldChestsOpenned.Value + " so far.", GuiColor.White);
                 }
                 else
                 {
