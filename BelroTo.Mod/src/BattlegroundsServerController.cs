@@ -102,7 +102,7 @@ namespace BelroTo.Mod
                             {
                                 case Common.Master.Dto.Epic.Events.GameEventType.SQUAD_CHANGED:
                                     ulong playerSteamId = (ulong) ((Common.Master.Dto.Epic.Events.PlayerSquadChangedEventDto) eventDto.Dto).PlayerSteamId;
-                                    var player = Network.Players.FirstOrDefault(player1 => player1.SteamId == playerSteamId);
+                                    var player = Network.Players.FirstOrDefault(candidate => candidate.SteamId == playerSteamId);
                                     if (player != null)
                                     {
                                         var squadChangedEventDto = (Common.Master.Dto.Epic.Events.PlayerSquadChangedEventDto) eventDto.Dto;
@@ -154,16 +154,16 @@ namespace BelroTo.Mod
                                 case Common.Master.Dto.Epic.Events.GameEventType.PLAYER_BANNED:
                                 {
                                     var banEvent = (Common.Master.Dto.Epic.Events.PlayerBannedEventDto) eventDto.Dto;
-                                    var p = Network.Players.FirstOrDefault(p1 => (long) p1.SteamId == banEvent.PlayerSteamId);
-                                    p?.Kick("You have been banned!");
+                                    var bannedPlayer = Network.Players.FirstOrDefault(candidate => (long) candidate.SteamId == banEvent.PlayerSteamId);
+                                    bannedPlayer?.Kick("You have been banned!");
                                     break;
                                 }
                                 case Common.Master.Dto.Epic.Events.GameEventType.PLAYER_MUTED:
                                 {
                                     var muteEvent = (Common.Master.Dto.Epic.Events.PlayerMutedEventDto) eventDto.Dto;
-                                    var p1 = Network.Players.FirstOrDefault(p => (long) p.SteamId == muteEvent.PlayerSteamId);
-                                    if (p1 != null)
-                                        p1.Get<PlayerData>().MutedUntil = muteEvent.MutedUntil;
+                                    var mutedPlayer = Network.Players.FirstOrDefault(candidate => (long) candidate.SteamId == muteEvent.PlayerSteamId);
+                                    if (mutedPlayer != null)
+                                        mutedPlayer.Get<PlayerData>().MutedUntil = muteEvent.MutedUntil;
                                     break;
                                 }
                                 default:

@@ -52,19 +52,19 @@ namespace BelroTo.Mod
             Write = false;
         }
 
-        public void WriteBool( bool p )
+        public void WriteBool( bool value )
         {
             if ( Write == false )
                 throw new Exception( "container is readonly!" );
 
-            _bitStream.Write( p );
+            _bitStream.Write( value );
         }
 
         public bool ReadBool()
         {
-            bool p;
-            _bitStream.Read( out p );
-            return p;
+            bool value;
+            _bitStream.Read( out value );
+            return value;
         }
 
         public void WriteInt( int value, int bits = 32 )
@@ -94,23 +94,23 @@ namespace BelroTo.Mod
 
         public int ReadRawInt()
         {
-            int r;
-            _bitStream.Read( out r, 0, 32 );
-            return r;
+            int value;
+            _bitStream.Read( out value, 0, 32 );
+            return value;
         }
 
         public int ReadInt( int bits = 32 )
         {
             bool positive;
-            int p;
+            int value;
 
             _bitStream.Read( out positive );
-            _bitStream.Read( out p, 0, bits - 1 );
+            _bitStream.Read( out value, 0, bits - 1 );
 
             if ( !positive )
-                p *= -1;
+                value *= -1;
 
-            return p;
+            return value;
         }
 
         public void WriteUInt( uint value, int bits = 32 )
@@ -135,9 +135,9 @@ namespace BelroTo.Mod
 
         public uint ReadUInt( int bits = 32 )
         {
-            uint p;
-            _bitStream.Read( out p, 0, bits );
-            return p;
+            uint value;
+            _bitStream.Read( out value, 0, bits );
+            return value;
         }
 
         public void WriteFloat( float value )
@@ -149,9 +149,9 @@ namespace BelroTo.Mod
 
         public float ReadFloat()
         {
-            float p;
-            _bitStream.Read( out p, 0, 32 );
-            return p;
+            float value;
+            _bitStream.Read( out value, 0, 32 );
+            return value;
         }
 
         public void WriteFloat( float value, int bits, float min, float max )
@@ -179,11 +179,11 @@ namespace BelroTo.Mod
             if ( Write == false )
                 throw new Exception( "container is readonly!" );
 
-            var l = s.Length;
-            if ( l > MaxNumber( prefixBits ) )
+            var length = s.Length;
+            if ( length > MaxNumber( prefixBits ) )
                 throw new Exception( "string " + s + " too large for " + prefixBits + " bits!" );
 
-            _bitStream.Write( l, 0, prefixBits );
+            _bitStream.Write( length, 0, prefixBits );
 
             foreach ( var c in s.ToCharArray() )
                 _bitStream.Write( c, 0, charBits );
@@ -191,14 +191,14 @@ namespace BelroTo.Mod
 
         public string ReadString( int prefixBits = 8, int charBits = 8 )
         {
-            int l;
-            _bitStream.Read( out l, 0, prefixBits );
-            var s = new char[l];
-            for ( var i = 0; i < l; i++ )
+            int length;
+            _bitStream.Read( out length, 0, prefixBits );
+            var chars = new char[length];
+            for ( var i = 0; i < length; i++ )
             {
-                _bitStream.Read( out s[i], 0, charBits );
+                _bitStream.Read( out chars[i], 0, charBits );
             }
-            return new string( s );
+            return new string( chars );
         }
 
         public void WriteQuaternion( Quaternion q, int bits = 10 )

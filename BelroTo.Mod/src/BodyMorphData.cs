@@ -296,8 +296,8 @@ namespace BelroTo.Mod
                         // differing offset stops the whole load with an exception.
                         if (collection.Data.ContainsKey(indices[j]))
                         {
-                            var ret = collection.Data[indices[j]] - difference;
-                            if(ret.LengthSqr() > compareThreshold)
+                            var deviation = collection.Data[indices[j]] - difference;
+                            if(deviation.LengthSqr() > compareThreshold)
                             {
                                 throw new Exception("vertex already added!");
                             }

@@ -330,8 +330,8 @@ namespace BelroTo.Mod
                         // everyone for legendary chests.
                         if (((DuelPlayerData)Network.MyPlayer.Get<PlayerData>()).CurrentMiniGame == DuelPlayerData.MiniGameType.Arena || _rarity.Value == Rarity.legendary)
                         {
-                            string s = TextHelper.GetColor(RewardsManager.RarityColours[(int)_rarity.Value]) + _rarity.Value + TextHelper.GetColor(DuelArenaNetworkMessages.ARENA_COLOR);
-                            GeneralClientMessages.AddMessage("A new " + s + " chest has spawned in The Arena!", DuelArenaNetworkMessages.ARENA_COLOR);
+                            string rarityText = TextHelper.GetColor(RewardsManager.RarityColours[(int)_rarity.Value]) + _rarity.Value + TextHelper.GetColor(DuelArenaNetworkMessages.ARENA_COLOR);
+                            GeneralClientMessages.AddMessage("A new " + rarityText + " chest has spawned in The Arena!", DuelArenaNetworkMessages.ARENA_COLOR);
                         }
                     }
                     else
@@ -346,11 +346,11 @@ namespace BelroTo.Mod
                 }
                 else
                 {
-                    string s = TextHelper.GetColor(RewardsManager.RarityColours[(int)_rarity.Value]) + _rarity.Value + TextHelper.GetColor(GuiColor.White);
+                    string rarityText = TextHelper.GetColor(RewardsManager.RarityColours[(int)_rarity.Value]) + _rarity.Value + TextHelper.GetColor(GuiColor.White);
 
                     if (_arenaChest.Value)
                     {
-                        GeneralClientMessages.AddMessage("A new " + s + " chest has spawned!", GuiColor.White);
+                        GeneralClientMessages.AddMessage("A new " + rarityText + " chest has spawned!", GuiColor.White);
                     }
                     else
                     {

@@ -409,9 +409,9 @@ namespace BelroTo.Mod
             var path = model.Path;
             if (!_data.ContainsKey(path))
             {
-                var temp = ModelExplosionData.GetModelExplosionData(model);
+                var explosionData = ModelExplosionData.GetModelExplosionData(model);
                 ConstructionOrder current = new ConstructionOrder(model);
-                current.CalculateOrder(temp);
+                current.CalculateOrder(explosionData);
 
                 _data.Add(path, current);
 

@@ -17,16 +17,16 @@ namespace BelroTo.Mod
 
             var pos = indicatorPosition + controlOffset;
 
-            Agent p = Network.MyPlayer.Agent;
+            Agent myAgent = Network.MyPlayer.Agent;
 
             Vector3 transformed = World.View.Project(pos);
             Vector2 transformed_2d = transformed.XY;
             // The camera distance is only a fallback; when the local agent exists, the distance is
             // measured from the agent instead.
             float distance = GeomHelper.GetDistance2D(indicatorPosition, CameraPos);
-            if (p != null)
+            if (myAgent != null)
             {
-                distance = GeomHelper.GetDistance2D(indicatorPosition, p.Position.Translation);
+                distance = GeomHelper.GetDistance2D(indicatorPosition, myAgent.Position.Translation);
             }
 
             if (GeomHelper.IsInFrontOf(indicatorPosition, CameraPos, CameraDir))
