@@ -39,7 +39,7 @@ namespace BelroTo.Mod
 			BattleEvent.BattleFrameStarted(Update, true);
 		}
 
-		private void GetNextTarget()
+		private void FocusNextTarget()
 		{
 			CurrentTarget = BelroTo.Lobby.ArcheryAreaController.GetRandomTarget(CurrentTarget.Entity);
 			ObjectivesNetworkMessages.FocusObject.SendToClient(Participant, CurrentTarget.Id);
@@ -50,7 +50,7 @@ namespace BelroTo.Mod
 			ShotsHit++;
 			ShotsFired++;
 			// A new target is picked only on a hit; after a miss the same target stays focused.
-			GetNextTarget();
+			FocusNextTarget();
 			UpdateEventStatus();
 		}
 		
