@@ -102,7 +102,7 @@ namespace BelroTo.Mod
 
                 // First throws if the bot was not added before, so BotAdded must reach the client
                 // before BotSpawned for that id.
-                var data = BelroTo.Arena.Players.First( data1 => data1.Id == _botId.Value ) as ArenaPlayerData;
+                var data = BelroTo.Arena.Players.First( player => player.Id == _botId.Value ) as ArenaPlayerData;
                 var agent = World.GetAgentById( _agentId.Value );
 
                 // An unknown agent id gives no agent here, so there is no agent data to link.

@@ -210,7 +210,7 @@ using global::BelroTo.Sdk.Internals;
 
       // Orbit radius is half a unit beyond reach, closer than the 1.5-unit margin that triggers
       // decisions, so the bot stays inside decision range.
-      float mitigatedMeleeWeaponEffectiveRange2 = bot.HumanAgentData.Inventory.MeleeWeapon.EffectiveLength + 0.5f;
+      float orbitRadius = bot.HumanAgentData.Inventory.MeleeWeapon.EffectiveLength + 0.5f;
       // A zero vector cannot be normalized; any fixed axis will do when bot and target overlap.
       if (distToTargetSq <= float.Epsilon)
       {
@@ -223,13 +223,13 @@ using global::BelroTo.Sdk.Internals;
 
       // More than 2 units past orbit radius the bot heads straight at the target; inside that it
       // goes to a point on the orbit circle.
-      if (distToTargetSq > (mitigatedMeleeWeaponEffectiveRange2 + 2) * (mitigatedMeleeWeaponEffectiveRange2 + 2))
+      if (distToTargetSq > (orbitRadius + 2) * (orbitRadius + 2))
       {
         bot.TargetLocation = GetPositionOnGround(bot.TargetAgent.Position.Translation);
       }
       else
       {
-        bot.TargetLocation = GetPositionOnGround(bot.TargetAgent.Position.Translation + rotatedMeleeWeaponDir * mitigatedMeleeWeaponEffectiveRange2);
+        bot.TargetLocation = GetPositionOnGround(bot.TargetAgent.Position.Translation + rotatedMeleeWeaponDir * orbitRadius);
       }
       // Beyond 6 units it looks where it walks; sprinting starts beyond 5 units, so from 5 to 6 it
       // sprints while looking ahead.

@@ -46,7 +46,7 @@ namespace BelroTo.Mod
         public List<ConquestVictoryPoint> VictoryPoints { get; }
 
         private void ReceiveCapturingProgressMessage(Dictionary<string, object> elements, Player player,
-            NetmsgConnection arg3)
+            NetmsgConnection connection)
         {
             int pointId = (int) elements["pointId"];
             int progress = (int) elements["progress"];
@@ -57,14 +57,14 @@ namespace BelroTo.Mod
         }
 
         private void ReceiveCapturingResultMessage(Dictionary<string, object> elements, Player player,
-            NetmsgConnection arg3)
+            NetmsgConnection connection)
         {
             int pointId = (int) elements["pointId"];
             Hud.HideBar();
         }
 
         private void ReceiveCapturingLeavingAreaMessage(Dictionary<string, object> elements, Player player,
-            NetmsgConnection arg3)
+            NetmsgConnection connection)
         {
             int pointId = (int) elements["pointId"];
             Hud.HideBar();

@@ -44,7 +44,7 @@ namespace BelroTo.Mod
             bool isAttacker
         )
         {
-            Tuple<int, CapturingProgressSinglePanel> panel = _panels.FirstOrDefault(tuple1 => tuple1.Item1 == pointId);
+            Tuple<int, CapturingProgressSinglePanel> panel = _panels.FirstOrDefault(entry => entry.Item1 == pointId);
             if (panel == null)
             {
                 // Takes the next free slot; a fifth distinct point while four are shown goes past
@@ -67,24 +67,24 @@ namespace BelroTo.Mod
             bool wasVisible = false;
             for (int i = 0; i < _panels.Count; i++)
             {
-                var panel1 = _panels[i];
+                var slot = _panels[i];
                 // Once the matching slot is found, every later shown slot shifts up one place to
                 // close the gap, and the last shown slot is cleared.
-                if (panel1.Item1 == pointId)
+                if (slot.Item1 == pointId)
                     wasVisible = true;
                 if (!wasVisible)
                     continue;
                 if (i + 1 == _panelsShown)
                 {
-                    _panels[i] = new Tuple<int, CapturingProgressSinglePanel>(-1, panel1.Item2);
-                    panel1.Item2.Visible = false;
+                    _panels[i] = new Tuple<int, CapturingProgressSinglePanel>(-1, slot.Item2);
+                    slot.Item2.Visible = false;
                     break;
                 }
-                var panel2 = _panels[i + 1].Item2;
-                _panels[i] = new Tuple<int, CapturingProgressSinglePanel>(_panels[i + 1].Item1, panel1.Item2);
+                var nextPanel = _panels[i + 1].Item2;
+                _panels[i] = new Tuple<int, CapturingProgressSinglePanel>(_panels[i + 1].Item1, slot.Item2);
                 // Copies the next panel's values into this one, since the panel objects stay in
                 // place and only their contents move up.
-                panel1.Item2.SetProgress(panel2.Progress, panel2.OwnerCount, panel2.AttackerCount, panel2.IsAttacker);
+                slot.Item2.SetProgress(nextPanel.Progress, nextPanel.OwnerCount, nextPanel.AttackerCount, nextPanel.IsAttacker);
             }
             
             // Unknown ids change nothing, so the shown count never drops for a point never bound.

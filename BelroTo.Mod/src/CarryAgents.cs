@@ -29,12 +29,12 @@ namespace BelroTo.Mod
             BattleEvent.NetworkPlayerConnected(SyncNewPlayer);
         }
         
-        private void ReceiveSendMount(Dictionary<string, object> arg1, Player arg2, NetmsgConnection arg3)
+        private void ReceiveSendMount(Dictionary<string, object> elements, Player player, NetmsgConnection connection)
         {
-            Agent child = World.GetAgentById((int) arg1["child"]);
-            Agent parent = World.GetAgentById((int) arg1["parent"]);
-            int spotId = (int) arg1["spotId"];
-            bool mount = (bool) arg1["mount"];
+            Agent child = World.GetAgentById((int) elements["child"]);
+            Agent parent = World.GetAgentById((int) elements["parent"]);
+            int spotId = (int) elements["spotId"];
+            bool mount = (bool) elements["mount"];
             if (Network.IsClient)
             {
                 AgentSpot agentSpot = parent.Get<HumanAgentData>().AgentSpots[spotId];
@@ -47,9 +47,9 @@ namespace BelroTo.Mod
             }
         }
 
-        private void ReceiveHorseData(Dictionary<string, object> arg1, Player arg2, NetmsgConnection arg3)
+        private void ReceiveHorseData(Dictionary<string, object> elements, Player player, NetmsgConnection connection)
         {
-            Agent agent = World.GetAgentById((int)arg1["agentId"]);
+            Agent agent = World.GetAgentById((int)elements["agentId"]);
             agent.UserData = new AgentDataHorse(agent);
             agent.Get<HumanAgentData>().PlayerData = new PlayerData(null);
         }

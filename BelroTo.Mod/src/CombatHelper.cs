@@ -180,14 +180,14 @@ namespace BelroTo.Mod
         {
             TStance prevStance = stance;
             float prevDiff = 360;
-            foreach (TStance stance1 in stances.Where(stance1 => returnSame || stance1 != stance))
+            foreach (TStance candidate in stances.Where(candidate => returnSame || candidate != stance))
             {
                 float diff = GeomHelper.AngleDifference(
-                    Mathf.Degrees(GeomHelper.Get2DAngleFromY(stance1.InputPosition - point)), angle);
+                    Mathf.Degrees(GeomHelper.Get2DAngleFromY(candidate.InputPosition - point)), angle);
                 if (diff < prevDiff)
                 {
                     prevDiff = diff;
-                    prevStance = stance1;
+                    prevStance = candidate;
                 }
             }
             return prevDiff <= 90 ? prevStance : stance;
@@ -419,11 +419,11 @@ namespace BelroTo.Mod
         /// </summary>
         public static bool HitCanBeBlocked(Agent defender, HumanAgentData attackerData, Vector3 connectPosition, int attackedAngleDiff = 60, int hitAngleDiff = 45)
         {
-            Vector2 direction2 = (attackerData.Agent.Position.Translation - defender.Position.Translation).XY.Normalize();
+            Vector2 directionToAttacker = (attackerData.Agent.Position.Translation - defender.Position.Translation).XY.Normalize();
             Vector2 directionPosition = (connectPosition - defender.Position.Translation).XY.Normalize();
-            float angleDiff2 = GeomHelper.Get2DAngleDifferenceInDegrees(defender.Position.Forward.XY, direction2);
+            float angleDiffAttacker = GeomHelper.Get2DAngleDifferenceInDegrees(defender.Position.Forward.XY, directionToAttacker);
             float angleDiffPosition = GeomHelper.Get2DAngleDifferenceInDegrees(defender.Position.Forward.XY, directionPosition);
-            return (angleDiff2 <= attackedAngleDiff || angleDiff2 >= 360 - attackedAngleDiff) || (angleDiffPosition <= hitAngleDiff || angleDiffPosition >= 360 - hitAngleDiff);
+            return (angleDiffAttacker <= attackedAngleDiff || angleDiffAttacker >= 360 - attackedAngleDiff) || (angleDiffPosition <= hitAngleDiff || angleDiffPosition >= 360 - hitAngleDiff);
         }
 
         #endregion

@@ -57,7 +57,7 @@ namespace BelroTo.Mod
 				List<EpicResource> resources = contents.Where(t => t.Type.Id == res).ToList();
 				EpicResourceType type = TypeById<EpicResourceType>(res);
 
-				foreach (EpicResource res1 in resources)
+				foreach (EpicResource stack in resources)
 				{
 					// Once the requirement is met, later stacks of the same type are skipped, so
 					// the returned list never exceeds the requirement.
@@ -65,12 +65,12 @@ namespace BelroTo.Mod
 					{
 						availableResources.Add(new EpicResource
 						{
-							Quality = res1.Quality,
-							Type = res1.Type,
-							Quantity = Math.Min(_amountRequired - _currentAvailable, res1.Quantity)
+							Quality = stack.Quality,
+							Type = stack.Type,
+							Quantity = Math.Min(_amountRequired - _currentAvailable, stack.Quantity)
 						});
 						// Example: 10 needed, stacks of 6 and 7 give 6, then min(4, 7) = 4.
-						_currentAvailable += Math.Min(_amountRequired - _currentAvailable, res1.Quantity);
+						_currentAvailable += Math.Min(_amountRequired - _currentAvailable, stack.Quantity);
 					}
 				}
 
