@@ -50,33 +50,33 @@ namespace BelroTo.Mod
             }
             if (asset is AssetManagerAsset)
             {
-                var m = asset as AssetManagerAsset;
+                var managerAsset = asset as AssetManagerAsset;
 
-                if (m.Type == typeof(Blueprint))
+                if (managerAsset.Type == typeof(Blueprint))
                 {
                     if (colorType == "back") return GuiColor.LightCyan;
                     if (colorType == "hover") return GuiColor.Orange;
                     if (colorType == "selected") return GuiColor.LightBlue;
                 }
-                if (m.Type == typeof(Mesh))
+                if (managerAsset.Type == typeof(Mesh))
                 {
                     if (colorType == "back") return GuiColor.LightCyan;
                     if (colorType == "hover") return GuiColor.Orange;
                     if (colorType == "selected") return GuiColor.LightBlue;
                 }
-                if (m.Type == typeof(Material))
+                if (managerAsset.Type == typeof(Material))
                 {
                     if (colorType == "back") return GuiColor.LightCyan;
                     if (colorType == "hover") return GuiColor.Orange;
                     if (colorType == "selected") return GuiColor.LightBlue;
                 }
-                if (m.Type == typeof(Model))
+                if (managerAsset.Type == typeof(Model))
                 {
                     if (colorType == "back") return GuiColor.LightCyan;
                     if (colorType == "hover") return GuiColor.Orange;
                     if (colorType == "selected") return GuiColor.LightBlue;
                 }
-                if (m.Type == typeof(Decal))
+                if (managerAsset.Type == typeof(Decal))
                 {
                     if (colorType == "back") return GuiColor.LightCyan;
                     if (colorType == "hover") return GuiColor.Orange;
@@ -135,9 +135,9 @@ namespace BelroTo.Mod
 
             lineLayout.AddSeparator(0.1f);
 
-            var layout1 = new GuiVBoxLayout();
-            lineLayout.AddChild(layout1);
-            layout1.Spacing = 0f;
+            var treeLayout = new GuiVBoxLayout();
+            lineLayout.AddChild(treeLayout);
+            treeLayout.Spacing = 0f;
 
             var isSearch = !String.IsNullOrWhiteSpace(_searchString);
 
@@ -145,7 +145,7 @@ namespace BelroTo.Mod
 
             foreach (var asset in _assets.GetElements(baseFolder))
             {
-                var b = new GuiButton(asset.Name, null)
+                var button = new GuiButton(asset.Name, null)
                 {
                     Size = new GuiSize(30f, 1.5f),
                     Selected = (asset == _selected) || _extended.Contains(asset) || isSearch,
@@ -162,19 +162,19 @@ namespace BelroTo.Mod
                     MouseDownColor = GetButtonColor(asset, "selected"),
                 };
 
-                layout1.AddChild(b);
+                treeLayout.AddChild(button);
 
                 if (asset is AssetManagerFolder)
                 {
                     var hasItems = _assets.GetElements(asset as AssetManagerFolder).Any();
-                    if (hasItems && b.Selected)
+                    if (hasItems && button.Selected)
                     {
-                        this.addTreeButtons(layout1, asset as AssetManagerFolder, indent + 1);
-                        b.Text = "- " + asset.Name;
+                        this.addTreeButtons(treeLayout, asset as AssetManagerFolder, indent + 1);
+                        button.Text = "- " + asset.Name;
                     }
-                    else if (hasItems && !b.Selected)
+                    else if (hasItems && !button.Selected)
                     {
-                        b.Text = "+ " + asset.Name;
+                        button.Text = "+ " + asset.Name;
                     }
                 }
             }

@@ -389,9 +389,9 @@ namespace BelroTo.Mod
                 Helper.DebugString(lastPathSegment, ", ");
                 
                 string test = "";
-                foreach (var i1 in lastPathSegment)
+                foreach (var pathPoint in lastPathSegment)
                 {
-                    test += i1.ToString().Replace("(", "").Replace(")", "") + " ";   
+                    test += pathPoint.ToString().Replace("(", "").Replace(")", "") + " ";   
                 }
                 DebugMessage.Add("'"+ test + "' count "+lastPathSegment.Count);
             }

@@ -117,10 +117,10 @@ namespace BelroTo.Mod
                 // is used as an index into sourceMesh.
                 List<int> conv = collection.SelectMany(v => v.Data).Select(j => j.Key).Distinct().ToList();
 
-                float upper1 = conv.Select(x => sourceMesh[x].Position.Z).Max();
-                float lower1 = conv.Select(x => sourceMesh[x].Position.Z).Min();
+                float sourceUpper = conv.Select(x => sourceMesh[x].Position.Z).Max();
+                float sourceLower = conv.Select(x => sourceMesh[x].Position.Z).Min();
 
-                DebugMessage.List(lower1, upper1);
+                DebugMessage.List(sourceLower, sourceUpper);
             
                 foreach(int vertexIndex in conv)
                 {
