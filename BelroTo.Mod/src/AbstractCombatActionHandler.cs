@@ -115,7 +115,7 @@ namespace BelroTo.Mod
         public void ResetRotationSpeedLimit()
         {
             var agentData = AgentExtension.Get<HumanAgentData>(Agent);
-            agentData.MovementLogic.RotationSpeedLimit = 360;
+            agentData.MovementLogic.RotationSpeedLimit = AgentMovementLogic.DEFAULT_ROTATION_SPEED;
         }
 
         protected AgentItems Inventory

@@ -294,7 +294,7 @@ namespace BelroTo.Mod
 
 		private const float _dampingCoeff = 3.6f;
 
-		public float RotationSpeedLimit = 360f;
+		public float RotationSpeedLimit = DEFAULT_ROTATION_SPEED;
 
 		public float RotationAcceleration = 20000f;
 
