@@ -67,11 +67,11 @@ namespace BelroTo.Mod
         public int NumberOfSurroundingContestedPoints(int point_id)
         {
             var count = 0;
-            var p = GetSurroundingPoints(point_id);
-            for (int i = 0; i < p.Count; i++)
+            var surroundingPoints = GetSurroundingPoints(point_id);
+            for (int i = 0; i < surroundingPoints.Count; i++)
             {
-                var pon = p[i];
-                if (AttackersCapturedPoints.Contains(pon) || AttackersContestedPoints.Contains(pon))
+                var surroundingPoint = surroundingPoints[i];
+                if (AttackersCapturedPoints.Contains(surroundingPoint) || AttackersContestedPoints.Contains(surroundingPoint))
                 {
                     count++;
                 }

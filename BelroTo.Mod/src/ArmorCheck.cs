@@ -92,8 +92,8 @@ namespace BelroTo.Mod
             bullet.SetMassProperties(data.Mass, data.Inertia, bullet.GetCenterOfMass());
             bullet.AddForceLocalized(vec, data.LocalPosition, data.impulsive);
             // Torque is always rotated by the aim, whatever localForce says.
-            var t = aim.Rotation.Parent(data.Torque);
-            bullet.AddTorque(t, true);
+            var torque = aim.Rotation.Parent(data.Torque);
+            bullet.AddTorque(torque, true);
             return bullet;
         }
         private Transform? FollowArrow(Transform arg, float frameTime)

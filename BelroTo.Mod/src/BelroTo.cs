@@ -201,8 +201,8 @@ namespace BelroTo.Mod
                 {
                     if (Sdk.Internals.Network.Network.IsClient)
                     {
-                        var v = prop.Entity.BoundingVolume;
-                        Sdk.Internals.Shape shape = new Sdk.Internals.Shape(new BoxGeometry(v.Size / 2, v.Center), true, true);
+                        var bounds = prop.Entity.BoundingVolume;
+                        Sdk.Internals.Shape shape = new Sdk.Internals.Shape(new BoxGeometry(bounds.Size / 2, bounds.Center), true, true);
                         var body = new Body();
                         body.AddPart(shape, Sdk.Internals.Assets.Get<PhysicsMaterial>("/core/default"));
                         prop.Entity.AddBodyInstance(body, Transform.Identity, EntityBodyPhysicsMode.Static,
@@ -234,9 +234,9 @@ namespace BelroTo.Mod
                                 Falloff = new Vector2(1.0f, range),
                             };
 
-                            var e = prop.Entity;
-                            e.AddLightInstance(light, prop.Entity.GetModelInstanceTransform(j), new Rgb(255, 100, 100).ToVector4());
-                            e.EndUpdate(EntityUpdateFlags.AddRemoveLightInstance);
+                            var entity = prop.Entity;
+                            entity.AddLightInstance(light, prop.Entity.GetModelInstanceTransform(j), new Rgb(255, 100, 100).ToVector4());
+                            entity.EndUpdate(EntityUpdateFlags.AddRemoveLightInstance);
                         }
                     }
                     if (fireplaneToRemove >= 0)

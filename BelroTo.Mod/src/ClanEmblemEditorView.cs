@@ -332,9 +332,9 @@ namespace BelroTo.Mod
             // The tint lives on the skin of the current style, not on the control, so swapping in
             // a new style would drop the chosen colour. It is read before the swap and written
             // onto the incoming style afterwards, which changes that Style object as well.
-            var t = Emblem.ControlStyle.Skin.Inner.Tint;
+            var tint = Emblem.ControlStyle.Skin.Inner.Tint;
             Emblem.ControlStyle = s;
-            Emblem.ControlStyle.Skin.Inner.Tint = t;   
+            Emblem.ControlStyle.Skin.Inner.Tint = tint;   
             Emblem.Visible = true;
         }
     }
