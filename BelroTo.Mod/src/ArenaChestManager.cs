@@ -88,9 +88,9 @@ namespace BelroTo.Mod
             if (Network.IsServer)
             {
                 // If we are short arena chests, try and spawn more arena chests up to max frequency
-                int desceredChestCount = BelroTo.Arena.ArenaServerController.DesiredChestCount;
+                int desiredChestCount = BelroTo.Arena.ArenaServerController.DesiredChestCount;
                 // Clamped at zero so surplus chests never give a negative count.
-                int arena_chests_toSpawn = Mathf.Max(desceredChestCount - ArenaChests.Count, 0);
+                int arena_chests_toSpawn = Mathf.Max(desiredChestCount - ArenaChests.Count, 0);
                 if (arena_chests_toSpawn > 0)
                 {
                     if (World.Time > nextArenaRespawn)

@@ -454,7 +454,7 @@ namespace BelroTo.Mod
         /// </summary>
         public override void DistributeAssistXp(HumanAgentData victim, HumanAgentData killer, int assistXp)
         {
-            var dict = new Dictionary<PlayerData, int>();
+            var damageByPlayer = new Dictionary<PlayerData, int>();
             foreach (var tuple in victim.DealthDamageBy)
             {
                 if (tuple.Item1 != killer.PlayerData)
@@ -463,14 +463,14 @@ namespace BelroTo.Mod
                     {
                         if (!tuple.Item1.IsBot) // exclude bots
                         {
-                            dict.TryGetValue(tuple.Item1, out int current);
-                            dict[tuple.Item1] = current + tuple.Item2;
+                            damageByPlayer.TryGetValue(tuple.Item1, out int current);
+                            damageByPlayer[tuple.Item1] = current + tuple.Item2;
                         }
                     }
                 }
             }
 
-            foreach (var pair in dict)
+            foreach (var pair in damageByPlayer)
             {
                 var attackerData = (BattlegroundsPlayerData) pair.Key;
                 var takenDamage = victim.MaxHealth;

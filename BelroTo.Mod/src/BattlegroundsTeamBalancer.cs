@@ -349,18 +349,18 @@ namespace BelroTo.Mod
             List<string> squadsForDefenders = new List<string>();
 
             //squads are added to teams largest to smallest
-            foreach (var kvp in squadMembers.OrderByDescending(pair => pair.Value).Select(pair => pair.Key))
+            foreach (var squadName in squadMembers.OrderByDescending(pair => pair.Value).Select(pair => pair.Key))
             {
                 // Each squad prefers the side that holds more of its members now. On a tie it
                 // prefers defenders.
-                if (BelroTo.Game.Teams[1].Players.Count(data => GetSquadOrClan((BattlegroundsPlayerData) data) == kvp) >
-                    BelroTo.Game.Teams[2].Players.Count(data => GetSquadOrClan((BattlegroundsPlayerData) data) == kvp))
+                if (BelroTo.Game.Teams[1].Players.Count(data => GetSquadOrClan((BattlegroundsPlayerData) data) == squadName) >
+                    BelroTo.Game.Teams[2].Players.Count(data => GetSquadOrClan((BattlegroundsPlayerData) data) == squadName))
                 {
-                    squadsForAttackers.Add(kvp);
+                    squadsForAttackers.Add(squadName);
                 }
                 else
                 {
-                    squadsForDefenders.Add(kvp);
+                    squadsForDefenders.Add(squadName);
                 }
             }
 

@@ -133,11 +133,11 @@ namespace BelroTo.Mod
             var team = (ConquestBattleTeam)Team;
             if (team.Troops <= 0)
                 return null;
-            int num = _rnd.Next(team.Troops);
+            int pick = _rnd.Next(team.Troops);
             foreach (ConquestBattleUnit troopType in team.ConquestUnits)
             {
-                num -= troopType.Count;
-                if (num < 0)
+                pick -= troopType.Count;
+                if (pick < 0)
                     return troopType;
             }
             return null;
