@@ -505,9 +505,9 @@ namespace BelroTo.Mod
                 }
             }
 
-            foreach (var kvp in _faceIndicesConstruction)
+            foreach (var meshAndMaterial in _faceIndicesConstruction)
             {
-                kvp.Item1.EndUpdate(MeshUpdateFlags.Identity | MeshUpdateFlags.Indices | MeshUpdateFlags.Vertices | MeshUpdateFlags.VertexLayout | MeshUpdateFlags.BoundingVolume);
+                meshAndMaterial.Item1.EndUpdate(MeshUpdateFlags.Identity | MeshUpdateFlags.Indices | MeshUpdateFlags.Vertices | MeshUpdateFlags.VertexLayout | MeshUpdateFlags.BoundingVolume);
             }
         }
 
