@@ -503,8 +503,8 @@ namespace BelroTo.Mod
 
             if (data.IsPredeterminedTeams)
             {
-                var colour1 = "0xFFB08888";
-                var colour2 = "0xFFFFFFFF";
+                var pendingColour = "0xFFB08888";
+                var approvedColour = "0xFFFFFFFF";
                 // FlashApprovalCycle is static and shared by every row. Flipping it and calling
                 // this method again makes the Players button blink in step across all rows.
                 if (FlashApprovalCycle)
@@ -525,8 +525,8 @@ namespace BelroTo.Mod
                         // While flashing, the dimmer colour pair replaces the normal pair for the
                         // counts drawn below.
                         this.Players.ControlStyle = FlashedOffStyle;
-                        colour1 = "0xFF804444";
-                        colour2 = "0xFF808080";
+                        pendingColour = "0xFF804444";
+                        approvedColour = "0xFF808080";
                     }
                     else
                     {
@@ -539,20 +539,20 @@ namespace BelroTo.Mod
                 }
 
                 // The approved count is shown first, and pending sign-ups are added as "(+n)" in
-                // colour1. Example: 5 approved out of 8 on attack with approval needed gives
+                // pendingColour. Example: 5 approved out of 8 on attack with approval needed gives
                 // 5(+3).
-                var attackers = "" + colour2 + "" + data.AttackPlayerCountApprovedOnly.ToString();
+                var attackers = "" + approvedColour + "" + data.AttackPlayerCountApprovedOnly.ToString();
                 // The "(+n)" part only appears when that side requires approval and has more total
                 // sign-ups than approved ones.
                 if (data.AttackPlayerCount > data.AttackPlayerCountApprovedOnly && data.AttackRequiresApproval)
-                    attackers += "" + colour1 + "(+" + (data.AttackPlayerCount -
+                    attackers += "" + pendingColour + "(+" + (data.AttackPlayerCount -
                                                         data.AttackPlayerCountApprovedOnly) +
-                                 ")" + colour2 + "";
-                var defenders = "" + colour2 + "" + data.DefendPlayerCountApprovedOnly.ToString();
+                                 ")" + approvedColour + "";
+                var defenders = "" + approvedColour + "" + data.DefendPlayerCountApprovedOnly.ToString();
                 if (data.DefendPlayerCount > data.DefendPlayerCountApprovedOnly && data.DefendRequiresApproval)
-                    defenders += "" + colour1 + "(+" + (data.DefendPlayerCount -
+                    defenders += "" + pendingColour + "(+" + (data.DefendPlayerCount -
                                                         data.DefendPlayerCountApprovedOnly) +
-                                 ")" + colour2 + "";
+                                 ")" + approvedColour + "";
                 this.Players.Text = attackers + "v" + defenders;
             }
             else
