@@ -76,11 +76,11 @@ namespace BelroTo.Mod
             }
             // Throws if the map has no arena spawn props, because the pool stays empty after the
             // refill.
-            Prop p = _remainingArenaSpawns[_random.Next(_remainingArenaSpawns.Count)];
-            _remainingArenaSpawns.Remove(p);
-            ArenaChest c = new ArenaChest();
-            ArenaChests.Add(c);
-            AddNewChestServer(c, p);
+            Prop spawnProp = _remainingArenaSpawns[_random.Next(_remainingArenaSpawns.Count)];
+            _remainingArenaSpawns.Remove(spawnProp);
+            ArenaChest chest = new ArenaChest();
+            ArenaChests.Add(chest);
+            AddNewChestServer(chest, spawnProp);
         }
 
         protected override void Update(float time)

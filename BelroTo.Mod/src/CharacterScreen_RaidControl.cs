@@ -49,10 +49,10 @@ namespace BelroTo.Mod
 
             // Empty 75x75 panel placed between the troop stat and the attack and defence stats as
             // a spacer.
-            Panel p2 = new Panel();
-            p2.Size = new Size(75, 75);
-            p2.Position = new Point(0, -Size.Height / 2);
-            Children.Add(p2);
+            Panel spacer = new Panel();
+            spacer.Size = new Size(75, 75);
+            spacer.Position = new Point(0, -Size.Height / 2);
+            Children.Add(spacer);
             _attack = CreateNewStat("ATTACK WINS", 0, "mod/ui/icons/rewards/attack_m", PointsSizeChanged);
             _defense = CreateNewStat("DEFENSE WINS", 0, "mod/ui/icons/rewards/defense_m", PointsSizeChanged);
 
@@ -66,11 +66,11 @@ namespace BelroTo.Mod
             // Wraps the tooltip in four nested fill panels; the label sits in the innermost one.
             for (int i = 0; i < 4; i++)
             {
-                Panel p = new Panel();
-                p.Dock = DockStyle.Fill;
+                Panel wrapper = new Panel();
+                wrapper.Dock = DockStyle.Fill;
 
-                parent.Children.Add(p);
-                parent = p;
+                parent.Children.Add(wrapper);
+                parent = wrapper;
             }
 
             _tooltip = new Label(Appearances.HudButtonSmall);
@@ -122,11 +122,11 @@ namespace BelroTo.Mod
         /// Returns the number label, whose Text the setters update; the stat's panel is added to
         /// this control's children.
         /// </summary>
-        public Label CreateNewStat(string name, int default_value, string icon_path, ControlEventHandler h)
+        public Label CreateNewStat(string name, int default_value, string icon_path, ControlEventHandler onSizeChanged)
         {
-            Panel p = new Panel();
-            p.Size = new Size(75, 75);
-            p.Position = new Point(0, -Size.Height / 2);
+            Panel statPanel = new Panel();
+            statPanel.Size = new Size(75, 75);
+            statPanel.Position = new Point(0, -Size.Height / 2);
             Label nameLabel = new Label();
             nameLabel.Dock = DockStyle.Custom;
             nameLabel.Text = name;
@@ -142,12 +142,12 @@ namespace BelroTo.Mod
             points.Margin = new Padding(0, 0, 0, -12);
             points.Font = Appearances.SongStd.Bold(35);
             points.ForeColor = Color.White.Alpha(224);
-            points.SizeChanged += h;
+            points.SizeChanged += onSizeChanged;
             // Tag holds the icon path, read back in PointsSizeChanged to skin the label.
             points.Tag = icon_path;
 
-            p.Children.Add(nameLabel, points);
-            Children.Add(p);
+            statPanel.Children.Add(nameLabel, points);
+            Children.Add(statPanel);
 
             return points;
         }
