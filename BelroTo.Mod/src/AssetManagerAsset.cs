@@ -19,12 +19,12 @@ namespace BelroTo.Mod
         /// <summary>
         /// Name is the last path segment, so "/a/b/x" gives "x". Guid is always left empty here.
         /// </summary>
-        public AssetManagerAsset(Asset o)
+        public AssetManagerAsset(Asset asset)
         {
-            Object = o;
-            Path = o.Path;
+            Object = asset;
+            Path = asset.Path;
             Guid = Guid.Empty;
-            Type = o.GetType();
+            Type = asset.GetType();
             Name = Path.Split('/').Last();
         }
 

@@ -68,9 +68,9 @@ namespace BelroTo.Mod
             return HSM.Transition_Continue();
         }
 
-        private bool IsTargetAgentValid(Agent a)
+        private bool IsTargetAgentValid(Agent agent)
         {
-            return a != null && a.Valid && !a.IsDead;
+            return agent != null && agent.Valid && !agent.IsDead;
         }
         private void FindClosestTargetAgent(ArenaBot botOwner)
         {

@@ -212,10 +212,10 @@ namespace BelroTo.Mod
         /// <summary>
         /// When agent has no longer interacted with the chest (dies or the animation is done)
         /// </summary>
-        public void CancelInteraction(Agent a)
+        public void CancelInteraction(Agent agent)
         {
             // Calls for an agent other than the current opener are ignored.
-            if (a != LastInteractedAgent)
+            if (agent != LastInteractedAgent)
             {
                 return;
             }
