@@ -38,18 +38,18 @@ namespace BelroTo.Mod
 
             // An empty separator array splits on whitespace, and RemoveEmptyEntries merges
             // repeated spaces.
-            string[] array = text.Split(new char[0], StringSplitOptions.RemoveEmptyEntries);
-            if (array.Length == 0)
+            string[] args = text.Split(new char[0], StringSplitOptions.RemoveEmptyEntries);
+            if (args.Length == 0)
             {
                 return;
             }
 
             // Only the command name is lowercased; arguments keep their case.
-            string command = array[0].ToLower();
+            string command = args[0].ToLower();
 
             if (command == "gamemode" || command == "gm")
             {
-                if (array.Length == 1)
+                if (args.Length == 1)
                 {
                     Gui.Message(Gamemode.GetGamemode());
                     return;
@@ -57,26 +57,26 @@ namespace BelroTo.Mod
 
                 // The config is saved only when SetGamemode accepts the name, so a bad name never
                 // ends up stored.
-                if (Gamemode.SetGamemode(array[1], false))
+                if (Gamemode.SetGamemode(args[1], false))
                 {
                     Gui.Message("set gamemode: " + Gamemode.GetGamemode());
-                    ManualConfig.MyConfig.Gamemode = array[1];
+                    ManualConfig.MyConfig.Gamemode = args[1];
                     ManualConfig.SaveConfig();
                     return;
                 }
 
-                Gui.Message("failed to set gamemode: " + array[1]);
+                Gui.Message("failed to set gamemode: " + args[1]);
 
                 return;
             }
             if (command == "savemap")
             {
                 // An empty name is passed when no file name is given.
-                if (BelroTo.Game.Name == "MapEditor" && array.Length >= 1)
+                if (BelroTo.Game.Name == "MapEditor" && args.Length >= 1)
                 {
-                    if (array.Length >= 2)
+                    if (args.Length >= 2)
                     {
-                        ((MapEditor)BelroTo.Game).Save(array[1]);
+                        ((MapEditor)BelroTo.Game).Save(args[1]);
                         return;
                     }
 
@@ -89,7 +89,7 @@ namespace BelroTo.Mod
             {
                 if (BelroTo.Game.Name == "MapEditor")
                 {
-                    ((MapEditor)BelroTo.Game).Load(array.Length >= 2 ? array[1] : "", array.Length >= 3 ? array[2] : null);
+                    ((MapEditor)BelroTo.Game).Load(args.Length >= 2 ? args[1] : "", args.Length >= 3 ? args[2] : null);
                 }
                 return;
             }
@@ -97,7 +97,7 @@ namespace BelroTo.Mod
             {
                 if (BelroTo.Game.Name == "MapEditor")
                 {
-                    if (array.Length >= 2 && array[1] == "terrain")
+                    if (args.Length >= 2 && args[1] == "terrain")
                     {
                         ((MapEditor)BelroTo.Game).ExportMap(true);
                         return;
@@ -152,12 +152,12 @@ namespace BelroTo.Mod
                 float agentMaxClimb = 0.6f;
                 float agentMaxSlope = 55f;
 
-                if (array.Length == 5)
+                if (args.Length == 5)
                 {
-                    agentHeight = (float) Convert.ToDouble(array[1]);
-                    agentRadius = (float) Convert.ToDouble(array[2]);
-                    agentMaxClimb = (float) Convert.ToDouble(array[3]);
-                    agentMaxSlope = (float) Convert.ToDouble(array[4]);
+                    agentHeight = (float) Convert.ToDouble(args[1]);
+                    agentRadius = (float) Convert.ToDouble(args[2]);
+                    agentMaxClimb = (float) Convert.ToDouble(args[3]);
+                    agentMaxSlope = (float) Convert.ToDouble(args[4]);
                 }
 
                 NavHelper.BuildNavMesh(agentHeight, agentRadius, agentMaxClimb, agentMaxSlope);
@@ -225,14 +225,14 @@ namespace BelroTo.Mod
                 string gametype = "";
 
                 // Usage: host [gametype] [port]. int.Parse throws on a port that is not a number.
-                if (array.Length > 1)
+                if (args.Length > 1)
                 {
-                    gametype = array[1];
+                    gametype = args[1];
                 }
 
-                if (array.Length > 2)
+                if (args.Length > 2)
                 {
-                    s_port = int.Parse(array[2]);
+                    s_port = int.Parse(args[2]);
                 }
 
                 BelroTo.Port = s_port;
@@ -243,15 +243,15 @@ namespace BelroTo.Mod
                 BelroTo.StartMultiplayerServer(s_port, gametype);
                 return;
             }
-            // array[1] is the server key, and array.Length must be at least 2 or the lookup below
-            // throws. Settings start at array[2], written as name:value. Only the text before the
+            // args[1] is the server key, and args.Length must be at least 2 or the lookup below
+            // throws. Settings start at args[2], written as name:value. Only the text before the
             // first ':' is the name, so a value with its own ':' is cut short.
             if (command == "addtoserverlist")
             {
                 ServerHostParamsDto serverParams = new ServerHostParamsDto();
-                for (int i = 2; i < array.Length; i++)
+                for (int i = 2; i < args.Length; i++)
                 {
-                    var newParam = array[i];
+                    var newParam = args[i];
 
                     // Checked with StartsWith, so order matters: lastMap has to be tested before
                     // map, and maxPlayers before map as well.
@@ -287,7 +287,7 @@ namespace BelroTo.Mod
                     }
                 }
                 serverParams.GameVersion = Sdk.Internals.Game.ReleaseVersion;
-                BattlegroundsServerController.AddToServersList(array[1], serverParams);
+                BattlegroundsServerController.AddToServersList(args[1], serverParams);
             }
             else if (command == "exit")
             {
@@ -308,16 +308,16 @@ namespace BelroTo.Mod
                 if (Network.MyPlayer.Agent == null || Network.MyPlayer.Agent.IsDead) return;
                 HorseAgentData.SpawnHorse(Network.MyPlayer.Agent.Position).Get<HorseAgentData>().Mount(Network.MyPlayer.Agent);
             }
-            else if (command == "it") Battlegrounds.Logic.ItemBalancer.Main(array);
+            else if (command == "it") Battlegrounds.Logic.ItemBalancer.Main(args);
             else if (command == "em") My.MainMenu.EpicAction();
             else if (command == "end") { BelroTo.End(); My.MainMenu.MenuAction(); }
             else if (BelroTo.Game is MoviePlayer)
             {
-                ((MoviePlayer) BelroTo.Game).Console(array);
+                ((MoviePlayer) BelroTo.Game).Console(args);
             }
             else
             {
-                Sdk.Internals.Game.Message("unrecognized command: '"+array[0]+"'");
+                Sdk.Internals.Game.Message("unrecognized command: '"+args[0]+"'");
             }
         }
 
