@@ -38,7 +38,7 @@ namespace BelroTo.Mod
         {
             ArenaPlayerData apd = a.GetPlayerData<PlayerData>() as ArenaPlayerData;
             // Arena bots may always open it; human players only when on team 1.
-            return apd != null && (apd.Bot is ArenaBot || apd.Team.Id == 1);
+            return apd != null && (apd.Bot is ArenaBot || apd.Team.Id == (int)ArenaGamemode.TeamType.arena_participants);
         }
     }
 }

@@ -150,8 +150,8 @@ namespace BelroTo.Mod
             }
             else if(Network.IsClient)
             {
-                BelroTo.Game.Teams[1].SetTeamColors( new Color( 0xFF5BADFF ), Gui1.Colors.Enemy, Gui1.Colors.Enemy );
-                BelroTo.Game.Teams[2].SetTeamColors( new Color( 0xFF5BADFF ), Gui1.Colors.DimYellow, Gui1.Colors.DimYellow );
+                BelroTo.Game.Teams[(int)TeamType.arena_participants].SetTeamColors( new Color( 0xFF5BADFF ), Gui1.Colors.Enemy, Gui1.Colors.Enemy );
+                BelroTo.Game.Teams[(int)TeamType.spectators].SetTeamColors( new Color( 0xFF5BADFF ), Gui1.Colors.DimYellow, Gui1.Colors.DimYellow );
 
                 ArenaClientController = new ArenaClientController();
                 FirstPersonStanceHUD = new FirstPersonStanceHUD();

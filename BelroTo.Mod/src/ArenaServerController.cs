@@ -66,8 +66,8 @@ namespace BelroTo.Mod
 			{
 				// Team 2 holds spectators and overflow players, and nobody can hit them or be hit
 				// by them.
-				return victim.GetPlayerData<PlayerData>().Team.Id != 2
-					&& attacker.GetPlayerData<PlayerData>().Team.Id != 2;
+				return victim.GetPlayerData<PlayerData>().Team.Id != (int)ArenaGamemode.TeamType.spectators
+					&& attacker.GetPlayerData<PlayerData>().Team.Id != (int)ArenaGamemode.TeamType.spectators;
 			};
 
 			_timeStart = World.Time;
@@ -106,11 +106,11 @@ namespace BelroTo.Mod
 			// added to PlayersInMode.
 			if (PlayersInMode.Count >= ARENA_MAX_PLAYERS)
 			{
-				player.Get<PlayerData>().Team = My.Gamemode.Teams[2];
+				player.Get<PlayerData>().Team = My.Gamemode.Teams[(int)ArenaGamemode.TeamType.spectators];
 			}
 			else
 			{
-				player.Get<PlayerData>().Team = My.Gamemode.Teams[1];
+				player.Get<PlayerData>().Team = My.Gamemode.Teams[(int)ArenaGamemode.TeamType.arena_participants];
 				AddPlayer(player);
 			}
 
@@ -156,7 +156,7 @@ namespace BelroTo.Mod
 		public void AddPlayer(Player player)
 		{
 			PlayersInMode.Add(player);
-			player.Get<PlayerData>().Team = My.Gamemode.Teams[1];
+			player.Get<PlayerData>().Team = My.Gamemode.Teams[(int)ArenaGamemode.TeamType.arena_participants];
 			ArenaNetworkMessages.PlayerJoinedArena.SendToInitializedClients(player.Id);
 			// The population sent to clients counts players plus the desired bot count, not the
 			// bots that exist right now.
@@ -183,7 +183,7 @@ namespace BelroTo.Mod
 			// message is sent for it.
 			if (player.Id != -1)
 			{
-				player.Get<PlayerData>().Team = My.Gamemode.Teams[2];
+				player.Get<PlayerData>().Team = My.Gamemode.Teams[(int)ArenaGamemode.TeamType.spectators];
 				ArenaNetworkMessages.PlayerLeftArena.SendToInitializedClients(player.Id, kicked);
 			}
 
