@@ -180,7 +180,7 @@ namespace BelroTo.Mod
             // away from the state it was started for.
             if (IsPlayingSpecialAnimation)
             {
-                if (agent.GetActionProgress(0) >= 1f || new_movement_action != SpecialAnimationState)
+                if (agent.GetActionProgress(CombatHelper.MovementChannel) >= 1f || new_movement_action != SpecialAnimationState)
                     IsPlayingSpecialAnimation = false;
                 else
                     return;
@@ -203,21 +203,21 @@ namespace BelroTo.Mod
             float animSpeed = string.IsNullOrWhiteSpace(speedEntry) ? 1f : Mathf.Clamp(walkSpeed / float.Parse(speedEntry, System.Globalization.CultureInfo.InvariantCulture), 0.9f, 1.1f);
 
             // Same clip already playing, so only its rate is retuned without restarting it.
-            if (animation == agent.GetAction(0))
+            if (animation == agent.GetAction(CombatHelper.MovementChannel))
             {
-                agent.SetActionSpeed(0, animSpeed);
+                agent.SetActionSpeed(CombatHelper.MovementChannel, animSpeed);
                 return;
             }
 
             // Movement changed. Check if new animation different then current.
-            if (new_movement_action.AreActionsCompatible(prev_movement_action) && agent.GetAction(0) != null)
+            if (new_movement_action.AreActionsCompatible(prev_movement_action) && agent.GetAction(CombatHelper.MovementChannel) != null)
             {
-                float progress = agent.GetActionProgress(0);
-                agent.PlayAction(0, animation, AgentActionNetworkMode.UseSmallest, animSpeed, progress: progress);
+                float progress = agent.GetActionProgress(CombatHelper.MovementChannel);
+                agent.PlayAction(CombatHelper.MovementChannel, animation, AgentActionNetworkMode.UseSmallest, animSpeed, progress: progress);
             }
             else
             {
-                agent.PlayAction(0, animation, AgentActionNetworkMode.UseSmallest, animSpeed, progress: 0f);
+                agent.PlayAction(CombatHelper.MovementChannel, animation, AgentActionNetworkMode.UseSmallest, animSpeed, progress: 0f);
             }
 
 
@@ -230,7 +230,7 @@ namespace BelroTo.Mod
         public void PlaySpecialAnimation(Agent agent, AgentAction action, float speed = 1f)
         {
             IsPlayingSpecialAnimation = true;
-            agent.PlayAction(0, action, speed: speed);
+            agent.PlayAction(CombatHelper.MovementChannel, action, speed: speed);
         }
 
         /// <summary>
@@ -248,7 +248,7 @@ namespace BelroTo.Mod
             {
                 IsPlayingSpecialAnimation = true;
                 SpecialAnimationState = action;
-                agent.PlayAction(0, playAction, speed: speed);
+                agent.PlayAction(CombatHelper.MovementChannel, playAction, speed: speed);
             }
         }
 

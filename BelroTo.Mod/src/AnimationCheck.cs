@@ -33,7 +33,7 @@ namespace BelroTo.Mod
                 data.Combat.IntendedAngle = angle;
             }
             else if (action == CombatAction.Idle || action == CombatAction.Null ||
-                     (action == CombatAction.AttackReady && agent.GetActionProgress(1) < 1f))
+                     (action == CombatAction.AttackReady && agent.GetActionProgress(CombatHelper.AttackChannel) < 1f))
             {
                 data.Combat.IntendedAction = CombatAction.AttackReady;
                 data.Combat.IntendedAngle = angle;

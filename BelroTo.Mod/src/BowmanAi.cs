@@ -69,7 +69,7 @@ namespace BelroTo.Mod
 
         private void UpdateCombatAction(float time)
         {
-            var actionProgress = BotAgent.GetActionProgress(1);
+            var actionProgress = BotAgent.GetActionProgress(CombatHelper.AttackChannel);
             switch (BotAgent.Get<HumanAgentData>().Combat.Action)
             {
                 case CombatAction.Null:
