@@ -55,7 +55,7 @@ namespace BelroTo.Mod
             // to 37.5.
             ControlContainer.AddPart(_materialCenter, Sdk.Color.White, -size / 2, -halfSize / 2, size, halfSize, Rotation, 0.9f);
         }
-        private static Material _materialCenter = Assets.Get<Material>(path: "/mod/ui/hud/scores/progresspointbar/" + "center");
+        private static Material _materialCenter = Assets.Get<Material>(path: _materialPath + "center");
         private const string _materialPath = "/mod/ui/hud/scores/progresspointbar/";
     }
 }
