@@ -63,8 +63,8 @@ namespace BelroTo.Mod
             Random rnd = new Random();
             // Items are shuffled, so when several body models are listed, the one applied last,
             // and so the model used, is random.
-            var saf = SpawnItems.OrderBy(x => rnd.Next()).ToArray();
-            foreach (var item in saf)
+            var shuffledItems = SpawnItems.OrderBy(x => rnd.Next()).ToArray();
+            foreach (var item in shuffledItems)
             {
             if (item.Contains("horse") || item.Contains("human")){
                 ThisAgent.Get<HumanAgentData>().CharacterModel = ItemModels.ItemModelsListByName[item];

@@ -205,9 +205,9 @@ namespace BelroTo.Mod
                 SetPointContested(point_id, RaidGamemode.IsAttackersTeam(team_id));
 
                 // The cast yields null for a point that is not a
-                // MultiManActivatableCapturablePoint, and de.SuccessfulActivator then throws.
-                var de = points.Where(p => p.Id == point_id).FirstOrDefault() as MultiManActivatableCapturablePoint;
-                var success_activator = de.SuccessfulActivator;
+                // MultiManActivatableCapturablePoint, and activatablePoint.SuccessfulActivator then throws.
+                var activatablePoint = points.Where(p => p.Id == point_id).FirstOrDefault() as MultiManActivatableCapturablePoint;
+                var success_activator = activatablePoint.SuccessfulActivator;
                 
                 RaidNetworkMessages.RaidPointContested.SendToInitializedClientsExcludeServer(point_id, team_id, success_activator?.Player?.Id, false);
             }
