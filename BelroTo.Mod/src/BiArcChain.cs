@@ -388,12 +388,12 @@ namespace BelroTo.Mod
 
                 Helper.DebugString(lastPathSegment, ", ");
                 
-                string test = "";
+                string pointsText = "";
                 foreach (var pathPoint in lastPathSegment)
                 {
-                    test += pathPoint.ToString().Replace("(", "").Replace(")", "") + " ";   
+                    pointsText += pathPoint.ToString().Replace("(", "").Replace(")", "") + " ";   
                 }
-                DebugMessage.Add("'"+ test + "' count "+lastPathSegment.Count);
+                DebugMessage.Add("'"+ pointsText + "' count "+lastPathSegment.Count);
             }
 
 

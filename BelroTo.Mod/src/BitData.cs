@@ -381,16 +381,16 @@ namespace BelroTo.Mod
         public void Debug()
         {
             _bitStream.Position = 0;
-            string test = "";
+            string bitText = "";
 
             bool bit;
             for ( int i = 0; i < _bitStream.Length; i++ )
             {
                 _bitStream.Read( out bit );
-                test += bit ? "1" : "0";
+                bitText += bit ? "1" : "0";
             }
 
-            Profile.Message(test);
+            Profile.Message(bitText);
         }
 
         internal void WriteTo( FileStream fileStream )

@@ -191,27 +191,27 @@ namespace BelroTo.Mod
 
             List<Model> addable = new List<Model>();
             for (int i = 0; i < subset.Count; i++) {
-                var test = subset[i];
+                var candidate = subset[i];
 
                 bool smash = false;
-                smash = test.BoundingVolume.Min.Z <= 0.2f;
+                smash = candidate.BoundingVolume.Min.Z <= 0.2f;
 
                 foreach (var c in totalConstructed)
                 {
-                    if (c != test && CheckCollision(test, c, true))
+                    if (c != candidate && CheckCollision(candidate, c, true))
                     {
                         smash = true;
                         DebugMessage.Add("is colliding!");
-                        DebugMessage.Add("min" + test.BoundingVolume.Min + " vs- " + c.BoundingVolume.Min);
-                        DebugMessage.Add("max" + test.BoundingVolume.Max + " vs- " + c.BoundingVolume.Max);
+                        DebugMessage.Add("min" + candidate.BoundingVolume.Min + " vs- " + c.BoundingVolume.Min);
+                        DebugMessage.Add("max" + candidate.BoundingVolume.Max + " vs- " + c.BoundingVolume.Max);
                         break;
                     }
                 }
 
                 if (smash)
                 {
-                    totalConstructed.Add(test);
-                    addable.Add(test);
+                    totalConstructed.Add(candidate);
+                    addable.Add(candidate);
                 }
             }
 
