@@ -274,11 +274,11 @@ namespace BelroTo.Mod
         /// </summary>
         public List<Transform> SplitPath(float splitLength)
         {
-            var rpc = redraw_biarc_chain();
+            var arcs = redraw_biarc_chain();
 
             var remainderToSplit = 0f;
             List<Transform> newPath = new List<Transform>();
-            foreach (var item in rpc)
+            foreach (var item in arcs)
             {
                 var itemLength = (float) item.length();
                 var percentualIncrease = 1f / itemLength;
