@@ -48,7 +48,7 @@ namespace BelroTo.Mod
             ThisAgent.UserData = agentData;
             HumanAgentData.SetUserDataBySkeleton(ThisAgent, Skeleton);
             var data = ThisAgent.Get<HumanAgentData>();
-            data.PlayerData = new PlayerData((Player)null);
+            data.PlayerData = new PlayerData(null);
             if (name == null)
             {
                 data.PlayerData.Name = "actor";
@@ -63,8 +63,8 @@ namespace BelroTo.Mod
             Random rnd = new Random();
             // Items are shuffled, so when several body models are listed, the one applied last,
             // and so the model used, is random.
-            var saf = SpawnItems.OrderBy(x => rnd.Next()).ToArray();
-            foreach (var item in saf)
+            var shuffledItems = SpawnItems.OrderBy(x => rnd.Next()).ToArray();
+            foreach (var item in shuffledItems)
             {
             if (item.Contains("horse") || item.Contains("human")){
                 ThisAgent.Get<HumanAgentData>().CharacterModel = ItemModels.ItemModelsListByName[item];
@@ -299,7 +299,7 @@ namespace BelroTo.Mod
                         var action_progress = ThisAgent.GetActionProgress(1);
                         if (oldAct != animation)
                         {
-                            ThisAgent.PlayAction((byte)1, animation, unchecked((AgentActionNetworkMode)(-1)));
+                            ThisAgent.PlayAction(1, animation, unchecked((AgentActionNetworkMode)(-1)));
                             Gui.Message(action_progress + ", " + anim + ", " + NextAnim, uint.MaxValue);
                         }
                         else

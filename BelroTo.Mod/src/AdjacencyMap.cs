@@ -67,11 +67,11 @@ namespace BelroTo.Mod
         public int NumberOfSurroundingContestedPoints(int point_id)
         {
             var count = 0;
-            var p = GetSurroundingPoints(point_id);
-            for (int i = 0; i < p.Count; i++)
+            var surroundingPoints = GetSurroundingPoints(point_id);
+            for (int i = 0; i < surroundingPoints.Count; i++)
             {
-                var pon = p[i];
-                if (AttackersCapturedPoints.Contains(pon) || AttackersContestedPoints.Contains(pon))
+                var surroundingPoint = surroundingPoints[i];
+                if (AttackersCapturedPoints.Contains(surroundingPoint) || AttackersContestedPoints.Contains(surroundingPoint))
                 {
                     count++;
                 }
@@ -205,9 +205,9 @@ namespace BelroTo.Mod
                 SetPointContested(point_id, RaidGamemode.IsAttackersTeam(team_id));
 
                 // The cast yields null for a point that is not a
-                // MultiManActivatableCapturablePoint, and de.SuccessfulActivator then throws.
-                var de = points.Where(p => p.Id == point_id).FirstOrDefault() as MultiManActivatableCapturablePoint;
-                var success_activator = de.SuccessfulActivator;
+                // MultiManActivatableCapturablePoint, and activatablePoint.SuccessfulActivator then throws.
+                var activatablePoint = points.Where(p => p.Id == point_id).FirstOrDefault() as MultiManActivatableCapturablePoint;
+                var success_activator = activatablePoint.SuccessfulActivator;
                 
                 RaidNetworkMessages.RaidPointContested.SendToInitializedClientsExcludeServer(point_id, team_id, success_activator?.Player?.Id, false);
             }

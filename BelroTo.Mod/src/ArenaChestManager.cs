@@ -76,11 +76,11 @@ namespace BelroTo.Mod
             }
             // Throws if the map has no arena spawn props, because the pool stays empty after the
             // refill.
-            Prop p = _remainingArenaSpawns[_random.Next(_remainingArenaSpawns.Count)];
-            _remainingArenaSpawns.Remove(p);
-            ArenaChest c = new ArenaChest();
-            ArenaChests.Add(c);
-            AddNewChestServer(c, p);
+            Prop spawnProp = _remainingArenaSpawns[_random.Next(_remainingArenaSpawns.Count)];
+            _remainingArenaSpawns.Remove(spawnProp);
+            ArenaChest chest = new ArenaChest();
+            ArenaChests.Add(chest);
+            AddNewChestServer(chest, spawnProp);
         }
 
         protected override void Update(float time)
@@ -88,9 +88,9 @@ namespace BelroTo.Mod
             if (Network.IsServer)
             {
                 // If we are short arena chests, try and spawn more arena chests up to max frequency
-                int desceredChestCount = BelroTo.Arena.ArenaServerController.DesiredChestCount;
+                int desiredChestCount = BelroTo.Arena.ArenaServerController.DesiredChestCount;
                 // Clamped at zero so surplus chests never give a negative count.
-                int arena_chests_toSpawn = (int)Mathf.Max(desceredChestCount - ArenaChests.Count, 0);
+                int arena_chests_toSpawn = Mathf.Max(desiredChestCount - ArenaChests.Count, 0);
                 if (arena_chests_toSpawn > 0)
                 {
                     if (World.Time > nextArenaRespawn)

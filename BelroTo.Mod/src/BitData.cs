@@ -52,19 +52,19 @@ namespace BelroTo.Mod
             Write = false;
         }
 
-        public void WriteBool( bool p )
+        public void WriteBool( bool value )
         {
             if ( Write == false )
                 throw new Exception( "container is readonly!" );
 
-            _bitStream.Write( p );
+            _bitStream.Write( value );
         }
 
         public bool ReadBool()
         {
-            bool p;
-            _bitStream.Read( out p );
-            return p;
+            bool value;
+            _bitStream.Read( out value );
+            return value;
         }
 
         public void WriteInt( int value, int bits = 32 )
@@ -94,23 +94,23 @@ namespace BelroTo.Mod
 
         public int ReadRawInt()
         {
-            int r;
-            _bitStream.Read( out r, 0, 32 );
-            return r;
+            int value;
+            _bitStream.Read( out value, 0, 32 );
+            return value;
         }
 
         public int ReadInt( int bits = 32 )
         {
             bool positive;
-            int p;
+            int value;
 
             _bitStream.Read( out positive );
-            _bitStream.Read( out p, 0, bits - 1 );
+            _bitStream.Read( out value, 0, bits - 1 );
 
             if ( !positive )
-                p *= -1;
+                value *= -1;
 
-            return p;
+            return value;
         }
 
         public void WriteUInt( uint value, int bits = 32 )
@@ -135,9 +135,9 @@ namespace BelroTo.Mod
 
         public uint ReadUInt( int bits = 32 )
         {
-            uint p;
-            _bitStream.Read( out p, 0, bits );
-            return p;
+            uint value;
+            _bitStream.Read( out value, 0, bits );
+            return value;
         }
 
         public void WriteFloat( float value )
@@ -149,9 +149,9 @@ namespace BelroTo.Mod
 
         public float ReadFloat()
         {
-            float p;
-            _bitStream.Read( out p, 0, 32 );
-            return p;
+            float value;
+            _bitStream.Read( out value, 0, 32 );
+            return value;
         }
 
         public void WriteFloat( float value, int bits, float min, float max )
@@ -179,11 +179,11 @@ namespace BelroTo.Mod
             if ( Write == false )
                 throw new Exception( "container is readonly!" );
 
-            var l = s.Length;
-            if ( l > MaxNumber( prefixBits ) )
+            var length = s.Length;
+            if ( length > MaxNumber( prefixBits ) )
                 throw new Exception( "string " + s + " too large for " + prefixBits + " bits!" );
 
-            _bitStream.Write( l, 0, prefixBits );
+            _bitStream.Write( length, 0, prefixBits );
 
             foreach ( var c in s.ToCharArray() )
                 _bitStream.Write( c, 0, charBits );
@@ -191,14 +191,14 @@ namespace BelroTo.Mod
 
         public string ReadString( int prefixBits = 8, int charBits = 8 )
         {
-            int l;
-            _bitStream.Read( out l, 0, prefixBits );
-            var s = new char[l];
-            for ( var i = 0; i < l; i++ )
+            int length;
+            _bitStream.Read( out length, 0, prefixBits );
+            var chars = new char[length];
+            for ( var i = 0; i < length; i++ )
             {
-                _bitStream.Read( out s[i], 0, charBits );
+                _bitStream.Read( out chars[i], 0, charBits );
             }
-            return new string( s );
+            return new string( chars );
         }
 
         public void WriteQuaternion( Quaternion q, int bits = 10 )
@@ -284,17 +284,17 @@ namespace BelroTo.Mod
             var grid = t.Grid;
             WriteInt( t.GridId, 8 );
             WriteInt( t.TileId, 16 );
-            WriteVector3( t.LocalOrigin, (int)grid.BitsTransformPosition, new Vector3( -50f, -50f, -100f), new Vector3( 50f, 50f, 100f ) );
+            WriteVector3( t.LocalOrigin, grid.BitsTransformPosition, new Vector3( -50f, -50f, -100f), new Vector3( 50f, 50f, 100f ) );
             if ( grid.BitsTransformRotation > 0 )
-                WriteQuaternion( t.Rotation, (int)grid.BitsTransformRotation );
+                WriteQuaternion( t.Rotation, grid.BitsTransformRotation );
         }
 
         public void WriteGridTransform( GridTransform t )
         {
             var grid = t.Grid;
-            WriteVector3( t.LocalOrigin, (int)grid.BitsTransformPosition, new Vector3( -50f, -50f, -100f ), new Vector3( 50f, 50f, 100f ) );
+            WriteVector3( t.LocalOrigin, grid.BitsTransformPosition, new Vector3( -50f, -50f, -100f ), new Vector3( 50f, 50f, 100f ) );
             if ( grid.BitsTransformRotation > 0 )
-                WriteQuaternion( t.Rotation, (int)grid.BitsTransformRotation );
+                WriteQuaternion( t.Rotation, grid.BitsTransformRotation );
         }
 
         public Transform ReadTransform( int positionBits, float positionMin, float positionMax, int rotationBits )
@@ -315,7 +315,7 @@ namespace BelroTo.Mod
             var tileId = ReadInt( 16 );
 
             var grid = GridHelper.PropGrids[gridId];
-            var position = ReadVector3( (int)grid.BitsTransformPosition, new Vector3( -50f, -50f, -100f ), new Vector3( 50f, 50f, 100f ) );
+            var position = ReadVector3( grid.BitsTransformPosition, new Vector3( -50f, -50f, -100f ), new Vector3( 50f, 50f, 100f ) );
             Quaternion rotation;
             if (grid.BitsTransformRotation != 0 )
                 rotation = ReadQuaternion( grid.BitsTransformRotation );
@@ -333,7 +333,7 @@ namespace BelroTo.Mod
         {
             var gt = new GridTransform( tile );
             var grid = gt.Grid;
-            gt.LocalOrigin = ReadVector3( (int)grid.BitsTransformPosition, new Vector3( -50f, -50f, -100f ), new Vector3( 50f, 50f, 100f ) );
+            gt.LocalOrigin = ReadVector3( grid.BitsTransformPosition, new Vector3( -50f, -50f, -100f ), new Vector3( 50f, 50f, 100f ) );
             if ( grid.BitsTransformRotation != 0 )
                 gt.Rotation = ReadQuaternion( grid.BitsTransformRotation );
             else
@@ -360,15 +360,15 @@ namespace BelroTo.Mod
 
         public void FillBytes()
         {
-            var r = _bitStream.Position % 8;
+            var bitsInLastByte = _bitStream.Position % 8;
 
-            if ( r > 0 )
+            if ( bitsInLastByte > 0 )
             {
                 if ( Write )
-                    _bitStream.Write( new bool[8 - r] );
+                    _bitStream.Write( new bool[8 - bitsInLastByte] );
                 else
                 {
-                    _bitStream.Read( new bool[8 - r] );
+                    _bitStream.Read( new bool[8 - bitsInLastByte] );
                 }
             }
         }
@@ -381,16 +381,16 @@ namespace BelroTo.Mod
         public void Debug()
         {
             _bitStream.Position = 0;
-            string test = "";
+            string bitText = "";
 
-            bool b;
+            bool bit;
             for ( int i = 0; i < _bitStream.Length; i++ )
             {
-                _bitStream.Read( out b );
-                test += b ? "1" : "0";
+                _bitStream.Read( out bit );
+                bitText += bit ? "1" : "0";
             }
 
-            Profile.Message(test);
+            Profile.Message(bitText);
         }
 
         internal void WriteTo( FileStream fileStream )
@@ -417,18 +417,18 @@ namespace BelroTo.Mod
         {
             if ( warning )
             {
-                var r = _bitStream.Length - _bitStream.Position;
-                if ( r > 0 )
+                var remaining = _bitStream.Length - _bitStream.Position;
+                if ( remaining > 0 )
                 {
-                    if ( r > 7 )
+                    if ( remaining > 7 )
                         throw new Exception( "warning, not all values were used in bitData" );
                     else
                     {
-                        for ( int i = 0; i < r; i++ )
+                        for ( int i = 0; i < remaining; i++ )
                         {
-                            bool b;
-                            _bitStream.Read( out b );
-                            if ( b )
+                            bool bit;
+                            _bitStream.Read( out bit );
+                            if ( bit )
                                 throw new Exception( "warning, not all values were used in bitData" );
                         }
                     }

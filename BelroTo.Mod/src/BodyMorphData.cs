@@ -117,10 +117,10 @@ namespace BelroTo.Mod
                 // is used as an index into sourceMesh.
                 List<int> conv = collection.SelectMany(v => v.Data).Select(j => j.Key).Distinct().ToList();
 
-                float upper1 = conv.Select(x => sourceMesh[x].Position.Z).Max();
-                float lower1 = conv.Select(x => sourceMesh[x].Position.Z).Min();
+                float sourceUpper = conv.Select(x => sourceMesh[x].Position.Z).Max();
+                float sourceLower = conv.Select(x => sourceMesh[x].Position.Z).Min();
 
-                DebugMessage.List(lower1, upper1);
+                DebugMessage.List(sourceLower, sourceUpper);
             
                 foreach(int vertexIndex in conv)
                 {
@@ -296,8 +296,8 @@ namespace BelroTo.Mod
                         // differing offset stops the whole load with an exception.
                         if (collection.Data.ContainsKey(indices[j]))
                         {
-                            var ret = collection.Data[indices[j]] - difference;
-                            if(ret.LengthSqr() > compareThreshold)
+                            var deviation = collection.Data[indices[j]] - difference;
+                            if(deviation.LengthSqr() > compareThreshold)
                             {
                                 throw new Exception("vertex already added!");
                             }
@@ -333,7 +333,7 @@ namespace BelroTo.Mod
                         {
                             meshData.Add(blend);
                             Game.Message("len of morph (TRIANGLE INDEX " + i + ")" + n.Name + "[" + Helper.Asset<Mesh>(key).Path + "] DataCount:" + blend.Data.Count, uint.MaxValue);
-                            instructs.Add(new MorphInstructions() { Type = (byte)(int)MorphInstructions.MorphInstructionType.VerticesTriangular, MorphValuesIndex = n.GetValueIndex(i), DataCollection = meshData.ToArray() });
+                            instructs.Add(new MorphInstructions() { Type = (int)MorphInstructions.MorphInstructionType.VerticesTriangular, MorphValuesIndex = n.GetValueIndex(i), DataCollection = meshData.ToArray() });
                         }
                         i++;
                     }
@@ -1170,7 +1170,7 @@ namespace BelroTo.Mod
                 int multiplier = random.Next(-range, range);
                 // The result array starts at zero, so negative draws clamp to 0. Each value
                 // therefore ends up between 0 and range - 1.
-                byte data = (byte)Mathf.Clamp((float)(result[i] + multiplier), 0f, 255f);
+                byte data = (byte)Mathf.Clamp(result[i] + multiplier, 0f, 255f);
                 result[i] = data;
             }
             return result;

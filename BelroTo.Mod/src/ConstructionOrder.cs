@@ -191,27 +191,27 @@ namespace BelroTo.Mod
 
             List<Model> addable = new List<Model>();
             for (int i = 0; i < subset.Count; i++) {
-                var test = subset[i];
+                var candidate = subset[i];
 
                 bool smash = false;
-                smash = test.BoundingVolume.Min.Z <= 0.2f;
+                smash = candidate.BoundingVolume.Min.Z <= 0.2f;
 
                 foreach (var c in totalConstructed)
                 {
-                    if (c != test && CheckCollision(test, c, true))
+                    if (c != candidate && CheckCollision(candidate, c, true))
                     {
                         smash = true;
                         DebugMessage.Add("is colliding!");
-                        DebugMessage.Add("min" + test.BoundingVolume.Min + " vs- " + c.BoundingVolume.Min);
-                        DebugMessage.Add("max" + test.BoundingVolume.Max + " vs- " + c.BoundingVolume.Max);
+                        DebugMessage.Add("min" + candidate.BoundingVolume.Min + " vs- " + c.BoundingVolume.Min);
+                        DebugMessage.Add("max" + candidate.BoundingVolume.Max + " vs- " + c.BoundingVolume.Max);
                         break;
                     }
                 }
 
                 if (smash)
                 {
-                    totalConstructed.Add(test);
-                    addable.Add(test);
+                    totalConstructed.Add(candidate);
+                    addable.Add(candidate);
                 }
             }
 
@@ -409,9 +409,9 @@ namespace BelroTo.Mod
             var path = model.Path;
             if (!_data.ContainsKey(path))
             {
-                var temp = ModelExplosionData.GetModelExplosionData(model);
+                var explosionData = ModelExplosionData.GetModelExplosionData(model);
                 ConstructionOrder current = new ConstructionOrder(model);
-                current.CalculateOrder(temp);
+                current.CalculateOrder(explosionData);
 
                 _data.Add(path, current);
 
@@ -491,7 +491,7 @@ namespace BelroTo.Mod
                 {
                     if (j == index)
                     {
-                        _timeStampToFaceIndices[i][j] = (int)actual.Indices.Count;
+                        _timeStampToFaceIndices[i][j] = actual.Indices.Count;
                     }
                     else
                     {
@@ -505,9 +505,9 @@ namespace BelroTo.Mod
                 }
             }
 
-            foreach (var kvp in _faceIndicesConstruction)
+            foreach (var meshAndMaterial in _faceIndicesConstruction)
             {
-                kvp.Item1.EndUpdate(MeshUpdateFlags.Identity | MeshUpdateFlags.Indices | MeshUpdateFlags.Vertices | MeshUpdateFlags.VertexLayout | MeshUpdateFlags.BoundingVolume);
+                meshAndMaterial.Item1.EndUpdate(MeshUpdateFlags.Identity | MeshUpdateFlags.Indices | MeshUpdateFlags.Vertices | MeshUpdateFlags.VertexLayout | MeshUpdateFlags.BoundingVolume);
             }
         }
 

@@ -453,14 +453,14 @@ namespace BelroTo.Mod
 
         private void UpdateSpawned()
         {
-            var agend = Network.MyPlayer.Agent;
-            if (agend == null || agend.IsDead)
+            var agent = Network.MyPlayer.Agent;
+            if (agent == null || agent.IsDead)
             {
-                SwitchToDeadStatus(agend != null);
+                SwitchToDeadStatus(agent != null);
                 return;
             }
 
-            var type = agend.GetPlayerData<DuelPlayerData>().CurrentMiniGame;
+            var type = agent.GetPlayerData<DuelPlayerData>().CurrentMiniGame;
 
             switch (type)
             {
@@ -828,8 +828,8 @@ namespace BelroTo.Mod
             Status = DuelClientStatus.AwaitingDuel;
             // The duel starts 5 seconds after acceptance. The same 5 is shown in the initial label
             // text.
-            DuelStartTime = Engine.Time + 5;
-            _centerLabel.Text = $"Duel with {(opponent.Get<HumanAgentData>()).PlayerData.Name} starts in {5}";
+            DuelStartTime = Engine.Time + DuelGamemode.DuelStartDelay;
+            _centerLabel.Text = $"Duel with {(opponent.Get<HumanAgentData>()).PlayerData.Name} starts in {DuelGamemode.DuelStartDelay}";
             _centerLabel.Visible = true;
             CurrentOpponent = opponent;
         }

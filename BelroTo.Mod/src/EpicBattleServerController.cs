@@ -62,7 +62,7 @@ namespace BelroTo.Mod
             if (battleCompany.Tickets == 0)
             {
                 EpicBattleTeam team = battleCompany.SpawnPosition.Team;
-                if (team.Companies.All(battleCompany1 => battleCompany1.Tickets == 0))
+                if (team.Companies.All(company => company.Tickets == 0))
                 {
                     if (team.Players.All(data => !data.IsAlive()))
                     {
@@ -124,7 +124,7 @@ namespace BelroTo.Mod
         private void UpdateStarted()
         {
             // Players spawn in waves at most every 15 seconds of world time.
-            if (World.Time > _lastSpawnWaves + 15)
+            if (World.Time > _lastSpawnWaves + EpicBattle.SpawnWaveTime)
             {
                 SpawnPlayers();
                 _lastSpawnWaves = World.Time;

@@ -17,7 +17,7 @@ namespace BelroTo.Mod
 
         private                 List<Prop>                      _spawnPoints;
         private                 Prop                            _playerSpawnPoint;
-        private                 SpawnpointPositions             _playerSpawnPosiitons;
+        private                 SpawnpointPositions             _playerSpawnPositions;
 
         private readonly        Dictionary<Prop, SpawnpointPositions>   _spawnPointPositions = new Dictionary<Prop, SpawnpointPositions>();
 
@@ -47,7 +47,7 @@ namespace BelroTo.Mod
             _playerSpawnPoint       = World.Props.FirstOrDefault(        prop   => Helper.Name(prop) == PLAYER_SPAWN_POINT_NAME);
             // Each spawn area hands out positions around its prop's translation, built with the
             // arguments 5 and 3.
-            _playerSpawnPosiitons   = new SpawnpointPositions(_playerSpawnPoint.Position.Translation, 5, 3);
+            _playerSpawnPositions   = new SpawnpointPositions(_playerSpawnPoint.Position.Translation, 5, 3);
 
             _spawnPoints            = World.Props.Where(prop => SPAWN_POINTS_NAMES.Contains(Helper.Name(prop))).ToList();
             SpawnPointCount         = _spawnPoints.Count();
@@ -96,8 +96,8 @@ namespace BelroTo.Mod
 
             // A pending or running duel makes either side "busy". Busy agents cannot be drawn into
             // a new proposal by a hit.
-            bool victimIsDuelist        = _duels.Any(instance => instance.IsParticipant(victim)   && (instance.Status == DuelStatus.Started || instance.Status == DuelStatus.Accepted));
-            bool attackerIsDuelist      = _duels.Any(instance => instance.IsParticipant(attacker) && (instance.Status == DuelStatus.Started || instance.Status == DuelStatus.Accepted));
+            bool victimInDuel           = _duels.Any(instance => instance.IsParticipant(victim)   && (instance.Status == DuelStatus.Started || instance.Status == DuelStatus.Accepted));
+            bool attackerInDuel         = _duels.Any(instance => instance.IsParticipant(attacker) && (instance.Status == DuelStatus.Started || instance.Status == DuelStatus.Accepted));
             
             // Only a duel that has started lets damage through. During the Accepted countdown the
             // two duellists still cannot hurt each other.
@@ -105,7 +105,7 @@ namespace BelroTo.Mod
 
             // Hitting another free Duelist-hostility agent counts as a duel challenge. The hit
             // itself is then refused because this returns false.
-            if (!areDuellingWithEachOther && !victimIsDuelist && !attackerIsDuelist && attacker != victim && bothAreDuelists)
+            if (!areDuellingWithEachOther && !victimInDuel && !attackerInDuel && attacker != victim && bothAreDuelists)
                 DuelProposed(attacker, victim); 
 
             return areDuellingWithEachOther;
@@ -182,7 +182,7 @@ namespace BelroTo.Mod
                 // per-difficulty arrays, so the first of the three difficulties handled here must
                 // have the enum value 3. Any other value gives an index outside the arrays and
                 // throws.
-                int diffIndex = ((int) duelistBot.SelectedDifficulty - 3);
+                int diffIndex = ((int) duelistBot.SelectedDifficulty - (int) Bot.Difficulty.Easy);
 
                 // This picks spawn points round-robin, one per call. The counter is
                 // post-incremented and taken modulo the list count, so with 4 points the calls use
@@ -203,7 +203,7 @@ namespace BelroTo.Mod
                 // The face direction is a random vector in the horizontal plane with Z set to 0,
                 // so the bot faces a random heading without tilting. The large range spreads the
                 // angles finely, and only the ratio of X to Y matters.
-                var faceDirection           = new Vector3((float)_random.Next(-1000000, 1000000), (float)_random.Next(-1000000, 1000000), 0);
+                var faceDirection           = new Vector3(_random.Next(-1000000, 1000000), _random.Next(-1000000, 1000000), 0);
                 position                      = position.FaceForward(faceDirection);
 
                 duelistBot.SetSpawnPoint(position);
@@ -221,7 +221,7 @@ namespace BelroTo.Mod
                 else
                 {
                     position = _playerSpawnPoint.Position;
-                    position = position.ReplaceTranslation(_playerSpawnPosiitons.GetSpawnPosition());
+                    position = position.ReplaceTranslation(_playerSpawnPositions.GetSpawnPosition());
 
                     int botCount = 0;
                     Vector3 botsCenter = Vector3.Zero;

@@ -116,12 +116,12 @@ namespace BelroTo.Mod
                             HitShield(sourceData, targetData, totalMult);
                             if (IsRewardableAction(source, target))
                             {
-                                QuestEventHandler server = QuestEvents;
+                                QuestEventHandler questEvents = QuestEvents;
                                 // With no quest handler the method returns here, which ends the
                                 // hit just as the return below does.
-                                if (server == null)
+                                if (questEvents == null)
                                     return;
-                                server.OnAgentBlocked(target, true);
+                                questEvents.OnAgentBlocked(target, true);
                             }
                             return;
                         }
@@ -288,7 +288,7 @@ namespace BelroTo.Mod
 
                 // Bone index 8 of the attacker is the reference point; the Y value of the local
                 // hit position divided by EffectiveLength gives the fraction along the weapon.
-                var attackerPosition = source.GetBonePosition(8);
+                var attackerPosition = source.GetBonePosition((int)Common.Common.Bones.RGrip);
                 var localPosition = attackerPosition.LocalPos(position);
 
                 HitResults.DealtDamage(sourceData, targetData, finalDamage, localPosition.Y / melee.EffectiveLength);

@@ -226,8 +226,18 @@ namespace BelroTo.Mod
 
         private static string GetCleanedEnds(string s)
         {
-            int start_index = -1;
+            int end_index = -1;
             for (int i = s.Length - 1; i >= 0; i--)
+            {
+                if (s[i] != ' ')
+                {
+                    end_index = i;
+                    break;
+                }
+            }
+
+            int start_index = s.Length - 1;
+            for (int i = 0; i < s.Length; i++)
             {
                 if (s[i] != ' ')
                 {
@@ -236,19 +246,9 @@ namespace BelroTo.Mod
                 }
             }
 
-            int left2 = s.Length - 1;
-            for (int i = 0; i < s.Length; i++)
+            if (end_index != -1)
             {
-                if (s[i] != ' ')
-                {
-                    left2 = i;
-                    break;
-                }
-            }
-
-            if (start_index != -1)
-            {
-                return s.Substring(left2, start_index + 1 - left2);
+                return s.Substring(start_index, end_index + 1 - start_index);
             }
             return "";
         }
@@ -313,14 +313,14 @@ namespace BelroTo.Mod
 
         public virtual Agent SpawnAgent(Transform pos)
         {
-            Agent a = SuperKludge.SpawnFighter(pos);
-            a.Player = this.Player;
+            Agent agent = SuperKludge.SpawnFighter(pos);
+            agent.Player = this.Player;
 
             HumanAgentData data = new HumanAgentData();
             Game.Message("Created HumanAgentData in PlayerData.SpawnAgent");
-            data.AssignAgent(a);
-            a.UserData = data;
-            return a;
+            data.AssignAgent(agent);
+            agent.UserData = data;
+            return agent;
         }
 
         public void Suicide()
@@ -330,9 +330,9 @@ namespace BelroTo.Mod
 
         public virtual bool IsAlive()
         {
-            var a = Agent;
-            if (a == null || a.Id == -1 || !a.Valid) return false;
-            return a.IsAlive;
+            var agent = Agent;
+            if (agent == null || agent.Id == -1 || !agent.Valid) return false;
+            return agent.IsAlive;
         }
 
         public virtual void MessagePut(Message message)

@@ -34,7 +34,7 @@ namespace BelroTo.Mod
 			colors[0] = 4294901760U;
 			colors[1] = 4278255360U;
 			colors[2] = 4278190335U;
-			colors[3] = 4294967295U;
+			colors[3] = uint.MaxValue;
 			for (int index = 0; index < cursor.Length; ++index)
 			{
 				cursor[index].Scene = World.Scene;
@@ -43,8 +43,8 @@ namespace BelroTo.Mod
 				Transform transform = Transform.Identity;
 				// The cube is built at a fifth of the arrow size so the arrows still stick out of
 				// it.
-				Vector3 vector3 = new Vector3(index == 3 ? 0.2f : 1f);
-				cur.SetModelInstanceTransform(modelIndex, transform.Scale(vector3));
+				Vector3 scaling = new Vector3(index == 3 ? 0.2f : 1f);
+				cur.SetModelInstanceTransform(modelIndex, transform.Scale(scaling));
 				Helper.SetColor(cursor[index], colors[index]);
 			}
 			BattleEvent.BattleFrameStarted(Update);
@@ -81,9 +81,9 @@ namespace BelroTo.Mod
 					{
 						IEnumerable<Vector3> source = selected.Select(x => x.Position.Translation);
 						Vector3 averagePos = new Vector3();
-						foreach (Vector3 vector3 in source)
-							averagePos += vector3;
-						averagePos /= (float) selected.Count;
+						foreach (Vector3 position in source)
+							averagePos += position;
+						averagePos /= selected.Count;
 						_newPos = new Transform(averagePos).ClearScaling();
 					}
 					else
@@ -120,8 +120,8 @@ namespace BelroTo.Mod
 				Entity cur = cursor[index];
 				int modelIndex = 0;
 				Transform transform = Transform.Identity;
-				Vector3 vector3 = new Vector3(index == 3 ? arrowScale * 0.2f : arrowScale);
-				cur.SetModelInstanceTransform(modelIndex, transform.Scale(vector3));
+				Vector3 scaling = new Vector3(index == 3 ? arrowScale * 0.2f : arrowScale);
+				cur.SetModelInstanceTransform(modelIndex, transform.Scale(scaling));
 				cursor[index].EndUpdate(EntityUpdateFlags.ModelInstanceTransform);
 			}
 		}

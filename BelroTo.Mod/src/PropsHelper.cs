@@ -201,9 +201,9 @@ namespace BelroTo.Mod
             }
             else if (ArrowPosition.ContainsKey(key))
             {
-                var a = ArrowPosition[key];
-                if(a.Scene != null)
-                    SuperKludge.RemoveEntity(a);
+                var arrow = ArrowPosition[key];
+                if(arrow.Scene != null)
+                    SuperKludge.RemoveEntity(arrow);
                 ArrowPosition.Remove(key);
             }
         }
@@ -241,10 +241,10 @@ namespace BelroTo.Mod
             Vector3 triangleNormal = new Vector3();
 
             bool CheckedSuccessfully = false;
-            for (int mii = 0; mii < entity.ModelInstanceCount; ++mii)
+            for (int modelIndex = 0; modelIndex < entity.ModelInstanceCount; ++modelIndex)
             {
-                Transform mit = entity.GetModelInstanceTransform(mii);
-                Model model = entity.GetModelInstanceModel(mii);
+                Transform modelTransform = entity.GetModelInstanceTransform(modelIndex);
+                Model model = entity.GetModelInstanceModel(modelIndex);
 
                 for (int i = 0; i < model.LodCount; ++i)
                 {
@@ -262,9 +262,9 @@ namespace BelroTo.Mod
                             // Vertices go from model-instance space into entity space, then into
                             // world space through the entity position. This order matches the
                             // nesting of the transforms.
-                            a = mit.ParentPos(a);
-                            b = mit.ParentPos(b);
-                            c = mit.ParentPos(c);
+                            a = modelTransform.ParentPos(a);
+                            b = modelTransform.ParentPos(b);
+                            c = modelTransform.ParentPos(c);
 
                             a = entity.Position.ParentPos(a);
                             b = entity.Position.ParentPos(b);
@@ -286,7 +286,7 @@ namespace BelroTo.Mod
                                     triangleNormal = normal;
                                     // Reports the model instance that holds the nearest hit, or -1
                                     // when no triangle was hit.
-                                    modelInt = mii;
+                                    modelInt = modelIndex;
                                 }
                             }
 
@@ -418,9 +418,9 @@ namespace BelroTo.Mod
         internal static Prop SpawnTempProp(Transform pos, string p)
         {
 
-            Prop e = SuperKludge.SpawnProp(pos, p);
-            TempProp.Add(e);
-            return e;
+            Prop prop = SuperKludge.SpawnProp(pos, p);
+            TempProp.Add(prop);
+            return prop;
         }
 
         internal static void RemoveTempProps()
@@ -564,9 +564,9 @@ namespace BelroTo.Mod
 
                 // Y is cleared from the vertex before the path frame is applied, because the path
                 // frame already carries it along the line.
-                var t40 = take.First().ReplaceTranslation(new Vector3(0, vert.Position.Y, 0));
+                var startFrameAtY = take.First().ReplaceTranslation(new Vector3(0, vert.Position.Y, 0));
 
-                var result = t40.LocalPos(vert.Position);
+                var result = startFrameAtY.LocalPos(vert.Position);
 
                 vert.Position = transform.ParentPos(result);
                 // The bent vertex is finally placed into the space of pos.
@@ -588,17 +588,17 @@ namespace BelroTo.Mod
             }
             uint[] ty =
             {
-                        (uint)(MathHelper.GetRandomNumber(2) == 0 ? 0 : 4294967295),
+                        MathHelper.GetRandomNumber(2) == 0 ? 0 : uint.MaxValue,
 
 
-                    (uint)(MathHelper.GetRandomNumber(0, 4294967295)),
-                    (uint)(MathHelper.GetRandomNumber(0, 4294967295)),
-                    (uint)(MathHelper.GetRandomNumber(0, 4294967295)),
-                    (uint)(MathHelper.GetRandomNumber(0, 4294967295)),
-                    (uint)(MathHelper.GetRandomNumber(0, 4294967295)),
-                    (uint)(MathHelper.GetRandomNumber(0, 4294967295)),
-                    (uint)(MathHelper.GetRandomNumber(0, 4294967295)),
-                    (uint)(MathHelper.GetRandomNumber(0, 4294967295)),
+                    (uint)(MathHelper.GetRandomNumber(0, uint.MaxValue)),
+                    (uint)(MathHelper.GetRandomNumber(0, uint.MaxValue)),
+                    (uint)(MathHelper.GetRandomNumber(0, uint.MaxValue)),
+                    (uint)(MathHelper.GetRandomNumber(0, uint.MaxValue)),
+                    (uint)(MathHelper.GetRandomNumber(0, uint.MaxValue)),
+                    (uint)(MathHelper.GetRandomNumber(0, uint.MaxValue)),
+                    (uint)(MathHelper.GetRandomNumber(0, uint.MaxValue)),
+                    (uint)(MathHelper.GetRandomNumber(0, uint.MaxValue)),
                     (uint)(MathHelper.GetRandomNumber(0, 4294967295))
             };
             for (int l = 0; l < model.LodCount; ++l)
@@ -679,27 +679,27 @@ namespace BelroTo.Mod
         /// </summary>
         public static Entity CreateEntity()
         {
-            Entity a = new Entity
+            Entity entity = new Entity
             {
                 Scene = World.Scene
             };
             var mdl = new Model();
             mdl.AddLod(new Vector2(0, 100000));
-            a.AddModelInstance(mdl, Transform.Identity);
+            entity.AddModelInstance(mdl, Transform.Identity);
 
-            return a;
+            return entity;
         }
 
         public static Entity CreateEntity(Mesh mesh, Material material = null, uint color = uint.MaxValue)
         {
-            Entity a = CreateEntity();
+            Entity entity = CreateEntity();
             // Uses the default core material when none is given.
-            a.GetModelInstanceModel(0).AddPart(0, mesh, material ?? Assets.Get<Material>(@"/core/default"), color);
-            a.GetModelInstanceModel(0).EndUpdate(ModelUpdateFlags.Lods);
+            entity.GetModelInstanceModel(0).AddPart(0, mesh, material ?? Assets.Get<Material>(@"/core/default"), color);
+            entity.GetModelInstanceModel(0).EndUpdate(ModelUpdateFlags.Lods);
 
-            a.EndUpdate(EntityUpdateFlags.ModelInstances);
+            entity.EndUpdate(EntityUpdateFlags.ModelInstances);
 
-            return a;
+            return entity;
         }
     }
 }

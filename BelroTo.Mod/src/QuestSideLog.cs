@@ -445,7 +445,7 @@ namespace BelroTo.Mod
                 };
                 Children.Add(spacer2);
 
-                Font objective_font = Appearances.SongStd.Regular(25);
+                Font objective_font = Appearances.SongStd.Regular(OBJECTIVE_TEXT_SIZE);
 
                 // The progress column is sized to the widest "[p/max] " text plus 5 px, so all
                 // descriptions line up; e.g. widths 52 and 60 give 65.
@@ -488,7 +488,7 @@ namespace BelroTo.Mod
 
                         // Height is one text line of 25 px per wrapped line, never less than one;
                         // 2 lines give 50.
-                        int desc_height = OBJECTIVE_TEXT_SIZE * (int)Mathf.Max(lines_of_wrapping, 1);
+                        int desc_height = OBJECTIVE_TEXT_SIZE * Mathf.Max(lines_of_wrapping, 1);
 
                         Panel objectiveprogress_label = new Panel() { Size = new Size(WIDTH, desc_height), BackColor = Color.Black.Alpha(0.4f) };
 

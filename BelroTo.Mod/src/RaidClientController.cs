@@ -281,7 +281,7 @@ namespace BelroTo.Mod
                 if (Input.KeyDown(KeyCode.S) && Input.KeyDown(KeyCode.P) && ConsoleCommand.IsValidSteamId(My.Account.SteamId) && BelroTo.Game.FollowCamera.Supress)
                 {
                     Game.Message("Player's steam Id is " + My.Account.SteamId);
-                    player.Team = BelroTo.Raid.Teams[3];
+                    player.Team = BelroTo.Raid.Teams[RaidGamemode.SPECTATORS_TEAM_ID];
                     if(_overviewMap != null)
                     _overviewMap.HideMap(true);
                     GeneralClientMessages.AddMessage("Spectate Mode Enabled", GuiColor.Purple);
@@ -324,7 +324,7 @@ namespace BelroTo.Mod
                     // In the Dead state the player is cast to RaidTeam. Team id 3 is the one the
                     // spectate branch above assigns, and for that team only the HUD bar is hidden.
                     RaidTeam player_team = (RaidTeam)player.Team;
-                    if (player_team.Id == 3) // this is speactator in team spoctate mode
+                    if (player_team.Id == RaidGamemode.SPECTATORS_TEAM_ID) // this is speactator in team spoctate mode
                     {
                         _hudBar.Visible = false;
                         break;
@@ -471,10 +471,10 @@ namespace BelroTo.Mod
                 last_map_update = (float)World.Time;
             }
 
-            bool _showIndincatorFlag = _status == RaidClientStatus.Spawned && !_overviewMap.MapShown;
+            bool showIndicatorFlags = _status == RaidClientStatus.Spawned && !_overviewMap.MapShown;
             if (_minimap != null)
-                _minimap.Visible = _showIndincatorFlag;
-            if (_showIndincatorFlag)
+                _minimap.Visible = showIndicatorFlags;
+            if (showIndicatorFlags)
                 _minimap?.RedrawMap();
             float high_dist = 0;
             foreach (var kvp in _pointFlags)
@@ -483,8 +483,8 @@ namespace BelroTo.Mod
                 // This assumes every stored flag id still matches a point in the list. If none
                 // matches, p is null and the Prop access throws.
                 ActivatableCapturablePoint p = points.FirstOrDefault(x => x.Id == kvp.Key);
-                flag.Visible = _showIndincatorFlag;
-                if (_showIndincatorFlag)
+                flag.Visible = showIndicatorFlags;
+                if (showIndicatorFlags)
                 {
                     Vector3 ppos = p.Prop.Position.Translation;
                     ControlHelper.UpdateControlPos(flag, ppos, Vector3.Up * FLAG_HEIGHT);

@@ -24,7 +24,7 @@ namespace BelroTo.Mod
         private Material _attackerContestedMaterial = Assets.Get<Material>("/mod/ui/seige_mode/attacker_capturepoint");
         private Material _attackerCapturedMaterial = Assets.Get<Material>("/mod/ui/seige_mode/attacker_locked_capturepoint");
         private Material _defenderContestedMaterial = Assets.Get<Material>("/mod/ui/seige_mode/defender_capturepoint");
-        private Material _assualtedMaterial = Assets.Get<Material>("/mod/ui/seige_mode/contested_capturepoint");
+        private Material _assaultedMaterial = Assets.Get<Material>("/mod/ui/seige_mode/contested_capturepoint");
         
         private Material _defendersNearbyIcon = Assets.Get<Material>("/mod/ui/seige_mode/enemy_point_blue_m");
         private Material _attackersNearbyIcon = Assets.Get<Material>("/mod/ui/seige_mode/enemy_point");
@@ -56,7 +56,7 @@ namespace BelroTo.Mod
         public RaidMinimap()
         {
             this.Anchor = AnchorStyle.Bottom | AnchorStyle.Left;
-            this.Size = new Size(325f, 325f);
+            this.Size = new Size(WIDTH, HEIGHT);
             this.Position = new Point(UI.Size.X - (this.Size.Width / 2f + 200f), UI.Size.Y - (this.Size.Height / 2f + 235f));
         }
 
@@ -70,23 +70,23 @@ namespace BelroTo.Mod
             for (int index = 0; index < this.points.Count; ++index)
             {
                 Vector2 xy = this.points[index].Prop.Position.Translation.XY;
-                if ((double)xy.X > (double)this._topRight.X)
+                if (xy.X > this._topRight.X)
                     this._topRight.X = xy.X;
-                if ((double)xy.Y > (double)this._topRight.Y)
+                if (xy.Y > this._topRight.Y)
                     this._topRight.Y = xy.Y;
-                if ((double)xy.X < (double)this._bottomLeft.X)
+                if (xy.X < this._bottomLeft.X)
                     this._bottomLeft.X = xy.X;
-                if ((double)xy.Y < (double)this._bottomLeft.Y)
+                if (xy.Y < this._bottomLeft.Y)
                     this._bottomLeft.Y = xy.Y;
             }
             // Takes the larger side so the map stays square and keeps its aspect, e.g. a 400 by
-            // 200 spread gives v = 400 and a ratio of 295 / 400 = 0.7375.
-            float v = Mathf.Max(_topRight.X - _bottomLeft.X, _topRight.Y - _bottomLeft.Y);
+            // 200 spread gives world_span = 400 and a ratio of 295 / 400 = 0.7375.
+            float world_span = Mathf.Max(_topRight.X - _bottomLeft.X, _topRight.Y - _bottomLeft.Y);
             // 295 is the 325 pixel control less room for the point icons. If every point shares
-            // one position, v is zero and the ratio becomes infinite.
-            this._worldToMapRatio = 295f / v;
+            // one position, world_span is zero and the ratio becomes infinite.
+            this._worldToMapRatio = 295f / world_span;
             this._upDirection = up_direction;
-            this._worldSize = new Vector2(v, v);
+            this._worldSize = new Vector2(world_span, world_span);
             _attackersMap = attacker_map;
         }
 
@@ -137,7 +137,7 @@ namespace BelroTo.Mod
                         point_material = is_defenders_base ? _defenderBaseMaterial : _defenderContestedMaterial;
                         break;
                     case RaidCaptureState.Assaulted:
-                        point_material = _assualtedMaterial;
+                        point_material = _assaultedMaterial;
                         break;
                 }
                 Vector2Int pos = GetPointPosition(point.Prop.Position);
@@ -151,12 +151,12 @@ namespace BelroTo.Mod
                     // When the point is attacker contested the holder's team counts as the nearby
                     // team, otherwise the opposite team does. The icon colour follows from that.
                     Material enemy_icon = ((int)point_capture_state == (int)RaidCaptureState.AttackerContested ? point.TeamHolder.Id : RaidGamemode.GetOppositeTeamId(point.TeamHolder.Id)) == RaidGamemode.AttackersTeam.Id ? _attackersNearbyIcon : _defendersNearbyIcon;
-                    float height2 = 20f;
-                    float width2 = 20f;
+                    float icon_height = 20f;
+                    float icon_width = 20f;
                     // Drawing the icon only while the flash timer is below 0.8 makes it blink.
                     if (BelroTo.Raid.Client.GetFlashTimer() < 0.8f)
                     {
-                        ControlContainer.AddPart(enemy_icon, Color.White, point_x + width / 2f, point_y + height / 2f, width2, height2, 0.0f, 0.9f);
+                        ControlContainer.AddPart(enemy_icon, Color.White, point_x + width / 2f, point_y + height / 2f, icon_width, icon_height, 0.0f, 0.9f);
                     }
                 }
 
@@ -217,7 +217,7 @@ namespace BelroTo.Mod
                     var delta = end_point.Item2 - start_point.Item2;
                     // The 60 * ScaleFactor / 2 offset moves from a point's corner to its icon
                     // centre, matching point_width.
-                    var road_middle = new Vector2Int(start_point.Item2.X + delta.X / 2 + (int)(60f * ScaleFactor / 2f), start_point.Item2.Y + delta.Y / 2 + (int)(60f * ScaleFactor / 2f));
+                    var road_middle = new Vector2Int(start_point.Item2.X + delta.X / 2 + (int)(point_width * ScaleFactor / 2f), start_point.Item2.Y + delta.Y / 2 + (int)(point_height * ScaleFactor / 2f));
                     int road_length = Length(delta);
                     float road_rotation = Mathf.Atan2(delta.Y, delta.X);
                     // Counts how many ends are attacker captured. 0 gives faint black, 1 gives
@@ -254,7 +254,7 @@ namespace BelroTo.Mod
                 {
                     var end_point = point_statuses.FirstOrDefault(point => point.Item1 == connections[j]);
                     var delta = end_point.Item2 - start_point.Item2;
-                    var road_middle = new Vector2Int(start_point.Item2.X + delta.X / 2 + (int)(60f * ScaleFactor / 2f), start_point.Item2.Y + delta.Y / 2 + (int)(60f * ScaleFactor / 2f));
+                    var road_middle = new Vector2Int(start_point.Item2.X + delta.X / 2 + (int)(point_width * ScaleFactor / 2f), start_point.Item2.Y + delta.Y / 2 + (int)(point_height * ScaleFactor / 2f));
                     int heavily_defended = 0;
                     if (start_point.Item3 == RaidCaptureState.AttackerCaptured)
                         heavily_defended++;
@@ -309,8 +309,8 @@ namespace BelroTo.Mod
             float restore_y = check_x * sin + check_y * cos;
             pos = new Vector2(restore_x + half_of_world.X, restore_y + half_of_world.Y);
             
-            Vector2 pos2 = this._worldToMapRatio * pos * this.ScaleFactor;
-            return new Vector2Int((int)pos2.X + 5, (int)pos2.Y + 5); //Get in minimap coordinates
+            Vector2 map_pos = this._worldToMapRatio * pos * this.ScaleFactor;
+            return new Vector2Int((int)map_pos.X + 5, (int)map_pos.Y + 5); //Get in minimap coordinates
         }
 
         private int Length(Vector2Int vector)

@@ -194,7 +194,7 @@ namespace BelroTo.Mod
 				}
 				// RMS of the output meter across all channels; with zero channels the division
 				// yields NaN, and NaN fails the rms > 0 test so the readout falls back to -80 dB.
-				rms = Mathf.Sqrt(rms / (float)outputInfo.numchannels);
+				rms = Mathf.Sqrt(rms / outputInfo.numchannels);
 				// Multiplying by sqrt(2) lifts a sine's RMS to its peak before converting, so a
 				// full-scale sine at RMS 0.707 reads as 0 dB; silence is pinned to -80 dB instead
 				// of negative infinity.
@@ -509,7 +509,7 @@ namespace BelroTo.Mod
 				soundUpdateEvent.Instance.getPlaybackState(out var state);
 				if (state != PLAYBACK_STATE.STOPPED)
 				{
-					// The callback receives Param before Source, matching the (instance, arg2,
+					// The callback receives Param before Source, matching the (instance, param,
 					// agentObj) order of UpdateAgentSoundPosition.
 					soundUpdateEvent.UpdateAction(soundUpdateEvent.Instance, soundUpdateEvent.Param, soundUpdateEvent.Source);
 				}
@@ -725,7 +725,7 @@ namespace BelroTo.Mod
 			// velocity come from bone 15 of the local agent.
 			if (UseAgentHeadAsListenePosition && Network.MyPlayer?.Agent != null)
 			{
-				Transform bonePosition = Network.MyPlayer.Agent.GetBonePosition(15);
+				Transform bonePosition = Network.MyPlayer.Agent.GetBonePosition((int)Common.Common.Bones.Head);
 				transform.ClearTranslation();
 				transform.Translate(bonePosition.Translation);
 				velocity = Network.MyPlayer.Agent.Velocity;
@@ -887,7 +887,7 @@ namespace BelroTo.Mod
 			return PlayInstance(inst, hash);
 		}
 
-		private static void UpdateAgentSoundPosition(EventInstance inst, object arg2, object agentObj)
+		private static void UpdateAgentSoundPosition(EventInstance inst, object param, object agentObj)
 		{
 			if (agentObj == null)
 			{
@@ -904,14 +904,14 @@ namespace BelroTo.Mod
 		{
 		}
 
-		public static EventInstance PlaySoundEvent(List<SoundEvent> getSound)
+		public static EventInstance PlaySoundEvent(List<SoundEvent> soundEvents)
 		{
-			if (getSound == null)
+			if (soundEvents == null)
 			{
 				return null;
 			}
 			EventInstance result = null;
-			foreach (SoundEvent soundEvent in getSound)
+			foreach (SoundEvent soundEvent in soundEvents)
 			{
 				// Every event in the list is started, but only the last instance is returned, so
 				// callers can only stop or adjust that one.

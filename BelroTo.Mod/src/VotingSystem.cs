@@ -145,7 +145,7 @@ namespace BelroTo.Mod
         {
             var toRemove = new List<Tuple<ulong, VotingReason>>();
             var playersOnGame = BelroTo.Game.Players.Where(p => p.Team.Active).Count();
-            var countToInitiate = (int)Mathf.Clamp(playersOnGame - 1, 2, VotingInitiatingThreshold);
+            var countToInitiate = Mathf.Clamp(playersOnGame - 1, 2, VotingInitiatingThreshold);
             var countToInitiateBan = VotingInitiatingThresholdBan;
 
             foreach (KeyValuePair<Tuple<ulong, VotingReason>, List<ServerVoteProposal>> voteGroup in VoteProposals.Where(p => p.Value.Count >= (p.Key.Item2 == VotingReason.Ban ? countToInitiateBan : countToInitiate)))
@@ -205,12 +205,12 @@ namespace BelroTo.Mod
                         int votesToFinish;
                         if (OngoingVoteServer.Reason == VotingReason.Ban)
                         {
-                            votesToInitiate = 10;
+                            votesToInitiate = VotingInitiatingThresholdBan;
                             votesToFinish = playersOnGame / 2 - 1;
                         }
                         else
                         {
-                            votesToInitiate = (int)Mathf.Clamp(playersOnGame / 2 + 1, 2, 4);
+                            votesToInitiate = Mathf.Clamp(playersOnGame / 2 + 1, 2, 4);
                             votesToFinish = votesToInitiate;
                         }
 
@@ -436,7 +436,7 @@ namespace BelroTo.Mod
             votingItem.ProposalCount = proposalCount;
             votingItem.CountToInitiate = reason == VotingReason.Ban
                 ? VotingInitiatingThresholdBan
-                : (int)Mathf.Clamp(playersOnGame - 1, 2, VotingInitiatingThreshold);
+                : Mathf.Clamp(playersOnGame - 1, 2, VotingInitiatingThreshold);
 
             _votingProposalsPanel.Add(votingItem);
         }
@@ -501,46 +501,46 @@ namespace BelroTo.Mod
 
                 if (BelroTo.Game.VotingSystem?.OngoingVoteServer?.Id == _ongoingVoteId.Value)
                 {
-                    var OngoingVote = BelroTo.Game.VotingSystem.OngoingVoteServer;
-                    if (OngoingVote.Deadline <= World.Time)
+                    var ongoingVote = BelroTo.Game.VotingSystem.OngoingVoteServer;
+                    if (ongoingVote.Deadline <= World.Time)
                         throw new Exception("MakeVoteNetworkActon too late for voting");
                     if (sender == null)
                         return;
-                    if (OngoingVote.TeamID != -1)
+                    if (ongoingVote.TeamID != -1)
                     {
                         var senderTeam = sender.UserData != null ? sender.Get<PlayerData>()?.Team : null;
-                        if (senderTeam == null || senderTeam.Id != OngoingVote.TeamID)
+                        if (senderTeam == null || senderTeam.Id != ongoingVote.TeamID)
                             return;
                     }
-                    if (!BelroTo.Game.VotingSystem.RegisterServerVoter(OngoingVote, sender))
+                    if (!BelroTo.Game.VotingSystem.RegisterServerVoter(ongoingVote, sender))
                         return;
                     if (_vote.Value)
                     {
-                        OngoingVote.Yes++;
-                        if (!OngoingVote.YesVoters.Contains(sender))
-                            OngoingVote.YesVoters.Add(sender);
+                        ongoingVote.Yes++;
+                        if (!ongoingVote.YesVoters.Contains(sender))
+                            ongoingVote.YesVoters.Add(sender);
                     }
                     else
                     {
-                        OngoingVote.No++;
-                        if (OngoingVote.YesVoters.Contains(sender))
-                            OngoingVote.YesVoters.Remove(sender);
+                        ongoingVote.No++;
+                        if (ongoingVote.YesVoters.Contains(sender))
+                            ongoingVote.YesVoters.Remove(sender);
                     }
 
-                    if (OngoingVote.TeamID != -1)
+                    if (ongoingVote.TeamID != -1)
                     {
                         foreach (Player player in Network.Players.Where(player =>
                                      player != Network.ServerPlayer && player.UserData != null
                                                                     && player.Get<PlayerData>().Initialized &&
                                                                     player.Get<PlayerData>().Team != null
                                                                     && player.Get<PlayerData>().Team.Id ==
-                                                                    OngoingVote.TeamID).ToList())
-                            UpdateVotingClient.SendToClient(player, OngoingVote.Id, OngoingVote.Yes,
-                                OngoingVote.No);
+                                                                    ongoingVote.TeamID).ToList())
+                            UpdateVotingClient.SendToClient(player, ongoingVote.Id, ongoingVote.Yes,
+                                ongoingVote.No);
                     }
                     else
-                        UpdateVotingClient.SendToInitializedClientsExcludeServer(OngoingVote.Id,
-                            OngoingVote.Yes, OngoingVote.No);
+                        UpdateVotingClient.SendToInitializedClientsExcludeServer(ongoingVote.Id,
+                            ongoingVote.Yes, ongoingVote.No);
                 }
             }
         }
@@ -563,23 +563,23 @@ namespace BelroTo.Mod
                 if (connection != NetmsgConnection.Server)
                     throw new SystemException("Must be Server");
 
-                var ds = BelroTo.Game.VotingSystem?.VoteProposals;
-                if (ds == null)
+                var proposals = BelroTo.Game.VotingSystem?.VoteProposals;
+                if (proposals == null)
                     return;
 
                 int voteNum = 1;
                 var steamId = Network.GetPlayerById(_targetPlayerId.Value).SteamId;
                 if (!BelroTo.Game.VotingSystem.proposalSenders.Add(Tuple.Create(steamId, _reason.Value, sender.SteamId)))
                     return;
-                if (ds.ContainsKey(Tuple.Create(steamId, _reason.Value)))
+                if (proposals.ContainsKey(Tuple.Create(steamId, _reason.Value)))
                 {
-                    ds[Tuple.Create(steamId, _reason.Value)]
+                    proposals[Tuple.Create(steamId, _reason.Value)]
                         .Add(new ServerVoteProposal { Reason = _reason.Value, TargetSteamId = steamId });
-                    voteNum = ds[Tuple.Create(steamId, _reason.Value)].Count;
+                    voteNum = proposals[Tuple.Create(steamId, _reason.Value)].Count;
                 }
                 else
                 {
-                    ds.Add(Tuple.Create(steamId, _reason.Value), new List<ServerVoteProposal>
+                    proposals.Add(Tuple.Create(steamId, _reason.Value), new List<ServerVoteProposal>
                         { new ServerVoteProposal { Reason = _reason.Value, TargetSteamId = steamId } });
                 }
 

@@ -72,8 +72,7 @@ namespace BelroTo.Sdk.Gui {
 		protected void SetSelected(GraphNode node, bool selected, bool raiseEvent) {
 			// Throws when the node has no control in the chart, for example before layout or after
 			// Nodes changed.
-			var control = _controls.First(e => e.Tag == node);
-			control.Selected = selected;
+			_controls.First(e => e.Tag == node).Selected = selected;
 
 			if(raiseEvent)
 				RaiseSelectionChanged();
@@ -169,8 +168,8 @@ namespace BelroTo.Sdk.Gui {
 
 			_itemAppearance = new Appearance { Control = appearance.Item };
 
-			foreach(var n in _controls) {
-				n.Appearance = _itemAppearance;
+			foreach(var control in _controls) {
+				control.Appearance = _itemAppearance;
 			}
 		}
 

@@ -28,7 +28,7 @@ class ChatPanelMessage : Control
         {
             Text = message.Name,
             ForeColor = Colors.Friendly, 
-            Font = Appearances.SongStd.Regular(10*2),
+            Font = Appearances.SongStd.Regular(ChatPanel.FONT_SIZE),
             TextSizing = TextSizing.None,
             TextAlign = Alignment.CenterLeft,
         };
@@ -36,7 +36,7 @@ class ChatPanelMessage : Control
         _messages = new List<Label>();
       
         // The list is empty here, so the height is 0 until Draw sets it.
-        this.Size = new Size(345, 18 * _messages.Count);
+        this.Size = new Size(ChatPanel.LINE_WIDTH, ChatPanel.LINE_HEIGHT * _messages.Count);
         this.BackColor = Color.Black.Alpha((byte)75);
         this.Children.Add(_name);
         Draw();
@@ -54,10 +54,10 @@ class ChatPanelMessage : Control
         byte alpha = _message.Color.A;
         _name.Visible = alpha > 0;
         _name.ForeColor = _message.Color;
-        foreach (var l in _messages)
+        foreach (var line in _messages)
         {
-            l.Visible = alpha > 0;
-            l.ForeColor = Color.White.Alpha((alpha / 255f));
+            line.Visible = alpha > 0;
+            line.ForeColor = Color.White.Alpha((alpha / 255f));
         }
 
         BackColor = Color.Black.Alpha(0.3f * (alpha / 255f));
@@ -67,16 +67,15 @@ class ChatPanelMessage : Control
     {
         // The name takes at most 150 width, and the first message line gets whatever remains of
         // the 345.
-        var x2 = Math.Min(150, _name.Font.MeasureText(_name.Text));
-        foreach (var l in _messages)
+        var nameWidth = Math.Min(150, _name.Font.MeasureText(_name.Text));
+        foreach (var line in _messages)
         {
-            this.Children.Remove(l);
+            this.Children.Remove(line);
         }
         _messages.Clear();
-        var x = _name.Font.MeasureText(_message.Message);
-        var maxWidth = Size.Width - x2;
-        var xOFF = x2;
-        if (x < maxWidth)
+        var messageWidth = _name.Font.MeasureText(_message.Message);
+        var maxWidth = Size.Width - nameWidth;
+        if (messageWidth < maxWidth)
         {
             this.CreateLine(maxWidth,_message.Message);            
         }
@@ -92,39 +91,39 @@ class ChatPanelMessage : Control
                     return width >= (maxWidth);
                 }
 
-                return width >= 345;
+                return width >= ChatPanel.LINE_WIDTH;
             });
 
             for (int i = 0; i < lines.Count; i++)
             {
-                CreateLine((i==0) ? (maxWidth) : 345, lines[i]);
+                CreateLine((i==0) ? (maxWidth) : ChatPanel.LINE_WIDTH, lines[i]);
             }            
         }
 
-        this.Size = new Size(345, 18 * _messages.Count+4);
-        _name.Size = new Size(x2, 18);
+        this.Size = new Size(ChatPanel.LINE_WIDTH, ChatPanel.LINE_HEIGHT * _messages.Count + ChatPanel.LINE_MARGIN_BOTTOM);
+        _name.Size = new Size(nameWidth, ChatPanel.LINE_HEIGHT);
         // Lines stack upward from the bottom: line i sits at (count-i-1)*18, so line 0, which
         // shares a row with the name, is the lowest.
-        _name.Position = new Point(0, (_messages.Count - 1) * (18));
+        _name.Position = new Point(0, (_messages.Count - 1) * (ChatPanel.LINE_HEIGHT));
         _name.ForeColor = _message.Color;
         for (var i = 0; i < _messages.Count; i++)
         {
-            _messages[i].Position = new Point((i == 0) ? xOFF : 0, (_messages.Count - i - 1) * (18));
+            _messages[i].Position = new Point((i == 0) ? nameWidth : 0, (_messages.Count - i - 1) * (ChatPanel.LINE_HEIGHT));
         }
     }
 
     private void CreateLine(float width, string text)
     {
-        var l = new Label
+        var line = new Label
         {
             ForeColor = Colors.White,
-            Font = Appearances.SongStd.Regular(10*2),
+            Font = Appearances.SongStd.Regular(ChatPanel.FONT_SIZE),
             TextAlign = Alignment.CenterLeft,
             TextSizing = TextSizing.None,
-            Size = new Size(width, 18),
+            Size = new Size(width, ChatPanel.LINE_HEIGHT),
             Text = text
         };
-        _messages.Add(l);
-        this.Children.Add(l);
+        _messages.Add(line);
+        this.Children.Add(line);
     }
 }

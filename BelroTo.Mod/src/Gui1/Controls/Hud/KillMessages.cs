@@ -99,14 +99,14 @@ namespace BelroTo.Mod.Gui1.Controls.Hud
 				// start at 0 and go to negative y, so every row lies above the control's origin.
 				int offset = (stratMap ? 0 : 20 * numEntries) - (i + 1) * 20;
 
-				Label l1 = new Label					// KILLER
+				Label killerLabel = new Label					// KILLER
 				{
 					Size = new Size(150, 20),
 					Position = new Point(100, offset),
 					TextAlign = Alignment.BottomRight,
 					TextSizing = TextSizing.Expand
 				};
-				Label l2 = new Label					// BACKGROUND
+				Label middleLabel = new Label					// BACKGROUND
 				{
 					Size = new Size(WIDTH, 20),
 					BackColor = Color.Black.Alpha(75),
@@ -115,14 +115,14 @@ namespace BelroTo.Mod.Gui1.Controls.Hud
 					ForeColor = Color.White,
 					TextAlign = Alignment.BottomCenter,
 				};
-				Label l3 = new Label					// VICTIM!
+				Label victimLabel = new Label					// VICTIM!
 				{
 					Size = new Size(150, 20),
 					Position = new Point(0, offset),
 					TextAlign = Alignment.BottomLeft,
 					TextSizing = (stratMap ? TextSizing.Shrink : TextSizing.Expand)
 				};
-				Label l4 = new Label					// KILLSTREAK
+				Label killstreakLabel = new Label					// KILLSTREAK
 				{
 					Size = new Size(200, 20),
 					Position = new Point(0, offset),
@@ -135,10 +135,10 @@ namespace BelroTo.Mod.Gui1.Controls.Hud
 				// and background, 2 victim, 3 killstreak.
 				_labels[i] = new Label[4];
 
-				_labels[i][0] = l1;
-				_labels[i][1] = l2;
-				_labels[i][2] = l3;
-				_labels[i][3] = l4;
+				_labels[i][0] = killerLabel;
+				_labels[i][1] = middleLabel;
+				_labels[i][2] = victimLabel;
+				_labels[i][3] = killstreakLabel;
 
 				Children.Add(_labels[i]);
 			}
@@ -171,7 +171,7 @@ namespace BelroTo.Mod.Gui1.Controls.Hud
             // offset is capped at the item count.
             if(messages_revealed)
             {
-                item_view_offset = (int)Mathf.Min(_items.Count, item_view_offset + 1);
+                item_view_offset = Mathf.Min(_items.Count, item_view_offset + 1);
             }
 
             Invalidate();
@@ -201,16 +201,16 @@ namespace BelroTo.Mod.Gui1.Controls.Hud
 
 				// Only unexpired items are drawn, newest first; row 0 holds the most recent notice
 				// and expired items stay in _items without being removed.
-				List<InternalItem> _items_valid = _items.Where(e => e.RemoveAt > Engine.Time).Reverse().ToList();
+				List<InternalItem> validItems = _items.Where(e => e.RemoveAt > Engine.Time).Reverse().ToList();
 				// Clamping keeps the window inside the list: with 12 valid items and 5 rows the
 				// offset runs 0..7, and with fewer items than rows it is always 0.
-				int item_offset = (int)Mathf.Clamp(item_view_offset, 0, Mathf.Max(0, _items_valid.Count - numEntries));
+				int item_offset = Mathf.Clamp(item_view_offset, 0, Mathf.Max(0, validItems.Count - numEntries));
 
 				for (int i = 0; i < numEntries; i++)
 				{
 					InternalItem item = null;
-					if (i + item_offset <= _items_valid.Count - 1)
-						item = _items_valid[i + item_offset];
+					if (i + item_offset <= validItems.Count - 1)
+						item = validItems[i + item_offset];
 
 					if (item == null)
 					{
@@ -506,7 +506,7 @@ namespace BelroTo.Mod.Gui1.Controls.Hud
 
                     if (InputHandler.KeyClicked(Sdk.Internals.KeyCode.UpArrow))
                     {
-                        item_view_offset = (int)Mathf.Max(0, item_view_offset - 1);
+                        item_view_offset = Mathf.Max(0, item_view_offset - 1);
                     }
 
                     if (InputHandler.KeyClicked(Sdk.Internals.KeyCode.DownArrow))
@@ -514,7 +514,7 @@ namespace BelroTo.Mod.Gui1.Controls.Hud
                         // The lower bound is _items.Count - numEntries, which counts expired items
                         // and goes negative when there are fewer items than rows. Draw clamps the
                         // offset again before it is used.
-                        item_view_offset = (int)Mathf.Min(_items.Count - numEntries, item_view_offset + 1);
+                        item_view_offset = Mathf.Min(_items.Count - numEntries, item_view_offset + 1);
                     }
 
                     messages_revealed = true;

@@ -93,17 +93,17 @@ class TopMenuBar : Control
 
     bool _initialized;
     /// <summary>
-    /// Builds the layout once. In greyed mode "it" ends as the innermost filled child, which takes
+    /// Builds the layout once. In greyed mode "parent" ends as the innermost filled child, which takes
     /// the 0.6-alpha black backdrop and then hosts actualPanel. In the other mode actualPanel is
     /// this control.
     /// </summary>
     private void Init(bool greyed)
     {
-        Control it = this;
+        Control parent = this;
 
         if (greyed)
         {
-            Size = new Size((float)UI.Size.X, (float)UI.Size.Y);
+            Size = new Size(UI.Size.X, UI.Size.Y);
             Anchor = AnchorStyle.All;
             Dock = DockStyle.Fill;
 
@@ -112,11 +112,11 @@ class TopMenuBar : Control
             {
                 var blank = new BlankControl();
                 blank.Dock = DockStyle.Fill;
-                it.Children.Add(blank);
-                it = blank;
+                parent.Children.Add(blank);
+                parent = blank;
             }
 
-            it.BackColor = Color.Black.Alpha(0.6f);
+            parent.BackColor = Color.Black.Alpha(0.6f);
 
             actualPanel = new BlankControl();
         }
@@ -132,13 +132,13 @@ class TopMenuBar : Control
         actualPanel.Padding = new Padding(MARGIN / 2, 0, MARGIN / 2, 28.5f);
         actualPanel.ControlStyle = new Style {
             Skin = Skin.CreateHorizontallySlicedTiled(64, 112, "/mod/ui/elements/topmenubar/bar/")};
-        actualPanel.ControlStyle.Scale(0.75f);
+        actualPanel.ControlStyle.Scale(Appearances.HD_DOWNSCALE);
 
         // The panel is attached only after it is styled, and only in greyed mode, because
         // otherwise it is this control itself.
         if (greyed)
         {
-            it.Children.Add(actualPanel);
+            parent.Children.Add(actualPanel);
         }
 
         _initialized = true;

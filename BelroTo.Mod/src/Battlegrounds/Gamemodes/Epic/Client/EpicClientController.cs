@@ -124,14 +124,13 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Client
             {
                 EpicControllers.Ai.RemoveAllBotsClientside();
             }
-            EpicCharacter character1 = MyPlayer.Family.FirstOrDefault(epicCharacter => epicCharacter.Id == agentId);
-            if (character1 == null)
+            EpicCharacter character = MyPlayer.Family.FirstOrDefault(epicCharacter => epicCharacter.Id == agentId);
+            if (character == null)
             {
-                character1 = new EpicCharacter();
-                MyPlayer.Family.Add(character1);
+                character = new EpicCharacter();
+                MyPlayer.Family.Add(character);
             }
 
-            EpicCharacter character = character1;
             character.Player = MyPlayer;
             character.Name = charName;
             character.Health = charHealth;
@@ -179,12 +178,12 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Client
 
             foreach (long itemId in itemsToRemove)
             {
-                EpicItem tmp;
-                if (Items.TryGetValue(itemId, out tmp))
+                EpicItem spentItem;
+                if (Items.TryGetValue(itemId, out spentItem))
                 {
-                    LastSpentItems.Add(tmp);
-                    Items.Remove(tmp.Id);
-                    character.RemoveItem(tmp);
+                    LastSpentItems.Add(spentItem);
+                    Items.Remove(spentItem.Id);
+                    character.RemoveItem(spentItem);
                 }
             }
 
@@ -211,15 +210,15 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Client
         public string GetCraftingResultString()
         {
             StringBuilder builder = new StringBuilder("You successfully crafted ");
-            builder.Append(string.Join(", ", LastCraftedItems.Select(entry => ((EpicItem) entry).Type.Name)));
+            builder.Append(string.Join(", ", LastCraftedItems.Select(entry => entry.Type.Name)));
             builder.Append(string.Join(", ", LastCraftedResources.Select(entry =>
-                string.Concat(((EpicResource) entry).Type.Name, " (",
-                    ((EpicResource) entry).Quantity,")"))));
+                string.Concat(entry.Type.Name, " (",
+                    entry.Quantity,")"))));
             builder.Append(",spent ");
-            builder.Append(string.Join(", ", LastSpentItems.Select(entry => ((EpicItem) entry).Type.Name)));
+            builder.Append(string.Join(", ", LastSpentItems.Select(entry => entry.Type.Name)));
             builder.Append(string.Join(", ", LastSpentResources.Select(entry =>
-                string.Concat(((EpicResource) entry).Type.Name, " (",
-                    ((EpicResource) entry).Quantity,")"))));
+                string.Concat(entry.Type.Name, " (",
+                    entry.Quantity,")"))));
             return builder.ToString();
         }
 
@@ -240,8 +239,7 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Client
         {
             if (this.IsTileChanged())
             {
-                var realTiles = GridHelper.PropGrids[0];
-                var tile = realTiles.GetTile(Camera.ViewerPosition);
+                var tile = GridHelper.PropGrids[(int)PropGridType.BigProps].GetTile(Camera.ViewerPosition);
                 var tileId = tile.TileId;
                 Logger.Info($"Sending update request for tile {tileId}");
                 foreach (var grid in GridHelper.PropGrids)
@@ -286,21 +284,21 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Client
 
         public void RegisterClient(string login, string password)
         {
-            var plater = BelroTo.EpicMode.EpicClientGameplay;
-            if (plater == null)
+            var gameplay = BelroTo.EpicMode.EpicClientGameplay;
+            if (gameplay == null)
             {
                 return;
             }
-            EpicPlayer player1 = new EpicPlayer
+            EpicPlayer player = new EpicPlayer
             {
                 Name = login,
                 PlayerPassword = password
             };
-            My.Gamemode.MasterServer.Post("Api/Players/SaveNewPlayer", JsonConvert.SerializeObject(player1), 
+            My.Gamemode.MasterServer.Post("Api/Players/SaveNewPlayer", JsonConvert.SerializeObject(player), 
                 task => { 
                     if (task.Response.IsSuccessStatusCode)
                     {
-                        My.Gamemode.MasterServer.Post("Api/Login/GameClientLogin", JsonConvert.SerializeObject(player1),
+                        My.Gamemode.MasterServer.Post("Api/Login/GameClientLogin", JsonConvert.SerializeObject(player),
                             task2 => {
                                 if (task2.Response.IsSuccessStatusCode)
                                 {
@@ -314,17 +312,17 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Client
 
         public void LoginClient(string login, string password)
         {
-            var plater = BelroTo.EpicMode.EpicClientGameplay;
-            if (plater == null)
+            var gameplay = BelroTo.EpicMode.EpicClientGameplay;
+            if (gameplay == null)
             {
                 return;
             }
-            EpicPlayer player1 = new EpicPlayer
+            EpicPlayer player = new EpicPlayer
             {
                 Name = login,
                 PlayerPassword = password
             };
-            My.Gamemode.MasterServer.Post("Api/Login/GameClientLogin", JsonConvert.SerializeObject(player1),
+            My.Gamemode.MasterServer.Post("Api/Login/GameClientLogin", JsonConvert.SerializeObject(player),
                 task2 =>
                 {
                     if (task2.Response.IsSuccessStatusCode && task2.Response.Headers != null)
