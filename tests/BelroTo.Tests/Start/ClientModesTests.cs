@@ -88,6 +88,15 @@ namespace BelroTo.Tests.Start
 			Assert.True(MasterServerFixture.Until(_engine, () => gui.IsControlShown("AuthorizationPanel")));
 		}
 
+		// The authorization panel's login keeps the name in epicLogin.cfg, not the password.
+		[Fact]
+		public void EpicLoginStoresNoPassword()
+		{
+			ServerNamedEpicModeStartsItsClientSide();
+			global::BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Client.EpicClientController.Self.LoginPlayer("Tester", "pw123");
+			Assert.DoesNotContain("pw123", File.ReadAllText("epicLogin.cfg"));
+		}
+
 		static void Set(AbstractNetmsgAction message, string element, string value)
 		{
 			object e = message.GetType().GetField(element, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(message);

@@ -335,7 +335,8 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Client
 
         internal void LoginPlayer(string name, string password)
         {
-            File.WriteAllText("epicLogin.cfg", JsonConvert.SerializeObject(new System.Tuple<string, string>(name, password)));
+            // Only the name is kept; the password is not stored.
+            File.WriteAllText("epicLogin.cfg", JsonConvert.SerializeObject(new System.Tuple<string, string>(name, null)));
             EpicNetworkMessages.RegisterEpicPlayer.SendToServer(name, password, false);
         }
     }
