@@ -201,6 +201,22 @@ namespace BelroTo.Tests
 			Assert.StartsWith("Could not connect to the master server.", Error());
 		}
 
+		[Fact]
+		public void SignInSendsTheSessionTicket()
+		{
+			Open();
+			var listener = new System.Net.Sockets.TcpListener(IPAddress.Loopback, 0);
+			listener.Start();
+			MasterServerFixture.PointModAt("http://127.0.0.1:" + ((IPEndPoint)listener.LocalEndpoint).Port);
+			Mod.Systems.Account.AccountSystem.Instance.Authenticate();
+			var accept = listener.AcceptTcpClientAsync();
+			Assert.True(accept.Wait(10000));
+			using (var client = accept.Result)
+				Assert.Matches("^GET /api/account/Authenticate/\\d+\\?name=[^&]*&ticket=[0-9a-f]+ ", new StreamReader(client.GetStream()).ReadLine());
+			listener.Stop();
+			MasterServerFixture.Until(_engine, () => !Mod.Systems.Account.AccountSystem.Instance.IsAuthenticating);
+		}
+
 		/// <summary>The shop's entry for a catalogue item. Each test loads the barracks again, so the shop lists the
 		/// catalogue again; an owned item is matched to the catalogue's first entry of its id.</summary>
 		static ShopModel.ItemModel ShopItem(ShopModel shop, long id) =>

@@ -127,7 +127,7 @@ namespace BelroTo.Mod.Systems.Account
                 ticketString.AppendFormat("{0:x2}", ticket[i]);
 
             My.MasterServer.Get(
-                string.Format("api/account/Authenticate/{0}?name={1}", steamId,Uri.EscapeDataString(steamName)),
+                string.Format("api/account/Authenticate/{0}?name={1}&ticket={2}", steamId,Uri.EscapeDataString(steamName), ticketString),
                 OnGetAccountResponse);
         }
 
