@@ -40,6 +40,28 @@ namespace BelroTo.Tests.Modes
 			}
 		}
 
+		// A player's login asks the master server for the player; the password goes in the body, not the address.
+		// Its own stand-in, so the class's one hands out its first item block to the test above.
+		[Fact]
+		public void LoginKeepsThePasswordOutOfTheAddress()
+		{
+			using (var master = new MasterServerFixture(null))
+			using (var run = new ModeRun(_engine, "epic", true, "epic"))
+			{
+				try
+				{
+					global::BelroTo.Mod.BelroTo.EpicMode.Server.LoginPlayer(new BelroTo.Sdk.Internals.Network.Player(), "Tester", "pw123");
+					Assert.True(MasterServerFixture.Until(_engine, () => master.Log.Contains("GetPlayerByLogin")), master.Log);
+					Assert.DoesNotContain("pw123", master.Log);
+				}
+				finally
+				{
+					EpicControllers.ResourceSpawn.Stop();
+					Thread.Sleep(1100);
+				}
+			}
+		}
+
 		// A client's own `host epic`: a listen host, which the mode runs as its server; its frames run on.
 		[Fact]
 		public void ListenHostRunsItsFramesAsTheServer()

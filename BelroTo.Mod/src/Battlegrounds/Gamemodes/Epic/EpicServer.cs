@@ -109,9 +109,8 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.Epic
 				return;
 			}
 
-			My.Gamemode.MasterServer.Get(
-				$"api/players/GetPlayerByLogin?login={Uri.EscapeDataString(playerName ?? "")}&password={Uri.EscapeDataString(playerPassword ?? "")}", 
-				typeof(PlayerDto),
+			My.Gamemode.MasterServer.Post(
+				"api/players/GetPlayerByLogin", JsonConvert.SerializeObject(new EpicPlayer { Name = playerName, PlayerPassword = playerPassword }),
 				task =>
 				{
 					if (task.Response.StatusCode == System.Net.HttpStatusCode.OK)
@@ -151,7 +150,7 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.Epic
 					{
 						Helper.SendTextMessage(player, "This player does not exist! Please register a player! console: register NAME PASSWORD");
 					}
-				});
+				}, typeof(PlayerDto));
 		}
 		private void LoginInternal(Player player, EpicPlayer epicPlayer)
 		{
