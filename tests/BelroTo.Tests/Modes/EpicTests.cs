@@ -1,5 +1,13 @@
+using BelroTo.Mod;
+using BelroTo.Mod.Battlegrounds.Gamemodes.Epic;
 using BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Controllers;
+using BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Entities;
+using BelroTo.Mod.Battlegrounds.Gamemodes.Epic.NetworkInteraction;
 using BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Server;
+using BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Types;
+using BelroTo.Sdk.Internals;
+using BelroTo.Sdk.Internals.Network;
+using System.Reflection;
 using System.Threading;
 using Xunit;
 
@@ -74,6 +82,38 @@ namespace BelroTo.Tests.Modes
 					Assert.True(epic.IsServer);
 					run.Frames(2);
 					Assert.True(EpicServerController.Self.IsLoaded);
+				}
+				finally
+				{
+					EpicControllers.ResourceSpawn.Stop();
+					Thread.Sleep(1100);
+				}
+			}
+		}
+
+		// A player's deconstruction of a prop 100 units away is refused: the prop stays, and so does the master server's.
+		[Fact]
+		public void RefusedDeconstructionIsNotToldToTheMasterServer()
+		{
+			using (var master = new MasterServerFixture())
+			using (var run = new ModeRun(_engine, "epic", true, "epic"))
+			{
+				try
+				{
+					var player = new EpicPlayer();
+					player.ActiveCharacter = new EpicCharacter(player, "Far", new Transform(new Vector3(150, 50, 0)));
+					global::BelroTo.Mod.BelroTo.EpicMode.Server.ActivePlayersDictionary[Network.ServerPlayer] = player;
+					// a crate with a model (the map's types list none)
+					var crate = PropType.LootingContainer;
+					((System.Collections.IList)typeof(PropType).GetField("_models", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(crate))
+						.Add(new PropType.ModelWithWeight { Model = Assets.Get<Blueprint>("/mod/x-misc/spawn_point") });
+					var prop = crate.Grid.AddProp(crate, 0, new Transform(new Vector3(50, 50, 0)));
+					var message = EpicNetworkConstructing.DeconstructProp;
+					var element = message.GetType().GetField("_propId", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(message);
+					element.GetType().GetProperty("Value").SetValue(element, prop.GridTileId());
+
+					message.OnMessageReceived(Network.ServerPlayer, NetmsgConnection.Server);
+					Assert.False(MasterServerFixture.Until(_engine, () => master.Log.Contains("DeconstructProp"), 2000));
 				}
 				finally
 				{

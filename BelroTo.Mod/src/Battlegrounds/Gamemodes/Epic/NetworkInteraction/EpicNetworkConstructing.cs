@@ -292,8 +292,8 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.Epic.NetworkInteraction
                 if (!OwnershipGrid.BelongsToSomeoneElse(prop, epicCharacter.Player) && GeomHelper.GetDistance2D(epicCharacter.PositionOrigin, prop.Transform.Translation) < 30)
                 {
                     prop.RemoveProp();
+                    My.Gamemode.MasterServer.Post("api/Construction/DeconstructProp/" + prop.Id, "", null, null, false, false);
                 }
-                My.Gamemode.MasterServer.Post("api/Construction/DeconstructProp/" + prop.Id, "", null, null, false, false);
             }
         }
     }
