@@ -239,7 +239,8 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.Epic.NetworkInteraction {
             }
 
             public override void OnMessageReceived(Player sender, NetmsgConnection connection) {
-                BelroTo.EpicMode.Server.ClientConnected(_steamKey.Value, _charId.Value);
+                if (connection != NetmsgConnection.Server) return;
+                BelroTo.EpicMode.Server.ClientConnected(sender.SteamId, _charId.Value);
             }
         }
 
