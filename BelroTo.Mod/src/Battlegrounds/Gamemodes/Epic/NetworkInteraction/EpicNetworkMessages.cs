@@ -249,6 +249,11 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.Epic.NetworkInteraction {
 
             private static Dictionary<Type, Type> _networkElementTypes;
 
+            // The methods this program sends as quick data (by ReflectionName); a received name not listed is not invoked.
+            private static readonly HashSet<string> _sentMethods = new HashSet<string> {
+                nameof(EpicCharacter) + "." + nameof(EpicCharacter.ClientSetCharacterState)
+            };
+
             public SendQuickDataNetworkAction() {
                 _methodName = new StringNetworkElement(this);
 
@@ -270,6 +275,7 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.Epic.NetworkInteraction {
 
             public override void ParseMessage(Message message, Player sender) {
                 Elements[0].MessageGet(message, sender);
+                if (!_sentMethods.Contains(_methodName.Value)) return;
 
                 var className = _methodName.Value.Split('.')[0];
                 var methodName = _methodName.Value.Split('.')[1];
