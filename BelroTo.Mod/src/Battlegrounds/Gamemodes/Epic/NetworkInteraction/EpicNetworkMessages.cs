@@ -280,7 +280,7 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.Epic.NetworkInteraction {
                 var className = _methodName.Value.Split('.')[0];
                 var methodName = _methodName.Value.Split('.')[1];
 
-                var methodInfo = Type.GetType("OfKingsAndMan.Mod." + className).GetMethod(methodName,
+                var methodInfo = Type.GetType(typeof(EpicCharacter).Namespace + "." + className).GetMethod(methodName,
                     BindingFlags.Static | BindingFlags.Public);
 
                 List<object> data = CreateElementsFromMethod(methodInfo, message);
