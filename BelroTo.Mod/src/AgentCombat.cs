@@ -540,7 +540,7 @@ namespace BelroTo.Mod
                 ((MovementRestrictionLadder) BelroTo.Game.LogicMovement.GetAgentRestriction(_agent)).AgentPos +=
                     0.58f * _agent.GetActionProgress(0);
                 SetWeaponCollision(false, false);
-                // The (-1,-1,-1) marker is overwritten by the agent position set later in Die.
+                // The (-1,-1,-1) marker, kept below, stops the ground slide in UpdateAgentCombat.
                 _startDeath = new Transform(new Vector3(-1, -1, -1));
                 SuperKludge.PlayAgentAction(_agent, 0, "FighterSpecialLadderClimbDeath");
             }
@@ -576,7 +576,8 @@ namespace BelroTo.Mod
 
             SoundSystem.PlaySound("male_death", _agent);
 
-            _startDeath = _agent.Position;
+            if (BelroTo.Game.LogicMovement == null || BelroTo.Game.LogicMovement.GetAgentRestriction(_agent) == null)
+                _startDeath = _agent.Position;
             // Captured after the death pose is chosen; UpdateAgentCombat blends toward it over the
             // animation.
             DeadTransform = TransformHelper.GetAgentAlignmentToGround(_agent, 0.3f, 0.3f);
