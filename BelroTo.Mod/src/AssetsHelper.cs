@@ -50,11 +50,10 @@ namespace BelroTo.Mod
 
         public static List<Bones> LowerBodyBones = new List<Bones>()
         {
-            Bones.LeftArmFront,
             Bones.RightToe,
             Bones.LeftToe,
-            Bones.RightForeArm,
-            Bones.LeftForeArm,
+            Bones.RightFoot,
+            Bones.RightFootCenter,
             Bones.RightCalf,
             Bones.LeftCalf,
             Bones.RightThigh,
