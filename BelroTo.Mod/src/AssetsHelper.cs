@@ -52,8 +52,6 @@ namespace BelroTo.Mod
         {
             Bones.RightToe,
             Bones.LeftToe,
-            Bones.RightFoot,
-            Bones.RightFootCenter,
             Bones.RightCalf,
             Bones.LeftCalf,
             Bones.RightThigh,
