@@ -397,8 +397,8 @@ namespace BelroTo.Mod
         {
             if ( Write )
             {
-                Write = !Write;
                 FillBytes();
+                Write = !Write;
             }
 
             _bitStream.WriteTo( fileStream );
