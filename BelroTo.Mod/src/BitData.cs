@@ -342,9 +342,9 @@ namespace BelroTo.Mod
             return gt;
         }
 
-        int MaxNumber( int bits )
+        long MaxNumber( int bits )
         {
-            return MathHelper.MaxByteValue( bits );
+            return ( 1L << bits ) - 1;
         }
 
         public byte[] ToBytes()

@@ -2,11 +2,13 @@ using BelroTo.Mod;
 using BelroTo.Mod.Battlegrounds.Gamemodes.Epic;
 using BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Controllers;
 using BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Entities;
+using BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Grid;
 using BelroTo.Mod.Battlegrounds.Gamemodes.Epic.NetworkInteraction;
 using BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Server;
 using BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Types;
 using BelroTo.Sdk.Internals;
 using BelroTo.Sdk.Internals.Network;
+using System.IO;
 using System.Reflection;
 using System.Threading;
 using Xunit;
@@ -68,6 +70,17 @@ namespace BelroTo.Tests.Modes
 					Thread.Sleep(1100);
 				}
 			}
+		}
+
+		// The Epic client saves each prop grid as it closes; its bits end mid-byte (a 12-bit version first).
+		[Fact]
+		public void SavingAPropGridWritesItsFile()
+		{
+			var grid = new PropGrid { Path = Path.Combine(Path.GetTempPath(), "BelroTo.Tests.grid.epr") };
+			File.Delete(grid.Path);
+			grid.SaveGrid();
+			Assert.True(File.Exists(grid.Path));
+			File.Delete(grid.Path);
 		}
 
 		// A client's own `host epic`: a listen host, which the mode runs as its server; its frames run on.
