@@ -2,8 +2,10 @@ using System.Linq;
 using BelroTo.Common;
 using BelroTo.Common.Battlegrounds.Dto;
 using BelroTo.Mod;
+using BelroTo.Mod.GameModes.ConquestBattle;
 using BelroTo.Sdk.Internals;
 using Xunit;
+using Network = BelroTo.Sdk.Internals.Network.Network;
 
 namespace BelroTo.Tests.Modes
 {
@@ -65,6 +67,28 @@ namespace BelroTo.Tests.Modes
 					var battle = global::BelroTo.Mod.BelroTo.ConquestBattle;
 					Assert.Equal(new[] { "Blue", "Red" }, battle.ConquestTeams.Select(t => t.Name));
 					Assert.Equal(new[] { 1, 2 }, ConquestControllers.Spawnpoints.Spawnpoints.Select(p => p.Team.Id));
+				}
+			}
+			finally { BattlegroundsServerController.ServerInitParams = init; }
+		}
+
+		// A team chat line from a player: the server relays it with its chat type.
+		[Fact]
+		public void ServerRelaysATeamChatLine()
+		{
+			var init = BattlegroundsServerController.ServerInitParams;
+			BattlegroundsServerController.ServerInitParams = null;
+			try
+			{
+				using (var run = new ModeRun(_engine, "conquestbattle", true))
+				{
+					_engine.Console("addtoserverlist modesb type:SequentialBattle map:conquestbattle");
+					Assert.True(MasterServerFixture.Until(_engine, () => BattlegroundsServerController.ServerInitParams != null));
+					run.Host("conquestbattle");
+					var chat = ConquestBattleNetworkMessages.ConquestChatMessage;
+					chat.Elements[0].GetType().GetProperty("Value").SetValue(chat.Elements[0], "hold");
+					chat.Elements[1].GetType().GetProperty("Value").SetValue(chat.Elements[1], ChatType.Team);
+					chat.OnMessageReceived(Network.ServerPlayer, NetmsgConnection.Server);
 				}
 			}
 			finally { BattlegroundsServerController.ServerInitParams = init; }

@@ -138,7 +138,9 @@ namespace BelroTo.Mod.GameModes.ConquestBattle
 
                 var message = _message.Value;
 
-                IngameChat.ChatMessage.SendToInitializedClientsExcludeServerAndPlayer(sender, sender.Id, message);
+                // All, Team and Squad share their values with the in-game chat's Global, Team and Squad.
+                IngameChat.ChatMessage.SendToInitializedClientsExcludeServerAndPlayer(sender, sender.Id, message,
+                    ((IngameChatModular.ChatType)_chatType.Value).ToString());
             }
 
 
