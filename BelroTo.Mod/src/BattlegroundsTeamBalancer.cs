@@ -19,10 +19,10 @@ namespace BelroTo.Mod
         public static bool PredeterminedTeams = false;
 
         /// <summary>
-        /// Counts each side as it will be after pending swaps, then returns the team that needs
-        /// players, or 0 when balanced. A side counts as short when it is below 85% of the other
-        /// side and more than 1 player behind. For example, 10 against 13 gives 10 &lt; 11 and a
-        /// gap of 3, so 1 is returned.
+        /// Counts each side as it will be after pending swaps, then returns the team with too many
+        /// players, whose members the rebalance vote asks to swap, or 0 when balanced. A side counts
+        /// as short when it is below 85% of the other side and more than 1 player behind. For
+        /// example, 10 attackers against 13 defenders gives 10 &lt; 11 and a gap of 3, so 2 is returned.
         /// </summary>
         public static int GetUnbalancedTeam()
         {
