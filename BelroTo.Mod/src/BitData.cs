@@ -344,7 +344,7 @@ namespace BelroTo.Mod
 
         long MaxNumber( int bits )
         {
-            return ( 1L << bits ) - 1;
+            return MathHelper.MaxByteValue( bits );
         }
 
         public byte[] ToBytes()

@@ -221,10 +221,10 @@ namespace BelroTo.Mod
 			float r = max - min;
 			return (r * percentage) + min;
 		}
-		internal static int MaxByteValue(int p)
+		internal static long MaxByteValue(int p)
 		{
-			// Builds an int with only the top p bits set, e.g. p = 4 gives 0xF0000000.
-			return (~0) << (sizeof(int) * 8 - p);
+			// The largest value p bits hold, e.g. p = 4 gives 0xF.
+			return (1L << p) - 1;
 		}
 		/// <summary>
 		/// Takes as much of curAmount as maxAmount allows and lowers maxAmount by what was taken;
