@@ -114,6 +114,15 @@ namespace BelroTo.Tests.Modes
 			Assert.Equal("You've lost a duel.", labels[0].Text);
 		}
 
+		// The progress-point bar outside SequentialBattle (which alone makes its score and troop labels).
+		[Fact]
+		public void TheProgressPointBarOutsideSequentialBattleShowsTheScoreOnItsBar()
+		{
+			var bar = new ProgressPointScoreBar { ScoreToWin = 300, Team1Score = 150, Team1Troops = 20 };
+
+			Assert.Equal(0.5f, bar.Team1Progress);
+		}
+
 		[DllImport("enginestandin")] static extern void enginestandin_input(int npressed, int[] pressed, int nraised, int[] raised, float x, float y);
 
 		[Fact]

@@ -469,9 +469,10 @@ namespace BelroTo.Mod.Gui1.Controls.Hud
 
         protected virtual void OnTeam1ScoreChanged()
         {
-            // The score labels exist only in SequentialBattle, so in any other mode this line, and
-            // so the ScoreToWin and score setters, throw NullReferenceException.
-            _labelTeam1Score.Text = _team1Score + "/" + _scoreToWin;
+            // The score labels exist only in SequentialBattle; in any other mode only the bar shows
+            // the score.
+            if (_labelTeam1Score != null)
+                _labelTeam1Score.Text = _team1Score + "/" + _scoreToWin;
 
             // The ratio has no clamp and is assigned to Team1Progress, which throws outside 0..1,
             // so a score above ScoreToWin, a negative score or a zero ScoreToWin with a non-zero
@@ -481,7 +482,8 @@ namespace BelroTo.Mod.Gui1.Controls.Hud
 
         protected virtual void OnTeam2ScoreChanged()
         {
-            _labelTeam2Score.Text = _team2Score + "/" + _scoreToWin;
+            if (_labelTeam2Score != null)
+                _labelTeam2Score.Text = _team2Score + "/" + _scoreToWin;
 
             Team2Progress = (float)_team2Score / (float)_scoreToWin;
         }
@@ -490,12 +492,16 @@ namespace BelroTo.Mod.Gui1.Controls.Hud
         {
             // As with the scores, the troop labels exist only in SequentialBattle. They start
             // hidden and stay visible from the first change on.
+            if (_labelTeam1Troops == null)
+                return;
             _labelTeam1Troops.Text = "Troops: " + _team1Troops;
             _labelTeam1Troops.Visible = true;
         }
 
         protected virtual void OnTeam2TroopsChanged()
         {
+            if (_labelTeam2Troops == null)
+                return;
             _labelTeam2Troops.Text = "Troops: " + _team2Troops;
             _labelTeam2Troops.Visible = true;
         }
