@@ -46,14 +46,16 @@ namespace BelroTo.Mod
 
                 if (typeof(TValueType) == typeof(int))
                 {
-                    // Parse throws on empty or non-numeric text and uses the current culture, so
-                    // "1.5" may fail in some locales.
-                    return (TValueType)(object)Int32.Parse(_textBox.Value);
+                    // Empty or non-numeric text gives 0, as the other numeric fields read theirs
+                    // (TryParse leaves 0 on failure); the text is read in the current culture.
+                    Int32.TryParse(_textBox.Value, out int intValue);
+                    return (TValueType)(object)intValue;
                 }
 
                 if (typeof(TValueType) == typeof(float))
                 {
-                    return (TValueType)(object)Single.Parse(_textBox.Value);
+                    Single.TryParse(_textBox.Value, out float floatValue);
+                    return (TValueType)(object)floatValue;
                 }
 
                 // Any other type argument fails only when Value is read, not at construction.

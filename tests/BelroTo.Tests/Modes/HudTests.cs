@@ -123,6 +123,11 @@ namespace BelroTo.Tests.Modes
 			Assert.Equal(0.5f, bar.Team1Progress);
 		}
 
+		// The Count of Epic's order editors (a numeric input element of the old GUI) emptied, then read as the order is saved.
+		[Fact]
+		public void AnEmptiedCountFieldReadsAsZero() =>
+			Assert.Equal(0, new GuiInputElement<int>(LayoutDirection.Horizontal, "Count: ", "").Value);
+
 		[DllImport("enginestandin")] static extern void enginestandin_input(int npressed, int[] pressed, int nraised, int[] raised, float x, float y);
 
 		[Fact]
