@@ -34,8 +34,8 @@ namespace BelroTo.Mod.GameModes.StrategicMap
 
         /// <summary>
         /// Builds the hex grid and data model, then starts the single-player session. GenerateMap
-        /// and BattleFirstFrame read the grid and model, so both must exist before
-        /// StartSingleplayer runs.
+        /// and BattleFirstFrame read the grid and model, and BattleFirstFrame FromGameServer, so all
+        /// must be set before StartSingleplayer runs.
         /// </summary>
         public void Start(int dataCenterID, bool fromGameServer)
         {
@@ -43,9 +43,9 @@ namespace BelroTo.Mod.GameModes.StrategicMap
 
             model = new StrategicMapDataModel(dataCenterID);
             
+            FromGameServer = fromGameServer;
             BelroTo.StartSingleplayer("generate");
             SoundSystem.PlayStrategicMapAmbience();
-            FromGameServer = fromGameServer;
 
         }
 
