@@ -662,13 +662,14 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.TheEpic.Map
 
                 List<Tuple<Mesh, Material>> armorMeshes = new List<Tuple<Mesh, Material>>();
                 var agent=EpicMapHelper.SpawnManekenAgent(TheEpic.Entity<TroopLoadoutDto>(armyDto.LoadoutId));
-                var motion = agent.Get<HumanAgentData>().Combat.SpecificCombat
-                    .GetMovementAnim(MovementAction.Stand);
-                animator.Play(0,motion.Animation,motion.StartTime,motion.EndTime,motion.Duration
-                    , AnimatorWrapMode.Once,1,null,motion.FadeInDuration,motion.FadeOutDuration);
 
                 if (agent != null)
                 {
+                    var motion = agent.Get<HumanAgentData>().Combat.SpecificCombat
+                        .GetMovementAnim(MovementAction.Stand);
+                    animator.Play(0,motion.Animation,motion.StartTime,motion.EndTime,motion.Duration
+                        , AnimatorWrapMode.Once,1,null,motion.FadeInDuration,motion.FadeOutDuration);
+
                     var data = agent.Get<HumanAgentData>();
                     for (int id = 0; id < data.Agent.Entity.ModelInstanceCount; id++)
                     {

@@ -88,6 +88,16 @@ namespace BelroTo.Tests.Epic
 			Assert.Equal(new[] { "RecruitUnits" }, _mode.Orders());
 		}
 
+		[Fact]
+		public void AnArmyOfAnUnknownLoadoutStillLetsItsTileBeBuilt()
+		{
+			var hex = (EpicMapGridHex)Hex(1, 1);
+			hex.Armies.Single().Data.LoadoutId = 999;
+			// the tile's rebuild, as CreateMapEntityMesh queues it
+			StandIn.Call(hex, "RecreateTile");
+			Assert.NotNull(StandIn.Field<MeshRenderBatch[][]>(hex, "_mapEntityMeshes"));
+		}
+
 		MapGridHex Hex(int x, int y) => _epic.Grid.TerrainHexMap.GetHexByCoordinate(new DiscretePointDto(x, y));
 	}
 
