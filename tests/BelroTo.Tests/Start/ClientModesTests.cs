@@ -7,6 +7,10 @@ using System.Collections.Generic;
 using System.IO;
 using System.Reflection;
 using BelroTo.Mod;
+using BelroTo.Mod.Battlegrounds.Gamemodes.Epic;
+using BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Ai.Orders;
+using BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Client;
+using BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Client.GUI.Panels.Orders;
 using BelroTo.Mod.Systems.Barracks;
 using BelroTo.Sdk.Internals;
 using Xunit;
@@ -95,6 +99,22 @@ namespace BelroTo.Tests.Start
 			ServerNamedEpicModeStartsItsClientSide();
 			global::BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Client.EpicClientController.Self.LoginPlayer("Tester", "pw123");
 			Assert.DoesNotContain("pw123", File.ReadAllText("epicLogin.cfg"));
+		}
+
+		// An edited construction order, saved as it was filled in, keeps its site and container.
+		[Fact]
+		public void EditedConstructionOrderKeepsItsWaypoints()
+		{
+			ServerNamedEpicModeStartsItsClientSide();
+			var me = EpicClientController.Self.MyPlayer = new EpicPlayer();
+			EpicWaypoint site = new EpicWaypoint { Name = "site", HasProp = true }, box = new EpicWaypoint { Name = "box", HasProp = true };
+			me.Waypoints.AddRange(new[] { site, box });
+			var order = new EpicConstructionSiteUpdateAiOrder { ConstructionWaypoint = site, ContainerWaypoint = box, HasContainerWaypoint = true };
+			var panel = global::BelroTo.Mod.BelroTo.Game.GuiManager.GetControl<EpicConstructionSiteUpdateOrderEditPanel>(EpicConstructionSiteUpdateOrderEditPanel.Name);
+			panel.InitialFill(null, order, false);
+			panel.SaveInternal();
+			Assert.Same(site, order.ConstructionWaypoint);
+			Assert.Same(box, order.ContainerWaypoint);
 		}
 
 		static void Set(AbstractNetmsgAction message, string element, string value)

@@ -22,7 +22,8 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Client.GUI.Panels.Orders
 
         /// <summary>
         /// Both lists offer the same candidates: the player's waypoints that have a prop. The
-        /// choice in each list decides its role.
+        /// choice in each list decides its role; the order's own waypoints, while the player still
+        /// has them, start selected.
         /// </summary>
         public override void Update()
         {
@@ -31,6 +32,10 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Client.GUI.Panels.Orders
             _containerWaypointsList.SetItems(EpicClientController.Self.MyPlayer.Waypoints
                 .Where(waypoint => waypoint.HasProp).ToList());
 
+            if (EpicClientController.Self.MyPlayer.Waypoints.Contains(Order.ConstructionWaypoint))
+                _constructionSiteWaypointsList.SetSelectedItem(Order.ConstructionWaypoint);
+            if (EpicClientController.Self.MyPlayer.Waypoints.Contains(Order.ContainerWaypoint))
+                _containerWaypointsList.SetSelectedItem(Order.ContainerWaypoint);
         }
 
         #region Creation
