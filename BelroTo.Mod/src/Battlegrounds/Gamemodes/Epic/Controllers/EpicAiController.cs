@@ -99,8 +99,8 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Controllers
             {
                 bot.AiSettings.CurrentOrder.Update(bot);
 
-                // Updating the order can replace the task; if the new task is not continuous, the
-                // task update and finish check wait for the next frame.
+                // Updating the order can replace the task; a task that is not continuous was started
+                // by the order, and the task or its controller updates the order when it is done.
                 if (!bot.CurrentAiTask.IsContinuous)
                 {
                     return;
