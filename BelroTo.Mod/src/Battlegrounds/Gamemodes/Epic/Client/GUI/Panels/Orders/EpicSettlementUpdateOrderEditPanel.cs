@@ -29,6 +29,8 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Client.GUI.Panels.Orders
             _settlementsList.SetItems(EpicClientController.Self.Settlements.ToList());
             _containerWaypointsList.SetItems(EpicClientController.Self.MyPlayer.Waypoints
                 .Where(waypoint => waypoint.HasProp).ToList());
+            if (EpicClientController.Self.MyPlayer.Waypoints.Contains(Order.ContainerWaypoint))
+                _containerWaypointsList.SetSelectedItem(Order.ContainerWaypoint);
         }
 
         #region Creation
