@@ -269,6 +269,21 @@ namespace BelroTo.Tests.Combat
 			Assert.Equal(94, victim.Health);
 		}
 
+		[Theory]
+		[InlineData(CombatAction.Kick)]
+		[InlineData(CombatAction.Bash)]
+		public void IdleBowmanKicksOrBashesWhenAsked(CombatAction action)
+		{
+			var archer = _mode.Spawn(0, 10, 1, Bot.Difficulty.Normal, "bow");
+			for (int i = 0; i < 61; i++) _engine.Frame();
+			Assert.Equal(CombatAction.Idle, archer.Combat.Action);
+
+			archer.Combat.SetIntendedAction(action);
+			_engine.Frame();
+
+			Assert.Equal(action, archer.Combat.Action);
+		}
+
 		[Fact]
 		public void ItemBalancerWeaponAndBowTestsPrintARowPerWeapon()
 		{

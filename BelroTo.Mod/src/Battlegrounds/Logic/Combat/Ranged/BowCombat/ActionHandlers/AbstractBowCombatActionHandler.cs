@@ -121,10 +121,12 @@ namespace BelroTo.Mod.Battlegrounds.Logic.Combat.Ranged.BowCombat.ActionHandlers
             // ignored. Returning true tells the caller to stop its own update.
             if( IntendedAction == CombatAction.Kick && World.Time < IntendedActionSetTime + 0.5 )
             {
+                KickHandler.StartKick();
                 return true;
             }
             if( IntendedAction == CombatAction.Bash && World.Time < IntendedActionSetTime + 0.5 )
             {
+                BashHandler.StartBash();
                 return true;
             }
 
