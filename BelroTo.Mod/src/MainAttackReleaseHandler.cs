@@ -39,7 +39,7 @@ namespace BelroTo.Mod {
 
             // A one-handed attack can be cancelled into a new stance in its first 25%.
             if (WeaponType == WeaponType.OneHand && Progress < 0.25f && IntendedAction == CombatAction.AttackReady) {
-                StanceSwitchHandler.StartChangeStance(Stance);
+                StanceSwitchHandler.StartChangeStance(CombatHelper.GetMoveByAngle<MainCombatAttackStance>(WeaponSystem.Attacks, IntendedAngle));
             }
 
             var angleOffset = Math.Abs(((MainCombatAttackStance)Stance).AttackAngle - STAB_ANGLE);

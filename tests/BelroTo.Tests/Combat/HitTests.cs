@@ -109,6 +109,30 @@ namespace BelroTo.Tests.Combat
 		}
 
 		[Fact]
+		public void OneHandedSwingCancelledEarlySwitchesToTheStanceOfTheNewAngle()
+		{
+			var attacker = _mode.Spawn(0, 1.5f, 1, Bot.Difficulty.Normal, "knightly_sword");
+			// Spawn may add a random shield; without it the sword is one-handed.
+			if (attacker.Inventory.ShieldEquipped != null) attacker.Inventory.UnequipItem(attacker.Inventory.ShieldEquipped);
+			var combat = (MainAgentCombat)attacker.Combat.SpecificCombat;
+			Swing(attacker);
+			// A second attack stance, for angles 180-270, ahead of the one-hand swing's 0-359.
+			var swing = combat.WeaponSystem.Attacks[0];
+			var other = new MainCombatAttackStance { DegreeStart = 180, DegreeEnd = 270, SwitchAction = swing.SwitchAction, Position = swing.Position };
+			combat.WeaponSystem.Attacks.Insert(0, other);
+			try
+			{
+				attacker.Agent.SetActionProgress(1, 0.1f);
+				attacker.Combat.SetIntendedAction(CombatAction.AttackReady, 200);
+				_engine.Frame();
+
+				Assert.Equal(CombatAction.StanceSwitch, attacker.Combat.Action);
+				Assert.Same(other, combat.NextStance);
+			}
+			finally { combat.WeaponSystem.Attacks.Remove(other); }
+		}
+
+		[Fact]
 		public void WithoutBodyArmourAnyDamagingHitKills()
 		{
 			var attacker = Attacker();
