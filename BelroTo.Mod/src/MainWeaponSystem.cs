@@ -70,14 +70,13 @@ namespace BelroTo.Mod
             ProcessAttacks();
 
             Blocks = token["Blocks"].Select(MainCombatBlock.FromJToken).ToList();
-            // Blocks are processed before ShieldBlocks are read, so shield blocks keep their
-            // default empty list here and get no timing overrides.
-            ProcessBlocks();
             
             if (token["ShieldBlocks"] != null)
             {
                 ShieldBlocks = token["ShieldBlocks"].Select(MainCombatBlock.FromJToken).ToList();   
             }
+            // ShieldBlocks are read first, so their impacts get the timing overrides too.
+            ProcessBlocks();
 
             RightMouseActions = FillActions(token["RightMouseActions"], out RightMouseMove);
             // Needs RightMouseMove, which is set by FillActions on the line above.
