@@ -117,14 +117,16 @@ namespace BelroTo.Mod.Battlegrounds.Logic.Combat.Ranged.CrossbowCombat.ActionHan
                 return false;
             }
 
-            // Kick and bash intents stay pending for 0.5 seconds after being set; after that they
-            // are ignored.
+            // Kick and bash intents start their handler within 0.5 seconds of being set; after that
+            // they are ignored.
             if (IntendedAction == CombatAction.Kick && World.Time < IntendedActionSetTime + 0.5)
             {
+                KickHandler.StartKick();
                 return true;
             }
             if (IntendedAction == CombatAction.Bash && World.Time < IntendedActionSetTime + 0.5)
             {
+                BashHandler.StartBash();
                 return true;
             }
 
