@@ -50,11 +50,8 @@ namespace BelroTo.Mod
 
         public static List<Bones> LowerBodyBones = new List<Bones>()
         {
-            Bones.LeftArmFront,
             Bones.RightToe,
             Bones.LeftToe,
-            Bones.RightForeArm,
-            Bones.LeftForeArm,
             Bones.RightCalf,
             Bones.LeftCalf,
             Bones.RightThigh,

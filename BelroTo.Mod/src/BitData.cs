@@ -342,7 +342,7 @@ namespace BelroTo.Mod
             return gt;
         }
 
-        int MaxNumber( int bits )
+        long MaxNumber( int bits )
         {
             return MathHelper.MaxByteValue( bits );
         }
@@ -397,8 +397,8 @@ namespace BelroTo.Mod
         {
             if ( Write )
             {
-                Write = !Write;
                 FillBytes();
+                Write = !Write;
             }
 
             _bitStream.WriteTo( fileStream );

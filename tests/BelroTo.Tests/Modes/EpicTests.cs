@@ -1,5 +1,15 @@
+using BelroTo.Mod;
+using BelroTo.Mod.Battlegrounds.Gamemodes.Epic;
 using BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Controllers;
+using BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Entities;
+using BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Grid;
+using BelroTo.Mod.Battlegrounds.Gamemodes.Epic.NetworkInteraction;
 using BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Server;
+using BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Types;
+using BelroTo.Sdk.Internals;
+using BelroTo.Sdk.Internals.Network;
+using System.IO;
+using System.Reflection;
 using System.Threading;
 using Xunit;
 
@@ -40,6 +50,39 @@ namespace BelroTo.Tests.Modes
 			}
 		}
 
+		// A player's login asks the master server for the player; the password goes in the body, not the address.
+		// Its own stand-in, so the class's one hands out its first item block to the test above.
+		[Fact]
+		public void LoginKeepsThePasswordOutOfTheAddress()
+		{
+			using (var master = new MasterServerFixture(null))
+			using (var run = new ModeRun(_engine, "epic", true, "epic"))
+			{
+				try
+				{
+					global::BelroTo.Mod.BelroTo.EpicMode.Server.LoginPlayer(new BelroTo.Sdk.Internals.Network.Player(), "Tester", "pw123");
+					Assert.True(MasterServerFixture.Until(_engine, () => master.Log.Contains("GetPlayerByLogin")), master.Log);
+					Assert.DoesNotContain("pw123", master.Log);
+				}
+				finally
+				{
+					EpicControllers.ResourceSpawn.Stop();
+					Thread.Sleep(1100);
+				}
+			}
+		}
+
+		// The Epic client saves each prop grid as it closes; its bits end mid-byte (a 12-bit version first).
+		[Fact]
+		public void SavingAPropGridWritesItsFile()
+		{
+			var grid = new PropGrid { Path = Path.Combine(Path.GetTempPath(), "BelroTo.Tests.grid.epr") };
+			File.Delete(grid.Path);
+			grid.SaveGrid();
+			Assert.True(File.Exists(grid.Path));
+			File.Delete(grid.Path);
+		}
+
 		// A client's own `host epic`: a listen host, which the mode runs as its server; its frames run on.
 		[Fact]
 		public void ListenHostRunsItsFramesAsTheServer()
@@ -52,6 +95,38 @@ namespace BelroTo.Tests.Modes
 					Assert.True(epic.IsServer);
 					run.Frames(2);
 					Assert.True(EpicServerController.Self.IsLoaded);
+				}
+				finally
+				{
+					EpicControllers.ResourceSpawn.Stop();
+					Thread.Sleep(1100);
+				}
+			}
+		}
+
+		// A player's deconstruction of a prop 100 units away is refused: the prop stays, and so does the master server's.
+		[Fact]
+		public void RefusedDeconstructionIsNotToldToTheMasterServer()
+		{
+			using (var master = new MasterServerFixture())
+			using (var run = new ModeRun(_engine, "epic", true, "epic"))
+			{
+				try
+				{
+					var player = new EpicPlayer();
+					player.ActiveCharacter = new EpicCharacter(player, "Far", new Transform(new Vector3(150, 50, 0)));
+					global::BelroTo.Mod.BelroTo.EpicMode.Server.ActivePlayersDictionary[Network.ServerPlayer] = player;
+					// a crate with a model (the map's types list none)
+					var crate = PropType.LootingContainer;
+					((System.Collections.IList)typeof(PropType).GetField("_models", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(crate))
+						.Add(new PropType.ModelWithWeight { Model = Assets.Get<Blueprint>("/mod/x-misc/spawn_point") });
+					var prop = crate.Grid.AddProp(crate, 0, new Transform(new Vector3(50, 50, 0)));
+					var message = EpicNetworkConstructing.DeconstructProp;
+					var element = message.GetType().GetField("_propId", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(message);
+					element.GetType().GetProperty("Value").SetValue(element, prop.GridTileId());
+
+					message.OnMessageReceived(Network.ServerPlayer, NetmsgConnection.Server);
+					Assert.False(MasterServerFixture.Until(_engine, () => master.Log.Contains("DeconstructProp"), 2000));
 				}
 				finally
 				{

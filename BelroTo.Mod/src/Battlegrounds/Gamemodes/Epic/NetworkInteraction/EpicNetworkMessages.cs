@@ -239,7 +239,8 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.Epic.NetworkInteraction {
             }
 
             public override void OnMessageReceived(Player sender, NetmsgConnection connection) {
-                BelroTo.EpicMode.Server.ClientConnected(_steamKey.Value, _charId.Value);
+                if (connection != NetmsgConnection.Server) return;
+                BelroTo.EpicMode.Server.ClientConnected(sender.SteamId, _charId.Value);
             }
         }
 
@@ -247,6 +248,11 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.Epic.NetworkInteraction {
             private readonly StringNetworkElement _methodName;
 
             private static Dictionary<Type, Type> _networkElementTypes;
+
+            // The methods this program sends as quick data (by ReflectionName); a received name not listed is not invoked.
+            private static readonly HashSet<string> _sentMethods = new HashSet<string> {
+                nameof(EpicCharacter) + "." + nameof(EpicCharacter.ClientSetCharacterState)
+            };
 
             public SendQuickDataNetworkAction() {
                 _methodName = new StringNetworkElement(this);
@@ -269,11 +275,12 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.Epic.NetworkInteraction {
 
             public override void ParseMessage(Message message, Player sender) {
                 Elements[0].MessageGet(message, sender);
+                if (!_sentMethods.Contains(_methodName.Value)) return;
 
                 var className = _methodName.Value.Split('.')[0];
                 var methodName = _methodName.Value.Split('.')[1];
 
-                var methodInfo = Type.GetType("OfKingsAndMan.Mod." + className).GetMethod(methodName,
+                var methodInfo = Type.GetType(typeof(EpicCharacter).Namespace + "." + className).GetMethod(methodName,
                     BindingFlags.Static | BindingFlags.Public);
 
                 List<object> data = CreateElementsFromMethod(methodInfo, message);
