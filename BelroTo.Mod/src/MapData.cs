@@ -154,8 +154,8 @@ namespace BelroTo.Mod
 
                     DebugMessage.Error("Trimming " + this.Name + " to " + this.Resolution);
                     
-                    rawDensity = rawDensity.Take(this.Resolution * this.Resolution).ToArray();
-                    rawColor = rawColor.Take(this.Resolution * this.Resolution).ToArray();
+                    rawDensity = rawDensity.Take(this.Resolution * this.Resolution * 4).ToArray();
+                    rawColor = rawColor.Take(this.Resolution * this.Resolution * 4).ToArray();
                     this.DensityData = new float[this.Resolution * this.Resolution];
                     this.ColorData = new uint[this.Resolution * this.Resolution];
                 }

@@ -383,6 +383,26 @@ namespace BelroTo.Tests.MapEditing
 		}
 
 		[Fact]
+		public void LoadmapMergingGrassOfAResolutionOneOverAPowerOfTwoKeepsAllItsCells()
+		{
+			// A saved map whose grass layer is 65 cells a side, every cell grown; the load trims it to 64.
+			var map = new MapFile { Name = "t1", Min = new Vector3(-32, -32, 0), Max = new Vector3(32, 32, 0) };
+			map.Terrain = new MapTerrain { Size = 64, TileCount = new Vector2Int(1, 1), Offset = new Vector2(-32, -32) };
+			var tile = new MapTerrainTile(1) { Coords = new Vector2Int(0, 0) };
+			var layer = new MapVegetationLayer { Name = "grass", Resolution = 65 };
+			layer.DensityData = Enumerable.Repeat(1f, 65 * 65).ToArray();
+			layer.ColorData = new uint[65 * 65];
+			tile.VegetationLayers.Add(layer);
+			map.Terrain.Tiles.Add(tile.Coords, tile);
+			map.Save(Path.Combine(Maps, Map, "map_t1.fxmapdata"));
+
+			_engine.Console("loadmap t1 grass");
+
+			var grass = MapLoader.LoadedMapFile.Terrain.Tiles[new Vector2Int(0, 0)].VegetationLayers.Single(l => l.Name == "grass");
+			Assert.All(grass.DensityData, d => Assert.Equal(1, d));
+		}
+
+		[Fact]
 		public void ExportmapAfterWipemapWritesNoBytesOfTheLongerMap()
 		{
 			string file = Path.Combine(Maps, Map + ".fxmap");
