@@ -518,6 +518,7 @@ namespace BelroTo.Mod
                         this.Props.Add(prop);
                     }
 
+                    this.Trails.Clear();
                     if (LoadedMapVersion >= 10)
                     {
                         int trailCount = stream.ReadInt32();

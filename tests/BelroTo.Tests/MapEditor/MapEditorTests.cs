@@ -332,6 +332,19 @@ namespace BelroTo.Tests.MapEditing
 		}
 
 		[Fact]
+		public void LoadingAMapFileAgainReplacesItsTrails()
+		{
+			_editor.TrailTool.CreateNewTrail(true);
+			_engine.Console("savemap t1");
+			var saved = new MapFile();
+			saved.Load(Path.Combine(Maps, Map, "map_t1.fxmapdata"));
+
+			saved.Load(Path.Combine(Maps, Map, "map_t1.fxmapdata"));
+
+			Assert.Single(saved.Trails);
+		}
+
+		[Fact]
 		public void ExportmapWritesTheMapWithTheEditedPropsAndTheMapLoaderReadsIt()
 		{
 			SuperKludge.SpawnProp(new Transform(new Vector3(3, 4, 0)), Assets.Get<Blueprint>("/mod/x-misc/spawn_point"));
