@@ -1140,13 +1140,13 @@ namespace BelroTo.Mod
                 selected = MapEditor.This.Selected;
             }
 
-            // Assigning Position to itself between start and end snapshots refreshes each prop and
-            // records the result as one undoable step.
+            // Clearing each prop's scaling between start and end snapshots records the reset as one
+            // undoable step.
             PropHistoryManager.SaveStartTransform();
 
             foreach (var prop in selected)
             {
-                prop.Position = prop.Position;
+                prop.Position = prop.Position.ClearScaling();
                 PropsFramer.UpdateProp(prop, true);
             }
 

@@ -288,6 +288,20 @@ namespace BelroTo.Tests.MapEditing
 		}
 
 		[Fact]
+		public void DeleteInScaleModeResetsTheSelectedPropsScaleAndUndoRestoresIt()
+		{
+			var prop = SuperKludge.SpawnProp(new Transform(Quaternion.Identity, new Vector3(3, 4, 0), new Vector3(2)), Assets.Get<Blueprint>("/mod/x-misc/spawn_point"));
+			_editor.ActionSelectProp(prop);
+			Click("Scale [R2]");
+
+			Press(KeyCode.Delete);
+			Assert.Equal(new Vector3(1), prop.Position.Scaling);
+
+			Press(KeyCode.Z, KeyCode.ControlLeft);
+			Assert.Equal(new Vector3(2), prop.Position.Scaling);
+		}
+
+		[Fact]
 		public void SavingANewMetadataRowWithAKeyThePropHoldsSetsItsValue()
 		{
 			var find = Controls().OfType<GuiTextBox>().First(b => b.Parent is GuiManualPlacingLayout && b.Value == "");
