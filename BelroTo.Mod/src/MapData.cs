@@ -154,8 +154,8 @@ namespace BelroTo.Mod
 
                     DebugMessage.Error("Trimming " + this.Name + " to " + this.Resolution);
                     
-                    rawDensity = rawDensity.Take(this.Resolution * this.Resolution).ToArray();
-                    rawColor = rawColor.Take(this.Resolution * this.Resolution).ToArray();
+                    rawDensity = rawDensity.Take(this.Resolution * this.Resolution * 4).ToArray();
+                    rawColor = rawColor.Take(this.Resolution * this.Resolution * 4).ToArray();
                     this.DensityData = new float[this.Resolution * this.Resolution];
                     this.ColorData = new uint[this.Resolution * this.Resolution];
                 }
@@ -518,6 +518,7 @@ namespace BelroTo.Mod
                         this.Props.Add(prop);
                     }
 
+                    this.Trails.Clear();
                     if (LoadedMapVersion >= 10)
                     {
                         int trailCount = stream.ReadInt32();

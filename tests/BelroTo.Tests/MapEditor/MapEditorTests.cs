@@ -288,6 +288,20 @@ namespace BelroTo.Tests.MapEditing
 		}
 
 		[Fact]
+		public void DeleteInScaleModeResetsTheSelectedPropsScaleAndUndoRestoresIt()
+		{
+			var prop = SuperKludge.SpawnProp(new Transform(Quaternion.Identity, new Vector3(3, 4, 0), new Vector3(2)), Assets.Get<Blueprint>("/mod/x-misc/spawn_point"));
+			_editor.ActionSelectProp(prop);
+			Click("Scale [R2]");
+
+			Press(KeyCode.Delete);
+			Assert.Equal(new Vector3(1), prop.Position.Scaling);
+
+			Press(KeyCode.Z, KeyCode.ControlLeft);
+			Assert.Equal(new Vector3(2), prop.Position.Scaling);
+		}
+
+		[Fact]
 		public void SavingANewMetadataRowWithAKeyThePropHoldsSetsItsValue()
 		{
 			var find = Controls().OfType<GuiTextBox>().First(b => b.Parent is GuiManualPlacingLayout && b.Value == "");
@@ -329,6 +343,19 @@ namespace BelroTo.Tests.MapEditing
 			Assert.Equal(World.Props.Single().Blueprint.Guid, saved.Props.Single().Blueprint);
 			Assert.Single(saved.Trails);
 			Assert.Equal(new Vector2Int(1, 1), saved.Terrain.TileCount);
+		}
+
+		[Fact]
+		public void LoadingAMapFileAgainReplacesItsTrails()
+		{
+			_editor.TrailTool.CreateNewTrail(true);
+			_engine.Console("savemap t1");
+			var saved = new MapFile();
+			saved.Load(Path.Combine(Maps, Map, "map_t1.fxmapdata"));
+
+			saved.Load(Path.Combine(Maps, Map, "map_t1.fxmapdata"));
+
+			Assert.Single(saved.Trails);
 		}
 
 		[Fact]
@@ -380,6 +407,26 @@ namespace BelroTo.Tests.MapEditing
 			// Merged by the larger density of each cell: the saved map's bare cell keeps the grass.
 			var grass = MapLoader.LoadedMapFile.Terrain.Tiles[new Vector2Int(0, 0)].VegetationLayers.Single(l => l.Name == "grass");
 			Assert.Equal(1, grass.DensityData[0]);
+		}
+
+		[Fact]
+		public void LoadmapMergingGrassOfAResolutionOneOverAPowerOfTwoKeepsAllItsCells()
+		{
+			// A saved map whose grass layer is 65 cells a side, every cell grown; the load trims it to 64.
+			var map = new MapFile { Name = "t1", Min = new Vector3(-32, -32, 0), Max = new Vector3(32, 32, 0) };
+			map.Terrain = new MapTerrain { Size = 64, TileCount = new Vector2Int(1, 1), Offset = new Vector2(-32, -32) };
+			var tile = new MapTerrainTile(1) { Coords = new Vector2Int(0, 0) };
+			var layer = new MapVegetationLayer { Name = "grass", Resolution = 65 };
+			layer.DensityData = Enumerable.Repeat(1f, 65 * 65).ToArray();
+			layer.ColorData = new uint[65 * 65];
+			tile.VegetationLayers.Add(layer);
+			map.Terrain.Tiles.Add(tile.Coords, tile);
+			map.Save(Path.Combine(Maps, Map, "map_t1.fxmapdata"));
+
+			_engine.Console("loadmap t1 grass");
+
+			var grass = MapLoader.LoadedMapFile.Terrain.Tiles[new Vector2Int(0, 0)].VegetationLayers.Single(l => l.Name == "grass");
+			Assert.All(grass.DensityData, d => Assert.Equal(1, d));
 		}
 
 		[Fact]
