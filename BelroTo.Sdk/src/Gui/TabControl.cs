@@ -526,6 +526,9 @@ namespace BelroTo.Sdk.Gui
                     pagesChildren[0].Selected = true;
                     pagesChildren[0].Visible = true;
                     currentPageIndex = 0;
+                    // Showing the page redraws the strip through PageVisibleChanged; those buttons
+                    // are replaced by the ones added below.
+                    _strip.Children.Clear();
                 }
 
                 // Buttons before the current tab are added left to right, those after it from the
@@ -595,6 +598,7 @@ namespace BelroTo.Sdk.Gui
                     pagesChildren[0].Visible = true;
                     currentPageIndex = 0;
                     ActiveTabIndex = 0;
+                    _strip.Children.Clear();
                 }
 
                 if (currentPageIndex > 0)

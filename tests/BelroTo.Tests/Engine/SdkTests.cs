@@ -1,0 +1,38 @@
+// The SDK's own pieces (BelroTo.Sdk) as the mod uses them: a GUI control made and changed as the
+// mod's screens do (the engine stand-in measures its text), and the transforms the mod places models with.
+using System.Linq;
+using BelroTo.Sdk.Gui;
+using BelroTo.Sdk.Internals;
+using Xunit;
+
+namespace BelroTo.Tests
+{
+	[Collection("Engine")]
+	public class SdkTests
+	{
+		readonly EngineFixture _engine;
+
+		public SdkTests(EngineFixture engine)
+		{
+			_engine = engine;
+		}
+
+		// Tabs sized to their text (the default appearance's item width is 0); the shown page removed.
+		[Fact]
+		public void RemovingTheShownPageShowsTheFirstWithOneTabForEachPage()
+		{
+			var tabs = new TabControl();
+			var pages = new[] { new Panel { Text = "One" }, new Panel { Text = "Two" }, new Panel { Text = "Three" } };
+			tabs.Children.Add(pages);
+			tabs.ActiveTabPage = pages[1];
+
+			tabs.Children.Remove(pages[1]);
+
+			Assert.Same(pages[0], tabs.ActiveTabPage);
+			// The control's own children: the pages' panel, then the strip of tab buttons.
+			var strip = ((Control)tabs).Children[1];
+			Assert.Equal(new[] { "One", "Three" }, strip.Children.Select(b => b.Text).OrderBy(t => t));
+		}
+
+	}
+}
