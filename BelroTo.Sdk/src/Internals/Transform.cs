@@ -364,7 +364,7 @@ namespace BelroTo.Sdk.Internals
 		[MethodImpl(MethodImplOptions.AggressiveInlining)]
 		public Transform TranslateX(float value)
 		{
-			return new Transform(this.Rotation, this.Translation + Vector3.Forward * value, this.Scaling);
+			return new Transform(this.Rotation, this.Translation + Vector3.Right * value, this.Scaling);
 		}
 
 		/// <summary>
@@ -375,7 +375,7 @@ namespace BelroTo.Sdk.Internals
 		[MethodImpl(MethodImplOptions.AggressiveInlining)]
 		public Transform TranslateY(float value)
 		{
-			return new Transform(this.Rotation, this.Translation + Vector3.Right * value, this.Scaling);
+			return new Transform(this.Rotation, this.Translation + Vector3.Forward * value, this.Scaling);
 		}
 
 		/// <summary>

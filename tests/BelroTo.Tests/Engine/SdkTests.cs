@@ -34,5 +34,13 @@ namespace BelroTo.Tests
 			Assert.Equal(new[] { "One", "Three" }, strip.Children.Select(b => b.Text).OrderBy(t => t));
 		}
 
+		// The world axes as RotateX and RotateY turn about them: X is Vector3.Right, Y Vector3.Forward.
+		[Fact]
+		public void TranslateXAndTranslateYMoveAlongTheirAxes()
+		{
+			var moved = Transform.Identity.TranslateX(2f).TranslateY(3f).Translation;
+
+			Assert.Equal((2f, 3f, 0f), (moved.X, moved.Y, moved.Z));
+		}
 	}
 }
