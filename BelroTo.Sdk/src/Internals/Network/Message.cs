@@ -159,10 +159,10 @@ namespace BelroTo.Sdk.Internals.Network
 		private static extern void INTL_PutDoubleInRange(IntPtr ptr, double value, double min, double max, double step);
 
 		[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.InternalCall)]
-		private static extern float INTL_TakeDouble(IntPtr ptr, byte size, double offset, double step);
+		private static extern double INTL_TakeDouble(IntPtr ptr, byte size, double offset, double step);
 
 		[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.InternalCall)]
-		private static extern float INTL_TakeDoubleInRange(IntPtr ptr, double min, double max, double step);
+		private static extern double INTL_TakeDoubleInRange(IntPtr ptr, double min, double max, double step);
 
 		// Quaternion
 		[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.InternalCall)]
@@ -453,12 +453,12 @@ namespace BelroTo.Sdk.Internals.Network
 			INTL_PutDoubleInRange(Ptr, value, min, max, step);
 		}
 
-		public float TakeDoubble(byte size = 64, double offset = 0, double step = 0.01)
+		public double TakeDoubble(byte size = 64, double offset = 0, double step = 0.01)
 		{
 			return INTL_TakeDouble(Ptr, size, offset, step);
 		}
 
-		public float TakeDoubleInRange(double min = double.MinValue, double max = double.MaxValue, double step = 0.01)
+		public double TakeDoubleInRange(double min = double.MinValue, double max = double.MaxValue, double step = 0.01)
 		{
 			return INTL_TakeDoubleInRange(Ptr, min, max, step);
 		}
