@@ -126,9 +126,9 @@ namespace BelroTo.Sdk.Data
         private static PropertyDescriptorCollection GetProperties(Type type)
         {
             PropertyDescriptorCollection properties;
-            if (!_propertiesCache.TryGetValue(type, out properties))
+            lock (_propertiesCache)
             {
-                lock (_propertiesCache)
+                if (!_propertiesCache.TryGetValue(type, out properties))
                 {
                     properties = TypeDescriptor.GetProperties(type);
                     _propertiesCache.Add(type, properties);
