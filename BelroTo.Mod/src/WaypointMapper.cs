@@ -14,7 +14,8 @@ namespace BelroTo.Mod
                 Id = waypoint.Id,
                 Name = waypoint.Name,
                 Position = Vector3Map.Map(waypoint.Position),
-                PropId = waypoint.PropId
+                PropId = waypoint.PropId,
+                PropType = waypoint.PropType?.MachineName
             };
         }
         

@@ -135,5 +135,27 @@ namespace BelroTo.Tests.Modes
 				}
 			}
 		}
+
+		// A waypoint on a crate, mapped as SaveWaypoint posts it to the master server and back as a player's login reads it: it keeps its prop.
+		[Fact]
+		public void SavedWaypointKeepsItsProp()
+		{
+			using (var master = new MasterServerFixture())
+			using (var run = new ModeRun(_engine, "epic", true, "epic"))
+			{
+				try
+				{
+					var waypoint = new EpicWaypoint { Id = 1, Name = "Crate", PropType = PropType.LootingContainer, PropId = new BelroTo.Common.GridTileIdDto() };
+					var read = WaypointMapper.Map(WaypointMapper.Map(waypoint));
+					Assert.True(read.HasProp);
+					Assert.Same(PropType.LootingContainer, read.PropType);
+				}
+				finally
+				{
+					EpicControllers.ResourceSpawn.Stop();
+					Thread.Sleep(1100);
+				}
+			}
+		}
 	}
 }
