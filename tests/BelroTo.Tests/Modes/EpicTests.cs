@@ -1,13 +1,17 @@
 using BelroTo.Mod;
 using BelroTo.Mod.Battlegrounds.Gamemodes.Epic;
+using BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Ai.Orders;
 using BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Controllers;
 using BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Entities;
+using BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Entities.Props;
 using BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Grid;
 using BelroTo.Mod.Battlegrounds.Gamemodes.Epic.NetworkInteraction;
 using BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Server;
 using BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Types;
+using BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Types.SettingUp;
 using BelroTo.Sdk.Internals;
 using BelroTo.Sdk.Internals.Network;
+using System.Collections.Generic;
 using System.IO;
 using System.Reflection;
 using System.Threading;
@@ -149,6 +153,42 @@ namespace BelroTo.Tests.Modes
 					var read = WaypointMapper.Map(WaypointMapper.Map(waypoint));
 					Assert.True(read.HasProp);
 					Assert.Same(PropType.LootingContainer, read.PropType);
+				}
+				finally
+				{
+					EpicControllers.ResourceSpawn.Stop();
+					Thread.Sleep(1100);
+				}
+			}
+		}
+
+		// A bot's take order (ToContainer false) beside an item container: the hammer in it goes to the bot.
+		[Fact]
+		public void TakeOrderTakesTheItemsFromTheContainer()
+		{
+			using (var master = new MasterServerFixture())
+			using (var run = new ModeRun(_engine, "epic", true, "epic"))
+			{
+				try
+				{
+					var chest = PropType.ItemContainer;
+					((System.Collections.IList)typeof(PropType).GetField("_models", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(chest))
+						.Add(new PropType.ModelWithWeight { Model = Assets.Get<Blueprint>("/mod/x-misc/spawn_point") });
+					var prop = chest.Grid.AddProp(chest, 0, new Transform(new Vector3(50, 50, 0)));
+					var hammer = new EpicItem(EpicTypesClasses.TypeByName<EpicItemType>("ItemHammer")) { Id = 7 };
+					prop.Prop = new EpicContainerProp(prop, new List<EpicItem> { hammer }, new List<EpicResource>());
+					var player = new EpicPlayer { EnginePlayer = Network.ServerPlayer };
+					var bot = new EpicCharacter(player, "Bot", new Transform(new Vector3(52, 50, 0)));
+					bot.AiSettings.Orders.Add(new EpicContainerInteractionAiOrder
+					{
+						ContainerWaypoint = new EpicWaypoint { PropId = prop.GridTileId() },
+						Items = new List<EpicItem> { hammer },
+						Resources = new List<EpicResource>(),
+						ToContainer = false,
+					});
+
+					bot.AiSettings.StartFromFirstOrder(bot);
+					Assert.Contains(hammer, bot.ContainedItems);
 				}
 				finally
 				{

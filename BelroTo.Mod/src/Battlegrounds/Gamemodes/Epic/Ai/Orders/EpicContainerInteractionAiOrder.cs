@@ -90,12 +90,24 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Ai.Orders
 
         private void StartInteraction(EpicCharacter character)
         {
-            character.CurrentAiTask = new EpicDropToContainerAiTask
+            if (ToContainer)
             {
-                Prop = GridHelper.GetProp(ContainerWaypoint.PropId),
-                Items = Items,
-                Resources = Resources.Select(res => res.ToResourceEntry()).ToList(),
-            };
+                character.CurrentAiTask = new EpicDropToContainerAiTask
+                {
+                    Prop = GridHelper.GetProp(ContainerWaypoint.PropId),
+                    Items = Items,
+                    Resources = Resources.Select(res => res.ToResourceEntry()).ToList(),
+                };
+            }
+            else
+            {
+                character.CurrentAiTask = new EpicGetFromContainerAiTask
+                {
+                    Prop = GridHelper.GetProp(ContainerWaypoint.PropId),
+                    Items = Items.Select(item => new ItemInputEntry { Type = item.Type }).ToList(),
+                    Resources = Resources.Select(res => res.ToResourceEntry()).ToList(),
+                };
+            }
             _isFinished = true;
             character.CurrentAiTask.UpdateServer(character, 0);
         }
