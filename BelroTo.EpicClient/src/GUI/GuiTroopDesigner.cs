@@ -104,9 +104,6 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.TheEpic.Gui
 			var item = Items.BlueprintByKey(SelectedItem);
 			Helper.AddItem(_newLoadout, SelectedItem, item);
 
-			// The loadout is pushed to the game data on every equip, before OK is pressed.
-			TheEpic.Self.Data.UpdateTroopLoadout(_newLoadout);
-
 			Invalidate();
 			Recreate();
 			return true;
