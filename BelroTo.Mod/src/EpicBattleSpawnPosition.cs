@@ -37,8 +37,8 @@ namespace BelroTo.Mod
 
         public void NetmsgPut(Message message)
         {
-            // Id fits 4 bits and team id 2 bits, enough for teams 0 to 2.
-            message.PutInt(Id, 4);
+            // Id fits 8 bits, as a company id does, and team id 2 bits, enough for teams 0 to 2.
+            message.PutInt(Id, 8);
             message.PutBool(Active);
             // Team must be set before sending, since _team is dereferenced.
             message.PutInt(_team.Id, 2, 0);
@@ -48,7 +48,7 @@ namespace BelroTo.Mod
 
         public void FromNetmsg(Message message, Sdk.Internals.Network.Player sender)
         {
-            Id = message.TakeInt( 4);
+            Id = message.TakeInt( 8);
             Active = message.TakeBool();
             Team = (EpicBattleTeam)BelroTo.EpicBattle.Teams[message.TakeInt(2, 0)];
             _positionNetowrkElement.MessageGet(message, sender);
