@@ -202,13 +202,7 @@ namespace BelroTo.Mod
                         }
                     }
                     
-                    // Headshots raise the quest event twice when rewardable and once when not,
-                    // because the second check ignores IsRewardableAction.
                     if ( armorBone == Common.Bones.Head && IsRewardableAction( sourceAgent, victim ))
-                    {
-                        QuestEvents?.OnAgentDealtHeadshot(sourceAgent);
-                    }
-                    if ( armorBone == Common.Bones.Head )
                     {
                         QuestEvents?.OnAgentDealtHeadshot(sourceAgent);
                     }
