@@ -81,6 +81,23 @@ namespace BelroTo.Mod
                 case MovementAction.Fall:
                 case MovementAction.FallLand:
                 case MovementAction.JumpForward:
+                case MovementAction.JumpBackward:
+                case MovementAction.JumpLeft:
+                case MovementAction.JumpRight:
+                case MovementAction.JumpForwardLeft:
+                case MovementAction.JumpForwardRight:
+                case MovementAction.JumpBackwardLeft:
+                case MovementAction.JumpBackwardRight:
+                case MovementAction.JumpLand:
+                case MovementAction.LeapForward:
+                case MovementAction.LeapBackward:
+                case MovementAction.LeapLeft:
+                case MovementAction.LeapRight:
+                case MovementAction.LeapForwardLeft:
+                case MovementAction.LeapForwardRight:
+                case MovementAction.LeapBackwardLeft:
+                case MovementAction.LeapBackwardRight:
+                case MovementAction.LeapLand:
                     return false;
             }
 
@@ -90,6 +107,23 @@ namespace BelroTo.Mod
                 case MovementAction.Fall:
                 case MovementAction.FallLand:
                 case MovementAction.JumpForward:
+                case MovementAction.JumpBackward:
+                case MovementAction.JumpLeft:
+                case MovementAction.JumpRight:
+                case MovementAction.JumpForwardLeft:
+                case MovementAction.JumpForwardRight:
+                case MovementAction.JumpBackwardLeft:
+                case MovementAction.JumpBackwardRight:
+                case MovementAction.JumpLand:
+                case MovementAction.LeapForward:
+                case MovementAction.LeapBackward:
+                case MovementAction.LeapLeft:
+                case MovementAction.LeapRight:
+                case MovementAction.LeapForwardLeft:
+                case MovementAction.LeapForwardRight:
+                case MovementAction.LeapBackwardLeft:
+                case MovementAction.LeapBackwardRight:
+                case MovementAction.LeapLand:
                     return false;
             }
 
