@@ -89,6 +89,12 @@ namespace BelroTo.Mod
 		const float CHEST_AVERAGE_RESPAWN = 10f;
 		protected override void Update(float time)
 		{
+			// Spawn props are collected lazily, on the first update rather than at construction.
+			if (Network.IsServer && !populatedChests)
+			{
+				populatedChests = true;
+				PopulateChestProps();
+			}
 			if (Network.IsServer && _worldChests.Count > 0)
 			{
 				// Number of chests still missing, never below zero.
@@ -97,13 +103,6 @@ namespace BelroTo.Mod
 				{
 					if (World.Time > nextWorldRespawn)
 					{
-						// Spawn props are collected lazily, on the first spawn rather than at
-						// construction.
-						if (!populatedChests)
-						{
-							populatedChests = true;
-							PopulateChestProps();
-						}
 						AddWorldChest();
 						// The whole sum, World.Time included, is divided by desiredChests, so with
 						// 2 missing chests at time 100 the next time is about 55, which is already
