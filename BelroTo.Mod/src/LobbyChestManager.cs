@@ -65,7 +65,7 @@ namespace BelroTo.Mod
 			var spawnSpot = props[_random.Next(props.Count)];
 			_remainingWorldSpawns.Remove(spawnSpot);
 
-			var chest = new WorldChest(Rarity.Common);
+			var chest = new LobbyChest(Rarity.Common);
 
 			WorldChests.Add(chest);
 			AddNewChestServer(chest, spawnSpot);

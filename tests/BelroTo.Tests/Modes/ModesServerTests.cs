@@ -219,6 +219,20 @@ namespace BelroTo.Tests.Modes
 		}
 
 		[Fact]
+		public void LobbyWorldChestKeepsItsOpenerOutOfDuelsWhileOpening()
+		{
+			var lobby = Host<LobbyGamemode>("lobby", ServerType.Lobby, 4);
+			// The map's world chest spawn gets its chest on the first frames.
+			var chest = ((LobbyChestManager)lobby.ChestManager).WorldChests.Single();
+			var opener = lobby.LobbyAIManager.DuelBots[0];
+
+			// What the manager's OpenChest does for the player who asked to open it.
+			chest.StartChestOpening(opener.Agent);
+
+			Assert.Equal(LobbyHostility.Busy, ((LobbyPlayerData)opener.PlayerData).Hostility);
+		}
+
+		[Fact]
 		public void RaidStartsWhenItsPreparationTimeIsOver()
 		{
 			var raid = Host<RaidGamemode>("raid", ServerType.Raid, 2);
