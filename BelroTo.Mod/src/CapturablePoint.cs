@@ -129,7 +129,7 @@ namespace BelroTo.Mod
                 // Percent of PointsRequired, for example 15 of 60 gives 25; it travels in a 7-bit
                 // field, so only 0 to 127 survive, and PointsRequired of zero divides by zero in
                 // float.
-                float progress = PointsCaptured * 100 / PointsRequired;
+                int progress = (int)(PointsCaptured * 100 / PointsRequired);
                 CapturablePointsManager.CapturingPointProgress.SendToInitializedClients(
                     player =>
                         PlayersInArea.Contains(player.Get<PlayerData>()) && player.Get<PlayerData>().Team == Team,
