@@ -112,9 +112,9 @@ namespace BelroTo.Mod
                 if (!CapturingInProcess)
                 {
                     CapturingInProcess = true;
-                    // Reports the team of the first listed player, which may be an owner rather
-                    // than an attacker when both stand inside.
-                    CapturingStart?.Invoke(null, PlayersInArea[0].Team.Id);
+                    // Reports the team of the first listed attacker, also when an owner stands
+                    // inside before it.
+                    CapturingStart?.Invoke(null, PlayersInArea.First(data => data.Team != Team).Team.Id);
                 }
             }
             // Net change per tick: 3 attackers and 1 owner add 2 points; more owners than

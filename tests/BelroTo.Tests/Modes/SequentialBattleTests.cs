@@ -80,6 +80,45 @@ namespace BelroTo.Tests.Modes
 			finally { BattlegroundsServerController.ServerInitParams = init; }
 		}
 
+		[Fact]
+		public void AnOwnerInsideBeforeTheFirstAttackerLeavesTheCaptureReportedForTheAttackers()
+		{
+			var init = BattlegroundsServerController.ServerInitParams;
+			BattlegroundsServerController.ServerInitParams = null;
+			try
+			{
+				using (var run = new ModeRun(_engine, "sequentialbattle", true))
+				{
+					_engine.Console("addtoserverlist modesb type:SequentialBattle map:sequentialbattle");
+					Assert.True(MasterServerFixture.Until(_engine, () => BattlegroundsServerController.ServerInitParams != null));
+					run.Host("sequentialbattle", "base_attackers", "area_0", "area_1", "base_defenders");
+					var battle = global::BelroTo.Mod.BelroTo.SequentialBattle;
+					// A point the defenders hold, in the battle's point manager, which updates it once a second
+					// (of the world's time, the clock's).
+					var owner = Fighter(battle.GetTeam(2), new Vector3(0, -200, 0));
+					var point = new CapturablePoint { Position = owner.Position.Translation, Radius = 10, PointsRequired = 60, Team = battle.GetTeam(2) };
+					int capturingTeam = 0;
+					point.CapturingStart += (sender, team) => capturingTeam = team;
+					battle.CapturablePointsManager.AddPoint(point);
+					Assert.True(MasterServerFixture.Until(_engine, () => point.PlayersInArea.Count == 1));
+
+					// An attacker steps in beside the owner already there.
+					Fighter(battle.GetTeam(1), new Vector3(1, -200, 0));
+					Assert.True(MasterServerFixture.Until(_engine, () => point.CapturingInProcess));
+
+					Assert.Equal(1, capturingTeam);
+				}
+			}
+			finally { BattlegroundsServerController.ServerInitParams = init; }
+		}
+
+		static Agent Fighter(Team team, Vector3 at)
+		{
+			var agent = SuperKludge.SpawnFighter(new Transform(at));
+			agent.CreateAndGet<HumanAgentData>().PlayerData = new BattlegroundsPlayerData(BelroTo.Sdk.Internals.Network.Network.MyPlayer) { Team = team };
+			return agent;
+		}
+
 		static Vector3 Prop(string name) => World.Props.Single(p => Helper.Name(p) == name).Position.Translation;
 	}
 }
