@@ -1,11 +1,16 @@
+using System.IO;
 using System.Linq;
+using System.Reflection;
 using BelroTo.Common;
 using BelroTo.Common.Battlegrounds.Dto;
 using BelroTo.Mod;
 using BelroTo.Mod.GameModes.SequentialBattle;
 using BelroTo.Mod.GameModes.SequentialBattle.Controllers;
+using BelroTo.Mod.GameModes.SequentialBattle.NetworkInteraction;
+using BelroTo.Mod.Systems.Barracks;
 using BelroTo.Sdk.Internals;
 using Xunit;
+using Network = BelroTo.Sdk.Internals.Network.Network;
 
 namespace BelroTo.Tests.Modes
 {
@@ -112,10 +117,64 @@ namespace BelroTo.Tests.Modes
 			finally { BattlegroundsServerController.ServerInitParams = init; }
 		}
 
+		[Fact]
+		public void TheRespawnCountdownCountsToTheSelectedSpawnpointsNextWave()
+		{
+			var questLog = QuestSideLog.I;
+			try
+			{
+				using (var run = new ModeRun(_engine, "mainmenu", false))
+				{
+					// The map and its folder, a blank placeholder as the mod's own map file makes it.
+					string file = Path.Combine("Mods", "BelroTo", "Maps", "sequentialbattle.fxmap");
+					Directory.CreateDirectory(Path.ChangeExtension(file, null));
+					var map = new MapFile();
+					map.LoadBlank();
+					map.Save(file);
+					// A client: its server's "setGamemode" names the mode and its map.
+					Network.Connect("127.0.0.1", 41447);
+					Network.MyPlayer.UserData = null;
+					var setGamemode = global::BelroTo.Mod.BelroTo.Game.NetMsg.SetGamemode;
+					Set(setGamemode, "_mode", "sb");
+					Set(setGamemode, "_map", "sequentialbattle");
+					setGamemode.OnMessageReceived(null, NetmsgConnection.Client);
+					var battle = global::BelroTo.Mod.BelroTo.SequentialBattle;
+
+					// The server sends its attackers' main spawnpoint, its next wave 10 s away, and the player picks it.
+					var add = SequentialBattleNetworkSpawnpoints.AddMainSpawnpoint;
+					Set(add, "_spawnId", 201);
+					Set(add, "_teamId", 1);
+					Set(add, "_position", Transform.Identity);
+					Set(add, "_nextWaveTime", 10);
+					add.OnMessageReceived(null, NetmsgConnection.Client);
+					battle.Client.SpawnId = 201;
+
+					Assert.InRange(battle.Client.StatusChecker.GetRespawnIn(), 9, 10);
+				}
+			}
+			finally
+			{
+				// The battle's HUD quest log listens to the barracks' quests until the next one replaces it.
+				if (QuestSideLog.I != questLog)
+				{
+					BattleEvent.GameFrameStarted(QuestSideLog.I.Update, false);
+					BarracksSystem.Instance.QuestManager.OnQuestsUpdated -= QuestSideLog.I.UpdateQuests;
+					BarracksSystem.Instance.QuestManager.OnQuestVisibilityChanged -= QuestSideLog.I.UpdateQuests;
+					QuestSideLog.I = questLog;
+				}
+			}
+		}
+
+		static void Set(AbstractNetmsgAction message, string element, object value)
+		{
+			object e = message.GetType().GetField(element, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(message);
+			e.GetType().GetProperty("Value").SetValue(e, value);
+		}
+
 		static Agent Fighter(Team team, Vector3 at)
 		{
 			var agent = SuperKludge.SpawnFighter(new Transform(at));
-			agent.CreateAndGet<HumanAgentData>().PlayerData = new BattlegroundsPlayerData(BelroTo.Sdk.Internals.Network.Network.MyPlayer) { Team = team };
+			agent.CreateAndGet<HumanAgentData>().PlayerData = new BattlegroundsPlayerData(Network.MyPlayer) { Team = team };
 			return agent;
 		}
 

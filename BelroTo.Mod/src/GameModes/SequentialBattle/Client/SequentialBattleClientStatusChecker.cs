@@ -1,3 +1,5 @@
+using System.Linq;
+using BelroTo.Mod.GameModes.SequentialBattle.Controllers;
 using BelroTo.Sdk.Internals;
 using BelroTo.Sdk.Internals.Network;
 
@@ -131,9 +133,10 @@ namespace BelroTo.Mod.GameModes.SequentialBattle.Client
                 return -1;
             }
 
-            var specialRespawnTime = -5;
+            var specialRespawnTime = SequentialControllers.Spawnpoints.Spawnpoints.First(p => p.Id == BelroTo.SequentialBattle.Client.SpawnId).NextWave;
 
-            // Remaining whole seconds until the threshold, clamped to 0 once World.Time passes it.
+            // Remaining whole seconds until the selected spawn point's next wave, clamped to 0 once
+            // World.Time passes it.
             return World.Time > specialRespawnTime ? 0 : (int)(specialRespawnTime - World.Time);
         }
 
