@@ -53,6 +53,20 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.SequentialBattle.Controllers
 
         public void Initialize()
         {
+            // The areas and their points are the server's; a client has neither.
+            if (!global::BelroTo.Sdk.Internals.Game.IsDedicatedServer) {
+                return;
+            }
+
+            // Each map area holds the reinforcement point inside it.
+            foreach (var area in BelroTo.SequentialBattle.Server.MapAreaPolygons)
+            {
+                foreach (var rp in BelroTo.SequentialBattle.CapturablePointsManager.ReinforcementPoints)
+                {
+                    if (GeomHelper.PointInPolygon(rp.Position, area.Vertices.ToArray()))
+                        _reinforcementPointAreas.Add(area, rp);
+                }
+            }
         }
 
 
