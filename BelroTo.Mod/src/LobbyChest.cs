@@ -10,12 +10,14 @@ namespace BelroTo.Mod
 		}
 
 		/// <summary>
-		/// Marks the opener Busy for the duration of opening.
+		/// Marks the opener Busy for the duration of opening, also when it ends by the opener's death.
 		/// </summary>
 		public override void StartChestOpening(Agent agent)
 		{
 			agent.GetPlayerData<LobbyPlayerData>().SetHostility(LobbyHostility.Busy);
 			base.StartChestOpening(agent);
+			// An opener that dies mid-opening is not stopped (Chest.CancelInteraction): Duelist is restored here.
+			agent.Died += a => { if (a == LastInteractedAgent) a.GetPlayerData<LobbyPlayerData>().SetHostility(LobbyHostility.Duelist); };
 		}
 
 		/// <summary>

@@ -230,6 +230,11 @@ namespace BelroTo.Tests.Modes
 			chest.StartChestOpening(opener.Agent);
 
 			Assert.Equal(LobbyHostility.Busy, ((LobbyPlayerData)opener.PlayerData).Hostility);
+
+			// Killed before the chest opens (the engine raises Died): a Duelist again.
+			opener.Agent.Die();
+			typeof(Agent).GetMethod("OnDied", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(opener.Agent, null);
+			Assert.Equal(LobbyHostility.Duelist, ((LobbyPlayerData)opener.PlayerData).Hostility);
 		}
 
 		[Fact]
