@@ -138,9 +138,9 @@ namespace BelroTo.Mod
 
 		public static void ResetDefault()
 		{
-			// Shares the defaults dictionary, so changing Bindings afterwards also changes
-			// DefaultBindings.
-			Bindings = DefaultBindings;
+			// A copy of the defaults, so changing Bindings afterwards leaves DefaultBindings as it
+			// is.
+			Bindings = new Dictionary<EmoteCommandsAction, KeyCode>(DefaultBindings);
 			SaveConfig();
 		}
 	}

@@ -179,9 +179,9 @@ namespace BelroTo.Mod
 
 		public static void ResetDefault()
 		{
-			// Bindings is set to the defaults dictionary itself, not a copy, so later changes to
-			// Bindings also change the defaults.
-			Bindings = DefaultBindings;
+			// Bindings is set to a copy of the defaults dictionary, so later changes to Bindings
+			// leave the defaults as they are.
+			Bindings = new Dictionary<MappedInputKey, KeyCode>(DefaultBindings);
 			SaveConfig();
 		}
 

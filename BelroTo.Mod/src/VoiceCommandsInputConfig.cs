@@ -58,9 +58,9 @@ namespace BelroTo.Mod
 
         public static void ResetDefault()
         {
-            // Bindings is made the same dictionary object as DefaultBindings. Editing one binding
-            // afterwards also changes the defaults until LoadConfig builds a new dictionary.
-            Bindings = DefaultBindings;
+            // Bindings gets a copy of DefaultBindings, so editing one binding afterwards leaves the
+            // defaults as they are.
+            Bindings = new Dictionary<VoiceCommandsAction, KeyCode>(DefaultBindings);
             SaveConfig();
         }
 

@@ -5,6 +5,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using BelroTo.Mod;
 using BelroTo.Mod.Battlegrounds.Gamemodes.Epic;
@@ -12,6 +13,7 @@ using BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Ai.Orders;
 using BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Client;
 using BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Client.GUI.Panels.Orders;
 using BelroTo.Mod.Systems.Barracks;
+using BelroTo.Mod.Systems.MainMenu;
 using BelroTo.Sdk.Internals;
 using Xunit;
 using Network = BelroTo.Sdk.Internals.Network.Network;
@@ -116,6 +118,32 @@ namespace BelroTo.Tests.Start
 			Assert.Same(site, order.ConstructionWaypoint);
 			Assert.Same(box, order.ContainerWaypoint);
 		}
+
+		// The voice command keys a mode's VoiceCommands reads: Options -> Voice commands, Reset Defaults, Hello rebound
+		// (as the screen's key capture stores it), then Reset Defaults again gives Hello its default key back.
+		[Fact]
+		public void VoiceBindingsResetAfterARebindGivesTheDefaultKey()
+		{
+			var screen = new VoiceCommandsBindings(My.MainMenu);
+			var reset = Descendants(screen).OfType<Sdk.Gui.Label>().Single(l => l.Text == "Reset Defaults");
+			Click(reset);
+			var hello = VoiceCommandsInputConfig.Bindings[VoiceCommandsAction.Hello];
+			try
+			{
+				VoiceCommandsInputConfig.Bindings[VoiceCommandsAction.Hello] = KeyCode.F6;
+				Click(reset);
+				Assert.Equal(hello, VoiceCommandsInputConfig.Bindings[VoiceCommandsAction.Hello]);
+			}
+			finally
+			{
+				VoiceCommandsInputConfig.Bindings[VoiceCommandsAction.Hello] = hello;
+				VoiceCommandsInputConfig.SaveConfig();
+			}
+		}
+
+		static void Click(Sdk.Gui.Control control) => typeof(Sdk.Gui.Control).GetMethod("OnClick", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(control, null);
+
+		static IEnumerable<Sdk.Gui.Control> Descendants(Sdk.Gui.Control control) => control.Children.SelectMany(c => new[] { c }.Concat(Descendants(c)));
 
 		static void Set(AbstractNetmsgAction message, string element, string value)
 		{
