@@ -345,6 +345,33 @@ namespace BelroTo.Tests
 			Assert.True(MasterServerFixture.Until(_engine, () => !string.IsNullOrEmpty(barracks.Characters.General.Morph)), Error());
 		}
 
+		/// <summary>The appearance editor made for a character whose saved beard is its category's second option (face
+		/// features with a beard to choose, its model path left empty as the stand-in has no art; the shipped ones hold
+		/// only None): its slider shows that beard.</summary>
+		[Fact]
+		public void AppearanceOfACharacterWithASavedBeardShowsIt()
+		{
+			var c = Open().Characters;
+			c.SetMorph(new byte[] { 1, 2, 3 }, new List<string> { "Full" });
+			Assert.True(MasterServerFixture.Until(_engine, () => c.General.VisualFeatures?.Contains("Full") == true), Error());
+			var features = BodyMorphData.FaceFeatures;
+			BodyMorphData.FaceFeatures = new Dictionary<string, Dictionary<string, string>>
+			{
+				["Hair"] = new Dictionary<string, string> { ["None"] = "" },
+				["Beard"] = new Dictionary<string, string> { ["None"] = "", ["Full"] = "" },
+				["Moustache"] = new Dictionary<string, string> { ["None"] = "" }
+			};
+			try
+			{
+				var screen = new AppearanceScreen { DataSource = c };
+				Assert.Equal(1, Online.StandIn.Field<Dictionary<string, Sdk.Gui.Slider>>(screen, "featuresSliders")["Beard"].Value);
+			}
+			finally
+			{
+				BodyMorphData.FaceFeatures = features;
+			}
+		}
+
 		/// <summary>The SHOP button's action, a click on the catalogue item's tile; returns the details' BUY/SELL button.</summary>
 		static Sdk.Gui.Control ShopTile(BarracksSystem barracks, long id)
 		{

@@ -77,11 +77,11 @@ namespace BelroTo.Mod.Systems.Barracks
                 InitCustomisationValues();
 
                 // The tabs and sliders must exist before UpdateSliders looks them up by Tag;
-                // GetDataSourceFeatures then fills feature_refs before CreateModel adds feature
-                // parts.
+                // GetDataSourceFeatures fills feature_refs before UpdateSliders sets the feature
+                // sliders, whose handler writes into it, and before CreateModel adds feature parts.
                 InitTabPagesWithSliders();
-                UpdateSliders();
                 GetDataSourceFeatures();
+                UpdateSliders();
                 _temporaryData.CreateMorph();
                 CreateModel();
                 InitTabPageForVoiceSelection();
