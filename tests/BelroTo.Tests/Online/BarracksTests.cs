@@ -372,6 +372,17 @@ namespace BelroTo.Tests
 			}
 		}
 
+		/// <summary>The top bar's SHOP greyed, as the barracks greys it until the quest progression opens the shop, then
+		/// the bar's next update, which builds its buttons again.</summary>
+		[Fact]
+		public void GreyedTopBarOptionStaysGreyedWhenTheBarUpdates()
+		{
+			var menu = Online.StandIn.Field<Mod.Gui1.Controls.Navigation.TopMenuBar>(Open(), "_menu");
+			menu.SetOptionGreyed("shop", true);
+			menu.ForceUpdateActions();
+			Assert.Equal(new Sdk.Color(100, 100, 100, 100).Value, menu.actualPanel.Children.Single(c => "shop".Equals(c.Tag)).ForeColor.Value);
+		}
+
 		/// <summary>The SHOP button's action, a click on the catalogue item's tile; returns the details' BUY/SELL button.</summary>
 		static Sdk.Gui.Control ShopTile(BarracksSystem barracks, long id)
 		{

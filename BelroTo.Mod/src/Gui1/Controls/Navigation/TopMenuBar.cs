@@ -1,6 +1,7 @@
 #nullable enable
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using BelroTo.Common;
 using BelroTo.Sdk;
 using BelroTo.Sdk.Data;
@@ -71,10 +72,16 @@ class TopMenuBar : Control
     /// <summary>
     /// Matches on the string form of each child's Tag, which is the action's Data, so Data must be
     /// non-null and its ToString must equal optionname. The "joinfight" entry restores to white,
-    /// the others to light grey.
+    /// the others to light grey. The action keeps the state, so the buttons rebuilt at the next
+    /// update keep it too.
     /// </summary>
     public void SetOptionGreyed(string optionname, bool greyed)
     {
+        foreach (var action in _primaryActions.Concat(_secondaryActions))
+        {
+            if(action.Data.ToString() == optionname)
+                action.Greyed = greyed;
+        }
         foreach (var item in actualPanel.Children)
         {
             if(item.Tag.ToString() == optionname)
@@ -216,8 +223,8 @@ class TopMenuBar : Control
     }
 
     /// <summary>
-    /// Buttons are recreated on every update, so a flash phase or colour set with SetOptionGreyed
-    /// lasts only until the next update.
+    /// Buttons are recreated on every update, so a flash phase lasts only until the next update; a
+    /// colour set with SetOptionGreyed comes back from the action's Greyed.
     /// </summary>
     protected override void OnUpdate()
     {
@@ -252,6 +259,7 @@ class TopMenuBar : Control
         public bool Gold { get; set; }
         public bool Flash { get; set; }
         public bool Inactive { get; set; }
+        public bool Greyed { get; set; }
     }
 
     class ActionButton : Label
@@ -275,7 +283,7 @@ class TopMenuBar : Control
                 ForeColor = item.Gold ? Color.Gold : new Color(200, 200, 200);
                 this.Font = Appearances.SongStd.Regular(11 * 2);
             }
-            if (item.Inactive)
+            if (item.Inactive || item.Greyed)
                 ForeColor = new Color(100, 100, 100, 100);
             originalColour = this.ForeColor;
 
