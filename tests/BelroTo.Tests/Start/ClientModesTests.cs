@@ -7,6 +7,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Runtime.InteropServices;
 using BelroTo.Mod;
 using BelroTo.Mod.Battlegrounds.Gamemodes.Epic;
 using BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Ai.Orders;
@@ -117,6 +118,43 @@ namespace BelroTo.Tests.Start
 			panel.SaveInternal();
 			Assert.Same(site, order.ConstructionWaypoint);
 			Assert.Same(box, order.ContainerWaypoint);
+		}
+
+		[DllImport("enginestandin")] static extern void enginestandin_input(int npressed, int[] pressed, int nraised, int[] raised, float x, float y);
+
+		// The conquest battle's client side as its server's welcome and synchronisation messages leave it, with the menu
+		// closed (its bar's Close): the squad chat's keys (right Control and right Alt held, then Enter) open the squad
+		// chat, and not the chat to all that Enter alone opens.
+		[Fact]
+		public void ConquestSquadChatKeysOpenTheSquadChatAlone()
+		{
+			if (global::BelroTo.Mod.BelroTo.Game == null) Gamemode.SetGamemode("mainmenu");
+			Network.Connect("127.0.0.1", 41447);
+			Network.MyPlayer.UserData = null;
+			var message = global::BelroTo.Mod.BelroTo.Game.NetMsg.SetGamemode;
+			Set(message, "_mode", "cb");
+			Set(message, "_map", Map);
+			message.OnMessageReceived(null, NetmsgConnection.Client);
+			ConquestBattleNetworkPlayerInitialization.WelcomeMessage.OnMessageReceived(null, NetmsgConnection.Client);
+			ConquestBattleNetworkPlayerInitialization.SynchronizingFinishedMessage.OnMessageReceived(null, NetmsgConnection.Client);
+			global::BelroTo.Mod.BelroTo.ConquestBattle.Client.Menu.Hide();
+			var gui = global::BelroTo.Mod.BelroTo.Game.GuiManager;
+			int[] keys = { (int)KeyCode.ControlRight, (int)KeyCode.AltRight, (int)KeyCode.Enter };
+			try
+			{
+				enginestandin_input(2, keys.Take(2).ToArray(), 0, new int[0], 960, 540);
+				_engine.Frame();
+				enginestandin_input(3, keys, 0, new int[0], 960, 540);
+				_engine.Frame();
+				Assert.True(gui.IsControlShown("SquadChatPanel"));
+				Assert.False(gui.IsControlShown("AllChatPanel"));
+			}
+			finally
+			{
+				enginestandin_input(0, new int[0], 3, keys, 960, 540);
+				_engine.Frame();
+				enginestandin_input(0, new int[0], 0, new int[0], 960, 540);
+			}
 		}
 
 		// The voice command keys a mode's VoiceCommands reads: Options -> Voice commands, Reset Defaults, Hello rebound

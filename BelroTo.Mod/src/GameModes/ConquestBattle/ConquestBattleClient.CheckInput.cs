@@ -32,20 +32,20 @@ namespace BelroTo.Mod.GameModes.ConquestBattle
                 Menu.Show(MenuAction.Squad);
             }
 
-            // Enter is also checked on its own below, so this combination opens the all-chat panel
-            // as well as the squad chat.
-            if (InputHandler.KeyDown(KeyCode.Enter) && InputHandler.KeyDown(KeyCode.AltRight) &&
-                InputHandler.KeyDown(KeyCode.ControlRight))
+            // The chat keys open their panel once per press, and not while a text box takes the
+            // typing; the squad chat's combination opens the squad chat alone.
+            bool typing = GuiTextBox.ActiveGuiTextBox != null;
+            bool squadKeys = InputHandler.KeyDown(KeyCode.AltRight) && InputHandler.KeyDown(KeyCode.ControlRight);
+            if (!typing && InputHandler.KeyClicked(KeyCode.Enter) && squadKeys)
             {
                 BelroTo.Game.GuiManager.ShowControl("SquadChatPanel");
             }
 
-            // KeyDown fires on every frame the key is held, unlike the KeyClicked checks above.
-            if (InputHandler.KeyDown(KeyCode.T))
+            if (!typing && InputHandler.KeyClicked(KeyCode.T))
             {
                 BelroTo.Game.GuiManager.ShowControl("TeamChatPanel");
             }
-            if (InputHandler.KeyDown(KeyCode.Enter))
+            if (!typing && InputHandler.KeyClicked(KeyCode.Enter) && !squadKeys)
             {
                 BelroTo.Game.GuiManager.ShowControl("AllChatPanel");
             }
