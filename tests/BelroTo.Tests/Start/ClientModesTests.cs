@@ -5,13 +5,16 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Reflection;
+using System.Runtime.InteropServices;
 using BelroTo.Mod;
 using BelroTo.Mod.Battlegrounds.Gamemodes.Epic;
 using BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Ai.Orders;
 using BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Client;
 using BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Client.GUI.Panels.Orders;
 using BelroTo.Mod.Systems.Barracks;
+using BelroTo.Mod.Systems.MainMenu;
 using BelroTo.Sdk.Internals;
 using Xunit;
 using Network = BelroTo.Sdk.Internals.Network.Network;
@@ -116,6 +119,69 @@ namespace BelroTo.Tests.Start
 			Assert.Same(site, order.ConstructionWaypoint);
 			Assert.Same(box, order.ContainerWaypoint);
 		}
+
+		[DllImport("enginestandin")] static extern void enginestandin_input(int npressed, int[] pressed, int nraised, int[] raised, float x, float y);
+
+		// The conquest battle's client side as its server's welcome and synchronisation messages leave it, with the menu
+		// closed (its bar's Close): the squad chat's keys (right Control and right Alt held, then Enter) open the squad
+		// chat, and not the chat to all that Enter alone opens.
+		[Fact]
+		public void ConquestSquadChatKeysOpenTheSquadChatAlone()
+		{
+			if (global::BelroTo.Mod.BelroTo.Game == null) Gamemode.SetGamemode("mainmenu");
+			Network.Connect("127.0.0.1", 41447);
+			Network.MyPlayer.UserData = null;
+			var message = global::BelroTo.Mod.BelroTo.Game.NetMsg.SetGamemode;
+			Set(message, "_mode", "cb");
+			Set(message, "_map", Map);
+			message.OnMessageReceived(null, NetmsgConnection.Client);
+			ConquestBattleNetworkPlayerInitialization.WelcomeMessage.OnMessageReceived(null, NetmsgConnection.Client);
+			ConquestBattleNetworkPlayerInitialization.SynchronizingFinishedMessage.OnMessageReceived(null, NetmsgConnection.Client);
+			global::BelroTo.Mod.BelroTo.ConquestBattle.Client.Menu.Hide();
+			var gui = global::BelroTo.Mod.BelroTo.Game.GuiManager;
+			int[] keys = { (int)KeyCode.ControlRight, (int)KeyCode.AltRight, (int)KeyCode.Enter };
+			try
+			{
+				enginestandin_input(2, keys.Take(2).ToArray(), 0, new int[0], 960, 540);
+				_engine.Frame();
+				enginestandin_input(3, keys, 0, new int[0], 960, 540);
+				_engine.Frame();
+				Assert.True(gui.IsControlShown("SquadChatPanel"));
+				Assert.False(gui.IsControlShown("AllChatPanel"));
+			}
+			finally
+			{
+				enginestandin_input(0, new int[0], 3, keys, 960, 540);
+				_engine.Frame();
+				enginestandin_input(0, new int[0], 0, new int[0], 960, 540);
+			}
+		}
+
+		// The voice command keys a mode's VoiceCommands reads: Options -> Voice commands, Reset Defaults, Hello rebound
+		// (as the screen's key capture stores it), then Reset Defaults again gives Hello its default key back.
+		[Fact]
+		public void VoiceBindingsResetAfterARebindGivesTheDefaultKey()
+		{
+			var screen = new VoiceCommandsBindings(My.MainMenu);
+			var reset = Descendants(screen).OfType<Sdk.Gui.Label>().Single(l => l.Text == "Reset Defaults");
+			Click(reset);
+			var hello = VoiceCommandsInputConfig.Bindings[VoiceCommandsAction.Hello];
+			try
+			{
+				VoiceCommandsInputConfig.Bindings[VoiceCommandsAction.Hello] = KeyCode.F6;
+				Click(reset);
+				Assert.Equal(hello, VoiceCommandsInputConfig.Bindings[VoiceCommandsAction.Hello]);
+			}
+			finally
+			{
+				VoiceCommandsInputConfig.Bindings[VoiceCommandsAction.Hello] = hello;
+				VoiceCommandsInputConfig.SaveConfig();
+			}
+		}
+
+		static void Click(Sdk.Gui.Control control) => typeof(Sdk.Gui.Control).GetMethod("OnClick", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(control, null);
+
+		static IEnumerable<Sdk.Gui.Control> Descendants(Sdk.Gui.Control control) => control.Children.SelectMany(c => new[] { c }.Concat(Descendants(c)));
 
 		static void Set(AbstractNetmsgAction message, string element, string value)
 		{
