@@ -339,23 +339,12 @@ namespace BelroTo.Tests.MapEditing
 
 			var saved = new MapFile();
 			saved.Load(Path.Combine(Maps, Map, "map_t1.fxmapdata"));
+			// A second load replaces what the first read.
+			saved.Load(Path.Combine(Maps, Map, "map_t1.fxmapdata"));
 			Assert.Equal("t1", saved.Name);
 			Assert.Equal(World.Props.Single().Blueprint.Guid, saved.Props.Single().Blueprint);
 			Assert.Single(saved.Trails);
 			Assert.Equal(new Vector2Int(1, 1), saved.Terrain.TileCount);
-		}
-
-		[Fact]
-		public void LoadingAMapFileAgainReplacesItsTrails()
-		{
-			_editor.TrailTool.CreateNewTrail(true);
-			_engine.Console("savemap t1");
-			var saved = new MapFile();
-			saved.Load(Path.Combine(Maps, Map, "map_t1.fxmapdata"));
-
-			saved.Load(Path.Combine(Maps, Map, "map_t1.fxmapdata"));
-
-			Assert.Single(saved.Trails);
 		}
 
 		[Fact]

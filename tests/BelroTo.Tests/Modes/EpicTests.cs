@@ -33,25 +33,16 @@ namespace BelroTo.Tests.Modes
 		[Fact]
 		public void WorldServerLoadsItsTileAndNumbersNewItemsFromTheMasterServersBlock()
 		{
-			using (var run = new ModeRun(_engine, "epic", true, "epic"))
+			OnEpicMap(true, run =>
 			{
 				var epic = (global::BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Epic)global::BelroTo.Mod.BelroTo.Game;
-				try
-				{
-					Assert.True(epic.IsServer);
-					Assert.True(EpicServerController.Self.IsLoaded);
-					run.Frames(2);
-					// The master-server stand-in hands out the block 1000..1999.
-					Assert.Equal(1000, EpicServerController.Self.ObtainItemId());
-					Assert.Equal(1001, EpicServerController.Self.ObtainItemId());
-				}
-				finally
-				{
-					// The resource spawner's thread ends after its current one-second pass.
-					EpicControllers.ResourceSpawn.Stop();
-					Thread.Sleep(1100);
-				}
-			}
+				Assert.True(epic.IsServer);
+				Assert.True(EpicServerController.Self.IsLoaded);
+				run.Frames(2);
+				// The master-server stand-in hands out the block 1000..1999.
+				Assert.Equal(1000, EpicServerController.Self.ObtainItemId());
+				Assert.Equal(1001, EpicServerController.Self.ObtainItemId());
+			});
 		}
 
 		// A player's login asks the master server for the player; the password goes in the body, not the address.
@@ -60,20 +51,12 @@ namespace BelroTo.Tests.Modes
 		public void LoginKeepsThePasswordOutOfTheAddress()
 		{
 			using (var master = new MasterServerFixture(null))
-			using (var run = new ModeRun(_engine, "epic", true, "epic"))
+			OnEpicMap(true, run =>
 			{
-				try
-				{
-					global::BelroTo.Mod.BelroTo.EpicMode.Server.LoginPlayer(new BelroTo.Sdk.Internals.Network.Player(), "Tester", "pw123");
-					Assert.True(MasterServerFixture.Until(_engine, () => master.Log.Contains("GetPlayerByLogin")), master.Log);
-					Assert.DoesNotContain("pw123", master.Log);
-				}
-				finally
-				{
-					EpicControllers.ResourceSpawn.Stop();
-					Thread.Sleep(1100);
-				}
-			}
+				global::BelroTo.Mod.BelroTo.EpicMode.Server.LoginPlayer(new BelroTo.Sdk.Internals.Network.Player(), "Tester", "pw123");
+				Assert.True(MasterServerFixture.Until(_engine, () => master.Log.Contains("GetPlayerByLogin")), master.Log);
+				Assert.DoesNotContain("pw123", master.Log);
+			});
 		}
 
 		// The Epic client saves each prop grid as it closes; its bits end mid-byte (a 12-bit version first).
@@ -91,21 +74,13 @@ namespace BelroTo.Tests.Modes
 		[Fact]
 		public void ListenHostRunsItsFramesAsTheServer()
 		{
-			using (var run = new ModeRun(_engine, "epic", false, "epic"))
+			OnEpicMap(false, run =>
 			{
 				var epic = (global::BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Epic)global::BelroTo.Mod.BelroTo.Game;
-				try
-				{
-					Assert.True(epic.IsServer);
-					run.Frames(2);
-					Assert.True(EpicServerController.Self.IsLoaded);
-				}
-				finally
-				{
-					EpicControllers.ResourceSpawn.Stop();
-					Thread.Sleep(1100);
-				}
-			}
+				Assert.True(epic.IsServer);
+				run.Frames(2);
+				Assert.True(EpicServerController.Self.IsLoaded);
+			});
 		}
 
 		// A player's deconstruction of a prop 100 units away is refused: the prop stays, and so does the master server's.
@@ -113,31 +88,22 @@ namespace BelroTo.Tests.Modes
 		public void RefusedDeconstructionIsNotToldToTheMasterServer()
 		{
 			using (var master = new MasterServerFixture())
-			using (var run = new ModeRun(_engine, "epic", true, "epic"))
+			OnEpicMap(true, run =>
 			{
-				try
-				{
-					var player = new EpicPlayer();
-					player.ActiveCharacter = new EpicCharacter(player, "Far", new Transform(new Vector3(150, 50, 0)));
-					global::BelroTo.Mod.BelroTo.EpicMode.Server.ActivePlayersDictionary[Network.ServerPlayer] = player;
-					// a crate with a model (the map's types list none)
-					var crate = PropType.LootingContainer;
-					((System.Collections.IList)typeof(PropType).GetField("_models", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(crate))
-						.Add(new PropType.ModelWithWeight { Model = Assets.Get<Blueprint>("/mod/x-misc/spawn_point") });
-					var prop = crate.Grid.AddProp(crate, 0, new Transform(new Vector3(50, 50, 0)));
-					var message = EpicNetworkConstructing.DeconstructProp;
-					var element = message.GetType().GetField("_propId", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(message);
-					element.GetType().GetProperty("Value").SetValue(element, prop.GridTileId());
+				var player = new EpicPlayer();
+				player.ActiveCharacter = new EpicCharacter(player, "Far", new Transform(new Vector3(150, 50, 0)));
+				global::BelroTo.Mod.BelroTo.EpicMode.Server.ActivePlayersDictionary[Network.ServerPlayer] = player;
+				// a crate with a model (the map's types list none)
+				var crate = PropType.LootingContainer;
+				GiveModel(crate);
+				var prop = crate.Grid.AddProp(crate, 0, new Transform(new Vector3(50, 50, 0)));
+				var message = EpicNetworkConstructing.DeconstructProp;
+				var element = message.GetType().GetField("_propId", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(message);
+				element.GetType().GetProperty("Value").SetValue(element, prop.GridTileId());
 
-					message.OnMessageReceived(Network.ServerPlayer, NetmsgConnection.Server);
-					Assert.False(MasterServerFixture.Until(_engine, () => master.Log.Contains("DeconstructProp"), 2000));
-				}
-				finally
-				{
-					EpicControllers.ResourceSpawn.Stop();
-					Thread.Sleep(1100);
-				}
-			}
+				message.OnMessageReceived(Network.ServerPlayer, NetmsgConnection.Server);
+				Assert.False(MasterServerFixture.Until(_engine, () => master.Log.Contains("DeconstructProp"), 2000));
+			});
 		}
 
 		// A waypoint on a crate, mapped as SaveWaypoint posts it to the master server and back as a player's login reads it: it keeps its prop.
@@ -145,21 +111,13 @@ namespace BelroTo.Tests.Modes
 		public void SavedWaypointKeepsItsProp()
 		{
 			using (var master = new MasterServerFixture())
-			using (var run = new ModeRun(_engine, "epic", true, "epic"))
+			OnEpicMap(true, run =>
 			{
-				try
-				{
-					var waypoint = new EpicWaypoint { Id = 1, Name = "Crate", PropType = PropType.LootingContainer, PropId = new BelroTo.Common.GridTileIdDto() };
-					var read = WaypointMapper.Map(WaypointMapper.Map(waypoint));
-					Assert.True(read.HasProp);
-					Assert.Same(PropType.LootingContainer, read.PropType);
-				}
-				finally
-				{
-					EpicControllers.ResourceSpawn.Stop();
-					Thread.Sleep(1100);
-				}
-			}
+				var waypoint = new EpicWaypoint { Id = 1, Name = "Crate", PropType = PropType.LootingContainer, PropId = new BelroTo.Common.GridTileIdDto() };
+				var read = WaypointMapper.Map(WaypointMapper.Map(waypoint));
+				Assert.True(read.HasProp);
+				Assert.Same(PropType.LootingContainer, read.PropType);
+			});
 		}
 
 		// A bot's take order (ToContainer false) beside an item container: the hammer in it goes to the bot.
@@ -167,29 +125,35 @@ namespace BelroTo.Tests.Modes
 		public void TakeOrderTakesTheItemsFromTheContainer()
 		{
 			using (var master = new MasterServerFixture())
-			using (var run = new ModeRun(_engine, "epic", true, "epic"))
+			OnEpicMap(true, run =>
 			{
-				try
+				var chest = PropType.ItemContainer;
+				GiveModel(chest);
+				var prop = chest.Grid.AddProp(chest, 0, new Transform(new Vector3(50, 50, 0)));
+				var hammer = new EpicItem(EpicTypesClasses.TypeByName<EpicItemType>("ItemHammer")) { Id = 7 };
+				prop.Prop = new EpicContainerProp(prop, new List<EpicItem> { hammer }, new List<EpicResource>());
+				var player = new EpicPlayer { EnginePlayer = Network.ServerPlayer };
+				var bot = new EpicCharacter(player, "Bot", new Transform(new Vector3(52, 50, 0)));
+				bot.AiSettings.Orders.Add(new EpicContainerInteractionAiOrder
 				{
-					var chest = PropType.ItemContainer;
-					((System.Collections.IList)typeof(PropType).GetField("_models", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(chest))
-						.Add(new PropType.ModelWithWeight { Model = Assets.Get<Blueprint>("/mod/x-misc/spawn_point") });
-					var prop = chest.Grid.AddProp(chest, 0, new Transform(new Vector3(50, 50, 0)));
-					var hammer = new EpicItem(EpicTypesClasses.TypeByName<EpicItemType>("ItemHammer")) { Id = 7 };
-					prop.Prop = new EpicContainerProp(prop, new List<EpicItem> { hammer }, new List<EpicResource>());
-					var player = new EpicPlayer { EnginePlayer = Network.ServerPlayer };
-					var bot = new EpicCharacter(player, "Bot", new Transform(new Vector3(52, 50, 0)));
-					bot.AiSettings.Orders.Add(new EpicContainerInteractionAiOrder
-					{
-						ContainerWaypoint = new EpicWaypoint { PropId = prop.GridTileId() },
-						Items = new List<EpicItem> { hammer },
-						Resources = new List<EpicResource>(),
-						ToContainer = false,
-					});
+					ContainerWaypoint = new EpicWaypoint { PropId = prop.GridTileId() },
+					Items = new List<EpicItem> { hammer },
+					Resources = new List<EpicResource>(),
+					ToContainer = false,
+				});
 
-					bot.AiSettings.StartFromFirstOrder(bot);
-					Assert.Contains(hammer, bot.ContainedItems);
-				}
+				bot.AiSettings.StartFromFirstOrder(bot);
+				Assert.Contains(hammer, bot.ContainedItems);
+			});
+		}
+	
+
+		// The epic mode on its map; the resource spawner's thread ends after its current one-second pass.
+		void OnEpicMap(bool dedicated, System.Action<ModeRun> body)
+		{
+			using (var run = new ModeRun(_engine, "epic", dedicated, "epic"))
+			{
+				try { body(run); }
 				finally
 				{
 					EpicControllers.ResourceSpawn.Stop();
@@ -197,5 +161,10 @@ namespace BelroTo.Tests.Modes
 				}
 			}
 		}
+
+		// A model for a prop type that the map's types list none for.
+		static void GiveModel(PropType type) =>
+			((System.Collections.IList)typeof(PropType).GetField("_models", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(type))
+				.Add(new PropType.ModelWithWeight { Model = Assets.Get<Blueprint>("/mod/x-misc/spawn_point") });
 	}
 }

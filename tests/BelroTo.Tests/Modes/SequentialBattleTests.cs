@@ -28,93 +28,65 @@ namespace BelroTo.Tests.Modes
 		[Fact]
 		public void DedicatedServerStartsTheBattleAtItsStartTimeAndEndsItInADrawAtItsEnd()
 		{
-			var init = BattlegroundsServerController.ServerInitParams;
-			BattlegroundsServerController.ServerInitParams = null;
-			try
+			Hosted(run =>
 			{
-				using (var run = new ModeRun(_engine, "sequentialbattle", true))
-				{
-					// The server registers with the master server, which answers what it is to host.
-					_engine.Console("addtoserverlist modesb type:SequentialBattle map:sequentialbattle");
-					Assert.True(MasterServerFixture.Until(_engine, () => BattlegroundsServerController.ServerInitParams != null));
-					run.Host("sequentialbattle", "base_attackers", "area_0", "area_1", "base_defenders");
-					var battle = global::BelroTo.Mod.BelroTo.SequentialBattle;
-					Assert.NotNull(battle.Server);
-					// The map's area_N flags became the capturable points A, B.
-					Assert.Equal(new[] { "A", "B" }, battle.CapturablePointsManager.SequentialBattlePoints.Select(p => p.Name));
-					// The battle waits TimeForBattleToStart (sequentialBattleNewConfig.json: 30 s).
-					Assert.Equal(SequentialBattleStatus.NotStarted, battle.State.BattleStatus);
-					Assert.InRange(battle.State.BattleStarts - World.Time, 28, 30);
-					run.Frames(2);
-					Assert.Equal(SequentialBattleStatus.NotStarted, battle.State.BattleStatus);
+				var battle = global::BelroTo.Mod.BelroTo.SequentialBattle;
+				Assert.NotNull(battle.Server);
+				// The map's area_N flags became the capturable points A, B.
+				Assert.Equal(new[] { "A", "B" }, battle.CapturablePointsManager.SequentialBattlePoints.Select(p => p.Name));
+				// The battle waits TimeForBattleToStart (sequentialBattleNewConfig.json: 30 s).
+				Assert.Equal(SequentialBattleStatus.NotStarted, battle.State.BattleStatus);
+				Assert.InRange(battle.State.BattleStarts - World.Time, 28, 30);
+				run.Frames(2);
+				Assert.Equal(SequentialBattleStatus.NotStarted, battle.State.BattleStatus);
 
-					battle.State.BattleStarts = (long)World.Time - 1;
-					run.Frames(1);
-					Assert.Equal(SequentialBattleStatus.Started, battle.State.BattleStatus);
+				battle.State.BattleStarts = (long)World.Time - 1;
+				run.Frames(1);
+				Assert.Equal(SequentialBattleStatus.Started, battle.State.BattleStatus);
 
-					// At the end of its time the battle is a draw: finished with no winner.
-					battle.State.BattleEnds = (long)World.Time - 1;
-					run.Frames(1);
-					Assert.Equal(SequentialBattleStatus.Finished, battle.State.BattleStatus);
-					Assert.Null(battle.State.WinnerTeam);
-				}
-			}
-			finally { BattlegroundsServerController.ServerInitParams = init; }
+				// At the end of its time the battle is a draw: finished with no winner.
+				battle.State.BattleEnds = (long)World.Time - 1;
+				run.Frames(1);
+				Assert.Equal(SequentialBattleStatus.Finished, battle.State.BattleStatus);
+				Assert.Null(battle.State.WinnerTeam);
+			}, "base_attackers", "area_0", "area_1", "base_defenders");
 		}
 
 		[Fact]
 		public void OutsideARaidTheBasesStandOnTheBasePropsNotOnTheRaidBaseProps()
 		{
-			var init = BattlegroundsServerController.ServerInitParams;
-			BattlegroundsServerController.ServerInitParams = null;
-			try
+			// A map that also serves raids: its raid bases stand before the plain bases.
+			Hosted(run =>
 			{
-				using (var run = new ModeRun(_engine, "sequentialbattle", true))
-				{
-					// A map that also serves raids: its raid bases stand before the plain bases.
-					_engine.Console("addtoserverlist modesb type:SequentialBattle map:sequentialbattle");
-					Assert.True(MasterServerFixture.Until(_engine, () => BattlegroundsServerController.ServerInitParams != null));
-					run.Host("sequentialbattle", "raidbase_attackers", "base_attackers", "area_0", "area_1", "raidbase_defenders", "base_defenders");
-					Assert.False(SequentialControllers.SequentialBattle.IsRaidMode);
+				Assert.False(SequentialControllers.SequentialBattle.IsRaidMode);
 
-					// Each team's main spawnpoint stands on its plain base prop (the Nth prop 20 * N along).
-					Assert.Equal(Prop("base_attackers"), SequentialControllers.Spawnpoints.GetTeamMainSpawpoint(1).Position.Translation);
-					Assert.Equal(Prop("base_defenders"), SequentialControllers.Spawnpoints.GetTeamMainSpawpoint(2).Position.Translation);
-				}
-			}
-			finally { BattlegroundsServerController.ServerInitParams = init; }
+				// Each team's main spawnpoint stands on its plain base prop (the Nth prop 20 * N along).
+				Assert.Equal(Prop("base_attackers"), SequentialControllers.Spawnpoints.GetTeamMainSpawpoint(1).Position.Translation);
+				Assert.Equal(Prop("base_defenders"), SequentialControllers.Spawnpoints.GetTeamMainSpawpoint(2).Position.Translation);
+			}, "raidbase_attackers", "base_attackers", "area_0", "area_1", "raidbase_defenders", "base_defenders");
 		}
 
 		[Fact]
 		public void AnOwnerInsideBeforeTheFirstAttackerLeavesTheCaptureReportedForTheAttackers()
 		{
-			var init = BattlegroundsServerController.ServerInitParams;
-			BattlegroundsServerController.ServerInitParams = null;
-			try
+			Hosted(run =>
 			{
-				using (var run = new ModeRun(_engine, "sequentialbattle", true))
-				{
-					_engine.Console("addtoserverlist modesb type:SequentialBattle map:sequentialbattle");
-					Assert.True(MasterServerFixture.Until(_engine, () => BattlegroundsServerController.ServerInitParams != null));
-					run.Host("sequentialbattle", "base_attackers", "area_0", "area_1", "base_defenders");
-					var battle = global::BelroTo.Mod.BelroTo.SequentialBattle;
-					// A point the defenders hold, in the battle's point manager, which updates it once a second
-					// (of the world's time, the clock's).
-					var owner = Fighter(battle.GetTeam(2), new Vector3(0, -200, 0));
-					var point = new CapturablePoint { Position = owner.Position.Translation, Radius = 10, PointsRequired = 60, Team = battle.GetTeam(2) };
-					int capturingTeam = 0;
-					point.CapturingStart += (sender, team) => capturingTeam = team;
-					battle.CapturablePointsManager.AddPoint(point);
-					Assert.True(MasterServerFixture.Until(_engine, () => point.PlayersInArea.Count == 1));
+				var battle = global::BelroTo.Mod.BelroTo.SequentialBattle;
+				// A point the defenders hold, in the battle's point manager, which updates it once a second
+				// (of the world's time, the clock's).
+				var owner = Fighter(battle.GetTeam(2), new Vector3(0, -200, 0));
+				var point = new CapturablePoint { Position = owner.Position.Translation, Radius = 10, PointsRequired = 60, Team = battle.GetTeam(2) };
+				int capturingTeam = 0;
+				point.CapturingStart += (sender, team) => capturingTeam = team;
+				battle.CapturablePointsManager.AddPoint(point);
+				Assert.True(MasterServerFixture.Until(_engine, () => point.PlayersInArea.Count == 1));
 
-					// An attacker steps in beside the owner already there.
-					Fighter(battle.GetTeam(1), new Vector3(1, -200, 0));
-					Assert.True(MasterServerFixture.Until(_engine, () => point.CapturingInProcess));
+				// An attacker steps in beside the owner already there.
+				Fighter(battle.GetTeam(1), new Vector3(1, -200, 0));
+				Assert.True(MasterServerFixture.Until(_engine, () => point.CapturingInProcess));
 
-					Assert.Equal(1, capturingTeam);
-				}
-			}
-			finally { BattlegroundsServerController.ServerInitParams = init; }
+				Assert.Equal(1, capturingTeam);
+			}, "base_attackers", "area_0", "area_1", "base_defenders");
 		}
 
 		[Fact]
@@ -163,6 +135,24 @@ namespace BelroTo.Tests.Modes
 					QuestSideLog.I = questLog;
 				}
 			}
+		}
+
+		void Hosted(System.Action<ModeRun> body, params string[] props)
+		{
+			var init = BattlegroundsServerController.ServerInitParams;
+			BattlegroundsServerController.ServerInitParams = null;
+			try
+			{
+				using (var run = new ModeRun(_engine, "sequentialbattle", true))
+				{
+					// The server registers with the master server, which answers what it is to host.
+					_engine.Console("addtoserverlist modesb type:SequentialBattle map:sequentialbattle");
+					Assert.True(MasterServerFixture.Until(_engine, () => BattlegroundsServerController.ServerInitParams != null));
+					run.Host("sequentialbattle", props);
+					body(run);
+				}
+			}
+			finally { BattlegroundsServerController.ServerInitParams = init; }
 		}
 
 		static void Set(AbstractNetmsgAction message, string element, object value)
