@@ -597,7 +597,7 @@ namespace BelroTo.Sdk.Gui
                     pagesChildren[0].Selected = true;
                     pagesChildren[0].Visible = true;
                     currentPageIndex = 0;
-                    ActiveTabIndex = 0;
+                    ActiveTabPage = pagesChildren[0];
                     _strip.Children.Clear();
                 }
 

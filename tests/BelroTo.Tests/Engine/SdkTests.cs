@@ -42,5 +42,20 @@ namespace BelroTo.Tests
 
 			Assert.Equal((2f, 3f, 0f), (moved.X, moved.Y, moved.Z));
 		}
+
+		// Tabs on the left, disabled tabs hidden: the shown first page disabled shows the next page, the first with a tab.
+		[Fact]
+		public void DisablingTheShownFirstPageOfLeftTabsShowsTheNextPage()
+		{
+			var tabs = new TabControl { TabAlignment = TabAlignment.Left };
+			var pages = new[] { new Panel { Text = "One" }, new Panel { Text = "Two" }, new Panel { Text = "Three" } };
+			tabs.Children.Add(pages);
+
+			pages[0].Enabled = false;
+
+			Assert.Same(pages[1], tabs.ActiveTabPage);
+			Assert.False(pages[0].Visible);
+		}
+
 	}
 }
