@@ -249,8 +249,8 @@ namespace BelroTo.Sdk.Gui
         {
             e.Affected.Dock = DockStyle.Fill;
             // The count includes the new page when it qualifies, so only the first page that can
-            // have a tab starts shown and later pages start hidden.
-            e.Affected.Visible = _pages.Children.Where(f => ShowDisabledTab || f.Enabled).Count() == 1;
+            // have a tab starts shown; later pages, and one that can have no tab, start hidden.
+            e.Affected.Visible = (ShowDisabledTab || e.Affected.Enabled) && _pages.Children.Where(f => ShowDisabledTab || f.Enabled).Count() == 1;
 
             e.Affected.VisibleChanged += PageVisibleChanged;
             e.Affected.EnabledChanged += PageEnabledChanged;

@@ -57,5 +57,20 @@ namespace BelroTo.Tests
 			Assert.False(pages[0].Visible);
 		}
 
+		// Disabled tabs hidden: a disabled page added beside the one enabled page starts hidden and changes no tab.
+		[Fact]
+		public void AddingADisabledPageBesideTheOnlyEnabledPageKeepsItShown()
+		{
+			var tabs = new TabControl();
+			var shown = new Panel { Text = "One" };
+			tabs.Children.Add(shown);
+			var changes = 0;
+			tabs.ActiveTabChanged += sender => changes++;
+
+			tabs.Children.Add(new Panel { Text = "Two", Enabled = false });
+
+			Assert.Same(shown, tabs.ActiveTabPage);
+			Assert.Equal(0, changes);
+		}
 	}
 }
