@@ -274,7 +274,7 @@ namespace BelroTo.Sdk.Gui {
 				}
 
 				bounds.X = endX - bounds.Width - child.Margin.Right;
-				bounds.Y = offsetY - child.Size.Height - child.Margin.Top;
+				bounds.Y = offsetY - bounds.Height - child.Margin.Top;
 
 				child.SetBounds(bounds);
 

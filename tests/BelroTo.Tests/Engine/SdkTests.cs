@@ -17,6 +17,17 @@ namespace BelroTo.Tests
 			_engine = engine;
 		}
 
+		// A right-to-left row whose height transform halves the child: the child stands at the top.
+		[Fact]
+		public void RightToLeftWithAHeightTransformPlacesTheChildAtTheTop()
+		{
+			var panel = new FlowLayoutPanel { FlowDirection = FlowDirection.RightToLeft, HeightTransform = DimensionTransform.Half, Size = new Size(200, 100) };
+			var child = new Panel { Size = new Size(50, 80) };
+			panel.Children.Add(child);
+
+			Assert.Equal((50f, 0f), (child.Height, child.Y));
+		}
+
 		// Tabs sized to their text (the default appearance's item width is 0); the shown page removed.
 		[Fact]
 		public void RemovingTheShownPageShowsTheFirstWithOneTabForEachPage()
