@@ -3,11 +3,14 @@ using BelroTo.Mod.Battlegrounds.Gamemodes.Epic;
 using BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Ai.Orders;
 using BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Controllers;
 using BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Entities;
+using BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Entities.Containers;
 using BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Entities.Props;
 using BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Grid;
 using BelroTo.Mod.Battlegrounds.Gamemodes.Epic.NetworkInteraction;
 using BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Server;
 using BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Types;
+using BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Types.Actions;
+using BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Types.InputEntries;
 using BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Types.SettingUp;
 using BelroTo.Sdk.Internals;
 using BelroTo.Sdk.Internals.Network;
@@ -146,6 +149,35 @@ namespace BelroTo.Tests.Modes
 				Assert.Contains(hammer, bot.ContainedItems);
 			});
 		}
+
+		// A bot's construction order on the site of a two-stage building that waits for its second stage's logs, none on
+		// the bot and no container to fetch them from: the bot goes on past its order (its last, so it stops).
+		[Fact]
+		public void ConstructionOrderWithoutResourcesOrContainerGoesOn()
+		{
+			using (var master = new MasterServerFixture())
+			OnEpicMap(true, run =>
+			{
+				var site = PropType.ConstructionSite;
+				GiveModel(site);
+				var prop = site.Grid.AddProp(site, 0, new Transform(new Vector3(50, 50, 0)));
+				var logs = new ResourceInputEntry { Type = EpicTypesClasses.TypeByName<EpicResourceType>("ResourceLog"), Quantity = 5 };
+				var stage = new BuildingActionStage { Resources = new List<ResourceInputEntry> { logs }, Tools = new List<ItemInputEntry>() };
+				prop.Prop = new ConstructionSiteProp
+				{
+					PropObject = prop,
+					Stage = 1,
+					Container = new EpicConstructionPropContainer(new List<EpicResource>()),
+					BuildingAction = new BuildingAction { Stages = new List<BuildingActionStage> { stage, stage } },
+				};
+				var bot = new EpicCharacter(new EpicPlayer { EnginePlayer = Network.ServerPlayer }, "Bot", new Transform(new Vector3(52, 50, 0)));
+				bot.AiSettings.Orders.Add(new EpicConstructionSiteUpdateAiOrder { ConstructionWaypoint = new EpicWaypoint { PropId = prop.GridTileId() } });
+
+				bot.AiSettings.StartFromFirstOrder(bot);
+				Assert.Equal(-1, bot.AiSettings.CurrentOrderIndex);
+			});
+		}
+
 	
 
 		// The epic mode on its map; the resource spawner's thread ends after its current one-second pass.

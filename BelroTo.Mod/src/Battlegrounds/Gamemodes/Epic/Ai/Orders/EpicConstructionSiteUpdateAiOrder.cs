@@ -84,7 +84,7 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Ai.Orders
                     return;
                 }
 
-                var nextStage = _constructionSite.BuildingAction.Stages[_constructionSite.Stage + 1];
+                var nextStage = _constructionSite.BuildingAction.Stages[_constructionSite.Stage];
                 var resourcesRequired = nextStage.Resources;
                 _requiredTools = nextStage.Tools;
                 Converters.GetResourcesForConstruction(resourcesRequired, _constructionSite.Container.Resources.ToList(), character.ContainedResources.ToList(), out var isEnough, out _insufficientResources);
@@ -94,6 +94,11 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Ai.Orders
             if (!ResourcesIsEnough && !_isFinished && ContainerWaypoint != null)
             {
                 GetToContainer(character);
+            }
+            else if (!ResourcesIsEnough && ContainerWaypoint == null)
+            {
+                character.AiSettings.ExecuteNextOrder(character);
+                return;
             }
 
             if (character.CurrentAiTask != null && character.CurrentAiTask.Type == EpicAiTaskType.MoveToPoint &&
