@@ -103,18 +103,18 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Construction.WallTool
 
         public void NetmsgPut(Message message)
         {
-            // Counts and ids are sent in 8 bits, so they need to fit that width. Gate and
-            // ownership fields are not sent.
+            // Counts are sent in 8 bits, so they need to fit that width; ids, which only ever go
+            // up, are sent whole. Gate and ownership fields are not sent.
             message.PutInt(Corners.Count, 8);
             foreach (var pair in Corners)
             {
-                message.PutInt(pair.Key, 8);
+                message.PutInt(pair.Key);
                 VectorElement.MessagePut(message, pair.Value);
             }
             message.PutInt(Segments.Count, 8);
             foreach (var pair in Segments)
             {
-                message.PutInt(pair.Key, 8);
+                message.PutInt(pair.Key);
                 SegmentElement.MessagePut(message, pair.Value);
             }
         }
@@ -129,7 +129,7 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Construction.WallTool
             Corners = new Dictionary<int, Vector3>();
             for (int i = 0; i < cornerCount; i++)
             {
-                var id = message.TakeInt(8);
+                var id = message.TakeInt();
                 VectorElement.MessageGet(message, sender);
                 // The value is read from the shared element straight after MessageGet.
                 Corners.Add(id, VectorElement.Value);
@@ -139,7 +139,7 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Construction.WallTool
             Segments = new Dictionary<int, WallSegment>();
             for (int i = 0; i < segmentCount; i++)
             {
-                var id = message.TakeInt(8);
+                var id = message.TakeInt();
                 SegmentElement.MessageGet(message, sender);
                 Segments.Add(id, SegmentElement.Value);
             }

@@ -5,7 +5,7 @@ using BelroTo.Sdk.Internals.Network;
 namespace BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Construction.WallTool
 {
     /// <summary>
-    /// One wall between two corner ids. It is serialized as two 8-bit ids followed by the prop
+    /// One wall between two corner ids. It is serialized as the two ids followed by the prop
     /// list.
     /// </summary>
     class WallSegment : INetmsgTransmissionType
@@ -33,16 +33,16 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Construction.WallTool
 
         public void NetmsgPut(Message message)
         {
-            // Corner ids are written in 8 bits, so ids must fit that width to arrive unchanged.
-            message.PutInt(CornerA, 8);
-            message.PutInt(CornerB, 8);
+            // Corner ids are written whole, as the draft's ids only ever go up.
+            message.PutInt(CornerA);
+            message.PutInt(CornerB);
             PropsElement.MessagePut(message, Props);
         }
 
         public void FromNetmsg(Message message, Player sender)
         {
-            CornerA = message.TakeInt(8);
-            CornerB = message.TakeInt(8);
+            CornerA = message.TakeInt();
+            CornerB = message.TakeInt();
             PropsElement.MessageGet(message, sender);
             // The list is taken from the shared element right after the read, before another
             // message replaces it.
