@@ -178,6 +178,23 @@ namespace BelroTo.Tests.Modes
 			});
 		}
 
+		// A character's drop of a hammer it holds: the master server is told of the prop now holding it, under the character.
+		[Fact]
+		public void DroppedItemIsPostedToTheMasterServer()
+		{
+			using (var master = new MasterServerFixture())
+			OnEpicMap(true, run =>
+			{
+				GiveModel(PropType.ItemContainer);
+				var character = new EpicCharacter(new EpicPlayer { EnginePlayer = Network.ServerPlayer }, "Dropper", new Transform(new Vector3(50, 50, 0))) { Id = 5 };
+				var hammer = new EpicItem(EpicTypesClasses.TypeByName<EpicItemType>("ItemHammer")) { Id = 7 };
+				character.AddItem(hammer);
+
+				EpicControllers.InventoryManagement.DropItem(character, hammer);
+				Assert.True(MasterServerFixture.Until(_engine, () => master.Log.Contains("CreateLootingContainer/5")), master.Log);
+			});
+		}
+
 	
 
 		// The epic mode on its map; the resource spawner's thread ends after its current one-second pass.

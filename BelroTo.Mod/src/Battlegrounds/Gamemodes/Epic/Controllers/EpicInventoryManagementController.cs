@@ -45,6 +45,7 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Controllers {
       var prop =PropGrid.ByType(PropGridType.SmallProps).AddProp(type, 0, character.Position);
       prop.Prop = new ItemProp() { PropObject = prop, Item = item };
       prop.UpdateProp(true);
+      My.Gamemode.MasterServer.SerializeAndPost($"api/Containers/CreateLootingContainer/{character.Id}", prop.Map());
     }
 
     public void DropResource(EpicCharacter character) {
