@@ -15,6 +15,7 @@ namespace MasterServer
 	static class GameServers
 	{
 		static long _itemIds, _propIds;
+		static readonly List<YieldDto> _yields = new List<YieldDto>();
 
 		public static void Register()
 		{
@@ -29,7 +30,7 @@ namespace MasterServer
 			On("GET", "api/BattlegroundsServers/Heartbeat", r => new List<EventDto>(), false);
 
 			// the Epic mode's world server: one tile of an empty world (no players, settlements, props or walls
-			// stored here), its token in the header, and blocks of a thousand new item and prop ids
+			// stored here; the yields it posted), its token in the header, and blocks of a thousand new item and prop ids
 			On("GET", "api/GameServerInit/InitServer", r => new Resp
 			{
 				Text = Newtonsoft.Json.JsonConvert.SerializeObject(new EpicServerInitResultDto { TileId = 1, Servers = new Dictionary<int, string>() }),
@@ -38,7 +39,8 @@ namespace MasterServer
 			// each call hands out the next block of a thousand ids (the first id of the block)
 			On("GET", "api/Item/GetThousandsIdsQuota", r => Text(Convert.ToString(_itemIds += 1000)), false);
 			On("GET", "api/PropObject/GetIdsQuota", r => Text(Convert.ToString(_propIds += 1000)), false);
-			On("GET", "api/yield/GetYieldsForServer", r => new List<object>(), false);
+			On("GET", "api/yield/GetYieldsForServer", r => _yields, false);
+			On("POST", "api/yield/CreateYield", r => { _yields.Add(r.BodyAs<YieldDto>()); return Text(""); }, false);
 			On("GET", "api/Settlement/GetForServer", r => new List<object>(), false);
 			On("GET", "api/Players/GetForServer", r => new List<object>(), false);
 			On("GET", "api/propobject/GetPropsForTile/{id}", r => new List<object>(), false);

@@ -195,6 +195,36 @@ namespace BelroTo.Tests.Modes
 			});
 		}
 
+		// The world server's load, with a yield the master server holds (posted as SpawnYield posts it): the yield lies
+		// on its tile, where harvesting looks for yields.
+		[Fact]
+		public void LoadedYieldIsOnItsTile()
+		{
+			using (var master = new MasterServerFixture())
+			OnEpicMap(true, run =>
+			{
+				EpicTypesClasses.Self.Yields.Add(new YieldType { Id = 90, MachineName = "YieldBerries" });
+				var position = new Vector3(50, 50, 0);
+				Online.StandIn.Me(master).Post("api/yield/CreateYield", new BelroTo.Common.YieldDto { Id = 42, TypeId = 90, Position = position.Map() });
+
+				EpicServerController.Self.WorldController.InitialLoad(700);
+				Assert.Contains(YieldGrid.GetYieldsInRadius(position, 10, y => true), y => y.Id == 42);
+			});
+		}
+
+		// A yield spawned on the world server lies on its tile at once, not only after the next load.
+		[Fact]
+		public void SpawnedYieldIsOnItsTile()
+		{
+			using (var master = new MasterServerFixture())
+			OnEpicMap(true, run =>
+			{
+				var position = new Vector3(50, 50, 0);
+				EpicServerController.Self.YieldIds.AddRange(new long[] { 42, 142 });
+				EpicServerController.Self.WorldController.SpawnYield(new YieldType { Id = 90 }, 7, position);
+				Assert.Contains(YieldGrid.GetYieldsInRadius(position, 10, y => true), y => y.Id == 42);
+			});
+		}
 	
 
 		// The epic mode on its map; the resource spawner's thread ends after its current one-second pass.

@@ -87,9 +87,8 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Server
             foreach (var yieldDto in yieldDtos)
             {
                 var transform = GridHelper.YieldGrid.GetEpicTransform(yieldDto.Position.Map());
-                // The tile lookup result is discarded. The yield built below is not stored here
-                // either.
-                transform.GetTile<YieldGridTile>();
+                // The yield built below is kept on the yield grid's tile its position falls in.
+                var tile = GridHelper.YieldGrid.GetTile(transform.GlobalOrigin);
 
                 var yield = new EpicYield
                 {
@@ -98,6 +97,7 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Server
                     Position = transform,
                     Type = EpicTypesClasses.TypeById<YieldType>(yieldDto.TypeId)
                 };
+                tile.Yields.Add(yield);
             }
 
             Game.Message($"Yields created: {yieldDtos.Count}");
@@ -233,6 +233,7 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Server
                 Type = type,
                 Quality = quality
             };
+            grid.GetTile(position).Yields.Add(yield);
 
             var yieldDto = new YieldDto
             {
@@ -244,8 +245,7 @@ namespace BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Server
             };
 
             // masterSync makes the yield creation a blocking post; otherwise it is serialized and
-            // posted without waiting. In both cases the yield object built above is not kept
-            // locally.
+            // posted without waiting.
             if (masterSync)
             {
                 My.MasterServer.PostSync("api/yield/CreateYield", JsonConvert.SerializeObject(yieldDto));
