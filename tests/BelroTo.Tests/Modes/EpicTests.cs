@@ -3,11 +3,14 @@ using BelroTo.Mod.Battlegrounds.Gamemodes.Epic;
 using BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Ai.Orders;
 using BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Controllers;
 using BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Entities;
+using BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Entities.Containers;
 using BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Entities.Props;
 using BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Grid;
 using BelroTo.Mod.Battlegrounds.Gamemodes.Epic.NetworkInteraction;
 using BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Server;
 using BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Types;
+using BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Types.Actions;
+using BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Types.InputEntries;
 using BelroTo.Mod.Battlegrounds.Gamemodes.Epic.Types.SettingUp;
 using BelroTo.Sdk.Internals;
 using BelroTo.Sdk.Internals.Network;
@@ -144,6 +147,82 @@ namespace BelroTo.Tests.Modes
 
 				bot.AiSettings.StartFromFirstOrder(bot);
 				Assert.Contains(hammer, bot.ContainedItems);
+			});
+		}
+
+		// A bot's construction order on the site of a two-stage building that waits for its second stage's logs, none on
+		// the bot and no container to fetch them from: the bot goes on past its order (its last, so it stops).
+		[Fact]
+		public void ConstructionOrderWithoutResourcesOrContainerGoesOn()
+		{
+			using (var master = new MasterServerFixture())
+			OnEpicMap(true, run =>
+			{
+				var site = PropType.ConstructionSite;
+				GiveModel(site);
+				var prop = site.Grid.AddProp(site, 0, new Transform(new Vector3(50, 50, 0)));
+				var logs = new ResourceInputEntry { Type = EpicTypesClasses.TypeByName<EpicResourceType>("ResourceLog"), Quantity = 5 };
+				var stage = new BuildingActionStage { Resources = new List<ResourceInputEntry> { logs }, Tools = new List<ItemInputEntry>() };
+				prop.Prop = new ConstructionSiteProp
+				{
+					PropObject = prop,
+					Stage = 1,
+					Container = new EpicConstructionPropContainer(new List<EpicResource>()),
+					BuildingAction = new BuildingAction { Stages = new List<BuildingActionStage> { stage, stage } },
+				};
+				var bot = new EpicCharacter(new EpicPlayer { EnginePlayer = Network.ServerPlayer }, "Bot", new Transform(new Vector3(52, 50, 0)));
+				bot.AiSettings.Orders.Add(new EpicConstructionSiteUpdateAiOrder { ConstructionWaypoint = new EpicWaypoint { PropId = prop.GridTileId() } });
+
+				bot.AiSettings.StartFromFirstOrder(bot);
+				Assert.Equal(-1, bot.AiSettings.CurrentOrderIndex);
+			});
+		}
+
+		// A character's drop of a hammer it holds: the master server is told of the prop now holding it, under the character.
+		[Fact]
+		public void DroppedItemIsPostedToTheMasterServer()
+		{
+			using (var master = new MasterServerFixture())
+			OnEpicMap(true, run =>
+			{
+				GiveModel(PropType.ItemContainer);
+				var character = new EpicCharacter(new EpicPlayer { EnginePlayer = Network.ServerPlayer }, "Dropper", new Transform(new Vector3(50, 50, 0))) { Id = 5 };
+				var hammer = new EpicItem(EpicTypesClasses.TypeByName<EpicItemType>("ItemHammer")) { Id = 7 };
+				character.AddItem(hammer);
+
+				EpicControllers.InventoryManagement.DropItem(character, hammer);
+				Assert.True(MasterServerFixture.Until(_engine, () => master.Log.Contains("CreateLootingContainer/5")), master.Log);
+			});
+		}
+
+		// The world server's load, with a yield the master server holds (posted as SpawnYield posts it): the yield lies
+		// on its tile, where harvesting looks for yields.
+		[Fact]
+		public void LoadedYieldIsOnItsTile()
+		{
+			using (var master = new MasterServerFixture())
+			OnEpicMap(true, run =>
+			{
+				EpicTypesClasses.Self.Yields.Add(new YieldType { Id = 90, MachineName = "YieldBerries" });
+				var position = new Vector3(50, 50, 0);
+				Online.StandIn.Me(master).Post("api/yield/CreateYield", new BelroTo.Common.YieldDto { Id = 42, TypeId = 90, Position = position.Map() });
+
+				EpicServerController.Self.WorldController.InitialLoad(700);
+				Assert.Contains(YieldGrid.GetYieldsInRadius(position, 10, y => true), y => y.Id == 42);
+			});
+		}
+
+		// A yield spawned on the world server lies on its tile at once, not only after the next load.
+		[Fact]
+		public void SpawnedYieldIsOnItsTile()
+		{
+			using (var master = new MasterServerFixture())
+			OnEpicMap(true, run =>
+			{
+				var position = new Vector3(50, 50, 0);
+				EpicServerController.Self.YieldIds.AddRange(new long[] { 42, 142 });
+				EpicServerController.Self.WorldController.SpawnYield(new YieldType { Id = 90 }, 7, position);
+				Assert.Contains(YieldGrid.GetYieldsInRadius(position, 10, y => true), y => y.Id == 42);
 			});
 		}
 	
