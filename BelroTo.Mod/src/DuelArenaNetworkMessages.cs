@@ -42,11 +42,12 @@ namespace BelroTo.Mod
             public override string Name => "PlayerRequestJoinDuelArena";
 
             /// <summary>
-            /// Messages from the local connection are ignored, so only client requests take effect.
+            /// Messages from the local connection are ignored, so only client requests take effect,
+            /// and so is a request from a player already in the arena.
             /// </summary>
             public override void OnMessageReceived(Sdk.Internals.Network.Player sender, NetmsgConnection connection)
             {
-                if (connection != NetmsgConnection.Local)
+                if (connection != NetmsgConnection.Local && !BelroTo.Duel.DuelArenaServerController.PlayersInMode.Contains(sender))
                 {
                     if (BelroTo.Duel.DuelArenaServerController.SpaceForNewPlayer())
                     {

@@ -154,6 +154,27 @@ namespace BelroTo.Tests.Modes
 		}
 
 		[Fact]
+		public void DuelArenaTakesAPlayerWhoAsksTwiceOnce()
+		{
+			// Init's sound step (the sound rules: a death plays one), unless an earlier test made it.
+			Start.ClientModesTests.ClientSound();
+			var duel = Host<DuelGamemode>("duel", ServerType.Duel, 4);
+			// A player's fighter in the duels (the engine's own player).
+			var data = new DuelPlayerData(Network.MyPlayer);
+			Network.MyPlayer.UserData = data;
+			var fighter = HumanAgentData.Spawn(new Transform(Vector3.Zero));
+			fighter.Get<HumanAgentData>().PlayerData = data;
+			fighter.Player = Network.MyPlayer;
+
+			// Its join request (Interact at the arena's entrance), sent again before the server's answer came.
+			DuelArenaNetworkMessages.PlayerRequestJoinArena.OnMessageReceived(Network.MyPlayer, NetmsgConnection.Server);
+			DuelArenaNetworkMessages.PlayerRequestJoinArena.OnMessageReceived(Network.MyPlayer, NetmsgConnection.Server);
+
+			Assert.Equal(new[] { Network.MyPlayer }, duel.DuelArenaServerController.PlayersInMode);
+			Assert.Equal(DuelPlayerData.MiniGameType.Arena, data.CurrentMiniGame);
+		}
+
+		[Fact]
 		public void DuelWavesWaitForAPlayerAndSendAWavesBotsOneByOne()
 		{
 			var duel = Host<DuelGamemode>("duel", ServerType.Duel, 1);
