@@ -652,8 +652,9 @@ namespace BelroTo.Mod
 
 		/// <summary>
 		/// Moves the actor to the sample at time*10 and plays the events of every sample passed
-		/// since the last call. The last three Path entries are excluded from the index range, so
-		/// Path must hold at least four entries or the modulo fails.
+		/// since the last call. On a looping trail the last three Path entries are excluded from the
+		/// index range, so its Path must hold at least four entries or the modulo fails; any other
+		/// trail runs to its end, where the last point's stand animation plays.
 		/// </summary>
 		public void SetPosition(float time, float frameTime = 0f)
 		{
@@ -682,7 +683,7 @@ namespace BelroTo.Mod
 			}
 
 			time *= 10;
-			time %= (Path.Count - 3);
+			time %= (Loop ? Path.Count - 3 : Path.Count);
 
 			var newIndex = (int) time;
 			// A backward jump in time only replays from the start on looping trails. Otherwise the
@@ -758,7 +759,7 @@ namespace BelroTo.Mod
 			}
 
 			var currentTransform = Path[newIndex].Item1;
-			var nextTransform = Path[(newIndex + 1) > (Path.Count - 3) ? 0 : (newIndex + 1)].Item1;
+			var nextTransform = Path[(newIndex + 1) > (Path.Count - 2) ? 0 : (newIndex + 1)].Item1;
 
 			if (GeomHelper.GetDistance(currentTransform.Translation, nextTransform.Translation) > 50)
 			{
