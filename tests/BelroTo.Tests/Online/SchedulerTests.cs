@@ -98,6 +98,35 @@ namespace BelroTo.Tests.Online
 			Assert.True(MasterServerFixture.Until(_engine, () => list.Items.Count == 2));
 			Assert.Equal(new[] { "Booker", "Second" }, list.Items.Cast<string>());
 		}
+		[Fact]
+		public void TheTeamsOfABattleOpenedAgainShowItsMessageOverAnEditNotSaved()
+		{
+			var booker = StandIn.Player(_master, "Booker");
+			var id = Book(booker);
+			booker.Post("api/Battlegrounds/BattleScheduler/UpdateSignUpMessage?eventID=" + id + "&team=1", "Bring shields");
+			var teams = StandIn.Field<BattleSchedulerTeamListController>(_scheduler, "teamListController");
+			var box = StandIn.Field<TextBox>(StandIn.Field<object>(teams, "view"), "AttackerMessageBox");
+			// A battle of set teams whose attackers this player leads (what the backend answers their admin; the
+			// stand-in has no team admins): its players open the team list.
+			void OpenTeams()
+			{
+				OpenOn(id);
+				Shown(id).IsPredeterminedTeams = true;
+				Shown(id).QueryingPlayerTeam1Status = ScheduledEventPlayerTeamStatus.ADMIN;
+				StandIn.Click(Row(id, "Players"));
+				Assert.True(MasterServerFixture.Until(_engine, () => teams.IsVisible()));
+			}
+			OpenTeams();
+			Assert.Equal("Bring shields", box.Text);
+
+			// An edit, not saved, and the scheduler closed; opened again at once (the team list from its cache).
+			box.Text = "Bring bows";
+			_scheduler.Close();
+			OpenTeams();
+
+			Assert.Equal("Bring shields", box.Text);
+		}
+
 			/// <summary>SCHEDULE opens the booking view; once its free slots are in, the third offered time is picked.</summary>
 		DateTime PickSlot(out Control create)
 		{

@@ -67,13 +67,12 @@ namespace BelroTo.Mod.Systems.BattleScheduler
 
         public override void OpenForEvent(BattleSchedulerEventDto ev)
         {
-
-            base.OpenForEvent(ev);
-
-            // Reset after the base open. On a cache hit the list is already drawn by then, and its
-            // messages are cleared here.
+            // Reset before the base open, which on a cache hit draws the list at once: edits left
+            // unsaved by an earlier close would otherwise keep their text over the cached messages.
             numActions = 0;
             (view as BattleSchedulerTeamListView).ClearMessages();
+
+            base.OpenForEvent(ev);
         }
 
         protected override void UpdatePlayersList(BattleSchedulerEventPlayersDto players)
