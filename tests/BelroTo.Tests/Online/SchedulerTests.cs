@@ -98,6 +98,7 @@ namespace BelroTo.Tests.Online
 			Assert.True(MasterServerFixture.Until(_engine, () => list.Items.Count == 2));
 			Assert.Equal(new[] { "Booker", "Second" }, list.Items.Cast<string>());
 		}
+
 		[Fact]
 		public void TheTeamsOfABattleOpenedAgainShowItsMessageOverAnEditNotSaved()
 		{
@@ -126,7 +127,6 @@ namespace BelroTo.Tests.Online
 
 			Assert.Equal("Bring shields", box.Text);
 		}
-
 			/// <summary>SCHEDULE opens the booking view; once its free slots are in, the third offered time is picked.</summary>
 		DateTime PickSlot(out Control create)
 		{
